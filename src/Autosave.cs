@@ -1,0 +1,339 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System;
+using System.Linq;
+using System.Text;
+
+
+/// <summary>
+/// Quick save of level and story state in PlayerPrefs. The text is the magic string, then each key
+/// and value, each in base64 and each followed by ';'.
+/// </summary>
+public class Autosave
+{
+    public const string AUTOSAVE = "Autosave";
+
+    /// <summary>
+    /// save level params to base64-string
+    /// </summary>
+    public static void Save()
+    {
+        // log
+        World.logger.Log("Try to save level parameters to key 'Autosave'.");
+
+        // Save failures are only logged, so any earlier save is left as it was.
+        try {
+            // convert data to dictionary
+            Dictionary<string, string> game_data = new Dictionary<string, string>();
+
+            // level number and previous
+            game_data["current_level"] = House.level_current.ToString(World.NUM);
+            game_data["previous_level"] = House.previous_level.ToString(World.NUM);
+
+            // level constructor fields
+            game_data["prev_rooms_count"] = House.count_prev_room.ToString(World.NUM);
+            game_data["extra_rooms_count"] = House.extra_count_room.ToString(World.NUM);
+            game_data["visit_home_count"] = House.visit_home_count.ToString(World.NUM);
+            game_data["home_level_time"] = House.home_level_time.ToString(World.NUM);
+            // random seed snapshots
+            foreach (KeyValuePair<int, int> seed_snapshot in House.house_random_seed_snapshots)
+            {
+                // One entry per seed snapshot present. Load expects levels 1 through 13 and fails
+                // if one is missing.
+                game_data["house_" + seed_snapshot.Key.ToString(World.NUM) + "_random_seed"] = seed_snapshot.Value.ToString(World.NUM);
+            }
+
+            // phrases flags
+            foreach (KeyValuePair<string, TimeEvent.Phrase> cur_phrase_time in TimeEvent.ev_phrases)
+            {
+                // Bools use their invariant text, "True" or "False", which Convert.ToBoolean reads
+                // back.
+                game_data["phrase_" + cur_phrase_time.Key + "_played"] = cur_phrase_time.Value.played.ToString(World.NUM);
+                game_data["phrase_" + cur_phrase_time.Key + "_playcount_val"] = 
+                    cur_phrase_time.Value.playcount_intrv.val.ToString(World.NUM);
+            }
+
+            // event occures flags
+            foreach (KeyValuePair<string, TimeEvent.EventCount> cur_event in TimeEvent.events_count)
+            {
+                game_data["event_" + cur_event.Key + "_occured_count"] = cur_event.Value.count.ToString(World.NUM);
+            }
+
+            // counters
+            foreach (KeyValuePair<string, List<int>> cur_phraseloop_counter in TimeEvent.phrase_counter)
+            {
+                // Load reads only keys that exist in the live collections. Saved keys it does not
+                // know are ignored, and a missing key makes the load fail.
+                game_data["phrase_counter_" + cur_phraseloop_counter.Key] = Parsing.ConvertListIntToString(cur_phraseloop_counter.Value);
+            }
+
+            // this bools
+            game_data["first_phrase_on_home_wake_played"] = TimeEvent.first_phrase_on_home_wake_played.ToString(World.NUM);
+            game_data["first_phrase_on_home_room_played"] = TimeEvent.first_phrase_on_home_room_played.ToString(World.NUM);
+            game_data["first_phrase_on_midera_wake_played"] = TimeEvent.first_phrase_on_midera_wake_played.ToString(World.NUM);
+            game_data["winter_poem_played"] = TimeEvent.winter_poem_played.ToString(World.NUM);
+            game_data["corridor_midera_came_music_played"] = TimeEvent.corridor_midera_came_music_played.ToString(World.NUM);
+            game_data["manual_zoom_out"] = TimeEvent.manual_zoom_out.ToString(World.NUM);
+            game_data["manual_zoom_out_on_midera"] = TimeEvent.manual_zoom_out_on_midera.ToString(World.NUM);
+            game_data["diary_enabled"] = Diary.diary_enabled.ToString(World.NUM);
+            game_data["diary_child_pages_count"] = Diary.pages_count_child.ToString(World.NUM);
+
+            game_data["evil_twin_probability"] = EnemyCommon.k_evil_twin_appear.ToString(World.NUM);
+            game_data["midera_appears_after_return_home_count"] = Midera.come_to_arvid_in_n_level.ToString(World.NUM);
+            game_data["midera_movement_rate"] = Midera.movement_rate_koeffitient.ToString(World.NUM);
+
+            // timeline
+            game_data["house_length"] = string.Empty;
+            game_data["house_angles"] = string.Empty;
+            game_data["house_textures"] = string.Empty;
+            game_data["eye_length"] = string.Empty;
+            game_data["eye_textures"] = string.Empty;
+            {
+                // house linepoints
+                for (int i = 0; i < Timeline.lpList.Count; ++i)
+                {
+                    // Each value is followed by a comma, so two points give "a,b,". The lists are
+                    // written in parallel and must have the same length when read back.
+                    game_data["house_length"] += Timeline.lpList[i].length.ToString(World.NUM) + ",";
+                    game_data["house_angles"] += Timeline.lpList[i].angle.ToString(World.NUM) + ",";
+                    game_data["house_textures"] += Timeline.lpList[i].texture.ToString(World.NUM) + ",";
+				}
+
+                // eye linepoints
+                for (int i = 0; i < Timeline.lpListE.Count; ++i)
+                {
+                    game_data["eye_length"] += Timeline.lpListE[i].length.ToString(World.NUM) + ",";
+                    game_data["eye_textures"] += Timeline.lpListE[i].texture.ToString(World.NUM) + ",";
+                }
+
+                // hero house params
+                game_data["hero_house_number"] = Timeline.house_number.ToString(World.NUM);
+                
+                // corridor params
+                game_data["portal_to_corridor_probability"] = Corridor.chance_to_return.ToString(World.NUM);
+                game_data["corridor_sanity_damage_speed"] = Corridor.COEF_HEIGHT_HEALTH_MINUS.ToString(World.NUM);
+
+                // forest params
+                game_data["forest_sanity_damage_speed"] = Forest.COEF_HEIGHT_HEALTH_MINUS.ToString(World.NUM);
+
+                // hero cycling parameters
+                game_data["seen_dreams_count"] = Dream.seen_dreams_count.ToString(World.NUM);
+                game_data["unseen_dreams"] = Parsing.ConvertListIntToString(Dream.unseen_dreams);
+                game_data["poltergeist_bump_count"] = PoltergeistBase.count_hero_on_plase.ToString(World.NUM);
+                game_data["hero_search_count"] = EnemyBase.hero_search.ToString(World.NUM);
+
+                // add data to format string
+                string pref_string = string.Empty;
+
+                // encode magic first to base64
+                byte[] magic_bytes_array = Encoding.UTF8.GetBytes(World.magic);
+                // The magic goes first so Load can reject data from a different format before
+                // reading anything else.
+                pref_string += Convert.ToBase64String(magic_bytes_array);
+                pref_string += ";";
+
+                // encode data to base64
+                foreach (KeyValuePair<string, string> cur_data in game_data)
+                {
+                    byte[] cur_key = Encoding.UTF8.GetBytes(cur_data.Key);
+                    pref_string += Convert.ToBase64String(cur_key);
+                    pref_string += ";";
+                    byte[] cur_val = Encoding.UTF8.GetBytes(cur_data.Value);
+                    pref_string += Convert.ToBase64String(cur_val);
+                    pref_string += ";";
+                }
+
+                // save in playerPref
+                PlayerPrefs.SetString(AUTOSAVE, pref_string);
+                // Writes to disk now instead of waiting for the application to quit.
+                PlayerPrefs.Save();
+
+                // log
+                World.logger.Log("Level parameters were successfully saved.");
+            }
+        }
+        catch (Exception e)
+        {
+            World.logger.Log("EXCEPTION: an error occured while trying to save current game properties.");
+            World.logger.Log(e.Message);
+        }
+    }
+
+
+    /// <summary>
+    /// load level params from base64-string to created game state
+    /// </summary>
+    public static void Load()
+    {
+        // log
+        World.logger.Log("Try to load level parameters from key 'Autosave'.");
+
+        // check key exists
+        if (!PlayerPrefs.HasKey(AUTOSAVE))
+        {
+            World.logger.Log("There is no key 'Autosave' in the player preferences.");
+            BreakLoading();
+            return;
+        }
+
+        try
+        {
+            // try to get save data
+            string pref_string = PlayerPrefs.GetString(AUTOSAVE);
+
+            // convert data to dictionary
+            Dictionary<string, string> game_data = new Dictionary<string, string>();
+
+            // split string to collections
+            string[] decode_data = pref_string.Split(new string[] { ";" }, StringSplitOptions.None);
+
+            // decode first magic bytes
+            byte[] magic_base64 = Convert.FromBase64String(decode_data[0]);
+            string magic_str = Encoding.UTF8.GetString(magic_base64);
+            if (magic_str != World.magic)
+            {
+                World.logger.Log("Saved data is incompatible with the current game version.");
+                BreakLoading();
+                return;
+            }
+            
+            // convert collections from base64 to dict 
+            for (int i = 1; i < decode_data.Length - 1; i += 2)
+            {
+                byte[] key_base64 = Convert.FromBase64String(decode_data[i]);
+                string key_str = Encoding.UTF8.GetString(key_base64);
+                byte[] val_base64 = Convert.FromBase64String(decode_data[i + 1]);
+                string val_str = Encoding.UTF8.GetString(val_base64);
+                game_data[key_str] = val_str;
+            }
+            
+            // level number and previous
+            House.level_current = House.level_next = System.Convert.ToInt32(game_data["current_level"], World.NUM);
+            House.previous_level = System.Convert.ToInt32(game_data["previous_level"], World.NUM);
+
+            // level constructor fields
+            House.count_prev_room = System.Convert.ToInt32(game_data["prev_rooms_count"], World.NUM);
+            House.extra_count_room = System.Convert.ToInt32(game_data["extra_rooms_count"], World.NUM);
+            House.visit_home_count = System.Convert.ToInt32(game_data["visit_home_count"], World.NUM);
+            House.home_level_time = System.Convert.ToSingle(game_data["home_level_time"], World.NUM);
+
+            // random seed snapshots
+            for (int cur_lvl = 1; cur_lvl <= 13; ++cur_lvl)
+            {
+                // Any of the 13 seed keys missing throws, and the catch sends the player back to
+                // the menu.
+                House.house_random_seed_snapshots[cur_lvl] = 
+                    Convert.ToInt32(game_data["house_" + cur_lvl.ToString(World.NUM) + "_random_seed"], World.NUM);
+            }
+
+            // phrases flags
+            for (int cur_phrase_event = 0; cur_phrase_event < TimeEvent.ev_phrases.Count; ++cur_phrase_event)
+            {
+                // The values are copied out, changed and written back. This matters if they are
+                // value types, where changing the copy alone would not touch the dictionary.
+                var cur_phrase = TimeEvent.ev_phrases[TimeEvent.ev_phrases.Keys.ElementAt(cur_phrase_event)];
+                cur_phrase.played = Convert.ToBoolean(game_data["phrase_" + TimeEvent.ev_phrases.Keys.ElementAt(cur_phrase_event) + "_played"], World.NUM);
+                cur_phrase.playcount_intrv.val = Convert.ToSingle(game_data["phrase_" + TimeEvent.ev_phrases.Keys.ElementAt(cur_phrase_event) + "_playcount_val"], World.NUM);
+                TimeEvent.ev_phrases[TimeEvent.ev_phrases.Keys.ElementAt(cur_phrase_event)] = cur_phrase;
+            }
+
+            // event occures flags
+            for (int cur_event = 0; cur_event < TimeEvent.events_count.Count; ++cur_event)
+            {
+                var cur_e = TimeEvent.events_count[TimeEvent.events_count.Keys.ElementAt(cur_event)];
+                cur_e.count = Convert.ToInt32(game_data["event_" + TimeEvent.events_count.Keys.ElementAt(cur_event) + "_occured_count"], World.NUM);                
+                TimeEvent.events_count[TimeEvent.events_count.Keys.ElementAt(cur_event)] = cur_e;
+            }
+
+            // counters
+            for (int cur_phlp_cnt = 0; cur_phlp_cnt < TimeEvent.phrase_counter.Count; ++cur_phlp_cnt)
+            {
+                string cur_phlp_cnt_key = "phrase_counter_" + TimeEvent.phrase_counter.Keys.ElementAt(cur_phlp_cnt);
+                string cur_phlp_cnt_val = game_data[cur_phlp_cnt_key];
+                TimeEvent.phrase_counter[TimeEvent.phrase_counter.Keys.ElementAt(cur_phlp_cnt)] = Parsing.ConvertStringToListInt(cur_phlp_cnt_val);
+            }
+
+            // this bools
+            TimeEvent.first_phrase_on_home_wake_played = Convert.ToBoolean(game_data["first_phrase_on_home_wake_played"], World.NUM);
+            TimeEvent.first_phrase_on_home_room_played = Convert.ToBoolean(game_data["first_phrase_on_home_room_played"], World.NUM);
+            TimeEvent.first_phrase_on_midera_wake_played = Convert.ToBoolean(game_data["first_phrase_on_midera_wake_played"], World.NUM);
+            TimeEvent.winter_poem_played = Convert.ToBoolean(game_data["winter_poem_played"], World.NUM);
+            TimeEvent.corridor_midera_came_music_played = Convert.ToBoolean(game_data["corridor_midera_came_music_played"], World.NUM);
+            TimeEvent.manual_zoom_out = Convert.ToBoolean(game_data["manual_zoom_out"], World.NUM);
+            TimeEvent.manual_zoom_out_on_midera = Convert.ToBoolean(game_data["manual_zoom_out_on_midera"], World.NUM);
+            Diary.diary_enabled = Convert.ToBoolean(game_data["diary_enabled"], World.NUM);
+            Diary.pages_count_child = System.Convert.ToInt32(game_data["diary_child_pages_count"], World.NUM);
+
+            EnemyCommon.k_evil_twin_appear = Convert.ToSingle(game_data["evil_twin_probability"], World.NUM);
+            Midera.come_to_arvid_in_n_level = System.Convert.ToInt32(game_data["midera_appears_after_return_home_count"], World.NUM);
+            Midera.movement_rate_koeffitient = System.Convert.ToSingle(game_data["midera_movement_rate"], World.NUM);
+
+            // timeline
+            // convert string to array by comma separator and parse to array float
+            // parse types of linepoints
+            float[] house_length = Parsing.ConvertStringToArrayFloat(game_data["house_length"]);
+            float[] house_angles = Parsing.ConvertStringToArrayFloat(game_data["house_angles"]);
+            int[] house_textures = Parsing.ConvertStringToArrayInt(game_data["house_textures"]);
+            float[] eye_length = Parsing.ConvertStringToArrayFloat(game_data["eye_length"]);
+            int[] eye_textures = Parsing.ConvertStringToArrayInt(game_data["eye_textures"]);
+
+            // restore lists
+            Timeline.lpList = new List<Timeline.LinePoint>();
+            Timeline.lpListE = new List<Timeline.LinePoint>();
+
+            // fill house list
+            for (int i = 0; i < house_length.Length; ++i)
+            {
+                // Angles and textures are indexed by the length array. A shorter array throws,
+                // which counts as a bad save.
+                Timeline.LinePoint cur_linepoint = new Timeline.LinePoint(house_length[i], Timeline.LinePointTypes.HOUSE, house_angles[i], house_textures[i]);
+                Timeline.lpList.Add(cur_linepoint);
+            }
+            
+            // fill eye list
+            for (int i = 0; i < eye_length.Length; ++i)
+            {
+                // Eye points have no saved angle, so 0 is used.
+                Timeline.LinePoint cur_linepoint = new Timeline.LinePoint(eye_length[i], Timeline.LinePointTypes.EYE, 0, eye_textures[i]);
+                Timeline.lpListE.Add(cur_linepoint);
+            }
+
+            // hero house params
+            Timeline.house_number = Convert.ToInt32(game_data["hero_house_number"], World.NUM);
+
+            // corridor params
+            Corridor.chance_to_return = Convert.ToSingle(game_data["portal_to_corridor_probability"], World.NUM);
+            Corridor.COEF_HEIGHT_HEALTH_MINUS = Convert.ToSingle(game_data["corridor_sanity_damage_speed"], World.NUM);
+
+            // forest params
+            Forest.COEF_HEIGHT_HEALTH_MINUS = Convert.ToSingle(game_data["forest_sanity_damage_speed"], World.NUM);
+
+            // hero cycling parameters
+            Dream.seen_dreams_count = Convert.ToInt32(game_data["seen_dreams_count"], World.NUM);
+            Dream.unseen_dreams = Parsing.ConvertStringToListInt(game_data["unseen_dreams"]);
+            PoltergeistBase.count_hero_on_plase = Convert.ToInt32(game_data["poltergeist_bump_count"], World.NUM);
+            EnemyBase.hero_search = Convert.ToInt32(game_data["hero_search_count"], World.NUM);
+
+            // log
+            World.logger.Log("Level parameters were successfully loaded.");
+
+            // springing up state
+            House.ChangeState(false, true);
+        }
+        catch (Exception e)
+        {
+            World.logger.Log("EXCEPTION: an error occured while trying to load game properties.");
+            World.logger.Log(e.Message);
+            BreakLoading();
+        }
+    }
+
+    private static void BreakLoading()
+    {
+        World.logger.Log("Break the loading and return to the menu.");
+        // Clears the load-in-progress flag before the menu is loaded.
+        World.LOAD_GAME_NOW = false;
+        World.SetTransparent(-1f);
+        World.DisplayMessageAndLoadMenu();
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BehaviourBase : MonoBehaviour
+{
+    public bool created = false;
+}

@@ -1,0 +1,103 @@
+using UnityEngine;
+
+public class Disclaimer : GUIBase {
+
+	private enum States {RUN, STOP}
+
+	public static GameObject gameObj;
+
+	private static States state;
+
+	private const float labelWidth = 1000f;
+	private const float labelHeight = 62f;
+	private float textWidth;
+	private float textHeight;
+	private float posX;
+	private float posY;
+	private string text;
+	private float timer;
+	private bool firstUpdate;
+
+	public Disclaimer () {
+
+	}
+
+	void Awake () {
+		state = States.RUN;
+		UpdateData ();
+		// The countdown starts at labelHeight, so the screen auto-hides after 62 seconds of scaled
+		// time.
+		timer = labelHeight;
+		// Keys still held when the screen appears must be released before a new press can dismiss
+		// it.
+		firstUpdate = true;
+	}
+
+	void Update () {
+		UpdateData ();
+		if (state == States.RUN) {
+			UpdateRun ();
+		}
+	}
+
+	#region set_parameters
+
+	override protected void SetParameters () {
+		World.StyleStruct labelStyle = World.styles [World.Styles.DISCLAIMER];
+		labelStyle.SetStyleStates ();
+
+		textWidth = widthFactor * labelWidth;
+		textHeight = World.styles [World.Styles.DISCLAIMER].label.CalcHeight (new GUIContent (text), textWidth);
+
+		posX = halfScreenWidth - textWidth / 2f;
+		posY = halfScreenHeight - textHeight / 2f;
+	}
+
+	#endregion
+
+	private void UpdateRun () {
+		if (timer > 0f) {
+			timer -= Time.deltaTime;
+		} else {
+			Hide ();
+		}
+
+		if (!World.sm.freeCamera) {
+			if (firstUpdate) {
+				if (!Input.anyKey) {
+					firstUpdate = false;
+				}
+			} else {
+				// Tab is excluded so it never dismisses the warning screen.
+				if (Input.anyKeyDown && (!Input.GetKeyDown (KeyCode.Tab))) {
+					Hide ();
+				}
+			}
+		}
+	}
+
+	#region gui
+
+	void OnGUI () {
+		GUI.Label (new Rect (posX, posY, textWidth, textHeight), text, World.styles [World.Styles.DISCLAIMER].label);
+	}
+
+	public static void Show (string key) {
+		World.sm.Log ("Show DISCLAIMER.", false);
+		World.gameCamera.SetPause (false);
+
+		gameObj = new GameObject ("Disclaimer");
+		Disclaimer disclaimer = gameObj.AddComponent<Disclaimer> ();
+		disclaimer.text = World.texts [key];
+	}
+
+	public static void Hide () {
+		World.sm.Log ("Hide DISCLAIMER.", false);
+		// Hide keeps state static, so it stops every Disclaimer instance; repeated calls replay
+		// the darken effect.
+		state = States.STOP;
+		ScreenDarken.Play (ScreenDarken.Actions.MAIN_MENU);
+	}
+
+	#endregion
+}

@@ -1,0 +1,67 @@
+using UnityEngine;
+
+public abstract class GUIBase : MonoBehaviour
+{
+    /// <summary>
+    /// Reference resolution 1600x900; scale factors are screen size divided by these.
+    /// </summary>
+    protected const float w = 1600.0f;
+    protected const float h = 900.0f;
+    protected static float screenCenterX;
+    protected static float screenCenterY;
+    protected static float screenScaleW;
+    protected static float screenScaleH;
+
+    protected abstract void Initialize();
+
+    /// <summary>
+    /// Must run before drawing, because the static centre and scale values are shared by all GUI
+    /// subclasses.
+    /// </summary>
+    protected void InitScreen()
+    {
+        screenCenterX = Screen.width / 2.0f;
+        screenCenterY = Screen.height / 2.0f;
+        screenScaleW = Screen.width / w;
+        screenScaleH = Screen.height / h;
+        Initialize();
+    }
+
+    /// <summary>
+    /// Four copies offset by one pixel draw the outline, and the black text drawn last sits on top.
+    /// </summary>
+    protected void DrawStrokedText(Rect frame, string text, World.Styles style)
+    {
+        GUI.Label(new Rect(frame.x - 1.0f, frame.y, frame.width, frame.height), text, World.styles[style].shaded);
+        GUI.Label(new Rect(frame.x + 1.0f, frame.y, frame.width, frame.height), text, World.styles[style].shaded);
+        GUI.Label(new Rect(frame.x, frame.y - 1.0f, frame.width, frame.height), text, World.styles[style].shaded);
+        GUI.Label(new Rect(frame.x, frame.y + 1.0f, frame.width, frame.height), text, World.styles[style].shaded);
+        GUI.Label(frame, text, World.styles[style].black);
+    }
+
+    /// <summary>
+    /// Converts a GUI rect, whose origin is at the top, into mouse coordinates, whose origin is at
+    /// the bottom, by flipping Y with Screen.height.
+    /// </summary>
+    public static bool ContainMouseDown(Rect area, Vector3 p)
+    {
+        if (area.x <= p.x && p.x <= area.x + area.width && Screen.height - area.y - area.height <= p.y && p.y <= Screen.height - area.y)
+        {
+            return true;
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Here area.y is taken as the rect's top in bottom-origin space, so the rect spans downward
+    /// from it.
+    /// </summary>
+    public static bool ContainMouseUp(Rect area, Vector3 p)
+    {
+        if (area.x <= p.x && p.x <= area.x + area.width && area.y - area.height <= p.y && p.y <= area.y)
+        {
+            return true;
+        }
+        return false;
+    }
+}

@@ -1,0 +1,136 @@
+using UnityEngine;
+
+public class HeroHide : Visibility
+{
+	#region PoseTypes
+
+	public enum PoseTypes
+	{
+		STAND = 0, 
+		SIT
+	}
+
+	#endregion PoseTypes
+
+	#region States
+
+	private enum States
+	{
+		APPEAR = 0, 
+		STABLE, 
+		DISAPPEAR
+	}
+
+	#endregion States
+	
+	public PoseTypes PoseType;
+	/// <summary>
+	/// Layer id
+	/// </summary>
+	public int LayerId = 0;
+	private States state = States.APPEAR;
+	private float disappearTimer = 0f;
+	private float elevatorTimer = 0.25f;
+	private float startHeroY;
+	private float endHeroY;
+	
+	void Awake()
+	{
+		// Seeds the appear countdown so the slide takes one elevatorTimer; Disappear later reuses
+		// the same timer.
+		disappearTimer = elevatorTimer;
+	}
+	
+	// Use this for initialization
+	void Start()
+	{
+		myTransform = gameObject.transform;
+		
+		heroPosX = myTransform.position.x;
+		heroPosY = myTransform.position.y;
+		heroPosZ = myTransform.position.z;
+		
+		if (PoseType == PoseTypes.STAND) {
+			myRenderer = gameObject.renderer;
+			gameObject.layer = LayerId;
+		} else if (PoseType == PoseTypes.SIT) {
+			// SIT poses render through the child named "hero_hide_sit"; the lookup throws if that
+			// child is absent.
+			var child = gameObject.transform.FindChild("hero_hide_sit").gameObject;
+			myRenderer = child.renderer;
+			child.layer = LayerId;
+		}
+		
+		// Starts fully transparent, then fades in over the same 0.25 s as the vertical slide so
+		// both finish together.
+		ApplyTransparency(Layers.LAYER_AI, 0);
+		ApplyTransparencySmoothly(Layers.LAYER_AI, 1, elevatorTimer);
+		
+		startHeroY = gameObject.transform.position.y;
+		endHeroY = World.sn.heroPosY;
+	}
+	
+	void Update()
+	{
+		if (state == States.APPEAR) {
+			OnStateAppear();
+		}
+		
+		if (state == States.DISAPPEAR) {
+			OnStateDisappear();
+		}
+		
+		// Fade progress runs every frame in any state, so fades continue while appearing or
+		// disappearing.
+		if (visibilityState == VisibilityStates.CHANGE) {
+			Visible();
+		}
+	}
+	
+	/// <summary>
+	/// On stage appear
+	/// </summary>
+	private void OnStateAppear()
+	{
+		if (disappearTimer > 0) {
+			disappearTimer -= Time.deltaTime;
+			// t runs from 0 to 1 over elevatorTimer; with 0.25 s and a 0.05 s frame, t grows by
+			// 0.2 each frame. Clamping at 1 stops overshoot past endHeroY.
+			float t = (elevatorTimer - disappearTimer) / elevatorTimer;
+			if (t >= 1.0f) {
+				heroPosY = endHeroY;
+				myTransform.position = new Vector3(heroPosX, heroPosY, heroPosZ);
+			} else {
+				heroPosY = startHeroY + (endHeroY - startHeroY) * t;
+				myTransform.position = new Vector3(heroPosX, heroPosY, heroPosZ);
+			}
+		} else {	
+			state = States.STABLE;
+		}
+	}
+	
+	/// <summary>
+	/// Disappear
+	/// </summary>
+	public void Disappear()
+	{
+		// Restarting the timer keeps the object alive until its fade-out over elevatorTimer
+		// completes.
+		disappearTimer = elevatorTimer;
+		ApplyTransparencySmoothly(Layers.LAYER_AI, 0, elevatorTimer);
+		state = States.DISAPPEAR;
+	}
+	
+	/// <summary>
+	/// On stage disappear
+	/// </summary>
+	private void OnStateDisappear()
+	{
+		if (disappearTimer > 0) {
+			disappearTimer -= Time.deltaTime;
+		} else {
+			// Destroyed only once the timer runs out, after the fade to zero.
+			Destroy(gameObject);
+		}
+	}
+}

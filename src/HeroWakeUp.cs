@@ -1,0 +1,121 @@
+using UnityEngine;
+
+public class HeroWakeUp : MonoBehaviour
+{
+	#region Stages
+
+	private enum Stages
+	{
+		LAY = 1,
+		SIT,
+		STAND,
+		END
+	}
+
+	#endregion Stages
+
+	/// <summary>
+	/// The hero.
+	/// </summary>
+	public Hero hero;
+	/// <summary>
+	/// Layer id
+	/// </summary>
+	public int LayerId;
+	/// <summary>
+	/// The position.
+	/// </summary>
+	public Vector3 position;
+	private Transform myTransform;
+	private GameObject preLay, preSit, preSneakers;
+	private Visibility prelayVisibility, presitVisibility, presneakersVisibility;
+	private float lastTime;
+	private float showSneakersTimer;
+	private Stages stage = Stages.LAY;
+	private const float STAGE_TIMEOUT = 3f;
+	private const float SNEAKERS_TIMEOUT = 0.5f;
+	
+	void Awake()
+	{
+		myTransform = transform;
+		
+		World.ShowSaveinScreen(true);
+	}
+	
+	void Start()
+	{
+		preLay = Instantiate(House.prefabs["hero_wake_up_lay"], position, World.identity) as GameObject;
+		preSit = Instantiate(House.prefabs["hero_wake_up_sit"], position, World.identity) as GameObject;
+		preSneakers = Instantiate(House.prefabs["hero_wake_up_sneakers"], position, World.identity) as GameObject;
+		
+		// Parenting all three poses to this object means destroying it at END also removes them.
+		preLay.transform.parent = preSit.transform.parent = preSneakers.transform.parent = myTransform;
+		
+		preLay.layer = preSit.layer = preSneakers.layer = LayerId;
+		
+		prelayVisibility = preLay.AddComponent<Visibility>();
+		presitVisibility = preSit.AddComponent<Visibility>();
+		presneakersVisibility = preSneakers.AddComponent<Visibility>();
+		
+		prelayVisibility.myRenderer = preLay.renderer;
+		presitVisibility.myRenderer = preSit.renderer;
+		presneakersVisibility.myRenderer = preSneakers.renderer;
+		
+		prelayVisibility.myRenderer.castShadows = presitVisibility.myRenderer.castShadows = presneakersVisibility.myRenderer.castShadows = false;
+		
+		// The sit pose starts hidden so only the lying pose shows at first.
+		presitVisibility.ApplyTransparency(Layers.LAYER_AI, 0);
+		
+		showSneakersTimer = 3f;
+		
+		lastTime = Time.realtimeSinceStartup;
+	}
+	
+	void Update()
+	{
+		// Real time instead of Time.deltaTime keeps the wake-up stages advancing even when game
+		// time is scaled or paused.
+		float deltaTime = Time.realtimeSinceStartup - lastTime;
+		lastTime = Time.realtimeSinceStartup;
+
+		if (showSneakersTimer > 0) {
+			showSneakersTimer -= deltaTime;
+
+		} else {
+			// Each timeout advances one stage: LAY holds 3 s, SIT another 3 s, STAND 0.5 s, then
+			// END, about 6.5 s in all.
+			stage++;
+			
+			if (stage == Stages.SIT) {
+				showSneakersTimer = 3f;
+				prelayVisibility.ApplyTransparencySmoothly(Layers.LAYER_AI, 0, SNEAKERS_TIMEOUT);
+				presitVisibility.ApplyTransparencySmoothly(Layers.LAYER_AI, 1.0f, SNEAKERS_TIMEOUT);
+			} else if (stage == Stages.STAND) {
+				showSneakersTimer = SNEAKERS_TIMEOUT;
+				// Sit fades out while the hero fades in over the same 0.5 s, so the swap reads as
+				// one figure standing up.
+				presitVisibility.ApplyTransparencySmoothly(Layers.LAYER_AI, 0, SNEAKERS_TIMEOUT);
+				hero.ApplyTransparencySmoothly(Layers.LAYER_AI, 1.0f, SNEAKERS_TIMEOUT);
+			} else if (stage == Stages.END) {
+				World.mainScript.Any("Hero woke up.", false);
+				// The hero is returned to normal control before this object is destroyed.
+				hero.state = Hero.States.NORMAL;
+				Destroy(gameObject);
+				World.hideSaveinScreen(-1);
+				// The wake sound plays only when the house state equals the Midera stop time and
+				// Midera is not stopped; level 1 uses the home clip.
+				if (!House.isMideraStoped && House.houseState == Midera.mideraIsStoppedTime) {
+					SoundPlayDestroy component = World.mainCamera.gameObject.AddComponent<SoundPlayDestroy>();
+					if (House.levelIndex == 1) {
+						component.clip = Sounds.get["wake_midera_home"];
+						component.isWakeMidera_Home = true;
+					} else {
+						component.clip = Sounds.get["wake_midera_dreamhouse"];
+					}
+					Sounds.last = component.audio;
+					Sounds.sounds.Add(component);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,1507 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+public class House
+{
+	// inner variables
+	public const int LEVELS_MAX_COUNT = 13;
+	public const float GROUND_HEIGHT = 100f;
+
+	private const float DAWN_PAPER_FADEIN = (float)6f;
+	private const float DAWN_PAPER_FADEOUT = (float)6f;
+	private const float DAWN_LINE_TIME = (float)2f;
+
+	private const float DAY_NIGHT_SHADER_INTENSITY = (float)2f;
+
+	public static Dictionary<string, string> levelVariables;
+
+	public static int level;
+	public static int nextLevel;
+
+	public static int randomSeed = 0;
+	public static int createdSeed = 0;
+
+	public static float levelTime;
+	public static float levelTimeSpeed;
+	public static float levelTimeSpeedUsual;
+	public static float levelTimeSpeedHide;
+
+	public static float dawnTime;
+	public static float dawnTimeReversed;
+
+	public static List<Room> levelRooms;
+	public static List<HouseBuilder.RoomSegment> levelSegments;
+	private static int minRoomsCount;
+	private static int closedDoorsCount;
+	public static int dreamNumber;
+	public static int disposableRandomRooms;
+	public static int startRoomsCount;
+	public static int deathsCount;
+	public static string levelSeason;
+	private static GameObject HouseParent;
+	public static GameObject Rooms;
+	public static GameObject Environment;
+	public static Transform tEnvironment;
+	private static GameObject Originals;
+	private static Transform tOriginals;
+	public static Dictionary<string, GameObject> Models;
+	public static Dictionary<int, string> Seasons;
+	public static Dictionary<int, HouseLevel> Levels;
+	public static Dictionary<int, int> houseSeed;
+	public static Dictionary<string, float> RoomTypes;
+	public static Dictionary<string, float> PoltergeistsTypes;
+	public static Dictionary<string, float> EnemyTypes;
+	public static Transform dayLightTransform;
+	public static Vector3 dayLightAngles;
+	public static Vector3 dayLightAngles2;
+	public static Light dayLight;
+	public static Color dayLightStartColor;
+	public static float dayLightStartIntensity;
+	public static float realTimeCoefficient;
+
+	private static float dawnTimer;
+	private static float dawnPaperTime;
+	private static float dawnPaperEndTime;
+	private static Transform curtainTransform;
+	private static Renderer dawnPaperRenderer;
+
+	public static HUD hud;
+	public static Dashenka girlDashenka;
+
+	public static float invisibilityZoomRate;
+	public static float invisibilityRate;
+	public static float poltergeistEffect;
+	public static float lightTurnOnPoltergeistEffect;
+	public static float poltergeistEffectInLightRoom;
+	public static float poltergeistEffectInDarkRoom;
+	public static float poltergeistsEffectOnLightTurnOn;
+	public static float portalClosedHeroEffect;
+	public static float enemyCaughtHeroEffect;
+	public static float dashenkaEffect;
+
+	public static bool interiorOnStandStill;
+	public static float clockLevelBeginProbability;
+	public static float clockRepairLightProbability;
+	public static float clockAppearTimeMin;
+	public static float clockAppearTimeMax;
+	public static float clockTimeBonusMin;
+	public static float clockTimeBonusMax;
+	public static bool hideInLightRoom;
+	public static float diaryInteriorProbability;
+	public static float portalAppearsInRoomTimeMin;
+	public static float portalAppearsInRoomTimeMax;
+
+	public static bool throwOutOfPoltergeistRoom;
+	public static bool throwOutOfPortalRoom;
+	public static bool enemyBreaksLightOnRoomEnter;
+	public static bool enemyDiesAfterPortalWasClosed;
+	public static bool interiorEnabled;
+	public static bool poltergeistsEnabled;
+	public static bool settingsChangeOnDreamFinish;
+
+	public static float actualPoltergeistEffectInDarkRoomAlt;
+	public static float actualPoltergeistEffectOnLightTurnOnAlt;
+	public static float actualEnemyCaughtHeroEffectAlt;
+	public static int poltergeistEffectInDarkRoomAltProbability;
+	public static int poltergeistEffectOnLightTurnOnAltProbability;
+	public static int enemyCaughtHeroEffectAltProbability;
+
+	public static bool playerAtHome;
+	public static bool girlDashenkaAvailable;
+	public static bool tempDiaryAvailable;
+
+	public static bool restarted = false;
+	public static bool backAfterDream = false;
+	private static float dawnPaperDepth = 60f;
+	private static float dawnPaperFadeRate = 1f / DAWN_PAPER_FADEIN;
+	private static float dawnPaperSpeed = dawnPaperDepth / 6f;
+	private static bool switching = false;
+
+	public struct HouseLevel
+	{
+		public int visitHomeCountEnable;
+		public int visitHomeCountDisable;
+
+		public HouseLevel(int index)
+		{
+			// Values missing for a level fall back to the Default key and then to 0 (enable) or -1
+			// (never disable).
+			visitHomeCountEnable = System.Convert.ToInt32(World.IfUnknown(World.settings, "visitHomeCountEnable" + index.ToString(World.CULTURE), "visitHomeCountEnableDefault", "0"), World.CULTURE);
+			visitHomeCountDisable = System.Convert.ToInt32(World.IfUnknown(World.settings, "visitHomeCountDisable" + index.ToString(World.CULTURE), "visitHomeCountDisableDefault", "-1"), World.CULTURE);
+		}
+	}
+
+	// inner functions
+	public static void SetSpecValues()
+	{
+		Levels = new Dictionary<int, HouseLevel> ();
+		for(int i=1; i<=LEVELS_MAX_COUNT; i++)
+		{
+			Levels[i] = new HouseLevel (i);
+		}
+
+		houseSeed = new Dictionary<int, int> ();
+		
+		Seasons = new Dictionary<int, string> ();
+		Seasons[0] = "spring";
+		Seasons[1] = "summer";
+		Seasons[2] = "autumn";
+		Seasons[3] = "winter";
+
+		invisibilityZoomRate = System.Convert.ToSingle(World.settings["invisibilityZoomRate"], World.CULTURE);
+	}
+
+	public static void AddModel(string name, string path)
+	{
+		// Each name is loaded only once; asking for the same name again keeps the first model,
+		// even if the path is different.
+		if(!Models.ContainsKey(name))
+		{
+			GameObject tempModel = UnityEngine.Object.Instantiate(Resources.Load(path)) as GameObject;
+			tempModel.transform.parent = tOriginals;
+			tempModel.name = name;
+			Models[name] = tempModel;
+		}
+	}
+
+	public static void RandomLevel()
+	{
+		createdSeed = 0;
+		dreamNumber = 0;
+		disposableRandomRooms = 0;
+		deathsCount = 0;
+		dawnTime = 0f;
+		
+		restarted = false;
+		backAfterDream = false;
+
+		string roomTypesString = World.IfUnknown(World.settings, "roomTypesProbability1", "roomTypesProbabilityDefault");
+		RoomTypes = Parsing.ConvertToList(roomTypesString);
+
+		// The seed for level 1 is the number of milliseconds since local midnight, so it is always
+		// between 0 and 86399999.
+		houseSeed [1] = DateTime.Now.Millisecond + (DateTime.Now.Second*1000) + (DateTime.Now.Minute*60*1000) + (DateTime.Now.Hour*60*60*1000);
+
+		int lLevelRoomsCountRandom = 30;
+		levelRooms = new List<Room>();
+		// Seeds are tried one after another until the builder returns exactly 30 rooms; if no seed
+		// can give 30, this loop never ends.
+		while(levelRooms.Count != lLevelRoomsCountRandom)
+		{
+			houseSeed[1]++;
+			levelRooms = HouseBuilder.BuildHouse (level, lLevelRoomsCountRandom, 0, houseSeed[1]);
+		}
+
+		if(World.debugMode)
+			World.manager.Message("House 1 random seed is " + houseSeed[1].ToString(World.CULTURE) + ".");
+
+		// build new random houses
+		for (int i=2; i<=LEVELS_MAX_COUNT; i++)
+		{
+			int lRoomsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "roomsMaxCount" + i, "roomsMaxCountDefault"), World.CULTURE);
+
+			int lMaxCount = 0;
+			// Each level gets its own block of 10 seeds after the level 1 seed; level 2 tries
+			// houseSeed[1]+10 up to houseSeed[1]+19 because of the increment at the top of the
+			// loop.
+			int lSeedChooseIndex = houseSeed[1] + ((i-1)*10) - 1;
+
+			int lLastSeed = lSeedChooseIndex;
+			int lTryCount = 10;
+			List<Room> lTempHouse = new List<Room>();
+			// At most 10 seeds are tried. If none gives the full room count, the seed that gave
+			// the most rooms is kept, and if every try gave 0 rooms the seed just before the block
+			// is kept.
+			while(lTryCount > 0 && lTempHouse.Count != lRoomsCount)
+			{
+				lSeedChooseIndex++;
+				lTempHouse = HouseBuilder.BuildHouse (i, lRoomsCount, 0, lSeedChooseIndex);
+				if(lTempHouse.Count == lRoomsCount)
+				{
+					lLastSeed = lSeedChooseIndex;
+					break;
+				}
+				else if(lTempHouse.Count > lMaxCount)
+				{
+					lMaxCount = lTempHouse.Count;
+					lLastSeed = lSeedChooseIndex;
+				}
+				lTryCount--;
+			}
+
+			houseSeed[i] = lLastSeed;
+			
+			if(World.debugMode)
+				World.manager.Message("House " + i.ToString(World.CULTURE) + " random seed is " + houseSeed[i].ToString(World.CULTURE) + ".");
+		}
+
+		if(World.vacationMode)
+			interiorEnabled = true;
+	}
+
+	public static void Setup(string extraSettingsSource, string imagesVariables)
+	{
+		string[] extraSettingsTypes = extraSettingsSource.Split(new char[]{';'});
+		// Input is a flat list of key;value; pairs. The length minus 1 limit skips a trailing
+		// empty entry and any key without a value.
+		for(int s=0; s<extraSettingsTypes.Length - 1; s+=2)
+		{
+			levelVariables[extraSettingsTypes[s]] = extraSettingsTypes[s+1];
+
+			if(extraSettingsTypes[s] == "season")
+			{
+				// The value must be the numeric season index 0 to 3, which SetSettingsForLevel
+				// produces from the season name.
+				levelSeason = Seasons[Convert.ToInt32(extraSettingsTypes[s+1], World.CULTURE)];
+			}
+			else if(extraSettingsTypes[s] == "portals_list")
+			{
+				PortalCommon.allowedList = extraSettingsTypes[s+1].Split(new char[]{','});
+				// The single word none in the list means that no portal type is allowed.
+				if(PortalCommon.allowedList[0] == "none")
+					PortalCommon.allowedList = new string[0];
+			}
+			else if(extraSettingsTypes[s] == "portals_count")
+			{
+				PortalCommon.portalsCount = System.Convert.ToInt32(extraSettingsTypes[s+1], World.CULTURE);
+			}
+			else if(extraSettingsTypes[s] == "poltergeists_start_time")
+			{
+				PoltergeistCommon.poltergeistsMinTime = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
+			}
+			else if(extraSettingsTypes[s] == "poltergeists_interval")
+			{
+				PoltergeistCommon.poltergeistsInterval = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
+			}
+			else if(extraSettingsTypes[s] == "animated_poltergeist_probability_after_play")
+			{
+				// Percentages from the file are stored as fractions, so 40 becomes 0.4.
+				poltergeistEffect = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE) / 100f;
+			}
+			else if(extraSettingsTypes[s] == "rest_animated_poltergeists_probability_change_after_play")
+			{
+				invisibilityRate = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE) / 100f;
+			}
+			else if(extraSettingsTypes[s] == "animated_poltergeists_cooldown")
+			{
+				PoltergeistCommon.animatedPoltergeistCooldown = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
+			}
+			else if(extraSettingsTypes[s] == "animated_poltergeists_count")
+			{
+				PoltergeistCommon.animatedPoltergeistMaxCount = System.Convert.ToInt32(extraSettingsTypes[s+1], World.CULTURE);
+			}
+			else if(extraSettingsTypes[s] == "animated_poltergeists_max_delay_time")
+			{
+				PoltergeistCommon.animatedPoltergeistMaxDelayTime = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
+			}
+		}
+
+		PoltergeistCommon.SetPoltergeistImages(imagesVariables);
+	}
+
+	public static void ChangeEnvironment(string name)
+	{
+		string lPrefabName;
+		// Winter uses its own prefab name; every other season follows the environment_ plus season
+		// pattern in its own folder.
+		if(name == "winter")
+		{
+			lPrefabName = "winterPrefab";
+		}
+		else
+		{
+			lPrefabName = "environment_" + name;
+		}
+
+		// The old environment is removed first so that only one object named Environment exists at
+		// a time.
+		UnityEngine.Object.Destroy (Environment);
+		Environment = UnityEngine.Object.Instantiate (Resources.Load ("Outdoors/" + name + "/" + lPrefabName), new Vector3(0f, 0f, 0f), Quaternion.AngleAxis(180f, new Vector3(0f, 1f, 0f))) as GameObject;
+		Environment.name = "Environment";
+
+		foreach (Transform generation in Environment.transform)
+		{
+			generation.renderer.receiveShadows = false;
+			generation.renderer.castShadows = false;
+		}
+	}
+
+	public static void ChangeSettings(int levelIndex, bool loadSource = false)
+	{
+		// get level variables
+		string roomTypesString = World.IfUnknown(World.settings, "roomTypesProbability" + level, "roomTypesProbabilityDefault");
+		RoomTypes = Parsing.ConvertToList(roomTypesString);
+
+		string roomLightStates = World.IfUnknown(World.settings, "roomsLightFile" + level, "roomsLightFileDefault");
+		RoomCommon.SetRoomLightStates(roomLightStates);
+
+		levelTimeSpeedUsual = System.Convert.ToSingle(World.IfUnknown(World.settings, "levelTimeSpeedUsual" + level, "levelTimeSpeedUsualDefault"), World.CULTURE);
+		levelTimeSpeedHide = System.Convert.ToSingle(World.IfUnknown(World.settings, "levelTimeSpeedHide" + level, "levelTimeSpeedHideDefault"), World.CULTURE);
+
+		lightTurnOnPoltergeistEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "turnLightEffect" + level, "turnLightEffectDefault"), World.CULTURE);
+		poltergeistEffectInLightRoom = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectInLightRoom" + level, "poltergeistEffectInLightRoomDefault"), World.CULTURE);
+		poltergeistEffectInDarkRoom = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectInDarkRoom" + level, "poltergeistEffectInDarkRoomDefault"), World.CULTURE);
+		poltergeistsEffectOnLightTurnOn = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectOnLightTurnOn" + level, "poltergeistEffectOnLightTurnOnDefault"), World.CULTURE);
+		portalClosedHeroEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "portalClosedEffect" + level, "portalClosedEffectDefault"), World.CULTURE);
+		enemyCaughtHeroEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "enemyCaughtHeroEffect" + level, "enemyCaughtHeroEffectDefault"), World.CULTURE);
+		dashenkaEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "dashenkaEffect" + level, "dashenkaEffectDefault"), World.CULTURE);
+		interiorOnStandStill = System.Convert.ToBoolean(World.IfUnknown(World.settings, "interiorOnStandStill" + level, "interiorOnStandStillDefault"), World.CULTURE);
+		clockLevelBeginProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockLevelBeginProbability" + level, "clockLevelBeginProbabilityDefault"), World.CULTURE) / 100f;
+		clockRepairLightProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockRepairLightProbability" + level, "clockRepairLightProbabilityDefault"), World.CULTURE) / 100f;
+		clockAppearTimeMin = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockAppearTimeMin" + level, "clockAppearTimeMinDefault"), World.CULTURE);
+		clockAppearTimeMax = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockAppearTimeMax" + level, "clockAppearTimeMaxDefault"), World.CULTURE);
+		clockTimeBonusMin = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockTimeBonusMin" + level, "clockTimeBonusMinDefault"), World.CULTURE);
+		clockTimeBonusMax = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockTimeBonusMax" + level, "clockTimeBonusMaxDefault"), World.CULTURE);
+		hideInLightRoom = System.Convert.ToBoolean(World.IfUnknown(World.settings, "hideInLightRoom" + level, "hideInLightRoomDefault"), World.CULTURE);
+		diaryInteriorProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "diaryInteriorProbability" + level, "diaryInteriorProbabilityDefault"), World.CULTURE) / 100f;
+		portalAppearsInRoomTimeMin = System.Convert.ToSingle(World.IfUnknown(World.settings, "portalAppearsInRoomTimeMin" + level, "portalAppearsInRoomTimeMinDefault"), World.CULTURE);
+		portalAppearsInRoomTimeMax = System.Convert.ToSingle(World.IfUnknown(World.settings, "portalAppearsInRoomTimeMax" + level, "portalAppearsInRoomTimeMaxDefault"), World.CULTURE);
+		throwOutOfPoltergeistRoom = System.Convert.ToBoolean(World.IfUnknown(World.settings, "throwOutOfPoltergeistRoom" + level, "throwOutOfPoltergeistRoomDefault"), World.CULTURE);
+		throwOutOfPortalRoom = System.Convert.ToBoolean(World.IfUnknown(World.settings, "throwOutOfPortalRoom" + level, "throwOutOfPortalRoomDefault"), World.CULTURE);
+		enemyBreaksLightOnRoomEnter = System.Convert.ToBoolean(World.IfUnknown(World.settings, "enemyBreaksLightOnRoomEnter" + level, "enemyBreaksLightOnRoomEnterDefault"), World.CULTURE);
+		enemyDiesAfterPortalWasClosed = System.Convert.ToBoolean(World.IfUnknown(World.settings, "enemyDiesAfterPortalWasClosed" + level, "enemyDiesAfterPortalWasClosedDefault"), World.CULTURE);
+		interiorEnabled = System.Convert.ToBoolean(World.IfUnknown(World.settings, "interiorEnabled" + level, "interiorEnabledDefault"), World.CULTURE);
+		poltergeistsEnabled = System.Convert.ToBoolean(World.IfUnknown(World.settings, "poltergeistsEnabled" + level, "poltergeistsEnabledDefault"), World.CULTURE);
+		settingsChangeOnDreamFinish = System.Convert.ToBoolean(World.IfUnknown(World.settings, "settingsChangeOnDreamFinish" + level, "settingsChangeOnDreamFinishDefault"), World.CULTURE);
+		actualPoltergeistEffectInDarkRoomAlt = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectInDarkRoomAlt" + level, "poltergeistEffectInDarkRoomAltDefault"), World.CULTURE);
+		actualPoltergeistEffectOnLightTurnOnAlt = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectOnLightTurnOnAlt" + level, "poltergeistEffectOnLightTurnOnAltDefault"), World.CULTURE);
+		actualEnemyCaughtHeroEffectAlt = System.Convert.ToSingle(World.IfUnknown(World.settings, "enemyCaughtHeroEffectAlt" + level, "enemyCaughtHeroEffectAltDefault"), World.CULTURE);
+		poltergeistEffectInDarkRoomAltProbability = System.Convert.ToInt32(World.IfUnknown(World.settings, "poltergeistEffectInDarkRoomAltProbability" + level, "poltergeistEffectInDarkRoomAltProbabilityDefault"), World.CULTURE);
+		poltergeistEffectOnLightTurnOnAltProbability = System.Convert.ToInt32(World.IfUnknown(World.settings, "poltergeistEffectOnLightTurnOnAltProbability" + level, "poltergeistEffectOnLightTurnOnAltProbabilityDefault"), World.CULTURE);
+		enemyCaughtHeroEffectAltProbability = System.Convert.ToInt32(World.IfUnknown(World.settings, "enemyCaughtHeroEffectAltProbability" + level, "enemyCaughtHeroEffectAltProbabilityDefault"), World.CULTURE);
+		RoomDoor.transferDoorProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "transferDoorProbability" + level, "transferDoorProbabilityDefault"), World.CULTURE) / 100f;
+
+		// more settings
+		if(level == 1 && dreamNumber >= 3)
+		{
+			poltergeistsEnabled = true;
+		}
+
+		// The game variables hold the dream number from which each feature appears; a feature is
+		// on once dreamNumber reaches that value.
+		if(level != 1 && World.gameVariables["transfer_doors"] <= dreamNumber)
+		{
+			playerAtHome = true;
+		}
+		else
+		{
+			playerAtHome = false;
+		}
+
+		if(level != 1 && World.gameVariables["dashenka"] <= dreamNumber)
+		{
+			girlDashenkaAvailable = true;
+		}
+		else
+		{
+			girlDashenkaAvailable = false;
+		}
+
+		if(World.vacationMode)
+		{
+			poltergeistsEnabled = true;
+			clockRepairLightProbability = 1f;
+			clockTimeBonusMin = clockTimeBonusMax = 100f;
+		}
+
+		// choose level source or make random
+		levelVariables = new Dictionary<string, string>();
+
+		string levelFileString = World.IfUnknown(World.settings, "loadLevelFile" + levelIndex, string.Empty, string.Empty);
+
+		bool randomLevel = System.Convert.ToBoolean(World.settings["randomLevel"], World.CULTURE);
+
+		// The random house is built when random levels are forced or when the level file cannot be
+		// parsed; a parsed level file skips all the room and poltergeist setup below.
+		if(randomLevel || !HouseBuilder.ParseSource(ref levelRooms, levelFileString))
+		{
+			minRoomsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "roomsMinCount" + level, "roomsMinCountDefault"), World.CULTURE);
+
+			// if level restarted then we can reuse a rooms (but we can't use a diary room)
+			closedDoorsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "closedDoorsCount" + level, "closedDoorsCountDefault"), World.CULTURE);
+			int lLevelRoomsCount;
+			if(restarted)
+			{
+				World.manager.Message("Level restarted.");
+				// A restart builds one room fewer than the previous house, but never fewer than
+				// the level minimum.
+				lLevelRoomsCount = levelRooms.Count - 1;
+				if(lLevelRoomsCount < minRoomsCount)
+					lLevelRoomsCount = minRoomsCount;
+				else
+					World.manager.Message("Rooms count reduced to " + lLevelRoomsCount.ToString(World.CULTURE) + ".");
+			}
+			else
+			{
+				lLevelRoomsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "roomsMaxCount" + level, "roomsMaxCountDefault"), World.CULTURE);
+			}
+
+			if(World.vacationMode)
+			{
+				lLevelRoomsCount = 6;
+				closedDoorsCount = 0;
+			}
+
+			// Every death adds one room to level 1.
+			if(level == 1)
+				lLevelRoomsCount += deathsCount;
+
+			// seed of the world
+			if(World.debugMode)
+				World.manager.Message("House random seed is " + houseSeed[level].ToString(World.CULTURE) + ".");
+
+			levelRooms = HouseBuilder.BuildHouse (level, lLevelRoomsCount, closedDoorsCount, houseSeed[level]);
+			World.manager.Message("Total rooms count is " + levelRooms.Count.ToString(World.CULTURE) + ".");
+
+			World.manager.Message("Random house was created.");
+
+			if(level == 1)
+			{
+				if(disposableRandomRooms > 0)
+				{
+					// Rooms above the count saved by ChangeBeforeExitToMap are new in this house;
+					// 12 rooms after 10 saved gives 2 new rooms.
+					startRoomsCount = levelRooms.Count - disposableRandomRooms;
+				}
+				else
+				{
+					startRoomsCount = 0;
+				}
+
+				World.manager.Message("New rooms count is " + startRoomsCount.ToString(World.CULTURE) + ".");
+			}
+			else
+			{
+				startRoomsCount = 0;
+			}
+
+			levelVariables = new Dictionary<string, string>();
+			PoltergeistCommon.poltergeistImages = new Dictionary<string, string>();
+			PoltergeistCommon.poltergeistTypes = new Dictionary<string, PoltergeistCommon.Poltergeist>();
+
+			// Defaults are applied first and then overwritten by values for this level, so the
+			// per-level files only need the keys that differ.
+			SetSettingsForLevel("default");
+			SetSettingsForLevel(level.ToString(World.CULTURE));
+
+			// create poltergeists of special type
+			if(poltergeistsEnabled)
+			{
+				PoltergeistCommon.CreatePoltergeistsVariation();
+				if(World.debugMode)
+					World.manager.Message("Poltergeists are enabled.");
+			}
+			else
+			{
+				if(World.debugMode)
+					World.manager.Message("Poltergeists are disabled.");
+			}
+
+			if(girlDashenkaAvailable)
+			{
+				Dashenka.Prepare();
+			}
+		}
+
+		// This runs for built and loaded houses alike, so it must stay outside the branch above.
+		HouseBuilder.levelMoveCoefficient = HouseBuilder.GetLevelMoveCoefficient(levelRooms);
+	}
+	
+	private static void SetSettingsForLevel(string source)
+	{
+		string poltergeistsResult = string.Empty;
+		string poltergeists_vResult = string.Empty;
+		
+		if(poltergeistsEnabled)
+		{
+			// poltergeists settings
+			Dictionary<string, string> poltergeists = new Dictionary<string, string>();
+
+			// Poltergeist pairs are serialized back into key;value; text, the format Setup parses.
+			if(World.CopyStringsFromFile("poltergeists/ptg_simple_" + source, poltergeists))
+			{
+				foreach(KeyValuePair<string, string> pair in poltergeists)
+				{
+					poltergeistsResult += pair.Key + ";" + pair.Value + ";";
+				}
+			}
+			
+			Dictionary<string, string> poltergeists_v = new Dictionary<string, string>();
+			
+			if(World.CopyStringsFromFile("poltergeists/poltergeists_" + source, poltergeists_v))
+			{
+				foreach(KeyValuePair<string, string> pair in poltergeists_v)
+				{
+					poltergeists_vResult += pair.Key + ";" + pair.Value + ";";
+				}
+				
+				// settings for move enemy
+				string testVar = string.Empty;
+
+				if(poltergeists_v.TryGetValue("poltergeist_hero_movement_check_time", out testVar))
+				{
+					PoltergeistBase.poltergeistHeroMovementCheckTime = System.Convert.ToSingle(testVar, World.CULTURE);
+				}
+				
+				if(poltergeists_v.TryGetValue("poltergeist_hero_fade_time", out testVar))
+				{
+					PoltergeistBase.poltergeistHeroFadeTime = System.Convert.ToSingle(testVar, World.CULTURE);
+				}
+				
+				// This delay is always set to 20 seconds; the file has no key for it.
+				PoltergeistBase.poltergeistNoMovableEntryDelay = 20f;
+				
+				// settings for ball poltergeist
+				if(poltergeists_v.TryGetValue("ball_poltergeist_distance_from_hero", out testVar))
+				{
+					PoltergeistBall.distanceFromHero = System.Convert.ToSingle(testVar, World.CULTURE);
+				}
+				
+				if(poltergeists_v.TryGetValue("ball_poltergeist_default_fade_time", out testVar))
+				{
+					PoltergeistBall.defaultFadeTime = System.Convert.ToSingle(testVar, World.CULTURE);
+				}
+				
+				if(poltergeists_v.TryGetValue("ball_poltergeist_life_time", out testVar))
+				{
+					PoltergeistBall.ballLifeTime = System.Convert.ToSingle(testVar, World.CULTURE);
+				}
+				
+				if(poltergeists_v.TryGetValue("ball_poltergeist_stop_time", out testVar))
+				{
+					PoltergeistBall.ballStopMinTime = System.Convert.ToSingle(testVar, World.CULTURE);
+				}
+				
+				// settings for static poltergeist
+				if(poltergeists_v.TryGetValue("static_poltergeist_distance_from_hero", out testVar))
+				{
+					PoltergeistStatic.distanceFromHero = System.Convert.ToSingle(testVar, World.CULTURE);
+				}
+				
+				if(poltergeists_v.TryGetValue("static_poltergeist_default_fade_time", out testVar))
+				{
+					PoltergeistStatic.defaultFadeTime = System.Convert.ToSingle(testVar, World.CULTURE);
+				}
+				
+				if(poltergeists_v.TryGetValue("static_poltergeist_life_time", out testVar))
+				{
+					PoltergeistStatic.staticLifeTime = System.Convert.ToSingle(testVar, World.CULTURE);
+				}
+			}
+		}
+		
+		// level settings
+		string levelResult = string.Empty;
+		
+		{
+			Dictionary<string, string> level = new Dictionary<string, string>();
+			if(World.CopyStringsFromFile("levels/level_" + source, level))
+			{
+				foreach(KeyValuePair<string, string> pair in level)
+				{
+					if(pair.Key == "season")
+					{
+						// Season names become the index that Setup looks up in Seasons; an unknown
+						// name falls back to spring (0).
+						string seasonName = "0";
+						if(pair.Value == "spring")
+						{
+							seasonName = "0";
+						}
+						else if(pair.Value == "summer")
+						{
+							seasonName = "1";
+						}
+						else if(pair.Value == "autumn")
+						{
+							seasonName = "2";
+						}
+						else if(pair.Value == "winter")
+						{
+							seasonName = "3";
+						}
+						
+						levelResult += pair.Key + ";" + seasonName + ";";
+					}
+					else
+					{
+						levelResult += pair.Key + ";" + pair.Value + ";";
+					}
+				}
+			}
+		}
+
+		// The poltergeist variables are passed to Setup with the level settings, and the simple
+		// poltergeist list is passed as the image variables.
+		levelResult += poltergeists_vResult;
+		
+		Setup (levelResult, poltergeistsResult);
+	}
+
+	public static void StartLevel()
+	{
+		try
+		{
+			if(World.musicMode)
+				World.SetMusic(1f);
+
+			RenderSettings.fog = false;
+			RenderSettings.ambientLight = World.ambientLightColor;
+
+			HouseParent = new GameObject("HUD");
+			hud = HouseParent.AddComponent<HUD>();
+			hud.SetNewIcons(true);
+
+			// find originals
+			Originals = new GameObject ("Originals");
+			tOriginals = Originals.transform;
+			// The template models are kept under an inactive parent so they never show up in the
+			// scene and only their instances are visible.
+			Originals.SetActive (false);
+
+			Models = new Dictionary<string, GameObject>();
+
+			if(level == 1)
+			{
+				AddModel ("hero_wake_up_lay", "Personage/Hero/hero_wake_up_lay");
+				AddModel ("hero_wake_up_sit", "Personage/Hero/hero_wake_up_sit");
+			}
+			else
+			{
+				AddModel ("hero_wake_up_lay", "Personage/Hero/hero_wake_up_lay2");
+				AddModel ("hero_wake_up_sit", "Personage/Hero/hero_wake_up_sit2");
+			}
+			AddModel ("hero_wake_up_sneakers", "Personage/Hero/hero_wake_up_sneakers");
+			
+			AddModel ("hero_repair_light", "Personage/Hero/hero_repair");
+			AddModel ("hero_open_door", "Personage/Hero/hero_open_door");
+
+			AddModel ("hero_hide_stand", "Personage/Hero/HeroHideStandPrefab");
+			AddModel ("hero_hide_sit", "Personage/Hero/HeroHideSitPrefab");
+
+			AddModel ("light_sparks", "ParticleSystems/Sparks");
+			AddModel ("clock", "House/Clock/clock2");
+			AddModel ("clock_selection", "House/Clock/clock2_sel");
+			AddModel ("portal", "Portals/BreachPrefab");
+			AddModel ("portal_smoke", "ParticleSystems/PortalSmoke");
+			AddModel ("fear_eye", "FearEye/eye_of_fear");
+
+			AddModel ("dawn", "Outdoors/dawn/enviroment_down");
+
+			// The house-building overload must run before the conditional models below, because it
+			// sets girlDashenkaAvailable and poltergeistsEnabled through ChangeSettings.
+			StartLevel (level);
+
+			if(girlDashenkaAvailable)
+			{
+				AddModel ("dashenka", "Personage/Dashenka/dashenka");
+			}
+			
+			if(poltergeistsEnabled)
+			{
+				if(World.gameVariables["box_man"] <= dreamNumber)
+				{
+					AddModel ("box_man", "Poltergeists/BoxMan/pugalka_yashik");
+				}
+				if(World.gameVariables["hive"] <= dreamNumber)
+				{
+					AddModel ("hive", "Poltergeists/Hive/pugalka_uley");
+				}
+				if(World.gameVariables["leaves_branches_ball_big"] <= dreamNumber)
+				{
+					AddModel ("leaves_branches_ball_big", "Poltergeists/LeavesBranchesBall/pugalka_ball_big");
+				}
+				if(World.gameVariables["leaves_branches_ball_small"] <= dreamNumber)
+				{
+					AddModel ("leaves_branches_ball_small", "Poltergeists/LeavesBranchesBall/pugalka_ball_small");
+				}
+				if(World.gameVariables["leaves_face"] <= dreamNumber)
+				{
+					AddModel ("leaves_face", "Poltergeists/LeavesFace/pugalka_face");
+				}
+				if(World.gameVariables["leaves_man_1"] <= dreamNumber)
+				{
+					AddModel ("leaves_man_1", "Poltergeists/LeavesMan/pugalka_someone1");
+				}
+				if(World.gameVariables["leaves_man_2"] <= dreamNumber)
+				{
+					AddModel ("leaves_man_2", "Poltergeists/LeavesMan/pugalka_someone2");
+				}
+				if(World.gameVariables["leaves_man_3"] <= dreamNumber)
+				{
+					AddModel ("leaves_man_3", "Poltergeists/LeavesMan/pugalka_someone3");
+				}
+				if(World.gameVariables["leaves_man_4"] <= dreamNumber)
+				{
+					AddModel ("leaves_man_4", "Poltergeists/LeavesMan/pugalka_someone4");
+				}
+				if(World.gameVariables["leaves_man_5"] <= dreamNumber)
+				{
+					AddModel ("leaves_man_5", "Poltergeists/LeavesMan/pugalka_someone5");
+				}
+				if(World.gameVariables["masks"] <= dreamNumber)
+				{
+					AddModel ("masks", "Poltergeists/Masks/pugalka_mask");
+				}
+				if(World.gameVariables["sack_man"] <= dreamNumber)
+				{
+					AddModel ("sack_man", "Poltergeists/SackMan/pugalki_sack");
+				}
+				if(World.gameVariables["spider_ptg"] <= dreamNumber)
+				{
+					AddModel ("spider_ptg", "Poltergeists/Spider/pugalka_spider");
+				}
+			}
+		}
+		catch(Exception e)
+		{
+			World.manager.Message("EXCEPTION: an error occured while trying to switch on HOUSE state.");
+			World.manager.Message("Message: " + e.Message);
+			
+			World.housePreload = false;
+			
+			PreClean();
+			UnityEngine.Object.Destroy (World.mapGo);
+			World.SetMusic(-1f);
+			World.GoToMainMenu();
+		}
+	}
+
+	private static void StartLevel(int pHouseIndex)
+	{
+		try
+		{
+			World.housePreload = true;
+
+			World.prologueMode = false;
+			World.preDreamMode = false;
+
+			// Only level 1 resumes with the night progress saved on leaving it; other levels
+			// always start at the beginning of the night.
+			if(level == 1)
+				dawnTimeReversed = dawnTime;
+			else
+				dawnTimeReversed = 0f;
+
+			// A restart or a return after a dream counts as the same home visit, so the dream
+			// counter is not increased.
+			if(level == 1 && !restarted && !backAfterDream)
+				dreamNumber ++;
+			
+			ChangeSettings(pHouseIndex);
+
+			levelTimeSpeed = levelTimeSpeedUsual;
+
+			World.gameState = World.States.HOUSE;
+			World.manager.Message("WORLD switched on HOUSE.");
+
+			// The environment is only rebuilt when there is none or after a dream, so a restart
+			// keeps the existing one.
+			if(Environment == null || backAfterDream)
+			{
+				ChangeEnvironment(levelSeason);
+			}
+
+			levelSegments = HouseBuilder.GetRoomSegments(levelRooms);
+			Rooms = HouseBuilder.GetHouse(levelRooms, levelSegments);
+			tEnvironment = Rooms.transform;
+
+			// draw ground
+			GameObject groundSide = new GameObject("GroundSide");
+
+			groundSide.transform.parent = tEnvironment;
+			GroundSidePlanes groundSidePlanes = groundSide.AddComponent<GroundSidePlanes>();
+			groundSidePlanes.SetMesh(levelRooms, false);
+			groundSide.renderer.receiveShadows = false;
+			groundSide.renderer.castShadows = false;
+			
+			GameObject ground = new GameObject("GroundTop");
+
+			ground.transform.parent = tEnvironment;
+			GroundTopPlanes groundTop = ground.AddComponent<GroundTopPlanes>();
+			groundTop.SetMesh(levelRooms, false);
+			ground.renderer.receiveShadows = false;
+			ground.renderer.castShadows = false;
+			
+			// set day-night shader variables
+			GameObject go = new GameObject("Directional Light");
+			dayLightTransform = go.transform;
+			dayLightTransform.parent = tEnvironment;
+			dayLightTransform.position = new Vector3(0f, 28.51505f, -19.75331f);
+			
+			Vector3 angle = new Vector3(54.23063f, 186.4083f, 145.5269f);
+			dayLightTransform.eulerAngles = angle;
+			dayLightAngles = angle;
+			
+			// The first set of angles is only stored; the light ends up facing the second set.
+			angle = new Vector3(50.32423f, 8.589065f, 334.9316f);
+			dayLightTransform.eulerAngles = angle;
+			dayLightAngles2 = angle;
+			
+			// day-night alpha effect
+			dayLight = go.AddComponent<Light>();
+			dayLight.type = LightType.Directional;
+			
+			Color color = new Color(5f/255f, 17f/255f, 22f/255f);
+			dayLight.color = color;
+			dayLightStartColor = color;
+			
+			float startIntensity = 0.5f;
+			dayLight.intensity = startIntensity;
+			dayLightStartIntensity = startIntensity;
+
+			Sounds.StartMusic();
+
+			GameObject enemiesParent = new GameObject("Enemies");
+			EnemyCommon.enemiesParent = enemiesParent.transform;
+			EnemyCommon.enemiesParent.parent = tEnvironment;
+			EnemyCommon.enemies = new List<EnemyBase>();
+
+			// create portals parent
+			GameObject portalsParent = new GameObject("Portals");
+			PortalCommon.portalsParent = portalsParent.transform;
+			PortalCommon.portalsParent.parent = tEnvironment;
+			PortalCommon.portals = new List<Portal>();
+
+			PoltergeistCommon.animatedPoltergeistWasCreated = false;
+			PoltergeistCommon.animatedPoltergeistCount = 0;
+			PoltergeistCommon.animatedPoltergeistStartTime = PoltergeistCommon.animatedPoltergeistEndTime = -1000f;
+			PoltergeistCommon.poltergeistsStartTime = 1000f;
+
+			// create poltergeists parent
+			GameObject poltergeistsParent = new GameObject("Poltergeists");
+			PoltergeistCommon.poltergeistsParent = poltergeistsParent.transform;
+			PoltergeistCommon.poltergeistsParent.parent = tEnvironment;
+			PoltergeistCommon.poltergeists = new List<PoltergeistBase>();
+			
+			PoltergeistCommon.lastPoltergeistTypeIndex = -1;
+			PoltergeistCommon.poltergeistsStandingTime = 0f;
+
+			// corridor and enemies move settings
+			float levelProcess = (dreamNumber-1) * 1f / Corridor.LEVELS_MAX_COUNT;
+			Corridor.moveSpeed = Corridor.minMoveSpeed + (Corridor.maxMoveSpeed - Corridor.minMoveSpeed) * levelProcess;
+			EnemyCommon.enemyMoveSpeed = EnemyCommon.enemyMinMoveSpeed + (EnemyCommon.enemyMaxMoveSpeed - EnemyCommon.enemyMinMoveSpeed) * levelProcess;
+
+			PortalCommon.RemovePortals();
+
+			if(World.mapGo == null)
+			{
+				World.RemoveWorldObjects();
+			}
+			else
+			{
+				World.map.SetType(Hero.Locations.HOUSE);
+			}
+
+			hud.LoadInventory();
+			RoomLight.Action(0, Room.LightStates.ON);
+
+			float sideTimerEvent = (float)3f;
+			if(level == 1)
+			{
+				// The last room is made the secret room when new rooms were added or on the very
+				// first dream; on the first dream its light is also turned on.
+				if(startRoomsCount > 0 || dreamNumber == 1)
+				{
+					int secretRoomIndex = levelRooms.Count - 1;
+					levelRooms[secretRoomIndex].AssignRoomSecret (secretRoomIndex, 1f);
+
+					if(dreamNumber == 1)
+					{
+						RoomLight.Action(secretRoomIndex, Room.LightStates.ON);
+					}
+				}
+			}
+
+			World.gameCamera.Reset();
+
+			TimeEvent.LoadEvents();
+
+			if (girlDashenkaAvailable)
+			{
+				Dashenka.SetupImages();
+			}
+
+			RoomLight.wasAlwaysLight = false;
+
+			if(World.vacationMode)
+			{
+				RoomLight.wasAlwaysLight = true;
+			}
+
+			if(!restarted && level == 1)
+			{
+				if(World.debugMode)
+					World.manager.Message("Hero visits home for the " + dreamNumber.ToString(World.CULTURE) + " time.");
+
+				if(dreamNumber == 1 && !World.vacationMode)
+				{
+					TimeEvent.Add(TimeEvent.EventTypes.MOVIE, "hard_work", 0f, false, false);
+				}
+
+				if(dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
+				{
+					Midera.ShowIfTutorial(0);
+				}
+
+				if(dreamNumber == 3)
+				{
+					Diary.isPresent = true;
+
+					if(!World.vacationMode)
+					{
+						TimeEvent.Add(TimeEvent.EventTypes.MOVIE, "lost_diary", 0f, false, false);
+					}
+
+					if(World.debugMode)
+						World.manager.Message("DIARY is enabled.");
+				}
+
+				if(startRoomsCount > 0)
+				{
+					int secretRoomIndex = levelRooms.Count - 1;
+
+					Vector3 pos;
+					if(dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
+					{
+						pos = new Vector3(levelRooms[secretRoomIndex].x + levelRooms[secretRoomIndex].GetRealWidth()/2f, levelRooms[secretRoomIndex].y*2.5f+GameCamera.normalHeight, GameCamera.normalDistance);
+					}
+					else
+					{
+						pos = new Vector3(0f, GameCamera.normalCorridorHeight, GameCamera.normalCorridorDistance);
+					}
+					if(TimeEvent.Add(TimeEvent.EventTypes.PHRASE_ZOOM, "room_added", sideTimerEvent, pos, false))
+						sideTimerEvent += 3f;
+				}
+			}
+
+			if(!World.vacationMode)
+			{
+				if(!TimeEvent.timeEventsExists && level != 1 && dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
+				{
+					TimeEvent.Add(TimeEvent.EventTypes.PHRASE, "wake_midera", 3f, false, false);
+					TimeEvent.timeEventsExists = true;
+				}
+				else if(World.map.isDead)
+				{
+					TimeEvent.Add(TimeEvent.EventTypes.PHRASE, "dead_wake", 3f, false, false);
+					World.map.isDead = false;
+				}
+				else
+				{
+					TimeEvent.Add(TimeEvent.EventTypes.PHRASE, "wake", 3f, false, false);
+				}
+			}
+
+			World.manager.Message("Level " + level.ToString(World.CULTURE) + " started.");
+
+			// Level time is reset after all events have been queued; they use times relative to
+			// this zero.
+			levelTime = 0f;
+
+			// The game is not autosaved when coming back from a dream.
+			if(!backAfterDream)
+			{
+				Autosave.Do();
+			}
+		}
+		catch(Exception e)
+		{
+			World.manager.Message("EXCEPTION: an error occured while trying to load and start level " + pHouseIndex.ToString(World.CULTURE) + ".");
+			World.manager.Message("Message: " + e.Message);
+			
+			World.housePreload = false;
+			
+			PreClean();
+			UnityEngine.Object.Destroy (World.mapGo);
+			World.SetMusic(-1f);
+			World.GoToMainMenu();
+		}
+	}
+
+	public static void Update()
+	{
+		levelTime += Time.deltaTime;
+
+		if(level != 1)
+			Midera.RestPoltergeists(Midera.ENEMY_FADE_TIME);
+
+		TimeEvent.Update(levelTime);
+
+		// Time only advances while the night is in progress; after dawn (1) or sleep (0) the end
+		// handling in DreamTime is not run again every frame.
+		if(dawnTimeReversed >= 0f && dawnTimeReversed < 1f)
+		{
+			// The clock sound and time message are turned off because this call runs every frame.
+			DreamTime(levelTimeSpeed * Time.deltaTime, false, false);
+		}
+
+		if(World.vacationMode)
+		{
+			if(World.timeJump)
+			{
+				if(Input.GetKeyUp(KeyCode.F))
+				{
+					World.timeJump = false;
+					ScreenDarken.Action(ScreenDarken.Actions.GO_TO_FOREST);
+				}
+				if(Input.GetKeyUp(KeyCode.C))
+				{
+					World.timeJump = false;
+					ScreenDarken.Action(ScreenDarken.Actions.GO_TO_CORRIDOR);
+				}
+			}
+			else if(World.allowShortcuts)
+			{
+				if(Input.GetKeyDown(KeyCode.F) || Input.GetKeyDown(KeyCode.C))
+				{
+					World.timeJump = true;
+				}
+			}
+		}
+
+		if(level > 0)
+		{
+			UpdateCorridorSettings();
+		}
+
+		RoomDoor.Update ();
+
+		if(poltergeistsEnabled)
+			PoltergeistCommon.Update();
+		
+		if(girlDashenkaAvailable && girlDashenka == null)
+			Dashenka.Create();
+
+		if(level != 1 && EnemyCommon.enemies.Count > 0)
+		{
+			if(dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
+			{
+				// default midera ambient sound is on its place
+				Sounds.PlayAmbient("before_midera_"+World.version, true);
+				
+			}
+			else
+			{
+				// default midera ambient sound is switching to level ambient
+				Sounds.PlayAmbient("after_midera_"+World.version, true);
+			}
+		}
+		
+		// wind in the house
+		if(!World.musicMode)
+			Sounds.PlayWind();
+
+		// clock sound in the first level room
+		if(level == 1 && levelRooms[HouseBuilder.firstLevelRoomIndex].type == 0)
+			Sounds.PlayClock();
+	}
+
+	public static void DreamTime(float timeAddition, bool changeClockSound = true, bool sayAboutTime = true)
+	{
+		if(timeAddition == 0f)
+			return;
+
+		// The raw, unscaled amount is kept for its sign, which later picks the clock sound after
+		// timeAddition has been rescaled and clamped.
+		float tempDawnTimeReversed = timeAddition;
+
+		// The value before the change is needed to work out how much was really applied once the
+		// result is clamped to 0 or 1.
+		float sendTemp = dawnTimeReversed;
+
+		// The incoming amount is treated as a percentage of the night: an addition of 25 moves
+		// dawnTimeReversed by 0.25, where 0 means asleep and 1 means dawn.
+		timeAddition /= 100f;
+		dawnTimeReversed += timeAddition;
+
+		if(sayAboutTime)
+			World.manager.Message("Time before the dawn has changed: " + (Mathf.Round(dawnTimeReversed * 100f) / 100f).ToString(World.CULTURE));
+
+		if(dawnTimeReversed >= 1f)
+		{
+			dawnTimeReversed = 1f;
+			// At dawn the applied change is reduced to what was left before reaching 1, so the
+			// clock flash below sees only the part that actually counted.
+			timeAddition = 1f - sendTemp;
+
+			World.manager.Message("Hero survived to sunrise.");
+
+			if(level == 1)
+			{
+				// change to next
+				if(Dream.currentPart >= Dream.partsCount)
+				{
+					Movie.Play(Movie.SceneNames.MEET_GIRL, false);
+					Achievements.EarnIfNot("FINAL_EXIT");
+				}
+				else
+				{
+					Movie.Play(Movie.SceneNames.STAY_IN_HOUSE, false);
+					Achievements.EarnIfNot("FINAL_STAY");
+				}
+			}
+			else
+			{
+				nextLevel = 1;
+
+				// Surviving a non-home level counts towards deathsCount, which ChangeSettings adds
+				// to the room count of level 1.
+				deathsCount++;
+
+				GoToNextLevel();
+			}
+		}
+		else if(dawnTimeReversed <= 0f)
+		{
+			dawnTimeReversed = 0f;
+			// When sleep is reached the applied change becomes the remaining time that was lost;
+			// it is positive here, so the clock timer flash below is skipped.
+			timeAddition = sendTemp;
+
+			nextLevel = level;
+			World.manager.Message("Hero has fallen asleep again.");
+
+			World.map.KillTimer();
+
+			hud.view = HUD.ViewTypes.NOTHING;
+
+			ScreenDarken.Action(ScreenDarken.Actions.RESTART_LEVEL_TIMELINE);
+		}
+
+		if(timeAddition < 0f)
+		{
+			if(sayAboutTime)
+			{
+				float lColor;
+				// A loss of at least 0.17 of the night (17 of 100 units) is shown brightly,
+				// smaller losses faintly.
+				if(Mathf.Abs(timeAddition) >= 0.17f)
+					lColor = 1f;
+				else
+					lColor = 0.3f;
+
+				hud.View_CorrectClockTimer(lColor);
+			}
+		}
+
+		if(changeClockSound)
+		{
+			if(tempDawnTimeReversed > 0f)
+			{
+				Sounds.PlaySound(Sounds.ambient, Sounds.sounds["ticking_clock"], -1f, true);
+			}
+			else if(dawnTimeReversed > 0f)
+			{
+				Sounds.PlaySound(Sounds.ambient, Sounds.sounds["clock_back_low"], -1f, true);
+			}
+			else
+			{
+				Sounds.PlaySound(Sounds.ambient, Sounds.GetClockSound("clock_back"), -1f, true);
+			}
+		}
+	}
+
+	private static void GoToNextLevel()
+	{
+		World.gameCamera.MoveTo(0f, GameCamera.normalCorridorHeight, GameCamera.normalCorridorDistance, 2f, true, 0f, string.Empty);
+
+		Sounds.StartNextSound ();
+		World.map.RemoveListeners ();
+		hud.RemoveTimers ();
+
+		// The dawn sequence lasts the longest of the three phase durations plus one more line
+		// time, so with 6, 6 and 2 it runs for 8 seconds of real time before the next level screen
+		// is requested.
+		dawnPaperEndTime = Mathf.Max(new float[]{DAWN_PAPER_FADEIN, DAWN_PAPER_FADEOUT, DAWN_LINE_TIME})+DAWN_LINE_TIME;
+		dawnPaperTime = dawnTimer = 0;
+
+		realTimeCoefficient = Time.realtimeSinceStartup;
+
+		GameObject go = UnityEngine.Object.Instantiate(Models["dawn"], new Vector3(0f, -dawnPaperDepth, 450f), World.leftSideRotation) as GameObject;
+		curtainTransform = go.transform;
+		curtainTransform.parent = tEnvironment;
+
+		dawnPaperRenderer = go.renderer;
+		dawnPaperRenderer.material.color = new Color(dawnPaperRenderer.material.color.r, dawnPaperRenderer.material.color.g, dawnPaperRenderer.material.color.b, 0f);
+
+		Sounds.Play3D(Sounds.effects, Sounds.sounds["sunrise"], false, true, -1f, true);
+
+		World.gameState = World.States.DAWN;
+	}
+
+	public static void UpdateDawn()
+	{
+		if(dawnPaperEndTime > 0f)
+		{
+			// Real time is measured between calls instead of Time.deltaTime, so the dawn animation
+			// keeps running at the same pace even if the game time scale changes during the dawn
+			// state.
+			float rTime = Time.realtimeSinceStartup - realTimeCoefficient;
+			realTimeCoefficient = Time.realtimeSinceStartup;
+			dawnPaperEndTime -= rTime;
+
+			if (dawnPaperTime < DAWN_PAPER_FADEIN)
+			{
+				dawnPaperTime += rTime;
+
+				// Alpha grows linearly from 0 to 1 over DAWN_PAPER_FADEIN seconds; at 3 seconds
+				// in, alpha is 3 * (1/6) = 0.5. The last step can overshoot 1 by up to one frame's
+				// time.
+				float colorA = dawnPaperTime * dawnPaperFadeRate;
+				dawnPaperRenderer.material.color = new Color(dawnPaperRenderer.material.color.r, dawnPaperRenderer.material.color.g, dawnPaperRenderer.material.color.b, colorA);
+			}
+			if (dawnTimer < DAWN_PAPER_FADEOUT)
+			{
+				dawnTimer += rTime;
+
+				// The curtain rises from -dawnPaperDepth towards 0 at dawnPaperSpeed; with depth
+				// 60 and speed 10 it is at -30 after 3 seconds and reaches about 0 after 6.
+				float localY = dawnTimer * dawnPaperSpeed - dawnPaperDepth;
+
+				curtainTransform.position = new Vector3(curtainTransform.position.x, localY, curtainTransform.position.z);
+			}
+		}
+		else
+		{
+			// ScreenDarken.isWorking is checked so the transition is only requested once and is
+			// not restarted on every frame after the timer runs out.
+			if(!ScreenDarken.isWorking)
+				ScreenDarken.Action(ScreenDarken.Actions.NEXT_LEVEL_DIARY);
+		}
+	}
+
+	public static void RestartLevel(bool backFromDream = false, bool afterDream = false)
+	{
+		if(backFromDream)
+			World.manager.Message("Restart level " + nextLevel.ToString(World.CULTURE) + ".");
+		else
+			World.manager.Message("Go to level " + nextLevel.ToString(World.CULTURE) + ".");
+
+		// backFromDream goes to restarted, which decides in SwitchNextLevel whether the full
+		// StartLevel with model loading is run again.
+		restarted = backFromDream;
+		backAfterDream = afterDream;
+
+		if(afterDream)
+		{
+			UnityEngine.Object.Destroy(World.mapGo);
+			World.RestartLevel(false);
+		}
+		else
+		{
+			Sounds.StopAllMusic ();
+			Resources.UnloadUnusedAssets ();
+		}
+
+		// The switching flag makes SwitchNextLevel skip its first call after this, so the level
+		// change is done one frame later.
+		switching = true;
+		World.gameState = World.States.CHANGE_LEVEL;
+	}
+
+	public static void SwitchNextLevel()
+	{
+		if(switching)
+		{
+			switching = false;
+			return;
+		}
+
+		// After a dream the current level is kept and nextLevel is ignored.
+		if(!backAfterDream)
+		{
+			level = nextLevel;
+		}
+
+		if(restarted)
+		{
+			StartLevel(level);
+		}
+		else
+		{
+			StartLevel();
+		}
+	}
+
+	private static void UpdateCorridorSettings()
+	{
+		for (int i=0; i<EnemyCommon.enemies.Count; i++)
+		{
+			if(EnemyCommon.enemies[i].model != null)
+			{
+				if(levelRooms[EnemyCommon.enemies[i].roomIndex].lightState != Room.LightStates.ON)
+				{
+					// An enemy in the dark room where the hero is hiding is left as it is.
+					if(!(EnemyCommon.enemies[i].roomIndex == World.map.roomIndex && World.map.isHidden))
+					{
+						// Visibility follows the camera zoom: fully invisible with no zoom, fading
+						// in while the zoom is below invisibilityZoomRate, and fully visible after
+						// that.
+						if(World.gameCamera.zoomTimer == 0f && EnemyCommon.enemies[i].invisibility != 1f)
+						{
+							EnemyCommon.enemies[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+						}
+						else if(World.gameCamera.zoomTimer < invisibilityZoomRate)
+						{
+							float checkInvisbility = CalculateCorridorInvisibility();
+
+							if(EnemyCommon.enemies[i].invisibility != checkInvisbility)
+								EnemyCommon.enemies[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, checkInvisbility, 1f);
+						}
+						else if(EnemyCommon.enemies[i].invisibility != 0f)
+						{
+							EnemyCommon.enemies[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, 0f, 1f);
+						}
+					}
+				}
+				
+				if(levelRooms[EnemyCommon.enemies[i].roomIndex].lightState == Room.LightStates.ON)
+				{
+					// A fade that is already running towards 0 is left alone, so it is not
+					// restarted every frame.
+					if(EnemyCommon.enemies[i].currentState != Visibility.VisibilityStates.CHANGE || EnemyCommon.enemies[i].invisibility != 0f)	// keep in mind last change!
+					{
+						EnemyCommon.enemies[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, 0f, 1f);
+					}
+				}
+			}
+		}
+
+		for (int i=0; i<PoltergeistCommon.poltergeists.Count; i++)
+		{
+			if(PoltergeistCommon.poltergeists[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_SMALL || PoltergeistCommon.poltergeists[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_BIG)
+			{
+				if(levelRooms[PoltergeistCommon.poltergeists[i].roomIndex].lightState == Room.LightStates.ON)
+				{
+					if(PoltergeistCommon.poltergeists[i].currentState != Visibility.VisibilityStates.CHANGE || PoltergeistCommon.poltergeists[i].invisibility != 0f)	// keep in mind last change!
+						PoltergeistCommon.poltergeists[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, 0f, PoltergeistBase.poltergeistHeroFadeTime);
+				}
+				else
+				{
+					if(PoltergeistCommon.poltergeists[i].currentState != Visibility.VisibilityStates.CHANGE || PoltergeistCommon.poltergeists[i].invisibility != 1f)	// keep in mind last change!
+						PoltergeistCommon.poltergeists[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, 1f, PoltergeistBase.poltergeistHeroFadeTime);
+				}
+			}
+		}
+	}
+
+	public static float CalculateCorridorInvisibility()
+	{
+		// The value is 1 with no zoom and falls linearly to 0 at invisibilityZoomRate; with a rate
+		// of 2 and a zoom of 0.5 the result is 0.75.
+		float result = World.gameCamera.zoomTimer / invisibilityZoomRate;
+
+		if(result > 1f)
+			result = 1f;
+
+		result = 1f - result;
+		
+		return result;
+	}
+	
+	public static void ChangeBeforeExitToMap()
+	{
+		// The room count saved here lets the next build of level 1 work out how many rooms are
+		// new, and the night progress is saved so it resumes there.
+		disposableRandomRooms = levelRooms.Count;
+		dawnTime = dawnTimeReversed;
+	}
+
+	public static int GetRandomLevel(float firstProb = 0)
+	{
+		if(UnityEngine.Random.value <= firstProb)
+			return 1;
+		
+		List<int> indexes = new List<int>();
+		
+		// Levels 2 up to Levels.Count are checked, and level 1 is never picked here. A level is
+		// allowed once its enable count is reached and until its disable count, where -1 means it
+		// is never disabled.
+		for(int i=1; i<Levels.Count; i++)
+		{
+			if(dreamNumber >= Levels[i+1].visitHomeCountEnable)
+			{
+				HouseLevel lLevel = Levels[i+1];
+				
+				if(lLevel.visitHomeCountDisable != -1)
+				{
+					if(dreamNumber >= Levels[i+1].visitHomeCountDisable)
+						continue;
+				}
+				
+				indexes.Add(i+1);
+			}
+		}
+		
+		if(indexes.Count == 1)
+		{
+			return indexes[0];
+		}
+		else if(indexes.Count > 1)
+		{
+			// When there is more than one choice, the current level is avoided; this always ends
+			// because two or more entries are different levels.
+			int lTemp = level;
+			while(lTemp == level)
+			{
+				int lIndex = UnityEngine.Random.Range(0, indexes.Count);
+				lTemp = indexes[lIndex];
+			}
+			
+			return lTemp;
+		}
+		else
+		{
+			// Level 1 is returned when no other level is available yet.
+			return 1;
+		}
+	}
+
+	public static void ChangeSettingsOnDreamFinish()
+	{
+		if(World.debugMode)
+			World.manager.Message("Change settings on dream finish.");
+
+		Dictionary<string, float> chancesContainer = new Dictionary<string, float>();
+		chancesContainer["poltergeist_effect_in_dark_room"] = poltergeistEffectInDarkRoomAltProbability;
+		chancesContainer["poltergeist_effect_on_light_turn_on"] = poltergeistEffectOnLightTurnOnAltProbability;
+		chancesContainer["enemy_caught_hero_effect"] = enemyCaughtHeroEffectAltProbability;
+
+		// Only one of the three alternative values is applied per dream finish, picked with
+		// weights taken from the int probabilities.
+		string selectionType = Parsing.GetRandomByFloat(chancesContainer, string.Empty);
+
+		if(selectionType == "poltergeist_effect_in_dark_room")
+		{
+			poltergeistEffectInDarkRoom = actualPoltergeistEffectInDarkRoomAlt;
+		}
+		else if(selectionType == "poltergeist_effect_on_light_turn_on")
+		{
+			poltergeistsEffectOnLightTurnOn = actualPoltergeistEffectOnLightTurnOnAlt;
+		}
+		else if(selectionType == "enemy_caught_hero_effect")
+		{
+			enemyCaughtHeroEffect = actualEnemyCaughtHeroEffectAlt;
+		}
+	}
+
+	public static void PreClean(bool total = false)
+	{
+		UnityEngine.Object.Destroy (Rooms);
+
+		// A total clean removes only the rooms, keeping the HUD, environment, templates and music.
+		if(!total)
+		{
+			UnityEngine.Object.Destroy (HouseParent);
+			UnityEngine.Object.Destroy (Environment);
+			UnityEngine.Object.Destroy (Originals);
+			UnityEngine.Object.Destroy (World.gameObjects);
+			Sounds.StopAllMusic();
+		}
+
+		Resources.UnloadUnusedAssets();
+	}
+}

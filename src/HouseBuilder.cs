@@ -1,0 +1,1837 @@
+using System;
+using UnityEngine;
+using System.IO;
+using System.Collections;
+using System.Collections.Generic;
+
+public class HouseBuilder
+{
+    public struct RoomPoint
+    {
+        /// <summary>
+        /// Index of room in the list.
+        /// </summary>
+        public int ࢽ;
+        public float aeu;
+
+        public RoomPoint(int a_Index, float a_fStep = 0)
+        {
+            ࢽ = a_Index;
+            aeu = a_fStep;
+        }
+    }
+
+    public struct RoomSegment
+    {
+        /// <summary>
+        /// Index of the room this segment is from (if it is a wall).
+        /// </summary>
+        public int aev;
+        /// <summary>
+        /// Floor or level (y) coordinate of the room the segment is from (if it is a wall).
+        /// </summary>
+        public int aew;
+        /// <summary>
+        /// Start of segment (2D, x coordinate).
+        /// </summary>
+        public float ࠤ;
+        /// <summary>
+        /// End of segment (2D, x coordinate).
+        /// </summary>
+        public float ࢵ;
+        /// <summary>
+        /// Whether the top part of the segment's ends is to be cleared (eg. for attic windows).
+        /// </summary>
+        public bool ࠎ;
+        /// <summary>
+        /// Whether the bottom part of the segment's ends is to be cleared (eg. for attic windows).
+        /// </summary>
+        public bool ࠨ;
+
+    }
+
+    public struct RoomLeftDoor
+    {
+        public int aex; 
+        public int aey;
+
+    }
+
+    public struct RoomLadder
+    {
+        public int ࡪ;
+        public int aez;
+        public int afa;
+        public int afb;
+
+        public RoomLadder(int a_Parent)
+        {
+            ࡪ = a_Parent;
+            aez = afa = afb = -1;
+        }
+
+        public float ࡁ(List<Room> a_rooms)
+        {
+            return a_rooms[ࡪ].ࢪ(aez);
+        }
+    }
+
+    public enum Direction
+    {
+        NONE = -1,
+        UP = 0,
+        RIGHT = 1,
+        DOWN = 2,
+        LEFT = 3
+    }
+
+    private struct BuildRoom
+    {
+        public int Type;
+        public int Size;
+        public int Floor;
+        public float X;
+        public int ParentLadder;
+        public int NewLadder;
+
+        public BuildRoom(int a_Type, int a_Size, int a_Floor, float a_x, int a_HInx, int a_VInx)
+        {
+            Type = a_Type;
+            Size = a_Size;
+            Floor = a_Floor;
+            X = a_x;
+            ParentLadder = a_HInx;
+            NewLadder = a_VInx;
+        }
+    }
+
+    public const float adj = 30.0f;
+    public const int adk = 2;
+    public const int adl = 9;
+    public const float adm = 3.0f;
+    public const float ࠨ = 6.0f;
+    public const float ࢽ = 2.5f;
+    public const float ࡔ = 0.0f;
+    public const float ࡍ = 3.0f;
+    private const float SmallPieceQuarters = 4.0f;
+    private const float LargePieceQuarters = 8.0f;
+    private const float QuartersPerUnit = 4.0f;
+    private const float MaxPieceQuarters = 8.0f;
+    public const float ࢵ = 1.0f;
+    public const float adq = 0.5f;
+
+    public static Transform adr;
+    public static Transform ads;
+    public static Transform ࡱ;
+    public static Transform ࡳ;
+    public static Transform ࢉ;
+    public static Transform ࡀ;
+    public static Transform adt;
+    public static Transform adu;
+    public static Transform ࡎ;
+    public static Transform ࠏ;
+
+    private static GameObject finalDoor;
+
+    public static int ࣃ;
+    public static int adw;
+
+    public static System.Random adx;
+
+    public static float[] ࠒ = new float[] { 0.75f, 2.25f };
+    public static float[] ࡦ = new float[] { 0.75f, 3.0f, 5.25f };
+
+    /// <summary>
+    /// Builds a random room graph: room 0 is placed at x 0 on floor 0, then up to roomCount - 1
+    /// more rooms are attached to existing ones. Every attempt, successful or not, counts toward
+    /// roomCount * 10, so the result can hold fewer rooms than asked for.
+    /// </summary>
+    public static List<Room> ࡴ(int firstRoomType, int roomCount, int closedDoors, int seed)
+    {
+        List<Room> rooms = new List<Room>();
+
+        if (firstRoomType == 1)
+        {
+            rooms.Add(new Room(0, 0.0f, 0, "s1"));
+        } else
+        {
+            rooms.Add(new Room(1, 0.0f, 0, "b3"));
+        }
+
+        rooms[0].ࢦ = RoomCommon.Stages.FULL;
+
+        int attempt = 1;
+        int maxAttempts = roomCount * 10;
+        // The generator is seeded with seed + 1, so the same seed and arguments always give the
+        // same layout, as long as the House settings read in CreateBuildRoom are the same.
+        adx = new System.Random(seed + attempt);
+
+        while (rooms.Count < roomCount && attempt <= maxAttempts)
+        {
+            // Rooms other than room 0 that GetIsolatedRooms reports are chosen as parents first,
+            // so that those rooms get a neighbour before random growth goes on.
+            List<int> isolated = GetIsolatedRooms(rooms);
+
+            int parent; // parent to connect new room to
+            if (isolated.Count > 0)
+            {
+                int pick = adx.Next(0, isolated.Count);
+                parent = isolated[pick];
+                isolated.RemoveAt(pick);
+            } else
+            {
+                parent = adx.Next(0, rooms.Count);
+            }
+
+            HouseBuilder.BuildRoom candidate = CreateBuildRoom(rooms, parent);
+            bool fits = false;
+
+            // When the first candidate overlaps, there is one retry: from another isolated room if
+            // one is left, otherwise from a random room. The retry picks from index 1 up, so room
+            // 0 is never used for it.
+            if (aec(rooms, candidate.X, candidate.Floor, candidate.Size))
+            {
+                fits = true;
+            } else if (isolated.Count > 0) {
+                int retryPick = adx.Next(0, isolated.Count);
+                parent = isolated[retryPick];
+                isolated.RemoveAt(retryPick);
+                candidate = CreateBuildRoom(rooms, parent);
+                if (aec(rooms, candidate.X, candidate.Floor, candidate.Size))
+                {
+                    fits = true;
+                }
+            } else if (rooms.Count >= 2)
+            {
+                parent = adx.Next(1, rooms.Count);
+                candidate = CreateBuildRoom(rooms, parent);
+                if (aec(rooms, candidate.X, candidate.Floor, candidate.Size))
+                {
+                    fits = true;
+                }
+            }
+
+            if (fits)
+            {
+                #region ADD_ROOM
+                float width;
+                if (candidate.Size == 0)
+                {
+                    width = HouseBuilder.ࡍ;
+                } else
+                {
+                    width = HouseBuilder.ࠨ;
+                }
+
+                // The room must lie inside x from -15 to 15 and on floors -2 to 7. For example, a
+                // large room (width 6) at x 12 ends at 18, so it is dropped even though it did not
+                // overlap anything.
+                if (candidate.X >= -15.0f && (candidate.X + width) <= 15.0f && candidate.Floor >= -2 && candidate.Floor < 8)
+                {
+                    rooms.Add(new Room(candidate.Size, candidate.X, candidate.Floor, string.Empty));
+                    // Links are written on both rooms so the graph works in both directions. For
+                    // type 0 the new room sits above the parent, so its downward ladder slot
+                    // points to the parent and the parent's upward slot points to the new room.
+                    // Type 2 is the mirror case, and types 1 and 3 do the same with the right and
+                    // left door fields.
+                    switch (candidate.Type)
+                    {
+                        case 0:
+                            rooms[rooms.Count - 1].ࡪ[candidate.NewLadder] = parent;
+                            rooms[parent].apv[candidate.ParentLadder] = rooms.Count - 1;
+                            break;
+                        case 1:
+                            rooms[rooms.Count - 1].apt = parent;
+                            rooms[parent].apu = rooms.Count - 1;
+                            break;
+                        case 2:
+                            rooms[rooms.Count - 1].apv[candidate.NewLadder] = parent;
+                            rooms[parent].ࡪ[candidate.ParentLadder] = rooms.Count - 1;
+                            break;
+                        case 3:
+                            rooms[rooms.Count - 1].apu = parent;
+                            rooms[parent].apt = rooms.Count - 1;
+                            break;
+                        default:
+                            break;
+                    }
+                }
+                #endregion
+            }
+
+            attempt++;
+        }
+
+        #region CLOSE_OFF
+        // Only rooms with a right neighbour (apt != -1) are candidates for a closed door.
+        // closedDoors is capped at the number of candidates, and each room can be picked at most
+        // once because it is removed from the list after the pick.
+        List<int> doorRooms = new List<int>();
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (rooms[i].apt != -1)
+            {
+                doorRooms.Add(i);
+            }
+        }
+        if (closedDoors > doorRooms.Count)
+        {
+            closedDoors = doorRooms.Count;
+        }
+        for (int j = 0; j < closedDoors; j++)
+        {
+            int doorPick = adx.Next(0, doorRooms.Count);
+            int roomIndex = doorRooms[doorPick];
+            rooms[roomIndex].aqe = false;
+            rooms[roomIndex].aqf = 0.0f;
+            doorRooms.RemoveAt(doorPick);
+        }
+        #endregion
+        // Must run after every link is set, since it reads the finished graph to choose the room
+        // for the exit door.
+        SetFinalDoorRoom(rooms);
+
+        return rooms;
+    }
+
+    /// <summary>
+    /// Rolls a size, a side and ladder positions for a new room attached to parent. It only
+    /// computes the values and does not check for overlap or bounds.
+    /// </summary>
+    private static HouseBuilder.BuildRoom CreateBuildRoom(List<Room> rooms, int parent)
+    {
+        int floor = 0;
+        int parentLadder = 0;
+        int newLadder = 0;
+        float position = 0.0f;
+
+        int size;
+        float smallChance = 0.5f;
+        // With these House settings small rooms become rarer: the chance drops from 50% to 30%.
+        if (House.ࢣ != 1 && House.ࢾ == 1)
+        {
+            smallChance = 0.3f;
+        }
+        if (adx.NextDouble() <= smallChance)
+        {
+            size = 0;
+        } else {
+            size = 1;
+        }
+
+        int type; // 0: above, 1: right, 2: below, 3: left
+        double roll = adx.NextDouble();
+        // Room 0 only grows sideways, so no ladder ever leads out of the first room. For other
+        // rooms the chances are 10% above, 10% below, 40% right and 40% left.
+        if (parent == 0)
+        {
+            if (roll <= 0.5)
+            {
+                type = 1;
+            } else { 
+                type = 3;
+            }
+        } else { 
+            if (roll >= 0.9)
+            {
+                type = 0;
+            } else if (roll >= 0.8) {
+                type = 2;
+            } else if (roll >= 0.4) {
+                type = 1;
+            } else {
+                type = 3;
+            }
+        }
+
+        // The new room is moved along x so that one of its ladder spots lines up with one of the
+        // parent's. For example, parent at x 0 with ladder 2.25 and a large new room with ladder
+        // 0.75 gives position 0 + 2.25 - 0.75 = 1.5.
+        if (type == 0 || type == 2)
+        {
+            if (rooms[parent].ࢲ == 0)
+            {
+                parentLadder = adx.Next(0, 2);
+                position = ࠒ[parentLadder];
+            } else { 
+                parentLadder = adx.Next(0, 3);
+                position = ࡦ[parentLadder];
+            }
+            
+            if (size == 0)
+            {
+                newLadder = adx.Next(0, 2);
+                position -= ࠒ[newLadder];
+            } else {
+                newLadder = adx.Next(0, 3);
+                position -= ࡦ[newLadder];
+            }
+            
+            position += rooms[parent].ࡊ;
+
+            if (type == 0)
+            {
+                floor = rooms[parent].ࣆ + 1;
+            } else { 
+                floor = rooms[parent].ࣆ - 1;
+            }
+        } else if (type == 1) {
+            // A room to the right starts exactly where the parent ends. A room to the left ends
+            // exactly where the parent starts, so its width (3 or 6) is subtracted.
+            position = rooms[parent].ࡊ + rooms[parent].aqs();
+            floor = rooms[parent].ࣆ;
+        } else if (type == 3) {
+            if (size == 0)
+            {
+                position = rooms[parent].ࡊ - ࡍ;
+            } else { 
+                position = rooms[parent].ࡊ - ࠨ;
+            }
+            floor = rooms[parent].ࣆ;
+        }
+
+        HouseBuilder.BuildRoom result = new BuildRoom(type, size, floor, position, parentLadder, newLadder);
+        return result;
+    }
+
+    /// <summary>
+    /// Collects indices of rooms from 1 up whose ࡺ(false, true) list is empty. Room 0 is always
+    /// skipped.
+    /// </summary>
+    private static List<int> GetIsolatedRooms(List<Room> rooms)
+    {
+        List<int> result = new List<int>();
+        for (int i = 1; i < rooms.Count; i++)
+        {
+            int count = (rooms[i].ࡺ(false, true)).Count;
+            if (count == 0)
+            {
+                result.Add(i);
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Puts the exit door in the first room returned by PathFinding.ahd for floor 0, and stores its
+    /// index in adw. The rest of the builder relies on adw being set.
+    /// </summary>
+    private static void SetFinalDoorRoom(List<Room> rooms)
+    {
+        List<RoomPoint> path = PathFinding.ahd(rooms, 0);
+        adw = path[0].ࢽ;
+        rooms[adw].ࣄ = 0;
+    }
+
+    /// <summary>
+    /// Swaps the closed exit door for the open one, with a looping ambient sound. It needs
+    /// finalDoor and adw from an earlier build.
+    /// </summary>
+    public static void ࠈ(List<Room> rooms)
+    {
+        GameObject.Destroy(finalDoor);
+        finalDoor = GameObject.Instantiate(Resources.Load("House/Entrance/out_door_open"), new UnityEngine.Vector3(rooms[adw].ࡊ, rooms[adw].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+        finalDoor.name = "final_door";
+        finalDoor.transform.parent = rooms[adw].apy;
+        finalDoor.layer = rooms[adw].ࢱ;
+
+        AudioSource asComponent = finalDoor.AddComponent<AudioSource>();
+        asComponent.clip = Sounds.ࡸ["forest_crickets_hum"].ࡨ;
+        asComponent.volume = Sounds.ࡸ["forest_crickets_hum"].ࡌ;
+        asComponent.loop = true;
+
+        rooms[adw].ࣄ = 1;
+    }
+
+    public static List<Room> aea()
+    {
+        List<Room> rooms = new List<Room>();
+        Room room = new Room(1, 0.0f, 0, string.Empty);
+        rooms.Add(room);
+        return rooms;
+    }
+
+    /// <summary>
+    /// Creates every GameObject for the house under one "House" root and fills the static group
+    /// transforms. Layers are assigned first because every piece created afterwards copies its
+    /// room's layer.
+    /// </summary>
+    public static UnityEngine.GameObject ࢨ(List<Room> rooms, List<RoomSegment> roofSegments)
+    {
+        GameObject house = new GameObject("House");
+        GameObject indoorWalls = new GameObject("IndoorWalls");
+        GameObject floors = new GameObject("Floors");
+        GameObject ceilings = new GameObject("Ceilings");
+        GameObject interiors = new GameObject("Interiors");
+        GameObject doorways = new GameObject("Doorways");
+        GameObject doors = new GameObject("Doors");
+        GameObject ladders = new GameObject("Ladders");
+        GameObject atticsRoofs = new GameObject("AtticsRoofs");
+        GameObject armour = new GameObject("Armour");
+        GameObject lights = new GameObject("Lights");
+        GameObject lightDevicesOn = new GameObject("LightDevicesOn");
+        GameObject lightDevicesOff = new GameObject("LightDevicesOff");
+        GameObject roofs = new GameObject("Roofs");
+        GameObject outdoorWalls = new GameObject("OutdoorWalls");
+        GameObject bottomFloors = new GameObject("BottomFloors");
+        GameObject clocks = new GameObject("Clocks");
+
+        adr = lights.transform;
+        ads = lightDevicesOn.transform;
+        ࡱ = lightDevicesOff.transform;
+        ࡳ = doors.transform;
+        ࢉ = interiors.transform;
+        ࡀ = clocks.transform;
+
+        indoorWalls.transform.parent = house.transform;
+        atticsRoofs.transform.parent = house.transform;
+        floors.transform.parent = house.transform;
+        ceilings.transform.parent = house.transform;
+        ladders.transform.parent = house.transform;
+        doorways.transform.parent = house.transform;
+        armour.transform.parent = house.transform;
+        roofs.transform.parent = house.transform;
+        outdoorWalls.transform.parent = house.transform;
+        bottomFloors.transform.parent = house.transform;
+        ࢉ.parent = house.transform;
+        ࡳ.parent = house.transform;
+        adr.parent = house.transform;
+        ads.parent = house.transform;
+        ࡱ.parent = house.transform;
+        ࡀ.parent = house.transform;
+
+        // Must come before the loop: walls, doors and lights read ࢱ, and a ladder top or left
+        // doorway reads the layer of the neighbouring room.
+        AssignRoomLayers(rooms);
+
+        GameObject obj;
+
+        #region room_and_object_building
+        string root = "House/";
+        for (int roomIndex = 0; roomIndex < rooms.Count; roomIndex++)
+        {
+            RoomCommon.Properties properties = RoomCommon.arn(roomIndex);
+
+            #region rooms
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].aqx(false)), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            obj.transform.parent = indoorWalls.transform;
+            obj.layer = rooms[roomIndex].ࢱ;
+            obj.name = "walls_" + roomIndex.ToString(World.ࢰ);
+            obj.renderer.castShadows = false;
+
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].ࢴ(false)), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            obj.transform.parent = floors.transform;
+            obj.layer = rooms[roomIndex].ࢱ;
+            obj.name = "floor_" + roomIndex.ToString(World.ࢰ);
+            obj.renderer.castShadows = false;
+
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].aqy(false)), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            obj.transform.parent = ceilings.transform;
+            obj.layer = rooms[roomIndex].ࢱ;
+            obj.name = "ceiling_" + roomIndex.ToString(World.ࢰ);
+            obj.renderer.castShadows = false;
+            #endregion
+
+            #region interiors
+            GameObject interior = new GameObject("interior_" + roomIndex.ToString(World.ࢰ));
+            rooms[roomIndex].apy = interior.transform;
+            rooms[roomIndex].apy.parent = ࢉ;
+
+            if (rooms[roomIndex].aqa == "s1")
+            {
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture1_nofear1", false, true, 0.0f);
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture1_fear1", true, true, 0.0f);
+            } else if(rooms[roomIndex].aqa == "s2") {
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture2_nofear", false, true, 0.0f);
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture2_fear", true, true, 0.0f);
+            } else if(rooms[roomIndex].aqa == "s3") {
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture3_nofear", false, true, 0.0f);
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture3_fear", true, true, 0.0f);
+            } else if(rooms[roomIndex].aqa == "b2") {
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/bfurniture2_fear", true, true, 0.0f);
+            } else if(rooms[roomIndex].aqa == "b5") {
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/bfurniture5_fear", true, true, 0.0f);
+            } else if(rooms[roomIndex].aqa == "us1") {
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/usfurniture1_fear", true, true, 0.0f);
+            } else if(rooms[roomIndex].aqa == "us2") {
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/usfurniture2_fear", true, true, 0.0f);
+            } else if(rooms[roomIndex].aqa == "ub1") {
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/ubfurniture1_nofear", false, true, 0.0f);
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/ubfurniture1_fear", true, true, 0.0f);
+            }
+            else if (rooms[roomIndex].aqa == "ub2")
+            {
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/ubfurniture2_whale_tale", true, true, 4.8f);
+            } else if(rooms[roomIndex].aqa == "ub3") {
+                SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/ubfurniture3_fear", true, true, 0.0f);
+            }
+
+            // Rooms whose properties do not set aru get their regular interior through ࢂ. This
+            // runs after apy exists, because ࢂ takes it as the parent.
+            RoomCommon.Properties roomProperties = RoomCommon.arn(roomIndex);
+            if (!roomProperties.aru)
+            {
+                rooms[roomIndex].ࢂ(roomIndex, rooms[roomIndex].apy);
+            }
+            #endregion
+
+            #region selection_objects
+            foreach (KeyValuePair<string, RoomCommon.InteriorObject> pair in properties.arq)
+            {
+                Room.ActiveInteriorObject activeObject = rooms[roomIndex].aql[pair.Key];
+
+                // A selection highlight is created only once for each interior object.
+                // ActiveInteriorObject is a struct, so the changed copy has to be written back
+                // into aql at the end.
+                if (activeObject.ࣇ == null)
+                {
+                    GameObject selection = GameObject.Instantiate(Resources.Load(root + "Selection/" + pair.Value.ࢇ), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                    selection.transform.parent = rooms[roomIndex].apy;
+                    selection.name = pair.Key + "_selection_" + roomIndex.ToString(World.ࢰ);
+                    Renderer selectionRenderer = selection.renderer;
+                    selection.renderer.receiveShadows = selection.renderer.castShadows = false;
+                    selectionRenderer.material.SetFloat("_Lightness", 0.25f);
+
+                    Room.ActiveInteriorObject interiorObject = rooms[roomIndex].aql[pair.Key];
+                    interiorObject.arh = selection.AddComponent<Visibility>();
+                    interiorObject.arh.aid = selectionRenderer;
+                    interiorObject.arh.aih = interiorObject.arh.ࠂ = Shader.Find("Custom/Selection");
+                    interiorObject.arh.aic = 0.2f;
+                    interiorObject.arh.aie = true;
+                    interiorObject.arh.ahy = 1.0f;
+                    interiorObject.arh.ahz = 0.0f;
+                    // Starts fully hidden: 1.0 * 0.0 gives 0.
+                    interiorObject.arh.ࢯ = interiorObject.arh.ahy * interiorObject.arh.ahz;
+                    interiorObject.ࣇ = selection;
+                    interiorObject.ࣇ.SetActive(false);
+
+                    rooms[roomIndex].aql[pair.Key] = interiorObject;
+                }
+            }
+            #endregion
+
+            #region ladders
+            for (int ladder = 0; ladder < rooms[roomIndex].apv.Length; ladder++)
+            {
+                if (rooms[roomIndex].apv[ladder] != -1)
+                {
+                    // The bottom of the stairs takes this room's layer and the top takes the layer
+                    // of the room above, so each half is shown with the room it belongs to.
+                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_bottom"), new Vector3(rooms[roomIndex].ࡊ + rooms[roomIndex].ࢪ(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                    obj.transform.parent = ladders.transform;
+                    obj.layer = rooms[roomIndex].ࢱ;
+                    obj.renderer.receiveShadows = false;
+
+                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_top"), new Vector3(rooms[roomIndex].ࡊ + rooms[roomIndex].ࢪ(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                    obj.transform.parent = ladders.transform;
+                    obj.layer = rooms[rooms[roomIndex].apv[ladder]].ࢱ;
+                    obj.renderer.receiveShadows = false;
+                }
+            }
+            #endregion
+
+            #region interior_level_connections
+            // Only the room that owns the right-hand link builds the doorway pair, so a shared
+            // opening is never built twice. The left half takes the layer of the right neighbour.
+            if (rooms[roomIndex].apt != -1)
+            {
+                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].aqz() + "_right"), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                obj.name = "right_doorway_" + roomIndex.ToString(World.ࢰ);
+                obj.transform.parent = doorways.transform;
+                obj.layer = rooms[roomIndex].ࢱ;
+                obj.renderer.castShadows = false;
+
+                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].aqz()+ "_left"), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                obj.name = "left_doorway_" + roomIndex.ToString(World.ࢰ);
+                obj.transform.parent = doorways.transform;
+                obj.layer = rooms[rooms[roomIndex].apt].ࢱ;
+                obj.renderer.castShadows = false;
+
+                if (!rooms[roomIndex].aqe)
+                {
+                    aeb(rooms, roomIndex);
+                }
+            }
+            #endregion
+
+            #region lights
+            // Uses Unity's global random, not adx, so the lights turned on differ between builds
+            // of the same seed.
+            if (UnityEngine.Random.value < rooms[roomIndex].aqd)
+            {
+                rooms[roomIndex].aqb = Room.LightStates.ON;
+            }
+
+            rooms[roomIndex].ࡧ = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].ࡢ("off")), new Vector3(rooms[roomIndex].ࢡ(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            rooms[roomIndex].ࡧ.transform.parent = ࡱ;
+            rooms[roomIndex].ࡧ.name = "light_off_" + roomIndex.ToString(World.ࢰ);
+            rooms[roomIndex].ࡧ.layer = rooms[roomIndex].ࢱ;
+            rooms[roomIndex].ࡧ.renderer.receiveShadows = false;
+            rooms[roomIndex].ࡧ.renderer.castShadows = true;
+            if (rooms[roomIndex].aqb == Room.LightStates.ON)
+            {
+                rooms[roomIndex].ࡧ.renderer.enabled = false;
+            }
+
+            rooms[roomIndex].ࡏ = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].ࡢ("on")), new Vector3(rooms[roomIndex].ࢡ(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            rooms[roomIndex].ࡏ.transform.parent = ads;
+            rooms[roomIndex].ࡏ.name = "light_on_" + roomIndex.ToString(World.ࢰ);
+            rooms[roomIndex].ࡏ.renderer.receiveShadows = rooms[roomIndex].ࡏ.renderer.castShadows = false;
+            if (rooms[roomIndex].aqb == Room.LightStates.OFF || rooms[roomIndex].aqb == Room.LightStates.BROKEN)
+            {
+                rooms[roomIndex].ࡏ.renderer.enabled = false;
+            }
+
+            GameObject lightGroup = new GameObject("light_" + roomIndex.ToString(World.ࢰ));
+            Transform lightGroupTransform = lightGroup.transform;
+            lightGroupTransform.parent = adr;
+            
+            // One Light and one sparks transform per light slot. The "on" prefab must contain
+            // children named light1..lightN and sparks1..sparksN for N = properties.ࢢ.
+            rooms[roomIndex].aqc = new Light[properties.ࢢ];
+            rooms[roomIndex].ࡽ = new Transform[properties.ࢢ];
+
+            for (int lightIndex = 0; lightIndex < properties.ࢢ; lightIndex++)
+            {
+                Transform lightPoint = rooms[roomIndex].ࡏ.transform.Find("light" + (lightIndex + 1).ToString(World.ࢰ));
+                Transform sparks = rooms[roomIndex].ࡏ.transform.Find("sparks" + (lightIndex + 1).ToString(World.ࢰ));
+                lightPoint.gameObject.layer = rooms[roomIndex].ࢱ;
+                #region light_creation
+                GameObject lightObject = new GameObject("light_" + roomIndex.ToString(World.ࢰ) + "_" + lightIndex.ToString(World.ࢰ));
+                Transform lightTransform = lightObject.transform;
+                lightTransform.position = lightPoint.position;
+                lightTransform.parent = lightGroupTransform;
+
+                Light light = lightObject.AddComponent<Light>();
+                light.range = properties.ࡵ[lightIndex].arv;
+                light.color = properties.ࡵ[lightIndex].ࠎ;
+                light.intensity = properties.ࡵ[lightIndex].arw;
+
+                if (properties.ࡵ[lightIndex].ࡓ == "no")
+                {
+                    light.shadows = LightShadows.None;
+                } else if(properties.ࡵ[lightIndex].ࡓ == "hard") {
+                    light.shadows = LightShadows.Hard;
+                } else if(properties.ࡵ[lightIndex].ࡓ == "soft") {
+                    light.shadows = LightShadows.Soft;
+                }
+                light.shadowStrength = 0.8f;
+                light.renderMode = LightRenderMode.ForcePixel;
+
+                // Removes all four indoor layers from the mask, then adds back only this room's
+                // layer, so a lamp never lights its neighbours. The subtraction assumes each bit
+                // is set; on a default all-layers mask they are.
+                light.cullingMask -= 1 << (LayerMask.NameToLayer("Indoors0_0") & 31);
+                light.cullingMask -= 1 << (LayerMask.NameToLayer("Indoors0_1") & 31);
+                light.cullingMask -= 1 << (LayerMask.NameToLayer("Indoors1_0") & 31);
+                light.cullingMask -= 1 << (LayerMask.NameToLayer("Indoors1_1") & 31);
+                light.cullingMask += 1 << (rooms[roomIndex].ࢱ & 31);
+                if (rooms[roomIndex].aqb == Room.LightStates.OFF)
+                {
+                    light.enabled = false;
+                }
+                if (rooms[roomIndex].aqb == Room.LightStates.BROKEN)
+                {
+                    light.enabled = false;
+                    // A broken light keeps half of its configured intensity but starts disabled.
+                    light.intensity = properties.ࡵ[lightIndex].arw / 2.0f;
+                }
+                rooms[roomIndex].aqc[lightIndex] = light;
+                rooms[roomIndex].ࡽ[lightIndex] = sparks;
+                #endregion
+            }
+            #endregion
+        }
+        #endregion
+
+        #region doors
+        // This is the closed exit door. ࠈ replaces it with the open version.
+        finalDoor = GameObject.Instantiate(Resources.Load(root + "Entrance/out_door"), new Vector3(rooms[adw].ࡊ, rooms[adw].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+        finalDoor.name = "final_door";
+        finalDoor.transform.parent = rooms[adw].apy;
+        finalDoor.layer = rooms[adw].ࢱ;
+        finalDoor.renderer.castShadows = false;
+        #endregion
+
+        #region rooftops
+        for (int s = 0; s < roofSegments.Count; s++)
+        {
+            RoomSegment segment = roofSegments[s];
+
+            // Counts the segment's length in quarters of a small room's width, rounded to the
+            // nearest whole quarter. For example, a width of 6 gives 6 / 3 * 4 = 8.
+            int quarters = (int)(((segment.ࢵ - roofSegments[s].ࠤ) / ࡍ) * 4.0f + 0.5f); // round
+            // Up to 8 quarters (one large room width) fits in a single prefab. A longer segment is
+            // split into a first 8-quarter piece, full middle pieces of 6 units each, and a last
+            // piece.
+            if (quarters <= 8.0f)
+            {
+                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(roofSegments[s], quarters)), new Vector3(roofSegments[s].ࠤ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.so) as GameObject;
+                obj.transform.parent = roofs.transform;
+                obj.layer = LayerMask.NameToLayer("Roof");
+                obj.renderer.receiveShadows = obj.renderer.castShadows = false;
+            } else {
+                // wide segment, gotta make it from multiple roofs
+                RoomSegment firstPart = default(RoomSegment);
+
+                RoomSegment firstSource = roofSegments[s];
+                firstPart.ࠎ = firstSource.ࠎ;
+                // An inner joint has the end flag set so that the pieces join without end caps.
+                // Only the outer ends keep the segment's own flags.
+                firstPart.ࠨ = true;
+                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(firstPart, MaxPieceQuarters)), new Vector3(roofSegments[s].ࠤ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.so) as GameObject;
+                obj.transform.parent = roofs.transform;
+                obj.layer = LayerMask.NameToLayer("Roof");
+                obj.renderer.receiveShadows = obj.renderer.castShadows = false;
+
+                // Example: 20 quarters gives 1 middle piece and a last piece of 4. For 24 quarters
+                // the remainder is 0, so there is 1 middle piece and a full last piece of 8.
+                int middleCount = Mathf.FloorToInt(quarters / 8.0f) - 1;
+                int lastQuarters = quarters % 8;
+                if (lastQuarters == 0)
+                {
+                    middleCount--;
+                    lastQuarters = 8;
+                }
+
+                int piece;
+                for (piece = 1; piece <= middleCount; piece++)
+                {
+                    obj = GameObject.Instantiate(Resources.Load(root + "Roof/roof8_00"), new Vector3(roofSegments[s].ࠤ + piece * ࠨ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.so) as GameObject;
+                    obj.transform.parent = roofs.transform;
+                    obj.layer = LayerMask.NameToLayer("Roof");
+                    obj.renderer.receiveShadows = obj.renderer.castShadows = false;
+                }
+
+                RoomSegment lastPart = default(RoomSegment);
+
+                RoomSegment levelSource = roofSegments[s];
+                lastPart.aew = levelSource.aew;
+                lastPart.ࠎ = true;
+
+                RoomSegment endSource = roofSegments[s];
+                lastPart.ࠨ = endSource.ࠨ;
+
+                // piece has gone one past the last middle piece here, so this places the last part
+                // directly after them.
+                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(lastPart, lastQuarters)), new Vector3(roofSegments[s].ࠤ + piece * ࠨ, (lastPart.aew + 1) * ࢽ, 0.0f), World.so) as GameObject;
+                obj.transform.parent = roofs.transform;
+                obj.layer = LayerMask.NameToLayer("Roof");
+                obj.renderer.receiveShadows = obj.renderer.castShadows = false;
+            }
+        }
+        #endregion
+
+        #region outdoor_walls
+        // One outdoor wall is placed at each end of every merged segment on each floor. The
+        // right-hand wall is mirrored by scaling x by -1.
+        List<List<RoomSegment>> wallSegments = ࡌ(rooms);
+        for (int floor = 0; floor < wallSegments.Count; floor++)
+        {
+            List<RoomSegment> floorSegments = wallSegments[floor];
+            for (int s = 0; s < floorSegments.Count; s++)
+            {
+                RoomSegment wallSegment = floorSegments[s];
+                
+                string wallName;
+                if (!wallSegment.ࠎ)
+                {
+                    wallName = "wall_outdoor";
+                } else {
+                    wallName = "wall_attic_outdoor";
+                }
+
+                obj = GameObject.Instantiate(Resources.Load(root + "WallOutdoor/" + wallName), new Vector3(floorSegments[s].ࠤ, floorSegments[s].aew * ࢽ, 0.0f), World.so) as GameObject;
+                obj.transform.parent = outdoorWalls.transform;
+                obj.layer = LayerMask.NameToLayer("Roof");
+                obj.renderer.receiveShadows = obj.renderer.castShadows = false;
+                if (wallName == "wall_attic_outdoor")
+                {
+                    obj.transform.FindChild(wallName).gameObject.layer = LayerMask.NameToLayer("Roof");
+                }
+
+                RoomSegment endSegment = floorSegments[s];
+
+                if (!endSegment.ࠨ)
+                {
+                    wallName = "wall_outdoor";
+                } else { 
+                    wallName = "wall_attic_outdoor";
+                }
+
+                obj = GameObject.Instantiate(Resources.Load(root + "WallOutdoor/" + wallName), new Vector3(floorSegments[s].ࢵ, floorSegments[s].aew * ࢽ, 0.0f), World.so) as GameObject;
+                obj.transform.localScale = new Vector3(-1.0f, 1.0f, 1.0f);
+                obj.transform.parent = outdoorWalls.transform;
+                obj.layer = LayerMask.NameToLayer("Roof");
+                obj.renderer.receiveShadows = obj.renderer.castShadows = false;
+                if (wallName == "wall_attic_outdoor")
+                {
+                    obj.transform.FindChild(wallName).gameObject.layer = LayerMask.NameToLayer("Roof");
+                }
+            }
+        }
+        #endregion
+
+        #region bottom_floors
+        // Underside pieces are split the same way as roofs. Only floors above 0 can have any,
+        // because ࠍ skips floor 0.
+        List<RoomSegment> bottomSegments = ࠍ(rooms);
+        for (int s = 0; s < bottomSegments.Count; s++)
+        {
+            RoomSegment segment = bottomSegments[s];
+
+            int quarters = (int)(((segment.ࢵ - bottomSegments[s].ࠤ) / ࡍ) * 4.0f + 0.5f); // round
+            if (quarters <= 8.0f)
+            {
+                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(bottomSegments[s], quarters)), new Vector3(bottomSegments[s].ࠤ, bottomSegments[s].aew * ࢽ, 0.0f), World.so) as GameObject;
+                obj.transform.parent = bottomFloors.transform;
+                obj.renderer.receiveShadows = obj.renderer.castShadows = false;
+            } else {
+                RoomSegment firstPart = default(RoomSegment);
+
+                RoomSegment firstSource = bottomSegments[s];
+                firstPart.ࠎ = firstSource.ࠎ;
+                firstPart.ࠨ = true;
+                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(firstPart, MaxPieceQuarters)), new Vector3(bottomSegments[s].ࠤ, bottomSegments[s].aew * ࢽ, 0.0f), World.so) as GameObject;
+                obj.transform.parent = bottomFloors.transform;
+                obj.renderer.receiveShadows = obj.renderer.castShadows = false;
+
+                int middleCount = Mathf.FloorToInt(quarters / 8.0f) - 1;
+                int lastQuarters = quarters % 8;
+                if (lastQuarters == 0)
+                {
+                    middleCount--;
+                    lastQuarters = 8;
+                }
+
+                int piece;
+                for (piece = 1; piece <= middleCount; piece++)
+                {
+                    obj = GameObject.Instantiate(Resources.Load(root + "Bottom/bottom8_00"), new Vector3(bottomSegments[s].ࠤ + piece * ࠨ, bottomSegments[s].aew * ࢽ, 0.0f), World.so) as GameObject;
+                    obj.transform.parent = bottomFloors.transform;
+                    obj.renderer.receiveShadows = obj.renderer.castShadows = false;
+                }
+
+                RoomSegment lastPart = default(RoomSegment);
+
+                RoomSegment levelSource = bottomSegments[s];
+                lastPart.aew = levelSource.aew;
+                lastPart.ࠎ = true;
+
+                RoomSegment endSource = bottomSegments[s];
+                lastPart.ࠨ = endSource.ࠨ;
+
+                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(lastPart, lastQuarters)), new Vector3(bottomSegments[s].ࠤ + piece * ࠨ, lastPart.aew * ࢽ, 0.0f), World.so) as GameObject;
+                obj.transform.parent = bottomFloors.transform;
+                obj.renderer.receiveShadows = obj.renderer.castShadows = false;
+            }
+        }
+        #endregion
+
+        return house;
+    }
+
+    /// <summary>
+    /// Places both halves of a closed door, offset in z to 1.87. The left half takes the right
+    /// neighbour's layer, so apt must not be -1. Returns the left half.
+    /// </summary>
+    public static GameObject aeb(List<Room> rooms, int index)
+    {
+        GameObject door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].ara() + "_right"), new Vector3(rooms[index].ࡊ, rooms[index].ࣆ * ࢽ, 1.87f), World.so) as GameObject;
+        door.name = "door_right_" + index.ToString(World.ࢰ);
+        door.transform.parent = ࡳ;
+        door.layer = rooms[index].ࢱ;
+        door.renderer.castShadows = false;
+        door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].ara()+ "_left"), new Vector3(rooms[index].ࡊ, rooms[index].ࣆ * ࢽ, 1.87f), World.so) as GameObject;
+        door.name = "door_left_" + index.ToString(World.ࢰ);
+        door.transform.parent = ࡳ;
+        door.layer = rooms[rooms[index].apt].ࢱ;
+        door.renderer.castShadows = false;
+        return door;
+    }
+
+    /// <summary>
+    /// Creates a hidden furniture variant in the room. The active variant is stored as the scare
+    /// object and the inactive one as its resting version. flag is stored in aqn.ࡡ.
+    /// </summary>
+    private static void SpawnPoltergeistObject(List<Room> rooms, int index, string resource, bool active, bool flag = false, float offset = 0.0f)
+    {
+        GameObject obj = GameObject.Instantiate(Resources.Load(resource), new Vector3(rooms[index].ࡊ + offset, rooms[index].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+        Transform objTransform = obj.transform;
+        objTransform.parent = rooms[index].apy;
+        obj.layer = rooms[index].ࢱ;
+
+        string roomName = rooms[index].aqa;
+        if (active)
+        {
+            obj.name = "poltergeist_" + index.ToString(World.ࢰ) + "_active";
+            rooms[index].aqn.ࡷ = obj;
+            rooms[index].aqn.ࢃ = obj.AddComponent<Visibility>();
+            rooms[index].aqn.ࢃ.aid = obj.renderer;
+            if (roomName == "s1")
+            {
+                GameObject child = objTransform.GetChild(0).gameObject;
+                Light light = child.AddComponent<Light>();
+                light.range = 1.0f;
+                light.color = new Color(0.4627451f, 0.03137255f, 0.03137255f, 1);
+            } else {
+                rooms[index].aqn.ࢃ.aij(Visibility.Layers.LAYER_WORLD, 0);
+                if (roomName == "b2")
+                {
+                    rooms[index].aqn.ࢃ.ࠂ = Shader.Find("Unlit/Transparent");
+                }
+            }
+        } else {
+            obj.name = "poltergeist_" + index.ToString(World.ࢰ) + "_inactive";
+            rooms[index].aqn.ࠑ = obj;
+            rooms[index].aqn.ࢦ = obj.AddComponent<Visibility>();
+            rooms[index].aqn.ࢦ.aid = obj.renderer;
+            rooms[index].aqn.ࢦ.aie = true;
+            rooms[index].aqn.ࢦ.aij(Visibility.Layers.LAYER_WORLD, 0);
+        }
+        // Both variants start hidden, and the caller decides when to show them.
+        obj.SetActive(false);
+        rooms[index].aqn.ࡡ = flag;
+    }
+
+    /// <summary>
+    /// Returns true when a room of this size at x would not overlap any room on the floor other
+    /// than ignoredRoom. The 0.001 inset lets rooms that only share an edge sit side by side.
+    /// </summary>
+    public static bool aec(List<Room> rooms, float x, int floor, int size, int ignoredRoom = -1)
+    {
+        float start = x + 0.001f;
+        float end;
+        
+        if (size == 0)
+        {
+            end = x + ࡍ - 0.001f;
+        } else {
+            end = x + ࠨ - 0.001f;
+        }
+
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (i != ignoredRoom && rooms[i].ࣆ == floor)
+            {
+                float left = rooms[i].ࡊ;
+                float right = rooms[i].ࡊ + rooms[i].aqs();
+
+                if ((left >= start && left <= end) || ((right < end && right > start) || (left <= start && right >= end)))
+                {
+                    return false;
+                }
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Returns the bounding box of the house as {minX, minY, maxX, maxY} in world units. The list
+    /// must not be empty.
+    /// </summary>
+    public static float[] aed(List<Room> rooms)
+    {
+        float[] bounds = new float[4];
+        bounds[0] = rooms[0].ࡊ;
+        bounds[1] = rooms[0].ࣆ * ࢽ;
+        bounds[2] = rooms[0].ࡊ + rooms[0].aqs();
+        bounds[3] = rooms[0].ࣆ * ࢽ + ࢽ;
+        for (int i = 1; i < rooms.Count; i++)
+        {
+            if (rooms[i].ࡊ < bounds[0])
+            {
+                bounds[0] = rooms[i].ࡊ;
+            }
+            if (rooms[i].ࣆ * ࢽ < bounds[1])
+            {
+                bounds[1] = rooms[i].ࣆ * ࢽ;
+            }
+            if (rooms[i].ࡊ + rooms[i].aqs() > bounds[2])
+            {
+                bounds[2] = rooms[i].ࡊ + rooms[i].aqs();
+            }
+            if (rooms[i].ࣆ * ࢽ + ࢽ > bounds[3])
+            {
+                bounds[3] = rooms[i].ࣆ * ࢽ + ࢽ;
+            }
+        }
+        return bounds;
+    }
+
+    /// <summary>
+    /// Removes every cutter from every segment. After a split, the same index is checked again so
+    /// the new parts are cut too. clearEnds marks the newly cut ends.
+    /// </summary>
+    public static List<RoomSegment> ࡰ(List<RoomSegment> segments, List<RoomSegment> cutters, bool clearEnds = true)
+    {
+        List<RoomSegment> result = new List<RoomSegment>(segments);
+        for (int i = 0; i < result.Count; i++) 
+        {
+            for (int j = 0; j < cutters.Count; j++)
+            {
+                List<RoomSegment> parts = SubtractSegment(result[i], cutters[j], clearEnds);
+
+                if (parts.Count == 1)
+                {
+                    // A single part that matches the original exactly means this cutter did not
+                    // touch the segment.
+                    if (parts[0].ࠤ == result[i].ࠤ && parts[0].ࢵ == result[i].ࢵ && parts[0].ࠎ == result[i].ࠎ && parts[0].ࠨ == result[i].ࠨ)
+                    {
+                        continue;
+                    }
+                }
+
+                result.RemoveAt(i);
+                result.InsertRange(i, parts);
+                i--;
+                break;
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Segments that only touch at an edge still go through the split. A cutter that covers the
+    /// whole segment returns an empty list, which removes it.
+    /// </summary>
+    private static List<RoomSegment> SubtractSegment(RoomSegment segment, RoomSegment cutter, bool clearEnds = true)
+    {
+        List<RoomSegment> result = new List<RoomSegment>();
+
+        if (SegmentsTouch(segment, cutter))
+        {
+            //b:full
+            if (segment.ࠤ < cutter.ࠤ && cutter.ࢵ < segment.ࢵ)
+            {
+                RoomSegment left;
+                left = default(RoomSegment);
+                left.ࠤ = segment.ࠤ;
+                left.ࢵ = cutter.ࠤ;
+                left.ࠎ = segment.ࠎ;
+                left.ࠨ = clearEnds;
+                left.aew = segment.aew;
+                result.Add(left);
+
+                RoomSegment right;
+                right = default(RoomSegment);
+                right.ࠤ = cutter.ࢵ;
+                right.ࢵ = segment.ࢵ;
+                right.ࠎ = clearEnds;
+                right.ࠨ = segment.ࠨ;
+                right.aew = segment.aew;
+                result.Add(right);
+            } else if(cutter.ࠤ <= segment.ࠤ && cutter.ࢵ < segment.ࢵ) {
+            //b:top only
+                RoomSegment rightOnly;
+                rightOnly = default(RoomSegment);
+                rightOnly.ࠤ = cutter.ࢵ;
+                rightOnly.ࢵ = segment.ࢵ;
+                rightOnly.ࠎ = clearEnds;
+                rightOnly.ࠨ = segment.ࠨ;
+                rightOnly.aew = segment.aew;
+                result.Add(rightOnly);
+            } else if(segment.ࠤ < cutter.ࠤ && segment.ࢵ <= cutter.ࢵ) {
+            //b:bot only
+                RoomSegment leftOnly;
+                leftOnly = default(RoomSegment);
+                leftOnly.ࠤ = segment.ࠤ;
+                leftOnly.ࢵ = cutter.ࠤ;
+                leftOnly.ࠎ = segment.ࠎ;
+                leftOnly.ࠨ = clearEnds;
+                leftOnly.aew = segment.aew;
+                result.Add(leftOnly);
+            }
+        } else { 
+            result.Add(segment);
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Merges segments that touch or overlap until none are left, and changes the list in place. A
+    /// merged segment loses its end flags and its room index.
+    /// </summary>
+    private static List<RoomSegment> MergeSegments(List<RoomSegment> segments)
+    {
+        for (int i = 0; i < segments.Count; i++)
+        {
+            for (int j = 0; j < segments.Count; j++)
+            {
+                if (i == j)
+                {
+                    continue;
+                }
+                if (SegmentsTouch(segments[i], segments[j]))
+                {
+                    RoomSegment merged;
+                    merged = default(RoomSegment);
+                    merged.aew = segments[i].aew;
+                    if (segments[i].ࠤ < segments[j].ࠤ)
+                    {
+                        merged.ࠤ = segments[i].ࠤ;
+                    } else {
+                        merged.ࠤ = segments[j].ࠤ;
+                    }
+                    if (segments[i].ࢵ < segments[j].ࢵ)
+                    {
+                        merged.ࢵ = segments[j].ࢵ;
+                    } else {
+                        merged.ࢵ = segments[i].ࢵ;
+                    }
+                    merged.ࠎ = false;
+                    merged.ࠨ = false;
+                    segments[i] = merged;
+                    segments.RemoveAt(j);
+                    i--;
+                    break;
+                }
+            }
+        }
+        return segments;
+    }
+
+    private static bool SegmentsTouch(RoomSegment first, RoomSegment second)
+    {
+        return first.ࢵ >= second.ࠤ && second.ࢵ >= first.ࠤ;
+    }
+
+    private static bool SegmentsOverlap(RoomSegment first, RoomSegment second)
+    {
+        return first.ࢵ > second.ࠤ && second.ࢵ > first.ࠤ;
+    }
+
+    private static List<RoomSegment> GetFloorSegments(List<Room> rooms, int floor)
+    {
+        List<RoomSegment> result = new List<RoomSegment>();
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (rooms[i].ࣆ == floor)
+            {
+                RoomSegment segment;
+                segment = default(RoomSegment);
+                segment.aev = i;
+                segment.ࠤ = rooms[i].ࡊ;
+                segment.ࢵ = rooms[i].ࡊ + rooms[i].aqs();
+                segment.ࠎ = segment.ࠨ = false;
+                result.Add(segment);
+            }
+        }
+        return result;
+    }
+
+    public static List<RoomSegment> ࢫ(List<Room> rooms, int floor)
+    {
+        List<RoomSegment> segments = GetFloorSegments(rooms, floor);
+        segments = MergeSegments(segments);
+        return segments;
+    }
+
+    public static List<int> aeg(List<Room> rooms, int floor)
+    {
+        List<int> result = new List<int>();
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (rooms[i].ࣆ == floor)
+            {
+                result.Add(i);
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Returns one list per floor from 0 to the top floor, indexed by floor. Rooms below floor 0
+    /// are left out.
+    /// </summary>
+    private static List<List<RoomSegment>> GetSegmentsByFloor(List<Room> rooms)
+    {
+        List<List<RoomSegment>> result = new List<List<RoomSegment>>();
+        int floorCount = ࡐ(rooms);
+
+        for (int i = 0; i < floorCount; i++)
+        {
+            result.Add(new List<RoomSegment>());
+        }
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (rooms[i].ࣆ < 0)
+            {
+                continue;
+            }
+
+            RoomSegment segment;
+            segment = default(RoomSegment);
+            segment.aev = i;
+            segment.ࠤ = rooms[i].ࡊ;
+            segment.ࢵ = rooms[i].ࡊ + rooms[i].aqs();
+            segment.ࠎ = segment.ࠨ = false;
+            segment.aew = rooms[i].ࣆ;
+            result[rooms[i].ࣆ].Add(segment);
+        }
+        return result;
+    }
+
+    public static List<List<RoomSegment>> aeh(List<Room> rooms)
+    {
+        List<List<RoomSegment>> result = GetSegmentsByFloor(rooms);
+        for (int i = 0; i < result.Count; i++)
+        {
+            result[i] = MergeSegments(result[i]);
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Outdoor wall segments for each floor: the merged floor outline with the attic rooms cut out.
+    /// </summary>
+    public static List<List<RoomSegment>> ࡌ(List<Room> rooms)
+    {
+        List<List<RoomSegment>> floors = aeh(rooms);
+        List<List<RoomSegment>> attics = GetAtticSegments(rooms);
+
+        for (int i = 0; i < attics.Count; i++)
+        {
+            floors[i] = ࡰ(floors[i], attics[i]);
+        }
+        return floors;
+    }
+
+    /// <summary>
+    /// Segments that need a roof: the parts of each floor not covered by the floor above or by an
+    /// attic. Attic cuts keep their ends uncleared.
+    /// </summary>
+    public static List<RoomSegment> aei(List<Room> rooms)
+    {
+        List<List<RoomSegment>> floors = aeh(rooms);
+        
+        for (int i = 0; i < floors.Count - 1; i++)
+        {
+            floors[i] = ࡰ(floors[i], floors[i + 1]);
+        }
+        List<List<RoomSegment>> attics = GetAtticSegments(rooms);
+
+        for (int j = 0; j < attics.Count; j++)
+        {
+            floors[j] = ࡰ(floors[j], attics[j], false);
+        }
+
+        List<RoomSegment> result = new List<RoomSegment>();
+        for (int k = 0; k < floors.Count; k++)
+        {
+            result.AddRange(floors[k]);
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Attic room spans for each floor. An end flag is set when another room meets the attic
+    /// exactly at that end.
+    /// </summary>
+    private static List<List<RoomSegment>> GetAtticSegments(List<Room> rooms)
+    {
+        List<List<RoomSegment>> result = new List<List<RoomSegment>>();
+        int floorCount = HouseBuilder.ࡐ(rooms);
+
+        for (int i = 0; i < floorCount; i++)
+        {
+            result.Add(new List<RoomSegment>());
+        }
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (rooms[i].apw)
+            {
+                RoomSegment segment;
+                segment = default(RoomSegment);
+                segment.ࠤ = rooms[i].ࡊ;
+                segment.ࢵ = rooms[i].ࡊ + rooms[i].aqs();
+                segment.aew = rooms[i].ࣆ;
+                if (HouseBuilder.ࢶ(rooms, i) != -1)
+                {
+                    segment.ࠎ = true;
+                } else {
+                    segment.ࠎ = false;
+                }
+                if (HouseBuilder.ael(rooms, i) != -1)
+                {
+                    segment.ࠨ = true;
+                } else { 
+                    segment.ࠨ = false;
+                }
+                result[rooms[i].ࣆ].Add(segment);
+            }
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Floor outlines from floor 1 up, minus the outdoor walls of the floor below, leave the parts
+    /// that hang over open space.
+    /// </summary>
+    public static List<RoomSegment> ࠍ(List<Room> rooms)
+    {
+        List<List<RoomSegment>> floors = aeh(rooms);
+        List<List<RoomSegment>> walls = ࡌ(rooms);
+
+        for (int i = floors.Count - 1; i > 0; i--)
+        {
+            floors[i] = ࡰ(floors[i], walls[i - 1]);
+        }
+
+        List<RoomSegment> result = new List<RoomSegment>();
+        for (int j = 1; j < floors.Count; j++)
+        {
+            result.AddRange(floors[j]);
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Builds prefab names such as "roof8_01". A digit 0 means the end flag is set. quarters is
+    /// formatted with World.ࢰ.
+    /// </summary>
+    private static string GetRoofName(RoomSegment segment, float quarters)
+    {
+        string name = "roof";
+        name = name + quarters.ToString(World.ࢰ) + "_";
+        if (segment.ࠎ)
+        {
+            name += "0";
+        } else {
+            name += "1";
+        }
+        if (segment.ࠨ)
+        {
+            name += "0";
+        } else { 
+            name += "1";
+        }
+        return name;
+    }
+
+    private static string GetBottomName(RoomSegment segment, float quarters)
+    {
+        string name = "bottom";
+        name = name + quarters.ToString(World.ࢰ) + "_";
+        if (segment.ࠎ)
+        {
+            name += "0";
+        } else {
+            name += "1";
+        }
+        if (segment.ࠨ)
+        {
+            name += "0";
+        } else {
+            name += "1";
+        } 
+        return name;
+    }
+
+    /// <summary>
+    /// Returns the highest floor + 1, and never less than 1.
+    /// </summary>
+    public static int ࡐ(List<Room> rooms)
+    {
+        int top = 0;
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (rooms[i].ࣆ > top)
+            {
+                top = rooms[i].ࣆ;
+            }
+        }
+
+        return top + 1;
+    }
+
+    /// <summary>
+    /// Returns how many floors lie below 0 as a positive number, or 0 if none do.
+    /// </summary>
+    public static int ࢭ(List<Room> rooms)
+    {
+        int lowest = 0;
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (rooms[i].ࣆ < lowest)
+            {
+                lowest = rooms[i].ࣆ;
+            }
+        }
+        return -lowest;
+    }
+
+    /// <summary>
+    /// Breadth-first search over doors and ladders. Afterwards ࢷ is false for every room that can
+    /// be reached from start and true for all others.
+    /// </summary>
+    public static void ࡥ(List<Room> rooms, int start)
+    {
+        int i;
+        for (i = 0; i < rooms.Count; i++)
+        {
+            rooms[i].ࢷ = true;
+        }
+
+        Queue<PathFinding.PathRoom> queue = new Queue<PathFinding.PathRoom>();
+        PathFinding.PathRoom first;
+
+        first.ahh = start;
+        first.ahi = -2;
+        queue.Enqueue(first);
+
+        while (queue.Count != 0)
+        {
+            PathFinding.PathRoom current = queue.Dequeue();
+            // A room is marked when it is dequeued, so it can be queued more than once. Each copy
+            // only adds neighbours that are still unmarked.
+            rooms[current.ahh].ࢷ = false;
+            PathFinding.PathRoom next;
+            next.ahh = -1;
+            next.ahi = current.ahh;
+
+            next.ahh = rooms[current.ahh].apt;
+            if (next.ahh != -1 && rooms[next.ahh].ࢷ)
+            {
+                queue.Enqueue(next);
+            }
+
+            next.ahh = rooms[current.ahh].apu;
+            if (next.ahh != -1 && rooms[next.ahh].ࢷ)
+            {
+                queue.Enqueue(next);
+            }
+
+            for (int up = 0; up < rooms[current.ahh].apv.Length; up++)
+            {
+                next.ahh = rooms[current.ahh].apv[up];
+                if (next.ahh != -1 && rooms[next.ahh].ࢷ)
+                {
+                    queue.Enqueue(next);
+                }
+            }
+
+            for (int down = 0; down < rooms[current.ahh].ࡪ.Length; down++)
+            {
+                next.ahh = rooms[current.ahh].ࡪ[down];
+                if (next.ahh != -1 && rooms[next.ahh].ࢷ)
+                {
+                    queue.Enqueue(next);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Returns a room reachable from room 0, starting from a random offset and wrapping around, or
+    /// -1.
+    /// </summary>
+    public static int aek(List<Room> rooms)
+    {
+        HouseBuilder.ࡥ(rooms, 0);
+        int offset = UnityEngine.Random.Range(0, rooms.Count);
+
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (! rooms[(offset + i) % rooms.Count].ࢷ)
+            {
+                return ((offset + i) % rooms.Count);
+            }
+        }
+        return -1;
+    }
+
+    /// <summary>
+    /// Finds a room on the same floor whose right edge exactly equals this room's left edge. Uses
+    /// exact float equality.
+    /// </summary>
+    public static int ࢶ(List<Room> rooms, int index)
+    {
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (rooms[i].ࣆ == rooms[index].ࣆ && rooms[i].ࡊ + rooms[i].aqs() == rooms[index].ࡊ)
+            {
+                return i;
+            }
+        }
+        return -1;
+    }
+
+    public static int ael(List<Room> rooms, int index)
+    {
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (rooms[i].ࣆ == rooms[index].ࣆ && rooms[index].ࡊ + rooms[index].aqs() == rooms[i].ࡊ)
+            {
+                return i;
+            }
+        }
+        return -1;
+    }
+
+    /// <summary>
+    /// Follows only the right links, then the left links from where that chain ended, to find to on
+    /// the same row of doors.
+    /// </summary>
+    public static bool aem(List<Room> rooms, int from, int to)
+    {
+        if (from == to)
+        {
+            return true;
+        }
+
+        int current = from;
+        while (rooms[current].apt != -1)
+        {
+            current = rooms[current].apt;
+            if (current == to)
+            {
+                return true;
+            }
+        }
+        while (rooms[current].apu != -1)
+        {
+            current = rooms[current].apu;
+            if (current == to)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Reports UP or DOWN only when toRoom is the first ladder in that direction and x lies within
+    /// tolerance of it.
+    /// </summary>
+    public static HouseBuilder.Direction aen(List<Room> rooms, int fromRoom, float x, int toRoom, float tolerance)
+    {
+        if (fromRoom == toRoom)
+        {
+            return HouseBuilder.Direction.NONE;
+        }
+
+        for (int i = 0; i < rooms[fromRoom].apv.Length; i++)
+        {
+            if (rooms[fromRoom].apv[i] == toRoom)
+            {
+                float upDistance = Mathf.Abs(rooms[fromRoom].ࡊ + rooms[fromRoom].ࢪ(i) - x);
+
+                if (upDistance <= tolerance)
+                {
+                    return HouseBuilder.Direction.UP;
+                }
+                break;
+            }
+        }
+
+        for (int j = 0; j < rooms[fromRoom].ࡪ.Length; j++)
+        {
+            if (rooms[fromRoom].ࡪ[j] == toRoom)
+            {
+                float downDistance = Mathf.Abs(rooms[fromRoom].ࡊ + rooms[fromRoom].ࢪ(j) - x);
+                
+                if (downDistance <= tolerance)
+                {
+                    return HouseBuilder.Direction.DOWN;
+                }
+                break;
+            }
+        }
+        return HouseBuilder.Direction.NONE;
+    }
+
+    /// <summary>
+    /// Switches all room lights together. It needs the objects created by ࢨ and finds them by name.
+    /// </summary>
+    public static void aeo(List<Room> rooms, bool on)
+    {
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            if (on)
+            {
+                Transform group = adr.Find("light_" + i.ToString(World.ࢰ));
+                foreach (Transform child in group)
+                {
+                    child.light.enabled = true;
+                }
+                ads.Find("light_on_" + i.ToString(World.ࢰ)).renderer.enabled = true;
+                ࡱ.Find("light_off_" + i.ToString(World.ࢰ)).renderer.enabled = false;
+                rooms[i].aqb = Room.LightStates.ON;
+            } else {
+                Transform group = adr.Find("light_" + i.ToString(World.ࢰ));
+                foreach (Transform child in group)
+                {
+                    child.light.enabled = false;
+                }
+                ads.Find("light_on_" + i.ToString(World.ࢰ)).renderer.enabled = false;
+                ࡱ.Find("light_off_" + i.ToString(World.ࢰ)).renderer.enabled = true;
+                rooms[i].aqb = Room.LightStates.OFF;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Writes the house settings line, the poltergeist settings line, then one line per room. Any
+    /// existing file is replaced. On an exception it logs the error and returns false; the writer
+    /// is not closed in that case.
+    /// </summary>
+    public static bool aep(ref List<Room> rooms, string fileName)
+    {
+        string filePath = string.Empty;
+        string directory = string.Empty;
+
+        directory = Application.dataPath + "\\Levels\\";
+
+        try
+        {
+            if (!Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+
+            filePath = directory + fileName + ".txt";
+            if (File.Exists(filePath))
+            {
+                File.Delete(filePath);
+                World.sm.any("File '" + fileName + "' will be rewritten.", false);
+            }
+
+            StreamWriter writer = File.CreateText(filePath);
+            string line = string.Empty;
+
+            foreach (KeyValuePair<string, string> pair in House.ࢁ)
+            {
+                line += pair.Key + ";" + pair.Value + ";";
+            }
+            writer.WriteLine(line);
+            line = string.Empty;
+
+            foreach (KeyValuePair<string, string> pair in PoltergeistCommon.akj)
+            {
+                line += pair.Key + ";" + pair.Value + ";";
+            }
+            writer.WriteLine(line);
+
+            for (int i = 0; i < rooms.Count; i++)
+            {
+                // apw and apx appear twice in each line, so the Room(string) parser has to expect
+                // that column order.
+                string roomLine = rooms[i].ࡊ.ToString(World.ࢰ) + "," + rooms[i].ࣆ.ToString(World.ࢰ) + "," + rooms[i].ࢲ.ToString(World.ࢰ)
+                    + "," + rooms[i].apw.ToString(World.ࢰ) + "," + rooms[i].apx.ToString(World.ࢰ)
+                    + "," + rooms[i].aqa.ToString(World.ࢰ) + "," + rooms[i].apw.ToString(World.ࢰ) + "," + rooms[i].apx.ToString(World.ࢰ)
+                    + "," + rooms[i].aqb + "," + rooms[i].aqd.ToString(World.ࢰ)
+                    + "," + rooms[i].apt.ToString(World.ࢰ) + "," + rooms[i].apu.ToString(World.ࢰ);
+                for (int j = 0; j < rooms[i].apv.Length; j++)
+                {
+                    roomLine = roomLine + "," + rooms[i].apv[j];
+                    roomLine = roomLine + "," + rooms[i].ࡪ[j];
+                }
+                roomLine += "#";
+                foreach (KeyValuePair<string, string> property in rooms[i].ࢠ)
+                {
+                    roomLine += property.Key + ";" + property.Value + ";";
+                }
+                writer.WriteLine(roomLine);
+            }
+            writer.Close();
+            World.sm.any("Level properties were saved to file '" + fileName + "'.", false);
+            return true;
+        } catch (Exception e)
+        {
+            World.sm.any("EXCEPTION: an error occured while trying to write level properties to file '" + fileName + "'.", false);
+            World.sm.any(e.Message, false);
+        }
+        return false;
+    }
+
+    public static bool ࠀ(ref List<Room> rooms, string fileName)
+    {
+        World.sm.any("Try to load level settings from file '" + fileName + "'.", false);
+
+        // A file in the data folder comes first. If there is none, the level is loaded from a
+        // TextAsset under Resources/Levels.
+        string filePath = Application.dataPath + "/Levels/" + fileName + ".txt";
+
+        try
+        {
+            if (fileName == string.Empty)
+            {
+                World.sm.any("File was not set.", false);
+                return false;
+            }
+
+            string text;
+            if (System.IO.File.Exists(filePath))
+            {
+                using (StreamReader reader = new StreamReader(filePath))
+                {
+                    text = reader.ReadToEnd();
+                }
+            } else {
+                TextAsset asset = Resources.Load("Levels/" + fileName) as TextAsset;
+                if (!asset)
+                {
+                    World.sm.any("File '" + fileName + "' does not exist.", false);
+                    return false;
+                }
+                text = asset.text;
+            }
+
+            // rooms is replaced only after some text was found. A parse failure after this point
+            // leaves a partly filled list.
+            rooms = new List<Room> ();
+            using (StringReader stringReader = new StringReader(text))
+            {
+                string houseLine = stringReader.ReadLine();
+                string poltergeistLine = stringReader.ReadLine();
+                House.adb(houseLine, poltergeistLine);
+                string roomLine;
+                while ((roomLine = stringReader.ReadLine()) != null)
+                {
+                    Room room = new Room(roomLine);
+                    rooms.Add(room);
+                }
+            }
+            World.sm.any("Level properties were loaded from file '" + fileName + "'.", false);
+            return true;
+        } catch (Exception e)
+        {
+            World.sm.any("EXCEPTION: an error occured while trying to load level properties from file '" + fileName + "'.", false);
+            World.sm.any(e.Message, false);
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Floors alternate between two layer sets, and rooms along each floor's path alternate within
+    /// a set, so neighbours never share a layer. For example, floor -1 maps to 1 and floor 2 to 0.
+    /// </summary>
+    private static void AssignRoomLayers(List<Room> rooms)
+    {
+        int lowest = ࢭ(rooms);
+        int floorCount = ࡐ(rooms);
+        int floorLayerCount = 2;
+        int roomLayerCount = 2;
+
+        for (int floor = -lowest; floor < floorCount; floor++)
+        {
+            int floorLayer;
+            if (floor >= 0)
+            {
+                floorLayer = floor % floorLayerCount;
+            } else {
+                floorLayer = (floor + floorLayerCount) % floorLayerCount;
+            }
+
+            List<RoomPoint> path = PathFinding.ahd(rooms, floor);
+            for (int i = 0; i < path.Count; i++)
+            {
+                int roomLayer = i % roomLayerCount;
+                string layerName = "Indoors" + floorLayer.ToString(World.ࢰ) + "_" + roomLayer.ToString(World.ࢰ);
+                rooms[path[i].ࢽ].ࢱ = LayerMask.NameToLayer(layerName);
+            }
+        }
+    }
+}

@@ -1,0 +1,362 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class PoltergeistBall : PoltergeistBase
+{
+  public SelfAxisRotate ball;
+  
+  public float radius;
+
+  private float targetCoordX;
+  private int targetRoom;
+  private List<HouseBuilder.RoomPoint> pathToPlayer;
+  private int pathIndex;
+  
+  public enum States
+  {
+    AI_MOVE = 0,
+    AI_FINISHED = 1
+  }
+  public States state = States.AI_FINISHED;
+  
+  private float fadeTime = 0.5f;
+  private bool releaseBallSound;
+  
+  //Lifecycle functions
+  public static float rollSpeedXMin;
+  public static float disappearTime;
+  public static float ballDisappearTime;  
+  public static float ballStopTime;
+  
+  //-------------------- Start initialisation
+  private void Awake()
+  {
+    CommonInAwake();
+    ball = base.gameObject.AddComponent<SelfAxisRotate>();
+    
+    timeout = ballDisappearTime;
+  }
+  
+  private void Start()
+  {
+    if (coordX < World.Player.coordX)
+    {
+      lookingAt = 1;
+      ball.rotationVector = Vector3.down;
+    }
+    
+    else
+    {
+      lookingAt = -1;
+      ball.rotationVector = Vector3.up;
+    }
+    
+    gameObject.layer = House.Rooms[hasRoom].cLayer;
+    
+    //Determine speed of motion
+    ball.rotationSpeed = fadeTime / radius * Mathf.Rad2Deg;
+    
+    if (House.Rooms[hasRoom].lightState == Room.LightStates.ON)
+    {
+      // In a lit room the ball stays invisible and starts rolling at once.
+      SwitchVis(Visibility.Layers.LAYER_AI, 0f);
+      WatchModeOn();
+    }
+    
+    else
+    {
+      AppearModeOn(disappearTime);
+    }
+    
+    time = PoltergeistBase.checkTime;
+    
+    //Set/reset speed of poltergeist
+    speedX = 6f * PoltergeistBall.rollSpeedXMin;    
+    
+    //Set other room for catch behaviour
+    ShuffleRooms();
+  }
+  
+  public void RollToRoom(int roomId)
+  {
+    //Change rooms behind otherside wall
+    hasRoom = roomId;
+    gameObject.layer = House.Rooms[hasRoom].cLayer;
+    
+    if (House.Rooms[hasRoom].lightState == Room.LightStates.ON)
+    {
+      SwitchVis(Visibility.Layers.LAYER_AI, 0f, disappearTime);
+    }
+    
+    else
+    {
+      AppearModeOn(disappearTime);
+    }
+    
+    if (lookingAt == 1) //Roll right
+    {
+      // pathIndex follows the ball along pathToPlayer, moving up when rolling right and down when
+      // rolling left. This assumes the path is ordered left to right.
+      pathIndex++;
+    }
+    
+    else //Roll lefr
+    {
+      pathIndex--;
+    }
+    
+    releaseBallSound = false;
+    
+  }
+  
+  private void ShuffleRooms()
+  {
+    //Trace a way to player
+    pathToPlayer = PathFinding.GetWayToPlayer(House.Rooms, hasRoom);
+    pathIndex = PathFinding.GetRoomIndex(new HouseBuilder.RoomPoint(hasRoom, 0f), pathToPlayer);    
+  }
+  
+  //-------------------- End initialisation
+  
+  private void Update()
+  {    
+    //Время жизни призрака от его появления до его исчезновения
+    if (stateAction == Behaviours.APPEAR)
+    {
+      AppearBehaviour();
+      MoveToPlayer();
+    }
+    
+    if (stateAction == Behaviours.ROLL)
+    {
+      rollBehaviour();
+      MoveToPlayer();
+    }
+    
+    if (stateAction == Behaviours.STOP)
+    {
+      StopBehaviour();
+    }
+    
+    if (stateAction == Behaviours.DISAPPEAR)
+    {
+      DisappearBehaviour();
+      MoveToPlayer();
+    }
+    
+    if (state == States.AI_MOVE)
+    {
+      MoveByForcep();
+    }
+    
+    if (visibilityState == VisibilityStates.CHANGE)
+    {
+      ChangeVisibility();
+    }
+    
+    //Stop ball roll
+    if (!releaseBallSound &&
+        House.Rooms[hasRoom].lightState != Room.LightStates.ON &&
+        hasRoom == World.Player.hasRoom)
+    {
+      // Plays the roll sound once per room, only in the player's room and only when that room is
+      // dark. RollToRoom re-arms it.
+      Sounds.ReleaseBall(this, ref releaseBallSound);
+    }
+  }  
+
+  
+  private void rollBehaviour()
+  {
+    if (time > 0f)
+    {
+      time -= Time.deltaTime;
+      
+      // Sums how far the player moved during checkTime. Once the window ends, a total above zero
+      // but below speedX (6 × rollSpeedXMin) stops the ball.
+      rollSpeedX += Mathf.Abs(currentCoordX - World.Player.coordX);
+      currentCoordX = World.Player.coordX; //Remember for new check list
+    } 
+    
+    else if (rollSpeedX > 0f && rollSpeedX < speedX)
+    {
+      StopPoltergeist();
+    }
+    
+    //Smash this poltergeist for a failed hit
+    if (visibility >= 0.5f && World.Player.locked && !World.Player.stunned &&
+        House.Rooms[World.Player.hasRoom].cEnd == House.Rooms[hasRoom].cEnd &&
+        Mathf.Abs(coordX - World.Player.coordX) < radius - 0.1f) //about distance to hit
+    {
+      if (House.Rooms[hasRoom].lightState != Room.LightStates.ON)
+      {
+        Sounds.PlayOnSource(Sounds.playerSource, Sounds.GetSoundPart("poltergeist_disappear", null, null), -1f, true); //Player hits a poltergeist
+      }
+      
+      DisappearStaticByFlashLight();
+      // forceCount is static, so the 1st and 10th achievements count banishments across all
+      // poltergeists.
+      forceCount++;
+      
+      if (forceCount == 1)
+      {
+        Achievements.DoAchievement("POYAVLYASHKA");
+        
+      }
+      
+      else if (forceCount == 10)
+      {
+        Achievements.DoAchievement("POYAVLYASHKA_10");
+      }
+      
+      DisappearModeOn(PoltergeistBase.disappearTimeMax, true, true);
+    }
+
+    if (timeout > 0f)
+    {
+      timeout -= Time.deltaTime;
+    }
+    
+    else
+    {
+      DisappearModeOn(disappearTime);
+    }
+  }
+  
+  private void MoveToPlayer()
+  {
+    if (state == States.AI_FINISHED && stateAction != Behaviours.STOP)
+    {
+      float limitWidthPoint;
+      
+      //Определить желаемую комнату 
+      if (lookingAt == 1)
+      {
+        // Target point for rolling right is radius short of the room's right wall. Past it, the
+        // ball heads for the next room on the path.
+        limitWidthPoint = House.Rooms[hasRoom].cNumB + House.Rooms[hasRoom].GetWidth() - radius;
+        
+        if (coordX < limitWidthPoint) //Находимся в текущей комнате
+        {
+          targetRoom = hasRoom;
+        }
+
+        else if (pathIndex != pathToPlayer.Count - 1) //Исключить выход за границы пути
+        {
+          targetRoom = pathToPlayer[pathIndex + 1].roomNum; //Двигаемся к той комнате, которую нам укажет путь
+        }
+
+        else //Мы прибыли.
+        {
+          // At the end of the path, the ball fades out while still moving.
+          DisappearModeOn(disappearTime);
+        }
+      }
+
+      else //lookingAt == -1
+      {
+        limitWidthPoint = House.Rooms[hasRoom].cNumB + radius;
+
+        if (coordX > limitWidthPoint) //Находимся в текущей комнате
+        {
+          targetRoom = hasRoom;
+        }
+
+        else if (pathIndex != 0) 
+        {
+          targetRoom = pathToPlayer[pathIndex - 1].roomNum; //Двигаемся к той комнате, которую нам укажет путь
+        }
+
+        else //Мы прибыли.
+        {
+          DisappearModeOn(disappearTime);
+        }
+
+      }
+      
+      //Если мы не собирается до конца исчезать
+      if (stateAction != Behaviours.DISAPPEAR)
+      {
+        //Определить желаемую точку в этой комнате
+        if (lookingAt == 1)
+        {
+          targetCoordX = House.Rooms[targetRoom].cNumB + House.Rooms[targetRoom].GetWidth() - radius;
+        }
+        
+        else
+        {
+          targetCoordX = House.Rooms[targetRoom].cNumB + radius;
+        }
+      }
+      
+      else
+      {
+        if (lookingAt == 1)
+        {
+          // While disappearing the target is far outside the house, so the ball keeps rolling
+          // until it is removed.
+          targetCoordX = 1000f;
+        }
+        
+        else
+        {
+          targetCoordX = -1000f;
+        }
+      }
+      
+      // Movement is planned once and then carried out by MoveByForcep until the target is reached,
+      // which sets AI_FINISHED again.
+      state = States.AI_MOVE; //saving spend resource
+    }
+  }
+  
+  private void StopPoltergeist()
+  {
+    Destroy(ball);
+    
+    state = States.AI_FINISHED;
+    stateAction = Behaviours.STOP;
+  }
+  
+  private void StopBehaviour()
+  {
+    //Do nothing and wait for destroy soon
+    if (ballStopTime > 0f)
+    {
+      // ballStopTime is static, so this countdown uses up the shared value for every ball.
+      ballStopTime -= Time.deltaTime;
+    }
+
+    else
+    {
+      DisappearModeOn(disappearTime);
+    }
+  }
+  
+  private void MoveByForcep()
+  {
+    //Двигаемся.
+    coordX += lookingAt * Time.deltaTime * fadeTime;
+    
+    // The ball changes room as soon as its X enters the target room's span.
+    if (coordX >= House.Rooms[targetRoom].cNumB &&
+        coordX <= House.Rooms[targetRoom].cNumB + House.Rooms[targetRoom].GetWidth() &&
+        hasRoom != targetRoom)
+    {
+      RollToRoom(targetRoom);
+    }
+
+    //Предел движения.
+    if ((lookingAt == 1 && coordX > targetCoordX)
+        ||
+        (lookingAt == -1 && coordX < targetCoordX))
+    {
+      // Clamped so the ball never overshoots the target point.
+      coordX = targetCoordX;
+      state = States.AI_FINISHED;
+    }
+    
+    
+    ear.position = new Vector3(coordX, coordY, coordZ);   
+  }
+}

@@ -1,0 +1,241 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+
+public abstract class PoltergeistBase : Personage
+{
+    
+  public PoltergeistCommon.Poltergeists type;
+  
+  public enum Behaviours
+  {
+    APPEAR = 0,
+    ROLL = 1,
+    WATCH = 2,
+    STOP = 3,
+    DISAPPEAR = 4,
+    SLEEP = 5
+  }
+  public Behaviours stateAction;
+  
+  //-------------------- Start lifecycle
+  public static float disappearTimeMax;
+  public static float checkTime;
+  public static float sleepTime;
+  
+  protected float time;
+  protected float timeout;
+  
+  protected float sleepTime2;
+      
+  protected float currentCoordX;
+  protected float rollSpeedX;
+  protected float speedX;
+  
+  public static float watchTime;
+  public static int forceCount;
+  
+  private bool byPlayerForce;
+  private bool showDisappearingPhrase;
+  
+  public static float rareLightningDistance = 1.4f;
+
+  protected void CommonInAwake()
+  {
+    ear = base.transform;
+    
+    appearance = GetComponent<Renderer>();
+    
+    //Координаты призрака
+    coordX = ear.position.x;
+    coordY = ear.position.y;
+    coordZ = ear.position.z;
+    
+    //Отключить тени
+    appearance.castShadows = false;
+    appearance.receiveShadows = false;
+
+    //Прозрачность фантома определяется игровыми параметрами
+    maxVis = 1f;
+    
+    //Изначльное состояние - невидимость
+    vis = 0f;
+
+    //Real visibility
+    visibility = vis*maxVis;
+
+    if (visibility == 0f)
+    {
+      VisibilityZero();
+    }
+
+    visRoom = -1;
+    lastRoom = -1;
+    
+    currentCoordX = World.Player.coordX;
+  }
+  
+  public void AppearModeOn(float lastDisappearTime)
+  {
+    SwitchVis(Visibility.Layers.LAYER_AI, 1f, lastDisappearTime);
+    
+    stateAction = Behaviours.APPEAR;
+  }
+  
+  protected void AppearBehaviour()
+  {
+    // Exact comparison; this relies on ChangeVisibility landing exactly on 1.
+    if (visibility == 1f)
+    {
+      WatchModeOn();
+      
+      if (World.Place == World.States.HOUSE)
+      {
+        World.Main.Report("Poltergeist " + gameObject.name.ToUpper() + " appeared.", false);
+        
+        if (hasRoom == World.Player.hasRoom)
+        {
+          TimeEvent.Create(TimeEvent.EventTypes.PHRASE, "ghost_appeared");
+          
+          // The ghost is on the side opposite to where the player faces.
+          if ((coordX > World.Player.coordX && World.Player.lookingAt == -1) ||
+              (coordX < World.Player.coordX && World.Player.lookingAt == 1))
+          {
+            //Behind player
+            if (EnemyCommon.spirits.Count > 0)
+            {
+              Sounds.Say("poltergeist_behind");
+            }
+          }
+        }
+        
+        // Half the time, and only when the voices counter is zero, the player sighs.
+        if (UnityEngine.Random.value <= 0.5f)
+        {
+          int voiceDybovsky = PortalCommon.GetVoicesCounterState();
+
+          if (voiceDybovsky == 0)
+          {
+            Sounds.PlayOnSource(Sounds.playerSource, Sounds.soundParts["dybovsky_sigh"], -1f, true);
+          }
+        }
+      }
+    }
+  }
+
+  protected void WatchModeOn()
+  {
+    // Ball types roll. Every other type only watches.
+    if (type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_SMALL
+        || type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_BIG)
+    {
+      stateAction = Behaviours.ROLL;
+    }
+    
+    else
+    {
+      stateAction = Behaviours.WATCH;
+    }
+  }
+  
+  public void DisappearModeOn(float lastDisappearTime, bool byPlayer = false, bool showPhrase = true)
+  {
+    byPlayerForce = byPlayer;
+    showDisappearingPhrase = showPhrase;
+    
+    SwitchVis(Visibility.Layers.LAYER_AI, 0f, lastDisappearTime);
+    stateAction = Behaviours.DISAPPEAR;
+  }
+  
+  protected void DisappearBehaviour()
+  {
+    if (visibility == 0f)
+    {      
+      //Really delte object
+      if (World.Place == World.States.HOUSE)
+      {
+        World.Main.Report("Poltergeist " + gameObject.name.ToUpper() + " disappeared.", false);
+        PoltergeistCommon.poltergeists.Remove(this);
+        Destroy(gameObject);
+      }
+      
+      else
+      {        
+        SleepModeOn();
+      }
+      
+      // This runs after Destroy, which takes effect at end of frame, so the phrase still fires.
+      if (showDisappearingPhrase && World.Place == World.States.HOUSE && hasRoom == World.Player.hasRoom)
+      {
+        if (byPlayerForce)
+        {
+          TimeEvent.Create(TimeEvent.EventTypes.PHRASE, "ghost_player_disappeared");
+        }
+        
+        else
+        {
+          TimeEvent.Create(TimeEvent.EventTypes.PHRASE, "ghost_disappeared");
+        }
+      }
+    }
+  }
+  
+  private void SleepModeOn()
+  {
+    if (World.Place == World.States.HOUSE)
+    {
+      World.Main.Report("Poltergeist " + gameObject.name.ToUpper() + " switched on SLEEP.", false);
+    }
+    
+    // Copies the shared static sleep time into a per-instance countdown.
+    sleepTime2 = PoltergeistBase.sleepTime;
+    stateAction = Behaviours.SLEEP;
+  }
+  
+  protected void SleepBehaviour()
+  {
+    if (sleepTime2 > 0f)
+    {
+      sleepTime2 -= Time.deltaTime;
+    }
+
+    else
+    {
+      //Reset current coords
+      currentCoordX = World.Player.coordX; //Remember for new check list
+
+      //Statics type is default one
+      if (type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_SMALL || type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_BIG)
+      {
+        timeout = PoltergeistBall.ballDisappearTime;
+        AppearModeOn(PoltergeistBall.disappearTime);
+      }
+      
+      else
+      {
+        // Non-ball types use the static poltergeist timings.
+        timeout = PoltergeistStatic.freezeTime;
+        AppearModeOn(PoltergeistStatic.disappearTime);
+      }
+
+    }
+  }
+  
+  protected void DisappearStaticByFlashLight()
+  {
+    // Chooses the sound dose by room light.
+    if (House.Rooms[hasRoom].lightState == Room.LightStates.ON)
+    {
+      House.PlayDose(House.poltergeistDoseA,
+                     true, //force mix
+                     true); //now
+    }
+    
+    else
+    {
+      House.PlayDose(House.poltergeistDoseB,
+                     true, //force mix
+                     true); //now
+    }
+  }
+}

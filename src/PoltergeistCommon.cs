@@ -1,0 +1,462 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+
+public class PoltergeistCommon {
+
+	public static Dictionary<string, string> akj;										// Probabilities of each possible poltergeist
+	public static List<PoltergeistBase> akk;											// Existing poltergeists
+	private static float[] probabilityCoefficients;										// Poltergeists occurence probability coefficients
+	public static Dictionary<string, PoltergeistCommon.Poltergeist> ࡦ;	// Next date and time of each possible poltergeist occurence
+	public static Transform akm;														// Poletergeists parent
+	public static float akn;															// Poltergeists min day
+	public static float ako;															// Pause between poltergeist occurences on different event
+	public static float ࠂ;															// Time left until light is broken (delayed light breaking)
+	public static float akq;															// Time of poltergeist's last occurence
+	public static float ࢮ;															// Time of portal's nearest occurence
+	public static int akr;																// Number of occured poltergeists
+	public static int aks;																// Min number of seconds to force first poltergeist occurence
+	public static float ࡹ;															// Time to force poltergeist occurence
+	public static float akt;															// Time left until poltergeist occurence forcing (used only in LIGHT_TURN_OFF)
+	public static float ࡴ;															// House time since new rooms are added (for poltergeists to appear VIP observers)
+	public static int akp = -1;															// Current 'broken light' poltergeist room
+	public static bool ࡖ;																// Is it time for a poltergeist?
+	
+	// Possible poltergeists
+	public enum Poltergeists {
+		LIGHT_TURN_OFF,
+		LIGHT_BREAK,
+		THUNDER,
+		SCARY_SOUND,
+		LEAVES_BRANCHES_BALL_SMALL,
+		LEAVES_BRANCHES_BALL_BIG,
+		SACK_MAN,
+		LEAVES_FACE,
+		BOX_MAN,
+		SPIDER,
+		HIVE,
+		MASKS,
+		LEAVES_MAN_1,
+		LEAVES_MAN_2,
+		LEAVES_MAN_3,
+		LEAVES_MAN_4,
+		LEAVES_MAN_5
+	}
+	
+	
+	// Set probability coefficients of poltergeists
+	public static void aku () {
+		probabilityCoefficients = Parsing.agt(World.rv["ptgProbCoef"]);
+	}
+
+	// Set poltergeist probabilities manualy (for testing)
+	public static void akv (string ptgs) {
+		string[] ptgsArr = ptgs.Split(';');
+		
+		// Entries come in name;value pairs; a trailing unpaired name is ignored, and a name only
+		// overrides when it is known and already unlocked for the current house value.
+		for (int i = 0; i < ptgsArr.Length - 1; i += 2) {
+			if (World.rw.ContainsKey(ptgsArr[i]) && World.rw[ptgsArr[i]] <= House.ࢾ)
+					akj[ptgsArr[i]] = ptgsArr[i + 1];
+		}
+	}
+
+	// Calculate next occurence date of all poltergeists
+	public static void akw () {
+		// Each probability string is "weight,minTime". Entries whose scaled weight is zero or
+		// negative get no schedule entry at all, so they never fire.
+		foreach (KeyValuePair<string, string> ptg in akj) {
+			string[] ptgArr = ptg.Value.Split(',');
+			// House.ࢣ is treated as 1-based; past the end of the coefficient table the last
+			// coefficient is reused, so later values keep the final scaling.
+			int probIndex = House.ࢣ - 1;
+			if (probIndex >= probabilityCoefficients.Length)
+				probIndex = probabilityCoefficients.Length - 1;
+			// Example: weight "20" with coefficient 1.5 gives 30, which the Poltergeist
+			// constructor turns into lambda 0.3.
+			float healthMax = Convert.ToSingle(ptgArr[0], World.ࢰ) * probabilityCoefficients[probIndex];
+			if (healthMax > 0f) {
+				float minTime = Convert.ToSingle(ptgArr[1], World.ࢰ);
+				ࡦ[ptg.Key] = new Poltergeist(ptg.Key, healthMax, minTime);
+			}
+		}
+	}
+
+	// Search for existing poltergeist by room number
+	public static bool ࢴ (int r, bool exactBehaviour = false) {
+		// Only the first non-disappearing poltergeist in room r is handled. The method returns
+		// true only in exactBehaviour mode; the visibility update path always reports false.
+		for (int i = 0; i < akk.Count; i++) {
+			if (akk[i].aht == r && akk[i].ajt != PoltergeistBase.Behaviours.DISAPPEAR) {
+				if (exactBehaviour)
+					return true;
+
+				if (House.ࣂ[r].aqb == Room.LightStates.ON) {													// Make visible
+					// ࢯ equal to 1 is the fully faded state; only then is a full fade-in with map
+					// and dialog refresh done, otherwise just a partial fade-in.
+					if (akk[i].ࢯ == 1f) {
+						TimeEvent.aot(House.ࡑ);																	// Update next time event
+						akk[i].akf(PoltergeistBase.ajv, false, true);											// Fade in
+						House.ࡾ(House.ace, true, true);														// Draw map ceiling
+						if (World.rx == World.States.HOUSE && House.ach) {
+							House.abz = true;																	// Update dialog text
+							World.ࠔ.rm(akk[i].ahv, akk[i].ahw + 1.18f, GameCamera.pq, 1f, true, 1f, string.Empty);
+						}
+					}
+					else
+						akk[i].akf(0.5f, false, false);														// Little fade in (from blink)
+				} else
+					akk[i].akd(PoltergeistBase.ajv);															// Fade out
+				break;
+			}
+		}
+		return false;
+	}
+
+	// Find nearest portal occurence
+	public static void akx () {
+		// 1000 acts as "no portal pending"; only portals in WAIT, BEFORE_OPEN or RESTORE lower it
+		// to the soonest absolute house time.
+		ࢮ = 1000f;
+
+		for (int i = 0; i < PortalCommon.amz.Count; i++) {
+			if (PortalCommon.amz[i].alj == Portal.States.WAIT) {
+				if (House.ࡑ + PortalCommon.amz[i].aly < ࢮ)
+					ࢮ = House.ࡑ + PortalCommon.amz[i].aly;
+			}
+			if (PortalCommon.amz[i].alj == Portal.States.BEFORE_OPEN) {
+				if (House.ࡑ + PortalCommon.amz[i].alz < ࢮ)
+					ࢮ = House.ࡑ + PortalCommon.amz[i].alz;
+			}
+			if (PortalCommon.amz[i].alj == Portal.States.RESTORE) {
+				if (House.ࡑ + PortalCommon.amz[i].ࢯ < ࢮ)
+					ࢮ = House.ࡑ + PortalCommon.amz[i].ࢯ;
+			}
+		}
+	}
+	
+	// Update poltergeist probabilities
+	public static void Update () {
+		// Check if possible to create poltergeist
+		if (House.ࡑ > akn && (House.ࡑ - akq > ako) && (ࢮ < House.ࡑ || ࢮ - House.ࡑ > ako) )
+			ࡖ = true;
+		else
+			ࡖ = false;
+
+		// ElementAt on a Dictionary walks the entries each call. Reassigning an existing key's
+		// value below does not add or remove keys, so the count stays fixed during the loop.
+		for (int i = 0; i < ࡦ.Count; i++) {
+			// Countdown each poltergeist occurence time
+			if (ࡦ.ElementAt(i).Value.ࢉ <= House.ࡑ) {
+				// A due entry is rescheduled even when events are blocked or the event fails, so a
+				// blocked poltergeist waits a whole new interval instead of firing as soon as it
+				// is allowed.
+				if (ࡖ) {
+					// Start poltergeist occurence event
+					bool poltergeistIsOccured = false;
+					if (ࡦ.ElementAt(i).Key == "light_turn_off")
+						poltergeistIsOccured = ChangeRoomLight(Room.LightStates.OFF);
+					else if (ࡦ.ElementAt(i).Key == "light_break")
+						poltergeistIsOccured = ChangeRoomLight(Room.LightStates.BROKEN);
+					else if (ࡦ.ElementAt(i).Key == "thunder")
+						poltergeistIsOccured = MakeThunder();
+					else if (ࡦ.ElementAt(i).Key == "scary_sound")
+						poltergeistIsOccured = PlayScarySound();
+					else if (ࡦ.ElementAt(i).Key == "leaves_branches_ball_small" || ࡦ.ElementAt(i).Key == "leaves_branches_ball_big") {
+						string name = ࡦ.ElementAt(i).Key;
+						poltergeistIsOccured = ࢹ(name);
+					}
+					else if (ࡦ.ElementAt(i).Key == "box_man" || ࡦ.ElementAt(i).Key == "hive" || ࡦ.ElementAt(i).Key == "leaves_face"
+						|| ࡦ.ElementAt(i).Key == "leaves_man_1"  || ࡦ.ElementAt(i).Key == "leaves_man_2" || ࡦ.ElementAt(i).Key == "leaves_man_3"
+						|| ࡦ.ElementAt(i).Key == "leaves_man_4"  || ࡦ.ElementAt(i).Key == "leaves_man_5" || ࡦ.ElementAt(i).Key == "masks"
+						|| ࡦ.ElementAt(i).Key == "sack_man" || ࡦ.ElementAt(i).Key == "spider_ptg") {
+						string name = ࡦ.ElementAt(i).Key;
+						poltergeistIsOccured = akz(name);
+					}
+					
+					// Save time
+					if (poltergeistIsOccured)
+						akq = House.ࡑ;
+				}
+				
+				// Calculate new poltergeist occurence time and save
+				Poltergeist ptg = ࡦ.ElementAt(i).Value;
+				// Poltergeist is a struct, so the modified copy must be written back into the
+				// dictionary or the new time is lost.
+				float nextInterval = ptg.alc();
+				ptg.ࢉ = House.ࡑ + nextInterval;
+				ࡦ[ࡦ.ElementAt(i).Key] = ptg;
+
+				// Debug time to occur
+				if (World.ࢿ)
+					World.sm.any("Poltergeist " + ptg.ala.ToUpper() + " will possibly occur in " + Mathf.Round(nextInterval).ToString(World.ࢰ) + " seconds.");
+			}
+		}
+
+		// Count down LIGHT_BREAK poltergeist outro time
+		if (ࠂ > 0f)
+			ࠂ -= Time.deltaTime;
+		else if (akp != -1) {
+			RoomLight.ࡒ(akp, Sounds.bn);
+			World.sm.any("Light was broken in room " + akp.ToString(World.ࢰ) + ".");
+			akp = -1;
+		}
+	}
+	
+	
+	// Make turn off or break last turned on light
+	private static bool ChangeRoomLight (Room.LightStates lightState) {
+		// Find room index with light turned on
+		List<int> ligths = new List<int>();
+		for (int i = 0; i < House.ࣂ.Count; i++) {
+			if (House.ࣂ[i].aqb == Room.LightStates.ON)
+				ligths.Add(i);
+		}
+		
+		if (ligths.Count == 0) {
+			World.sm.any("There are no rooms where light is turned on.");
+			return false;
+		}
+
+		// Debug messages
+		if (lightState == Room.LightStates.OFF)
+			World.sm.any("Poltergeist LIGHT_TURN_OFF has occured.");
+		else if (lightState == Room.LightStates.BROKEN)
+			World.sm.any("Poltergeist LIGHT_BREAK has occured.");
+
+		// Make light state change
+		int lightRoomIndex = ligths[UnityEngine.Random.Range(0, ligths.Count)];
+		// Turning off and breaking pick uniformly among rooms whose light is on; with none lit the
+		// event fails and the caller does not record it.
+		if (lightState == Room.LightStates.OFF) {
+			RoomLight.asl(lightRoomIndex, lightState, false);
+			World.sm.any("Light was turned off in room " + lightRoomIndex.ToString(World.ࢰ) + ".");
+		}
+		else if (lightState == Room.LightStates.BROKEN) {
+			// Half of light breaks happen at once; the rest play the sound first and break when
+			// the countdown in Update ends.
+			if (UnityEngine.Random.value < 0.5f) {
+				RoomLight.ࡒ(lightRoomIndex, Sounds.bn);
+				World.sm.any("Light was broken in room " + lightRoomIndex.ToString(World.ࢰ) + ".");
+			}
+			else {
+				// Gradually break light
+				Sounds.Audio sfx = Sounds.cl("invasion");
+				Sounds.co(Sounds.bn, sfx);
+				ࠂ = sfx.ࡨ.length;
+				akp = lightRoomIndex;
+			}
+		}
+		
+		return true;
+	}
+
+	// Make lightning thunder form the space
+	private static bool MakeThunder () {
+		if (Lightning.ajg(World.sn.aht, false))
+			World.sm.any("Poltergeist THUNDER has occured.");
+		// Reported as occurred even when the lightning call returns false, so the global pause is
+		// still applied.
+		return true;
+	}
+
+	// Play scary sound form the space
+	private static bool PlayScarySound () {
+		World.sm.any("Poltergeist SCARY_SOUND has occured.");
+		Sounds.Audio caveFullOfSnakesSfx;
+		
+		// Play with 'attacked by rats' audio (if hero is in 'rats' level)
+		if (House.ࣂ[World.sn.aht].aqa == "ub2") {
+			List<Sounds.Audio> extraSounds = new List<Sounds.Audio>();
+			extraSounds.Add(Sounds.bh["bathroom_rats"]);
+			caveFullOfSnakesSfx = Sounds.cl("scary_house", null, extraSounds);
+		}
+		else
+			caveFullOfSnakesSfx = Sounds.cl("scary_house");
+
+		// Succeeds only when a clip was actually picked, so an empty sound pool does not count as
+		// an event.
+		if (caveFullOfSnakesSfx.ࡨ != null) {
+			Sounds.co(Sounds.bn, caveFullOfSnakesSfx);
+			return true;
+		}
+		return false;
+	}
+	
+	// Scatter scary ball leaves and branches from the space
+	public static bool ࢹ (string ballName) {
+		if (World.sn.ࢽ == Hero.States.NORMAL) {
+			float ball_distance;
+			Poltergeists ptgEnum;
+			if (ballName == "leaves_branches_ball_big") {
+				ball_distance = 0.73f;
+				ptgEnum = Poltergeists.LEAVES_BRANCHES_BALL_BIG;
+			} else {
+				ball_distance = 0.40f;
+				ptgEnum = Poltergeists.LEAVES_BRANCHES_BALL_SMALL;
+			}
+		    
+		    // Get room aray and one of valid point 'far enought' to spawn scary ball (enought to not scare the hero when appear)
+			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.sn.aht, World.sn.ahv - House.ࣂ[World.sn.aht].ࡊ);
+			// The search radius scales with the shared static spacing value; ball_distance doubles
+			// as the ball's height above the floor.
+			float dist = 6f * PoltergeistStatic.ale;
+			HouseBuilder.RoomPoint ballGhostPoint = PathFinding.ahg(House.ࣂ, hero, dist, ball_distance);
+			// Unlike static poltergeists, this checks the hero's room, not the spawn room, for an
+			// existing poltergeist.
+			if (ballGhostPoint.ࢽ != -1 && !ࢴ(World.sn.aht, true)) {
+				World.sm.any("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.ࢽ.ToString(World.ࢰ) + ").");				
+				// The floor height is taken as level index ࣆ times 2.5.
+				Vector3 pos = new Vector3(House.ࣂ[ballGhostPoint.ࢽ].ࡊ + ballGhostPoint.aeu, House.ࣂ[ballGhostPoint.ࢽ].ࣆ * 2.5f + ball_distance, PoltergeistBase.aju);																																			// Ball is situated at predefined distance from floor
+				GameObject g = (GameObject)GameObject.Instantiate(House.ࡩ[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
+				g.transform.parent = akm;
+				g.name = "ptg_ball";
+				PoltergeistBall script = g.AddComponent<PoltergeistBall>();
+				script.ࡀ = ptgEnum;
+				script.ࢣ = ball_distance;
+				script.aht = ballGhostPoint.ࢽ;
+				akk.Add(script);
+				return true;
+			}
+			if (World.ࢿ)
+				World.sm.any("Poltergeist " + ballName.ToUpper() + " has not occured because of lack of space (room " + ballGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
+		}
+		else {
+			if (World.ࢿ)
+				World.sm.any("Poltergeist " + ballName.ToUpper() + " has not occured because hero is not in NORMAL state.");
+		}
+		return false;
+	}
+
+	// Add static poltergeist on wall
+	public static bool akz (string ptgName) {
+		// Unknown names fall through as BOX_MAN with zero distance, which also makes the bump
+		// check in PoltergeistStatic unreachable.
+		float dist = 0f;
+		Poltergeists ptgEnum = Poltergeists.BOX_MAN;
+		if (ptgName == "box_man") {
+			dist = 0.6f ;
+			ptgEnum = Poltergeists.BOX_MAN;
+		}
+		else if (ptgName == "hive") {
+			dist = 0.7f;
+			ptgEnum = Poltergeists.HIVE;		
+		}
+		else if (ptgName == "leaves_face") {
+			dist = 0.8f ;
+			ptgEnum = Poltergeists.LEAVES_FACE;
+		}
+		else if (ptgName == "leaves_man_1") {
+			dist = 0.5f ;
+			ptgEnum = Poltergeists.LEAVES_MAN_1;
+		}
+		else if (ptgName == "leaves_man_2") {
+			dist = 0.5f ;
+			ptgEnum = Poltergeists.LEAVES_MAN_2;
+		}
+		else if (ptgName == "leaves_man_3") {
+			dist = 0.8f ;
+			ptgEnum = Poltergeists.LEAVES_MAN_3;
+		}
+		else if (ptgName == "leaves_man_4") {
+			dist = 1f;
+			ptgEnum = Poltergeists.LEAVES_MAN_4;
+		}
+		else if (ptgName == "leaves_man_5") {
+			dist = 0.6f;
+			ptgEnum = Poltergeists.LEAVES_MAN_5;
+		}
+		else if (ptgName == "masks") {
+			dist = 0.9f;
+			ptgEnum = Poltergeists.MASKS;
+		}
+		else if (ptgName == "sack_man") {
+			dist = 0.7f;
+			ptgEnum = Poltergeists.SACK_MAN;
+		}
+		else if (ptgName == "spider_ptg") {
+			dist = 0.9f;
+			ptgEnum = Poltergeists.SPIDER;
+		}
+
+		if (World.sn.ࢽ == Hero.States.NORMAL) {
+		    // Get room aray and one of valid point near wall to align poltergeist mesh (do not align poltergeist in small forbidden room index zone)
+			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.sn.aht, World.sn.ahv - House.ࣂ[World.sn.aht].ࡊ);
+			float deltaDir = 6f * PoltergeistStatic.ale;
+			// The hero's facing is negated so the spawn point is searched for on the side the hero
+			// is not looking toward.
+			HouseBuilder.RoomPoint staticGhostPoint = PathFinding.ahg(House.ࣂ, hero, deltaDir, dist, -1 * World.sn.ahx);
+			if (staticGhostPoint.ࢽ != -1 && !ࢴ(staticGhostPoint.ࢽ, true)) {
+				World.sm.any("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
+				Vector3 pos = new Vector3(House.ࣂ[staticGhostPoint.ࢽ].ࡊ + staticGhostPoint.aeu, House.ࣂ[staticGhostPoint.ࢽ].ࣆ * 2.5f + PoltergeistStatic.ald, PoltergeistBase.aju);	// Static poltergeist is situated at predefined distance from floor
+				GameObject g = (GameObject)GameObject.Instantiate(House.ࡩ[ptgName], pos, World.so);
+				g.transform.parent = akm;
+				g.name = ptgName;
+				PoltergeistStatic script = g.AddComponent<PoltergeistStatic>();
+				script.ࡀ = ptgEnum;
+				script.aht = staticGhostPoint.ࢽ;
+				script.ࢲ = dist;
+				akk.Add(script);
+				return true;
+			}
+			if (World.ࢿ)
+				World.sm.any("Poltergeist " + ptgName.ToUpper() + " has not occured because of lack of space (room " + staticGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
+		}
+		else {
+			if (World.ࢿ)
+				World.sm.any("Poltergeist " + ptgName.ToUpper() + " has not occured because hero is not in NORMAL state.");
+		}
+		return false;
+	}
+	
+	
+	
+	// Poltergeist occurence probability parameters
+	public struct Poltergeist {
+		public string ala;	// Poltergeist name
+		public float alb;	// Coefficient in exponential poltergeist probability function (lambda)
+		public float ࠊ;		// Min number of seconds after poltergeist last occurence (to avoid poltergeist occured repeatedly)
+		public float ࢉ;		// Time of poltergeist next occurence
+
+		/// <summary>
+		/// The weight is divided by 100 for lambda; ࢉ is zeroed first so alc skips its minimum
+		/// interval and the first delay can be short.
+		/// </summary>
+		public Poltergeist (string name, float healthMax, float minTime) {
+			ala = name;
+			alb = healthMax / 100f;
+			ࠊ = minTime;
+			ࢉ = 0f;
+			ࢉ = alc();
+
+			if (World.ࢿ)
+				World.sm.any("Poltergeist " + ala.ToUpper() + " will possibly occur in " + Mathf.Round(ࢉ).ToString(World.ࢰ) + " seconds.");
+		}
+		// Calculate poltergeist occurence interval
+		public float alc () {
+			float interval = ࠊ;
+			
+			// Resamples until the interval exceeds ࠊ. For ࢉ equal to 0, the single sample is kept.
+			while (interval <= ࠊ) {
+				float i = 1.0f;
+				// Random.value can return 1, which would make Log10(0) infinite; such values are
+				// redrawn.
+				while (i == 1.0f) {
+					i = UnityEngine.Random.value;
+				}
+				// Inverse-CDF sampling with a base-10 log: with i = 0.9 and alb = 0.3, interval is
+				// -1 / -0.3, about 3.33 seconds. Zero alb is excluded because akw only builds
+				// entries with a positive weight.
+				interval = Mathf.Log10(1f - i) / -alb;
+				
+				// Do not calculate minimum interval for the first poltergeist occurence
+				if (ࢉ == 0f) break;
+			}
+	
+			return interval;
+		}
+	}
+
+}

@@ -1,0 +1,998 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public class Room
+{
+	public enum LightStates
+	{
+		UNDEFINED,
+		ON,
+		OFF,
+		BROKEN
+	}
+
+	public struct ActiveInteriorObject
+	{
+		public GameObject instance;
+
+		public Visibility visibility;
+
+		public string identifier;
+
+		public float volume;
+	}
+
+	public struct InteriorStageObjects
+	{
+		public Dictionary<RoomCommon.Stages, GameObject> object_variations;
+
+		public Dictionary<RoomCommon.Stages, Visibility> object_visibilities;
+
+		public GameObject interior_dynamic;
+
+		public Visibility interior_dynamic_visibility;
+	}
+
+	public struct PoltergeistObjects
+	{
+		public GameObject animated_object;
+
+		public GameObject static_object;
+
+		public Visibility animated_visibility;
+
+		public Visibility static_visibility;
+
+		public bool animated;
+	}
+
+	public struct Clock
+	{
+		public GameObject clock_instance;
+
+		public GameObject clock_selected;
+
+		public GameObject clock_hour_hand;
+
+		public GameObject clock_minute_hand;
+
+		public Visibility clock_visibility;
+
+		public Visibility hour_visibility;
+
+		public Visibility minute_visibility;
+
+		public float clock_arrow_move_start_value;
+	}
+
+	public RoomCommon.Stages stage = RoomCommon.Stages.LOW;
+
+	public float x;
+
+	public int floor;
+
+	public int size;
+
+	public int left_room;
+
+	public int right_room;
+
+	public int[] upper_rooms;
+
+	public int[] lower_rooms;
+
+	public bool attic;
+
+	public int state;
+
+	public int interior_type = -1;
+
+	public LightStates light_state = LightStates.BROKEN;
+
+	public bool power_on = true;
+
+	public int layer;
+
+	public int upper_index = -1;
+
+	public int lower_index = -1;
+
+	public Transform root;
+
+	public string interior_name;
+
+	public Light[] lights;
+
+	public Transform[] points;
+
+	public GameObject wall_object;
+
+	public GameObject floor_object;
+
+	public GameObject ceiling_object;
+
+	public float light_level;
+
+	public float light_probability;
+
+	public float power_level;
+
+	public float timer;
+
+	public List<string> floor_sounds;
+
+	public float daylight;
+
+	public bool has_interior_objects;
+
+	public bool has_poltergeist;
+
+	public bool poltergeist_activated;
+
+	public bool visible = true;
+
+	public bool reachable = true;
+
+	public float event_time;
+
+	public Clock clock;
+
+	public Dictionary<string, string> properties;
+
+	public Dictionary<string, ActiveInteriorObject> interior_objects;
+
+	public InteriorStageObjects stage_objects;
+
+	public int object_index = -1;
+
+	public PoltergeistObjects poltergeist;
+
+	public bool marked;
+
+	/// <summary>
+	/// Builds a room from scratch. An empty name means the interior is picked from the shared pool;
+	/// otherwise the interior type is the last character of the name read as a digit, so "b4" gives
+	/// type 4.
+	/// </summary>
+	public Room(int room_size, float position_x = 0f, int floor_index = 0, string name = "")
+	{
+		size = room_size;
+		x = position_x;
+		floor = floor_index;
+		left_room = -1;
+		right_room = -1;
+		// Size 0 is a small room with two vertical link slots; any other size is a big room with
+		// three. Every method that walks upper_rooms or lower_rooms relies on this length.
+		if (size == 0)
+		{
+			upper_rooms = new int[2] { -1, -1 };
+			lower_rooms = new int[2] { -1, -1 };
+		}
+		else
+		{
+			upper_rooms = new int[3] { -1, -1, -1 };
+			lower_rooms = new int[3] { -1, -1, -1 };
+		}
+		// Rooms on floor 0 and above get a little daylight, while rooms below ground (negative
+		// floor) get none.
+		if (floor >= 0)
+		{
+			daylight = 0.1f;
+		}
+		else
+		{
+			daylight = 0f;
+		}
+		if (name == string.Empty)
+		{
+			PickInterior();
+		}
+		else
+		{
+			interior_name = name;
+			interior_type = (int)char.GetNumericValue(interior_name[interior_name.Length - 1]);
+		}
+		// When House.ࢣ is 1 the room starts with all furniture shown; otherwise it starts at the
+		// lowest stage and is revealed later.
+		if (House.ࢣ == 1)
+		{
+			stage = RoomCommon.Stages.FULL;
+		}
+		else
+		{
+			stage = RoomCommon.Stages.LOW;
+		}
+		properties = new Dictionary<string, string>();
+		interior_objects = new Dictionary<string, ActiveInteriorObject>();
+		// Initialize reads interior_name, so it must run after the interior has been picked or
+		// named.
+		Initialize();
+	}
+
+	/// <summary>
+	/// Rebuilds a room from its save string, "fields#properties". The fields are comma-separated:
+	/// x, floor, size, attic, state, left, right, then alternating upper and lower links. For a
+	/// small room that is indexes 7 to 10, giving upper = [7], [9] and lower = [8], [10]. All
+	/// numbers are parsed with World.ࢰ.
+	/// </summary>
+	public Room(string data)
+	{
+		string[] array = data.Split('#');
+		string text = array[0];
+		string text2 = array[1];
+		string[] array2 = text.Split(',');
+		x = Convert.ToSingle(array2[0], World.ࢰ);
+		floor = Convert.ToInt32(array2[1], World.ࢰ);
+		size = Convert.ToInt32(array2[2], World.ࢰ);
+		attic = Convert.ToBoolean(array2[3], World.ࢰ);
+		state = Convert.ToInt32(array2[4], World.ࢰ);
+		left_room = Convert.ToInt32(array2[5], World.ࢰ);
+		right_room = Convert.ToInt32(array2[6], World.ࢰ);
+		if (size == 0)
+		{
+			upper_rooms = new int[2]
+			{
+				Convert.ToInt32(array2[7], World.ࢰ),
+				Convert.ToInt32(array2[9], World.ࢰ)
+			};
+			lower_rooms = new int[2]
+			{
+				Convert.ToInt32(array2[8], World.ࢰ),
+				Convert.ToInt32(array2[10], World.ࢰ)
+			};
+		}
+		else
+		{
+			upper_rooms = new int[3]
+			{
+				Convert.ToInt32(array2[7], World.ࢰ),
+				Convert.ToInt32(array2[9], World.ࢰ),
+				Convert.ToInt32(array2[11], World.ࢰ)
+			};
+			lower_rooms = new int[3]
+			{
+				Convert.ToInt32(array2[8], World.ࢰ),
+				Convert.ToInt32(array2[10], World.ࢰ),
+				Convert.ToInt32(array2[12], World.ࢰ)
+			};
+		}
+		if (floor >= 0)
+		{
+			daylight = 0.1f;
+		}
+		else
+		{
+			daylight = 0f;
+		}
+		string[] array3 = text2.Split(';');
+		properties = new Dictionary<string, string>();
+		interior_objects = new Dictionary<string, ActiveInteriorObject>();
+		// The properties part is a ';' list of key;value pairs. Stepping by two while i < Length -
+		// 1 drops an unpaired trailing key, such as the empty entry left by a closing ';'.
+		for (int i = 0; i < array3.Length - 1; i += 2)
+		{
+			properties[array3[i]] = array3[i + 1];
+			if (array3[i] == "interior_type")
+			{
+				// The saved interior_type is stored one lower than the value used here, so a saved
+				// 2 becomes type 3.
+				interior_type = Convert.ToInt32(array3[i + 1], World.ࢰ) + 1;
+			}
+			if (array3[i] == "light_probability")
+			{
+				// The saved light probability is a whole-number percent: 35 becomes 0.35.
+				light_probability = (float)Convert.ToInt32(array3[i + 1], World.ࢰ) * 0.01f;
+			}
+		}
+		// If there is no interior_type property, the room picks a fresh interior as a new room
+		// would. Otherwise the key is rebuilt from attic, floor, size and type.
+		if (interior_type == -1)
+		{
+			PickInterior();
+		}
+		else
+		{
+			interior_name = GetInteriorKey();
+		}
+		if (House.ࢣ == 1)
+		{
+			stage = RoomCommon.Stages.FULL;
+		}
+		else
+		{
+			stage = RoomCommon.Stages.LOW;
+		}
+		// This replaces the dictionary created above. Properties are unaffected.
+		interior_objects = new Dictionary<string, ActiveInteriorObject>();
+		Initialize();
+	}
+
+	/// <summary>
+	/// Shared setup for both constructors. It sets the interior and poltergeist flags, creates
+	/// empty slots for every interior object, and loads the floor sounds. It also seeds the light
+	/// and power levels and, with chance House.acs, picks a random event time.
+	/// </summary>
+	private void Initialize()
+	{
+		if (RoomCommon.arl[interior_name].arq.Count != 0)
+		{
+			has_interior_objects = true;
+		}
+		if (House.acx && RoomCommon.arl[interior_name].arr.asa != string.Empty)
+		{
+			has_poltergeist = true;
+		}
+		// The poltergeist objects are reset here. CreateInterior and SetPoltergeistActive later
+		// read them, and the null checks there depend on this starting value.
+		poltergeist = default(PoltergeistObjects);
+		AddInteriorObjects(interior_objects, interior_name);
+		InitFloorSounds();
+		// A BROKEN light, which is the field's default, starts at level 0; any other state starts
+		// at 100.
+		light_level = ((light_state == LightStates.BROKEN) ? 0f : 100f);
+		power_level = ((!power_on) ? 0f : 100f);
+		if (UnityEngine.Random.value <= House.acs)
+		{
+			event_time = UnityEngine.Random.Range(House.ࡱ, House.acg);
+		}
+	}
+
+	/// <summary>
+	/// Adds a default entry for each object the interior defines, but only where the key is
+	/// missing. Existing entries, such as a clock added earlier, are kept.
+	/// </summary>
+	private void AddInteriorObjects(Dictionary<string, ActiveInteriorObject> objects, string name)
+	{
+		foreach (KeyValuePair<string, RoomCommon.InteriorObject> current in RoomCommon.arl[name].arq)
+		{
+			if (!objects.ContainsKey(current.Key))
+			{
+				objects[current.Key] = default(ActiveInteriorObject);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Builds the interior key as a prefix, a size letter and an optional type. The prefix is "a"
+	/// for an attic or "u" for below ground, and attic takes precedence. The size letter is "s" for
+	/// small and "b" for big. Example: a big basement room of type 2 gives "ub2".
+	/// </summary>
+	public string GetInteriorKey(bool with_type = true)
+	{
+		string text = string.Empty;
+		if (attic)
+		{
+			text += "a";
+		}
+		else if (floor < 0)
+		{
+			text += "u";
+		}
+		text = ((size == 0) ? (text + "s") : (text + "b"));
+		if (with_type)
+		{
+			text += interior_type.ToString(World.ࢰ);
+		}
+		return text;
+	}
+
+	/// <summary>
+	/// Draws an interior matching this room's key from the shared pool House.ࡣ. When RoomCommon.arl
+	/// marks that interior's aru as false, it is taken out of the pool, so no other room can draw
+	/// it.
+	/// </summary>
+	public void PickInterior()
+	{
+		interior_name = Parsing.agp(House.ࡣ, GetInteriorKey(with_type: false));
+		if (!RoomCommon.arl[interior_name].aru)
+		{
+			House.ࡣ.Remove(interior_name);
+		}
+		interior_type = (int)char.GetNumericValue(interior_name[interior_name.Length - 1]);
+	}
+
+	private void InitFloorSounds()
+	{
+		floor_sounds = new List<string>();
+		floor_sounds.Add("snd_floor_squeak_1");
+		floor_sounds.Add("snd_floor_squeak_2");
+		floor_sounds.Add("snd_floor_squeak_3");
+		floor_sounds.Add("snd_floor_squeak_4");
+		floor_sounds.Add("snd_floor_squeak_5");
+		floor_sounds.Add("snd_floor_squeak_6");
+		floor_sounds.Add("snd_floor_squeak_7");
+	}
+
+	public Vector3 GetPosition()
+	{
+		// Each floor is 2.5 units tall, so floor -1 sits at y = -2.5. The z of 3 is fixed.
+		return new Vector3(x, (float)floor * 2.5f, 3f);
+	}
+
+	public float GetWidth()
+	{
+		// A small room is 3 units wide and any other size is 6.
+		if (size == 0)
+		{
+			return 3f;
+		}
+		return 6f;
+	}
+
+	public float GetCenterX()
+	{
+		return x + GetWidth() * 0.5f;
+	}
+
+	public float GetFloorY()
+	{
+		return (float)floor * 2.5f;
+	}
+
+	/// <summary>
+	/// The offset table depends on room size. The index must be within the range of the chosen
+	/// table.
+	/// </summary>
+	public float GetOffset(int index)
+	{
+		if (size == 0)
+		{
+			return HouseBuilder.ࠒ[index];
+		}
+		return HouseBuilder.ࡦ[index];
+	}
+
+	public bool HasUpperRooms()
+	{
+		for (int i = 0; i < upper_rooms.Length; i++)
+		{
+			if (upper_rooms[i] != -1)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Links set to -1 are left out. Duplicate links are not removed. Vertical links are listed
+	/// upper and lower in turn for each slot.
+	/// </summary>
+	public List<int> GetConnectedRooms(bool sides = true, bool vertical = true)
+	{
+		List<int> list = new List<int>();
+		if (sides)
+		{
+			if (left_room != -1)
+			{
+				list.Add(left_room);
+			}
+			if (right_room != -1)
+			{
+				list.Add(right_room);
+			}
+		}
+		if (vertical)
+		{
+			for (int i = 0; i < upper_rooms.Length; i++)
+			{
+				if (upper_rooms[i] != -1)
+				{
+					list.Add(upper_rooms[i]);
+				}
+				if (lower_rooms[i] != -1)
+				{
+					list.Add(lower_rooms[i]);
+				}
+			}
+		}
+		return list;
+	}
+
+	public bool IsConnectedTo(int room)
+	{
+		List<int> list = GetConnectedRooms();
+		for (int i = 0; i < list.Count; i++)
+		{
+			if (list[i] == room)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public float GetLightX()
+	{
+		// These interiors position their light at the room's left edge instead of its centre. The
+		// same list appears in GetLightName.
+		if (interior_name == "s1" || interior_name == "s2" || interior_name == "s3" || interior_name == "b4" || interior_name == "s4" || interior_name == "ub2" || interior_name == "ub3")
+		{
+			return x;
+		}
+		return x + GetWidth() * 0.5f;
+	}
+
+	/// <summary>
+	/// Returns true only when this interior can have a poltergeist at its current stage. The
+	/// animated and static objects are switched only if the requested animated flag matches the
+	/// stored one. Activating shows the animated object and hides the static one.
+	/// </summary>
+	public bool SetPoltergeistActive(bool active, bool animated = false)
+	{
+		if ((interior_name == "s1" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "s2" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "s3" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "b2" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "b5" && stage >= RoomCommon.Stages.LOW) || (interior_name == "us1" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "us2" && stage >= RoomCommon.Stages.HIGH) || (interior_name == "ub1" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "ub2" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "ub3" && stage >= RoomCommon.Stages.MEDIUM))
+		{
+			if (poltergeist.animated == animated)
+			{
+				if (poltergeist.animated_object != null)
+				{
+					poltergeist.animated_object.SetActive(active);
+					// Interior "s1" does not fade in. It gets a looping fire hum further down
+					// instead.
+					if (active && interior_name != "s1")
+					{
+						if (interior_name == "b2")
+						{
+							poltergeist.animated_visibility.aij(Visibility.Layers.LAYER_WORLD, 1f);
+							// For "b2", a VisibilityHandler is attached on each activation.
+							// Activating again adds another one.
+							VisibilityHandler visibilityHandler = poltergeist.animated_object.AddComponent<VisibilityHandler>();
+							visibilityHandler.ut = poltergeist.animated_visibility;
+						}
+						else if (interior_name == "us1" || interior_name == "us2" || interior_name == "ub2" || interior_name == "ub3")
+						{
+							poltergeist.animated_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 2f);
+						}
+						else
+						{
+							poltergeist.animated_visibility.aij(Visibility.Layers.LAYER_WORLD, 1f);
+						}
+					}
+					if (active && Sounds.bh.ContainsKey("poltergeist_" + interior_name))
+					{
+						Sounds.co(Sounds.bn, Sounds.bh["poltergeist_" + interior_name]);
+					}
+					if (active && interior_name == "s1")
+					{
+						AudioSource audioSource = poltergeist.animated_object.AddComponent<AudioSource>();
+						Sounds.cp(audioSource, Sounds.bh["fire_hum"], false, true, -1f, true);
+					}
+				}
+				if (poltergeist.static_object != null)
+				{
+					poltergeist.static_object.SetActive(!active);
+				}
+			}
+			return true;
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// On success, every entry in House.abq grows by House.ࡆ. The entry for this room's poltergeist
+	/// is then reset to House.ࠆ.
+	/// </summary>
+	public bool ActivatePoltergeist()
+	{
+		if (SetPoltergeistActive(active: true, animated: true))
+		{
+			for (int i = 0; i < House.abq.Count; i++)
+			{
+				string key = House.abq.Keys.ElementAt(i);
+				House.abq[key] = House.abq[key] + House.ࡆ;
+			}
+			House.abq[RoomCommon.arl[interior_name].arr.asa] = House.ࠆ;
+			poltergeist_activated = true;
+			World.sm.any("Animated poltergeist " + RoomCommon.arl[interior_name].arr.asa.ToUpper() + " was activated.", false);
+			return true;
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Fades an interior object in or out over one second. Unknown keys are ignored. With
+	/// keep_state, the object's current active state is kept and only its lightness is refreshed.
+	/// This path reads instance before the null check below.
+	/// </summary>
+	public void UpdateInteriorObject(string key, bool show, bool keep_state = false)
+	{
+		if (!interior_objects.ContainsKey(key))
+		{
+			return;
+		}
+		if (keep_state)
+		{
+			show = interior_objects[key].instance.activeSelf;
+		}
+		if (interior_objects[key].instance != null)
+		{
+			// Starts a fade-out unless one toward alpha 0 is already in progress.
+			if (interior_objects[key].instance.activeSelf && !show && (interior_objects[key].visibility.ࢳ != Visibility.VisibilityStates.CHANGE || interior_objects[key].visibility.ahz != 0f))
+			{
+				interior_objects[key].visibility.aik(Visibility.Layers.LAYER_WORLD, 0f, 1f);
+			}
+			if (!interior_objects[key].instance.activeSelf && show)
+			{
+				interior_objects[key].instance.SetActive(value: true);
+				// Starts a fade-in unless one toward alpha 1 is already in progress.
+				if (interior_objects[key].visibility.ࢳ != Visibility.VisibilityStates.CHANGE || interior_objects[key].visibility.ahz != 1f)
+				{
+					interior_objects[key].visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+				}
+			}
+			if (show)
+			{
+				// Shown objects are brighter when the room light is ON (0.25) than when it is off
+				// or broken (0.075).
+				if (light_state == LightStates.ON)
+				{
+					interior_objects[key].instance.renderer.material.SetFloat("_Lightness", 0.25f);
+					return;
+				}
+				interior_objects[key].instance.renderer.material.SetFloat("_Lightness", 0.075f);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Wall asset name. The two digits mark whether there is a left room and a right room. Example:
+	/// a small ground room with only a right neighbour and type 3 gives "swall_01_3".
+	/// default_variant always uses variant 1.
+	/// </summary>
+	public string GetWallName(bool default_variant = false)
+	{
+		string text = string.Empty;
+		if (floor < 0)
+		{
+			text += "u";
+		}
+		text = ((size == 0) ? (text + "swall") : (text + "bwall"));
+		text += "_";
+		text = ((left_room == -1) ? (text + "0") : (text + "1"));
+		text = ((right_room == -1) ? (text + "0") : (text + "1"));
+		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.ࢰ)) : (text + "_1"));
+		return text;
+	}
+
+	public string GetFloorName(bool default_variant = false)
+	{
+		string text = string.Empty;
+		if (floor < 0)
+		{
+			text += "u";
+		}
+		text = ((size == 0) ? (text + "sfloor") : (text + "bfloor"));
+		text += "_";
+		// One digit per lower link, so small rooms get two digits and big rooms get three.
+		for (int i = 0; i < lower_rooms.Length; i++)
+		{
+			text = ((lower_rooms[i] == -1) ? (text + "0") : (text + "1"));
+		}
+		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.ࢰ)) : (text + "_1"));
+		return text;
+	}
+
+	public string GetCeilingName(bool default_variant = false)
+	{
+		string text = string.Empty;
+		if (floor < 0)
+		{
+			text += "u";
+		}
+		text = ((size == 0) ? (text + "sceling") : (text + "bceling"));
+		text += "_";
+		// One digit per upper link. The "celing" spelling is part of the asset names.
+		for (int i = 0; i < upper_rooms.Length; i++)
+		{
+			text = ((upper_rooms[i] == -1) ? (text + "0") : (text + "1"));
+		}
+		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.ࢰ)) : (text + "_1"));
+		return text;
+	}
+
+	public string GetDoorwayName()
+	{
+		if (floor < 0)
+		{
+			return "doorway2";
+		}
+		return "doorway";
+	}
+
+	public string GetDoorName()
+	{
+		if (floor < 0)
+		{
+			return "door2";
+		}
+		return "door";
+	}
+
+	/// <summary>
+	/// Furniture asset name. MEDIUM adds "_m" and HIGH or FULL adds "_f". LOW adds nothing. Attic
+	/// rooms ignore interior_type.
+	/// </summary>
+	public string GetFurnitureName(RoomCommon.Stages furniture_stage = RoomCommon.Stages.LOW)
+	{
+		string text = string.Empty;
+		if (!attic)
+		{
+			if (floor < 0)
+			{
+				text += "u";
+			}
+			text = ((size == 0) ? (text + "sfurniture") : (text + "bfurniture"));
+			text += interior_type.ToString(World.ࢰ);
+		}
+		else if (size == 0)
+		{
+			text += "sattic_furniture1";
+		}
+		else
+		{
+			text += "battic_furniture";
+		}
+		if (furniture_stage == RoomCommon.Stages.MEDIUM)
+		{
+			text += "_m";
+		}
+		else if (furniture_stage >= RoomCommon.Stages.HIGH)
+		{
+			text += "_f";
+		}
+		return text;
+	}
+
+	public string GetLightName(string mode)
+	{
+		string text = string.Empty;
+		if (interior_name == "s1" || interior_name == "s2" || interior_name == "s3" || interior_name == "b4" || interior_name == "s4" || interior_name == "ub2" || interior_name == "ub3")
+		{
+			text = text + GetFurnitureName() + "_light_" + mode;
+			if (mode == "on")
+			{
+				text += "_prefab";
+			}
+		}
+		else
+		{
+			text = text + "room_light_" + mode;
+		}
+		return text;
+	}
+
+	public string GetRoomName()
+	{
+		string text = string.Empty;
+		if (attic)
+		{
+			text += "a";
+		}
+		else if (floor < 0)
+		{
+			text += "u";
+		}
+		if (size == 0)
+		{
+			text += "small_room";
+		}
+		else if (size == 1)
+		{
+			text += "big_room";
+		}
+		return text;
+	}
+
+	/// <summary>
+	/// Builds the stage variants of the furniture. In the dictionary, the FULL slot holds the
+	/// LOW-stage asset, the base set that is shown from HIGH onward. MEDIUM and HIGH hold the
+	/// overlays that are faded in by stage.
+	/// </summary>
+	public void CreateInterior(int index, Transform parent)
+	{
+		stage_objects = default(InteriorStageObjects);
+		stage_objects.object_variations = new Dictionary<RoomCommon.Stages, GameObject>();
+		// The furniture is placed at the floor height, with z 0.
+		stage_objects.object_variations[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.MEDIUM)), new Vector3(x, (float)floor * 2.5f, 0f), World.so) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.HIGH)), new Vector3(x, (float)floor * 2.5f, 0f), World.so) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.LOW)), new Vector3(x, (float)floor * 2.5f, 0f), World.so) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.FULL].layer = (stage_objects.object_variations[RoomCommon.Stages.HIGH].layer = (stage_objects.object_variations[RoomCommon.Stages.MEDIUM].layer = layer));
+		stage_objects.object_variations[RoomCommon.Stages.MEDIUM].name = "interior_medium_" + index.ToString(World.ࢰ);
+		stage_objects.object_variations[RoomCommon.Stages.HIGH].name = "interior_high_" + index.ToString(World.ࢰ);
+		stage_objects.object_variations[RoomCommon.Stages.FULL].name = "interior_full_" + index.ToString(World.ࢰ);
+		stage_objects.object_variations[RoomCommon.Stages.FULL].transform.parent = (stage_objects.object_variations[RoomCommon.Stages.MEDIUM].transform.parent = parent);
+		stage_objects.object_variations[RoomCommon.Stages.HIGH].transform.parent = parent;
+		// The base set is only active when the room already starts at HIGH or above.
+		if (stage >= RoomCommon.Stages.HIGH)
+		{
+			stage_objects.object_variations[RoomCommon.Stages.FULL].SetActive(value: true);
+		}
+		else
+		{
+			stage_objects.object_variations[RoomCommon.Stages.FULL].SetActive(value: false);
+		}
+		stage_objects.object_visibilities = new Dictionary<RoomCommon.Stages, Visibility>();
+		AddStageVisibility(index, RoomCommon.Stages.MEDIUM);
+		AddStageVisibility(index, RoomCommon.Stages.HIGH);
+		if (interior_name == "b1")
+		{
+			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(x, (float)floor * 2.5f, 0f), World.so) as GameObject;
+			stage_objects.interior_dynamic.name = "bird_" + index.ToString(World.ࢰ);
+		}
+		else if (interior_name == "s3")
+		{
+			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(x, (float)floor * 2.5f, 0f), World.so) as GameObject;
+			stage_objects.interior_dynamic.name = "radio_" + index.ToString(World.ࢰ);
+		}
+		else if (interior_name == "us2")
+		{
+			// The fan is created at the origin and then moved onto the "fan" child of the medium
+			// furniture, so that asset must contain a child named "fan".
+			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/usfurniture2_fan"), new Vector3(0f, 0f, 0f), Quaternion.AngleAxis(180f, new Vector3(0f, 1f, 0f))) as GameObject;
+			stage_objects.interior_dynamic.transform.position = stage_objects.object_variations[RoomCommon.Stages.MEDIUM].transform.FindChild("fan").transform.position;
+			stage_objects.interior_dynamic.name = "ventilator_" + index.ToString(World.ࢰ);
+			SelfAxisRotate selfAxisRotate = stage_objects.interior_dynamic.AddComponent<SelfAxisRotate>();
+			selfAxisRotate.uc = Vector3.forward;
+			selfAxisRotate.ࠇ = 120f;
+		}
+		if (stage_objects.interior_dynamic != null)
+		{
+			stage_objects.interior_dynamic.transform.parent = parent;
+			stage_objects.interior_dynamic.layer = layer;
+			stage_objects.interior_dynamic_visibility = stage_objects.interior_dynamic.AddComponent<Visibility>();
+			stage_objects.interior_dynamic_visibility.aid = stage_objects.interior_dynamic.renderer;
+			stage_objects.interior_dynamic_visibility.aie = true;
+			// Each dynamic object becomes visible from its own stage onward. These thresholds must
+			// match the ones in AdvanceStage.
+			if ((interior_name == "b1" && stage >= RoomCommon.Stages.HIGH) || (interior_name == "s3" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "us2" && stage >= RoomCommon.Stages.MEDIUM))
+			{
+				stage_objects.interior_dynamic_visibility.aij(Visibility.Layers.LAYER_WORLD, 1f);
+			}
+			else
+			{
+				stage_objects.interior_dynamic_visibility.aij(Visibility.Layers.LAYER_WORLD, 0f);
+			}
+		}
+		if ((interior_name == "s1" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "s2" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "s3" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "ub1" && stage >= RoomCommon.Stages.MEDIUM))
+		{
+			// This expects the static poltergeist object to have been assigned before
+			// CreateInterior runs for these interiors.
+			poltergeist.static_object.SetActive(value: true);
+			poltergeist.static_visibility.aij(Visibility.Layers.LAYER_WORLD, 1f);
+		}
+	}
+
+	/// <summary>
+	/// Gives one stage variant a Visibility component. The variant is fully shown only when it
+	/// matches the room's current stage.
+	/// </summary>
+	private void AddStageVisibility(int index, RoomCommon.Stages target_stage)
+	{
+		stage_objects.object_visibilities[target_stage] = stage_objects.object_variations[target_stage].AddComponent<Visibility>();
+		stage_objects.object_visibilities[target_stage].aid = stage_objects.object_variations[target_stage].renderer;
+		stage_objects.object_visibilities[target_stage].aie = true;
+		if (stage == target_stage)
+		{
+			stage_objects.object_visibilities[target_stage].aij(Visibility.Layers.LAYER_WORLD, 1f);
+		}
+		else
+		{
+			stage_objects.object_visibilities[target_stage].aij(Visibility.Layers.LAYER_WORLD, 0f);
+		}
+		stage_objects.object_visibilities[target_stage].ࡓ = index;
+	}
+
+	/// <summary>
+	/// Moves the room up one stage and fades in that stage's furniture. Reaching HIGH jumps
+	/// straight to FULL, so there is no separate HIGH-to-FULL step. Calling this at FULL would
+	/// index a stage that has no variant.
+	/// </summary>
+	public void AdvanceStage(string sound)
+	{
+		stage++;
+		stage_objects.object_variations[stage].SetActive(value: true);
+		stage_objects.object_visibilities[stage].aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+		if (stage == RoomCommon.Stages.HIGH)
+		{
+			stage = RoomCommon.Stages.FULL;
+		}
+		if ((interior_name == "b1" && stage >= RoomCommon.Stages.HIGH) || (interior_name == "s3" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "us2" && stage >= RoomCommon.Stages.MEDIUM))
+		{
+			stage_objects.interior_dynamic.SetActive(value: true);
+			stage_objects.interior_dynamic_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+		}
+		if ((interior_name == "s1" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "s2" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "s3" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "ub1" && stage >= RoomCommon.Stages.MEDIUM))
+		{
+			poltergeist.static_object.SetActive(value: true);
+			poltergeist.static_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+		}
+		// The delayed-appear sound is replayed through World.sn and replaced with a new instance;
+		// other sounds are played once.
+		if (sound == "interior_delayed_appear")
+		{
+			Sounds.co(Sounds.bn, World.sn.ࠔ);
+			World.sn.ࠔ = Sounds.cl(sound, World.sn.ࠔ.ࡨ);
+		}
+		else
+		{
+			Sounds.co(Sounds.bn, Sounds.cl(sound, null));
+		}
+	}
+
+	/// <summary>
+	/// Places the wall clock using the interior's offsets. With alpha 0 it fades in over one
+	/// second. With alpha 1 it is shown at once and registered as selectable. The start value for
+	/// the hands is drawn at random.
+	/// </summary>
+	public void CreateClock(int index, float alpha = 0f, bool play_sound = true)
+	{
+		clock = default(Clock);
+		Vector3 position = new Vector3(x + RoomCommon.arl[interior_name].ࠋ, (float)floor * 2.5f, RoomCommon.arl[interior_name].ࡠ);
+		clock.clock_instance = UnityEngine.Object.Instantiate(House.ࡩ["clock"], position, World.so) as GameObject;
+		clock.clock_selected = UnityEngine.Object.Instantiate(House.ࡩ["clock_selection"], position, World.so) as GameObject;
+		clock.clock_instance.name = "clock_" + index.ToString(World.ࢰ);
+		clock.clock_selected.name = "clock_selection_" + index.ToString(World.ࢰ);
+		clock.clock_selected.SetActive(value: false);
+		Transform transform = clock.clock_instance.transform;
+		Transform transform2 = clock.clock_selected.transform;
+		transform.parent = (transform2.parent = root);
+		Renderer renderer = clock.clock_selected.renderer;
+		renderer.receiveShadows = (renderer.castShadows = false);
+		renderer.material.SetFloat("_Lightness", 0.25f);
+		// The clock prefab must contain children named "clock2_hour_hand" and
+		// "clock2_minute_hand".
+		clock.clock_hour_hand = transform.Find("clock2_hour_hand").gameObject;
+		clock.clock_minute_hand = transform.Find("clock2_minute_hand").gameObject;
+		clock.clock_instance.layer = layer;
+		clock.clock_visibility = clock.clock_instance.AddComponent<Visibility>();
+		clock.hour_visibility = clock.clock_hour_hand.AddComponent<Visibility>();
+		clock.minute_visibility = clock.clock_minute_hand.AddComponent<Visibility>();
+		clock.clock_visibility.aid = clock.clock_instance.renderer;
+		clock.hour_visibility.aid = clock.clock_hour_hand.renderer;
+		clock.minute_visibility.aid = clock.clock_minute_hand.renderer;
+		clock.minute_visibility.ࠂ = (clock.hour_visibility.ࠂ = Shader.Find("Transparent/Diffuse"));
+		clock.clock_visibility.aij(Visibility.Layers.LAYER_WORLD, alpha);
+		clock.hour_visibility.aij(Visibility.Layers.LAYER_WORLD, alpha);
+		clock.minute_visibility.aij(Visibility.Layers.LAYER_WORLD, alpha);
+		clock.clock_visibility.ࡍ = true;
+		clock.clock_visibility.ࠊ = index;
+		if (alpha == 0f)
+		{
+			clock.clock_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+			clock.hour_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+			clock.minute_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+		}
+		else if (alpha == 1f)
+		{
+			AddClockSelection();
+		}
+		clock.clock_arrow_move_start_value = UnityEngine.Random.Range(House.ࢉ, House.ࠉ);
+		if (play_sound)
+		{
+			Sounds.co(Sounds.bn, World.sn.ࠔ);
+			World.sn.ࠔ = Sounds.cl("interior_delayed_appear", World.sn.ࠔ.ࡨ);
+		}
+	}
+
+	/// <summary>
+	/// Registers the clock's selection highlight under the key "clock". It uses the
+	/// Custom/Selection shader and starts at an alpha of 0, so it is invisible until
+	/// UpdateInteriorObject fades it in.
+	/// </summary>
+	public void AddClockSelection()
+	{
+		ActiveInteriorObject value = default(ActiveInteriorObject);
+		value.instance = clock.clock_selected;
+		value.visibility = value.instance.AddComponent<Visibility>();
+		value.visibility.aid = value.instance.renderer;
+		value.visibility.aih = (value.visibility.ࠂ = Shader.Find("Custom/Selection"));
+		value.visibility.aic = 0.2f;
+		value.visibility.aie = true;
+		value.visibility.ahy = 1f;
+		value.visibility.ahz = 0f;
+		value.visibility.ࢯ = value.visibility.ahy * value.visibility.ahz;
+		interior_objects["clock"] = value;
+	}
+}

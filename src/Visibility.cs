@@ -1,0 +1,332 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class Visibility : TransformBase
+{
+    public enum Layers
+    {
+        LAYER_AI = 0,
+        LAYER_WORLD = 1
+    }
+    public enum VisibilityStates { STABLE = 0, CHANGE = 1 };
+    /// <summary>
+    /// Cutout shader for fully visible, transparent shader while fading.
+    /// </summary>
+    public Shader find = Shader.Find("Transparent/Cutout/Diffuse");
+    public Shader lost = Shader.Find("Transparent/Diffuse");
+    public float visibility = 1.0f;
+    public float lightMultiplier = 1.0f;
+    public float darkMultiplier = 1.0f;
+    public float velocityFinal = 1.0f;
+    public VisibilityStates state = VisibilityStates.STABLE;
+    public float lastVisibility;
+    public float delta;
+    public float changeLength;
+    public int startVisibility = -1;
+    private float EvalDelta;
+    public Renderer renderers;
+    public bool enableDeactivation = false;
+    public bool destructionRenderer = false;
+    public int endVisibility = -1;
+    protected bool doorsDependence = false;
+    protected List<GameObject> doors = new List<GameObject>();
+    protected bool triangelDependence = false;
+    protected Light triangelLighting = null;
+
+    void Update()
+    {
+        if (state == VisibilityStates.CHANGE)
+        {
+            UpdateVisibilty();
+        }
+    }
+
+    private void SetMultiplier(Layers layer, float value)
+    {
+        if (value < 0.0f)
+        {
+            value = 0.0f;
+        }
+        else if (value > 1.0f)
+        {
+            value = 1.0f;
+        }
+        if (layer == Layers.LAYER_AI)
+        {
+            lightMultiplier = value;
+        }
+        else if (layer == Layers.LAYER_WORLD)
+        {
+            darkMultiplier = value;
+        }
+    }
+
+    public void SetVisibilty(Layers layer, float value)
+    {
+        SetMultiplier(layer, value);
+        // Final visibility is the product of both layer multipliers, each clamped to 0..1. For
+        // example, 0.5 times 0.4 gives 0.2.
+        if (visibility != lightMultiplier * darkMultiplier)
+        {
+            visibility = lightMultiplier * darkMultiplier;
+        }
+        if (visibility == 1.0f)
+        {
+            AlwaysVisible();
+        }
+        else
+        {
+            if (visibility == 0.0f)
+            {
+                AlwaysInvisible();
+            }
+            else
+            {
+                NormalVisible();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Starts a fade from the current visibility to the new product over velocity seconds, using
+    /// real time so timeScale does not matter. If nothing changes and the result is 0, the object
+    /// is deactivated or destroyed according to its flags.
+    /// </summary>
+    public void SetVisibilty(Layers layer, float value, float velocity = 1.0f)
+    {
+        SetMultiplier(layer, value);
+        if (visibility != lightMultiplier * darkMultiplier)
+        {
+            delta = 0.0f;
+            velocityFinal = velocity;
+            lastVisibility = visibility;
+            changeLength = lightMultiplier * darkMultiplier;
+            NormalVisible();
+            EvalDelta = Time.realtimeSinceStartup;
+            state = VisibilityStates.CHANGE;
+        }
+        else
+        {
+            if (visibility == 0.0f && gameObject != null)
+            {
+                if (enableDeactivation)
+                {
+                    if (gameObject.activeSelf)
+                    {
+                        gameObject.SetActive(false);
+                    }
+                }
+                else
+                {
+                    if (destructionRenderer)
+                    {
+                        Destroy(gameObject);
+                    }
+                }
+            }
+        }
+    }
+
+    protected void UpdateVisibilty()
+    {
+        // The time since the last frame is added up, so a fade lasting velocityFinal seconds ends
+        // when partition reaches 1.
+        float now = Time.realtimeSinceStartup - EvalDelta;
+        EvalDelta = Time.realtimeSinceStartup;
+        delta = delta + now;
+        float partition = delta / velocityFinal;
+        if (partition >= 1.0f)
+        {
+            // Snap to the target; the visible and invisible handlers run only at exactly 0 or 1,
+            // so an in-between target just stops.
+            visibility = changeLength;
+            if (visibility == 0.0f)
+            {
+                AlwaysInvisible();
+            }
+            else
+            {
+                if (visibility == 1.0f)
+                {
+                    AlwaysVisible();
+                }
+            }
+            state = VisibilityStates.STABLE;
+        }
+        else
+        {
+            float visibilityCost = lastVisibility + (changeLength - lastVisibility) * partition;
+            if (visibilityCost < 0.0f)
+            {
+                visibilityCost = 0.0f;
+            }
+            else
+            {
+                if (visibilityCost > 1.0f)
+                {
+                    visibilityCost = 1.0f;
+                }
+            }
+            visibility = visibilityCost;
+            foreach (Material m in renderers.materials)
+            {
+                if (m.HasProperty("_Color"))
+                {
+                    m.color = new Color(m.color.r, m.color.g, m.color.b, visibility);
+                }
+            }
+        }
+    }
+
+    protected virtual void AlwaysVisible()
+    {
+        if (!renderers.enabled)
+        {
+            renderers.enabled = true;
+        }
+        for (int i = 0; i < renderers.materials.Length; i++)
+        {
+            if (renderers.materials[i].shader != find)
+            {
+                renderers.materials[i].shader = find;
+            }
+            if (renderers.materials[i].HasProperty("_Color"))
+            {
+                renderers.materials[i].color = new Color(renderers.materials[i].color.r, renderers.materials[i].color.g, renderers.materials[i].color.b, 1.0f);
+            }
+        }
+        // When the fade-in reaches full, it fires room events. Rooms with degree 3 or higher show
+        // the FULL stage, and the listed rooms may trigger a diary phrase with the set
+        // probability.
+        if (startVisibility != -1)
+        {
+            if ((int)House.rooms[startVisibility].degree >= 3)
+            {
+                House.rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.MEDIUM].SetActive(false);
+                House.rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.HIGH].SetActive(false);
+                House.rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.FULL].SetActive(true);
+            }
+            if (House.rooms[startVisibility].roomName == "s2" ||
+            House.rooms[startVisibility].roomName == "s4" ||
+            House.rooms[startVisibility].roomName == "s5" ||
+            House.rooms[startVisibility].roomName == "s6" ||
+            House.rooms[startVisibility].roomName == "b2" ||
+            House.rooms[startVisibility].roomName == "b4" ||
+            House.rooms[startVisibility].roomName == "ub1" ||
+            House.rooms[startVisibility].roomName == "ub3")
+            {
+                if (Random.value <= House.diaryTriggerProbability)
+                {
+                    TimeEvent.ActivateEvent(TimeEvent.EventTypes.PHRASE, "room_diary");
+                }
+                else TimeEvent.ActivateEvent(TimeEvent.EventTypes.PHRASE, "interior_appeared");
+            }
+            else TimeEvent.ActivateEvent(TimeEvent.EventTypes.PHRASE, "interior_appeared");
+        }
+        // When this object becomes fully visible, the room at endVisibility collapses.
+        if (endVisibility != -1)
+        {
+            House.rooms[endVisibility].Collapsed();
+            TimeEvent.lastRoomID = House.pathRoomID;
+        }
+        int j;
+        if (doorsDependence)
+        {
+            for (j = 0; j < doors.Count; j++)
+            {
+                doors[j].SetActive(true);
+            }
+        }
+        // doors[0] must exist whenever triangelDependence is set with the candle active.
+        if (triangelDependence && World.triangle.activeLight == Hero.HandLights.CANDLE)
+        {
+            doors[0].SetActive(true);
+        }
+        if (triangelLighting != null)
+        {
+            triangelLighting.enabled = true;
+        }
+    }
+
+    protected virtual void AlwaysInvisible()
+    {
+        if (gameObject != null)
+        {
+            if (enableDeactivation)
+            {
+                if (gameObject.activeSelf)
+                {
+                    gameObject.SetActive(false);
+                }
+            }
+            else
+            {
+                // When the object is neither deactivated nor destroyed, only its renderer is
+                // turned off.
+                if (destructionRenderer)
+                {
+                    Destroy(gameObject);
+                }
+                else
+                {
+                    if (renderers.enabled)
+                    {
+                        renderers.enabled = false;
+                    }
+                }
+            }
+        }
+        for (int i = 0; i < renderers.materials.Length; i++)
+        {
+            if (renderers.materials[i].HasProperty("_Color"))
+            {
+                renderers.materials[i].color = new Color(renderers.materials[i].color.r, renderers.materials[i].color.g, renderers.materials[i].color.b, 0.0f);
+            }
+        }
+        int j;
+        if (doorsDependence)
+        {
+            for (j = 0; j < doors.Count; j++)
+            {
+                doors[j].SetActive(false);
+            }
+        }
+        if (triangelDependence && World.triangle.activeLight == Hero.HandLights.CANDLE)
+        {
+            doors[0].SetActive(false);
+        }
+        if (triangelLighting != null)
+        {
+            triangelLighting.enabled = false;
+        }
+    }
+
+    protected virtual void NormalVisible()
+    {
+        if (!renderers.enabled)
+        {
+            renderers.enabled = true;
+        }
+        for (int i = 0; i < renderers.materials.Length; i++)
+        {
+            if (renderers.materials[i].shader != lost)
+            {
+                renderers.materials[i].shader = lost;
+            }
+            if (renderers.materials[i].HasProperty("_Color"))
+            {
+                renderers.materials[i].color = new Color(renderers.materials[i].color.r, renderers.materials[i].color.g, renderers.materials[i].color.b, visibility);
+            }
+        }
+        // Doors are hidden during a fade and shown again only when the fade ends at full
+        // visibility, if doorsDependence is set.
+        for (int i = 0; i < doors.Count; i++)
+        {
+            doors[i].SetActive(false);
+        }
+        if (triangelLighting != null)
+        {
+            triangelLighting.enabled = false;
+        }
+    }
+}

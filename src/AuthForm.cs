@@ -42,23 +42,23 @@ public class AuthForm : GUIBase
         current = cur = string.Empty;
         btn = string.Empty;
 
-        ResizeManager();
+        AdjustToCurrentResolution();
     }
 
     /// <summary>
     /// Re-centres the panel on cx, cy whenever the layout is refitted. With cx 640, TL.x is 640 -
     /// 180 = 460.
     /// </summary>
-    override protected void BestFittingApplied()
+    override protected void Initialize()
     {
         var halfWidth = panelSize.x / 2;
-        TL.x = cx - halfWidth;
-        TL.y = cy - panelSize.y / 2;
+        TL.x = halfScreenWidth - halfWidth;
+        TL.y = halfScreenHeight - panelSize.y / 2;
     }
 
     private void Update()
     {
-        ResizeManager();
+        AdjustToCurrentResolution();
 
         // Editing the serial after a submission clears the old result message.
         if (cur != current)

@@ -55,7 +55,7 @@ public class Credits : GUIBase
                 if (tex != null)
                 {
                     width = tex.width * GUIBase.coef;
-                    x = GUIBase.cx - width / 2.0f;
+                    x = GUIBase.halfScreenWidth - width / 2.0f;
                     height = tex.height * GUIBase.coef;
                 }
                 else
@@ -95,7 +95,7 @@ public class Credits : GUIBase
             else
             {
                 width = tex.width * GUIBase.coef;
-                x = GUIBase.cx - width / 2.0f;
+                x = GUIBase.halfScreenWidth - width / 2.0f;
                 height = tex.height * GUIBase.coef;
             }
 
@@ -119,7 +119,7 @@ public class Credits : GUIBase
 
     void Awake()
     {
-        ResizeManager();
+        AdjustToCurrentResolution();
 
         // The speeds are static and scaled here on every Awake, relative to a 900-pixel reference
         // height.
@@ -172,7 +172,7 @@ public class Credits : GUIBase
 
         if (items.Count != 0)
         {
-            ResizeManager();
+            AdjustToCurrentResolution();
 
             for (l = 0; l < items.Count; l++)
             {
@@ -207,12 +207,12 @@ public class Credits : GUIBase
         this.cur = World.player.x;
     }
 
-    override protected void BestFittingApplied()
+    override protected void Initialize()
     {
         World.stylesPrestored[World.Styles.CREDITS].ApplyFontSizeByStep();
 
         this.TL = GUIBase.coef * Credits.Width;
-        this.BR = GUIBase.cx - TL / 2.0f;
+        this.BR = GUIBase.halfScreenWidth - TL / 2.0f;
     }
 
     void OnGUI()
@@ -246,7 +246,7 @@ public class Credits : GUIBase
 
             if (this.tcur > 20.0f && this.tcur < 35.0f)
             {
-                LabelSized(new Rect(0, Screen.height - World.stylesPrestored[World.Styles.TUTORIAL].style.fontSize * 2, Screen.width, Screen.height), "[press space]", World.Styles.TUTORIAL);
+                DrawLabel(new Rect(0, Screen.height - World.stylesPrestored[World.Styles.TUTORIAL].style.fontSize * 2, Screen.width, Screen.height), "[press space]", World.Styles.TUTORIAL);
             }
         }
 

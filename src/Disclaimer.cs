@@ -24,7 +24,7 @@ public class Disclaimer : GUIBase {
 
 	void Awake () {
 		state = States.RUN;
-		UpdateData ();
+		AdjustToCurrentResolution ();
 		// The countdown starts at labelHeight, so the screen auto-hides after 62 seconds of scaled
 		// time.
 		timer = labelHeight;
@@ -34,7 +34,7 @@ public class Disclaimer : GUIBase {
 	}
 
 	void Update () {
-		UpdateData ();
+		AdjustToCurrentResolution ();
 		if (state == States.RUN) {
 			UpdateRun ();
 		}
@@ -42,11 +42,11 @@ public class Disclaimer : GUIBase {
 
 	#region set_parameters
 
-	override protected void SetParameters () {
+	override protected void Initialize () {
 		World.StyleStruct labelStyle = World.styles [World.Styles.DISCLAIMER];
 		labelStyle.SetStyleStates ();
 
-		textWidth = widthFactor * labelWidth;
+		textWidth = ConstScreenWidth * labelWidth;
 		textHeight = World.styles [World.Styles.DISCLAIMER].label.CalcHeight (new GUIContent (text), textWidth);
 
 		posX = halfScreenWidth - textWidth / 2f;

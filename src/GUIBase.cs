@@ -7,10 +7,10 @@ public abstract class GUIBase : MonoBehaviour
     /// </summary>
     protected const float w = 1600.0f;
     protected const float h = 900.0f;
-    protected static float screenCenterX;
-    protected static float screenCenterY;
-    protected static float screenScaleW;
-    protected static float screenScaleH;
+    protected static float halfScreenWidth;
+    protected static float halfScreenHeight;
+    protected static float ConstScreenWidth;
+    protected static float coef;
 
     protected abstract void Initialize();
 
@@ -18,19 +18,19 @@ public abstract class GUIBase : MonoBehaviour
     /// Must run before drawing, because the static centre and scale values are shared by all GUI
     /// subclasses.
     /// </summary>
-    protected void InitScreen()
+    protected void AdjustToCurrentResolution()
     {
-        screenCenterX = Screen.width / 2.0f;
-        screenCenterY = Screen.height / 2.0f;
-        screenScaleW = Screen.width / w;
-        screenScaleH = Screen.height / h;
+        halfScreenWidth = Screen.width / 2.0f;
+        halfScreenHeight = Screen.height / 2.0f;
+        ConstScreenWidth = Screen.width / w;
+        coef = Screen.height / h;
         Initialize();
     }
 
     /// <summary>
     /// Four copies offset by one pixel draw the outline, and the black text drawn last sits on top.
     /// </summary>
-    protected void DrawStrokedText(Rect frame, string text, World.Styles style)
+    protected void DrawLabel(Rect frame, string text, World.Styles style)
     {
         GUI.Label(new Rect(frame.x - 1.0f, frame.y, frame.width, frame.height), text, World.styles[style].shaded);
         GUI.Label(new Rect(frame.x + 1.0f, frame.y, frame.width, frame.height), text, World.styles[style].shaded);

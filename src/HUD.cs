@@ -104,13 +104,13 @@ public class HUD : GUIBase {
 	public static int enumLength = System.Enum.GetNames (typeof (ViewTypes)).Length;
 
 	void Awake () {
-		UpdateData ();
+		AdjustToCurrentResolution ();
 	}
 
 	#region set_parameters
 
 	void Update () {
-		UpdateData ();
+		AdjustToCurrentResolution ();
 
 		if (state == States.HOUSE) {
 			UpdateParametersHouse ();
@@ -123,22 +123,22 @@ public class HUD : GUIBase {
 		}
 	}
 
-	override protected void SetParameters () {
+	override protected void Initialize () {
 		World.styles [World.Styles.LABELS].SetStyleStates ();
 
-		labelLeft = debugLeft * widthFactor;
-		labelRightShift = debugRightShift * widthFactor;
-		labelTop = debugLeft * widthFactor;
-		debugTopPos1 = debugTop1 * widthFactor;
-		debugTopPos2 = debugTop2 * widthFactor;
-		debugTopPos3 = debugTop3 * widthFactor;
-		subtitlesTop = Screen.height - subtitlesBottom * widthFactor;
+		labelLeft = debugLeft * ConstScreenWidth;
+		labelRightShift = debugRightShift * ConstScreenWidth;
+		labelTop = debugLeft * ConstScreenWidth;
+		debugTopPos1 = debugTop1 * ConstScreenWidth;
+		debugTopPos2 = debugTop2 * ConstScreenWidth;
+		debugTopPos3 = debugTop3 * ConstScreenWidth;
+		subtitlesTop = Screen.height - subtitlesBottom * ConstScreenWidth;
 
-		subtitlesWidth = subtitlesBaseWidth * widthFactor;
+		subtitlesWidth = subtitlesBaseWidth * ConstScreenWidth;
 		subtitlesLeft = halfScreenWidth - subtitlesWidth / 2f;
 
 		if (headacheTexture != null) {
-			headacheWidth = headacheTexture.width * heightFactor;
+			headacheWidth = headacheTexture.width * coef;
 			// Height keeps the texture aspect ratio, e.g. a 512x128 texture drawn 640 wide is 160
 			// high.
 			headacheHeight = headacheWidth * headacheTexture.height / headacheTexture.width;
@@ -177,7 +177,7 @@ public class HUD : GUIBase {
 			headacheTexture = Resources.Load ("Interface/Bars/headache_tex") as Texture2D;
 			// Unlike SetParameters, this width scales by Screen.width over the base width rather
 			// than heightFactor.
-			headacheWidth = headacheTexture.width * Screen.width / baseScreenWidth;
+			headacheWidth = headacheTexture.width * Screen.width / w;
 			headacheHeight = headacheWidth * headacheTexture.height / headacheTexture.width;
 			headacheLeft = halfScreenWidth - headacheWidth / 2f;
 			Shader shader = Shader.Find ("Custom/Bars/BarGradientAlpha");
@@ -423,11 +423,11 @@ public class HUD : GUIBase {
 	private void SetParametersDiary () {
 		World.styles [World.Styles.DIARY].SetStyleStates ();
 
-		diaryWidth = widthFactor * doublePageWidth;
-		diaryHeight = widthFactor * doublePageHeight;
+		diaryWidth = ConstScreenWidth * doublePageWidth;
+		diaryHeight = ConstScreenWidth * doublePageHeight;
 
-		diaryTextWidth = widthFactor * diaryTextBaseWidth;
-		diaryTextHeight = widthFactor * diaryTextBaseHeight;
+		diaryTextWidth = ConstScreenWidth * diaryTextBaseWidth;
+		diaryTextHeight = ConstScreenWidth * diaryTextBaseHeight;
 
 		diaryLeft = halfScreenWidth - diaryWidth / 2f;
 		diaryTop = halfScreenHeight - diaryHeight / 2f;

@@ -206,7 +206,7 @@ public class MainMenu : GUIBase {
 	}
 
 
-	protected override void recalculatePositions() {
+	protected override void Initialize() {
 		World.stylesList[World.Styles.MENU].AdjustTextSize();
 		
 		buttonHeightWW2 				= GUIBase.ConstScreenWidth * buttonHeight;

@@ -234,7 +234,7 @@ public class Movie : GUIBase {
 		}
 	}
 	
-	protected override void recalculatePositions () {
+	protected override void Initialize () {
 		movieWidth						= Screen.width;
 		// Fits the movie to the screen while keeping its 16:9 aspect. For example, 1280×1024 gives
 		// 1280×720, and a screen narrower than 16:9 height-limits the width.
@@ -261,7 +261,7 @@ public class Movie : GUIBase {
 	
 	private void OnGUI() {
 		GUI.DrawTexture(new Rect(gameContPosX, gameContPosY, movieWidth, movieHeight), movieTexture, ScaleMode.ScaleToFit, false, 0f);
-		GUIOut(new Rect(subContPosX, subContPosY, subContWidth, Screen.height), currentSubtitle, World.Styles.SUBTITLES);
+		DrawLabel(new Rect(subContPosX, subContPosY, subContWidth, Screen.height), currentSubtitle, World.Styles.SUBTITLES);
 	}
 	
 	private void StopMovie() {

@@ -434,7 +434,7 @@ public class Timeline : GUIBase
 
         // Layout is computed once in Awake so the first OnGUI has valid positions before any
         // Update.
-        ࡡ();
+        AdjustToCurrentResolution();
     }
 
     private void Start()
@@ -460,48 +460,48 @@ public class Timeline : GUIBase
         {
             UpdateNormal();
         }
-        ࡡ();
+        AdjustToCurrentResolution();
     }
 
-    protected override void __n25ff9176606184a389e3af48()
+    protected override void Initialize()
     {
         // The GUI scale is multiplied by zoom, so map, markers and hero all grow together during
         // the fly-in.
-        GUIBase.aho *= zoom;
+        GUIBase.coef *= zoom;
         // Path coordinates are in map pixels around the centre. Scaling by screen height over
         // MapHeight fits the 900 px map to the screen.
         float scale = Screen.height / MapHeight * zoom;
-        mapSize.x = GUIBase.aho * MapWidth;
-        mapSize.y = GUIBase.aho * MapHeight;
-        mapPosition.x = GUIBase.ahl - mapSize.x / 2f;
-        mapPosition.y = GUIBase.ahm - mapSize.y / 2f;
+        mapSize.x = GUIBase.coef * MapWidth;
+        mapSize.y = GUIBase.coef * MapHeight;
+        mapPosition.x = GUIBase.halfScreenWidth - mapSize.x / 2f;
+        mapPosition.y = GUIBase.halfScreenHeight - mapSize.y / 2f;
 
-        float houseScale = HouseScale * GUIBase.aho;
+        float houseScale = HouseScale * GUIBase.coef;
         float housePivotX = PivotX * houseScale;
         float housePivotY = HousePivotY * houseScale;
         for (int i = 0; i < Houses.Count; i++)
         {
             LinePoint point = Houses[i];
-            point.Pivot = new Vector2(point.PathPoint.x * scale + GUIBase.ahl, point.PathPoint.y * scale + GUIBase.ahm);
+            point.Pivot = new Vector2(point.PathPoint.x * scale + GUIBase.halfScreenWidth, point.PathPoint.y * scale + GUIBase.halfScreenHeight);
             point.DrawPosition = new Vector2(point.Pivot.x - housePivotX, point.Pivot.y - housePivotY);
             // Houses are square; only the x size is used for both sides.
             point.Size = new Vector2(houseSize.x * houseScale, houseSize.x * houseScale);
             Houses[i] = point;
         }
 
-        float eyeScale = EyeScale * GUIBase.aho;
+        float eyeScale = EyeScale * GUIBase.coef;
         float eyePivotX = PivotX * eyeScale;
         float eyePivotY = EyePivotY * eyeScale;
         for (int i = 0; i < Eyes.Count; i++)
         {
             LinePoint point = Eyes[i];
-            point.Pivot = new Vector2(point.PathPoint.x * scale + GUIBase.ahl, point.PathPoint.y * scale + GUIBase.ahm);
+            point.Pivot = new Vector2(point.PathPoint.x * scale + GUIBase.halfScreenWidth, point.PathPoint.y * scale + GUIBase.halfScreenHeight);
             point.DrawPosition = new Vector2(point.Pivot.x - eyePivotX, point.Pivot.y - eyePivotY);
             point.Size = new Vector2(eyeSize.x * eyeScale, eyeSize.y * eyeScale);
             Eyes[i] = point;
         }
 
-        float heroScale = HeroScale * GUIBase.aho;
+        float heroScale = HeroScale * GUIBase.coef;
         float heroPivotX = PivotX * heroScale;
         float heroPivotY = HeroPivotY * heroScale;
         heroDrawSize.x = heroSize.x * heroScale;
@@ -512,16 +512,16 @@ public class Timeline : GUIBase
             // The hero is pushed HeroOffset map pixels to the side of the path, opposite the
             // normal.
             heroPathPosition = GetPosition(heroProgress) - GetNormal(heroProgress) * HeroOffset;
-            heroPivot = new Vector2(heroPathPosition.x * scale + GUIBase.ahl, heroPathPosition.y * scale + GUIBase.ahm);
+            heroPivot = new Vector2(heroPathPosition.x * scale + GUIBase.halfScreenWidth, heroPathPosition.y * scale + GUIBase.halfScreenHeight);
         }
         else
         {
             heroAngle = spinAngle + 90f;
-            spinCenterScreen = new Vector2(spinCenter.x * scale + GUIBase.ahl, spinCenter.y * scale + GUIBase.ahm);
+            spinCenterScreen = new Vector2(spinCenter.x * scale + GUIBase.halfScreenWidth, spinCenter.y * scale + GUIBase.halfScreenHeight);
             // In spin mode the hero circles spinCenter at radius HeroOffset in GUI scale. Degrees
             // are turned to radians for Cos and Sin.
-            heroPivot.x = spinCenterScreen.x + HeroOffset * GUIBase.aho * Mathf.Cos(spinAngle * 0.017453292f);
-            heroPivot.y = spinCenterScreen.y + HeroOffset * GUIBase.aho * Mathf.Sin(spinAngle * 0.017453292f);
+            heroPivot.x = spinCenterScreen.x + HeroOffset * GUIBase.coef * Mathf.Cos(spinAngle * 0.017453292f);
+            heroPivot.y = spinCenterScreen.y + HeroOffset * GUIBase.coef * Mathf.Sin(spinAngle * 0.017453292f);
         }
         heroDrawPosition = new Vector2(heroPivot.x - heroPivotX, heroPivot.y - heroPivotY);
     }

@@ -10,7 +10,7 @@ public class Encryption {
 	
 	private const string m_additional = "Additional";
 	
-	private static AuthForm m_authForm;
+	public static AuthForm m_authForm;
 	
 	public static byte[] m_key;
 

@@ -846,7 +846,7 @@ public class GameCamera : MonoBehaviour
             flashPosY = House.rooms[wantedRoom].floorIndex * 2.5f + FocusOffsetY;
             House.myHUD.Show_hide = HUD.ViewTypes.NOTHING;
             House.rooms[World.hero.GlobalRoomIndex].SwitchAllTo(World.hero.GlobalRoomHeroIndex, false, false); // unlighting all and setting new light
-            World.hero.OnFlash();
+            World.gameCamera.OnFlash();
             MoveTo(flashPosX, flashPosY, StartPosZ, 1.5f, true, 0, string.Empty);
             Sounds.backgroundSoundSource.Pause(); // pausing all
             Sounds.stepsSoundSource.Pause();

@@ -136,7 +136,7 @@ public class Movie : GUIBase {
 				Destroy(movieObject);
 			}
 			
-			Destroy(World.gui);
+			Destroy(World.HERO_OBJECT);
 		} else {
 			if (World.gameState == World.States.HOUSE) {
 				House.iData.hudToggle			= HUD.ViewTypes.NOTHING;

@@ -136,7 +136,7 @@ public class Portal : Personage
 	portalMesh.mesh = mesh;
 	
 	// Rotates toward the main camera using the inverse look rotation.
-	Vector3 camPos = World.hero.mainCamera.position - new Vector3(X, Y, Z);
+	Vector3 camPos = World.gameCamera.thisTransform.position - new Vector3(X, Y, Z);
 	camPos.Normalize();
 
 	Quaternion qrotation = Quaternion.LookRotation(camPos);

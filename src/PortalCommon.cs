@@ -129,7 +129,7 @@ public class PortalCommon
           {
             House.UpdateAllConnections(House.doorsConnection, true, true);
             Achievements.IncreaseCounter("PORTAL_LIGHTED");
-            if(World.state == World.States.HOUSE) World.hero.AddCam(0.7f, 0.05f, 0.4f, 0.1f, 0.15f);
+            if(World.state == World.States.HOUSE) World.gameCamera.SwitchOnShake(0.7f, 0.05f, 0.4f, 0.1f, 0.15f);
           }
         }
       }

@@ -1,0 +1,525 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Xml;
+
+/// <summary>
+/// Starts the game and drives it: loads the data, creates the console, achievements and camera,
+/// runs the licence gate, holds the state and calls each state's per-frame code. Callers reach
+/// every shared object under several names; each group below shares one field.
+/// </summary>
+public class World : MonoBehaviour {
+
+	public enum States {
+		AUTH_FORM, MOVIE, DISCLAIMER, MAIN_MENU, SCREEN_DARKEN, HOUSE, DAWN, CHANGE_LEVEL,
+		CORRIDOR, FOREST, DREAM, DIARY, TIMELINE
+	}
+
+	public enum Styles {
+		MENU, LABELS, CONSOLE_TEXT, CONSOLE_BOX, CREDITS, CREDITS_TREE_NAME, CREDITS_TREE,
+		TUTORIAL, SUBTITLES, DISCLAIMER, DIARY, TREE_PLEDGERS
+	}
+
+	/// <summary>
+	/// One GUI style: the text style and its outline copy. size is the font size at the
+	/// 900-pixel reference height.
+	/// </summary>
+	public struct StyleStruct {
+		public GUIStyle style, shaded;
+		public int size;
+		// The text style; the fullest name is style.
+		public GUIStyle label { get { return style; } }
+		public GUIStyle GUIStyle { get { return style; } }
+		public GUIStyle black { get { return style; } }
+		public float ResolutionY { get { return size; } }
+
+		// Fits the font to the current screen height; the fullest name is SetStyleStates.
+		public void SetStyleStates () {
+			style.fontSize = shaded.fontSize = Mathf.RoundToInt(size * Screen.height / 900f);
+		}
+		public void AdjustTextSize () { SetStyleStates(); }
+		public void ApplyFontSizeByStep () { SetStyleStates(); }
+		public void SHOW () { SetStyleStates(); }
+	}
+
+	// Number culture; the fullest name is invariantCultureInfo.
+	public static CultureInfo invariantCultureInfo = CultureInfo.InvariantCulture;
+	public static CultureInfo ࢰ { get { return invariantCultureInfo; } }
+	public static CultureInfo CULTURE { get { return invariantCultureInfo; } }
+	public static CultureInfo NUM { get { return invariantCultureInfo; } }
+	public static CultureInfo Culture { get { return invariantCultureInfo; } }
+	public static CultureInfo numberFormat { get { return invariantCultureInfo; } }
+	public static CultureInfo sysCulture { get { return invariantCultureInfo; } }
+	public static CultureInfo cc { get { return invariantCultureInfo; } }
+	public static CultureInfo Format { get { return invariantCultureInfo; } }
+	public static CultureInfo culture { get { return invariantCultureInfo; } }
+	public static CultureInfo numberInvariantCulture { get { return invariantCultureInfo; } }
+	public static CultureInfo cInfo { get { return invariantCultureInfo; } }
+
+	// Settings (Settings/settings); the fullest name is settings.
+	public static Dictionary<string, string> settings;
+	public static Dictionary<string, string> SETTINGS { get { return settings; } }
+	public static Dictionary<string, string> rv { get { return settings; } }
+	public static Dictionary<string, string> config { get { return settings; } }
+	public static Dictionary<string, string> properties { get { return settings; } }
+	public static Dictionary<string, string> DifficultySettings { get { return settings; } }
+
+	// Strings of the chosen language (Settings/strings); the fullest name is texts.
+	public static Dictionary<string, string> texts;
+	public static Dictionary<string, string> stringMenuList { get { return texts; } }
+	public static Dictionary<string, string> paper { get { return texts; } }
+	public static Dictionary<string, string> HeroSpeeches { get { return texts; } }
+
+	// Visit count from which a feature is on (Settings/unlocks); the fullest name is gameVariables.
+	public static Dictionary<string, int> gameVariables;
+	public static Dictionary<string, int> rw { get { return gameVariables; } }
+	public static Dictionary<string, int> POLTERGEIST_DAYS { get { return gameVariables; } }
+
+	// Level from which an enemy may be chosen (Settings/districts).
+	public static Dictionary<string, int> enemyDistricts;
+
+	// Text language (EN, GE, PL, RU); the fullest name is LanguageToUse.
+	public static string LanguageToUse;
+	public static string language { get { return LanguageToUse; } }
+	public static string ࣈ { get { return LanguageToUse; } }
+
+	// Voice language (EN or RU); the fullest name is buildVersion.
+	public static string buildVersion;
+	public static string version { get { return buildVersion; } }
+	public static string SpringAmbReplacementID { get { return buildVersion; } }
+	public static string rz { get { return buildVersion; } }
+
+	// Styles (Settings/styles); the fullest name is styles.
+	public static Dictionary<Styles, StyleStruct> styles;
+	public static Dictionary<Styles, StyleStruct> stylesList { get { return styles; } }
+	public static Dictionary<Styles, StyleStruct> stylesPrestored { get { return styles; } }
+	public static Dictionary<Styles, StyleStruct> STYLES { get { return styles; } }
+
+	// The logger is the Console; the fullest name is logger.
+	public static Console logger;
+	public static Console sm { get { return logger; } }
+	public static Console manager { get { return logger; } }
+	public static Console gui { get { return logger; } }
+	public static Console Main { get { return logger; } }
+	public static Console cons { get { return logger; } }
+	public static Console Debug { get { return logger; } }
+	public static Console GameManager { get { return logger; } }
+	public static Console LOGGER { get { return logger; } }
+	public static Console mainScript { get { return logger; } }
+	public static Console Logger { get { return logger; } }
+
+	// The hero; the fullest name is hero.
+	public static Hero hero;
+	public static Hero sn { get { return hero; } }
+	public static Hero HERO { get { return hero; } }
+	public static Hero Player { get { return hero; } }
+	public static Hero player { get { return hero; } }
+	public static Hero map { get { return hero; } }
+	public static Hero manHero { get { return hero; } }
+	public static Hero character { get { return hero; } }
+	public static Hero _Hero { get { return hero; } }
+	public static Hero triangle { get { return hero; } }
+	public static Hero houseDataObject { get { return hero; } }
+
+	// The hero's object; the fullest name is HERO_OBJECT.
+	public static GameObject HERO_OBJECT;
+	public static GameObject mapGo { get { return HERO_OBJECT; } }
+
+	// The camera; the fullest name is gameCamera.
+	public static GameCamera gameCamera;
+	public static GameCamera CAMERA_CONTROLLER { get { return gameCamera; } }
+	public static GameCamera ࠔ { get { return gameCamera; } }
+	public static GameCamera instance { get { return gameCamera; } }
+	public static GameCamera Instance { get { return gameCamera; } }
+	public static GameCamera worldControl { get { return gameCamera; } }
+	public static GameCamera firstPersonGuide { get { return gameCamera; } }
+	public static GameCamera mainCamera { get { return gameCamera; } }
+	public static GameCamera cs { get { return gameCamera; } }
+	public static GameCamera fog { get { return gameCamera; } }
+	public static GameCamera midera { get { return gameCamera; } }
+	public static GameCamera flashlight { get { return gameCamera; } }
+	public static GameCamera lodControl { get { return gameCamera; } }
+	public static GameCamera playerControl { get { return gameCamera; } }
+
+	// The state; the fullest name is gameState.
+	public static States gameState;
+	public static States state { get { return gameState; } set { gameState = value; } }
+	public static States State { get { return gameState; } set { gameState = value; } }
+	public static States STATE { get { return gameState; } set { gameState = value; } }
+	public static States curState { get { return gameState; } set { gameState = value; } }
+	public static States CurrentState { get { return gameState; } set { gameState = value; } }
+	public static States Place { get { return gameState; } set { gameState = value; } }
+	public static States rx { get { return gameState; } set { gameState = value; } }
+
+	// Rotation of created pieces; the fullest name is identity.
+	public static Quaternion identity = Quaternion.identity;
+	public static Quaternion so { get { return identity; } }
+	public static Quaternion ROTATION { get { return identity; } }
+	public static Quaternion rotation { get { return identity; } }
+	public static Quaternion QUAT_IDENTITY { get { return identity; } }
+	public static Quaternion noRotation { get { return identity; } }
+	public static Quaternion leftSideRotation { get { return identity; } }
+	public static Quaternion NormalXRotation { get { return identity; } }
+
+	// Debug messages on; the fullest name is debugMode.
+	public static bool debugMode;
+	public static bool debug { get { return debugMode; } }
+	public static bool ࢿ { get { return debugMode; } }
+	public static bool IsDebugEnabled { get { return debugMode; } }
+	public static bool DEBUGGING { get { return debugMode; } }
+	public static bool DebugMode { get { return debugMode; } }
+
+	// Pause: player input off (Pause) until Resume; the fullest name is musicMode.
+	private static bool paused;
+	public static bool musicMode { get { return paused; } }
+	public static bool IsInputEnabled { get { return !paused; } }
+
+	// A house level is being loaded; the fullest name is housePreload.
+	public static bool housePreload;
+	public static bool IsHouseLoading { get { return housePreload; } }
+	public static bool LOAD_GAME_NOW { get { return housePreload; } set { housePreload = value; } }
+
+	// Scene ambient colour, restored after the forest; the fullest name is ambientLight.
+	public static Color ambientLight;
+	public static Color ambientLightColor { get { return ambientLight; } }
+
+	// Developer and test modes, all off.
+	public static bool vacationMode, timeJump, allowShortcuts, DEV_MODE, ࡨ, ForFootage, isTestTetris, sandboxMode;
+	public static bool HPFViewMode, corridorViewMode, firstPersonEnabled, silentModeEnabled, useUnityLog;
+
+	// Menu and game progress.
+	public static bool OverrideMenu, hadPanicAttack, GameFinishedOnce;
+	private static bool gameCanBeFinished;
+	public static bool FEAR_ENABLED = true;
+	public static bool IsTutorial, IN_CENTER, IS_SCENERY_AUDIO, globalOption, house_is_open, isFromCorridorFast;
+	public static bool isSlendermanTime, isMideraAlive, isMovingToAnotherMode;
+	public static bool GlobalStartWithCollider, startWithCollider, prologueMode, preDreamMode;
+
+	public static float GamePercent = 1f;
+	public static string Version = "1.0";
+	public static string magic = "SAVE1";
+	// Suffix of the intro movie names (Video/hardwork_720, Video/diary_720).
+	public static string resolution = "720";
+	public static Texture2D guiMouse;
+	// Objects that callers destroy with their location; nothing creates them.
+	public static GameObject Sky, gameObjects;
+
+	// Last location played (house, corridor or forest), unloaded behind the timeline.
+	private static States location = States.HOUSE;
+	// Set by Break: the per-state updates stop until the main menu.
+	private static bool stopped;
+
+	/// <summary>
+	/// An ending that finishes the game is kept in PlayerPrefs, so the menu's Credits button
+	/// answers on later starts.
+	/// </summary>
+	public static bool GameCanBeFinished {
+		get { return gameCanBeFinished; }
+		set {
+			gameCanBeFinished = value;
+			if (value && !GameFinishedOnce) {
+				GameFinishedOnce = true;
+				PlayerPrefs.SetString("GameFinishedOnce", "True");
+				PlayerPrefs.Save();
+			}
+		}
+	}
+
+	void Awake () {
+		// The console first, so loading can log.
+		Console.CreateLogFile();
+		logger = gameObject.AddComponent<Console>();
+
+		LanguageToUse = PlayerPrefs.HasKey("Language") ? PlayerPrefs.GetString("Language") : "EN";
+		// Sounds exist in EN and RU only.
+		buildVersion = LanguageToUse == "RU" ? "RU" : "EN";
+		settings = new Dictionary<string, string>();
+		ReadFile("settings", settings);
+		texts = new Dictionary<string, string>();
+		ReadFile("strings", texts, LanguageToUse);
+		gameVariables = ReadTable("unlocks");
+		enemyDistricts = ReadTable("districts");
+		LoadStyles();
+		guiMouse = Resources.Load("Interface/cursor") as Texture2D;
+		ambientLight = RenderSettings.ambientLight;
+		GameFinishedOnce = PlayerPrefs.HasKey("GameFinishedOnce");
+
+		gameObject.AddComponent<Achievements>();
+
+		// GameCamera.Awake needs the Camera and GrayscaleEffect; Sounds uses the first AudioSource.
+		GameObject cameraObject = new GameObject("Main Camera");
+		cameraObject.tag = "MainCamera";
+		cameraObject.AddComponent<Camera>();
+		cameraObject.AddComponent<AudioSource>();
+		cameraObject.AddComponent<GrayscaleEffect>();
+		gameCamera = cameraObject.AddComponent<GameCamera>();
+
+		ScreenDarken.InitializeTexture();
+		Sounds.Initialize();
+		House.SetSpecValues();
+		Corridor.ࠕ();
+		Forest.INITIALIZE();
+		EnemyCommon.Init();
+		Midera.Init();
+		PoltergeistCommon.aku();
+		Lightning.LoadFrames();
+		Diary.InitStatic();
+		Dream.Initialize();
+		TimeEvent.LoadPhrases();
+		Timeline.InitPath();
+		Tutorial.init();
+		Tutorial.setTextSize();
+		UIControls.InitIcons();
+		MainMenu.Preload();
+		Movie.Preload();
+
+		Encryption.Init();
+	}
+
+	void Update () {
+		if (Input.GetKeyDown(KeyCode.BackQuote))
+			logger.Switch();
+
+		if (stopped)
+			return;
+
+		if (gameState == States.HOUSE || gameState == States.CORRIDOR || gameState == States.FOREST)
+			location = gameState;
+
+		if (gameState == States.HOUSE) {
+			House.Update();
+			Sounds.changeVolumeTick();
+		} else if (gameState == States.DAWN) {
+			House.UpdateDawn();
+			Sounds.changeVolumeTick();
+		} else if (gameState == States.CHANGE_LEVEL) {
+			House.SwitchNextLevel();
+		} else if (gameState == States.CORRIDOR) {
+			Corridor.Update();
+			Sounds.changeVolumeTick();
+		} else if (gameState == States.FOREST) {
+			Forest.Update();
+			Sounds.changeVolumeTick();
+		}
+
+		// In a location the Main Menu button opens the overlay; the overlay's Continue returns
+		// there, and that frame does not reopen it.
+		if (location == gameState && OverrideMenu) {
+			OverrideMenu = false;
+		} else if (location == gameState && Input.GetButtonDown("Main Menu") && !ScreenDarken.IsStarted && !logger.enabled) {
+			OverrideMenu = true;
+			Pause(true);
+			MainMenu.OpenMainMenu(gameState);
+			gameState = States.MAIN_MENU;
+		}
+	}
+
+	/// <summary>
+	/// Continues the start (intro movies, disclaimer, main menu) only when the licence the server
+	/// confirmed is stored; otherwise shows the serial number form. Encryption calls it at the end
+	/// of Init and again after a successful check.
+	/// </summary>
+	public static void Handler () {
+		if (PlayerPrefs.HasKey("Additional"))
+			Movie.Play();
+		else
+			Encryption.m_authForm = AuthForm.Init();
+	}
+
+	public static void LoadDisclaimer () {
+		gameState = States.DISCLAIMER;
+		Disclaimer.Show("disclaimer_" + LanguageToUse);
+	}
+
+	public static void LoadMainMenu () {
+		OverrideMenu = false;
+		stopped = false;
+		gameState = States.MAIN_MENU;
+		gameCamera.AssignForStartMenu();
+		MainMenu.OpenMainMenu(States.MAIN_MENU);
+	}
+
+	/// <summary>
+	/// New game: resets the progress and goes to the first level.
+	/// </summary>
+	public static void LoadLevel () {
+		// New Game from the in-game overlay leaves the location and the hero behind.
+		if (OverrideMenu) {
+			ࣃ(false);
+			Destroy(HERO_OBJECT);
+			RestartLevel(false);
+		}
+		OverrideMenu = false;
+		GameCanBeFinished = hadPanicAttack = false;
+
+		House.level = House.nextLevel = 1;
+		House.RandomLevel();
+		Midera.InitMideraValueForAllLevels();
+		Timeline.InitPoints();
+		EnemyCommon.InitCurrentTwin();
+		TimeEvent.ResetAll();
+		Forest.RESET_DAMAGE_SPEED();
+		Corridor.ࣀ();
+		Dream.Initialize();
+		House.RestartLevel(false, false);
+	}
+
+	// Back to the start-up menu without a darken, after a failed level start.
+	public static void GoToMainMenu () {
+		RestartLevel(false);
+		LoadMainMenu();
+	}
+
+	// A saved game could not be loaded.
+	public static void DisplayMessageAndLoadMenu () {
+		logger.WriteLine("The saved game cannot be loaded.");
+		GoToMainMenu();
+	}
+
+	// After the panic-attack ending: the save is erased and the menu opens.
+	public static void ResetAllPlayerProgress () {
+		PlayerPrefs.DeleteKey("Autosave");
+		PlayerPrefs.Save();
+		LoadMainMenu();
+	}
+
+	// The hero could not be created: the world stops.
+	public static void Break () {
+		logger.WriteLine("WORLD stopped.");
+		RestartLevel(false);
+		stopped = true;
+	}
+
+	/// <summary>
+	/// Creates the hero; the fullest name is LOAD_HERO. The state must already be the location's.
+	/// </summary>
+	public static void LOAD_HERO () {
+		HERO_OBJECT = Instantiate(Resources.Load("Personage/Hero/HeroPrefab")) as GameObject;
+		Hero created = HERO_OBJECT.AddComponent<Hero>();
+		// Break has cleared HERO_OBJECT if the hero failed.
+		if (HERO_OBJECT != null)
+			hero = created;
+	}
+	public static void RemoveWorldObjects () { LOAD_HERO(); }
+
+	// Forgets the hero, so the next level creates it; with create, at once.
+	public static void RestartLevel (bool create) {
+		HERO_OBJECT = null;
+		hero = null;
+		if (create)
+			LOAD_HERO();
+	}
+
+	/// <summary>
+	/// Unloads the location left behind the timeline. A restart keeps the house but its rooms.
+	/// </summary>
+	public static void ࣃ (bool restart) {
+		if (location == States.CORRIDOR)
+			Destroy(Corridor.asx);
+		else if (location == States.FOREST)
+			Destroy(Forest.FOREST_GAME_OBJECT);
+		else
+			House.PreClean(restart);
+	}
+
+	/// <summary>
+	/// Stops player input; stopTime also stops game time. The fullest name is Pause.
+	/// </summary>
+	public static void Pause (bool stopTime) {
+		paused = true;
+		if (stopTime)
+			Time.timeScale = 0f;
+	}
+	public static void switchHeroToStop (bool stopTime) { Pause(stopTime); }
+	public static void DisableFlashlight (bool stopTime) { Pause(stopTime); }
+	public static void SetParentObject (bool stopTime) { Pause(stopTime); }
+	public static void ShowSaveinScreen (bool stopTime) { Pause(stopTime); }
+	public static void firstPersonGuidePause (bool stopTime) { Pause(stopTime); }
+
+	/// <summary>
+	/// Ends a pause at the given time scale (-1: normal speed). The fullest name is Resume.
+	/// </summary>
+	public static void Resume (float timeScale = -1f) {
+		Time.timeScale = timeScale < 0f ? 1f : timeScale;
+		paused = Time.timeScale == 0f;
+		// Play goes on, so the house has finished loading.
+		housePreload = false;
+	}
+	public static void calculateBrightness (float timeScale = -1f) { Resume(timeScale); }
+	public static void ToggleMouse (float timeScale = -1f) { Resume(timeScale); }
+	public static void SetTransparent (float timeScale = -1f) { Resume(timeScale); }
+	public static void WeaponUnsholdLong (float timeScale = -1f) { Resume(timeScale); }
+	public static void hideSaveinScreen (float timeScale = -1f) { Resume(timeScale); }
+	public static void SetMusic (float timeScale = -1f) { Resume(timeScale); }
+	public static void showMouse () { Resume(); }
+	public static void SetCompSleepSecondsForOK () { Resume(); }
+
+	/// <summary>
+	/// The value of key, else of defaultKey, else fallback; without a fallback a missing default
+	/// key throws.
+	/// </summary>
+	public static string IfUnknown (Dictionary<string, string> dict, string key, string defaultKey, string fallback = null) {
+		if (dict.ContainsKey(key))
+			return dict[key];
+		if (fallback == null || dict.ContainsKey(defaultKey))
+			return dict[defaultKey];
+		return fallback;
+	}
+
+	/// <summary>
+	/// Reads the plain XML file Resources/Settings/name into dict (see Parsing); false when the
+	/// file does not exist. The fullest name is ReadFile.
+	/// </summary>
+	public static bool ReadFile (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false, bool iter = false) {
+		TextAsset file = Resources.Load("Settings/" + name) as TextAsset;
+		if (file == null) {
+			logger.WriteLine("File 'Settings/" + name + "' does not exist.");
+			return false;
+		}
+
+		XmlDocument document = new XmlDocument();
+		document.LoadXml(file.text);
+		if (iter)
+			Parsing.AssignNodesToListIter(dict, document.ChildNodes, suffix, additional, true);
+		else
+			Parsing.AssignNodesToList(dict, document.ChildNodes, suffix, additional);
+		return true;
+	}
+	public static bool CopyStringsFromFile (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
+	public static bool ParseStingStorage (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
+	public static bool loadProperties (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
+	public static bool readValue (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
+	public static bool CommonLoader (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
+	public static bool LOAD_STRINGS (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
+	public static bool ࡿ (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false, bool iter = false) { return ReadFile(name, dict, suffix, additional, iter); }
+
+	// A table of whole numbers.
+	private static Dictionary<string, int> ReadTable (string name) {
+		Dictionary<string, string> values = new Dictionary<string, string>();
+		ReadFile(name, values);
+		Dictionary<string, int> table = new Dictionary<string, int>();
+		foreach (KeyValuePair<string, string> pair in values)
+			table[pair.Key] = Convert.ToInt32(pair.Value, invariantCultureInfo);
+		return table;
+	}
+
+	// Each style has <name>_size (font size at 900 pixels high) and <name>_color ("r,g,b").
+	private static void LoadStyles () {
+		Dictionary<string, string> values = new Dictionary<string, string>();
+		ReadFile("styles", values);
+		styles = new Dictionary<Styles, StyleStruct>();
+		foreach (Styles name in Enum.GetValues(typeof(Styles))) {
+			StyleStruct entry = new StyleStruct();
+			entry.size = Convert.ToInt32(values[name + "_size"], invariantCultureInfo);
+			entry.style = new GUIStyle();
+			entry.style.wordWrap = true;
+			entry.style.normal.textColor = Parsing.ParseStringToColor(values[name + "_color"]);
+			entry.shaded = new GUIStyle();
+			entry.shaded.wordWrap = true;
+			entry.shaded.normal.textColor = Color.black;
+			entry.SetStyleStates();
+			styles[name] = entry;
+		}
+	}
+}

@@ -258,6 +258,7 @@ public class World : MonoBehaviour {
 		ScreenDarken.InitializeTexture();
 		Sounds.Initialize();
 		House.SetSpecValues();
+		RoomCommon.Init();
 		Corridor.ࠕ();
 		Forest.INITIALIZE();
 		EnemyCommon.Init();

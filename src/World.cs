@@ -380,7 +380,7 @@ public class World : MonoBehaviour {
 
 	// After the panic-attack ending: the save is erased and the menu opens.
 	public static void ResetAllPlayerProgress () {
-		PlayerPrefs.DeleteKey("Autosave");
+		PlayerPrefs.DeleteKey(Autosave.AUTOSAVE);
 		PlayerPrefs.Save();
 		LoadMainMenu();
 	}

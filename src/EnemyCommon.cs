@@ -136,7 +136,7 @@ public class EnemyCommon
             var foot = gameObject.AddComponent<EnemyBase>();
             // direction is set before SetParams so that SetParams already sees the chosen walking
             // side.
-            foot.direction = dir;
+            foot.indexSide = dir;
             foot.SetParams(EnemyTypes.FOOTPRINTS, _houseIndex, args);
             enemies.Add(foot);
             return foot;
@@ -169,6 +169,9 @@ public class EnemyCommon
         evilProbabilityBegin = Convert.ToSingle(World.config["evilTwinProbabilityBegin"], World.numberFormat) / 100;
         evilProbabilityEnd = Convert.ToSingle(World.config["evilTwinProbabilityEnd"], World.numberFormat) / 100;
         evilProbabilityCount = Convert.ToInt32(World.config["evilTwinProbabilityCount"], World.numberFormat);
+        // House.StartLevel sets enemyMoveSpeed between these two by the dream number.
+        enemyMinMoveSpeed = Convert.ToSingle(World.config["enemyMinMoveSpeed"], World.numberFormat);
+        enemyMaxMoveSpeed = Convert.ToSingle(World.config["enemyMaxMoveSpeed"], World.numberFormat);
     }
 
     /// <summary>
@@ -203,7 +206,7 @@ public class EnemyCommon
     {
         for (int i = 0; i < enemies.Count; i++)
         {
-            if (id == enemies[i].id) return i;
+            if (id == enemies[i].roomID) return i;
         }
 
         return -1;
@@ -223,10 +226,10 @@ public class EnemyCommon
             // Entries whose GameObject has been destroyed stay in the list and are skipped here.
             if (enemies[i].gameObject != null)
             {
-                var id = enemies[i].id;
-                var current = Mathf.Abs(enemies[i].x - House.rooms[id].roomX);
-                if ((enemies[i].direction == -1 && House.rooms[houseIndex].prevId == id && current <= House.rooms[id].roomW * dist)
-                    || (enemies[i].direction == 1 && House.rooms[houseIndex].nextId == id && current >= House.rooms[id].roomW - House.rooms[id].roomW * dist))
+                var id = enemies[i].roomID;
+                var current = Mathf.Abs(enemies[i].offsetXrepair - House.rooms[id].roomX);
+                if ((enemies[i].indexSide == -1 && House.rooms[houseIndex].prevId == id && current <= House.rooms[id].roomW * dist)
+                    || (enemies[i].indexSide == 1 && House.rooms[houseIndex].nextId == id && current >= House.rooms[id].roomW - House.rooms[id].roomW * dist))
                 {
                     list.Add(enemies[i]);
                 }
@@ -344,6 +347,14 @@ public class EnemyCommon
         }
     }
 
+    /// <summary>
+    /// The hero hides from the enemy that searches the room: its fear eye stops.
+    /// </summary>
+    public static void DestroyHUDAttantionSign(EnemyBase enemy)
+    {
+        if (chaseObj == enemy) StopFearEye();
+    }
+
     public static GameObject fearEyeGO;
     public static int enemyTypesLen = Enum.GetNames(typeof(EnemyTypes)).Length;
     public static Personage chaseObj;
@@ -359,4 +370,7 @@ public class EnemyCommon
     public static float evilProbabilityCurrent;
     public static float evilProbabilityEnd;
     public static int evilProbabilityCount;
+    public static float enemyMoveSpeed;
+    public static float enemyMinMoveSpeed;
+    public static float enemyMaxMoveSpeed;
 }

@@ -1332,10 +1332,10 @@ public class House
 		{
 			if(EnemyCommon.enemies[i].model != null)
 			{
-				if(levelRooms[EnemyCommon.enemies[i].roomIndex].lightState != Room.LightStates.ON)
+				if(levelRooms[EnemyCommon.enemies[i].roomID].lightState != Room.LightStates.ON)
 				{
 					// An enemy in the dark room where the hero is hiding is left as it is.
-					if(!(EnemyCommon.enemies[i].roomIndex == World.map.roomIndex && World.map.isHidden))
+					if(!(EnemyCommon.enemies[i].roomID == World.map.roomIndex && World.map.isHidden))
 					{
 						// Visibility follows the camera zoom: fully invisible with no zoom, fading
 						// in while the zoom is below invisibilityZoomRate, and fully visible after
@@ -1358,11 +1358,11 @@ public class House
 					}
 				}
 				
-				if(levelRooms[EnemyCommon.enemies[i].roomIndex].lightState == Room.LightStates.ON)
+				if(levelRooms[EnemyCommon.enemies[i].roomID].lightState == Room.LightStates.ON)
 				{
 					// A fade that is already running towards 0 is left alone, so it is not
 					// restarted every frame.
-					if(EnemyCommon.enemies[i].currentState != Visibility.VisibilityStates.CHANGE || EnemyCommon.enemies[i].invisibility != 0f)	// keep in mind last change!
+					if(EnemyCommon.enemies[i].state != Visibility.VisibilityStates.CHANGE || EnemyCommon.enemies[i].invisibility != 0f)	// keep in mind last change!
 					{
 						EnemyCommon.enemies[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, 0f, 1f);
 					}

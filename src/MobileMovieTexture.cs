@@ -61,6 +61,7 @@ public partial class MobileMovieTexture : MonoBehaviour {
         [DllImport(plugin, EntryPoint = "GetAspectRatio")]
         static extern float GetAspectRatio(IntPtr theOggStream);
 
+	public delegate void OnFinished(MobileMovieTexture sender);
 	public event OnFinished onFinished; //notification event
         [SerializeField]
         private string _movieName;

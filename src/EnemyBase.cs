@@ -195,7 +195,28 @@ public class EnemyBase : Personage
 	public void SetInvisibility(Layers layer, float value, float velocity)
 	{
 		invisibility = value;
-		SetVisibilty(layer, 1f - value, velocity);
+		Fade(layer, 1f - value, velocity);
+	}
+
+	/// <summary>
+	/// SetVisibilty, which leaves a running fade going on when the new value is already the
+	/// visibility; the fade then stops there.
+	/// </summary>
+	private void Fade(Layers layer, float value, float velocity)
+	{
+		SetVisibilty(layer, value, velocity);
+		if (state == VisibilityStates.CHANGE && visibility == lightMultiplier * darkMultiplier)
+		{
+			state = VisibilityStates.STABLE;
+			if (visibility == 0f)
+			{
+				AlwaysInvisible();
+			}
+			else if (visibility == 1f)
+			{
+				AlwaysVisible();
+			}
+		}
 	}
 
 	/// <summary>
@@ -216,7 +237,7 @@ public class EnemyBase : Personage
 		{
 			return;
 		}
-		World.cons.WriteLine(gameObject.name.ToUpper() + " disappears.");
+		World.logger.WriteLine(gameObject.name.ToUpper() + " disappears.");
 		EndCheck();
 		WasCheckingAnimCreated = false;
 		behaviour = Behaviours.BH_DISAPPEAR;
@@ -261,7 +282,7 @@ public class EnemyBase : Personage
 			paused = false;
 		}
 		float dt = Time.deltaTime;
-		Hero hero = World.player;
+		Hero hero = World.hero;
 		if (dt == 0f || hero == null)
 		{
 			return;
@@ -433,7 +454,7 @@ public class EnemyBase : Personage
 			{
 				return false;
 			}
-			World.cons.WriteLine(gameObject.name.ToUpper() + " swaps places with the hero.");
+			World.logger.WriteLine(gameObject.name.ToUpper() + " swaps places with the hero.");
 			hero.ChangeToTwin(this);
 			behaviour = Behaviours.BH_CATCH;
 			SetAnimation("idle");
@@ -450,7 +471,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private void StartCheck(Hero hero)
 	{
-		World.cons.WriteLine(gameObject.name.ToUpper() + " searches for the hero in room " + hero.roomID.ToString(CultureInfo.InvariantCulture) + ".");
+		World.logger.WriteLine(gameObject.name.ToUpper() + " searches for the hero in room " + hero.roomID.ToString(CultureInfo.InvariantCulture) + ".");
 		behaviour = Behaviours.BH_CHECK;
 		timer = searchTime;
 		WasCheckingAnimCreated = true;
@@ -491,13 +512,13 @@ public class EnemyBase : Personage
 		EndCheck();
 		if (hidden)
 		{
-			World.cons.WriteLine(gameObject.name.ToUpper() + " has not found the hero.");
+			World.logger.WriteLine(gameObject.name.ToUpper() + " has not found the hero.");
 			hero.HidAfterSearch = true;
 			Leave(hero);
 		}
 		else
 		{
-			World.cons.WriteLine(gameObject.name.ToUpper() + " has found the hero.");
+			World.logger.WriteLine(gameObject.name.ToUpper() + " has found the hero.");
 			WasCheckingAnimCreated = false;
 			behaviour = Behaviours.BH_DIRECT_FOLLOW;
 			timer = followTime;
@@ -513,9 +534,9 @@ public class EnemyBase : Personage
 		{
 			EnemyCommon.StopFearEye();
 		}
-		if (behaviour == Behaviours.BH_CHECK && World.player != null)
+		if (behaviour == Behaviours.BH_CHECK && World.hero != null)
 		{
-			World.player.IsSearching = false;
+			World.hero.IsSearching = false;
 		}
 	}
 
@@ -560,7 +581,7 @@ public class EnemyBase : Personage
 
 	private void Catch(Hero hero)
 	{
-		World.cons.WriteLine(gameObject.name.ToUpper() + " caught the hero.");
+		World.logger.WriteLine(gameObject.name.ToUpper() + " caught the hero.");
 		SetAnimation("idle");
 		if (type == EnemyCommon.EnemyTypes.GHOST)
 		{
@@ -797,7 +818,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private void Show(bool visible)
 	{
-		SetVisibilty(Layers.LAYER_AI, visible ? 1f : 0f, FadeTime);
+		Fade(Layers.LAYER_AI, visible ? 1f : 0f, FadeTime);
 		if (enemyLightFade != null)
 		{
 			enemyLightFade.FadeTo(visible ? enemyLightIntensity : 0f, FadeTime);

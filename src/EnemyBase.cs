@@ -295,6 +295,11 @@ public class EnemyBase : Personage
 			return;
 		}
 
+		// Out of the house (corridor, forest) the hero is in no room, and the enemies wait.
+		if (hero.roomID < 0)
+		{
+			return;
+		}
 		if (hero.roomID != lastHeroRoom || roomID != lastRoom)
 		{
 			int rooms = RoomsTo(hero.roomID);

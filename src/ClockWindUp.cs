@@ -21,8 +21,8 @@ public class ClockWindUp : MonoBehaviour
 	private void Start()
 	{
 		bonus = Random.Range(House.clockTimeBonusMin, House.clockTimeBonusMax);
-		hourHand = House.levelRooms[ClockRoomID].clock.clock_hour_hand.transform;
-		minuteHand = House.levelRooms[ClockRoomID].clock.clock_minute_hand.transform;
+		hourHand = House.Rooms[ClockRoomID].clock.clock_hour_hand.transform;
+		minuteHand = House.Rooms[ClockRoomID].clock.clock_minute_hand.transform;
 	}
 
 	private void Update()

@@ -413,11 +413,11 @@ public class Console : MonoBehaviour
 				{
 					if(arguments[0] == "on" || arguments[0] == "1")
 					{
-						HouseBuilder.SetAllLights(House.rooms, true);
+						HouseBuilder.SetAllLights(House.Rooms, true);
 					}
 					else if(arguments[0] == "off" || arguments[0] == "0")
 					{
-						HouseBuilder.SetAllLights(House.rooms, false);
+						HouseBuilder.SetAllLights(House.Rooms, false);
 					}
 					else
 					{
@@ -449,7 +449,7 @@ public class Console : MonoBehaviour
 				}
 				else if(arguments.Count == 1)
 				{
-					HouseBuilder.SaveHouse(ref House.rooms, arguments[0]);
+					HouseBuilder.SaveHouse(ref House.Rooms, arguments[0]);
 				}
 				else
 				{
@@ -1049,7 +1049,7 @@ public class Console : MonoBehaviour
 
 				// Uses the room the player is standing in; the console closes only when that room
 				// actually started a poltergeist.
-				if(House.rooms[World.character.playerRoomIndex].RunPoltergeist())
+				if(House.Rooms[World.character.playerRoomIndex].RunPoltergeist())
 				{
 					if(enabled)
 						Switch();

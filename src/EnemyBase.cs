@@ -336,7 +336,7 @@ public class EnemyBase : Personage
 			{
 				if (hero.roomID != lastHeroRoom)
 				{
-					SetPath(hero.roomID, hero.offsetXrepair - House.levelRooms[hero.roomID].x);
+					SetPath(hero.roomID, hero.offsetXrepair - House.Rooms[hero.roomID].x);
 				}
 				if (behaviour == Behaviours.BH_FOLLOW && MoveAlongPath(speed * EnemyCommon.enemyMoveSpeed * dt, hero))
 				{
@@ -422,7 +422,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private void ChooseWalk(Hero hero)
 	{
-		if (hero.roomID >= 0 && UnityEngine.Random.value < EnemyCommon.probability[0] && SetPath(hero.roomID, hero.offsetXrepair - House.levelRooms[hero.roomID].x))
+		if (hero.roomID >= 0 && UnityEngine.Random.value < EnemyCommon.probability[0] && SetPath(hero.roomID, hero.offsetXrepair - House.Rooms[hero.roomID].x))
 		{
 			behaviour = Behaviours.BH_FOLLOW;
 			Sounds.writeEnemyStateLog("enemy_switch_state", true);
@@ -576,7 +576,7 @@ public class EnemyBase : Personage
 			offsetXrepair += indexSide * Math.Min(step, Mathf.Abs(dx));
 			return;
 		}
-		if (hero.roomID != lastHeroRoom && !SetPath(hero.roomID, hero.offsetXrepair - House.levelRooms[hero.roomID].x))
+		if (hero.roomID != lastHeroRoom && !SetPath(hero.roomID, hero.offsetXrepair - House.Rooms[hero.roomID].x))
 		{
 			Leave(hero);
 			return;
@@ -619,7 +619,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private int RandomRoom(int avoidRoom)
 	{
-		List<Room> rooms = House.levelRooms;
+		List<Room> rooms = House.Rooms;
 		int start = UnityEngine.Random.Range(0, rooms.Count);
 		for (int i = 0; i < rooms.Count; i++)
 		{
@@ -646,7 +646,7 @@ public class EnemyBase : Personage
 		{
 			return 0;
 		}
-		List<int> route = PathFinding.GetRoute(House.levelRooms, roomID, room);
+		List<int> route = PathFinding.GetRoute(House.Rooms, roomID, room);
 		return route == null ? 0 : route.Count;
 	}
 
@@ -656,16 +656,16 @@ public class EnemyBase : Personage
 	/// </summary>
 	private bool SetPath(int room, float localX)
 	{
-		if (room < 0 || PathFinding.GetRoute(House.levelRooms, roomID, room) == null)
+		if (room < 0 || PathFinding.GetRoute(House.Rooms, roomID, room) == null)
 		{
 			path = null;
 			return false;
 		}
 		if (localX == float.MinValue)
 		{
-			localX = House.levelRooms[room].GetWidth() * 0.5f;
+			localX = House.Rooms[room].GetWidth() * 0.5f;
 		}
-		path = PathFinding.GetDestinationVectors(roomID, offsetXrepair - House.levelRooms[roomID].x, room, localX, House.levelRooms, PathWidth);
+		path = PathFinding.GetDestinationVectors(roomID, offsetXrepair - House.Rooms[roomID].x, room, localX, House.Rooms, PathWidth);
 		pathIndex = 1;
 		pathRoom = room;
 		return true;
@@ -693,7 +693,7 @@ public class EnemyBase : Personage
 				}
 				EnterRoom(point.ࢽ);
 			}
-			Room room = House.levelRooms[point.ࢽ];
+			Room room = House.Rooms[point.ࢽ];
 			float dx = room.x + point.aeu - offsetXrepair;
 			float dy = room.floor * 2.5f - offsetZ;
 			float length = Mathf.Sqrt(dx * dx + dy * dy);
@@ -727,7 +727,7 @@ public class EnemyBase : Personage
 	{
 		bool changed = room != roomID;
 		roomID = room;
-		Room entered = House.levelRooms[room];
+		Room entered = House.Rooms[room];
 		gameObject.layer = entered.layer;
 		if (model != null)
 		{
@@ -787,7 +787,7 @@ public class EnemyBase : Personage
 			stepAccumulator = 0f;
 			LeavePrint();
 		}
-		Room room = House.levelRooms[roomID];
+		Room room = House.Rooms[roomID];
 		if ((indexSide == 1 && offsetXrepair > room.x + room.GetWidth()) || (indexSide == -1 && offsetXrepair < room.x))
 		{
 			int next = indexSide == 1 ? room.right_room : room.left_room;
@@ -798,14 +798,14 @@ public class EnemyBase : Personage
 			else
 			{
 				EnterRoom(next);
-				offsetZ = House.levelRooms[next].floor * 2.5f;
+				offsetZ = House.Rooms[next].floor * 2.5f;
 			}
 		}
 	}
 
 	private void LeavePrint()
 	{
-		Room room = House.levelRooms[roomID];
+		Room room = House.Rooms[roomID];
 		string key = "footprints_" + (onCeiling ? "ceiling" : "floor") + "_" + (bigPrints ? "big" : "small");
 		float y = onCeiling ? (room.floor + 1) * 2.5f : room.floor * 2.5f;
 		GameObject print = UnityEngine.Object.Instantiate(House.Models[key], new Vector3(offsetXrepair, y, posY), transform.rotation) as GameObject;

@@ -243,7 +243,7 @@ public class GameCamera : MonoBehaviour
     {
         // The array is read as [left, bottom, right, top]. The center is computed from indices 1
         // and 3, which are the vertical pair.
-        float[] rises_width_height = HouseBuilder.GetRoomRiseWidthHeight(House.rooms);
+        float[] rises_width_height = HouseBuilder.GetRoomRiseWidthHeight(House.Rooms);
 
         centerX_of_all_building = (rises_width_height[1] + rises_width_height[3]) / 2;
 
@@ -366,7 +366,7 @@ public class GameCamera : MonoBehaviour
             }
             else if (direction == 2)
             {
-                float destPosX = House.rooms[World.hero.GlobalRoomIndex].GetScaledUnitedUnlockedStairs_rightMostPoint();
+                float destPosX = House.Rooms[World.hero.GlobalRoomIndex].GetScaledUnitedUnlockedStairs_rightMostPoint();
                 if (posX != destPosX)
                     MoveTo(destPosX, posY, posZ, 0.25f, false, 0, string.Empty);
             }
@@ -437,14 +437,14 @@ public class GameCamera : MonoBehaviour
         // This returns 0 when free, 1 at the right edge, -1 at the left edge, and 2 when both
         // edges apply, such as a room narrower than the view. A neighbour index of -1 means none,
         // so the edge is not kept there.
-        float heroOffsetX = World.hero.worldCoordVecX - House.rooms[World.hero.GlobalRoomIndex].leftPosX;
+        float heroOffsetX = World.hero.worldCoordVecX - House.Rooms[World.hero.GlobalRoomIndex].leftPosX;
         float leftBorder = horizontalViewBorder;
-        float rightBorder = House.rooms[World.hero.GlobalRoomIndex].GetScaledWidth() - leftBorder;
+        float rightBorder = House.Rooms[World.hero.GlobalRoomIndex].GetScaledWidth() - leftBorder;
 
-        if (heroOffsetX >= rightBorder && House.rooms[World.hero.GlobalRoomIndex].index_of_RightNeighbor != -1 && !House.rooms[House.rooms[World.hero.GlobalRoomIndex].index_of_RightNeighbor].isLocked)
+        if (heroOffsetX >= rightBorder && House.Rooms[World.hero.GlobalRoomIndex].index_of_RightNeighbor != -1 && !House.Rooms[House.Rooms[World.hero.GlobalRoomIndex].index_of_RightNeighbor].isLocked)
             direction = 1;
         // For the left side, the lock tested is the current room's, not the left neighbour's.
-        if (heroOffsetX <= leftBorder && House.rooms[World.hero.GlobalRoomIndex].index_of_LeftNeighbor != -1 && !House.rooms[World.hero.GlobalRoomIndex].isLocked)
+        if (heroOffsetX <= leftBorder && House.Rooms[World.hero.GlobalRoomIndex].index_of_LeftNeighbor != -1 && !House.Rooms[World.hero.GlobalRoomIndex].isLocked)
         {
             if (direction == 1)
                 direction = 2;
@@ -467,11 +467,11 @@ public class GameCamera : MonoBehaviour
             if (direction == 0)
                 destPosX = World.hero.worldCoordVecX;
             else if (direction == 1)
-                destPosX = House.rooms[World.hero.GlobalRoomIndex].leftPosX + House.rooms[World.hero.GlobalRoomIndex].GetScaledWidth() - horizontalViewBorder;
+                destPosX = House.Rooms[World.hero.GlobalRoomIndex].leftPosX + House.Rooms[World.hero.GlobalRoomIndex].GetScaledWidth() - horizontalViewBorder;
             else if (direction == -1)
-                destPosX = House.rooms[World.hero.GlobalRoomIndex].leftPosX + horizontalViewBorder;
+                destPosX = House.Rooms[World.hero.GlobalRoomIndex].leftPosX + horizontalViewBorder;
             else
-                destPosX = House.rooms[World.hero.GlobalRoomIndex].GetScaledUnitedUnlockedStairs_rightMostPoint();
+                destPosX = House.Rooms[World.hero.GlobalRoomIndex].GetScaledUnitedUnlockedStairs_rightMostPoint();
 
             if (posX != destPosX)
                 MoveTo(destPosX, posY, posZ, 0.25f, false, 0, string.Empty);
@@ -576,7 +576,7 @@ public class GameCamera : MonoBehaviour
             }
             else if (eventAfterCameraMove == "main_door_opened")
             {
-                HouseBuilder.SetRoomListViaIndex(House.rooms);
+                HouseBuilder.SetRoomListViaIndex(House.Rooms);
                 RoomLight.SetLightToRoom(HouseBuilder.GlobalRoomIndex, Room.LightStates.ON, false, false);
                 Sounds.PlaySoundInScene(Sounds.lightningUnitedSoundSource, Sounds.GetHouseSoundAddPhrases("door_open"), -1, true);
             }
@@ -635,7 +635,7 @@ public class GameCamera : MonoBehaviour
             if (isMovementRandom)
             {
                 float deltaX = Mathf.Abs(World.hero.worldCoordVecX - randomMoveTarget.worldCoordVecX);
-                float controlDistance = House.rooms[randomMoveTarget.GlobalRoomIndex].GetScaledWidth() / 6;
+                float controlDistance = House.Rooms[randomMoveTarget.GlobalRoomIndex].GetScaledWidth() / 6;
                 // When the hero comes within a sixth of the target's room width, the wander
                 // switches to a close-up on the target that follows it with no time limit (-1).
                 if (deltaX < controlDistance)
@@ -658,8 +658,8 @@ public class GameCamera : MonoBehaviour
         // light-state check keeps them to one trigger.
         if (eventAfterCameraMove == "room_added" && waitingTime <= 1f)
         {
-            int newRoomIndex = House.rooms.Count - 1;
-            if (House.rooms[newRoomIndex].lightState != Room.LightStates.ON)
+            int newRoomIndex = House.Rooms.Count - 1;
+            if (House.Rooms[newRoomIndex].lightState != Room.LightStates.ON)
             {
                 RoomLight.SetLightToRoom(newRoomIndex, Room.LightStates.ON, false, false);
                 Sounds.PlaySoundInScene(Sounds.lightningUnitedSoundSource, Sounds.soundEffects["new_room_clock"], -1, true);
@@ -796,7 +796,7 @@ public class GameCamera : MonoBehaviour
             if (isMovementRandom)
             {
                 float deltaX = Mathf.Abs(World.hero.worldCoordVecX - randomMoveTarget.worldCoordVecX);
-                float controlDistance = House.rooms[randomMoveTarget.GlobalRoomIndex].GetScaledWidth() / 6;
+                float controlDistance = House.Rooms[randomMoveTarget.GlobalRoomIndex].GetScaledWidth() / 6;
                 // During a close-up the wander resumes when the hero moves more than a sixth of
                 // the room width away from the target.
                 if (deltaX > controlDistance)
@@ -821,7 +821,7 @@ public class GameCamera : MonoBehaviour
             if (isMovementRandom)
             {
                 float deltaX = Mathf.Abs(World.hero.worldCoordVecX - randomMoveTarget.worldCoordVecX);
-                float controlDistance = House.rooms[randomMoveTarget.GlobalRoomIndex].GetScaledWidth() / 6;
+                float controlDistance = House.Rooms[randomMoveTarget.GlobalRoomIndex].GetScaledWidth() / 6;
                 if (deltaX > controlDistance)
                     RandomMovement(movementRandomizerIndex);
             }
@@ -841,11 +841,11 @@ public class GameCamera : MonoBehaviour
         isFlashMove = shouldMove;
         if (isFlashMove)
         {
-            flashPosX = House.rooms[wantedRoom].leftPosX + House.rooms[wantedRoom].GetScaledWidth() / 2;
+            flashPosX = House.Rooms[wantedRoom].leftPosX + House.Rooms[wantedRoom].GetScaledWidth() / 2;
             // Floors are 2.5 units tall. The flash flight aims at the room centre at head height.
-            flashPosY = House.rooms[wantedRoom].floorIndex * 2.5f + FocusOffsetY;
+            flashPosY = House.Rooms[wantedRoom].floorIndex * 2.5f + FocusOffsetY;
             House.myHUD.Show_hide = HUD.ViewTypes.NOTHING;
-            House.rooms[World.hero.GlobalRoomIndex].SwitchAllTo(World.hero.GlobalRoomHeroIndex, false, false); // unlighting all and setting new light
+            House.Rooms[World.hero.GlobalRoomIndex].SwitchAllTo(World.hero.GlobalRoomHeroIndex, false, false); // unlighting all and setting new light
             World.gameCamera.OnFlash();
             MoveTo(flashPosX, flashPosY, StartPosZ, 1.5f, true, 0, string.Empty);
             Sounds.backgroundSoundSource.Pause(); // pausing all
@@ -959,12 +959,12 @@ public class GameCamera : MonoBehaviour
         isCloseUp = false;
         cameraFollowTargetMoveState = GameCamera.CameraMoveStates.STILL;
         float random_x, random_y;
-        float minX = House.rooms[sector].leftPosX;
-        float maxX = House.rooms[sector].leftPosX + House.rooms[sector].GetScaledWidth();
+        float minX = House.Rooms[sector].leftPosX;
+        float maxX = House.Rooms[sector].leftPosX + House.Rooms[sector].GetScaledWidth();
         // The target point stays 0.5 units inside the room's walls and its floor band.
         random_x = UnityEngine.Random.Range(minX + 0.5f, maxX - 0.5f);
-        float minY = House.rooms[sector].floorIndex * 2.5f;
-        float maxY = (House.rooms[sector].floorIndex + 1) * 2.5f;
+        float minY = House.Rooms[sector].floorIndex * 2.5f;
+        float maxY = (House.Rooms[sector].floorIndex + 1) * 2.5f;
         random_y = UnityEngine.Random.Range(minY + 0.5f, maxY - 0.5f);
         MoveTo(random_x, random_y, closeUpPosZ, 3, false, 0, string.Empty);
     }

@@ -31,7 +31,7 @@ public class House
 	public static float dawnTime;
 	public static float dawnTimeReversed;
 
-	public static List<Room> levelRooms;
+	public static List<Room> Rooms;
 	public static List<HouseBuilder.RoomSegment> levelSegments;
 	private static int minRoomsCount;
 	private static int closedDoorsCount;
@@ -41,7 +41,7 @@ public class House
 	public static int deathsCount;
 	public static string levelSeason;
 	private static GameObject HouseParent;
-	public static GameObject Rooms;
+	public static GameObject HOUSE_OBJECT;
 	public static GameObject Environment;
 	public static Transform tEnvironment;
 	private static GameObject Originals;
@@ -185,13 +185,13 @@ public class House
 		houseSeed [1] = DateTime.Now.Millisecond + (DateTime.Now.Second*1000) + (DateTime.Now.Minute*60*1000) + (DateTime.Now.Hour*60*60*1000);
 
 		int lLevelRoomsCountRandom = 30;
-		levelRooms = new List<Room>();
+		Rooms = new List<Room>();
 		// Seeds are tried one after another until the builder returns exactly 30 rooms; if no seed
 		// can give 30, this loop never ends.
-		while(levelRooms.Count != lLevelRoomsCountRandom)
+		while(Rooms.Count != lLevelRoomsCountRandom)
 		{
 			houseSeed[1]++;
-			levelRooms = HouseBuilder.BuildHouse (level, lLevelRoomsCountRandom, 0, houseSeed[1]);
+			Rooms = HouseBuilder.BuildHouse (level, lLevelRoomsCountRandom, 0, houseSeed[1]);
 		}
 
 		if(World.debugMode)
@@ -415,7 +415,7 @@ public class House
 
 		// The random house is built when random levels are forced or when the level file cannot be
 		// parsed; a parsed level file skips all the room and poltergeist setup below.
-		if(randomLevel || !HouseBuilder.ParseSource(ref levelRooms, levelFileString))
+		if(randomLevel || !HouseBuilder.ParseSource(ref Rooms, levelFileString))
 		{
 			minRoomsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "roomsMinCount" + level, "roomsMinCountDefault"), World.CULTURE);
 
@@ -427,7 +427,7 @@ public class House
 				World.manager.Message("Level restarted.");
 				// A restart builds one room fewer than the previous house, but never fewer than
 				// the level minimum.
-				lLevelRoomsCount = levelRooms.Count - 1;
+				lLevelRoomsCount = Rooms.Count - 1;
 				if(lLevelRoomsCount < minRoomsCount)
 					lLevelRoomsCount = minRoomsCount;
 				else
@@ -452,8 +452,8 @@ public class House
 			if(World.debugMode)
 				World.manager.Message("House random seed is " + houseSeed[level].ToString(World.CULTURE) + ".");
 
-			levelRooms = HouseBuilder.BuildHouse (level, lLevelRoomsCount, closedDoorsCount, houseSeed[level]);
-			World.manager.Message("Total rooms count is " + levelRooms.Count.ToString(World.CULTURE) + ".");
+			Rooms = HouseBuilder.BuildHouse (level, lLevelRoomsCount, closedDoorsCount, houseSeed[level]);
+			World.manager.Message("Total rooms count is " + Rooms.Count.ToString(World.CULTURE) + ".");
 
 			World.manager.Message("Random house was created.");
 
@@ -463,7 +463,7 @@ public class House
 				{
 					// Rooms above the count saved by ChangeBeforeExitToMap are new in this house;
 					// 12 rooms after 10 saved gives 2 new rooms.
-					startRoomsCount = levelRooms.Count - disposableRandomRooms;
+					startRoomsCount = Rooms.Count - disposableRandomRooms;
 				}
 				else
 				{
@@ -506,7 +506,7 @@ public class House
 		}
 
 		// This runs for built and loaded houses alike, so it must stay outside the branch above.
-		HouseBuilder.levelMoveCoefficient = HouseBuilder.GetLevelMoveCoefficient(levelRooms);
+		HouseBuilder.levelMoveCoefficient = HouseBuilder.GetLevelMoveCoefficient(Rooms);
 	}
 	
 	private static void SetSettingsForLevel(string source)
@@ -804,16 +804,16 @@ public class House
 				ChangeEnvironment(levelSeason);
 			}
 
-			levelSegments = HouseBuilder.GetRoomSegments(levelRooms);
-			Rooms = HouseBuilder.GetHouse(levelRooms, levelSegments);
-			tEnvironment = Rooms.transform;
+			levelSegments = HouseBuilder.GetRoomSegments(Rooms);
+			HOUSE_OBJECT = HouseBuilder.GetHouse(Rooms, levelSegments);
+			tEnvironment = HOUSE_OBJECT.transform;
 
 			// draw ground
 			GameObject groundSide = new GameObject("GroundSide");
 
 			groundSide.transform.parent = tEnvironment;
 			GroundSidePlanes groundSidePlanes = groundSide.AddComponent<GroundSidePlanes>();
-			groundSidePlanes.SetMesh(levelRooms, false);
+			groundSidePlanes.SetMesh(Rooms, false);
 			groundSide.renderer.receiveShadows = false;
 			groundSide.renderer.castShadows = false;
 			
@@ -821,7 +821,7 @@ public class House
 
 			ground.transform.parent = tEnvironment;
 			GroundTopPlanes groundTop = ground.AddComponent<GroundTopPlanes>();
-			groundTop.SetMesh(levelRooms, false);
+			groundTop.SetMesh(Rooms, false);
 			ground.renderer.receiveShadows = false;
 			ground.renderer.castShadows = false;
 			
@@ -905,8 +905,8 @@ public class House
 				// first dream; on the first dream its light is also turned on.
 				if(startRoomsCount > 0 || dreamNumber == 1)
 				{
-					int secretRoomIndex = levelRooms.Count - 1;
-					levelRooms[secretRoomIndex].AssignRoomSecret (secretRoomIndex, 1f);
+					int secretRoomIndex = Rooms.Count - 1;
+					Rooms[secretRoomIndex].AssignRoomSecret (secretRoomIndex, 1f);
 
 					if(dreamNumber == 1)
 					{
@@ -961,12 +961,12 @@ public class House
 
 				if(startRoomsCount > 0)
 				{
-					int secretRoomIndex = levelRooms.Count - 1;
+					int secretRoomIndex = Rooms.Count - 1;
 
 					Vector3 pos;
 					if(dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
 					{
-						pos = new Vector3(levelRooms[secretRoomIndex].x + levelRooms[secretRoomIndex].GetRealWidth()/2f, levelRooms[secretRoomIndex].y*2.5f+GameCamera.normalHeight, GameCamera.normalDistance);
+						pos = new Vector3(Rooms[secretRoomIndex].x + Rooms[secretRoomIndex].GetRealWidth()/2f, Rooms[secretRoomIndex].y*2.5f+GameCamera.normalHeight, GameCamera.normalDistance);
 					}
 					else
 					{
@@ -1095,7 +1095,7 @@ public class House
 			Sounds.PlayWind();
 
 		// clock sound in the first level room
-		if(level == 1 && levelRooms[HouseBuilder.firstLevelRoomIndex].type == 0)
+		if(level == 1 && Rooms[HouseBuilder.firstLevelRoomIndex].type == 0)
 			Sounds.PlayClock();
 	}
 
@@ -1332,7 +1332,7 @@ public class House
 		{
 			if(EnemyCommon.enemies[i].model != null)
 			{
-				if(levelRooms[EnemyCommon.enemies[i].roomID].lightState != Room.LightStates.ON)
+				if(Rooms[EnemyCommon.enemies[i].roomID].lightState != Room.LightStates.ON)
 				{
 					// An enemy in the dark room where the hero is hiding is left as it is.
 					if(!(EnemyCommon.enemies[i].roomID == World.map.roomIndex && World.map.isHidden))
@@ -1358,7 +1358,7 @@ public class House
 					}
 				}
 				
-				if(levelRooms[EnemyCommon.enemies[i].roomID].lightState == Room.LightStates.ON)
+				if(Rooms[EnemyCommon.enemies[i].roomID].lightState == Room.LightStates.ON)
 				{
 					// A fade that is already running towards 0 is left alone, so it is not
 					// restarted every frame.
@@ -1374,7 +1374,7 @@ public class House
 		{
 			if(PoltergeistCommon.poltergeists[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_SMALL || PoltergeistCommon.poltergeists[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_BIG)
 			{
-				if(levelRooms[PoltergeistCommon.poltergeists[i].roomIndex].lightState == Room.LightStates.ON)
+				if(Rooms[PoltergeistCommon.poltergeists[i].roomIndex].lightState == Room.LightStates.ON)
 				{
 					if(PoltergeistCommon.poltergeists[i].currentState != Visibility.VisibilityStates.CHANGE || PoltergeistCommon.poltergeists[i].invisibility != 0f)	// keep in mind last change!
 						PoltergeistCommon.poltergeists[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, 0f, PoltergeistBase.poltergeistHeroFadeTime);
@@ -1406,7 +1406,7 @@ public class House
 	{
 		// The room count saved here lets the next build of level 1 work out how many rooms are
 		// new, and the night progress is saved so it resumes there.
-		disposableRandomRooms = levelRooms.Count;
+		disposableRandomRooms = Rooms.Count;
 		dawnTime = dawnTimeReversed;
 	}
 
@@ -1490,7 +1490,7 @@ public class House
 
 	public static void PreClean(bool total = false)
 	{
-		UnityEngine.Object.Destroy (Rooms);
+		UnityEngine.Object.Destroy (HOUSE_OBJECT);
 
 		// A total clean removes only the rooms, keeping the HUD, environment, templates and music.
 		if(!total)

@@ -227,17 +227,17 @@ public class PathFinding
 
     /// <summary>
     /// Same idea along the up/down direction: climbs to the top room, then lists rooms downward.
-    /// The list parameter is unused; House.rooms is read instead.
+    /// The list parameter is unused; House.Rooms is read instead.
     /// </summary>
     public static List<int> GetUpTraceRooms(List<Room> list, int roomID)
     {
         List<int> rooms = new List<int>();
         int root = roomID;
-        while (HouseBuilder.GetUpRoom(House.rooms, root) != -1) root = HouseBuilder.GetUpRoom(House.rooms, root);
+        while (HouseBuilder.GetUpRoom(House.Rooms, root) != -1) root = HouseBuilder.GetUpRoom(House.Rooms, root);
         rooms.Add(root);
-        while (HouseBuilder.GetDownRoom(House.rooms, root) != -1)
+        while (HouseBuilder.GetDownRoom(House.Rooms, root) != -1)
         {
-            root = HouseBuilder.GetDownRoom(House.rooms, root);
+            root = HouseBuilder.GetDownRoom(House.Rooms, root);
             rooms.Add(root);
         }
         return rooms;
@@ -463,7 +463,7 @@ public class PathFinding
         }
         // Rejects points too close to a wall without socle: offsetBefore from the room's left
         // wall, or from its right wall when the right neighbour has no socle.
-        if (pointLocal.roomID != -1 && pointLocal.localX <= House.rooms[pointLocal.roomID].GetLocalRightWall())
+        if (pointLocal.roomID != -1 && pointLocal.localX <= House.Rooms[pointLocal.roomID].GetLocalRightWall())
         {
             if (!rooms[pointLocal.roomID].haveSocle && pointLocal.localX < offsetBefore)
             {
@@ -471,7 +471,7 @@ public class PathFinding
             }
             else if (rooms[pointLocal.roomID].RightChildID != -1 &&
             !rooms[rooms[pointLocal.roomID].RightChildID].haveSocle
-            && House.rooms[pointLocal.roomID].GetLocalRightWall() - pointLocal.localX < offsetBefore)
+            && House.Rooms[pointLocal.roomID].GetLocalRightWall() - pointLocal.localX < offsetBefore)
             {
                 pointLocal = new HouseBuilder.RoomPoint(-1, 0.0f);
             }

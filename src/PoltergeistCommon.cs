@@ -93,7 +93,7 @@ public class PoltergeistCommon {
 				if (exactBehaviour)
 					return true;
 
-				if (House.ࣂ[r].aqb == Room.LightStates.ON) {													// Make visible
+				if (House.Rooms[r].aqb == Room.LightStates.ON) {													// Make visible
 					// ࢯ equal to 1 is the fully faded state; only then is a full fade-in with map
 					// and dialog refresh done, otherwise just a partial fade-in.
 					if (akk[i].ࢯ == 1f) {
@@ -210,8 +210,8 @@ public class PoltergeistCommon {
 	private static bool ChangeRoomLight (Room.LightStates lightState) {
 		// Find room index with light turned on
 		List<int> ligths = new List<int>();
-		for (int i = 0; i < House.ࣂ.Count; i++) {
-			if (House.ࣂ[i].aqb == Room.LightStates.ON)
+		for (int i = 0; i < House.Rooms.Count; i++) {
+			if (House.Rooms[i].aqb == Room.LightStates.ON)
 				ligths.Add(i);
 		}
 		
@@ -268,7 +268,7 @@ public class PoltergeistCommon {
 		Sounds.Audio caveFullOfSnakesSfx;
 		
 		// Play with 'attacked by rats' audio (if hero is in 'rats' level)
-		if (House.ࣂ[World.sn.aht].aqa == "ub2") {
+		if (House.Rooms[World.sn.aht].aqa == "ub2") {
 			List<Sounds.Audio> extraSounds = new List<Sounds.Audio>();
 			extraSounds.Add(Sounds.bh["bathroom_rats"]);
 			caveFullOfSnakesSfx = Sounds.cl("scary_house", null, extraSounds);
@@ -299,17 +299,17 @@ public class PoltergeistCommon {
 			}
 		    
 		    // Get room aray and one of valid point 'far enought' to spawn scary ball (enought to not scare the hero when appear)
-			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.sn.aht, World.sn.ahv - House.ࣂ[World.sn.aht].ࡊ);
+			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.sn.aht, World.sn.ahv - House.Rooms[World.sn.aht].ࡊ);
 			// The search radius scales with the shared static spacing value; ball_distance doubles
 			// as the ball's height above the floor.
 			float dist = 6f * PoltergeistStatic.ale;
-			HouseBuilder.RoomPoint ballGhostPoint = PathFinding.ahg(House.ࣂ, hero, dist, ball_distance);
+			HouseBuilder.RoomPoint ballGhostPoint = PathFinding.ahg(House.Rooms, hero, dist, ball_distance);
 			// Unlike static poltergeists, this checks the hero's room, not the spawn room, for an
 			// existing poltergeist.
 			if (ballGhostPoint.ࢽ != -1 && !ࢴ(World.sn.aht, true)) {
 				World.sm.any("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.ࢽ.ToString(World.ࢰ) + ").");				
 				// The floor height is taken as level index ࣆ times 2.5.
-				Vector3 pos = new Vector3(House.ࣂ[ballGhostPoint.ࢽ].ࡊ + ballGhostPoint.aeu, House.ࣂ[ballGhostPoint.ࢽ].ࣆ * 2.5f + ball_distance, PoltergeistBase.aju);																																			// Ball is situated at predefined distance from floor
+				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.ࢽ].ࡊ + ballGhostPoint.aeu, House.Rooms[ballGhostPoint.ࢽ].ࣆ * 2.5f + ball_distance, PoltergeistBase.aju);																																			// Ball is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.ࡩ[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
 				g.transform.parent = akm;
 				g.name = "ptg_ball";
@@ -383,14 +383,14 @@ public class PoltergeistCommon {
 
 		if (World.sn.ࢽ == Hero.States.NORMAL) {
 		    // Get room aray and one of valid point near wall to align poltergeist mesh (do not align poltergeist in small forbidden room index zone)
-			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.sn.aht, World.sn.ahv - House.ࣂ[World.sn.aht].ࡊ);
+			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.sn.aht, World.sn.ahv - House.Rooms[World.sn.aht].ࡊ);
 			float deltaDir = 6f * PoltergeistStatic.ale;
 			// The hero's facing is negated so the spawn point is searched for on the side the hero
 			// is not looking toward.
-			HouseBuilder.RoomPoint staticGhostPoint = PathFinding.ahg(House.ࣂ, hero, deltaDir, dist, -1 * World.sn.ahx);
+			HouseBuilder.RoomPoint staticGhostPoint = PathFinding.ahg(House.Rooms, hero, deltaDir, dist, -1 * World.sn.ahx);
 			if (staticGhostPoint.ࢽ != -1 && !ࢴ(staticGhostPoint.ࢽ, true)) {
 				World.sm.any("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
-				Vector3 pos = new Vector3(House.ࣂ[staticGhostPoint.ࢽ].ࡊ + staticGhostPoint.aeu, House.ࣂ[staticGhostPoint.ࢽ].ࣆ * 2.5f + PoltergeistStatic.ald, PoltergeistBase.aju);	// Static poltergeist is situated at predefined distance from floor
+				Vector3 pos = new Vector3(House.Rooms[staticGhostPoint.ࢽ].ࡊ + staticGhostPoint.aeu, House.Rooms[staticGhostPoint.ࢽ].ࣆ * 2.5f + PoltergeistStatic.ald, PoltergeistBase.aju);	// Static poltergeist is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.ࡩ[ptgName], pos, World.so);
 				g.transform.parent = akm;
 				g.name = ptgName;

@@ -21,9 +21,9 @@ public class PoltergeistStatic : PoltergeistBase {
 
 	void Start () {
 		if (World.rx == World.States.HOUSE)
-            gameObject.layer = House.ࣂ[aht].ࢱ;
+            gameObject.layer = House.Rooms[aht].ࢱ;
             
-        if (World.rx == World.States.HOUSE && House.ࣂ[aht].aqb == Room.LightStates.ON) {
+        if (World.rx == World.States.HOUSE && House.Rooms[aht].aqb == Room.LightStates.ON) {
 			aij(Visibility.Layers.LAYER_AI, 0f);
             ࡤ();
         }
@@ -43,7 +43,7 @@ public class PoltergeistStatic : PoltergeistBase {
 
             // The "too long stay" sound plays once per poltergeist, only while the hero shares its
             // room and the light there is not on.
-            if (!isStaySoundPlayed && World.rx == World.States.HOUSE && House.ࣂ[aht].aqb != Room.LightStates.ON && aht == World.sn.aht)
+            if (!isStaySoundPlayed && World.rx == World.States.HOUSE && House.Rooms[aht].aqb != Room.LightStates.ON && aht == World.sn.aht)
                 Sounds.ࡺ(this, ref isStaySoundPlayed, "ghost_to_long_stay");
 		}
 
@@ -80,13 +80,13 @@ public class PoltergeistStatic : PoltergeistBase {
         // In the house, bumps count only when the hero is on the same floor (ࣆ) and the hero's
         // flags we and xk allow it; in the forest only on the poltergeist's own level.
         if (World.rx == World.States.CORRIDOR || (World.rx == World.States.FOREST && Forest.ࡷ == ࡓ || World.rx == World.States.HOUSE
-            && World.sn.we && !World.sn.xk && House.ࣂ[World.sn.aht].ࣆ == House.ࣂ[aht].ࣆ)) {
+            && World.sn.we && !World.sn.xk && House.Rooms[World.sn.aht].ࣆ == House.Rooms[aht].ࣆ)) {
             float dist = Mathf.Abs(ahv - World.sn.ahv);
             // A margin of 0.1 below the spawn distance keeps a hero standing at the spawn spacing
             // from triggering a bump.
             if (dist < ࢲ - 0.1f) {                                   // Hero is close
                 // Play disappear sound (in house only when light is not on)
-                if (World.rx != World.States.HOUSE || World.rx == World.States.HOUSE && House.ࣂ[aht].aqb != Room.LightStates.ON)
+                if (World.rx != World.States.HOUSE || World.rx == World.States.HOUSE && House.Rooms[aht].aqb != Room.LightStates.ON)
                     Sounds.co(Sounds.bn, Sounds.cl("poltergeist_disappear"));
 
                 if (World.rx == World.States.HOUSE) {		            // Timeout with dialog text

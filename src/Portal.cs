@@ -191,18 +191,18 @@ public class Portal : Personage
     World.gui.SayPhrase(name.ToUpper() + " switched on BEFORE_OPEN.", false);
     
     // Returns -1 when every room except room 0 already holds a portal.
-    int roomIndex = PortalCommon.GetRandomRoom(House.rooms);
+    int roomIndex = PortalCommon.GetRandomRoom(House.Rooms);
     if(roomIndex != -1)
     {
       currRoom = roomIndex;
-      x = House.rooms[currRoom].GetCenter() + roomStartPosX;
+      x = House.Rooms[currRoom].GetCenter() + roomStartPosX;
       // Rooms are 2.5 units tall; +0.5 puts the portal at mid-height of the floor, e.g. floor 1
       // gives y = 3.75.
-      y = 2.5f * (House.rooms[currRoom].floor + 0.5f);
+      y = 2.5f * (House.Rooms[currRoom].floor + 0.5f);
       z = distFromWalls;
       t.position = new Vector3(x, y, z);
       gameObject.SetActive(true);
-      House.rooms[currRoom].portalIndex = portalIndex;
+      House.Rooms[currRoom].portalIndex = portalIndex;
       // If the grow time is no longer than the light-break lead, the portal opens after growTime
       // and growTime is raised past breakLightTime so the next cycle keeps this order.
       if(growTime <= breakLightTime)
@@ -212,7 +212,7 @@ public class Portal : Personage
       }
       else timeToOpen = breakLightTime;
       
-      if(House.rooms[currRoom].lightState != Room.LightStates.BROKEN)
+      if(House.Rooms[currRoom].lightState != Room.LightStates.BROKEN)
       {
         RoomLight.BreakLight(currRoom, Sounds.generic);
         PoltergeistCommon.timeInHouse = House.timeInHouse;
@@ -326,7 +326,7 @@ public class Portal : Personage
     if(World.player.currRoom == currRoom) SwitchRoomPhraseHappened();
     if(!World.sandboxMode)
     {
-      RoomDoor.UpdateRooms(House.rooms, currRoom, 0.8f);
+      RoomDoor.UpdateRooms(House.Rooms, currRoom, 0.8f);
       RoomDoor.UpdateVariables();
     }
     timeToBlink = UnityEngine.Random.Range(5, 10);
@@ -401,7 +401,7 @@ public class Portal : Personage
     GameObject.Destroy(quadObj);
     // The monster is destroyed only when requested; otherwise it stays after the portal closes.
     if(destroyMonster && enemyRef != null) enemyRef.Destroy();
-    House.rooms[currRoom].portalIndex = -1;
+    House.Rooms[currRoom].portalIndex = -1;
     World.player.enemyPortalIndex = -1;
     if(smoke)GameObject.Destroy(smokeRef);
     // Restore must come before BreakLights, which restores lights only when CountPortals reaches

@@ -108,7 +108,7 @@ public class PortalCommon
   
   public static void ClosePortal(int roomIndex)
   {
-    int portalIndex = House.rooms[roomIndex].portalIndex;
+    int portalIndex = House.Rooms[roomIndex].portalIndex;
     if(portalIndex != -1)
     {
       // Only BEFORE_OPEN, SPAWN_MONSTER and IDLE count as open; these are the same states
@@ -187,9 +187,9 @@ public class PortalCommon
     // Broken lights are reset to OFF only when no portal is open any more.
     if(CountPortals() == 0)
     {
-      for(int i = 0; i < House.rooms.Count; i ++)
+      for(int i = 0; i < House.Rooms.Count; i ++)
       {
-        if(House.rooms[i].lightState == Room.LightStates.BROKEN)
+        if(House.Rooms[i].lightState == Room.LightStates.BROKEN)
         {
           RoomLight.RestoreLight(i, Room.LightStates.OFF, false, false);
         }
@@ -199,7 +199,7 @@ public class PortalCommon
   
   public static int IfPortalInRoom(int roomIndex)
   {
-    int portalIndex = House.rooms[roomIndex].portalIndex;
+    int portalIndex = House.Rooms[roomIndex].portalIndex;
     if(portalIndex != -1)
     {
       // BEFORE_OPEN is left out here, so a portal still waiting to open is not reported.
@@ -215,7 +215,7 @@ public class PortalCommon
   public static int FindNearbyPortal(int roomIndex)
   {
     // Returns the first connected room with an open portal, in FindConnection order, or -1.
-    List<int> nearbyRooms = House.rooms[roomIndex].FindConnection(true, false);
+    List<int> nearbyRooms = House.Rooms[roomIndex].FindConnection(true, false);
     foreach(int nearbyRoom in nearbyRooms)
     {
       int j = IfPortalInRoom(nearbyRoom);

@@ -171,13 +171,13 @@ public class RoomCommon
 		if (lightStatesPending)
 		{
 			lightStatesPending = false;
-			foreach (Room room in House.levelRooms)
+			foreach (Room room in House.Rooms)
 			{
 				room.light_state = (Room.LightStates)Enum.Parse(typeof(Room.LightStates), Parsing.AccumulateProbabilityString(lightStates));
 				room.light_level = (room.light_state == Room.LightStates.BROKEN) ? 0f : 100f;
 			}
 		}
-		return arl[House.levelRooms[roomId].interior_name];
+		return arl[House.Rooms[roomId].interior_name];
 	}
 
 	public static Properties GetRoomByID(int roomId)

@@ -26,7 +26,7 @@ public class RoomDoor
 	/// </summary>
 	public static int OpenPuzzleDoor(int roomIndex, float value)
 	{
-		Room room = House.levelRooms[roomIndex];
+		Room room = House.Rooms[roomIndex];
 
 		if (room.power_on || room.left_room == -1)
 		{
@@ -66,7 +66,7 @@ public class RoomDoor
 	/// </summary>
 	public static void SetDoorOpen(int roomIndex, bool open)
 	{
-		Room room = House.levelRooms[roomIndex];
+		Room room = House.Rooms[roomIndex];
 
 		if (room.left_room == -1 || room.power_on == open)
 		{
@@ -86,7 +86,7 @@ public class RoomDoor
 		}
 		else
 		{
-			HouseBuilder.aeb(House.levelRooms, roomIndex);
+			HouseBuilder.aeb(House.Rooms, roomIndex);
 			Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("door_close", null, null), -1f, true);
 			World.manager.Message("Door of room " + index + " was closed.");
 		}
@@ -122,7 +122,7 @@ public class RoomDoor
 	/// </summary>
 	public static void UpdateVariables()
 	{
-		doorRooms = House.levelRooms;
+		doorRooms = House.Rooms;
 		openDoors = new List<int>();
 
 		for (int i = 0; i < doorRooms.Count; i++)
@@ -139,7 +139,7 @@ public class RoomDoor
 	/// </summary>
 	public static void Update()
 	{
-		if (doorRooms != House.levelRooms)
+		if (doorRooms != House.Rooms)
 		{
 			transferDoor = -1;
 			UpdateVariables();

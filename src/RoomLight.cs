@@ -45,7 +45,7 @@ public class RoomLight
 	/// </summary>
 	public static void SetLightToRoom(int roomIndex, Room.LightStates lightState, bool silent = false, bool byHero = false)
 	{
-		Room room = House.levelRooms[roomIndex];
+		Room room = House.Rooms[roomIndex];
 
 		if (lightState == Room.LightStates.UNDEFINED)
 		{
@@ -116,7 +116,7 @@ public class RoomLight
 	/// </summary>
 	public static void ࡒ(int roomIndex, AudioSource source)
 	{
-		Room room = House.levelRooms[roomIndex];
+		Room room = House.Rooms[roomIndex];
 
 		if (room.light_state == Room.LightStates.BROKEN)
 		{
@@ -151,7 +151,7 @@ public class RoomLight
 	/// </summary>
 	public static bool RepairLightThatIsBroken(int roomIndex, float value)
 	{
-		Room room = House.levelRooms[roomIndex];
+		Room room = House.Rooms[roomIndex];
 
 		if (room.light_state != Room.LightStates.BROKEN)
 		{
@@ -222,7 +222,7 @@ public class RoomLight
 	/// </summary>
 	public static void PlayEchoSound(int roomIndex, AudioSource source)
 	{
-		Room.LightStates lightState = House.levelRooms[roomIndex].light_state;
+		Room.LightStates lightState = House.Rooms[roomIndex].light_state;
 
 		if (lightState == Room.LightStates.ON)
 		{

@@ -467,7 +467,7 @@ public class TimeEvent {
                     House.ࡸ.iu = HUD.ViewTypes.NOTHING;
                 }
 
-                House.ࣂ[World.sn.aht].aqw(World.sn.xj, false, false);
+                House.Rooms[World.sn.aht].aqw(World.sn.xj, false, false);
                 World.ࠔ.rm(delayedEvents[i].position.x, delayedEvents[i].position.y, delayedEvents[i].position.z, num, true, 2f, delayedEvents[i].name);
                 Sounds.co(Sounds.bn, Sounds.bh["camera_fly"], -1f, true);
             }

@@ -200,20 +200,20 @@ public class Visibility : TransformBase
         // probability.
         if (startVisibility != -1)
         {
-            if ((int)House.rooms[startVisibility].degree >= 3)
+            if ((int)House.Rooms[startVisibility].degree >= 3)
             {
-                House.rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.MEDIUM].SetActive(false);
-                House.rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.HIGH].SetActive(false);
-                House.rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.FULL].SetActive(true);
+                House.Rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.MEDIUM].SetActive(false);
+                House.Rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.HIGH].SetActive(false);
+                House.Rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.FULL].SetActive(true);
             }
-            if (House.rooms[startVisibility].roomName == "s2" ||
-            House.rooms[startVisibility].roomName == "s4" ||
-            House.rooms[startVisibility].roomName == "s5" ||
-            House.rooms[startVisibility].roomName == "s6" ||
-            House.rooms[startVisibility].roomName == "b2" ||
-            House.rooms[startVisibility].roomName == "b4" ||
-            House.rooms[startVisibility].roomName == "ub1" ||
-            House.rooms[startVisibility].roomName == "ub3")
+            if (House.Rooms[startVisibility].roomName == "s2" ||
+            House.Rooms[startVisibility].roomName == "s4" ||
+            House.Rooms[startVisibility].roomName == "s5" ||
+            House.Rooms[startVisibility].roomName == "s6" ||
+            House.Rooms[startVisibility].roomName == "b2" ||
+            House.Rooms[startVisibility].roomName == "b4" ||
+            House.Rooms[startVisibility].roomName == "ub1" ||
+            House.Rooms[startVisibility].roomName == "ub3")
             {
                 if (Random.value <= House.diaryTriggerProbability)
                 {
@@ -226,7 +226,7 @@ public class Visibility : TransformBase
         // When this object becomes fully visible, the room at endVisibility collapses.
         if (endVisibility != -1)
         {
-            House.rooms[endVisibility].Collapsed();
+            House.Rooms[endVisibility].Collapsed();
             TimeEvent.lastRoomID = House.pathRoomID;
         }
         int j;

@@ -422,7 +422,7 @@ namespace UnityEngine
 		{
 			for (Type t = src.GetType(); t != typeof(MonoBehaviour); t = t.BaseType) {
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (f.IsInitOnly || f.IsNotSerialized) continue;
+					if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
 					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
 					if (!Serializable(f.FieldType)) continue;
 					f.SetValue(dst, CopyValue(f.GetValue(src), remap));
@@ -437,7 +437,7 @@ namespace UnityEngine
 			if (t.IsValueType) return t.Namespace == "UnityEngine";
 			if (t.IsArray) return Serializable(t.GetElementType());
 			if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
-			return t.IsSerializable && t.Namespace != null && !t.Namespace.StartsWith("System", StringComparison.Ordinal);
+			return (t.Attributes & TypeAttributes.Serializable) != 0 && (t.Namespace == null || !t.Namespace.StartsWith("System", StringComparison.Ordinal));
 		}
 
 		static object CopyValue(object v, Func<Object, Object> remap)

@@ -138,7 +138,7 @@ public class RoomCommon
 			arl[key] = properties;
 		}
 
-		World.manager.Message("Read ROOMS settings: " + arl.Count.ToString(World.CULTURE) + " interiors.");
+		World.logger.WriteLine("Read ROOMS settings: " + arl.Count.ToString(World.CULTURE) + " interiors.");
 	}
 
 	/// <summary>
@@ -150,7 +150,7 @@ public class RoomCommon
 		Dictionary<string, string> data = new Dictionary<string, string>();
 		if (!World.CommonLoader(file, data))
 		{
-			World.manager.Message("There is no room light states file '" + file + "'.");
+			World.logger.WriteLine("There is no room light states file '" + file + "'.");
 			return;
 		}
 

@@ -48,7 +48,7 @@ public class RoomDoor
 
 		hero.Audio.clip = null;
 		hero.Audio.loop = false;
-		World.manager.Message("Hero opened the door of room " + roomIndex.ToString(World.CULTURE) + ".");
+		World.logger.WriteLine("Hero opened the door of room " + roomIndex.ToString(World.CULTURE) + ".");
 		SetDoorOpen(roomIndex, true);
 
 		if (House.playerAtHome && Random.value < transferDoorProbability)
@@ -82,13 +82,13 @@ public class RoomDoor
 			UnityEngine.Object.Destroy(HouseBuilder.ࡳ.Find("door_right_" + index).gameObject);
 			UnityEngine.Object.Destroy(HouseBuilder.ࡳ.Find("door_left_" + index).gameObject);
 			Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("door_open", null, null), -1f, true);
-			World.manager.Message("Door of room " + index + " was opened.");
+			World.logger.WriteLine("Door of room " + index + " was opened.");
 		}
 		else
 		{
 			HouseBuilder.aeb(House.Rooms, roomIndex);
 			Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("door_close", null, null), -1f, true);
-			World.manager.Message("Door of room " + index + " was closed.");
+			World.logger.WriteLine("Door of room " + index + " was closed.");
 		}
 	}
 
@@ -150,7 +150,7 @@ public class RoomDoor
 			return;
 		}
 
-		int heroRoom = World.player.roomID;
+		int heroRoom = World.hero.CurrentLocationID;
 		List<int> candidates = new List<int>();
 		foreach (int door in openDoors)
 		{
@@ -163,7 +163,7 @@ public class RoomDoor
 		if (candidates.Count > 0)
 		{
 			int target = candidates[Random.Range(0, candidates.Count)];
-			World.manager.Message("Door of room " + transferDoor.ToString(World.CULTURE) + " was transferred to room " + target.ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("Door of room " + transferDoor.ToString(World.CULTURE) + " was transferred to room " + target.ToString(World.CULTURE) + ".");
 			SetDoorOpen(target, false);
 		}
 		transferDoor = -1;

@@ -78,7 +78,7 @@ public class RoomLight
 		room.light_level = 100f;
 		ShowLight(roomIndex, lightState == Room.LightStates.ON);
 
-		World.manager.Message("Light in room " + roomIndex.ToString(World.CULTURE) + " is " + lightState.ToString() + ".");
+		World.logger.WriteLine("Light in room " + roomIndex.ToString(World.CULTURE) + " is " + lightState.ToString() + ".");
 
 		if (!silent)
 		{
@@ -129,14 +129,14 @@ public class RoomLight
 		SetIntensity(roomIndex, 0.5f);
 		foreach (Transform point in GetSparksPoints(roomIndex))
 		{
-			GameObject sparks = UnityEngine.Object.Instantiate(House.Models["light_sparks"], point.position, Quaternion.identity) as GameObject;
+			GameObject sparks = UnityEngine.Object.Instantiate(House.poltergeistObjects["light_sparks"], point.position, Quaternion.identity) as GameObject;
 			sparks.transform.parent = point;
 		}
 
-		World.manager.Message("Light in room " + roomIndex.ToString(World.CULTURE) + " is BROKEN.");
+		World.logger.WriteLine("Light in room " + roomIndex.ToString(World.CULTURE) + " is BROKEN.");
 		Sounds.play(source, Sounds.getRandomSound("light_break", null, null), -1f, true);
 
-		if (World.player != null && World.player.roomID == roomIndex)
+		if (World.hero != null && World.hero.CurrentLocationID == roomIndex)
 		{
 			ResetToLightSources();
 		}
@@ -171,7 +171,7 @@ public class RoomLight
 		}
 
 		hero.Audio.clip = null;
-		World.manager.Message("Hero repaired the light in room " + roomIndex.ToString(World.CULTURE) + ".");
+		World.logger.WriteLine("Hero repaired the light in room " + roomIndex.ToString(World.CULTURE) + ".");
 		SetLightToRoom(roomIndex, Room.LightStates.ON, false, true);
 
 		// A repaired light may show a clock to wind up.
@@ -205,7 +205,7 @@ public class RoomLight
 		}
 
 		isFading = !isFading;
-		ShowLight(World.player.roomID, isFading);
+		ShowLight(World.hero.CurrentLocationID, isFading);
 		if (isFading)
 		{
 			flickerTime = Random.Range(0.05f, 0.25f);

@@ -35,7 +35,7 @@ public class RoomDoor
 
 		Hero hero = World.player;
 		Sounds.Audio sound = Sounds.sounds["repair_door"];
-		if (hero.Audio.clip != sound.audioClip)
+		if (sound.audioClip != null && hero.Audio.clip != sound.audioClip)
 		{
 			Sounds.play(hero.Audio, sound, false, true, -1f, true);
 		}

@@ -32,7 +32,7 @@
 //   layer <number|name>       its layer (a name is looked up in ProjectSettings/layers.txt); default 0
 //   renderer <count>          adds a MeshRenderer with <count> materials, each a new material as above (shader "Diffuse")
 //   material <index> <path>   puts the .mat at that Resources path into slot <index> (from 0) of the current object's renderer
-//   light <type>              adds a Light of type Point, Directional or Spot
+//   light <type>              adds a Light of type Point or Directional
 //   clip <seconds> <Loop|Once> <name>   adds a clip of that length and wrap mode to the current object's Animation
 //                             (the Animation is added with the first clip); e.g. "clip 2.5 Once Take 001"
 //   component <TypeName>      adds a component by class name: an engine type (AudioSource, MeshFilter, Camera...) or
@@ -332,7 +332,7 @@ namespace UnityEngine
 	}
 
 	public enum TextureFormat { RGBA32 = 4 }
-	public enum TextureWrapMode { Repeat, Clamp }
+	public enum TextureWrapMode { Clamp = 1 }
 
 	public class Texture : Object
 	{

@@ -86,9 +86,9 @@ namespace UnityEngine
 		internal override void CopyTo(Component clone, Func<Object, Object> remap) { ((MeshFilter)clone).mesh = mesh; }
 	}
 
-	public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+	public enum LightType { Directional = 1, Point = 2 }
 	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
-	public enum LightRenderMode { Auto = 0, ForcePixel = 1 }
+	public enum LightRenderMode { ForcePixel = 1 }
 
 	public sealed class Light : Behaviour
 	{
@@ -110,7 +110,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum TransparencySortMode { Default = 0, Perspective = 1, Orthographic = 2 }
+	public enum TransparencySortMode { Orthographic = 2 }
 
 	public sealed class Camera : Behaviour
 	{
@@ -240,7 +240,7 @@ namespace UnityEngine
 	}
 
 	public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
-	public enum AnimationBlendMode { Blend = 0, Additive = 1 }
+	public enum AnimationBlendMode { Blend = 0 }
 
 	public sealed class AnimationState
 	{
@@ -316,7 +316,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
+	public enum FogMode { Linear = 1 }
 
 	public sealed class RenderSettings : Object
 	{
@@ -335,7 +335,7 @@ namespace UnityEngine
 			fog = false;
 			ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
 			fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
-			fogMode = FogMode.ExponentialSquared;
+			fogMode = 0;
 			fogDensity = 0.01f;
 			fogStartDistance = 0f;
 			fogEndDistance = 300f;

@@ -16,6 +16,7 @@
 //   Host.Axis(axis, value, seconds)   axis value from the next frame for that long
 //   Host.Key(key) / HoldKey(key, seconds)   the same for a KeyCode
 //   Host.Type(text)                Input.inputString on the next frame, and appended to the first GUI.TextField drawn then
+//                                  ('\n' stands for Return and '\b' for Backspace, as in the engine's inputString)
 //   Host.Click(label)              runs one frame in which the first GUI.Button with that label returns true;
 //                                  returns whether such a button was drawn
 //   Host.Texts / Host.Buttons      texts the GUI drew in the last frame (labels, buttons, boxes, fields), in order;

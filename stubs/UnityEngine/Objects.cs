@@ -67,8 +67,6 @@ namespace UnityEngine
 		internal bool activeSelfField = true;
 		readonly Transform m_transform;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name)
 		{
 			isAsset = Engine.buildingAsset;
@@ -462,7 +460,7 @@ namespace UnityEngine
 			if (!Object.Alive(obj)) return;
 			if (obj is GameObject go && go.isAsset) return;
 			if (obj is Component c && c.gameObject.isAsset) return;
-			if (obj is Transform) throw new InvalidOperationException("Cannot destroy the Transform of a GameObject; destroy the GameObject");
+			if (obj is Transform) { Debug.Log("Can't destroy the Transform component of '" + obj.name + "'; destroy the GameObject instead."); return; }
 			if (!destroyQueue.Contains(obj)) destroyQueue.Add(obj);
 		}
 

@@ -32,9 +32,8 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, BackQuote = 96,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, PageUp = 280, PageDown = 281
+		Tab = 9, Escape = 27, Space = 32, BackQuote = 96, C = 99, F = 102,
+		UpArrow = 273, DownArrow = 274, PageUp = 280, PageDown = 281
 	}
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }

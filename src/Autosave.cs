@@ -19,7 +19,7 @@ public class Autosave
     public static void Save()
     {
         // log
-        World.logger.Log("Try to save level parameters to key 'Autosave'.");
+        World.logger.WriteLine("Try to save level parameters to key 'Autosave'.");
 
         // Save failures are only logged, so any earlier save is left as it was.
         try {
@@ -27,16 +27,16 @@ public class Autosave
             Dictionary<string, string> game_data = new Dictionary<string, string>();
 
             // level number and previous
-            game_data["current_level"] = House.level_current.ToString(World.NUM);
+            game_data["current_level"] = House.level.ToString(World.invariantCultureInfo);
             game_data["previous_level"] = House.previous_level.ToString(World.NUM);
 
             // level constructor fields
-            game_data["prev_rooms_count"] = House.count_prev_room.ToString(World.NUM);
-            game_data["extra_rooms_count"] = House.extra_count_room.ToString(World.NUM);
-            game_data["visit_home_count"] = House.visit_home_count.ToString(World.NUM);
-            game_data["home_level_time"] = House.home_level_time.ToString(World.NUM);
+            game_data["prev_rooms_count"] = House.disposableRandomRooms.ToString(World.invariantCultureInfo);
+            game_data["extra_rooms_count"] = House.deathsCount.ToString(World.invariantCultureInfo);
+            game_data["visit_home_count"] = House.dreamNumber.ToString(World.invariantCultureInfo);
+            game_data["home_level_time"] = House.dawnTime.ToString(World.invariantCultureInfo);
             // random seed snapshots
-            foreach (KeyValuePair<int, int> seed_snapshot in House.house_random_seed_snapshots)
+            foreach (KeyValuePair<int, int> seed_snapshot in House.houseSeed)
             {
                 // One entry per seed snapshot present. Load expects levels 1 through 13 and fails
                 // if one is missing.
@@ -149,13 +149,13 @@ public class Autosave
                 PlayerPrefs.Save();
 
                 // log
-                World.logger.Log("Level parameters were successfully saved.");
+                World.logger.WriteLine("Level parameters were successfully saved.");
             }
         }
         catch (Exception e)
         {
-            World.logger.Log("EXCEPTION: an error occured while trying to save current game properties.");
-            World.logger.Log(e.Message);
+            World.logger.WriteLine("EXCEPTION: an error occured while trying to save current game properties.");
+            World.logger.WriteLine(e.Message);
         }
     }
 
@@ -166,12 +166,12 @@ public class Autosave
     public static void Load()
     {
         // log
-        World.logger.Log("Try to load level parameters from key 'Autosave'.");
+        World.logger.WriteLine("Try to load level parameters from key 'Autosave'.");
 
         // check key exists
         if (!PlayerPrefs.HasKey(AUTOSAVE))
         {
-            World.logger.Log("There is no key 'Autosave' in the player preferences.");
+            World.logger.WriteLine("There is no key 'Autosave' in the player preferences.");
             BreakLoading();
             return;
         }
@@ -192,7 +192,7 @@ public class Autosave
             string magic_str = Encoding.UTF8.GetString(magic_base64);
             if (magic_str != World.magic)
             {
-                World.logger.Log("Saved data is incompatible with the current game version.");
+                World.logger.WriteLine("Saved data is incompatible with the current game version.");
                 BreakLoading();
                 return;
             }
@@ -208,21 +208,21 @@ public class Autosave
             }
             
             // level number and previous
-            House.level_current = House.level_next = System.Convert.ToInt32(game_data["current_level"], World.NUM);
+            House.level = House.nextLevel = System.Convert.ToInt32(game_data["current_level"], World.invariantCultureInfo);
             House.previous_level = System.Convert.ToInt32(game_data["previous_level"], World.NUM);
 
             // level constructor fields
-            House.count_prev_room = System.Convert.ToInt32(game_data["prev_rooms_count"], World.NUM);
-            House.extra_count_room = System.Convert.ToInt32(game_data["extra_rooms_count"], World.NUM);
-            House.visit_home_count = System.Convert.ToInt32(game_data["visit_home_count"], World.NUM);
-            House.home_level_time = System.Convert.ToSingle(game_data["home_level_time"], World.NUM);
+            House.disposableRandomRooms = System.Convert.ToInt32(game_data["prev_rooms_count"], World.invariantCultureInfo);
+            House.deathsCount = System.Convert.ToInt32(game_data["extra_rooms_count"], World.invariantCultureInfo);
+            House.dreamNumber = System.Convert.ToInt32(game_data["visit_home_count"], World.invariantCultureInfo);
+            House.dawnTime = System.Convert.ToSingle(game_data["home_level_time"], World.invariantCultureInfo);
 
             // random seed snapshots
             for (int cur_lvl = 1; cur_lvl <= 13; ++cur_lvl)
             {
                 // Any of the 13 seed keys missing throws, and the catch sends the player back to
                 // the menu.
-                House.house_random_seed_snapshots[cur_lvl] = 
+                House.houseSeed[cur_lvl] = 
                     Convert.ToInt32(game_data["house_" + cur_lvl.ToString(World.NUM) + "_random_seed"], World.NUM);
             }
 
@@ -315,22 +315,22 @@ public class Autosave
             EnemyBase.hero_search = Convert.ToInt32(game_data["hero_search_count"], World.NUM);
 
             // log
-            World.logger.Log("Level parameters were successfully loaded.");
+            World.logger.WriteLine("Level parameters were successfully loaded.");
 
             // springing up state
-            House.ChangeState(false, true);
+            House.Restart(false, true);
         }
         catch (Exception e)
         {
-            World.logger.Log("EXCEPTION: an error occured while trying to load game properties.");
-            World.logger.Log(e.Message);
+            World.logger.WriteLine("EXCEPTION: an error occured while trying to load game properties.");
+            World.logger.WriteLine(e.Message);
             BreakLoading();
         }
     }
 
     private static void BreakLoading()
     {
-        World.logger.Log("Break the loading and return to the menu.");
+        World.logger.WriteLine("Break the loading and return to the menu.");
         // Clears the load-in-progress flag before the menu is loaded.
         World.LOAD_GAME_NOW = false;
         World.SetTransparent(-1f);

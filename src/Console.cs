@@ -438,7 +438,7 @@ public class Console : MonoBehaviour
 					if(enabled)
 						Switch();
 
-					RoomLight.RunBreakSequence(World.character.playerRoomIndex, Sounds.breakSound);
+					RoomLight.RunBreakSequence(World.hero.CurrentLocationID, Sounds.breakSound);
 				}
 			}
 			else if(command == "hsave")
@@ -486,7 +486,7 @@ public class Console : MonoBehaviour
 
 					if(World.state == World.States.HOUSE)
 					{
-						House.hud.SetViewMode(viewMode);
+						House.BackgroundObject.SetViewMode(viewMode);
 					}
 					else if(World.state == World.States.MAIN_MENU)
 					{
@@ -852,7 +852,7 @@ public class Console : MonoBehaviour
 					return;
 				}
 
-				if(!House.usePoltergeists)
+				if(!House.poltergeistsEnabled)
 				{
 					WriteLine("Poltergeists are not enabled in current house.");
 					return;
@@ -1049,7 +1049,7 @@ public class Console : MonoBehaviour
 
 				// Uses the room the player is standing in; the console closes only when that room
 				// actually started a poltergeist.
-				if(House.Rooms[World.character.playerRoomIndex].RunPoltergeist())
+				if(House.Rooms[World.hero.CurrentLocationID].RunPoltergeist())
 				{
 					if(enabled)
 						Switch();
@@ -1099,7 +1099,7 @@ public class Console : MonoBehaviour
 				if(enabled)
 					Switch();
 
-				House.SetLight(100f, false, false);
+				House.DreamTime(100f, false, false);
 			}
 			else if (command == "fram")
 			{

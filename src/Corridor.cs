@@ -119,16 +119,16 @@ public class Corridor
     public static void aub()
     {
       World.rx = World.States.CORRIDOR;
-      House.ࣁ(false);
-      if (House.ࢾ < Midera.ࢼ)
+      House.PreClean(false);
+      if (House.dreamNumber < Midera.ࢼ)
       {
         Corridor.ࠃ = false;
-        World.sm.any("GOOD_CORRIDOR started.", false);
+        World.logger.WriteLine("GOOD_CORRIDOR started.", false);
       }
       else
       {
         Corridor.ࠃ = true;
-        World.sm.any("EVIL_CORRIDOR started.", false);
+        World.logger.WriteLine("EVIL_CORRIDOR started.", false);
       }
       Sounds.ct();
       World.sn.ࢺ(Hero.Locations.CORRIDOR);
@@ -140,7 +140,7 @@ public class Corridor
         TimeEvent.aos(TimeEvent.EventTypes.PHRASE, "enter_corridor", 5f, false, false, false);
       // This one-time sound is guarded by TimeEvent.ࡼ, so it plays only on the first qualifying
       // entry.
-      if (!TimeEvent.ࡼ && House.ࢾ >= Midera.ࢼ)
+      if (!TimeEvent.ࡼ && House.dreamNumber >= Midera.ࢼ)
       {
         SoundPlayDestroy soundPlayDestroy = World.ࠔ.gameObject.AddComponent<SoundPlayDestroy>();
         soundPlayDestroy.ࢋ = Sounds.bh["corridor_midera_came"];
@@ -189,13 +189,13 @@ public class Corridor
       {
         Corridor.dreamEnabled = true;
         if (World.ࢿ)
-          World.sm.any("Dream is enabled.", false);
+          World.logger.WriteLine("Dream is enabled.", false);
       }
       else
       {
         Corridor.dreamEnabled = false;
         if (World.ࢿ)
-          World.sm.any("Dream is disabled.", false);
+          World.logger.WriteLine("Dream is disabled.", false);
       }
       GenerateDoors(Corridor.corridorNumber);
       // The list is created even in the good corridor, because aud iterates it.
@@ -209,21 +209,21 @@ public class Corridor
         PoltergeistStatic.alf = poltergeistFadeTime;
         PoltergeistStatic.alg = poltergeistLifeTime;
         Corridor.poltergeists = new List<CorridorPoltergeist>();
-        if (World.rw["box_man"] <= House.ࢾ)
+        if (World.gameVariables["box_man"] <= House.dreamNumber)
           Corridor.poltergeists.Add(new CorridorPoltergeist("BoxMan/pugalka_yashik", "box_man", 0.8f));
-        if (World.rw["hive"] <= House.ࢾ)
+        if (World.gameVariables["hive"] <= House.dreamNumber)
           Corridor.poltergeists.Add(new CorridorPoltergeist("Hive/pugalka_uley", "hive", 0.8f));
-        if (World.rw["leaves_man_1"] <= House.ࢾ)
+        if (World.gameVariables["leaves_man_1"] <= House.dreamNumber)
           Corridor.poltergeists.Add(new CorridorPoltergeist("LeavesMan/pugalka_someone1", "leaves_man1", 0.8f));
-        if (World.rw["leaves_man_2"] <= House.ࢾ)
+        if (World.gameVariables["leaves_man_2"] <= House.dreamNumber)
           Corridor.poltergeists.Add(new CorridorPoltergeist("LeavesMan/pugalka_someone2", "leaves_man2", 0.8f));
-        if (World.rw["leaves_man_3"] <= House.ࢾ)
+        if (World.gameVariables["leaves_man_3"] <= House.dreamNumber)
           Corridor.poltergeists.Add(new CorridorPoltergeist("LeavesMan/pugalka_someone3", "leaves_man3", 1f));
-        if (World.rw["leaves_man_4"] <= House.ࢾ)
+        if (World.gameVariables["leaves_man_4"] <= House.dreamNumber)
           Corridor.poltergeists.Add(new CorridorPoltergeist("LeavesMan/pugalka_someone4", "leaves_man4", 1.2f));
-        if (World.rw["leaves_man_5"] <= House.ࢾ)
+        if (World.gameVariables["leaves_man_5"] <= House.dreamNumber)
           Corridor.poltergeists.Add(new CorridorPoltergeist("LeavesMan/pugalka_someone5", "leaves_man5", 0.8f));
-        if (World.rw["sack_man"] <= House.ࢾ)
+        if (World.gameVariables["sack_man"] <= House.dreamNumber)
           Corridor.poltergeists.Add(new CorridorPoltergeist("SackMan/pugalki_sack", "sack_man", 1f));
         // Poltergeist points are generated only when at least one type is unlocked. CorridorObject
         // draws an index from 0 to Count - 1, which needs Count > 0.
@@ -237,7 +237,7 @@ public class Corridor
         // Sanity drain speed is interpolated by House.ࢾ. The 1f keeps the division in floating
         // point. Example: begin 0.1, end 0.5, count 10, House.ࢾ 6 gives 0.5 of the way, which is
         // 0.3. Values past count are not clamped and go beyond end.
-        float num = (House.ࢾ - 1) * 1f / sanityDamageSpeedCount;
+        float num = (House.dreamNumber - 1) * 1f / sanityDamageSpeedCount;
         ࡾ = sanityDamageSpeedBegin + (sanityDamageSpeedEnd - sanityDamageSpeedBegin) * num;
       }
     }
@@ -254,7 +254,7 @@ public class Corridor
         // per corridor.
         if (Random.value <= 0.3f)
         {
-          World.sn.aid.materials[1].mainTextureOffset = new Vector2(0.875f, 0.0f);
+          World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0.875f, 0.0f);
           // Poem audio is skipped if it already played or another voice line is still set in
           // Sounds.bo.
           if (!TimeEvent.aop && Sounds.bo == null)
@@ -278,20 +278,20 @@ public class Corridor
       {
         // A segment is moved once the visible corridor end comes within 100 pixels of the screen
         // edge on the side the hero walks towards.
-        if (World.sn.ahx == -1 && num1 < 100f || World.sn.ahx == 1 && num2 < 100f)
+        if (World.hero.Direction == -1 && num1 < 100f || World.hero.Direction == 1 && num2 < 100f)
         {
           // movingSegment always holds the segment moved most recently, which is the front one in
           // lastDirection. Walking on in the same direction needs the other segment moved ahead.
           // Reversing needs this same segment, because it is now the trailing one. At start the
           // second segment at x = 12 counts as the last one moved rightwards.
-          if (World.sn.ahx == Corridor.lastDirection)
+          if (World.hero.Direction == Corridor.lastDirection)
           {
             if (Corridor.movingSegment == Corridor.levels[Corridor.currentLevel].firstTransform)
               Corridor.movingSegment = Corridor.levels[Corridor.currentLevel].secondTransform;
             else
               Corridor.movingSegment = Corridor.levels[Corridor.currentLevel].firstTransform;
           }
-          if (World.sn.ahx == -1)
+          if (World.hero.Direction == -1)
           {
             // The segment goes one segment length (12) past the left edge, and the covered span
             // shifts with it. Example: edges 0..24 become -12..12.
@@ -299,7 +299,7 @@ public class Corridor
             Corridor.leftEdge -= 12f;
             Corridor.rightEdge -= 12f;
           }
-          else if (World.sn.ahx == 1)
+          else if (World.hero.Direction == 1)
           {
             // When walking right, the segment is placed at the old right edge, which becomes the
             // new far end. Example: edges 0..24 become 12..36.
@@ -307,22 +307,22 @@ public class Corridor
             Corridor.leftEdge += 12f;
             Corridor.rightEdge += 12f;
           }
-          Corridor.lastDirection = World.sn.ahx;
+          Corridor.lastDirection = World.hero.Direction;
           Corridor.segmentMoved = true;
         }
       }
-      else if (World.sn.ahx == -1 && num1 > 100f || World.sn.ahx == 1 && num2 > 100f)
+      else if (World.hero.Direction == -1 && num1 > 100f || World.hero.Direction == 1 && num2 > 100f)
         Corridor.segmentMoved = false;
       Corridor.UpdateDoorObjects();
       // When the hero leaves the door window, the window is recentred one full window length
       // further on and the doors are regenerated. Example: distance 100, window -50..50, hero at
       // -51, new centre -100, new window -150..-50.
-      if (World.sn.ahv < Corridor.doorsLeft)
+      if (World.hero.XPos < Corridor.doorsLeft)
       {
         Corridor.doorsCenter = Corridor.doorsLeft - Corridor.halfDoorsDistance;
         Corridor.ShiftDoors();
       }
-      else if (World.sn.ahv > Corridor.doorsRight)
+      else if (World.hero.XPos > Corridor.doorsRight)
       {
         Corridor.doorsCenter = Corridor.doorsRight + Corridor.halfDoorsDistance;
         Corridor.ShiftDoors();
@@ -334,12 +334,12 @@ public class Corridor
         if (Corridor.poltergeists.Count > 0)
         {
           Corridor.UpdatePoltergeistObjects();
-          if (World.sn.ahv < Corridor.poltergeistsLeft)
+          if (World.hero.XPos < Corridor.poltergeistsLeft)
           {
             Corridor.poltergeistsCenter = Corridor.poltergeistsLeft - Corridor.halfPoltergeistsDistance;
             Corridor.ShiftPoltergeists();
           }
-          else if (World.sn.ahv > Corridor.poltergeistsRight)
+          else if (World.hero.XPos > Corridor.poltergeistsRight)
           {
             Corridor.poltergeistsCenter = Corridor.poltergeistsRight + Corridor.halfPoltergeistsDistance;
             Corridor.ShiftPoltergeists();
@@ -370,7 +370,7 @@ public class Corridor
         if (Corridor.currentDoorPath != Corridor.DoorPaths.HOUSE)
           return;
         // House.ࢤ is set before the screen darkens, so the house timeline starts from it.
-        House.ࢤ = House.ࡹ(0.0f);
+        House.nextLevel = House.GetRandomLevel(0.0f);
         ScreenDarken.be(ScreenDarken.Actions.GO_TO_HOUSE_TIMELINE);
         Sounds.co(Sounds.bn, Sounds.bh["door_open_close"], -1f, true);
       }
@@ -408,8 +408,8 @@ public class Corridor
       Corridor.poemDelay = Random.Range(EdgeMargin, PoemMaxDelay);
       Corridor.poemPending = true;
       // This undoes the texture offset the poem may have set.
-      if (World.sn.aid.materials[1].mainTextureOffset.x != 0.0f)
-        World.sn.aid.materials[1].mainTextureOffset = new Vector2(0.0f, 0.0f);
+      if (World.hero.Renderer.materials[1].mainTextureOffset.x != 0.0f)
+        World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0.0f, 0.0f);
       World.sn.vr = false;
       GenerateDoors(Corridor.corridorNumber);
       if (Corridor.ࠃ && Corridor.poltergeists.Count > 0)
@@ -425,7 +425,7 @@ public class Corridor
       List<CorridorPoint> corridorPointList = new List<CorridorPoint>();
       // Only the position of this hero point is used here. The check below measures against
       // HeroClearance, not against its 0.65 range.
-      corridorPointList.Add(new CorridorPoint(World.sn.ahv, 0.65f));
+      corridorPointList.Add(new CorridorPoint(World.hero.XPos, 0.65f));
       for (int index = 0; index < Corridor.doorsFrequency; ++index)
       {
         // Doors stay EdgeMargin (20) inside the window, so the window length must exceed 40.
@@ -447,7 +447,7 @@ public class Corridor
     {
       Corridor.poltergeistPoints = new List<CorridorPoint>();
       List<CorridorPoint> corridorPointList = new List<CorridorPoint>();
-      corridorPointList.Add(new CorridorPoint(World.sn.ahv, 0.65f));
+      corridorPointList.Add(new CorridorPoint(World.hero.XPos, 0.65f));
       for (int index = 0; index < Corridor.poltergeistsFrequency; ++index)
       {
         // Poltergeists keep half an interval from each window edge, so points in adjacent windows
@@ -499,7 +499,7 @@ public class Corridor
         // An object is kept spawned while it lies behind the hero on screen, or up to 100 pixels
         // beyond the screen edge ahead of the hero. Otherwise its instance is destroyed, and it is
         // respawned when it comes back into range.
-        if (World.sn.ahv > Corridor.doors[index].position && num1 > -100f || World.sn.ahv < Corridor.doors[index].position && num2 > -100f)
+        if (World.hero.XPos > Corridor.doors[index].position && num1 > -100f || World.hero.XPos < Corridor.doors[index].position && num2 > -100f)
         {
           if (Corridor.doors[index].item.instance == null)
           {
@@ -527,7 +527,7 @@ public class Corridor
         Vector3 vector3 = World.ࠔ.ࡳ.WorldToScreenPoint(position);
         float num1 = vector3.x;
         float num2 = Screen.width - vector3.x;
-        if (World.sn.ahv > Corridor.poltergeistPoints[index].position && num1 > -100f || World.sn.ahv < Corridor.poltergeistPoints[index].position && num2 > -100f)
+        if (World.hero.XPos > Corridor.poltergeistPoints[index].position && num1 > -100f || World.hero.XPos < Corridor.poltergeistPoints[index].position && num2 > -100f)
         {
           if (Corridor.poltergeistPoints[index].item.instance == null)
           {
@@ -552,17 +552,17 @@ public class Corridor
       // decides the path. Selections outside range fade out over 0.5.
       foreach (CorridorPoint current in Corridor.doors)
       {
-        if (current.range.x <= World.sn.ahv && World.sn.ahv <= current.range.y)
+        if (current.range.x <= World.hero.XPos && World.hero.XPos <= current.range.y)
         {
           if (current.item.selection != null && !current.item.selection.activeSelf)
           {
             current.item.selection.SetActive(true);
-            current.item.selectionVisibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 0.5f);
+            current.item.selectionVisibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 0.5f);
           }
           path = current.path;
         }
-        else if (current.item.selection != null && current.item.selectionVisibility.ahz != 0.0f)
-          current.item.selectionVisibility.aik(Visibility.Layers.LAYER_WORLD, 0.0f, 0.5f);
+        else if (current.item.selection != null && current.item.selectionVisibility.darkMultiplier != 0.0f)
+          current.item.selectionVisibility.FadeTo(Visibility.Layers.LAYER_WORLD, 0.0f, 0.5f);
       }
       return path;
     }
@@ -687,15 +687,15 @@ public class Corridor
         renderer.castShadows = false;
         renderer.material.SetFloat("_Lightness", 0.075f);
         this.item.selectionVisibility = this.item.selection.AddComponent<Visibility>();
-        this.item.selectionVisibility.aid = renderer;
-        this.item.selectionVisibility.aih = this.item.selectionVisibility.ࠂ = Shader.Find("Custom/Selection");
-        this.item.selectionVisibility.aic = 0.2f;
-        this.item.selectionVisibility.aie = true;
-        this.item.selectionVisibility.ahy = 1f;
-        this.item.selectionVisibility.ahz = 0.0f;
+        this.item.selectionVisibility.Renderer = renderer;
+        this.item.selectionVisibility.lost = this.item.selectionVisibility.find = Shader.Find("Custom/Selection");
+        this.item.selectionVisibility.velocityFinal = 0.2f;
+        this.item.selectionVisibility.enableDeactivation = true;
+        this.item.selectionVisibility.alpha = 1f;
+        this.item.selectionVisibility.darkMultiplier = 0.0f;
         // The effective visibility starts at 0, so the selection is invisible until GetDoorPath
         // fades it in.
-        this.item.selectionVisibility.ࢯ = this.item.selectionVisibility.ahy * this.item.selectionVisibility.ahz;
+        this.item.selectionVisibility.visibility = this.item.selectionVisibility.alpha * this.item.selectionVisibility.darkMultiplier;
         this.item.selection.SetActive(false);
         if (this.path == Corridor.DoorPaths.CORRIDOR)
           this.item.instance.name = "corridor_door";
@@ -749,7 +749,7 @@ public class Corridor
         this.poltergeist = this.instance.AddComponent<PoltergeistStatic>();
         this.poltergeist.ࢲ = Corridor.poltergeists[poltergeistIndex].radius;
         this.poltergeist.ࡓ = level;
-        this.poltergeist.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+        this.poltergeist.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
         this.selection = null;
         this.selectionVisibility = null;
       }

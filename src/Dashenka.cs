@@ -94,13 +94,13 @@ public class Dashenka : Personage
     
   private static void CreateDashenka()
   {    
-    World.Main.Report("Create DASHENKA object.", false);
+    World.logger.WriteLine("Create DASHENKA object.", false);
     //Instantiate prefab >> put on scene >> get script
-    GameObject dashenkaObject = UnityEngine.Object.Instantiate(House.Prefabs["dashenka"],
+    GameObject dashenkaObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["dashenka"],
                                                                Vector3.zero,
                                                                World.noRotation)
                                                                as GameObject;
-    dashenkaObject.transform.parent = House.PrefabRoot;
+    dashenkaObject.transform.parent = House.tEnvironment;
     dashenkaObject.name = "dashenka";
     
     House.Dashenka = dashenkaObject.AddComponent<Dashenka>();
@@ -112,7 +112,7 @@ public class Dashenka : Personage
     // that outcome is not overwritten.
     if (!House.Dashenka.nextHideTrusik && !House.Dashenka.hitDiary)
     {
-      if (House.Dashenka.hasRoom == currentRoom)
+      if (House.Dashenka.CurrentLocationID == currentRoom)
       {
         
         if (House.Rooms[currentRoom].lightState == Room.LightStates.ON)
@@ -134,20 +134,20 @@ public class Dashenka : Personage
   private void Awake()
   {
     //Assign components
-    ear = base.transform;
-    appearance = GetComponent<Renderer>();
+    Heroes_Body = base.transform;
+    Renderer = GetComponent<Renderer>();
     
-    appearance.castShadows = false;
-    appearance.receiveShadows = false;
+    Renderer.castShadows = false;
+    Renderer.receiveShadows = false;
     
-    maxVis = 1f;
-    vis = 0f;
-    visibility = vis*maxVis;
+    darkMultiplier = 1f;
+    alpha = 0f;
+    visibility = alpha*darkMultiplier;
     
     // Always true here, since vis starts at 0.
     if (visibility == 0f)
     {
-      VisibilityZero();
+      AlwaysInvisible();
     }
     
     //Appearing sound source
@@ -158,7 +158,7 @@ public class Dashenka : Personage
     actionFade.src = actionAudio;
     actionFade.clip = Sounds.soundParts["dashenka_cry"];
     
-    hasRoom = -1;
+    CurrentLocationID = -1;
     hitDiary = false;
     nextHideTrusik = false;
     
@@ -172,10 +172,10 @@ public class Dashenka : Personage
   //This function sets room, based on params only
   private void SetRoom()
   {
-    World.Main.Report("Change DASHENKA room.", false);
+    World.logger.WriteLine("Change DASHENKA room.", false);
     
     //Reset face at the start
-    appearance.material.mainTextureOffset = new Vector2(0f, 0f);
+    Renderer.material.mainTextureOffset = new Vector2(0f, 0f);
     
     List<int> appearRooms = new List<int>();
     for (int rId = 0; rId < House.Rooms.Count; rId++)
@@ -186,11 +186,11 @@ public class Dashenka : Personage
       }
     }
 
-    int newRId = hasRoom;
+    int newRId = CurrentLocationID;
     // Loops until a room other than the current one is drawn, so the ghost never stays put. With
     // no other eligible room this never exits: one room in total, or one candidate while the ghost
     // already holds it.
-    while (newRId == hasRoom) //New room should be again
+    while (newRId == CurrentLocationID) //New room should be again
     {
       // With fewer than two flagged rooms the draw falls back to any room in the house, flagged or
       // not.
@@ -204,7 +204,7 @@ public class Dashenka : Personage
         newRId = UnityEngine.Random.Range(0, House.Rooms.Count);
       }
     }
-    hasRoom = newRId; //First apearation
+    CurrentLocationID = newRId; //First apearation
 
     //Randomize coords against room coords
     float randomDeltaX;
@@ -216,27 +216,27 @@ public class Dashenka : Personage
 
     else
     {
-      randomDeltaX = House.Rooms[hasRoom].GetWidth() - 0.6f;
+      randomDeltaX = House.Rooms[CurrentLocationID].GetWidth() - 0.6f;
     }
 
-    coordX = House.Rooms[hasRoom].cNumB + randomDeltaX;
+    XPos = House.Rooms[CurrentLocationID].cNumB + randomDeltaX;
 
     // Height comes from the room's cEnd times 2.5, so rooms that share a cEnd share a ghost
     // height.
-    coordY = House.Rooms[hasRoom].cEnd * 2.5f;
-    coordZ = Dashenka.DISTANCE;
+    YPos = House.Rooms[CurrentLocationID].cEnd * 2.5f;
+    ZPos = Dashenka.DISTANCE;
 
-    ear.position = new Vector3(coordX, coordY, coordZ);
-    gameObject.layer = House.Rooms[hasRoom].cLayer;
+    Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+    gameObject.layer = House.Rooms[CurrentLocationID].cLayer;
 
     if (World.DebugMode)
     {
-      World.Main.Report(name.ToUpper() + " appeared in room " +
-                         hasRoom.ToString(World.Format) + ".", false);
+      World.logger.WriteLine(name.ToUpper() + " appeared in room " +
+                         CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
     }
 
     //Next state works if room light is on
-    if (House.Rooms[hasRoom].lightState == Room.LightStates.ON)
+    if (House.Rooms[CurrentLocationID].lightState == Room.LightStates.ON)
     {
       // In a lit room the ghost waits unseen in ABSENT. CheckForDashenka starts her appearance
       // once the player is in her room and it is dark.
@@ -281,16 +281,16 @@ public class Dashenka : Personage
       SleepBehaviour();
     }
 
-    if (visibilityState == VisibilityStates.CHANGE)
+    if (state == VisibilityStates.CHANGE)
     {
-      ChangeVisibility();
+      UpdateVisibilty();
     }
   }
   
   private void ErrorHandler()
   {
     // Fade in to full visibility over one second.
-    SwitchVis(Visibility.Layers.LAYER_AI, 1f, 1f);
+    FadeTo(Visibility.Layers.LAYER_AI, 1f, 1f);
     
     actionFade.Fade(Sounds.soundParts["dashenka_cry"].priority, 1f);
     
@@ -308,7 +308,7 @@ public class Dashenka : Personage
   
   private void WatchModeOn()
   {
-    World.Main.Report(name.ToUpper() + " switched on WATCH.", false);
+    World.logger.WriteLine(name.ToUpper() + " switched on WATCH.", false);
     
     watchTime = showFaceTimeMax;
     behaviour = Behaviours.WATCH;
@@ -317,10 +317,10 @@ public class Dashenka : Personage
   private void WatchBehaviour()
   {
     //Dashenka in a same room with player
-    if (hasRoom == World.Player.hasRoom)
+    if (CurrentLocationID == World.hero.CurrentLocationID)
     {
       //In watch mode, you can't see dashenka, because she wants you see her
-      if (Mathf.Abs(coordX - World.Player.coordX) < Dashenka.AIM) //Dashenka in field of view
+      if (Mathf.Abs(XPos - World.hero.XPos) < Dashenka.AIM) //Dashenka in field of view
       {
         if (watchTime > 0f)
         {
@@ -352,18 +352,18 @@ public class Dashenka : Personage
   
   private void FaceModeOn()
   {
-    World.Main.Report(name.ToUpper() + " switched on FACE.", false);
+    World.logger.WriteLine(name.ToUpper() + " switched on FACE.", false);
     
     behaviour = Behaviours.FACE;
     
     //Set facial expression
-    appearance.material.mainTextureOffset = new Vector2(0.5f, 0f);
+    Renderer.material.mainTextureOffset = new Vector2(0.5f, 0f);
     
     faceTime = showFaceTime;
     
     //Кладём фоновые звуки
     actionAudio.clip = null;
-    House.PlayDose(House.mainDose,
+    House.DreamTime(House.dashenkaEffect,
                    true, //force mix
                    true); //now
   }
@@ -390,7 +390,7 @@ public class Dashenka : Personage
     
     actionFade.Fade(0f, 1f);
     
-    SwitchVis(Visibility.Layers.LAYER_AI, 0f, 1f);
+    FadeTo(Visibility.Layers.LAYER_AI, 0f, 1f);
     behaviour = Behaviours.DISAPPEAR;
   }
   
@@ -406,7 +406,7 @@ public class Dashenka : Personage
       if (hitDiary)
       {
         TimeEvent.Create(TimeEvent.EventTypes.PHRASE, "dashenka_diary");
-        House.dashenkaAppear = false;
+        House.girlDashenkaAvailable = false;
         Destroy(gameObject);
       }
       
@@ -428,7 +428,7 @@ public class Dashenka : Personage
   
   private void SleepModeOn()
   {
-    World.Main.Report(name.ToUpper() + " switched on SLEEP.", false);
+    World.logger.WriteLine(name.ToUpper() + " switched on SLEEP.", false);
     
     sleepTime = UnityEngine.Random.Range(sleepTimeMin, sleepTimeMax);
     

@@ -59,7 +59,7 @@ public class Diary : MonoBehaviour
     private void RUN()
     {
         // prevent accidental closing the diary
-        if ((Time.realtimeSinceStartup - startTime > 1.0f) && !World.cons.isOpened && World.gameState == World.States.DIARY)
+        if ((Time.realtimeSinceStartup - startTime > 1.0f) && !World.logger.enabled && World.gameState == World.States.DIARY)
         {
             if (itsFirstCycle)
             {
@@ -104,7 +104,7 @@ public class Diary : MonoBehaviour
                 }
             }
 
-            World.cons.Log("Open DIARY.");
+            World.logger.WriteLine("Open DIARY.");
             _key = key;
 
             _nextAction = nextAction;
@@ -122,7 +122,7 @@ public class Diary : MonoBehaviour
             gameObject = new GameObject("Diary");
             diaryInst = gameObject.AddComponent<Diary>();
             diaryInst.ShowPaper(key);
-            House.ar.PlayerPause();
+            House.BackgroundObject.PlayerPause();
 
             Sounds.Play(Sounds.instGO, Sounds.gameAmbient["diary_read"], false, true);
 
@@ -132,14 +132,14 @@ public class Diary : MonoBehaviour
         }
         else
         {
-            World.cons.Log("There is no property '" + key + "' in strings.xml.");
+            World.logger.WriteLine("There is no property '" + key + "' in strings.xml.");
             return false;
         }
     }
 
     public void ShowPaper(string key)
     {
-        World.cons.Log("Show diary entry '" + key + "'.");
+        World.logger.WriteLine("Show diary entry '" + key + "'.");
         paper = World.paper[key];
     }
 
@@ -148,7 +148,7 @@ public class Diary : MonoBehaviour
     /// </summary>
     public static void Close()
     {
-        World.cons.Log("Close DIARY.");
+        World.logger.WriteLine("Close DIARY.");
 
         diaryInst._state = Diary.States.STOP;
         // For a level transition, the diary object is left in place and ScreenDarken takes over.
@@ -160,13 +160,13 @@ public class Diary : MonoBehaviour
         else
         {
             GameObject.Destroy(gameObject);
-            House.ar.PlayerPauseStop(false);
+            House.BackgroundObject.PlayerPauseStop(false);
             // Clears held input so the closing press is not also read as gameplay input.
             Input.ResetInputAxes();
             World.WeaponUnsholdLong(-1);
             World.gameState = World.States.HOUSE;
             // The closing phrase is skipped for child pages on timeline 1 only.
-            if (House.timelineId != 1 || !_key.StartsWith("child_page"))
+            if (House.level != 1 || !_key.StartsWith("child_page"))
             {
                 TimeEvent.Add(TimeEvent.EventTypes.PHRASE, "diary_close", 0, false, false, false);
             }

@@ -256,7 +256,7 @@ public class Dream : BehaviourBase{
 	}
 
 	private void Update(){
-		if(consoleOpened){return;}
+		if(World.logger.enabled){return;}
 
 		// Real time is used instead of Time.deltaTime so the dream keeps its own clock independent
 		// of timeScale; prevTime is updated before the pause check so that resuming after a pause
@@ -265,7 +265,7 @@ public class Dream : BehaviourBase{
 		prevTime = Time.realtimeSinceStartup;
 		// Pausing or leaving the DREAM state freezes every timer below, including the music
 		// countdown that ends the dream.
-		if(World.GameManager.paused){return;}
+		if(World.logger.enabled){return;}
 		if(World.curState != World.States.DREAM){return;}
 
 		if(dreamState == States.INTRO){
@@ -277,19 +277,19 @@ public class Dream : BehaviourBase{
 			if(_musicDuration > 0){
 				_musicDuration -= _deltaTime;
 			}else{
-				World.GameManager.Report("DREAM finished.");
+				World.logger.WriteLine("DREAM finished.");
 				dreamState = States.SCREEN_DARKEN;
 				// Only the natural end calls House.ExitFromDream; the skip path below goes
 				// straight to the transition.
-				if(House.isOpened){
-					House.ExitFromDream();
+				if(House.settingsChangeOnDreamFinish){
+					House.ChangeSettingsOnDreamFinish();
 				}
 				ScreenDarken.TransitionNotHouse(ScreenDarken.Actions.END_DREAM);
 			}
 			// Pressing down, Use or Action skips the dream; both this and the natural end switch
 			// to SCREEN_DARKEN at once, so the transition is requested only once per dream.
 			if(Input.GetAxis("Vertical") < 0 || Input.GetButtonDown("Use") || Input.GetButtonDown("Action") ){
-				World.GameManager.Report("DREAM did NOT finished.");
+				World.logger.WriteLine("DREAM did NOT finished.");
 				dreamState = States.SCREEN_DARKEN;
 				ScreenDarken.TransitionNotHouse(ScreenDarken.Actions.END_DREAM);
 			}
@@ -559,7 +559,7 @@ public class Dream : BehaviourBase{
 		if(prevState == World.States.HOUSE){
 			// The HUD text of the scene being left is hidden here and shown again in StopDream;
 			// only HOUSE, CORRIDOR and FOREST are handled.
-			House.window.textViewType = HUD.ViewTypes.NOTHING;
+			House.BackgroundObject.textViewType = HUD.ViewTypes.NOTHING;
 		}else if(prevState == World.States.CORRIDOR){
 			Corridor.window.textViewType = HUD.ViewTypes.NOTHING;
 		}else if(prevState == World.States.FOREST){
@@ -581,7 +581,7 @@ public class Dream : BehaviourBase{
 			}
 		}
 		curDream = (DreamTypes)index;
-		World.GameManager.Report("Play dream " + curDream.ToString() + ".");
+		World.logger.WriteLine("Play dream " + curDream.ToString() + ".");
         World.worldControl.ActivateMenu(true);
         obj = new GameObject("Dream");
          dreamManager = obj.AddComponent<Dream>();
@@ -603,7 +603,7 @@ public class Dream : BehaviourBase{
 
 	// instructions for Dream closing
 	public static void StopDream(){
-		World.GameManager.Report("Stop DREAM.");
+		World.logger.WriteLine("Stop DREAM.");
 		World.curState = prevState;
 
 		// Each previous scene gets its own map filter back; the corridor also gets its music
@@ -616,7 +616,7 @@ public class Dream : BehaviourBase{
 			Forest.window.textViewType = HUD.ViewTypes.ALL;
 			World.worldControl.SetMapFilterNeutral();
 		}else if(World.curState == World.States.HOUSE){
-			House.window.textViewType = HUD.ViewTypes.ALL;
+			House.BackgroundObject.textViewType = HUD.ViewTypes.ALL;
 			World.worldControl.SetMapFilterUndelwater();
 		}
 		TimeEvent.Run(TimeEvent.EventTypes.PHRASE, "after_dream", 1, false, true, false);
@@ -624,7 +624,7 @@ public class Dream : BehaviourBase{
 		UnityEngine.Object.Destroy(dreamManager.gameObject);
 		World.lodControl.lodVisibility = false;
 		if(World.debugMode){
-			World.GameManager.Report("Hero has seen " + seenCount.ToString(World.culture) + " dreams. Unseen dreams count is " + indexList.Count.ToString(World.culture) + ".");
+			World.logger.WriteLine("Hero has seen " + seenCount.ToString(World.culture) + " dreams. Unseen dreams count is " + indexList.Count.ToString(World.culture) + ".");
 		}
 	}
 

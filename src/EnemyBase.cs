@@ -96,7 +96,7 @@ public class EnemyBase : Personage
 
 	private void Awake()
 	{
-		transformBase = transform;
+		Heroes_Body = transform;
 		enemyAudio = gameObject.AddComponent<AudioSource>();
 	}
 
@@ -107,13 +107,13 @@ public class EnemyBase : Personage
 	public void SetParams(EnemyCommon.EnemyTypes enemyType, int houseIndex, Dictionary<string, string> args)
 	{
 		type = enemyType;
-		roomID = houseIndex;
-		offsetXrepair = transform.position.x;
-		offsetZ = transform.position.y;
-		posY = transform.position.z;
-		if (indexSide == 0)
+		CurrentLocationID = houseIndex;
+		XPos = transform.position.x;
+		YPos = transform.position.y;
+		ZPos = transform.position.z;
+		if (Direction == 0)
 		{
-			indexSide = UnityEngine.Random.value < 0.5f ? -1 : 1;
+			Direction = UnityEngine.Random.value < 0.5f ? -1 : 1;
 		}
 
 		speed = GetValue(args, "speed", speed);
@@ -139,7 +139,7 @@ public class EnemyBase : Personage
 			onCeiling = UnityEngine.Random.value < GetValue(args, "ceilingProbability", 0.5f);
 			bigPrints = UnityEngine.Random.value < 0.5f;
 			behaviour = Behaviours.BH_WALK;
-			EnterRoom(roomID);
+			EnterRoom(CurrentLocationID);
 			return;
 		}
 
@@ -152,7 +152,7 @@ public class EnemyBase : Personage
 		{
 			model = gameObject;
 		}
-		renderers = model.renderer;
+		Renderer = model.renderer;
 		Transform lightPoint = transform.Find("enemy_light");
 		if (lightPoint != null)
 		{
@@ -161,10 +161,10 @@ public class EnemyBase : Personage
 			enemyLight.intensity = 0f;
 			enemyLightFade = lightPoint.gameObject.AddComponent<LightFade>();
 		}
-		EnterRoom(roomID);
+		EnterRoom(CurrentLocationID);
 
 		// The enemy fades in where the portal opened.
-		SetVisibilty(Layers.LAYER_AI, 0f);
+		aij(Layers.LAYER_AI, 0f);
 		Show(true);
 		behaviour = Behaviours.BH_APPEAR;
 		timer = FadeTime;
@@ -199,13 +199,13 @@ public class EnemyBase : Personage
 	}
 
 	/// <summary>
-	/// SetVisibilty, which leaves a running fade going on when the new value is already the
+	/// FadeTo, which leaves a running fade going on when the new value is already the
 	/// visibility; the fade then stops there.
 	/// </summary>
 	private void Fade(Layers layer, float value, float velocity)
 	{
-		SetVisibilty(layer, value, velocity);
-		if (state == VisibilityStates.CHANGE && visibility == lightMultiplier * darkMultiplier)
+		FadeTo(layer, value, velocity);
+		if (state == VisibilityStates.CHANGE && visibility == alpha * darkMultiplier)
 		{
 			state = VisibilityStates.STABLE;
 			if (visibility == 0f)
@@ -251,7 +251,7 @@ public class EnemyBase : Personage
 	private void OnDestroy()
 	{
 		// The entry stays in EnemyCommon.enemies; it no longer stands in any room.
-		roomID = -1;
+		CurrentLocationID = -1;
 	}
 
 	private void Update()
@@ -296,13 +296,13 @@ public class EnemyBase : Personage
 		}
 
 		// Out of the house (corridor, forest) the hero is in no room, and the enemies wait.
-		if (hero.roomID < 0)
+		if (hero.CurrentLocationID < 0)
 		{
 			return;
 		}
-		if (hero.roomID != lastHeroRoom || roomID != lastRoom)
+		if (hero.CurrentLocationID != lastHeroRoom || CurrentLocationID != lastRoom)
 		{
-			int rooms = RoomsTo(hero.roomID);
+			int rooms = RoomsTo(hero.CurrentLocationID);
 			playerPos = rooms > 0 ? 1f / rooms : 0f;
 		}
 
@@ -334,9 +334,9 @@ public class EnemyBase : Personage
 		case Behaviours.BH_FOLLOW:
 			if (!MeetHero(hero))
 			{
-				if (hero.roomID != lastHeroRoom)
+				if (hero.CurrentLocationID != lastHeroRoom)
 				{
-					SetPath(hero.roomID, hero.offsetXrepair - House.Rooms[hero.roomID].x);
+					SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].x);
 				}
 				if (behaviour == Behaviours.BH_FOLLOW && MoveAlongPath(speed * EnemyCommon.enemyMoveSpeed * dt, hero))
 				{
@@ -359,7 +359,7 @@ public class EnemyBase : Personage
 			else
 			{
 				bool finished = MoveAlongPath(speed * EnemyCommon.enemyMoveSpeed * dt, hero);
-				if (roomID != leaveRoom || finished)
+				if (CurrentLocationID != leaveRoom || finished)
 				{
 					// Out of the searched room the enemy is no longer checking it.
 					WasCheckingAnimCreated = false;
@@ -396,16 +396,16 @@ public class EnemyBase : Personage
 			}
 			break;
 		}
-		lastHeroRoom = hero.roomID;
-		lastRoom = roomID;
+		lastHeroRoom = hero.CurrentLocationID;
+		lastRoom = CurrentLocationID;
 		UpdatePosition();
 	}
 
 	private void UpdatePosition()
 	{
-		transform.position = new Vector3(offsetXrepair, offsetZ, posY);
+		transform.position = new Vector3(XPos, YPos, ZPos);
 		Vector3 scale = transform.localScale;
-		scale.x = Mathf.Abs(scale.x) * indexSide;
+		scale.x = Mathf.Abs(scale.x) * Direction;
 		transform.localScale = scale;
 	}
 
@@ -422,7 +422,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private void ChooseWalk(Hero hero)
 	{
-		if (hero.roomID >= 0 && UnityEngine.Random.value < EnemyCommon.probability[0] && SetPath(hero.roomID, hero.offsetXrepair - House.Rooms[hero.roomID].x))
+		if (hero.CurrentLocationID >= 0 && UnityEngine.Random.value < EnemyCommon.probability[0] && SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].x))
 		{
 			behaviour = Behaviours.BH_FOLLOW;
 			Sounds.writeEnemyStateLog("enemy_switch_state", true);
@@ -449,7 +449,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private bool MeetHero(Hero hero)
 	{
-		if (hero.roomID != roomID || hero.State == Hero.States.WAKE_UP || hero.IsTwinChanging)
+		if (hero.CurrentLocationID != CurrentLocationID || hero.State == Hero.States.WAKE_UP || hero.IsTwinChanging)
 		{
 			return false;
 		}
@@ -476,7 +476,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private void StartCheck(Hero hero)
 	{
-		World.logger.WriteLine(gameObject.name.ToUpper() + " searches for the hero in room " + hero.roomID.ToString(CultureInfo.InvariantCulture) + ".");
+		World.logger.WriteLine(gameObject.name.ToUpper() + " searches for the hero in room " + hero.CurrentLocationID.ToString(CultureInfo.InvariantCulture) + ".");
 		behaviour = Behaviours.BH_CHECK;
 		timer = searchTime;
 		WasCheckingAnimCreated = true;
@@ -499,7 +499,7 @@ public class EnemyBase : Personage
 			StartCheck(hero);
 		}
 		// A hero who has gone further than the next room is followed.
-		if (RoomsTo(hero.roomID) > 2)
+		if (RoomsTo(hero.CurrentLocationID) > 2)
 		{
 			EndCheck();
 			WasCheckingAnimCreated = false;
@@ -564,19 +564,19 @@ public class EnemyBase : Personage
 			return;
 		}
 		float step = speed * EnemyCommon.enemyMoveSpeed * dt;
-		if (hero.roomID == roomID)
+		if (hero.CurrentLocationID == CurrentLocationID)
 		{
-			float dx = hero.offsetXrepair - offsetXrepair;
+			float dx = hero.XPos - XPos;
 			if (Mathf.Abs(dx) <= catchDistance)
 			{
 				Catch(hero);
 				return;
 			}
-			indexSide = dx > 0f ? 1 : -1;
-			offsetXrepair += indexSide * Math.Min(step, Mathf.Abs(dx));
+			Direction = dx > 0f ? 1 : -1;
+			XPos += Direction * Math.Min(step, Mathf.Abs(dx));
 			return;
 		}
-		if (hero.roomID != lastHeroRoom && !SetPath(hero.roomID, hero.offsetXrepair - House.Rooms[hero.roomID].x))
+		if (hero.CurrentLocationID != lastHeroRoom && !SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].x))
 		{
 			Leave(hero);
 			return;
@@ -596,7 +596,7 @@ public class EnemyBase : Personage
 		}
 		House.DreamTime(House.enemyCaughtHeroEffect);
 		hero.HandleGhostCatch();
-		hero.SetVisibilty(Layers.LAYER_AI, 0f, FadeTime);
+		hero.FadeTo(Layers.LAYER_AI, 0f, FadeTime);
 		behaviour = Behaviours.BH_CATCH;
 		timer = FadeTime;
 	}
@@ -607,9 +607,9 @@ public class EnemyBase : Personage
 	/// </summary>
 	private void Leave(Hero hero)
 	{
-		leaveRoom = roomID;
+		leaveRoom = CurrentLocationID;
 		behaviour = Behaviours.BH_LEAVE;
-		SetPath(RandomRoom(hero.roomID), float.MinValue);
+		SetPath(RandomRoom(hero.CurrentLocationID), float.MinValue);
 		SetAnimation("walk");
 		Sounds.writeEnemyStateLog("enemy_switch_state", true);
 	}
@@ -624,11 +624,11 @@ public class EnemyBase : Personage
 		for (int i = 0; i < rooms.Count; i++)
 		{
 			int room = (start + i) % rooms.Count;
-			if (room == roomID || room == avoidRoom)
+			if (room == CurrentLocationID || room == avoidRoom)
 			{
 				continue;
 			}
-			List<int> route = PathFinding.GetRoute(rooms, roomID, room);
+			List<int> route = PathFinding.GetRoute(rooms, CurrentLocationID, room);
 			if (route != null && route.IndexOf(avoidRoom) <= 0)
 			{
 				return room;
@@ -642,11 +642,11 @@ public class EnemyBase : Personage
 	/// </summary>
 	private int RoomsTo(int room)
 	{
-		if (room < 0 || roomID < 0)
+		if (room < 0 || CurrentLocationID < 0)
 		{
 			return 0;
 		}
-		List<int> route = PathFinding.GetRoute(House.Rooms, roomID, room);
+		List<int> route = PathFinding.GetRoute(House.Rooms, CurrentLocationID, room);
 		return route == null ? 0 : route.Count;
 	}
 
@@ -656,7 +656,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private bool SetPath(int room, float localX)
 	{
-		if (room < 0 || PathFinding.GetRoute(House.Rooms, roomID, room) == null)
+		if (room < 0 || PathFinding.GetRoute(House.Rooms, CurrentLocationID, room) == null)
 		{
 			path = null;
 			return false;
@@ -665,7 +665,7 @@ public class EnemyBase : Personage
 		{
 			localX = House.Rooms[room].GetWidth() * 0.5f;
 		}
-		path = PathFinding.GetDestinationVectors(roomID, offsetXrepair - House.Rooms[roomID].x, room, localX, House.Rooms, PathWidth);
+		path = PathFinding.GetDestinationVectors(CurrentLocationID, XPos - House.Rooms[CurrentLocationID].x, room, localX, House.Rooms, PathWidth);
 		pathIndex = 1;
 		pathRoom = room;
 		return true;
@@ -684,9 +684,9 @@ public class EnemyBase : Personage
 		while (step > 0f && pathIndex < path.Count)
 		{
 			HouseBuilder.RoomPoint point = path[pathIndex];
-			if (point.ࢽ != roomID)
+			if (point.ࢽ != CurrentLocationID)
 			{
-				if (behaviour == Behaviours.BH_FOLLOW && point.ࢽ == hero.roomID)
+				if (behaviour == Behaviours.BH_FOLLOW && point.ࢽ == hero.CurrentLocationID)
 				{
 					StartCheck(hero);
 					return false;
@@ -694,25 +694,25 @@ public class EnemyBase : Personage
 				EnterRoom(point.ࢽ);
 			}
 			Room room = House.Rooms[point.ࢽ];
-			float dx = room.x + point.aeu - offsetXrepair;
-			float dy = room.floor * 2.5f - offsetZ;
+			float dx = room.x + point.aeu - XPos;
+			float dy = room.floor * 2.5f - YPos;
 			float length = Mathf.Sqrt(dx * dx + dy * dy);
 			if (dx != 0f)
 			{
-				indexSide = dx > 0f ? 1 : -1;
+				Direction = dx > 0f ? 1 : -1;
 			}
 			if (length <= step)
 			{
-				offsetXrepair += dx;
-				offsetZ += dy;
+				XPos += dx;
+				YPos += dy;
 				step -= length;
 				pathIndex++;
 				StepSound(length);
 			}
 			else
 			{
-				offsetXrepair += dx * step / length;
-				offsetZ += dy * step / length;
+				XPos += dx * step / length;
+				YPos += dy * step / length;
 				StepSound(step);
 				step = 0f;
 			}
@@ -725,8 +725,8 @@ public class EnemyBase : Personage
 	/// </summary>
 	private void EnterRoom(int room)
 	{
-		bool changed = room != roomID;
-		roomID = room;
+		bool changed = room != CurrentLocationID;
+		CurrentLocationID = room;
 		Room entered = House.Rooms[room];
 		gameObject.layer = entered.layer;
 		if (model != null)
@@ -780,17 +780,17 @@ public class EnemyBase : Personage
 			return;
 		}
 		float step = speed * EnemyCommon.enemyMoveSpeed * dt;
-		offsetXrepair += indexSide * step;
+		XPos += Direction * step;
 		stepAccumulator += step;
 		if (stepAccumulator >= stepLength)
 		{
 			stepAccumulator = 0f;
 			LeavePrint();
 		}
-		Room room = House.Rooms[roomID];
-		if ((indexSide == 1 && offsetXrepair > room.x + room.GetWidth()) || (indexSide == -1 && offsetXrepair < room.x))
+		Room room = House.Rooms[CurrentLocationID];
+		if ((Direction == 1 && XPos > room.x + room.GetWidth()) || (Direction == -1 && XPos < room.x))
 		{
-			int next = indexSide == 1 ? room.right_room : room.left_room;
+			int next = Direction == 1 ? room.right_room : room.left_room;
 			if (next == -1)
 			{
 				Destroy();
@@ -798,19 +798,19 @@ public class EnemyBase : Personage
 			else
 			{
 				EnterRoom(next);
-				offsetZ = House.Rooms[next].floor * 2.5f;
+				YPos = House.Rooms[next].floor * 2.5f;
 			}
 		}
 	}
 
 	private void LeavePrint()
 	{
-		Room room = House.Rooms[roomID];
+		Room room = House.Rooms[CurrentLocationID];
 		string key = "footprints_" + (onCeiling ? "ceiling" : "floor") + "_" + (bigPrints ? "big" : "small");
 		float y = onCeiling ? (room.floor + 1) * 2.5f : room.floor * 2.5f;
-		GameObject print = UnityEngine.Object.Instantiate(House.Models[key], new Vector3(offsetXrepair, y, posY), transform.rotation) as GameObject;
+		GameObject print = UnityEngine.Object.Instantiate(House.poltergeistObjects[key], new Vector3(XPos, y, ZPos), transform.rotation) as GameObject;
 		print.transform.parent = transform.parent;
-		print.transform.localScale = new Vector3(indexSide, 1f, leftFoot ? 1f : -1f);
+		print.transform.localScale = new Vector3(Direction, 1f, leftFoot ? 1f : -1f);
 		print.layer = room.layer;
 		leftFoot = !leftFoot;
 		prints.Add(print);

@@ -28,7 +28,7 @@ public class EnemyCommon
         {
             // Every spawned enemy sits at the room's height times 2.5 on the vertical axis.
             // Enemies turned 180 degrees about Y face the camera side.
-            gameObject = UnityEngine.Object.Instantiate(House.prefabs["invalid"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["invalid"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             // The suffix is the list count before the Add, so names stay unique only while no
             // entry is removed from enemies.
             gameObject.name = "invalid_" + enemies.Count;
@@ -42,7 +42,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.GHOST)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.prefabs["ghost"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["ghost"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             gameObject.name = "ghost_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -56,7 +56,7 @@ public class EnemyCommon
         {
             // The spider is created unrotated and then given the 180-degree turn as a local
             // rotation. Parenting under root afterwards keeps its world pose.
-            gameObject = UnityEngine.Object.Instantiate(House.prefabs["spider"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), World.QUAT_IDENTITY) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["spider"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), World.identity) as GameObject;
             gameObject.transform.localRotation = Quaternion.AngleAxis(180, new Vector3(0, 1, 0));
             gameObject.name = "spider_" + enemies.Count;
             gameObject.transform.parent = root;
@@ -69,7 +69,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.CANDLES)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.prefabs["candles"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["candles"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             gameObject.name = "candles_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -81,7 +81,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.TWIN)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.prefabs["twin"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["twin"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             // The twin's name is finished after SetParams, because isEvil is only known once the
             // parameters have been applied.
             gameObject.name = "twin_";
@@ -98,7 +98,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.BED)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.prefabs["bed"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), World.QUAT_IDENTITY) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["bed"], new Vector3(x, House.Rooms[_houseIndex].height * 2.5f, 1.55f), World.identity) as GameObject;
             gameObject.name = "bed_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -136,7 +136,7 @@ public class EnemyCommon
             var foot = gameObject.AddComponent<EnemyBase>();
             // direction is set before SetParams so that SetParams already sees the chosen walking
             // side.
-            foot.indexSide = dir;
+            foot.Direction = dir;
             foot.SetParams(EnemyTypes.FOOTPRINTS, _houseIndex, args);
             enemies.Add(foot);
             return foot;
@@ -206,7 +206,7 @@ public class EnemyCommon
     {
         for (int i = 0; i < enemies.Count; i++)
         {
-            if (id == enemies[i].roomID) return i;
+            if (id == enemies[i].CurrentLocationID) return i;
         }
 
         return -1;
@@ -226,10 +226,10 @@ public class EnemyCommon
             // Entries whose GameObject has been destroyed stay in the list and are skipped here.
             if (enemies[i].gameObject != null)
             {
-                var id = enemies[i].roomID;
-                var current = Mathf.Abs(enemies[i].offsetXrepair - House.Rooms[id].roomX);
-                if ((enemies[i].indexSide == -1 && House.Rooms[houseIndex].prevId == id && current <= House.Rooms[id].roomW * dist)
-                    || (enemies[i].indexSide == 1 && House.Rooms[houseIndex].nextId == id && current >= House.Rooms[id].roomW - House.Rooms[id].roomW * dist))
+                var id = enemies[i].CurrentLocationID;
+                var current = Mathf.Abs(enemies[i].XPos - House.Rooms[id].roomX);
+                if ((enemies[i].Direction == -1 && House.Rooms[houseIndex].prevId == id && current <= House.Rooms[id].roomW * dist)
+                    || (enemies[i].Direction == 1 && House.Rooms[houseIndex].nextId == id && current >= House.Rooms[id].roomW - House.Rooms[id].roomW * dist))
                 {
                     list.Add(enemies[i]);
                 }
@@ -280,29 +280,29 @@ public class EnemyCommon
     /// </summary>
     public static void StartFearEye(Personage player)
     {
-        World.cons.Log("Run FEAR_EYE.");
+        World.logger.WriteLine("Run FEAR_EYE.");
 
         if (fearEyeGO == null)
         {
             chaseObj = player;
             // The chasing personage is hidden on the AI layer for the duration of the chase.
             // StopFearEye restores it.
-            chaseObj.SetLayersVisibility(Visibility.Layers.LAYER_AI, 0.0f);
+            chaseObj.aij(Visibility.Layers.LAYER_AI, 0.0f);
 
-            fearEyeGO = UnityEngine.Object.Instantiate(House.prefabs["fear_eye"], new Vector3(0f, 0f, zBasePos), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            fearEyeGO = UnityEngine.Object.Instantiate(House.poltergeistObjects["fear_eye"], new Vector3(0f, 0f, zBasePos), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             fearEyeTransform = fearEyeGO.transform;
             fearEyeTransform.parent = root;
 
             fearEyeVisibility = fearEyeGO.AddComponent<Visibility>();
-            fearEyeVisibility.rendererTgt = fearEyeGO.renderer;
-            fearEyeVisibility.shader = fearEyeVisibility.origShader = Shader.Find("Transparent/Diffuse");
-            fearEyeVisibility.isVisible = true;
+            fearEyeVisibility.Renderer = fearEyeGO.renderer;
+            fearEyeVisibility.lost = fearEyeVisibility.find = Shader.Find("Transparent/Diffuse");
+            fearEyeVisibility.enableDeactivation = true;
             fearEyeVisibility.alpha = 1.0f;
-            fearEyeVisibility.fadeCoef = 0.0f;
+            fearEyeVisibility.darkMultiplier = 0.0f;
             // alphaSum is kept as alpha times fadeCoef, so with fadeCoef at 0 the eye starts fully
             // faded.
-            fearEyeVisibility.alphaSum = fearEyeVisibility.alpha * fearEyeVisibility.fadeCoef;
-            fearEyeVisibility.SetLayersVisibility(Visibility.Layers.LAYER_WORLD, 1.0f, 1.0f);
+            fearEyeVisibility.visibility = fearEyeVisibility.alpha * fearEyeVisibility.darkMultiplier;
+            fearEyeVisibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1.0f, 1.0f);
 
             var lightGO = new GameObject("lightPoint");
             var light = lightGO.AddComponent<Light>();
@@ -321,7 +321,7 @@ public class EnemyCommon
 
             World.cs.Add(World.player.id, player);
 
-            World.cons.Log(player.gameObject.name.ToUpper() + " started to seek hero.");
+            World.logger.WriteLine(player.gameObject.name.ToUpper() + " started to seek hero.");
         }
     }
 
@@ -331,19 +331,19 @@ public class EnemyCommon
     /// </summary>
     public static void StopFearEye()
     {
-        World.cons.Log("Stop FEAR_EYE.");
+        World.logger.WriteLine("Stop FEAR_EYE.");
 
         if (fearEyeGO != null)
         {
             // The chaser may have been destroyed meanwhile, so its object is checked before its
             // visibility is restored.
-            if (chaseObj != null && chaseObj.gameObject != null) chaseObj.SetLayersVisibility(Visibility.Layers.LAYER_AI, 1.0f);
+            if (chaseObj != null && chaseObj.gameObject != null) chaseObj.aij(Visibility.Layers.LAYER_AI, 1.0f);
             chaseObj = null;
-            fearEyeVisibility.SetLayersVisibility(Visibility.Layers.LAYER_WORLD, 0.0f);
+            fearEyeVisibility.aij(Visibility.Layers.LAYER_WORLD, 0.0f);
             fearEyeLF.FadeTo(0f, 1.0f);
             World.fog.StartFog(0.5f, true);
             World.flashlight.isActivatable = true;
-            World.cons.Log("FEAR EYE has stopped.");
+            World.logger.WriteLine("FEAR EYE has stopped.");
         }
     }
 

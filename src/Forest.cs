@@ -304,7 +304,7 @@ public class Forest
 		//Pledgers - names on trees
 		PLEDGERS_STRINGS = new Dictionary<string, string>();
 		World.LOAD_STRINGS("pledgers", PLEDGERS_STRINGS, string.Empty, false);
-		PLEDGERS_TREES = Parsing.SPLIT(PLEDGERS_STRINGS["trees"].Trim());
+		PLEDGERS_TREES = Parsing.SplitLines(PLEDGERS_STRINGS["trees"].Trim());
 		// The last entry is trimmed again so that a trailing newline does not end up inside the
 		// final name.
 		PLEDGERS_TREES[PLEDGERS_TREES.Count - 1] = PLEDGERS_TREES[PLEDGERS_TREES.Count - 1].Trim();
@@ -387,7 +387,7 @@ public class Forest
 		//Setting sounds
 		if (!IS_CREDITS)
 		{
-			House.DESTROY(false);
+			House.PreClean(false);
 			Sounds.REQUEST(Sounds.Categories.FOREST);
 		}
 		else
@@ -427,28 +427,28 @@ public class Forest
 		RenderSettings.ambientLight = new Color(0.32941177f, 0.32941177f, 0.32941177f);
 		
 		//Calculate environment damage speed
-		if (House.DAY < Midera.FIRST_EVIL_DAY || IS_CREDITS)
+		if (House.dreamNumber < Midera.FIRST_EVIL_DAY || IS_CREDITS)
 		{
 			IS_EVIL = false;
 			if (!IS_CREDITS)
 			{
-				World.LOGGER.any("GOOD_FOREST started.", false);
+				World.logger.WriteLine("GOOD_FOREST started.", false);
 			}
 			else
 			{
-				World.LOGGER.any("CREDITS_FOREST started.", false);
+				World.logger.WriteLine("CREDITS_FOREST started.", false);
 			}
 			environment_damage_speed = 0f;
 		}
 		else
 		{
 			IS_EVIL = true;
-			World.LOGGER.any("EVIL_FOREST started.", false);
+			World.logger.WriteLine("EVIL_FOREST started.", false);
 			
 			// The ramp is linear in the day number. With DAMAGE_SPEED_DAYS = 10 and day 6, the
 			// fraction is 0.5, halfway between BEGIN and END. The fraction is not clamped, so days
 			// past the count push the speed beyond END.
-			float environment_percentage = (House.DAY - 1) * 1f / DAMAGE_SPEED_DAYS;
+			float environment_percentage = (House.dreamNumber - 1) * 1f / DAMAGE_SPEED_DAYS;
 			environment_damage_speed = DAMAGE_SPEED_BEGIN + (DAMAGE_SPEED_END - DAMAGE_SPEED_BEGIN) * environment_percentage;
 		}
 
@@ -488,7 +488,7 @@ public class Forest
 		}
 
 		//Calculating TOTAL_HOUSES number
-		if (House.DAY == 1)
+		if (House.dreamNumber == 1)
 			TOTAL_HOUSES_FREQUENTY = HOUSES_FREQUENTY * 2;
 		else
 			TOTAL_HOUSES_FREQUENTY = HOUSES_FREQUENTY;
@@ -619,21 +619,21 @@ public class Forest
 			POLTERGEISTS_SET = new List<ForestPoltergeist>();
 			
 			//Adding POLTERGEISTS available for this day
-			if (World.POLTERGEIST_DAYS["box_man"] <= House.DAY)
+			if (World.gameVariables["box_man"] <= House.dreamNumber)
 				POLTERGEISTS_SET.Add(new ForestPoltergeist("BoxMan/pugalka_yashik", "box_man", 0.8f));
-			if (World.POLTERGEIST_DAYS["hive"] <= House.DAY)
+			if (World.gameVariables["hive"] <= House.dreamNumber)
 				POLTERGEISTS_SET.Add(new ForestPoltergeist("Hive/pugalka_uley", "hive", 0.8f));
-			if (World.POLTERGEIST_DAYS["leaves_man_1"] <= House.DAY)
+			if (World.gameVariables["leaves_man_1"] <= House.dreamNumber)
 				POLTERGEISTS_SET.Add(new ForestPoltergeist("LeavesMan/pugalka_someone1", "leaves_man1", 0.8f));
-			if (World.POLTERGEIST_DAYS["leaves_man_2"] <= House.DAY)
+			if (World.gameVariables["leaves_man_2"] <= House.dreamNumber)
 				POLTERGEISTS_SET.Add(new ForestPoltergeist("LeavesMan/pugalka_someone2", "leaves_man2", 0.8f));
-			if (World.POLTERGEIST_DAYS["leaves_man_3"] <= House.DAY)
+			if (World.gameVariables["leaves_man_3"] <= House.dreamNumber)
 				POLTERGEISTS_SET.Add(new ForestPoltergeist("LeavesMan/pugalka_someone3", "leaves_man3", 1f));
-			if (World.POLTERGEIST_DAYS["leaves_man_4"] <= House.DAY)
+			if (World.gameVariables["leaves_man_4"] <= House.dreamNumber)
 				POLTERGEISTS_SET.Add(new ForestPoltergeist("LeavesMan/pugalka_someone4", "leaves_man4", 1.2f));
-			if (World.POLTERGEIST_DAYS["leaves_man_5"] <= House.DAY)
+			if (World.gameVariables["leaves_man_5"] <= House.dreamNumber)
 				POLTERGEISTS_SET.Add(new ForestPoltergeist("LeavesMan/pugalka_someone5", "leaves_man5", 0.8f));
-			if (World.POLTERGEIST_DAYS["sack_man"] <= House.DAY)
+			if (World.gameVariables["sack_man"] <= House.dreamNumber)
 				POLTERGEISTS_SET.Add(new ForestPoltergeist("SackMan/pugalki_sack", "sack_man", 1f));
 		}
 		
@@ -800,7 +800,7 @@ public class Forest
 				DREAM_ENABLED = true;
 				if (World.DEBUGGING)
 				{
-					World.LOGGER.any("Dream is enabled.", false);
+					World.logger.WriteLine("Dream is enabled.", false);
 				}
 			}
 			else
@@ -808,7 +808,7 @@ public class Forest
 				DREAM_ENABLED = false;
 				if (World.DEBUGGING)
 				{
-					World.LOGGER.any("Dream is disabled.", false);
+					World.logger.WriteLine("Dream is disabled.", false);
 				}
 			}
 		}
@@ -869,8 +869,8 @@ public class Forest
 				Vector3 float_rights = World.CAMERA_CONTROLLER.CAMERA.WorldToScreenPoint(float_right);
 				float screen_left = Mathf.Abs(float_lefts.x);
 				float screen_right = Mathf.Abs(Screen.width - float_rights.x);
-				float front_left = Mathf.Abs(layers[p].LX - World.HERO.X);
-				float front_right = Mathf.Abs(layers[p].RX - World.HERO.X);
+				float front_left = Mathf.Abs(layers[p].LX - World.hero.XPos);
+				float front_right = Mathf.Abs(layers[p].RX - World.hero.XPos);
 				int layer_reverser;
 				// The sprite half that lies farther from the hero is the one that gets moved. The
 				// sign gives the side it is moved to.
@@ -1105,12 +1105,12 @@ public class Forest
 			// Crossing either edge of the generation window moves its centre by one full window
 			// width and rebuilds the points. With distance 100 and centre 0, passing X 50 moves
 			// the centre to 100 and the window to 50..150.
-			if (World.HERO.X < HOUSES_NEG)
+			if (World.hero.XPos < HOUSES_NEG)
 			{
 				HOUSES_CENTER = HOUSES_NEG - HOUSES_HALF_DISTANCE;
 				ShiftHouses();
 			}
-			else if (World.HERO.X > HOUSES_POS)
+			else if (World.hero.XPos > HOUSES_POS)
 			{
 				HOUSES_CENTER = HOUSES_POS + HOUSES_HALF_DISTANCE;
 				ShiftHouses();
@@ -1120,12 +1120,12 @@ public class Forest
 		//Girls
 		if (GIRLS_ENABLED)
 		{
-			if (World.HERO.X < GIRLS_NEG)
+			if (World.hero.XPos < GIRLS_NEG)
 			{
 				GIRLS_CENTER = GIRLS_NEG - GIRLS_HALF_DISTANCE;
 				ShiftGirls();
 			}
-			else if (World.HERO.X > GIRLS_POS)
+			else if (World.hero.XPos > GIRLS_POS)
 			{
 				GIRLS_CENTER = GIRLS_POS + GIRLS_HALF_DISTANCE;
 				ShiftGirls();
@@ -1142,12 +1142,12 @@ public class Forest
 			//Poltergeists
 			if (POLTERGEISTS_SET.Count > 0)
 			{
-				if (World.HERO.X < POLTERGEISTS_NEG)
+				if (World.hero.XPos < POLTERGEISTS_NEG)
 				{
 					POLTERGEISTS_CENTER = POLTERGEISTS_NEG - POLTERGEISTS_HALF_DISTANCE;
 					ShiftPoltergeists();
 				}
-				else if (World.HERO.X > POLTERGEISTS_POS)
+				else if (World.hero.XPos > POLTERGEISTS_POS)
 				{
 					POLTERGEISTS_CENTER = POLTERGEISTS_POS + POLTERGEISTS_HALF_DISTANCE;
 					ShiftPoltergeists();
@@ -1157,7 +1157,7 @@ public class Forest
 		#endregion
 		
 		//Place clouds
-		CLOUDS_TRANSFORM.position = new Vector3(World.HERO.X, World.HERO.Y + 10f, World.HERO.Z + 10.8f);
+		CLOUDS_TRANSFORM.position = new Vector3(World.hero.XPos, World.hero.YPos + 10f, World.hero.ZPos + 10.8f);
 
 		if (IS_CREDITS)
 		{
@@ -1192,7 +1192,7 @@ public class Forest
 					USE_PRESSED = true;
 					if (NEAR_HOUSE)
 					{
-						House.CURRENT = House.ENTER(0f);
+						House.nextLevel = House.GetRandomLevel(0f);
 						ScreenDarken.START(ScreenDarken.Actions.GO_TO_HOUSE_TIMELINE);
 						Sounds.PLAY(Sounds.SCENERY, Sounds.CLIPS["door_open_close"], -1f, true);
 					}
@@ -1226,7 +1226,7 @@ public class Forest
 	{
 		// The hero's X is made relative to the tree layer's left edge, because the tree intervals
 		// are stored in layer-local units from 0 to about 89.
-		float hero_x = World.HERO.X - LAYERS_DICTIONARY[ACTIVE_LAYER][1].LX;
+		float hero_x = World.hero.XPos - LAYERS_DICTIONARY[ACTIVE_LAYER][1].LX;
 
 		int tree_n = GetIntervalID(hero_x, TREE_INTERVALS_DICTIONARY[ACTIVE_LAYER]);
 		if (tree_n == -1)
@@ -1506,7 +1506,7 @@ public class Forest
 			float hidden_z = LAYERS_DICTIONARY[HIDDEN_LAYER][0].LEFT.position.z;
 			// The hidden layer is moved to the far side only if it is still on the side being
 			// left. If it is already there, the jump is skipped.
-			bool moved = (this_delta == 1 && hidden_z < World.HERO.Z) || (this_delta == -1 && hidden_z > World.HERO.Z);
+			bool moved = (this_delta == 1 && hidden_z < World.hero.ZPos) || (this_delta == -1 && hidden_z > World.hero.ZPos);
 			if (moved)
 			{
 				if (IS_EVIL && POLTERGEISTS_SET.Count > 0)
@@ -1543,7 +1543,7 @@ public class Forest
 								// A dream is set up only when the girl who leaves stands within
 								// 2.5 units of the hero, and only with the girl dream probability.
 								// It starts after her move is finished.
-								if (Mathf.Abs(World.HERO.X - GIRLS_PORT_DICTIONARY[ACTIVE_LAYER].OBJECT_PLACE.position.x) <= 2.5f
+								if (Mathf.Abs(World.hero.XPos - GIRLS_PORT_DICTIONARY[ACTIVE_LAYER].OBJECT_PLACE.position.x) <= 2.5f
 								    && UnityEngine.Random.value <= GIRL_DREAM_PROBABILITY)
 								{
 									DREAM_PENDING = true;
@@ -1775,7 +1775,7 @@ public class Forest
 			PrepareSegments(segment, a_left, a_alt_left, a_right, a_alt_right);
 			
 			List<ForestPoint> hero_point = new List<ForestPoint>();
-			hero_point.Add(new ForestPoint(World.HERO.X, 0.65f));
+			hero_point.Add(new ForestPoint(World.hero.XPos, 0.65f));
 			
 			// The random range is narrowed by GENERATION_MARGIN on both sides. The window must be
 			// wider than 40, or Range gets reversed bounds.
@@ -1836,7 +1836,7 @@ public class Forest
 			PrepareSegments(segment, a_left, a_alt_left, a_right, a_alt_right);
 			
 			List<ForestPoint> hero_point = new List<ForestPoint>();
-			hero_point.Add(new ForestPoint(World.HERO.X, 0.65f));
+			hero_point.Add(new ForestPoint(World.hero.XPos, 0.65f));
 			
 			for (int i = 0; i < GIRLS_FREQUENTY; i++)
 			{
@@ -1902,7 +1902,7 @@ public class Forest
 			PrepareSegments(segment, P_LEFT, P_ALT_LEFT, P_RIGHT, P_ALT_RIGHT);
 			
 			List<ForestPoint> hero_point = new List<ForestPoint>();
-			hero_point.Add(new ForestPoint(World.HERO.X, 0.65f));
+			hero_point.Add(new ForestPoint(World.hero.XPos, 0.65f));
 			
 			for (int i = 0; i < POLTERGEISTS_FREQUENTY; i++)
 			{
@@ -2071,7 +2071,7 @@ public class Forest
 	//Move the HOUSE of a layer to the point nearest to the hero
 	private static void BEHAVIOUR_Interval_H(int for_port)
 	{
-		ForestPoint the_point = NearestPoint(World.HERO.X, HOUSES_POINTS[for_port]);
+		ForestPoint the_point = NearestPoint(World.hero.XPos, HOUSES_POINTS[for_port]);
 
 		ForestBehaviour the_behaviour = HOUSES_BEHAVIOUR_DIC[for_port];
 		if (the_behaviour.FORESTP.HORIZONTAL != the_point.HORIZONTAL)
@@ -2083,7 +2083,7 @@ public class Forest
 	//Move the GIRL of a layer to the point nearest to the hero
 	private static void BEHAVIOUR_Interval_G(int for_port)
 	{
-		ForestPoint the_point = NearestPoint(World.HERO.X, GIRLS_POINTS[for_port]);
+		ForestPoint the_point = NearestPoint(World.hero.XPos, GIRLS_POINTS[for_port]);
 
 		ForestBehaviour the_behaviour = GIRLS_BEHAVIOUR_DIC[for_port];
 		if (the_behaviour.FORESTP.HORIZONTAL != the_point.HORIZONTAL)
@@ -2121,8 +2121,8 @@ public class Forest
 				float right = point.x - Screen.width;
 				// A poltergeist exists only while it is within half a screen past the edge on its
 				// side of the hero. Once farther out, it is destroyed.
-				if (((all_details[i].HORIZONTAL < World.HERO.X) && (left > -AWAY_FROM_CENTER))
-				    || ((World.HERO.X < all_details[i].HORIZONTAL) && (right < AWAY_FROM_CENTER)))
+				if (((all_details[i].HORIZONTAL < World.hero.XPos) && (left > -AWAY_FROM_CENTER))
+				    || ((World.hero.XPos < all_details[i].HORIZONTAL) && (right < AWAY_FROM_CENTER)))
 				{
 					if (all_details[i].FOREST_OBJECT.OBJECT == null)
 					{
@@ -2158,7 +2158,7 @@ public class Forest
 			return false;
 		}
 		
-		float hero_x = World.HERO.X - LAYERS_DICTIONARY[current_port][1].LX;
+		float hero_x = World.hero.XPos - LAYERS_DICTIONARY[current_port][1].LX;
 		foreach (Vector2 interval in PASSAGE_INTERVALS_DICTIONARY[current_port])
 		{
 			if (interval.x <= hero_x && hero_x <= interval.y)
@@ -2174,7 +2174,7 @@ public class Forest
 	{
 		foreach (ForestPoint house in HOUSES_POINTS[current_port])
 		{
-			if (house.DIRECTION.x <= World.HERO.X && World.HERO.X <= house.DIRECTION.y)
+			if (house.DIRECTION.x <= World.hero.XPos && World.hero.XPos <= house.DIRECTION.y)
 			{
 				return true;
 			}
@@ -2192,7 +2192,7 @@ public class Forest
 
 		if (!IS_CREDITS)
 		{
-			ForestPoint house = NearestPoint(World.HERO.X, HOUSES_POINTS[current_port]);
+			ForestPoint house = NearestPoint(World.hero.XPos, HOUSES_POINTS[current_port]);
 			border_left = house.DIRECTION.x - HOUSE_BORDER_GAP;
 			border_right = house.DIRECTION.y + HOUSE_BORDER_GAP;
 		}
@@ -2207,10 +2207,10 @@ public class Forest
 		List<Vector2> passages = PASSAGE_INTERVALS_DICTIONARY[current_port];
 		float layer_x = LAYERS_DICTIONARY[current_port][1].LX;
 		
-		if (border_left <= World.HERO.X && World.HERO.X <= border_right)
+		if (border_left <= World.hero.XPos && World.hero.XPos <= border_right)
 		{
 			//Hero stands at a house
-			float temp_left = Mathf.Abs(World.HERO.X - border_left);
+			float temp_left = Mathf.Abs(World.hero.XPos - border_left);
 			if (temp_left < last_shortest)
 			{
 				float screen_y = border_left - layer_x;
@@ -2232,7 +2232,7 @@ public class Forest
 				last_shortest = temp_left;
 			}
 			
-			float temp_right = Mathf.Abs(World.HERO.X - border_right);
+			float temp_right = Mathf.Abs(World.hero.XPos - border_right);
 			if (temp_right < last_shortest)
 			{
 				float screen_y = border_right - layer_x;
@@ -2254,7 +2254,7 @@ public class Forest
 		}
 		else
 		{
-			float screen_x = World.HERO.X - layer_x;
+			float screen_x = World.hero.XPos - layer_x;
 			foreach (Vector2 interval in passages)
 			{
 				float temp_point = Mathf.Abs(screen_x - interval.x);
@@ -2391,7 +2391,7 @@ public class Forest
 	public static bool HOUSE_NEARBY()
 	{
 		ForestBehaviour the_object = HOUSES_BEHAVIOUR_DIC[ACTIVE_LAYER];
-		if (Mathf.Abs(the_object.FORESTP.HORIZONTAL - World.HERO.X) < HOUSE_CLEARANCE)
+		if (Mathf.Abs(the_object.FORESTP.HORIZONTAL - World.hero.XPos) < HOUSE_CLEARANCE)
 		{
 			return true;
 		}
@@ -2483,9 +2483,9 @@ public class Forest
 				R_O.Renderer = right.renderer;
 				L_O.Renderer.castShadows = L_O.Renderer.receiveShadows = false;
 				R_O.Renderer.castShadows = R_O.Renderer.receiveShadows = false;
-				R_O.SHADER = L_O.SHADER = Shader.Find("Unlit/Transparent");
-				L_O.SetAlpha(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
-				R_O.SetAlpha(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
+				R_O.find = L_O.find = Shader.Find("Unlit/Transparent");
+				L_O.aij(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
+				R_O.aij(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
 			}
 			else
 			{
@@ -2583,13 +2583,13 @@ public class Forest
 			VISIBILITY.Renderer = OBJECT.renderer;
 			if (name == "house")
 			{
-				VISIBILITY.SHADER = Shader.Find("Unlit/Transparent");
+				VISIBILITY.find = Shader.Find("Unlit/Transparent");
 			}
 			else if (name == "girl")
 			{
-				VISIBILITY.SHADER = Shader.Find("Transparent/Diffuse");
+				VISIBILITY.find = Shader.Find("Transparent/Diffuse");
 			}
-			VISIBILITY.SetAlpha(Visibility.Layers.LAYER_WORLD, 0f);
+			VISIBILITY.aij(Visibility.Layers.LAYER_WORLD, 0f);
 			POLTERGEIST_CONTROLLER = null;
 		}
 		//Poltergeist on a layer
@@ -2603,7 +2603,7 @@ public class Forest
 			VISIBILITY = null;
 			POLTERGEIST_CONTROLLER = OBJECT.AddComponent<PoltergeistStatic>();
 			POLTERGEIST_CONTROLLER.WIDTH = POLTERGEISTS_SET[poltergeist_id].POLTERGEIST_WIDTH;
-			POLTERGEIST_CONTROLLER.LAYER = port;
+			POLTERGEIST_CONTROLLER.ࡓ = port;
 			int left_position = ACTIVE_LAYER - 1;
 			int alt_left_position = ACTIVE_LAYER - 2;
 			if (left_position < 1)
@@ -2618,7 +2618,7 @@ public class Forest
 			}
 			else
 			{
-				POLTERGEIST_CONTROLLER.SetAlpha(Visibility.Layers.LAYER_WORLD, 0f);
+				POLTERGEIST_CONTROLLER.aij(Visibility.Layers.LAYER_WORLD, 0f);
 			}
 		}
 	}
@@ -2640,7 +2640,7 @@ public class Forest
 			the_object.OBJECT_PLACE.position = new Vector3(full_position.HORIZONTAL, LAYERS_DICTIONARY[for_port][0].LALTITUDE_END + altitude, LAYERS_DICTIONARY[for_port][0].LZ_END + depth);
 			if (visibility)
 			{
-				the_array[for_port].VISIBILITY.SetAlpha(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
+				the_array[for_port].VISIBILITY.aij(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
 			}
 			else
 			{

@@ -168,7 +168,7 @@ public class GameCamera : MonoBehaviour
 
     public void AssignForStartMenu()
     {
-        World.logger.Debug("CAMERA switched on START_MENU.");
+        World.logger.WriteLine("CAMERA switched on START_MENU.");
         grayscaleEffect.enabled = false;
         thisCamera.orthographic = false;
         thisCamera.backgroundColor = Color.black;
@@ -269,7 +269,7 @@ public class GameCamera : MonoBehaviour
 
     public void AssignForHouse() // used only at the start of the game and only ones
     {
-        World.logger.Debug("CAMERA switched on HOUSE.");
+        World.logger.WriteLine("CAMERA switched on HOUSE.");
         thisCamera.fieldOfView = 45f;
         thisCamera.orthographic = false;
         thisCamera.backgroundColor = greenWallpaperColor;
@@ -288,8 +288,8 @@ public class GameCamera : MonoBehaviour
         zoomCoef = wasZoomed = 0f;
 
         // setting values
-        posX = World.hero.worldCoordVecX;
-        posY = World.hero.worldCoordVecY + CAMERA_Z_COEF;
+        posX = World.hero.XPos;
+        posY = World.hero.YPos + CAMERA_Z_COEF;
         posZ = StartPosZ;
         zoomBasePosX = posX;
         lastPosZ = posZ;
@@ -297,7 +297,7 @@ public class GameCamera : MonoBehaviour
         thisTransform.position = new Vector3(posX, posY, posZ);
         zoomUp = 0f;
 
-        if (House.buildingCoeff == 1)
+        if (House.level == 1)
             grayscaleEffect.enabled = true;
         else
             grayscaleEffect.enabled = false;
@@ -362,11 +362,11 @@ public class GameCamera : MonoBehaviour
             if (direction == 0)
             {
                 if (World.hero.heroState != Hero.States.CLIMB_LADDER)
-                    posX = World.hero.worldCoordVecX + (0 - World.hero.worldCoordVecX) * wasZoomed;
+                    posX = World.hero.XPos + (0 - World.hero.XPos) * wasZoomed;
             }
             else if (direction == 2)
             {
-                float destPosX = House.Rooms[World.hero.GlobalRoomIndex].GetScaledUnitedUnlockedStairs_rightMostPoint();
+                float destPosX = House.Rooms[World.hero.CurrentLocationID].GetScaledUnitedUnlockedStairs_rightMostPoint();
                 if (posX != destPosX)
                     MoveTo(destPosX, posY, posZ, 0.25f, false, 0, string.Empty);
             }
@@ -374,7 +374,7 @@ public class GameCamera : MonoBehaviour
         // Y blends from the hero's head height to ZoomedOutPosY and subtracts
         // 2.5·sin(π·wasZoomed). That term is 0 at both ends and -2.5 at half zoom, so the path
         // dips below the straight line mid-zoom.
-        posY = World.hero.worldCoordVecY + CAMERA_Z_COEF + (ZoomedOutPosY - (World.hero.worldCoordVecY + CAMERA_Z_COEF)) * wasZoomed - 2.5f * Mathf.Sin(Mathf.PI * wasZoomed);
+        posY = World.hero.YPos + CAMERA_Z_COEF + (ZoomedOutPosY - (World.hero.YPos + CAMERA_Z_COEF)) * wasZoomed - 2.5f * Mathf.Sin(Mathf.PI * wasZoomed);
         posZ = StartPosZ + (ZoomedOutPosZ - StartPosZ) * wasZoomed;
         if (posZ == StartPosZ)
         {
@@ -393,7 +393,7 @@ public class GameCamera : MonoBehaviour
         if (!TimeEvent.wasZoomedOut && zoomValue >= 0.1f)
             TimeEvent.wasZoomedOut = true;
 
-        if (House.differenceUnit < Midera.differenceCounter)
+        if (House.dreamNumber < Midera.differenceCounter)
         {
             // MIDERA ROAR
             if (shiftToMideraIsDownside == true)
@@ -437,14 +437,14 @@ public class GameCamera : MonoBehaviour
         // This returns 0 when free, 1 at the right edge, -1 at the left edge, and 2 when both
         // edges apply, such as a room narrower than the view. A neighbour index of -1 means none,
         // so the edge is not kept there.
-        float heroOffsetX = World.hero.worldCoordVecX - House.Rooms[World.hero.GlobalRoomIndex].leftPosX;
+        float heroOffsetX = World.hero.XPos - House.Rooms[World.hero.CurrentLocationID].leftPosX;
         float leftBorder = horizontalViewBorder;
-        float rightBorder = House.Rooms[World.hero.GlobalRoomIndex].GetScaledWidth() - leftBorder;
+        float rightBorder = House.Rooms[World.hero.CurrentLocationID].GetScaledWidth() - leftBorder;
 
-        if (heroOffsetX >= rightBorder && House.Rooms[World.hero.GlobalRoomIndex].index_of_RightNeighbor != -1 && !House.Rooms[House.Rooms[World.hero.GlobalRoomIndex].index_of_RightNeighbor].isLocked)
+        if (heroOffsetX >= rightBorder && House.Rooms[World.hero.CurrentLocationID].index_of_RightNeighbor != -1 && !House.Rooms[House.Rooms[World.hero.CurrentLocationID].index_of_RightNeighbor].isLocked)
             direction = 1;
         // For the left side, the lock tested is the current room's, not the left neighbour's.
-        if (heroOffsetX <= leftBorder && House.Rooms[World.hero.GlobalRoomIndex].index_of_LeftNeighbor != -1 && !House.Rooms[World.hero.GlobalRoomIndex].isLocked)
+        if (heroOffsetX <= leftBorder && House.Rooms[World.hero.CurrentLocationID].index_of_LeftNeighbor != -1 && !House.Rooms[World.hero.CurrentLocationID].isLocked)
         {
             if (direction == 1)
                 direction = 2;
@@ -465,13 +465,13 @@ public class GameCamera : MonoBehaviour
             // Each edge case clamps the camera a view half-width inside the room wall. Case 2
             // snaps to the stairs point.
             if (direction == 0)
-                destPosX = World.hero.worldCoordVecX;
+                destPosX = World.hero.XPos;
             else if (direction == 1)
-                destPosX = House.Rooms[World.hero.GlobalRoomIndex].leftPosX + House.Rooms[World.hero.GlobalRoomIndex].GetScaledWidth() - horizontalViewBorder;
+                destPosX = House.Rooms[World.hero.CurrentLocationID].leftPosX + House.Rooms[World.hero.CurrentLocationID].GetScaledWidth() - horizontalViewBorder;
             else if (direction == -1)
-                destPosX = House.Rooms[World.hero.GlobalRoomIndex].leftPosX + horizontalViewBorder;
+                destPosX = House.Rooms[World.hero.CurrentLocationID].leftPosX + horizontalViewBorder;
             else
-                destPosX = House.Rooms[World.hero.GlobalRoomIndex].GetScaledUnitedUnlockedStairs_rightMostPoint();
+                destPosX = House.Rooms[World.hero.CurrentLocationID].GetScaledUnitedUnlockedStairs_rightMostPoint();
 
             if (posX != destPosX)
                 MoveTo(destPosX, posY, posZ, 0.25f, false, 0, string.Empty);
@@ -480,7 +480,7 @@ public class GameCamera : MonoBehaviour
 
     public void AssignForBlackBackground(bool isForOrthographicTutorial = false)
     {
-        World.logger.Debug("CAMERA switched on BLACK_BG.");
+        World.logger.WriteLine("CAMERA switched on BLACK_BG.");
         posX = 0f;
         posY = START_MENU_Z;
         posZ = -5f;
@@ -506,14 +506,14 @@ public class GameCamera : MonoBehaviour
 
     public void AssignForCorridor()
     {
-        World.logger.Debug("CAMERA switched on CORRIDOR.");
+        World.logger.WriteLine("CAMERA switched on CORRIDOR.");
         thisCamera.backgroundColor = blackColor;
         // also setting smaller fieldOfView
         thisCamera.fieldOfView = 30;
         thisCamera.orthographic = false;
         corridorTickX = 0;
-        posX = World.hero.worldCoordVecX;
-        posY = World.hero.worldCoordVecY + CAMERA_Z_COEF + corridorTickX;
+        posX = World.hero.XPos;
+        posY = World.hero.YPos + CAMERA_Z_COEF + corridorTickX;
         posZ = -4.5f;
         thisTransform.position = new Vector3(posX, posY, posZ);
         grayscaleEffect.enabled = false;
@@ -525,14 +525,14 @@ public class GameCamera : MonoBehaviour
 
     public void AssignForForest()
     {
-        World.logger.Debug("CAMERA switched on FOREST.");
+        World.logger.WriteLine("CAMERA switched on FOREST.");
         thisCamera.backgroundColor = forestColor;
         // also setting smaller fieldOfView
         thisCamera.orthographic = false;
         thisCamera.fieldOfView = 32;
         corridorTickX = FOREST_SHIFT;
-        posX = World.hero.worldCoordVecX;
-        posY = World.hero.worldCoordVecY + CAMERA_Z_COEF + corridorTickX;
+        posX = World.hero.XPos;
+        posY = World.hero.YPos + CAMERA_Z_COEF + corridorTickX;
         posZ = -8.5f;
         thisTransform.position = new Vector3(posX, posY, posZ);
         grayscaleEffect.enabled = false;
@@ -544,14 +544,14 @@ public class GameCamera : MonoBehaviour
 
     private void OnCorridorOrForest() // shifting on a bit above to see nearer head
     {
-        posX = World.hero.worldCoordVecX;
-        posY = World.hero.worldCoordVecY + CAMERA_Z_COEF + corridorTickX;
+        posX = World.hero.XPos;
+        posY = World.hero.YPos + CAMERA_Z_COEF + corridorTickX;
         thisTransform.position = new Vector3(posX, posY, posZ);
     }
 
     public void MoveTo(float targetPosX, float targetPosY, float targetPosZ, float spentTime, bool shouldStopHero = true, float waitTime = 0, string teId = "")
     {
-        World.logger.Debug("CAMERA switched on FLY.");
+        World.logger.WriteLine("CAMERA switched on FLY.");
         if (shouldStopHero)
             World.switchHeroToStop(false);
         scenePointX_was = posX;
@@ -571,7 +571,7 @@ public class GameCamera : MonoBehaviour
             eventAfterCameraMove = teId;
             if (eventAfterCameraMove == "room_added")
             {
-                if (House.differenceUnit < Midera.differenceCounter)
+                if (House.dreamNumber < Midera.differenceCounter)
                     movementLockOnPosZ = 10f;
             }
             else if (eventAfterCameraMove == "main_door_opened")
@@ -634,8 +634,8 @@ public class GameCamera : MonoBehaviour
 
             if (isMovementRandom)
             {
-                float deltaX = Mathf.Abs(World.hero.worldCoordVecX - randomMoveTarget.worldCoordVecX);
-                float controlDistance = House.Rooms[randomMoveTarget.GlobalRoomIndex].GetScaledWidth() / 6;
+                float deltaX = Mathf.Abs(World.hero.XPos - randomMoveTarget.XPos);
+                float controlDistance = House.Rooms[randomMoveTarget.CurrentLocationID].GetScaledWidth() / 6;
                 // When the hero comes within a sixth of the target's room width, the wander
                 // switches to a close-up on the target that follows it with no time limit (-1).
                 if (deltaX < controlDistance)
@@ -670,7 +670,7 @@ public class GameCamera : MonoBehaviour
     // if hero enters another scene or it's the end of MOVE_TO function
     public void MoveBack(float spentTime = 0.5f, bool resetValues = false)
     {
-        World.logger.Debug("CAMERA switched on MOVE_BACK.");
+        World.logger.WriteLine("CAMERA switched on MOVE_BACK.");
         movementTick = 0;
         movementSlide = spentTime;
 
@@ -678,8 +678,8 @@ public class GameCamera : MonoBehaviour
         // framing.
         if (resetValues)
         {
-            scenePointX_was = World.hero.worldCoordVecX;
-            scenePointY_was = World.hero.worldCoordVecY + CAMERA_Z_COEF;
+            scenePointX_was = World.hero.XPos;
+            scenePointY_was = World.hero.YPos + CAMERA_Z_COEF;
             scenePointZ_was = StartPosZ;
             scenePointX = posX;
             scenePointY = posY;
@@ -715,7 +715,7 @@ public class GameCamera : MonoBehaviour
             if (World.CurrentState == World.States.HOUSE) // house
             {
                 cameraState = GameCamera.States.HOUSE;
-                House.myHUD.Show_hide = HUD.ViewTypes.ALL;
+                House.BackgroundObject.Show_hide = HUD.ViewTypes.ALL;
             }
             else if (World.CurrentState == World.States.CORRIDOR)
                 cameraState = GameCamera.States.CORRIDOR;
@@ -726,7 +726,7 @@ public class GameCamera : MonoBehaviour
             if (House.isPoltergeistRevealed)
             {
                 House.isPoltergeistRevealed = false;
-                World.logger.Debug("Hero was thrown out of room " + World.hero.GlobalRoomIndex.ToString(World.culture) + " because of REVEALED POLTERGEIST.");
+                World.logger.WriteLine("Hero was thrown out of room " + World.hero.CurrentLocationID.ToString(World.invariantCultureInfo) + " because of REVEALED POLTERGEIST.");
                 World.hero.ThrowOut();
             }
             else
@@ -756,7 +756,7 @@ public class GameCamera : MonoBehaviour
 
     public void CloseUpFocus(TransformBase target, float movementTime, float followDuration = -1)
     {
-        World.logger.Debug("CAMERA switched on CLOSE_UP.");
+        World.logger.WriteLine("CAMERA switched on CLOSE_UP.");
         objectOnCamera = target;
         float enemyOffsetY = 0;
         if (objectOnCamera is EnemyBase)
@@ -779,8 +779,8 @@ public class GameCamera : MonoBehaviour
         float coef = closeUpTick / closeUpTime; // = 1 after sliding
         if (coef >= 1)
         {
-            posX = objectOnCamera.worldCoordVecX;
-            posY = objectOnCamera.worldCoordVecY + followOffsetY;
+            posX = objectOnCamera.XPos;
+            posY = objectOnCamera.YPos + followOffsetY;
             posZ = closeUpPosZ;
             lastPosZ = posZ;
             thisTransform.position = new Vector3(posX, posY, posZ);
@@ -789,14 +789,14 @@ public class GameCamera : MonoBehaviour
         }
         else
         {
-            posX = closeUpStartX + (objectOnCamera.worldCoordVecX - closeUpStartX) * coef;
-            posY = closeUpStartY + (objectOnCamera.worldCoordVecY + followOffsetY - closeUpStartY) * coef;
+            posX = closeUpStartX + (objectOnCamera.XPos - closeUpStartX) * coef;
+            posY = closeUpStartY + (objectOnCamera.YPos + followOffsetY - closeUpStartY) * coef;
             posZ = closeUpStartZ + (closeUpPosZ - closeUpStartZ) * coef;
             thisTransform.position = new Vector3(posX, posY, posZ);
             if (isMovementRandom)
             {
-                float deltaX = Mathf.Abs(World.hero.worldCoordVecX - randomMoveTarget.worldCoordVecX);
-                float controlDistance = House.Rooms[randomMoveTarget.GlobalRoomIndex].GetScaledWidth() / 6;
+                float deltaX = Mathf.Abs(World.hero.XPos - randomMoveTarget.XPos);
+                float controlDistance = House.Rooms[randomMoveTarget.CurrentLocationID].GetScaledWidth() / 6;
                 // During a close-up the wander resumes when the hero moves more than a sixth of
                 // the room width away from the target.
                 if (deltaX > controlDistance)
@@ -815,13 +815,13 @@ public class GameCamera : MonoBehaviour
         {
             if (followTimeLeft > 0)
                 followTimeLeft -= Time.deltaTime;
-            posX = objectOnCamera.worldCoordVecX;
-            posY = objectOnCamera.worldCoordVecY + followOffsetY;
+            posX = objectOnCamera.XPos;
+            posY = objectOnCamera.YPos + followOffsetY;
             thisTransform.position = new Vector3(posX, posY, posZ);
             if (isMovementRandom)
             {
-                float deltaX = Mathf.Abs(World.hero.worldCoordVecX - randomMoveTarget.worldCoordVecX);
-                float controlDistance = House.Rooms[randomMoveTarget.GlobalRoomIndex].GetScaledWidth() / 6;
+                float deltaX = Mathf.Abs(World.hero.XPos - randomMoveTarget.XPos);
+                float controlDistance = House.Rooms[randomMoveTarget.CurrentLocationID].GetScaledWidth() / 6;
                 if (deltaX > controlDistance)
                     RandomMovement(movementRandomizerIndex);
             }
@@ -836,7 +836,7 @@ public class GameCamera : MonoBehaviour
 
     public void SwitchOnFlash(int wantedRoom, int thunderOrder, bool shouldMove)
     {
-        World.logger.Debug("CAMERA switched on FLASH.");
+        World.logger.WriteLine("CAMERA switched on FLASH.");
         flashTick = 0;
         isFlashMove = shouldMove;
         if (isFlashMove)
@@ -844,8 +844,8 @@ public class GameCamera : MonoBehaviour
             flashPosX = House.Rooms[wantedRoom].leftPosX + House.Rooms[wantedRoom].GetScaledWidth() / 2;
             // Floors are 2.5 units tall. The flash flight aims at the room centre at head height.
             flashPosY = House.Rooms[wantedRoom].floorIndex * 2.5f + FocusOffsetY;
-            House.myHUD.Show_hide = HUD.ViewTypes.NOTHING;
-            House.Rooms[World.hero.GlobalRoomIndex].SwitchAllTo(World.hero.GlobalRoomHeroIndex, false, false); // unlighting all and setting new light
+            House.BackgroundObject.Show_hide = HUD.ViewTypes.NOTHING;
+            House.Rooms[World.hero.CurrentLocationID].SwitchAllTo(World.hero.ClockObjectName, false, false); // unlighting all and setting new light
             World.gameCamera.OnFlash();
             MoveTo(flashPosX, flashPosY, StartPosZ, 1.5f, true, 0, string.Empty);
             Sounds.backgroundSoundSource.Pause(); // pausing all
@@ -860,7 +860,7 @@ public class GameCamera : MonoBehaviour
         else
             isFlashActive = true;
 
-        House.roofBase.eulerAngles = House.roofFlashAngle;
+        House.dayLightTransform.eulerAngles = House.dayLightAngles;
         // thunderOrder is 1-based.
         currentLightningEffect = Lightning.lightningEffects[thunderOrder - 1];
         Sounds.PlaySoundInScene(Sounds.lightningUnitedSoundSource, Sounds.GetHouseSoundAddPhrases("thunder"), -1, true);
@@ -885,15 +885,15 @@ public class GameCamera : MonoBehaviour
         // restored, and a moving flash flies back while a still flash only clears its flag.
         if (int_spot + 1 < currentLightningEffect.Count)
         {
-            House.myDirectionalLight.color = lightningSpotColor;
-            House.myDirectionalLight.intensity = currentLightningEffect[int_spot] + fr_spot * (currentLightningEffect[int_spot + 1] - currentLightningEffect[int_spot]);
+            House.dayLight.color = lightningSpotColor;
+            House.dayLight.intensity = currentLightningEffect[int_spot] + fr_spot * (currentLightningEffect[int_spot + 1] - currentLightningEffect[int_spot]);
         }
         else
         {
             cameraState = GameCamera.States.HOUSE;
-            House.roofBase.eulerAngles = House.roofBaseAngle;
-            House.myDirectionalLight.color = House.directLightColor;
-            House.myDirectionalLight.intensity = House.directLightIntensity;
+            House.dayLightTransform.eulerAngles = House.dayLightAngles2;
+            House.dayLight.color = House.dayLightStartColor;
+            House.dayLight.intensity = House.dayLightStartIntensity;
             if (isFlashMove)
                 MoveBack();
             else
@@ -903,7 +903,7 @@ public class GameCamera : MonoBehaviour
 
     public void SwitchOnShake(float decay, float amplitude, float period, float amplitude2 = 0, float period2 = 0)
     {
-        World.logger.Debug("CAMERA switched on SHAKE.");
+        World.logger.WriteLine("CAMERA switched on SHAKE.");
         shakeDecay = decay;
         shakeAmplitude = amplitude;
         shakePeriod = period;
@@ -947,7 +947,7 @@ public class GameCamera : MonoBehaviour
 
     public void StartRandomCameraWander(int roomIndex, Personage target)
     {
-        World.logger.Debug("CAMERA switched on RANDOM_WANDER.");
+        World.logger.WriteLine("CAMERA switched on RANDOM_WANDER.");
         isMovementRandom = true;
         movementRandomizerIndex = roomIndex;
         randomMoveTarget = target;

@@ -60,7 +60,7 @@ public abstract class GroundSpacesBase : MonoBehaviour
 	/// <param name="spaceRooms">
 	/// A <see cref="List<Room>"/>
 	/// </param>
-	public void Create(List<Room> spaceRooms, bool hideSpaces = false)
+	public void SetMesh(List<Room> spaceRooms, bool hideSpaces = false)
 	{
 		// Subclasses must add exactly four vertices per segment before drawing.
 		CreateFromSpacesSegments(spaceRooms, hideSpaces);

@@ -173,7 +173,7 @@ public class HUD : GUIBase {
 	}
 
 	void SetParametersRain () {
-		if (House.visits >= Midera.bloodMinVisitsToActivateHeadache) {
+		if (House.dreamNumber >= Midera.bloodMinVisitsToActivateHeadache) {
 			headacheTexture = Resources.Load ("Interface/Bars/headache_tex") as Texture2D;
 			// Unlike SetParameters, this width scales by Screen.width over the base width rather
 			// than heightFactor.
@@ -279,7 +279,7 @@ public class HUD : GUIBase {
 
 		DeleteHints ();
 
-		if (House.visits >= Midera.bloodMinVisitsToActivateHeadache && headacheTexture == null) {
+		if (House.dreamNumber >= Midera.bloodMinVisitsToActivateHeadache && headacheTexture == null) {
 			SetParametersRain ();
 		}
 	}
@@ -338,11 +338,11 @@ public class HUD : GUIBase {
 			// With a midera present the clock pulses at a fixed rate and half strength.
 			rotation += 3.1415f * Time.deltaTime * 5f;
 			pulse = 0.5f;
-		} else if (House.clockTimeLeft >= 0f) {
-			rotation += 3.1415f * Time.deltaTime * House.sandClockRotationSpeed * 5f;
-			if (House.sandClockRotationSpeed > clockPulseThreshold) {
+		} else if (House.dawnTimeReversed >= 0f) {
+			rotation += 3.1415f * Time.deltaTime * House.dawnTimeReversed * 5f;
+			if (House.dawnTimeReversed > clockPulseThreshold) {
 				// Pulse maps speed 0.85..1 to 0..1, e.g. speed 0.925 gives 0.5.
-				pulse = (House.sandClockRotationSpeed - clockPulseThreshold) / (1f - clockPulseThreshold);
+				pulse = (House.dawnTimeReversed - clockPulseThreshold) / (1f - clockPulseThreshold);
 			} else {
 				pulse = 0f;
 			}
@@ -357,21 +357,21 @@ public class HUD : GUIBase {
 		// newScale is the inverse scale, applied after drawing to undo the GUI matrix change.
 		newScale = new Vector2 (1f / scale.x, 1f / scale.y);
 
-		staticAngle = 360f * House.sandClockRotationSpeed - 150f;
-		dynamicAngle = 360f * (House.sandClockRotationSpeed * 60f);
+		staticAngle = 360f * House.dawnTimeReversed - 150f;
+		dynamicAngle = 360f * (House.dawnTimeReversed * 60f);
 		// angle is the negative of both rotations so the final RotateAroundPivot restores the GUI
 		// matrix.
 		angle = - dynamicAngle - staticAngle;
 
-		clockMaterial.SetFloat ("_Threshold", 1f - House.sandClockRotationSpeed);
+		clockMaterial.SetFloat ("_Threshold", 1f - House.dawnTimeReversed);
 	}
 
 	private void DrawHouse () {
 		if (viewState == ViewTypes.ALL) {
 			if (World.HPFViewMode) {
 				GUI.Label (new Rect (Screen.width - labelRightShift, labelTop, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Level: " + House.level.ToString (World.numberInvariantCulture), World.styles [World.Styles.LABELS].label);
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Visit home: " + House.visits.ToString (World.numberInvariantCulture), World.styles [World.Styles.LABELS].label);
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos2, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Time: " + Mathf.Floor (House.timeRemaining) + " s", World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Visit home: " + House.dreamNumber.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos2, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Time: " + Mathf.Floor (House.ࡑ) + " s", World.styles [World.Styles.LABELS].label);
 				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos3, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.manHero.insanity * 100f), World.styles [World.Styles.LABELS].label);
 			}
 
@@ -497,7 +497,7 @@ public class HUD : GUIBase {
 	}
 
 	private void UpdateParametersRain () {
-		if (House.visits >= Midera.bloodMinVisitsToActivateHeadache) {
+		if (House.dreamNumber >= Midera.bloodMinVisitsToActivateHeadache) {
 			if ((state == States.HOUSE) && House.level == 1 && World.gameCamera.indicatorDarkness >= darknessThreshold) {
 				headacheMaterial.SetFloat ("_Opacity", World.gameCamera.indicatorDarkness);
 			}
@@ -550,7 +550,7 @@ public class HUD : GUIBase {
 	private void DrawBlood () {
 		// headacheTexture is loaded only when visits reach the same minimum, so this guard also
 		// avoids drawing a null texture.
-		if (House.visits >= Midera.bloodMinVisitsToActivateHeadache && Event.current.type.Equals (EventType.Repaint)) {
+		if (House.dreamNumber >= Midera.bloodMinVisitsToActivateHeadache && Event.current.type.Equals (EventType.Repaint)) {
 			Graphics.DrawTexture (new Rect (headacheLeft, labelTop, headacheWidth, headacheHeight), headacheTexture, headacheMaterial);
 		}
 	}
@@ -644,7 +644,7 @@ public class HUD : GUIBase {
 		}
 		// The icon anchors above the hero's head; Y is flipped because screen space starts at the
 		// bottom and GUI space at the top.
-		Vector3 pos = World.gameCamera.cam.WorldToScreenPoint (new Vector3 (World.manHero.posX, World.manHero.posY + iconOffset, 1.45f));
+		Vector3 pos = World.gameCamera.cam.WorldToScreenPoint (new Vector3 (World.hero.XPos, World.hero.YPos + iconOffset, 1.45f));
 		iconPosition = new Vector3 (pos.x - Tutorial.dict [tutorialCurrentType].size.x / 2f, Screen.height - pos.y - Tutorial.dict [tutorialCurrentType].size.y / 2f, 0f);
 	}
 

@@ -219,8 +219,8 @@ public class Hero : Personage
 			candleFire.renderer.material.SetFloat("_FramesCount", 16f);
 			candleFire.renderer.material.SetFloat("_FPS", 30f);
 			
-			LightSourcesList = new List<GameObject>();
-			LightSourcesList.Add(p_stick_point_up.Find("candle_fire_point").gameObject);
+			doors = new List<GameObject>();
+			doors.Add(p_stick_point_up.Find("candle_fire_point").gameObject);
 			
 			// These are parsed with World.Culture so the decimal separator in the settings does
 			// not depend on the machine's locale.
@@ -278,8 +278,8 @@ public class Hero : Personage
 		}
 		catch (Exception ex)
 		{
-			World.Debug.Write("EXCEPTION: an error occured while trying to create hero object.", false);
-			World.Debug.Write(ex.Message, false);
+			World.logger.WriteLine("EXCEPTION: an error occured while trying to create hero object.", false);
+			World.logger.WriteLine(ex.Message, false);
 			
 			Destroy(gameObject);
 			World.Break();
@@ -304,7 +304,7 @@ public class Hero : Personage
 	/// </summary>
 	public void ResetParams(Locations location = Locations.HOUSE)
 	{
-		World.Debug.Write("Reset HERO parameters. Location is " + location.ToString(), false);
+		World.logger.WriteLine("Reset HERO parameters. Location is " + location.ToString(), false);
 		
 		Location = location;
 		Direction = 1;
@@ -330,7 +330,7 @@ public class Hero : Personage
 			IsDelayedLightEffectProcessing = false;
 			CanSayPortalPhrase = false;
 			
-			if (House.CurrentDifficulty == 1)
+			if (House.level == 1)
 			{
 				HandLight = HandLights.OIL_LAMP;
 				Renderer.materials[2].mainTextureOffset = new Vector2(0.25f, 0f);
@@ -339,7 +339,7 @@ public class Hero : Personage
 				// NoLightSpeedMultiplier.
 				HandLightSpeedMultiplier = OilLampBaseSpeedMultiplier / NoLightSpeedMultiplier;
 				Light.intensity = 1.5f;
-				LightSourcesList[0].SetActive(false);
+				doors[0].SetActive(false);
 			}
 			else
 			{
@@ -347,7 +347,7 @@ public class Hero : Personage
 				Renderer.materials[2].mainTextureOffset = new Vector2(0f, 0f);
 				HandLightSpeedMultiplier = CandleBaseSpeedMultiplier / NoLightSpeedMultiplier;
 				Light.intensity = 1f;
-				LightSourcesList[0].SetActive(true);
+				doors[0].SetActive(true);
 				DelayedAppearSound = Sounds.profile("interior_delayed_appear");
 			}
 
@@ -374,22 +374,22 @@ public class Hero : Personage
 				
 				// Outside the tutorial the hero starts invisible (0) and HeroWakeUp fades it in.
 				// In the tutorial it is fully visible (1) at once.
-				SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 0f);
+				aij(Visibility.Layers.LAYER_AI, 0f);
 				
-				VisibilityState = Visibility.VisibilityStates.STABLE;
+				state = Visibility.VisibilityStates.STABLE;
 				State = States.WAKE_UP;
 			}
 			else
 			{
-				SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 1f);
-				VisibilityState = Visibility.VisibilityStates.STABLE;
+				aij(Visibility.Layers.LAYER_AI, 1f);
+				state = Visibility.VisibilityStates.STABLE;
 				State = States.NORMAL;
 			}
 		}
 		else if (Location == Locations.CORRIDOR)
 		{
-			SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 1f);
-			VisibilityState = Visibility.VisibilityStates.STABLE;
+			aij(Visibility.Layers.LAYER_AI, 1f);
+			state = Visibility.VisibilityStates.STABLE;
 			
 			// -1 means "not in a house room". House-only code is guarded by Location checks, so it
 			// never indexes Rooms with -1.
@@ -406,7 +406,7 @@ public class Hero : Personage
 			Renderer.materials[2].mainTextureOffset = new Vector2(0f, 0f);
 			HandLightSpeedMultiplier = 1f;
 			Light.intensity = 1f;
-			LightSourcesList[0].SetActive(true);
+			doors[0].SetActive(true);
 			
 			StepsSounds = Sounds.Profiles["hero_house_step_1a"];
 			TalkTime = -3.2f;
@@ -429,7 +429,7 @@ public class Hero : Personage
 			Renderer.materials[2].mainTextureOffset = new Vector2(0f, 0f);
 			HandLightSpeedMultiplier = 1f;
 			Light.intensity = 1f;
-			LightSourcesList[0].SetActive(true);
+			doors[0].SetActive(true);
 			
 			Steps = 0;
 			// Random.Range with ints excludes the upper bound, so the alternative forest step
@@ -550,7 +550,7 @@ public class Hero : Personage
 		{
 			// Each visit to a portal room draws a new random lifetime, counted from zero by
 			// CheckIfLightIsStartedToShow.
-			PortalCloseTime = Random.Range(House.PortalCloseTimeMin, House.PortalCloseTimeMax);
+			PortalCloseTime = Random.Range(House.portalAppearsInRoomTimeMin, House.portalAppearsInRoomTimeMax);
 		}
 		
 		// The portal of the room just left is deactivated. PreviousRoomID may equal the current
@@ -644,9 +644,9 @@ public class Hero : Personage
 				ChangingHero();
 			}
 			
-			if (VisibilityState == Visibility.VisibilityStates.CHANGE)
+			if (state == Visibility.VisibilityStates.CHANGE)
 			{
-				SwitchDarknessLayersOnAccumulator();
+				UpdateVisibilty();
 			}
 
 			// While a broken light's repair timer is at 50 or less the room flickers. Above that,
@@ -671,9 +671,9 @@ public class Hero : Personage
 				}
 			}
 		}
-		else if (State == States.WAKE_UP && VisibilityState == Visibility.VisibilityStates.CHANGE)
+		else if (State == States.WAKE_UP && state == Visibility.VisibilityStates.CHANGE)
 		{
-			SwitchDarknessLayersOnAccumulator();
+			UpdateVisibilty();
 		}
 	}
 	
@@ -729,7 +729,7 @@ public class Hero : Personage
 				{
 					World.gameCamera.HeroMovementEvent = true;
 					
-					if (House.WasPortalUsed == true)
+					if (House.interiorOnStandStill == true)
 					{
 						ResetInteriorTimers();
 					}
@@ -771,7 +771,7 @@ public class Hero : Personage
 					{
 						World.gameCamera.HeroMovementEvent = true;
 						
-						if (House.WasPortalUsed == true)
+						if (House.interiorOnStandStill == true)
 						{
 							ResetInteriorTimers();
 						}
@@ -898,7 +898,7 @@ public class Hero : Personage
 				{
 					// Rooms whose index is in the last NewRoomsCount entries of House.Rooms count
 					// as new.
-					if (CurrentLocationID >= House.Rooms.Count - House.NewRoomsCount)
+					if (CurrentLocationID >= House.Rooms.Count - House.startRoomsCount)
 					{
 						TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_new_room", 3f, false, false, false);
 					}
@@ -924,7 +924,7 @@ public class Hero : Personage
 					IsWindUpClock = false;
 				}
 				
-				if (House.CurrentDifficulty != 1 && IsWindUpClock == false && House.Rooms[CurrentLocationID].HasHideObjects == true)
+				if (House.level != 1 && IsWindUpClock == false && House.Rooms[CurrentLocationID].HasHideObjects == true)
 				{
 					CheckObjectReach();
 				}
@@ -971,7 +971,7 @@ public class Hero : Personage
 			{
 				Tutorial.ProcessAll();
 				
-				if (TimeEvent.IsTutorial == false && House.CurrentDifficulty == 1 && House.OpenedRoomsCount >= 2 && House.SecondsInHouse >= 10f && House.SecondsInHouse <= 20f)
+				if (TimeEvent.IsTutorial == false && House.level == 1 && House.startRoomsCount >= 2 && House.ࡑ >= 10f && House.ࡑ <= 20f)
 				{
 					// The zoom tutorial fires only in the first room-opening window, between 10
 					// and 20 seconds in the house, on easy difficulty (1). It has a variant per
@@ -1033,7 +1033,7 @@ public class Hero : Personage
 					Tutorial.StartTutorial(Tutorial.TutorialTypes.REPAIR_LIGHT_PROGRESS);
 				}
 				
-				if (WasObjectInFoccus == true && House.CurrentDifficulty != 1)
+				if (WasObjectInFoccus == true && House.level != 1)
 				{
 					Tutorial.StartTutorial(Tutorial.TutorialTypes.HIDE);
 				}
@@ -1267,7 +1267,7 @@ public class Hero : Personage
 	{
 		bool isFoccus = false;
 		
-		if (House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON || House.IsShowUsableObjectWhenLightIsOn)
+		if (House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON || House.hideInLightRoom)
 		{
 			float f = XPos - House.Rooms[CurrentLocationID].XCentralPoint;
 			
@@ -1344,7 +1344,7 @@ public class Hero : Personage
 	/// </summary>
 	private void WindUpClock()
 	{
-		World.Debug.Write("Hero winded up the CLOCK.", false);
+		World.logger.WriteLine("Hero winded up the CLOCK.", false);
 		
 		// The event count is read, changed and written back so the new count is stored in the
 		// dictionary.
@@ -1361,7 +1361,7 @@ public class Hero : Personage
 		ClockWindUp.ClockRoomID = CurrentLocationID;
 		ClockWindUp.ClockPlacementDirection = House.Rooms[CurrentLocationID]._ClockWindow._Placement;
 		
-		TimeEvent.WasClockPlayedMoreThanOnce = House.SecondsInHouse;
+		TimeEvent.WasClockPlayedMoreThanOnce = House.ࡑ;
 		Sounds.PlaySimpleSound(Sounds.PrimaryAudioSource, Sounds.Profiles["clock_wind_up"], -1f, true);
 		Sounds.PlayLoopedSound(Sounds.ClockSound, Sounds.Profiles["ticking_clock"], false, true, -1f, true);
 		
@@ -1391,7 +1391,7 @@ public class Hero : Personage
 					{
 						// The cooldown is skipped when no poltergeist is active, so the first one
 						// needs no waiting.
-						if (House.SecondsInHouse - PoltergeistCommon.TimeCounterStartTime > PoltergeistCommon.TimeCounterStopTime || PoltergeistCommon.CurrentActivePolCount == 0)
+						if (House.ࡑ - PoltergeistCommon.TimeCounterStartTime > PoltergeistCommon.TimeCounterStopTime || PoltergeistCommon.CurrentActivePolCount == 0)
 						{
 							float f = XPos - House.Rooms[CurrentLocationID].XCentralPoint;
 							
@@ -1411,12 +1411,12 @@ public class Hero : Personage
 									
 									if (World.IsDebugEnabled == true)
 									{
-										World.Debug.Write("Animated poltergeist " + pol.TypeID.ToUpper() + " will possibly be activated in " + (Mathf.Round(PoltergeistActivationTimer * 100f) / 100f).ToString(World.Culture) + " seconds (rnd = " + (Mathf.Round(rnd * 100f) / 100f).ToString(World.Culture) + ").", false);
+										World.logger.WriteLine("Animated poltergeist " + pol.TypeID.ToUpper() + " will possibly be activated in " + (Mathf.Round(PoltergeistActivationTimer * 100f) / 100f).ToString(World.Culture) + " seconds (rnd = " + (Mathf.Round(rnd * 100f) / 100f).ToString(World.Culture) + ").", false);
 									}
 								}
 								else if (PoltergeistActivationTimer == -1f && World.IsDebugEnabled == true)
 								{
-									World.Debug.Write("Animated poltergeist " + pol.TypeID.ToUpper() + " was NOT activated (rnd = " + (Mathf.Round(rnd * 100f) / 100f).ToString(World.Culture) + ").", false);
+									World.logger.WriteLine("Animated poltergeist " + pol.TypeID.ToUpper() + " was NOT activated (rnd = " + (Mathf.Round(rnd * 100f) / 100f).ToString(World.Culture) + ").", false);
 								}
 							}
 						}
@@ -1449,7 +1449,7 @@ public class Hero : Personage
 		{
 			PoltergeistActivationTimer = -1f;
 			
-			PoltergeistCommon.TimeCounterResetTime = PoltergeistCommon.TimeCounterStartTime = House.SecondsInHouse;
+			PoltergeistCommon.TimeCounterResetTime = PoltergeistCommon.TimeCounterStartTime = House.ࡑ;
 			PoltergeistCommon.CurrentActivePolCount++;
 			
 			House.Rooms[CurrentLocationID].ActivatePoltergeist();
@@ -1507,7 +1507,7 @@ public class Hero : Personage
 		else if (IsRepairing == false && WakeUpObject != null)
 		{
 			Destroy(WakeUpObject);
-			SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 1f);
+			aij(Visibility.Layers.LAYER_AI, 1f);
 		}
 	}
 	
@@ -1542,7 +1542,7 @@ public class Hero : Personage
 		else if (CurrentDoorID == -1 && WakeUpObject != null)
 		{
 			Destroy(WakeUpObject);
-			SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 1f);
+			aij(Visibility.Layers.LAYER_AI, 1f);
 		}
 	}
 	
@@ -1555,7 +1555,7 @@ public class Hero : Personage
 		// Remove the game object
 		Destroy(WakeUpObject);
 		
-		SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 1f);
+		aij(Visibility.Layers.LAYER_AI, 1f);
 
 		IsRepairing = false;
 		
@@ -1583,7 +1583,7 @@ public class Hero : Personage
 	{
 		// Remove the game object
 		Destroy(WakeUpObject);
-		SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 1f);
+		aij(Visibility.Layers.LAYER_AI, 1f);
 		
 		CurrentDoorID = -1;
 		IsActiveMouseDown = wasClosing;
@@ -1882,7 +1882,7 @@ public class Hero : Personage
 			{
 				World.gameCamera.HeroMovementEvent = true;
 				
-				if (House.WasPortalUsed == true)
+				if (House.interiorOnStandStill == true)
 				{
 					ResetInteriorTimers();
 				}
@@ -2074,7 +2074,7 @@ public class Hero : Personage
 	/// </summary>
 	public void KickedByGhost()
 	{
-		List<HouseBuilder.RoomPoint> path = PathFinding.FindPath(House.Rooms, World._Hero.CurrentLocationID);
+		List<HouseBuilder.RoomPoint> path = PathFinding.GetUpTracePoints(House.Rooms, World.hero.CurrentLocationID);
 		
 		if (path.Count >= 2)
 		{
@@ -2092,7 +2092,7 @@ public class Hero : Personage
 			}
 			else
 			{
-				int index = PathFinding.IndexOfRoom(new HouseBuilder.RoomPoint(CurrentLocationID, 0f), path);
+				int index = PathFinding.GetRoomIndex(new HouseBuilder.RoomPoint(CurrentLocationID, 0f), path);
 				
 				if (Random.value < 0.5f)
 				{
@@ -2124,7 +2124,7 @@ public class Hero : Personage
 		
 		MoveToReceiverRoom(roomID);
 
-		TimeEvent.TelegraphTimeToCameraScript(House.SecondsInHouse);
+		TimeEvent.TelegraphTimeToCameraScript(House.ࡑ);
 		TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "kicked_by_ghost", 1f, false, false, false);
 		
 		// Cleared after MoveToReceiverRoom, so the entry phrase does not overlap the kicked
@@ -2138,7 +2138,7 @@ public class Hero : Personage
 	/// </summary>
 	private void HideActionEnter()
 	{
-		World.Debug.Write("Hero hid IN in room " + CurrentLocationID.ToString(World.Culture) + ".", false);
+		World.logger.WriteLine("Hero hid IN in room " + CurrentLocationID.ToString(World.Culture) + ".", false);
 
 		if (AnimationState != "idle")
 		{
@@ -2154,7 +2154,7 @@ public class Hero : Personage
 		HideTime = HideDuration;
 		HideStartZPos = ZPos;
 		
-		SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 0f, HideTime);
+		FadeTo(Visibility.Layers.LAYER_AI, 0f, HideTime);
 		
 		string hideEffectName;
 		Quaternion quat;
@@ -2173,7 +2173,7 @@ public class Hero : Personage
 			pose = HeroHide.PoseTypes.SIT;
 		}
 		
-		WakeUpObject = Instantiate(House.HideEffects[hideEffectName], new Vector3(XPos, YPos + 0.15f, HideEffectZPos), quat) as GameObject;
+		WakeUpObject = Instantiate(House.poltergeistObjects[hideEffectName], new Vector3(XPos, YPos + 0.15f, HideEffectZPos), quat) as GameObject;
 		WakeUpObject.transform.localScale = Heroes_Body.localScale;
 		WakeUpObject.name = "HeroHide";
 		
@@ -2241,7 +2241,7 @@ public class Hero : Personage
 			Sounds.plSnd(Sounds.PrimaryAudioSource, "spring_hide_" + World.SpringAmbReplacementID, -1f);
 		}
 		
-		House.CurrentAmbience = House.HideAmbience;
+		House.levelTimeSpeed = House.levelTimeSpeedHide;
 		
 		State = States.HIDE;
 	}
@@ -2275,14 +2275,14 @@ public class Hero : Personage
 		HideTime = HideDuration;
 		HideStartZPos = ZPos;
 		
-		SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 1f, HideTime);
+		FadeTo(Visibility.Layers.LAYER_AI, 1f, HideTime);
 		
 		World.gameCamera.HeroMovementEvent = true;
 		
 		Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
 		Sounds.PlaySimpleSound(Audio, UnhideSound, -1f, true);
 		
-		House.CurrentAmbience = House.NormalAmbience;
+		House.levelTimeSpeed = House.levelTimeSpeedUsual;
 		
 		State = States.END_HIDE;
 	}
@@ -2322,7 +2322,7 @@ public class Hero : Personage
 	{
 		if (State == States.END_HIDE)
 		{
-			World.Debug.Write("Hero hid OUT in room " + CurrentLocationID.ToString(World.Culture) + ".", false);
+			World.logger.WriteLine("Hero hid OUT in room " + CurrentLocationID.ToString(World.Culture) + ".", false);
 
 			IsHiding = false;
 			
@@ -2377,7 +2377,7 @@ public class Hero : Personage
 	{
 		if (IsTalkingEnabled)
 		{
-			World.Debug.Write("Hero is speaking phrase '" + phrase + "'.", false);
+			World.logger.WriteLine("Hero is speaking phrase '" + phrase + "'.", false);
 
 			Renderer.materials[1].mainTextureOffset = new Vector2(0.125f, 0f);
 			
@@ -2402,16 +2402,16 @@ public class Hero : Personage
 			// Setup phrase.
 			string content = World.HeroSpeeches[phrase];
 			
-			TalkTextArray = Parsing.ParseText(content); // sentence array
+			TalkTextArray = Parsing.GenerateSplittingString(content); // sentence array
 			TalkingSegmentIndex = 0;
 			HeroSpeech = string.Empty;
 			CurrentHeroSpeechSegments = Parsing.ParseSpeech(TalkTextArray[TalkingSegmentIndex]);
 			
-			TalkSegmentAccumulator = CurrentHeroSpeechSegments[0].Duration;
+			TalkSegmentAccumulator = CurrentHeroSpeechSegments[0].duration;
 			
 			CurrentHeroSpeechSegmentsIndex = 1;
 			
-			if (Location == Locations.HOUSE && House.CurrentDifficulty == 1)
+			if (Location == Locations.HOUSE && House.level == 1)
 			{
 				PreviousMurmurClip = Sounds.profile("murmur_home");
 			}
@@ -2465,10 +2465,10 @@ public class Hero : Personage
 			}
 			else if (CurrentHeroSpeechSegmentsIndex < CurrentHeroSpeechSegments.Count)
 			{
-				TalkSegmentAccumulator += CurrentHeroSpeechSegments[CurrentHeroSpeechSegmentsIndex].Duration;
+				TalkSegmentAccumulator += CurrentHeroSpeechSegments[CurrentHeroSpeechSegmentsIndex].duration;
 				
 				Parsing.SpeechSegment segment = CurrentHeroSpeechSegments[CurrentHeroSpeechSegmentsIndex];
-				if (segment.IsBold == true)
+				if (segment.mouthOpen == true)
 				{
 					Renderer.materials[1].mainTextureOffset = new Vector2(0.25f, 0f);
 				}
@@ -2484,7 +2484,7 @@ public class Hero : Personage
 				TalkingSegmentIndex++;
 				HeroSpeech = string.Empty;
 				CurrentHeroSpeechSegments = Parsing.ParseSpeech(TalkTextArray[TalkingSegmentIndex]);
-				TalkSegmentAccumulator += CurrentHeroSpeechSegments[0].Duration;
+				TalkSegmentAccumulator += CurrentHeroSpeechSegments[0].duration;
 				CurrentHeroSpeechSegmentsIndex = 1;
 			}
 			else if (World.gameCamera.LastState != GameCamera.CameraMoveStates.MOVE_TO_INITIAL) // Trigger the camera moving back.
@@ -2499,7 +2499,7 @@ public class Hero : Personage
 			{
 				Sounds.PlayLoopedSound(Audio, PreviousMurmurClip, false, false, -1f, false);
 				
-				if (Location == Locations.HOUSE && House.CurrentDifficulty == 1)
+				if (Location == Locations.HOUSE && House.level == 1)
 				{
 					PreviousMurmurClip = Sounds.profile("murmur_home", PreviousMurmurClip.Clip);
 				}
@@ -2578,7 +2578,7 @@ public class Hero : Personage
 		
 		IsTwinChanging = true;
 		
-		SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 0f, TwinChangeTime);
+		FadeTo(Visibility.Layers.LAYER_AI, 0f, TwinChangeTime);
 	}
 	
 	/// <summary>
@@ -2587,7 +2587,7 @@ public class Hero : Personage
 	/// </summary>
 	private void ChangingHero()
 	{
-		if (VisibilityAccumulation == 0f)
+		if (visibility == 0f)
 		{
 			XPos = Twin.XPos; // Change the position.
 			YPos = Twin.YPos;
@@ -2603,7 +2603,7 @@ public class Hero : Personage
 			
 			Destroy(Twin.gameObject);
 			
-			SwitchDarknessLayers(Visibility.Layers.LAYER_AI, 1f);
+			aij(Visibility.Layers.LAYER_AI, 1f);
 			
 			IsTwinChanging = false;
 			
@@ -2648,7 +2648,7 @@ public class Hero : Personage
 		{
 			if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON)
 			{
-				if (House.IsDelayedLightEnabled)
+				if (House.interiorEnabled)
 				{
 					RoomCommon.Properties properties = RoomCommon.GetPropertiesByID(CurrentLocationID);
 					
@@ -2683,7 +2683,7 @@ public class Hero : Personage
 								House.BackgroundObject.ResetOffsetPos();
 								House.BackgroundObject.GradientMaterial.SetFloat("_Threshold", 0f);
 								
-								TimeEvent.WasClockPlayedMoreThanOnce = House.SecondsInHouse;
+								TimeEvent.WasClockPlayedMoreThanOnce = House.ࡑ;
 							}
 						}
 					}

@@ -44,9 +44,9 @@ public class HeroWakeUp : MonoBehaviour
 	
 	void Start()
 	{
-		preLay = Instantiate(House.prefabs["hero_wake_up_lay"], position, World.identity) as GameObject;
-		preSit = Instantiate(House.prefabs["hero_wake_up_sit"], position, World.identity) as GameObject;
-		preSneakers = Instantiate(House.prefabs["hero_wake_up_sneakers"], position, World.identity) as GameObject;
+		preLay = Instantiate(House.poltergeistObjects["hero_wake_up_lay"], position, World.identity) as GameObject;
+		preSit = Instantiate(House.poltergeistObjects["hero_wake_up_sit"], position, World.identity) as GameObject;
+		preSneakers = Instantiate(House.poltergeistObjects["hero_wake_up_sneakers"], position, World.identity) as GameObject;
 		
 		// Parenting all three poses to this object means destroying it at END also removes them.
 		preLay.transform.parent = preSit.transform.parent = preSneakers.transform.parent = myTransform;
@@ -57,14 +57,14 @@ public class HeroWakeUp : MonoBehaviour
 		presitVisibility = preSit.AddComponent<Visibility>();
 		presneakersVisibility = preSneakers.AddComponent<Visibility>();
 		
-		prelayVisibility.myRenderer = preLay.renderer;
-		presitVisibility.myRenderer = preSit.renderer;
-		presneakersVisibility.myRenderer = preSneakers.renderer;
+		prelayVisibility.Renderer = preLay.renderer;
+		presitVisibility.Renderer = preSit.renderer;
+		presneakersVisibility.Renderer = preSneakers.renderer;
 		
-		prelayVisibility.myRenderer.castShadows = presitVisibility.myRenderer.castShadows = presneakersVisibility.myRenderer.castShadows = false;
+		prelayVisibility.Renderer.castShadows = presitVisibility.Renderer.castShadows = presneakersVisibility.Renderer.castShadows = false;
 		
 		// The sit pose starts hidden so only the lying pose shows at first.
-		presitVisibility.ApplyTransparency(Layers.LAYER_AI, 0);
+		presitVisibility.aij(Visibility.Layers.LAYER_AI, 0);
 		
 		showSneakersTimer = 3f;
 		
@@ -88,32 +88,32 @@ public class HeroWakeUp : MonoBehaviour
 			
 			if (stage == Stages.SIT) {
 				showSneakersTimer = 3f;
-				prelayVisibility.ApplyTransparencySmoothly(Layers.LAYER_AI, 0, SNEAKERS_TIMEOUT);
-				presitVisibility.ApplyTransparencySmoothly(Layers.LAYER_AI, 1.0f, SNEAKERS_TIMEOUT);
+				prelayVisibility.FadeTo(Visibility.Layers.LAYER_AI, 0, SNEAKERS_TIMEOUT);
+				presitVisibility.FadeTo(Visibility.Layers.LAYER_AI, 1.0f, SNEAKERS_TIMEOUT);
 			} else if (stage == Stages.STAND) {
 				showSneakersTimer = SNEAKERS_TIMEOUT;
 				// Sit fades out while the hero fades in over the same 0.5 s, so the swap reads as
 				// one figure standing up.
-				presitVisibility.ApplyTransparencySmoothly(Layers.LAYER_AI, 0, SNEAKERS_TIMEOUT);
-				hero.ApplyTransparencySmoothly(Layers.LAYER_AI, 1.0f, SNEAKERS_TIMEOUT);
+				presitVisibility.FadeTo(Visibility.Layers.LAYER_AI, 0, SNEAKERS_TIMEOUT);
+				hero.FadeTo(Visibility.Layers.LAYER_AI, 1.0f, SNEAKERS_TIMEOUT);
 			} else if (stage == Stages.END) {
-				World.mainScript.Any("Hero woke up.", false);
+				World.logger.WriteLine("Hero woke up.", false);
 				// The hero is returned to normal control before this object is destroyed.
-				hero.state = Hero.States.NORMAL;
+				hero.State = Hero.States.NORMAL;
 				Destroy(gameObject);
 				World.hideSaveinScreen(-1);
 				// The wake sound plays only when the house state equals the Midera stop time and
 				// Midera is not stopped; level 1 uses the home clip.
-				if (!House.isMideraStoped && House.houseState == Midera.mideraIsStoppedTime) {
+				if (!House.isMideraStoped && House.dreamNumber == Midera.mideraIsStoppedTime) {
 					SoundPlayDestroy component = World.mainCamera.gameObject.AddComponent<SoundPlayDestroy>();
-					if (House.levelIndex == 1) {
+					if (House.level == 1) {
 						component.clip = Sounds.get["wake_midera_home"];
 						component.isWakeMidera_Home = true;
 					} else {
 						component.clip = Sounds.get["wake_midera_dreamhouse"];
 					}
 					Sounds.last = component.audio;
-					Sounds.sounds.Add(component);
+					Sounds.soundPlayDestroyObjects.Add(component);
 				}
 			}
 		}

@@ -19,11 +19,13 @@ public class House
 
 	public static int level;
 	public static int nextLevel;
+	// The level played before the current one (kept in the save).
+	public static int previous_level;
 
 	public static int randomSeed = 0;
 	public static int createdSeed = 0;
 
-	public static float levelTime;
+	public static float ࡑ;
 	public static float levelTimeSpeed;
 	public static float levelTimeSpeedUsual;
 	public static float levelTimeSpeedHide;
@@ -46,12 +48,12 @@ public class House
 	public static Transform tEnvironment;
 	private static GameObject Originals;
 	private static Transform tOriginals;
-	public static Dictionary<string, GameObject> Models;
+	public static Dictionary<string, GameObject> poltergeistObjects;
 	public static Dictionary<int, string> Seasons;
 	public static Dictionary<int, HouseLevel> Levels;
 	public static Dictionary<int, int> houseSeed;
 	public static Dictionary<string, float> RoomTypes;
-	public static Dictionary<string, float> PoltergeistsTypes;
+	public static Dictionary<string, float> PoltergeistChances;
 	public static Dictionary<string, float> EnemyTypes;
 	public static Transform dayLightTransform;
 	public static Vector3 dayLightAngles;
@@ -67,8 +69,8 @@ public class House
 	private static Transform curtainTransform;
 	private static Renderer dawnPaperRenderer;
 
-	public static HUD hud;
-	public static Dashenka girlDashenka;
+	public static HUD BackgroundObject;
+	public static Dashenka Dashenka;
 
 	public static float invisibilityZoomRate;
 	public static float invisibilityRate;
@@ -100,6 +102,9 @@ public class House
 	public static bool interiorEnabled;
 	public static bool poltergeistsEnabled;
 	public static bool settingsChangeOnDreamFinish;
+	// Set when a lit room reveals a poltergeist and throwOutOfPoltergeistRoom is on; the camera
+	// throws the hero out of the room when it lands, and clears it.
+	public static bool isPoltergeistRevealed;
 
 	public static float actualPoltergeistEffectInDarkRoomAlt;
 	public static float actualPoltergeistEffectOnLightTurnOnAlt;
@@ -111,6 +116,8 @@ public class House
 	public static bool playerAtHome;
 	public static bool girlDashenkaAvailable;
 	public static bool tempDiaryAvailable;
+	// Midera's wake-up sound is skipped while this is set; nothing sets it yet.
+	public static bool isMideraStoped;
 
 	public static bool restarted = false;
 	public static bool backAfterDream = false;
@@ -157,12 +164,12 @@ public class House
 	{
 		// Each name is loaded only once; asking for the same name again keeps the first model,
 		// even if the path is different.
-		if(!Models.ContainsKey(name))
+		if(!poltergeistObjects.ContainsKey(name))
 		{
 			GameObject tempModel = UnityEngine.Object.Instantiate(Resources.Load(path)) as GameObject;
 			tempModel.transform.parent = tOriginals;
 			tempModel.name = name;
-			Models[name] = tempModel;
+			poltergeistObjects[name] = tempModel;
 		}
 	}
 
@@ -195,7 +202,7 @@ public class House
 		}
 
 		if(World.debugMode)
-			World.manager.Message("House 1 random seed is " + houseSeed[1].ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("House 1 random seed is " + houseSeed[1].ToString(World.CULTURE) + ".");
 
 		// build new random houses
 		for (int i=2; i<=LEVELS_MAX_COUNT; i++)
@@ -234,7 +241,7 @@ public class House
 			houseSeed[i] = lLastSeed;
 			
 			if(World.debugMode)
-				World.manager.Message("House " + i.ToString(World.CULTURE) + " random seed is " + houseSeed[i].ToString(World.CULTURE) + ".");
+				World.logger.WriteLine("House " + i.ToString(World.CULTURE) + " random seed is " + houseSeed[i].ToString(World.CULTURE) + ".");
 		}
 
 		if(World.vacationMode)
@@ -424,14 +431,14 @@ public class House
 			int lLevelRoomsCount;
 			if(restarted)
 			{
-				World.manager.Message("Level restarted.");
+				World.logger.WriteLine("Level restarted.");
 				// A restart builds one room fewer than the previous house, but never fewer than
 				// the level minimum.
 				lLevelRoomsCount = Rooms.Count - 1;
 				if(lLevelRoomsCount < minRoomsCount)
 					lLevelRoomsCount = minRoomsCount;
 				else
-					World.manager.Message("Rooms count reduced to " + lLevelRoomsCount.ToString(World.CULTURE) + ".");
+					World.logger.WriteLine("Rooms count reduced to " + lLevelRoomsCount.ToString(World.CULTURE) + ".");
 			}
 			else
 			{
@@ -450,12 +457,12 @@ public class House
 
 			// seed of the world
 			if(World.debugMode)
-				World.manager.Message("House random seed is " + houseSeed[level].ToString(World.CULTURE) + ".");
+				World.logger.WriteLine("House random seed is " + houseSeed[level].ToString(World.CULTURE) + ".");
 
 			Rooms = HouseBuilder.BuildHouse (level, lLevelRoomsCount, closedDoorsCount, houseSeed[level]);
-			World.manager.Message("Total rooms count is " + Rooms.Count.ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("Total rooms count is " + Rooms.Count.ToString(World.CULTURE) + ".");
 
-			World.manager.Message("Random house was created.");
+			World.logger.WriteLine("Random house was created.");
 
 			if(level == 1)
 			{
@@ -470,7 +477,7 @@ public class House
 					startRoomsCount = 0;
 				}
 
-				World.manager.Message("New rooms count is " + startRoomsCount.ToString(World.CULTURE) + ".");
+				World.logger.WriteLine("New rooms count is " + startRoomsCount.ToString(World.CULTURE) + ".");
 			}
 			else
 			{
@@ -491,18 +498,27 @@ public class House
 			{
 				PoltergeistCommon.CreatePoltergeistsVariation();
 				if(World.debugMode)
-					World.manager.Message("Poltergeists are enabled.");
+					World.logger.WriteLine("Poltergeists are enabled.");
 			}
 			else
 			{
 				if(World.debugMode)
-					World.manager.Message("Poltergeists are disabled.");
+					World.logger.WriteLine("Poltergeists are disabled.");
 			}
 
 			if(girlDashenkaAvailable)
 			{
 				Dashenka.Prepare();
 			}
+		}
+
+		// Every animated poltergeist type (keyed by interior) starts certain to be activated; playing
+		// one sets its chance to poltergeistEffect and raises the others by invisibilityRate.
+		PoltergeistChances = new Dictionary<string, float>();
+		foreach(KeyValuePair<string, RoomCommon.Properties> pair in RoomCommon.arl)
+		{
+			if(pair.Value.Poltergeist.TypeID != string.Empty)
+				PoltergeistChances[pair.Value.Poltergeist.TypeID] = 1f;
 		}
 
 		// This runs for built and loaded houses alike, so it must stay outside the branch above.
@@ -651,8 +667,8 @@ public class House
 			RenderSettings.ambientLight = World.ambientLightColor;
 
 			HouseParent = new GameObject("HUD");
-			hud = HouseParent.AddComponent<HUD>();
-			hud.SetNewIcons(true);
+			BackgroundObject = HouseParent.AddComponent<HUD>();
+			BackgroundObject.SetNewIcons(true);
 
 			// find originals
 			Originals = new GameObject ("Originals");
@@ -661,7 +677,7 @@ public class House
 			// scene and only their instances are visible.
 			Originals.SetActive (false);
 
-			Models = new Dictionary<string, GameObject>();
+			poltergeistObjects = new Dictionary<string, GameObject>();
 
 			if(level == 1)
 			{
@@ -757,8 +773,8 @@ public class House
 		}
 		catch(Exception e)
 		{
-			World.manager.Message("EXCEPTION: an error occured while trying to switch on HOUSE state.");
-			World.manager.Message("Message: " + e.Message);
+			World.logger.WriteLine("EXCEPTION: an error occured while trying to switch on HOUSE state.");
+			World.logger.WriteLine("Message: " + e.Message);
 			
 			World.housePreload = false;
 			
@@ -795,7 +811,7 @@ public class House
 			levelTimeSpeed = levelTimeSpeedUsual;
 
 			World.gameState = World.States.HOUSE;
-			World.manager.Message("WORLD switched on HOUSE.");
+			World.logger.WriteLine("WORLD switched on HOUSE.");
 
 			// The environment is only rebuilt when there is none or after a dream, so a restart
 			// keeps the existing one.
@@ -863,7 +879,7 @@ public class House
 			GameObject portalsParent = new GameObject("Portals");
 			PortalCommon.portalsParent = portalsParent.transform;
 			PortalCommon.portalsParent.parent = tEnvironment;
-			PortalCommon.portals = new List<Portal>();
+			PortalCommon.portalsArray = new List<Portal>();
 
 			PoltergeistCommon.animatedPoltergeistWasCreated = false;
 			PoltergeistCommon.animatedPoltergeistCount = 0;
@@ -895,7 +911,7 @@ public class House
 				World.map.SetType(Hero.Locations.HOUSE);
 			}
 
-			hud.LoadInventory();
+			BackgroundObject.LoadInventory();
 			RoomLight.Action(0, Room.LightStates.ON);
 
 			float sideTimerEvent = (float)3f;
@@ -934,7 +950,7 @@ public class House
 			if(!restarted && level == 1)
 			{
 				if(World.debugMode)
-					World.manager.Message("Hero visits home for the " + dreamNumber.ToString(World.CULTURE) + " time.");
+					World.logger.WriteLine("Hero visits home for the " + dreamNumber.ToString(World.CULTURE) + " time.");
 
 				if(dreamNumber == 1 && !World.vacationMode)
 				{
@@ -956,7 +972,7 @@ public class House
 					}
 
 					if(World.debugMode)
-						World.manager.Message("DIARY is enabled.");
+						World.logger.WriteLine("DIARY is enabled.");
 				}
 
 				if(startRoomsCount > 0)
@@ -995,11 +1011,11 @@ public class House
 				}
 			}
 
-			World.manager.Message("Level " + level.ToString(World.CULTURE) + " started.");
+			World.logger.WriteLine("Level " + level.ToString(World.CULTURE) + " started.");
 
 			// Level time is reset after all events have been queued; they use times relative to
 			// this zero.
-			levelTime = 0f;
+			ࡑ = 0f;
 
 			// The game is not autosaved when coming back from a dream.
 			if(!backAfterDream)
@@ -1009,8 +1025,8 @@ public class House
 		}
 		catch(Exception e)
 		{
-			World.manager.Message("EXCEPTION: an error occured while trying to load and start level " + pHouseIndex.ToString(World.CULTURE) + ".");
-			World.manager.Message("Message: " + e.Message);
+			World.logger.WriteLine("EXCEPTION: an error occured while trying to load and start level " + pHouseIndex.ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("Message: " + e.Message);
 			
 			World.housePreload = false;
 			
@@ -1023,12 +1039,12 @@ public class House
 
 	public static void Update()
 	{
-		levelTime += Time.deltaTime;
+		ࡑ += Time.deltaTime;
 
 		if(level != 1)
 			Midera.RestPoltergeists(Midera.ENEMY_FADE_TIME);
 
-		TimeEvent.Update(levelTime);
+		TimeEvent.Update(ࡑ);
 
 		// Time only advances while the night is in progress; after dawn (1) or sleep (0) the end
 		// handling in DreamTime is not run again every frame.
@@ -1045,12 +1061,12 @@ public class House
 				if(Input.GetKeyUp(KeyCode.F))
 				{
 					World.timeJump = false;
-					ScreenDarken.Action(ScreenDarken.Actions.GO_TO_FOREST);
+					ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_FOREST);
 				}
 				if(Input.GetKeyUp(KeyCode.C))
 				{
 					World.timeJump = false;
-					ScreenDarken.Action(ScreenDarken.Actions.GO_TO_CORRIDOR);
+					ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_CORRIDOR);
 				}
 			}
 			else if(World.allowShortcuts)
@@ -1072,7 +1088,7 @@ public class House
 		if(poltergeistsEnabled)
 			PoltergeistCommon.Update();
 		
-		if(girlDashenkaAvailable && girlDashenka == null)
+		if(girlDashenkaAvailable && Dashenka == null)
 			Dashenka.Create();
 
 		if(level != 1 && EnemyCommon.enemies.Count > 0)
@@ -1118,7 +1134,7 @@ public class House
 		dawnTimeReversed += timeAddition;
 
 		if(sayAboutTime)
-			World.manager.Message("Time before the dawn has changed: " + (Mathf.Round(dawnTimeReversed * 100f) / 100f).ToString(World.CULTURE));
+			World.logger.WriteLine("Time before the dawn has changed: " + (Mathf.Round(dawnTimeReversed * 100f) / 100f).ToString(World.CULTURE));
 
 		if(dawnTimeReversed >= 1f)
 		{
@@ -1127,7 +1143,7 @@ public class House
 			// clock flash below sees only the part that actually counted.
 			timeAddition = 1f - sendTemp;
 
-			World.manager.Message("Hero survived to sunrise.");
+			World.logger.WriteLine("Hero survived to sunrise.");
 
 			if(level == 1)
 			{
@@ -1162,13 +1178,13 @@ public class House
 			timeAddition = sendTemp;
 
 			nextLevel = level;
-			World.manager.Message("Hero has fallen asleep again.");
+			World.logger.WriteLine("Hero has fallen asleep again.");
 
 			World.map.KillTimer();
 
-			hud.view = HUD.ViewTypes.NOTHING;
+			BackgroundObject.view = HUD.ViewTypes.NOTHING;
 
-			ScreenDarken.Action(ScreenDarken.Actions.RESTART_LEVEL_TIMELINE);
+			ScreenDarken.DarkenScreen(ScreenDarken.Actions.RESTART_LEVEL_TIMELINE);
 		}
 
 		if(timeAddition < 0f)
@@ -1183,7 +1199,7 @@ public class House
 				else
 					lColor = 0.3f;
 
-				hud.View_CorrectClockTimer(lColor);
+				BackgroundObject.View_CorrectClockTimer(lColor);
 			}
 		}
 
@@ -1210,7 +1226,7 @@ public class House
 
 		Sounds.StartNextSound ();
 		World.map.RemoveListeners ();
-		hud.RemoveTimers ();
+		BackgroundObject.RemoveTimers ();
 
 		// The dawn sequence lasts the longest of the three phase durations plus one more line
 		// time, so with 6, 6 and 2 it runs for 8 seconds of real time before the next level screen
@@ -1220,7 +1236,7 @@ public class House
 
 		realTimeCoefficient = Time.realtimeSinceStartup;
 
-		GameObject go = UnityEngine.Object.Instantiate(Models["dawn"], new Vector3(0f, -dawnPaperDepth, 450f), World.leftSideRotation) as GameObject;
+		GameObject go = UnityEngine.Object.Instantiate(poltergeistObjects["dawn"], new Vector3(0f, -dawnPaperDepth, 450f), World.identity) as GameObject;
 		curtainTransform = go.transform;
 		curtainTransform.parent = tEnvironment;
 
@@ -1269,16 +1285,16 @@ public class House
 			// ScreenDarken.isWorking is checked so the transition is only requested once and is
 			// not restarted on every frame after the timer runs out.
 			if(!ScreenDarken.isWorking)
-				ScreenDarken.Action(ScreenDarken.Actions.NEXT_LEVEL_DIARY);
+				ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEXT_LEVEL_DIARY);
 		}
 	}
 
-	public static void RestartLevel(bool backFromDream = false, bool afterDream = false)
+	public static void Restart(bool backFromDream = false, bool afterDream = false)
 	{
 		if(backFromDream)
-			World.manager.Message("Restart level " + nextLevel.ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("Restart level " + nextLevel.ToString(World.CULTURE) + ".");
 		else
-			World.manager.Message("Go to level " + nextLevel.ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("Go to level " + nextLevel.ToString(World.CULTURE) + ".");
 
 		// backFromDream goes to restarted, which decides in SwitchNextLevel whether the full
 		// StartLevel with model loading is run again.
@@ -1313,6 +1329,7 @@ public class House
 		// After a dream the current level is kept and nextLevel is ignored.
 		if(!backAfterDream)
 		{
+			previous_level = level;
 			level = nextLevel;
 		}
 
@@ -1335,7 +1352,7 @@ public class House
 				if(Rooms[EnemyCommon.enemies[i].roomID].lightState != Room.LightStates.ON)
 				{
 					// An enemy in the dark room where the hero is hiding is left as it is.
-					if(!(EnemyCommon.enemies[i].roomID == World.map.roomIndex && World.map.isHidden))
+					if(!(EnemyCommon.enemies[i].CurrentLocationID == World.hero.CurrentLocationID && World.hero.IsHiding))
 					{
 						// Visibility follows the camera zoom: fully invisible with no zoom, fading
 						// in while the zoom is below invisibilityZoomRate, and fully visible after
@@ -1463,7 +1480,7 @@ public class House
 	public static void ChangeSettingsOnDreamFinish()
 	{
 		if(World.debugMode)
-			World.manager.Message("Change settings on dream finish.");
+			World.logger.WriteLine("Change settings on dream finish.");
 
 		Dictionary<string, float> chancesContainer = new Dictionary<string, float>();
 		chancesContainer["poltergeist_effect_in_dark_room"] = poltergeistEffectInDarkRoomAltProbability;
@@ -1472,7 +1489,7 @@ public class House
 
 		// Only one of the three alternative values is applied per dream finish, picked with
 		// weights taken from the int probabilities.
-		string selectionType = Parsing.GetRandomByFloat(chancesContainer, string.Empty);
+		string selectionType = Parsing.agp(chancesContainer, string.Empty);
 
 		if(selectionType == "poltergeist_effect_in_dark_room")
 		{

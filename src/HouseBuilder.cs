@@ -308,7 +308,7 @@ public class HouseBuilder
         int size;
         float smallChance = 0.5f;
         // With these House settings small rooms become rarer: the chance drops from 50% to 30%.
-        if (House.ࢣ != 1 && House.ࢾ == 1)
+        if (House.level != 1 && House.dreamNumber == 1)
         {
             smallChance = 0.3f;
         }
@@ -418,7 +418,7 @@ public class HouseBuilder
     /// </summary>
     private static void SetFinalDoorRoom(List<Room> rooms)
     {
-        List<RoomPoint> path = PathFinding.ahd(rooms, 0);
+        List<RoomPoint> path = PathFinding.GetDynamicTracePoints(rooms, 0);
         adw = path[0].ࢽ;
         rooms[adw].ࣄ = 0;
     }
@@ -1477,8 +1477,8 @@ public class HouseBuilder
         Queue<PathFinding.PathRoom> queue = new Queue<PathFinding.PathRoom>();
         PathFinding.PathRoom first;
 
-        first.ahh = start;
-        first.ahi = -2;
+        first.root = start;
+        first.leaf = -2;
         queue.Enqueue(first);
 
         while (queue.Count != 0)
@@ -1486,36 +1486,36 @@ public class HouseBuilder
             PathFinding.PathRoom current = queue.Dequeue();
             // A room is marked when it is dequeued, so it can be queued more than once. Each copy
             // only adds neighbours that are still unmarked.
-            rooms[current.ahh].ࢷ = false;
+            rooms[current.root].ࢷ = false;
             PathFinding.PathRoom next;
-            next.ahh = -1;
-            next.ahi = current.ahh;
+            next.root = -1;
+            next.leaf = current.root;
 
-            next.ahh = rooms[current.ahh].apt;
-            if (next.ahh != -1 && rooms[next.ahh].ࢷ)
+            next.root = rooms[current.root].apt;
+            if (next.root != -1 && rooms[next.root].ࢷ)
             {
                 queue.Enqueue(next);
             }
 
-            next.ahh = rooms[current.ahh].apu;
-            if (next.ahh != -1 && rooms[next.ahh].ࢷ)
+            next.root = rooms[current.root].apu;
+            if (next.root != -1 && rooms[next.root].ࢷ)
             {
                 queue.Enqueue(next);
             }
 
-            for (int up = 0; up < rooms[current.ahh].apv.Length; up++)
+            for (int up = 0; up < rooms[current.root].apv.Length; up++)
             {
-                next.ahh = rooms[current.ahh].apv[up];
-                if (next.ahh != -1 && rooms[next.ahh].ࢷ)
+                next.root = rooms[current.root].apv[up];
+                if (next.root != -1 && rooms[next.root].ࢷ)
                 {
                     queue.Enqueue(next);
                 }
             }
 
-            for (int down = 0; down < rooms[current.ahh].ࡪ.Length; down++)
+            for (int down = 0; down < rooms[current.root].ࡪ.Length; down++)
             {
-                next.ahh = rooms[current.ahh].ࡪ[down];
-                if (next.ahh != -1 && rooms[next.ahh].ࢷ)
+                next.root = rooms[current.root].ࡪ[down];
+                if (next.root != -1 && rooms[next.root].ࢷ)
                 {
                     queue.Enqueue(next);
                 }
@@ -1695,13 +1695,13 @@ public class HouseBuilder
             if (File.Exists(filePath))
             {
                 File.Delete(filePath);
-                World.sm.any("File '" + fileName + "' will be rewritten.", false);
+                World.logger.WriteLine("File '" + fileName + "' will be rewritten.", false);
             }
 
             StreamWriter writer = File.CreateText(filePath);
             string line = string.Empty;
 
-            foreach (KeyValuePair<string, string> pair in House.ࢁ)
+            foreach (KeyValuePair<string, string> pair in House.levelVariables)
             {
                 line += pair.Key + ";" + pair.Value + ";";
             }
@@ -1736,19 +1736,19 @@ public class HouseBuilder
                 writer.WriteLine(roomLine);
             }
             writer.Close();
-            World.sm.any("Level properties were saved to file '" + fileName + "'.", false);
+            World.logger.WriteLine("Level properties were saved to file '" + fileName + "'.", false);
             return true;
         } catch (Exception e)
         {
-            World.sm.any("EXCEPTION: an error occured while trying to write level properties to file '" + fileName + "'.", false);
-            World.sm.any(e.Message, false);
+            World.logger.WriteLine("EXCEPTION: an error occured while trying to write level properties to file '" + fileName + "'.", false);
+            World.logger.WriteLine(e.Message, false);
         }
         return false;
     }
 
     public static bool ࠀ(ref List<Room> rooms, string fileName)
     {
-        World.sm.any("Try to load level settings from file '" + fileName + "'.", false);
+        World.logger.WriteLine("Try to load level settings from file '" + fileName + "'.", false);
 
         // A file in the data folder comes first. If there is none, the level is loaded from a
         // TextAsset under Resources/Levels.
@@ -1758,7 +1758,7 @@ public class HouseBuilder
         {
             if (fileName == string.Empty)
             {
-                World.sm.any("File was not set.", false);
+                World.logger.WriteLine("File was not set.", false);
                 return false;
             }
 
@@ -1773,7 +1773,7 @@ public class HouseBuilder
                 TextAsset asset = Resources.Load("Levels/" + fileName) as TextAsset;
                 if (!asset)
                 {
-                    World.sm.any("File '" + fileName + "' does not exist.", false);
+                    World.logger.WriteLine("File '" + fileName + "' does not exist.", false);
                     return false;
                 }
                 text = asset.text;
@@ -1786,7 +1786,7 @@ public class HouseBuilder
             {
                 string houseLine = stringReader.ReadLine();
                 string poltergeistLine = stringReader.ReadLine();
-                House.adb(houseLine, poltergeistLine);
+                House.Setup(houseLine, poltergeistLine);
                 string roomLine;
                 while ((roomLine = stringReader.ReadLine()) != null)
                 {
@@ -1794,12 +1794,12 @@ public class HouseBuilder
                     rooms.Add(room);
                 }
             }
-            World.sm.any("Level properties were loaded from file '" + fileName + "'.", false);
+            World.logger.WriteLine("Level properties were loaded from file '" + fileName + "'.", false);
             return true;
         } catch (Exception e)
         {
-            World.sm.any("EXCEPTION: an error occured while trying to load level properties from file '" + fileName + "'.", false);
-            World.sm.any(e.Message, false);
+            World.logger.WriteLine("EXCEPTION: an error occured while trying to load level properties from file '" + fileName + "'.", false);
+            World.logger.WriteLine(e.Message, false);
         }
         return false;
     }
@@ -1825,7 +1825,7 @@ public class HouseBuilder
                 floorLayer = (floor + floorLayerCount) % floorLayerCount;
             }
 
-            List<RoomPoint> path = PathFinding.ahd(rooms, floor);
+            List<RoomPoint> path = PathFinding.GetDynamicTracePoints(rooms, floor);
             for (int i = 0; i < path.Count; i++)
             {
                 int roomLayer = i % roomLayerCount;

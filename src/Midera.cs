@@ -82,7 +82,7 @@ public class Midera : MonoBehaviour
 			}
 		}
 		
-		World.mainScript.Any("Create Midera object (type " + _type.ToString(World.cc) + ").", false);
+		World.logger.WriteLine("Create Midera object (type " + _type.ToString(World.cc) + ").", false);
 		
 		Destroy(_midera);
 		
@@ -92,14 +92,14 @@ public class Midera : MonoBehaviour
 		}
 		
 		// The view is refreshed at the stop time or when the rate crosses 0.45 or first reaches 1.
-		if (House.houseState == mideraIsStoppedTime || lastMovementRate < movementRateRandomIntervaleMin && movementRate >= movementRateRandomIntervaleMin || lastMovementRate < 1 && movementRate == 1) {
+		if (House.dreamNumber == mideraIsStoppedTime || lastMovementRate < movementRateRandomIntervaleMin && movementRate >= movementRateRandomIntervaleMin || lastMovementRate < 1 && movementRate == 1) {
 			World.mainCamera.updateMidera = true;
 		}
 		
-		if (House.houseState > mideraIsStoppedTime && World.isMideraAlive) {
-			World.mainScript.Any("House time is " + Mathf.Round(House.time).ToString(World.cc) + " sec, corridor time is " + Mathf.Round(Corridor.time).ToString(World.cc) + " sec, forest time is " + Mathf.Round(Forest.time).ToString(World.cc) + " sec.", false);
+		if (House.dreamNumber > mideraIsStoppedTime && World.isMideraAlive) {
+			World.logger.WriteLine("House time is " + Mathf.Round(House.ࡑ).ToString(World.invariantCultureInfo) + " sec, corridor time is " + Mathf.Round(Corridor.time).ToString(World.invariantCultureInfo) + " sec, forest time is " + Mathf.Round(Forest.time).ToString(World.invariantCultureInfo) + " sec.", false);
 		}
-		World.mainScript.Any("Midera movement rate is " + movementRate.ToString(World.cc) + ".", false);
+		World.logger.WriteLine("Midera movement rate is " + movementRate.ToString(World.cc) + ".", false);
 		lastMovementRate = movementRate;
 		
 		float zPos = beapprochingFinalZ;
@@ -134,7 +134,7 @@ public class Midera : MonoBehaviour
 		_midera.name = "Midera";
 		
 		Transform _transform = _midera.transform;
-		_transform.parent = House.mideraContainer;
+		_transform.parent = House.tEnvironment;
 		_transform.localScale = new Vector3(k, k, k);
 		
 		AnimationHandler animationHandler = _midera.AddComponent<AnimationHandler>();
@@ -154,7 +154,7 @@ public class Midera : MonoBehaviour
 	/// </param>
 	public static void MoveMidera(float movementTime)
 	{
-		if (House.houseState >= mideraIsStoppedTime) {
+		if (House.dreamNumber >= mideraIsStoppedTime) {
 			// The rate rises by a fraction of movementTime per frame and is capped at 1; with 66
 			// s, it takes 66 s to reach 1.
 			movementRate += Time.deltaTime / movementTime;

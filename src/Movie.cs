@@ -85,7 +85,7 @@ public class Movie : GUIBase {
 		// skipped, so the times and texts must stay in step.
 		AllSubtitles[AllScenesNames[sceneName]] = new Queue<Subtitle>();
 		
-		List<Vector2> timesList = Parsing.ParseTime(subtitles[sceneName + "_time"]);
+		List<Vector2> timesList = Parsing.ParseStringToVector2List(subtitles[sceneName + "_time"]);
 		
 		for (int i = 0; i < timesList.Count; i++) {
 			string linePosition			= sceneName + "_" + (i + 1).ToString(World.cInfo) + "_" + World.LanguageToUse;
@@ -109,7 +109,7 @@ public class Movie : GUIBase {
     }
 	
 	public static void PlayMovie(SceneNames sceneName, bool ignoreSaveLoad = false) {
-        World.logger.Log("Play the movie " + sceneName.ToString() + ".", false);
+        World.logger.WriteLine("Play the movie " + sceneName.ToString() + ".", false);
 		World.firstPersonGuidePause(true);
 		Sounds.stopFootsteps();
 
@@ -127,7 +127,7 @@ public class Movie : GUIBase {
 			if (World.gameState == World.States.MAIN_MENU) {
 				Destroy(MainMenu.MainMenuObject);
 			} else if (World.gameState == World.States.HOUSE) {
-				House.UnloadHouse(false);
+				House.PreClean(false);
 			} else if (World.gameState == World.States.CORRIDOR) {
 				Destroy(Corridor.CorridorObject);
 			} else if (World.gameState == World.States.FOREST) {
@@ -139,7 +139,7 @@ public class Movie : GUIBase {
 			Destroy(World.HERO_OBJECT);
 		} else {
 			if (World.gameState == World.States.HOUSE) {
-				House.iData.hudToggle			= HUD.ViewTypes.NOTHING;
+				House.BackgroundObject.hudToggle			= HUD.ViewTypes.NOTHING;
 			} else if (World.gameState == World.States.CORRIDOR) {
 				Corridor.iData.hudToggle		= HUD.ViewTypes.NOTHING;
 			} else if (World.gameState == World.States.FOREST) {
@@ -184,8 +184,8 @@ public class Movie : GUIBase {
             introMovieTime					= Time.realtimeSinceStartup;
         }
         catch (Exception e) {
-            World.logger.Log("EXCEPTION: an error occured while trying to play movie " + currentScene.sceneName.ToString() + ".", false);
-            World.logger.Log(e.Message, false);
+            World.logger.WriteLine("EXCEPTION: an error occured while trying to play movie " + currentScene.sceneName.ToString() + ".", false);
+            World.logger.WriteLine(e.Message, false);
 
             StopMovie();
         }
@@ -223,7 +223,7 @@ public class Movie : GUIBase {
 		// Skipping works only after one second, and only after every key has been released once,
 		// so a key still held from the previous screen does not skip. Tab is ignored while the
 		// console is closed.
-		if (Time.realtimeSinceStartup - introMovieTime > 1.0f && !World.logger.consoleVisible) {
+		if (Time.realtimeSinceStartup - introMovieTime > 1.0f && !World.logger.enabled) {
 			if (isFirstKeyUp) {
 				if (!Input.anyKey) {
 					isFirstKeyUp 		= false;
@@ -265,7 +265,7 @@ public class Movie : GUIBase {
 	}
 	
 	private void StopMovie() {
-        World.logger.Log("Stop the movie.", false);
+        World.logger.WriteLine("Stop the movie.", false);
         if (movieTexture != null) {
 			movieTexture.Stop();
 		}
@@ -287,7 +287,7 @@ public class Movie : GUIBase {
 
 				SceneNames movie						= IntroMovies.Dequeue();
 				MovieMono.currentScene					= AllScenesInfo[movie];
-                World.logger.Log("Play the movie " + movie.ToString() + ".", false);
+                World.logger.WriteLine("Play the movie " + movie.ToString() + ".", false);
 				// The same component replays with the next scene instead of creating a new object.
 				MovieMono.Start();
 			} else {
@@ -298,7 +298,7 @@ public class Movie : GUIBase {
 		} else if (currentScene.sceneType == SceneTypes.INTRO) {
 			World.gameState 						= World.States.HOUSE;
 			World.firstPersonGuide.setCameraState();
-			House.iData.hudToggle			= HUD.ViewTypes.ALL;
+			House.BackgroundObject.hudToggle			= HUD.ViewTypes.ALL;
 
 			if (currentScene.sceneName == SceneNames.LOST_DIARY) {
 				// After the lost-diary intro, a one-shot sound component is attached to the

@@ -4,40 +4,40 @@ public class Personage : Visibility
 {
     protected const float _openDoorsSpeed = 0.25f;
     protected Visibility heroChromatic;
-    public GameObject heroObject;
-    public int roomID = -1;
-    public int doorID = -1;
+    public GameObject WakeUpObject;
+    public int CurrentLocationID = -1;
+    public int ࡓ = -1;
 
     /// <summary>
     /// Spawns the hero figure turned 180 degrees about Y; only in the HOUSE state is it parented to
     /// the house. The new figure fades in over speed seconds, while this object's AI layer is
     /// hidden at once.
     /// </summary>
-    protected void CreateHero(string mode, string name, GameObject refer, float speed = 1.0f)
+    protected void CreatePrimaryLight(string mode, string name, GameObject refer, float speed = 1.0f)
     {
         GameObject heroVis;
         if (mode == "hero_open_door")
         {
-            // The door-opening figure is nudged 0.05 toward indexSide.
-            heroObject = Instantiate(House.prefabs["hero_open_door"], new Vector3(offsetXrepair - 0.05f * indexSide, offsetZ, posY), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
-            heroVis = heroObject.transform.Find("hero_open_door").gameObject;
+            // The door-opening figure is nudged 0.05 toward Direction.
+            WakeUpObject = Instantiate(House.poltergeistObjects["hero_open_door"], new Vector3(XPos - 0.05f * Direction, YPos, ZPos), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            heroVis = WakeUpObject.transform.Find("hero_open_door").gameObject;
         }
         else
         {
-            heroObject = Instantiate(House.prefabs["hero_repair_light"], new Vector3(offsetXrepair, offsetZ, posY), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
-            heroVis = heroObject.transform.Find("hero_repair").gameObject;
+            WakeUpObject = Instantiate(House.poltergeistObjects["hero_repair_light"], new Vector3(XPos, YPos, ZPos), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            heroVis = WakeUpObject.transform.Find("hero_repair").gameObject;
         }
-        Transform t = heroObject.transform;
+        Transform t = WakeUpObject.transform;
         if (World.gameState == World.States.HOUSE)
         {
-            t.parent = House.transformHouse;
+            t.parent = House.tEnvironment;
         }
-        t.localScale = transformBase.localScale;
-        heroObject.name = name;
+        t.localScale = Heroes_Body.localScale;
+        WakeUpObject.name = name;
         heroVis.layer = refer.layer;
-        heroChromatic = heroObject.AddComponent<Visibility>();
-        heroChromatic.renderers = heroVis.renderer;
-        heroChromatic.SetVisibilty(Visibility.Layers.LAYER_AI, speed);
-        SetVisibilty(Visibility.Layers.LAYER_AI, 0.0f);
+        heroChromatic = WakeUpObject.AddComponent<Visibility>();
+        heroChromatic.Renderer = heroVis.renderer;
+        heroChromatic.aij(Visibility.Layers.LAYER_AI, speed);
+        aij(Visibility.Layers.LAYER_AI, 0.0f);
     }
 }

@@ -39,27 +39,27 @@ public class PoltergeistBall : PoltergeistBase
   
   private void Start()
   {
-    if (coordX < World.Player.coordX)
+    if (XPos < World.hero.XPos)
     {
-      lookingAt = 1;
+      Direction = 1;
       ball.rotationVector = Vector3.down;
     }
     
     else
     {
-      lookingAt = -1;
+      Direction = -1;
       ball.rotationVector = Vector3.up;
     }
     
-    gameObject.layer = House.Rooms[hasRoom].cLayer;
+    gameObject.layer = House.Rooms[CurrentLocationID].cLayer;
     
     //Determine speed of motion
     ball.rotationSpeed = fadeTime / radius * Mathf.Rad2Deg;
     
-    if (House.Rooms[hasRoom].lightState == Room.LightStates.ON)
+    if (House.Rooms[CurrentLocationID].lightState == Room.LightStates.ON)
     {
       // In a lit room the ball stays invisible and starts rolling at once.
-      SwitchVis(Visibility.Layers.LAYER_AI, 0f);
+      aij(Visibility.Layers.LAYER_AI, 0f);
       WatchModeOn();
     }
     
@@ -80,12 +80,12 @@ public class PoltergeistBall : PoltergeistBase
   public void RollToRoom(int roomId)
   {
     //Change rooms behind otherside wall
-    hasRoom = roomId;
-    gameObject.layer = House.Rooms[hasRoom].cLayer;
+    CurrentLocationID = roomId;
+    gameObject.layer = House.Rooms[CurrentLocationID].cLayer;
     
-    if (House.Rooms[hasRoom].lightState == Room.LightStates.ON)
+    if (House.Rooms[CurrentLocationID].lightState == Room.LightStates.ON)
     {
-      SwitchVis(Visibility.Layers.LAYER_AI, 0f, disappearTime);
+      FadeTo(Visibility.Layers.LAYER_AI, 0f, disappearTime);
     }
     
     else
@@ -93,7 +93,7 @@ public class PoltergeistBall : PoltergeistBase
       AppearModeOn(disappearTime);
     }
     
-    if (lookingAt == 1) //Roll right
+    if (Direction == 1) //Roll right
     {
       // pathIndex follows the ball along pathToPlayer, moving up when rolling right and down when
       // rolling left. This assumes the path is ordered left to right.
@@ -112,8 +112,8 @@ public class PoltergeistBall : PoltergeistBase
   private void ShuffleRooms()
   {
     //Trace a way to player
-    pathToPlayer = PathFinding.GetWayToPlayer(House.Rooms, hasRoom);
-    pathIndex = PathFinding.GetRoomIndex(new HouseBuilder.RoomPoint(hasRoom, 0f), pathToPlayer);    
+    pathToPlayer = PathFinding.GetUpTracePoints(House.Rooms, CurrentLocationID);
+    pathIndex = PathFinding.GetRoomIndex(new HouseBuilder.RoomPoint(CurrentLocationID, 0f), pathToPlayer);    
   }
   
   //-------------------- End initialisation
@@ -149,15 +149,15 @@ public class PoltergeistBall : PoltergeistBase
       MoveByForcep();
     }
     
-    if (visibilityState == VisibilityStates.CHANGE)
+    if (state == VisibilityStates.CHANGE)
     {
-      ChangeVisibility();
+      UpdateVisibilty();
     }
     
     //Stop ball roll
     if (!releaseBallSound &&
-        House.Rooms[hasRoom].lightState != Room.LightStates.ON &&
-        hasRoom == World.Player.hasRoom)
+        House.Rooms[CurrentLocationID].lightState != Room.LightStates.ON &&
+        CurrentLocationID == World.hero.CurrentLocationID)
     {
       // Plays the roll sound once per room, only in the player's room and only when that room is
       // dark. RollToRoom re-arms it.
@@ -174,8 +174,8 @@ public class PoltergeistBall : PoltergeistBase
       
       // Sums how far the player moved during checkTime. Once the window ends, a total above zero
       // but below speedX (6 × rollSpeedXMin) stops the ball.
-      rollSpeedX += Mathf.Abs(currentCoordX - World.Player.coordX);
-      currentCoordX = World.Player.coordX; //Remember for new check list
+      rollSpeedX += Mathf.Abs(currentCoordX - World.hero.XPos);
+      currentCoordX = World.hero.XPos; //Remember for new check list
     } 
     
     else if (rollSpeedX > 0f && rollSpeedX < speedX)
@@ -185,10 +185,10 @@ public class PoltergeistBall : PoltergeistBase
     
     //Smash this poltergeist for a failed hit
     if (visibility >= 0.5f && World.Player.locked && !World.Player.stunned &&
-        House.Rooms[World.Player.hasRoom].cEnd == House.Rooms[hasRoom].cEnd &&
-        Mathf.Abs(coordX - World.Player.coordX) < radius - 0.1f) //about distance to hit
+        House.Rooms[World.hero.CurrentLocationID].cEnd == House.Rooms[CurrentLocationID].cEnd &&
+        Mathf.Abs(XPos - World.hero.XPos) < radius - 0.1f) //about distance to hit
     {
-      if (House.Rooms[hasRoom].lightState != Room.LightStates.ON)
+      if (House.Rooms[CurrentLocationID].lightState != Room.LightStates.ON)
       {
         Sounds.PlayOnSource(Sounds.playerSource, Sounds.GetSoundPart("poltergeist_disappear", null, null), -1f, true); //Player hits a poltergeist
       }
@@ -230,15 +230,15 @@ public class PoltergeistBall : PoltergeistBase
       float limitWidthPoint;
       
       //Определить желаемую комнату 
-      if (lookingAt == 1)
+      if (Direction == 1)
       {
         // Target point for rolling right is radius short of the room's right wall. Past it, the
         // ball heads for the next room on the path.
-        limitWidthPoint = House.Rooms[hasRoom].cNumB + House.Rooms[hasRoom].GetWidth() - radius;
+        limitWidthPoint = House.Rooms[CurrentLocationID].cNumB + House.Rooms[CurrentLocationID].GetWidth() - radius;
         
-        if (coordX < limitWidthPoint) //Находимся в текущей комнате
+        if (XPos < limitWidthPoint) //Находимся в текущей комнате
         {
-          targetRoom = hasRoom;
+          targetRoom = CurrentLocationID;
         }
 
         else if (pathIndex != pathToPlayer.Count - 1) //Исключить выход за границы пути
@@ -255,11 +255,11 @@ public class PoltergeistBall : PoltergeistBase
 
       else //lookingAt == -1
       {
-        limitWidthPoint = House.Rooms[hasRoom].cNumB + radius;
+        limitWidthPoint = House.Rooms[CurrentLocationID].cNumB + radius;
 
-        if (coordX > limitWidthPoint) //Находимся в текущей комнате
+        if (XPos > limitWidthPoint) //Находимся в текущей комнате
         {
-          targetRoom = hasRoom;
+          targetRoom = CurrentLocationID;
         }
 
         else if (pathIndex != 0) 
@@ -278,7 +278,7 @@ public class PoltergeistBall : PoltergeistBase
       if (stateAction != Behaviours.DISAPPEAR)
       {
         //Определить желаемую точку в этой комнате
-        if (lookingAt == 1)
+        if (Direction == 1)
         {
           targetCoordX = House.Rooms[targetRoom].cNumB + House.Rooms[targetRoom].GetWidth() - radius;
         }
@@ -291,7 +291,7 @@ public class PoltergeistBall : PoltergeistBase
       
       else
       {
-        if (lookingAt == 1)
+        if (Direction == 1)
         {
           // While disappearing the target is far outside the house, so the ball keeps rolling
           // until it is removed.
@@ -336,27 +336,27 @@ public class PoltergeistBall : PoltergeistBase
   private void MoveByForcep()
   {
     //Двигаемся.
-    coordX += lookingAt * Time.deltaTime * fadeTime;
+    XPos += Direction * Time.deltaTime * fadeTime;
     
     // The ball changes room as soon as its X enters the target room's span.
-    if (coordX >= House.Rooms[targetRoom].cNumB &&
-        coordX <= House.Rooms[targetRoom].cNumB + House.Rooms[targetRoom].GetWidth() &&
-        hasRoom != targetRoom)
+    if (XPos >= House.Rooms[targetRoom].cNumB &&
+        XPos <= House.Rooms[targetRoom].cNumB + House.Rooms[targetRoom].GetWidth() &&
+        CurrentLocationID != targetRoom)
     {
       RollToRoom(targetRoom);
     }
 
     //Предел движения.
-    if ((lookingAt == 1 && coordX > targetCoordX)
+    if ((Direction == 1 && XPos > targetCoordX)
         ||
-        (lookingAt == -1 && coordX < targetCoordX))
+        (Direction == -1 && XPos < targetCoordX))
     {
       // Clamped so the ball never overshoots the target point.
-      coordX = targetCoordX;
+      XPos = targetCoordX;
       state = States.AI_FINISHED;
     }
     
     
-    ear.position = new Vector3(coordX, coordY, coordZ);   
+    Heroes_Body.position = new Vector3(XPos, YPos, ZPos);   
   }
 }

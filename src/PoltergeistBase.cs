@@ -42,42 +42,42 @@ public abstract class PoltergeistBase : Personage
 
   protected void CommonInAwake()
   {
-    ear = base.transform;
+    Heroes_Body = base.transform;
     
-    appearance = GetComponent<Renderer>();
+    Renderer = GetComponent<Renderer>();
     
     //Координаты призрака
-    coordX = ear.position.x;
-    coordY = ear.position.y;
-    coordZ = ear.position.z;
+    XPos = Heroes_Body.position.x;
+    YPos = Heroes_Body.position.y;
+    ZPos = Heroes_Body.position.z;
     
     //Отключить тени
-    appearance.castShadows = false;
-    appearance.receiveShadows = false;
+    Renderer.castShadows = false;
+    Renderer.receiveShadows = false;
 
     //Прозрачность фантома определяется игровыми параметрами
-    maxVis = 1f;
+    darkMultiplier = 1f;
     
     //Изначльное состояние - невидимость
-    vis = 0f;
+    alpha = 0f;
 
     //Real visibility
-    visibility = vis*maxVis;
+    visibility = alpha*darkMultiplier;
 
     if (visibility == 0f)
     {
-      VisibilityZero();
+      AlwaysInvisible();
     }
 
-    visRoom = -1;
-    lastRoom = -1;
+    startVisibility = -1;
+    endVisibility = -1;
     
-    currentCoordX = World.Player.coordX;
+    currentCoordX = World.hero.XPos;
   }
   
   public void AppearModeOn(float lastDisappearTime)
   {
-    SwitchVis(Visibility.Layers.LAYER_AI, 1f, lastDisappearTime);
+    FadeTo(Visibility.Layers.LAYER_AI, 1f, lastDisappearTime);
     
     stateAction = Behaviours.APPEAR;
   }
@@ -91,15 +91,15 @@ public abstract class PoltergeistBase : Personage
       
       if (World.Place == World.States.HOUSE)
       {
-        World.Main.Report("Poltergeist " + gameObject.name.ToUpper() + " appeared.", false);
+        World.logger.WriteLine("Poltergeist " + gameObject.name.ToUpper() + " appeared.", false);
         
-        if (hasRoom == World.Player.hasRoom)
+        if (CurrentLocationID == World.hero.CurrentLocationID)
         {
           TimeEvent.Create(TimeEvent.EventTypes.PHRASE, "ghost_appeared");
           
           // The ghost is on the side opposite to where the player faces.
-          if ((coordX > World.Player.coordX && World.Player.lookingAt == -1) ||
-              (coordX < World.Player.coordX && World.Player.lookingAt == 1))
+          if ((XPos > World.hero.XPos && World.hero.Direction == -1) ||
+              (XPos < World.hero.XPos && World.hero.Direction == 1))
           {
             //Behind player
             if (EnemyCommon.spirits.Count > 0)
@@ -143,7 +143,7 @@ public abstract class PoltergeistBase : Personage
     byPlayerForce = byPlayer;
     showDisappearingPhrase = showPhrase;
     
-    SwitchVis(Visibility.Layers.LAYER_AI, 0f, lastDisappearTime);
+    FadeTo(Visibility.Layers.LAYER_AI, 0f, lastDisappearTime);
     stateAction = Behaviours.DISAPPEAR;
   }
   
@@ -154,7 +154,7 @@ public abstract class PoltergeistBase : Personage
       //Really delte object
       if (World.Place == World.States.HOUSE)
       {
-        World.Main.Report("Poltergeist " + gameObject.name.ToUpper() + " disappeared.", false);
+        World.logger.WriteLine("Poltergeist " + gameObject.name.ToUpper() + " disappeared.", false);
         PoltergeistCommon.poltergeists.Remove(this);
         Destroy(gameObject);
       }
@@ -165,7 +165,7 @@ public abstract class PoltergeistBase : Personage
       }
       
       // This runs after Destroy, which takes effect at end of frame, so the phrase still fires.
-      if (showDisappearingPhrase && World.Place == World.States.HOUSE && hasRoom == World.Player.hasRoom)
+      if (showDisappearingPhrase && World.gameState == World.States.HOUSE && CurrentLocationID == World.hero.CurrentLocationID)
       {
         if (byPlayerForce)
         {
@@ -184,7 +184,7 @@ public abstract class PoltergeistBase : Personage
   {
     if (World.Place == World.States.HOUSE)
     {
-      World.Main.Report("Poltergeist " + gameObject.name.ToUpper() + " switched on SLEEP.", false);
+      World.logger.WriteLine("Poltergeist " + gameObject.name.ToUpper() + " switched on SLEEP.", false);
     }
     
     // Copies the shared static sleep time into a per-instance countdown.
@@ -202,7 +202,7 @@ public abstract class PoltergeistBase : Personage
     else
     {
       //Reset current coords
-      currentCoordX = World.Player.coordX; //Remember for new check list
+      currentCoordX = World.hero.XPos; //Remember for new check list
 
       //Statics type is default one
       if (type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_SMALL || type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_BIG)
@@ -224,16 +224,16 @@ public abstract class PoltergeistBase : Personage
   protected void DisappearStaticByFlashLight()
   {
     // Chooses the sound dose by room light.
-    if (House.Rooms[hasRoom].lightState == Room.LightStates.ON)
+    if (House.Rooms[CurrentLocationID].lightState == Room.LightStates.ON)
     {
-      House.PlayDose(House.poltergeistDoseA,
+      House.DreamTime(House.poltergeistEffectInLightRoom,
                      true, //force mix
                      true); //now
     }
     
     else
     {
-      House.PlayDose(House.poltergeistDoseB,
+      House.DreamTime(House.poltergeistEffectInDarkRoom,
                      true, //force mix
                      true); //now
     }

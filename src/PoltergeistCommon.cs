@@ -48,7 +48,7 @@ public class PoltergeistCommon {
 	
 	// Set probability coefficients of poltergeists
 	public static void aku () {
-		probabilityCoefficients = Parsing.agt(World.rv["ptgProbCoef"]);
+		probabilityCoefficients = Parsing.ConvertStringToArrayFloat(World.rv["ptgProbCoef"]);
 	}
 
 	// Set poltergeist probabilities manualy (for testing)
@@ -58,7 +58,7 @@ public class PoltergeistCommon {
 		// Entries come in name;value pairs; a trailing unpaired name is ignored, and a name only
 		// overrides when it is known and already unlocked for the current house value.
 		for (int i = 0; i < ptgsArr.Length - 1; i += 2) {
-			if (World.rw.ContainsKey(ptgsArr[i]) && World.rw[ptgsArr[i]] <= House.ࢾ)
+			if (World.gameVariables.ContainsKey(ptgsArr[i]) && World.gameVariables[ptgsArr[i]] <= House.dreamNumber)
 					akj[ptgsArr[i]] = ptgsArr[i + 1];
 		}
 	}
@@ -71,7 +71,7 @@ public class PoltergeistCommon {
 			string[] ptgArr = ptg.Value.Split(',');
 			// House.ࢣ is treated as 1-based; past the end of the coefficient table the last
 			// coefficient is reused, so later values keep the final scaling.
-			int probIndex = House.ࢣ - 1;
+			int probIndex = House.level - 1;
 			if (probIndex >= probabilityCoefficients.Length)
 				probIndex = probabilityCoefficients.Length - 1;
 			// Example: weight "20" with coefficient 1.5 gives 30, which the Poltergeist
@@ -89,20 +89,20 @@ public class PoltergeistCommon {
 		// Only the first non-disappearing poltergeist in room r is handled. The method returns
 		// true only in exactBehaviour mode; the visibility update path always reports false.
 		for (int i = 0; i < akk.Count; i++) {
-			if (akk[i].aht == r && akk[i].ajt != PoltergeistBase.Behaviours.DISAPPEAR) {
+			if (akk[i].CurrentLocationID == r && akk[i].ajt != PoltergeistBase.Behaviours.DISAPPEAR) {
 				if (exactBehaviour)
 					return true;
 
 				if (House.Rooms[r].aqb == Room.LightStates.ON) {													// Make visible
 					// ࢯ equal to 1 is the fully faded state; only then is a full fade-in with map
 					// and dialog refresh done, otherwise just a partial fade-in.
-					if (akk[i].ࢯ == 1f) {
+					if (akk[i].visibility == 1f) {
 						TimeEvent.aot(House.ࡑ);																	// Update next time event
 						akk[i].akf(PoltergeistBase.ajv, false, true);											// Fade in
-						House.ࡾ(House.ace, true, true);														// Draw map ceiling
-						if (World.rx == World.States.HOUSE && House.ach) {
-							House.abz = true;																	// Update dialog text
-							World.ࠔ.rm(akk[i].ahv, akk[i].ahw + 1.18f, GameCamera.pq, 1f, true, 1f, string.Empty);
+						House.DreamTime(House.poltergeistsEffectOnLightTurnOn, true, true);														// Draw map ceiling
+						if (World.gameState == World.States.HOUSE && House.throwOutOfPoltergeistRoom) {
+							House.isPoltergeistRevealed = true;																	// Update dialog text
+							World.gameCamera.rm(akk[i].XPos, akk[i].YPos + 1.18f, GameCamera.pq, 1f, true, 1f, string.Empty);
 						}
 					}
 					else
@@ -191,7 +191,7 @@ public class PoltergeistCommon {
 
 				// Debug time to occur
 				if (World.ࢿ)
-					World.sm.any("Poltergeist " + ptg.ala.ToUpper() + " will possibly occur in " + Mathf.Round(nextInterval).ToString(World.ࢰ) + " seconds.");
+					World.logger.WriteLine("Poltergeist " + ptg.ala.ToUpper() + " will possibly occur in " + Mathf.Round(nextInterval).ToString(World.ࢰ) + " seconds.");
 			}
 		}
 
@@ -200,7 +200,7 @@ public class PoltergeistCommon {
 			ࠂ -= Time.deltaTime;
 		else if (akp != -1) {
 			RoomLight.ࡒ(akp, Sounds.bn);
-			World.sm.any("Light was broken in room " + akp.ToString(World.ࢰ) + ".");
+			World.logger.WriteLine("Light was broken in room " + akp.ToString(World.ࢰ) + ".");
 			akp = -1;
 		}
 	}
@@ -216,15 +216,15 @@ public class PoltergeistCommon {
 		}
 		
 		if (ligths.Count == 0) {
-			World.sm.any("There are no rooms where light is turned on.");
+			World.logger.WriteLine("There are no rooms where light is turned on.");
 			return false;
 		}
 
 		// Debug messages
 		if (lightState == Room.LightStates.OFF)
-			World.sm.any("Poltergeist LIGHT_TURN_OFF has occured.");
+			World.logger.WriteLine("Poltergeist LIGHT_TURN_OFF has occured.");
 		else if (lightState == Room.LightStates.BROKEN)
-			World.sm.any("Poltergeist LIGHT_BREAK has occured.");
+			World.logger.WriteLine("Poltergeist LIGHT_BREAK has occured.");
 
 		// Make light state change
 		int lightRoomIndex = ligths[UnityEngine.Random.Range(0, ligths.Count)];
@@ -232,14 +232,14 @@ public class PoltergeistCommon {
 		// event fails and the caller does not record it.
 		if (lightState == Room.LightStates.OFF) {
 			RoomLight.asl(lightRoomIndex, lightState, false);
-			World.sm.any("Light was turned off in room " + lightRoomIndex.ToString(World.ࢰ) + ".");
+			World.logger.WriteLine("Light was turned off in room " + lightRoomIndex.ToString(World.ࢰ) + ".");
 		}
 		else if (lightState == Room.LightStates.BROKEN) {
 			// Half of light breaks happen at once; the rest play the sound first and break when
 			// the countdown in Update ends.
 			if (UnityEngine.Random.value < 0.5f) {
 				RoomLight.ࡒ(lightRoomIndex, Sounds.bn);
-				World.sm.any("Light was broken in room " + lightRoomIndex.ToString(World.ࢰ) + ".");
+				World.logger.WriteLine("Light was broken in room " + lightRoomIndex.ToString(World.ࢰ) + ".");
 			}
 			else {
 				// Gradually break light
@@ -255,8 +255,8 @@ public class PoltergeistCommon {
 
 	// Make lightning thunder form the space
 	private static bool MakeThunder () {
-		if (Lightning.ajg(World.sn.aht, false))
-			World.sm.any("Poltergeist THUNDER has occured.");
+		if (Lightning.ajg(World.hero.CurrentLocationID, false))
+			World.logger.WriteLine("Poltergeist THUNDER has occured.");
 		// Reported as occurred even when the lightning call returns false, so the global pause is
 		// still applied.
 		return true;
@@ -264,11 +264,11 @@ public class PoltergeistCommon {
 
 	// Play scary sound form the space
 	private static bool PlayScarySound () {
-		World.sm.any("Poltergeist SCARY_SOUND has occured.");
+		World.logger.WriteLine("Poltergeist SCARY_SOUND has occured.");
 		Sounds.Audio caveFullOfSnakesSfx;
 		
 		// Play with 'attacked by rats' audio (if hero is in 'rats' level)
-		if (House.Rooms[World.sn.aht].aqa == "ub2") {
+		if (House.Rooms[World.hero.CurrentLocationID].aqa == "ub2") {
 			List<Sounds.Audio> extraSounds = new List<Sounds.Audio>();
 			extraSounds.Add(Sounds.bh["bathroom_rats"]);
 			caveFullOfSnakesSfx = Sounds.cl("scary_house", null, extraSounds);
@@ -299,33 +299,33 @@ public class PoltergeistCommon {
 			}
 		    
 		    // Get room aray and one of valid point 'far enought' to spawn scary ball (enought to not scare the hero when appear)
-			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.sn.aht, World.sn.ahv - House.Rooms[World.sn.aht].ࡊ);
+			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.hero.CurrentLocationID, World.hero.XPos - House.Rooms[World.hero.CurrentLocationID].ࡊ);
 			// The search radius scales with the shared static spacing value; ball_distance doubles
 			// as the ball's height above the floor.
 			float dist = 6f * PoltergeistStatic.ale;
-			HouseBuilder.RoomPoint ballGhostPoint = PathFinding.ahg(House.Rooms, hero, dist, ball_distance);
+			HouseBuilder.RoomPoint ballGhostPoint = PathFinding.GetPointForEnemyIntoBrick(House.Rooms, hero, dist, ball_distance);
 			// Unlike static poltergeists, this checks the hero's room, not the spawn room, for an
 			// existing poltergeist.
-			if (ballGhostPoint.ࢽ != -1 && !ࢴ(World.sn.aht, true)) {
-				World.sm.any("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.ࢽ.ToString(World.ࢰ) + ").");				
+			if (ballGhostPoint.ࢽ != -1 && !ࢴ(World.hero.CurrentLocationID, true)) {
+				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.ࢽ.ToString(World.ࢰ) + ").");				
 				// The floor height is taken as level index ࣆ times 2.5.
 				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.ࢽ].ࡊ + ballGhostPoint.aeu, House.Rooms[ballGhostPoint.ࢽ].ࣆ * 2.5f + ball_distance, PoltergeistBase.aju);																																			// Ball is situated at predefined distance from floor
-				GameObject g = (GameObject)GameObject.Instantiate(House.ࡩ[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
+				GameObject g = (GameObject)GameObject.Instantiate(House.poltergeistObjects[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
 				g.transform.parent = akm;
 				g.name = "ptg_ball";
 				PoltergeistBall script = g.AddComponent<PoltergeistBall>();
 				script.ࡀ = ptgEnum;
 				script.ࢣ = ball_distance;
-				script.aht = ballGhostPoint.ࢽ;
+				script.CurrentLocationID = ballGhostPoint.ࢽ;
 				akk.Add(script);
 				return true;
 			}
 			if (World.ࢿ)
-				World.sm.any("Poltergeist " + ballName.ToUpper() + " has not occured because of lack of space (room " + ballGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
+				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has not occured because of lack of space (room " + ballGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
 		}
 		else {
 			if (World.ࢿ)
-				World.sm.any("Poltergeist " + ballName.ToUpper() + " has not occured because hero is not in NORMAL state.");
+				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has not occured because hero is not in NORMAL state.");
 		}
 		return false;
 	}
@@ -383,30 +383,30 @@ public class PoltergeistCommon {
 
 		if (World.sn.ࢽ == Hero.States.NORMAL) {
 		    // Get room aray and one of valid point near wall to align poltergeist mesh (do not align poltergeist in small forbidden room index zone)
-			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.sn.aht, World.sn.ahv - House.Rooms[World.sn.aht].ࡊ);
+			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.hero.CurrentLocationID, World.hero.XPos - House.Rooms[World.hero.CurrentLocationID].ࡊ);
 			float deltaDir = 6f * PoltergeistStatic.ale;
 			// The hero's facing is negated so the spawn point is searched for on the side the hero
 			// is not looking toward.
-			HouseBuilder.RoomPoint staticGhostPoint = PathFinding.ahg(House.Rooms, hero, deltaDir, dist, -1 * World.sn.ahx);
+			HouseBuilder.RoomPoint staticGhostPoint = PathFinding.GetPointForEnemyIntoBrick(House.Rooms, hero, deltaDir, dist, -1 * World.hero.Direction);
 			if (staticGhostPoint.ࢽ != -1 && !ࢴ(staticGhostPoint.ࢽ, true)) {
-				World.sm.any("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
+				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
 				Vector3 pos = new Vector3(House.Rooms[staticGhostPoint.ࢽ].ࡊ + staticGhostPoint.aeu, House.Rooms[staticGhostPoint.ࢽ].ࣆ * 2.5f + PoltergeistStatic.ald, PoltergeistBase.aju);	// Static poltergeist is situated at predefined distance from floor
-				GameObject g = (GameObject)GameObject.Instantiate(House.ࡩ[ptgName], pos, World.so);
+				GameObject g = (GameObject)GameObject.Instantiate(House.poltergeistObjects[ptgName], pos, World.identity);
 				g.transform.parent = akm;
 				g.name = ptgName;
 				PoltergeistStatic script = g.AddComponent<PoltergeistStatic>();
 				script.ࡀ = ptgEnum;
-				script.aht = staticGhostPoint.ࢽ;
+				script.CurrentLocationID = staticGhostPoint.ࢽ;
 				script.ࢲ = dist;
 				akk.Add(script);
 				return true;
 			}
 			if (World.ࢿ)
-				World.sm.any("Poltergeist " + ptgName.ToUpper() + " has not occured because of lack of space (room " + staticGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
+				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has not occured because of lack of space (room " + staticGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
 		}
 		else {
 			if (World.ࢿ)
-				World.sm.any("Poltergeist " + ptgName.ToUpper() + " has not occured because hero is not in NORMAL state.");
+				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has not occured because hero is not in NORMAL state.");
 		}
 		return false;
 	}
@@ -432,7 +432,7 @@ public class PoltergeistCommon {
 			ࢉ = alc();
 
 			if (World.ࢿ)
-				World.sm.any("Poltergeist " + ala.ToUpper() + " will possibly occur in " + Mathf.Round(ࢉ).ToString(World.ࢰ) + " seconds.");
+				World.logger.WriteLine("Poltergeist " + ala.ToUpper() + " will possibly occur in " + Mathf.Round(ࢉ).ToString(World.ࢰ) + " seconds.");
 		}
 		// Calculate poltergeist occurence interval
 		public float alc () {

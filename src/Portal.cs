@@ -63,14 +63,14 @@ public class Portal : Personage
   
   private void Awake()
   {
-    t = base.transform;
+    Heroes_Body = base.transform;
     portalRenderer = base.renderer;
-    distanceFactor = 1;
+    darkMultiplier = 1;
     alpha = 0;
     // _alpha is alpha scaled by distanceFactor; every alpha change below recomputes it so the two
     // stay in step.
-    _alpha = alpha * distanceFactor;
-    shader = shaderCustomTransparentDirectional = Shader.Find("Custom/Portal");
+    visibility = alpha * darkMultiplier;
+    lost = find = Shader.Find("Custom/Portal");
     updatePlaneAlpha = 0;
     updatePlaneAlphaTime = 1;
     // Fade speed in alpha per second; with updatePlaneAlphaTime = 1 a full fade from 0 to 1 is
@@ -84,7 +84,7 @@ public class Portal : Personage
     // here; e.g. growTime 20, breakLightTime 5 gives 15 s before BeforeOpen.
     timeToGrow = growTime - breakLightTime;
     timeToRestore = breakLightTime + 1;
-		if (World.debug) World.gui.SayPhrase(name.ToUpper() + " will open in " + Mathf.Round(timeToGrow + breakLightTime)  + " seconds.", false);
+		if (World.debug) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToGrow + breakLightTime)  + " seconds.", false);
     PoltergeistCommon.UpdateVariables();
   }
   
@@ -99,9 +99,9 @@ public class Portal : Personage
 	Vector3 cornerD = portalCam.WorldToViewportPoint(transform.Find("3").transform.position);
 	// The camera view is built around x shifted back by roomStartPosX, so the quad sits in
 	// room-local space while the portal object itself is offset by 100 per portal.
-	float X = x - roomStartPosX;
-	float Y = y;
-	float Z = z;
+	float X = XPos - roomStartPosX;
+	float Y = YPos;
+	float Z = ZPos;
 
 	
 	// A new mesh is made every frame so the UVs follow the portal camera's view of the corners; uv
@@ -161,13 +161,13 @@ public class Portal : Personage
       if(states == States.SPAWN_MONSTER || states == States.IDLE) if(eyeStates == EyeStates.OPEN) UpdateOpenedEye();
       if(states == States.SPAWN_MONSTER || states == States.IDLE) if(eyeStates == EyeStates.BLINK) UpdateBlinkEye();
     }
-    if(visibility == VisibilityStates.CHANGE && objectRenderer != null) UpdateState();
+    if(state == VisibilityStates.CHANGE && Renderer != null) UpdateVisibilty();
   }
   
   private void Grow()
   {
     // The timer runs only while not in building 1 / district 1, or while a room light is fading.
-    if(House.building != 1 || House.currentDistrict != 1 || RoomLight.isFading)
+    if(House.level != 1 || House.dreamNumber != 1 || RoomLight.isFading)
     {
       if(timeToGrow > 0) timeToGrow -= Time.deltaTime;
       else
@@ -188,21 +188,21 @@ public class Portal : Personage
   
   private void BeforeOpen()
   {
-    World.gui.SayPhrase(name.ToUpper() + " switched on BEFORE_OPEN.", false);
+    World.logger.WriteLine(name.ToUpper() + " switched on BEFORE_OPEN.", false);
     
     // Returns -1 when every room except room 0 already holds a portal.
     int roomIndex = PortalCommon.GetRandomRoom(House.Rooms);
     if(roomIndex != -1)
     {
-      currRoom = roomIndex;
-      x = House.Rooms[currRoom].GetCenter() + roomStartPosX;
+      CurrentLocationID = roomIndex;
+      XPos = House.Rooms[CurrentLocationID].GetCenter() + roomStartPosX;
       // Rooms are 2.5 units tall; +0.5 puts the portal at mid-height of the floor, e.g. floor 1
       // gives y = 3.75.
-      y = 2.5f * (House.Rooms[currRoom].floor + 0.5f);
-      z = distFromWalls;
-      t.position = new Vector3(x, y, z);
+      YPos = 2.5f * (House.Rooms[CurrentLocationID].floor + 0.5f);
+      ZPos = distFromWalls;
+      Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
       gameObject.SetActive(true);
-      House.Rooms[currRoom].portalIndex = portalIndex;
+      House.Rooms[CurrentLocationID].portalIndex = portalIndex;
       // If the grow time is no longer than the light-break lead, the portal opens after growTime
       // and growTime is raised past breakLightTime so the next cycle keeps this order.
       if(growTime <= breakLightTime)
@@ -212,17 +212,17 @@ public class Portal : Personage
       }
       else timeToOpen = breakLightTime;
       
-      if(House.Rooms[currRoom].lightState != Room.LightStates.BROKEN)
+      if(House.Rooms[CurrentLocationID].lightState != Room.LightStates.BROKEN)
       {
-        RoomLight.BreakLight(currRoom, Sounds.generic);
-        PoltergeistCommon.timeInHouse = House.timeInHouse;
-		if (World.debug) World.gui.SayPhrase(name.ToUpper() + " will open in " + Mathf.Round(timeToOpen) + " seconds. Light was broken in room " + currRoom.ToString(World.sysCulture) + ".", false);
+        RoomLight.BreakLight(CurrentLocationID, Sounds.generic);
+        PoltergeistCommon.timeInHouse = House.ࡑ;
+		if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToOpen) + " seconds. Light was broken in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
       }
       else
       {
-		if (World.debug) World.gui.SayPhrase(name.ToUpper() + " will open in " + Mathf.Round(timeToOpen) + " seconds. Light was already broken in room " + currRoom.ToString(World.sysCulture) + ".", false);
+		if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToOpen) + " seconds. Light was already broken in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
       }
-      Lightning.Strike(currRoom, true);
+      Lightning.Strike(CurrentLocationID, true);
       
       // touch is false from here until Close, marking the portal as in play.
       touch = false;
@@ -231,7 +231,7 @@ public class Portal : Personage
     }
     else
     {
-	  World.gui.SayPhrase("There are no available rooms for " + name.ToUpper() + ".", false);
+	  World.logger.WriteLine("There are no available rooms for " + name.ToUpper() + ".", false);
       Restore();
     }
   }
@@ -241,7 +241,7 @@ public class Portal : Personage
     if(timeToOpen > 0) timeToOpen -= Time.deltaTime;
     else
     {
-      World.gui.SayPhrase(name.ToUpper() + " opened in room " + currRoom.ToString(World.sysCulture) + ".", false);
+      World.logger.WriteLine(name.ToUpper() + " opened in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
       if(enemyType == EnemyCommon.EnemyTypes.NONE) GoIdle();
       else Spawn();
       
@@ -274,13 +274,13 @@ public class Portal : Personage
     quadObj.transform.parent = PortalCommon.portals;
     portalMesh = quadObj.AddComponent<MeshFilter>();
     MeshRenderer portalPlaneRenderer = (MeshRenderer)quadObj.AddComponent(typeof(MeshRenderer));
-    objectRenderer = quadObj.renderer;
+    Renderer = quadObj.renderer;
     // The plane stays hidden until SwitchRoomPhraseHappened starts the fade in.
-    objectRenderer.enabled = false;
+    Renderer.enabled = false;
     
-	float X = x - roomStartPosX;
-	float Y = y;
-	float Z = z;
+	float X = XPos - roomStartPosX;
+	float Y = YPos;
+	float Z = ZPos;
 
 	
 	Mesh mesh = new Mesh();
@@ -315,29 +315,29 @@ public class Portal : Personage
     
     if(smoke)
     {
-      smokeRef = (GameObject)GameObject.Instantiate(House.particles["portal_smoke"], Vector3.zero, Quaternion.identity);
-      smokeRef.transform.parent = t.Find("particle1");
+      smokeRef = (GameObject)GameObject.Instantiate(House.poltergeistObjects["portal_smoke"], Vector3.zero, Quaternion.identity);
+      smokeRef.transform.parent = Heroes_Body.Find("particle1");
       smokeRef.transform.localPosition = Vector3.zero;
       smokeRef.transform.localRotation = Quaternion.identity;
     }
     
     noMonsters = false;
     // If the player is already in the room the fade starts at once.
-    if(World.player.currRoom == currRoom) SwitchRoomPhraseHappened();
+    if(World.hero.CurrentLocationID == CurrentLocationID) SwitchRoomPhraseHappened();
     if(!World.sandboxMode)
     {
-      RoomDoor.UpdateRooms(House.Rooms, currRoom, 0.8f);
+      RoomDoor.UpdateRooms(House.Rooms, CurrentLocationID, 0.8f);
       RoomDoor.UpdateVariables();
     }
     timeToBlink = UnityEngine.Random.Range(5, 10);
-    PoltergeistCommon.timeInHouse = House.timeInHouse;
+    PoltergeistCommon.timeInHouse = House.ࡑ;
 	
 	Sounds.Play(Sounds.generic, Sounds.audio["portal_open"], -1, true);
   }
   
   public void SwitchRoomPhraseHappened()
   {
-    objectRenderer.enabled = true;
+    Renderer.enabled = true;
     // Fade time is scaled to the alpha still missing, so a partly faded plane does not take a full
     // second.
     updatePlaneAlphaTime = (1 - alpha) / updatePlaneAlphaInc;
@@ -353,13 +353,13 @@ public class Portal : Personage
       // The step grows with elapsed time rather than being a fixed rate, so alpha may overshoot 1
       // before the else branch clamps it.
       alpha += updatePlaneAlphaInterpolator * updatePlaneAlphaInc;
-      _alpha = alpha * distanceFactor;
+      visibility = alpha * darkMultiplier;
       portalMaterial.SetFloat("_Alpha", alpha);
     }
     else
     {
       alpha = 1;
-      _alpha = alpha * distanceFactor;
+      visibility = alpha * darkMultiplier;
       portalMaterial.SetFloat("_Alpha", alpha);
       updatePlaneAlpha = 0;
       // noMonsters turns true only once the plane is fully visible; ClosePortal reads it to decide
@@ -370,10 +370,10 @@ public class Portal : Personage
   
   private void Spawn()
   {
-    World.gui.SayPhrase(name.ToUpper() + " switched on SPAWN.", false);
+    World.logger.WriteLine(name.ToUpper() + " switched on SPAWN.", false);
     timeToSpawn = spawnMonsterTime = UnityEngine.Random.Range(spawnMonsterTimeMin, spawnMonsterTimeMax);
     states = States.SPAWN_MONSTER;
-	if (World.debug) World.gui.SayPhrase(name.ToUpper() + " will spawn monster " + enemyType.ToString().ToUpper() + " in " + Mathf.Round(timeToSpawn) + " seconds.", false);
+	if (World.debug) World.logger.WriteLine(name.ToUpper() + " will spawn monster " + enemyType.ToString().ToUpper() + " in " + Mathf.Round(timeToSpawn) + " seconds.", false);
   }
   
   private void UpdateSpawnMonster()
@@ -382,26 +382,26 @@ public class Portal : Personage
     else
     {
       // The monster spawns at the portal's room-local x, matching the quad offset.
-      enemyRef = EnemyCommon.GetEnemy(enemyType, currRoom, x - roomStartPosX, enemyDesc);
+      enemyRef = EnemyCommon.GetEnemy(enemyType, CurrentLocationID, XPos - roomStartPosX, enemyDesc);
       GoIdle();
     }
   }
   
   private void GoIdle()
   {
-    World.gui.SayPhrase(name.ToUpper() + " switched on IDLE.", false);
+    World.logger.WriteLine(name.ToUpper() + " switched on IDLE.", false);
     states = States.IDLE;
   }
   
   public void Close(bool destroyMonster)
   {
     touch = true;
-    World.gui.SayPhrase(name.ToUpper() + " was closed.", false);
+    World.logger.WriteLine(name.ToUpper() + " was closed.", false);
     GameObject.Destroy(cameraObj);
     GameObject.Destroy(quadObj);
     // The monster is destroyed only when requested; otherwise it stays after the portal closes.
     if(destroyMonster && enemyRef != null) enemyRef.Destroy();
-    House.Rooms[currRoom].portalIndex = -1;
+    House.Rooms[CurrentLocationID].portalIndex = -1;
     World.player.enemyPortalIndex = -1;
     if(smoke)GameObject.Destroy(smokeRef);
     // Restore must come before BreakLights, which restores lights only when CountPortals reaches
@@ -412,7 +412,7 @@ public class Portal : Personage
   
   private void Restore()
   {
-    World.gui.SayPhrase(name.ToUpper() + " switched on RESTORE.", false);
+    World.logger.WriteLine(name.ToUpper() + " switched on RESTORE.", false);
     timeToRestore = UnityEngine.Random.Range(restoreTimeMin, restoreTimeMax);
     // If the restore wait is shorter than the light-break lead, the whole wait is used; else the
     // lead is taken off, e.g. restore 12, breakLightTime 5 gives 7.
@@ -420,7 +420,7 @@ public class Portal : Personage
     else timeToClose = timeToRestore - breakLightTime;
     states = States.RESTORE;
     PoltergeistCommon.UpdateVariables();
-	if (World.debug) World.gui.SayPhrase(name.ToUpper() + " will restore in " + Mathf.Round(timeToRestore).ToString(World.sysCulture) + " seconds.", false);
+	if (World.debug) World.logger.WriteLine(name.ToUpper() + " will restore in " + Mathf.Round(timeToRestore).ToString(World.sysCulture) + " seconds.", false);
   }
   
   private void UpdateRestore()
@@ -449,14 +449,14 @@ public class Portal : Personage
     {
       updatePlaneAlphaInterpolator += Time.deltaTime;
       alpha -= updatePlaneAlphaInterpolator * updatePlaneAlphaInc;
-      _alpha = alpha * distanceFactor;
+      visibility = alpha * darkMultiplier;
       portalMaterial.SetFloat("_Alpha", alpha);
     }
     else
     {
-      objectRenderer.enabled = false;
+      Renderer.enabled = false;
       alpha = 0;
-      _alpha = alpha * distanceFactor;
+      visibility = alpha * darkMultiplier;
       portalMaterial.SetFloat("_Alpha", alpha);
       updatePlaneAlpha = 0;
       noMonsters = false;

@@ -11,7 +11,7 @@ public class PortalCommon
   
   public static void SetPortals()
   {
-    World.gui.SayPhrase("Read PORTAL settings.", false);
+    World.logger.WriteLine("Read PORTAL settings.", false);
     List<string> enemyList = new List<string>();
     // Enemies are chosen only from classes known to EnemyCommon and unlocked at or below the
     // current district.
@@ -19,7 +19,7 @@ public class PortalCommon
     {
       foreach(KeyValuePair<string, int> pair in World.enemyDistricts)
       {
-        if(EnemyCommon.classes.ContainsKey(pair.Key) && pair.Value <= House.currentDistrict)
+        if(EnemyCommon.classes.ContainsKey(pair.Key) && pair.Value <= House.dreamNumber)
         {
           enemyList.Add(pair.Key);
         }
@@ -53,7 +53,7 @@ public class PortalCommon
         // no monster.
         if(enemyName != "none_strict")
         {
-          GameObject portalObj = (GameObject)GameObject.Instantiate(House.particles["portal"], new Vector3(0, 0, 0), Quaternion.AngleAxis(180, new Vector3(0, 1, 0)));
+          GameObject portalObj = (GameObject)GameObject.Instantiate(House.poltergeistObjects["portal"], new Vector3(0, 0, 0), Quaternion.AngleAxis(180, new Vector3(0, 1, 0)));
           portalObj.transform.parent = portals;
           portalObj.transform.position = new Vector3(0, -1000, 0);
           portalObj.name = "portal_" + (i + 1).ToString(World.sysCulture);
@@ -72,18 +72,18 @@ public class PortalCommon
           portal.restoreTimeMax = Convert.ToSingle(description["portalRestoreTimeMax"], World.sysCulture);
           portal.smoke = Convert.ToBoolean(description["portalSmoke"], World.sysCulture);
           
-          if(enemyName == "invalid") House.AddParticle(enemyName, "Personage/Invalid/InvalidPrefab");
-          else if(enemyName == "ghost") House.AddParticle(enemyName, "Personage/Ghost/GhostPrefab");
-          else if(enemyName == "spider") House.AddParticle(enemyName, "Personage/Spiderman/SpidermanPrefab");
-          else if(enemyName == "candles") House.AddParticle(enemyName, "Personage/Candles/CandlesPrefab");
-          else if(enemyName == "twin") House.AddParticle(enemyName, "Personage/Hero/HeroPrefab");
-          else if(enemyName == "bed") House.AddParticle(enemyName, "Personage/Bed/creepy_bed");
+          if(enemyName == "invalid") House.AddModel(enemyName, "Personage/Invalid/InvalidPrefab");
+          else if(enemyName == "ghost") House.AddModel(enemyName, "Personage/Ghost/GhostPrefab");
+          else if(enemyName == "spider") House.AddModel(enemyName, "Personage/Spiderman/SpidermanPrefab");
+          else if(enemyName == "candles") House.AddModel(enemyName, "Personage/Candles/CandlesPrefab");
+          else if(enemyName == "twin") House.AddModel(enemyName, "Personage/Hero/HeroPrefab");
+          else if(enemyName == "bed") House.AddModel(enemyName, "Personage/Bed/creepy_bed");
           else if(enemyName == "footprints")
           {
-            House.AddParticle("footprints_ceiling_small", "Personage/Footprints/footprints_ceiling_s");
-            House.AddParticle("footprints_ceiling_big", "Personage/Footprints/footprints_ceiling_b");
-            House.AddParticle("footprints_floor_small", "Personage/Footprints/footprints_floor_s");
-            House.AddParticle("footprints_floor_big", "Personage/Footprints/footprints_floor_b");
+            House.AddModel("footprints_ceiling_small", "Personage/Footprints/footprints_ceiling_s");
+            House.AddModel("footprints_ceiling_big", "Personage/Footprints/footprints_ceiling_b");
+            House.AddModel("footprints_floor_small", "Personage/Footprints/footprints_floor_s");
+            House.AddModel("footprints_floor_big", "Personage/Footprints/footprints_floor_b");
           }
           
           if(enemyName == "none")
@@ -98,12 +98,12 @@ public class PortalCommon
           }
           portal.enemyDesc = enemyDesc;
           portalsArray.Add(portal);
-          if(World.debug) World.gui.SayPhrase(portalFiles[i] + " -- " + enemyName, false);
+          if(World.debug) World.logger.WriteLine(portalFiles[i] + " -- " + enemyName, false);
         }
-        else World.gui.SayPhrase("Portal '" + portalFiles[i] + "' will NOT open because there are no enemies for it to spawn.", false);
+        else World.logger.WriteLine("Portal '" + portalFiles[i] + "' will NOT open because there are no enemies for it to spawn.", false);
       }
     }
-    if(World.debug) World.gui.SayPhrase("Portals count is " + portalsArray.Count  + ".", false);
+    if(World.debug) World.logger.WriteLine("Portals count is " + portalsArray.Count  + ".", false);
   }
   
   public static void ClosePortal(int roomIndex)
@@ -117,9 +117,9 @@ public class PortalCommon
         || portalsArray[portalIndex].states == Portal.States.SPAWN_MONSTER
         || portalsArray[portalIndex].states == Portal.States.IDLE)
       {
-        TimeEvent.FalsifyEnableBurningObjectEvent(House.timeInHouse);
+        TimeEvent.FalsifyEnableBurningObjectEvent(House.ࡑ);
         // Close calls Restore, which sets the state to RESTORE before the check below.
-        portalsArray[portalIndex].Close(House.applySelfDestruction);
+        portalsArray[portalIndex].Close(House.enemyDiesAfterPortalWasClosed);
           
         if(portalsArray[portalIndex].states != Portal.States.BEFORE_OPEN)
         {
@@ -127,7 +127,7 @@ public class PortalCommon
           // had fully faded in.
           if(portalsArray[portalIndex].noMonsters)
           {
-            House.UpdateAllConnections(House.doorsConnection, true, true);
+            House.DreamTime(House.portalClosedHeroEffect, true, true);
             Achievements.IncreaseCounter("PORTAL_LIGHTED");
             if(World.state == World.States.HOUSE) World.gameCamera.SwitchOnShake(0.7f, 0.05f, 0.4f, 0.1f, 0.15f);
           }
@@ -148,7 +148,7 @@ public class PortalCommon
     List<int> zeroDoorsRoomIndexList = new List<int>();
     for(int j = 0; j < roomIndexList.Count; j ++)
     {
-      if(roomIndexList[j] != World.player.currRoom)
+      if(roomIndexList[j] != World.hero.CurrentLocationID)
       {
         // Preferred rooms exclude the player's room and are those with no door and no zero-length
         // doors, or one door whose second slot is empty; otherwise any free room is used, even the

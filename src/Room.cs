@@ -196,7 +196,7 @@ public class Room
 		}
 		// When House.ࢣ is 1 the room starts with all furniture shown; otherwise it starts at the
 		// lowest stage and is revealed later.
-		if (House.ࢣ == 1)
+		if (House.level == 1)
 		{
 			stage = RoomCommon.Stages.FULL;
 		}
@@ -296,7 +296,7 @@ public class Room
 		{
 			interior_name = GetInteriorKey();
 		}
-		if (House.ࢣ == 1)
+		if (House.level == 1)
 		{
 			stage = RoomCommon.Stages.FULL;
 		}
@@ -320,7 +320,7 @@ public class Room
 		{
 			has_interior_objects = true;
 		}
-		if (House.acx && RoomCommon.arl[interior_name].arr.asa != string.Empty)
+		if (House.poltergeistsEnabled && RoomCommon.arl[interior_name].arr.asa != string.Empty)
 		{
 			has_poltergeist = true;
 		}
@@ -333,9 +333,9 @@ public class Room
 		// at 100.
 		light_level = ((light_state == LightStates.BROKEN) ? 0f : 100f);
 		power_level = ((!power_on) ? 0f : 100f);
-		if (UnityEngine.Random.value <= House.acs)
+		if (UnityEngine.Random.value <= House.clockLevelBeginProbability)
 		{
-			event_time = UnityEngine.Random.Range(House.ࡱ, House.acg);
+			event_time = UnityEngine.Random.Range(House.clockAppearTimeMin, House.clockAppearTimeMax);
 		}
 	}
 
@@ -385,10 +385,10 @@ public class Room
 	/// </summary>
 	public void PickInterior()
 	{
-		interior_name = Parsing.agp(House.ࡣ, GetInteriorKey(with_type: false));
+		interior_name = Parsing.agp(House.RoomTypes, GetInteriorKey(with_type: false));
 		if (!RoomCommon.arl[interior_name].aru)
 		{
-			House.ࡣ.Remove(interior_name);
+			House.RoomTypes.Remove(interior_name);
 		}
 		interior_type = (int)char.GetNumericValue(interior_name[interior_name.Length - 1]);
 	}
@@ -539,11 +539,11 @@ public class Room
 							// For "b2", a VisibilityHandler is attached on each activation.
 							// Activating again adds another one.
 							VisibilityHandler visibilityHandler = poltergeist.animated_object.AddComponent<VisibilityHandler>();
-							visibilityHandler.ut = poltergeist.animated_visibility;
+							visibilityHandler.visibility = poltergeist.animated_visibility;
 						}
 						else if (interior_name == "us1" || interior_name == "us2" || interior_name == "ub2" || interior_name == "ub3")
 						{
-							poltergeist.animated_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 2f);
+							poltergeist.animated_visibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 2f);
 						}
 						else
 						{
@@ -578,14 +578,14 @@ public class Room
 	{
 		if (SetPoltergeistActive(active: true, animated: true))
 		{
-			for (int i = 0; i < House.abq.Count; i++)
+			for (int i = 0; i < House.PoltergeistChances.Count; i++)
 			{
-				string key = House.abq.Keys.ElementAt(i);
-				House.abq[key] = House.abq[key] + House.ࡆ;
+				string key = House.PoltergeistChances.Keys.ElementAt(i);
+				House.PoltergeistChances[key] = House.PoltergeistChances[key] + House.invisibilityRate;
 			}
-			House.abq[RoomCommon.arl[interior_name].arr.asa] = House.ࠆ;
+			House.PoltergeistChances[RoomCommon.arl[interior_name].arr.asa] = House.poltergeistEffect;
 			poltergeist_activated = true;
-			World.sm.any("Animated poltergeist " + RoomCommon.arl[interior_name].arr.asa.ToUpper() + " was activated.", false);
+			World.logger.WriteLine("Animated poltergeist " + RoomCommon.arl[interior_name].arr.asa.ToUpper() + " was activated.", false);
 			return true;
 		}
 		return false;
@@ -609,17 +609,17 @@ public class Room
 		if (interior_objects[key].instance != null)
 		{
 			// Starts a fade-out unless one toward alpha 0 is already in progress.
-			if (interior_objects[key].instance.activeSelf && !show && (interior_objects[key].visibility.ࢳ != Visibility.VisibilityStates.CHANGE || interior_objects[key].visibility.ahz != 0f))
+			if (interior_objects[key].instance.activeSelf && !show && (interior_objects[key].visibility.state != Visibility.VisibilityStates.CHANGE || interior_objects[key].visibility.darkMultiplier != 0f))
 			{
-				interior_objects[key].visibility.aik(Visibility.Layers.LAYER_WORLD, 0f, 1f);
+				interior_objects[key].visibility.FadeTo(Visibility.Layers.LAYER_WORLD, 0f, 1f);
 			}
 			if (!interior_objects[key].instance.activeSelf && show)
 			{
 				interior_objects[key].instance.SetActive(value: true);
 				// Starts a fade-in unless one toward alpha 1 is already in progress.
-				if (interior_objects[key].visibility.ࢳ != Visibility.VisibilityStates.CHANGE || interior_objects[key].visibility.ahz != 1f)
+				if (interior_objects[key].visibility.state != Visibility.VisibilityStates.CHANGE || interior_objects[key].visibility.darkMultiplier != 1f)
 				{
-					interior_objects[key].visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+					interior_objects[key].visibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
 				}
 			}
 			if (show)
@@ -842,8 +842,8 @@ public class Room
 			stage_objects.interior_dynamic.transform.parent = parent;
 			stage_objects.interior_dynamic.layer = layer;
 			stage_objects.interior_dynamic_visibility = stage_objects.interior_dynamic.AddComponent<Visibility>();
-			stage_objects.interior_dynamic_visibility.aid = stage_objects.interior_dynamic.renderer;
-			stage_objects.interior_dynamic_visibility.aie = true;
+			stage_objects.interior_dynamic_visibility.Renderer = stage_objects.interior_dynamic.renderer;
+			stage_objects.interior_dynamic_visibility.enableDeactivation = true;
 			// Each dynamic object becomes visible from its own stage onward. These thresholds must
 			// match the ones in AdvanceStage.
 			if ((interior_name == "b1" && stage >= RoomCommon.Stages.HIGH) || (interior_name == "s3" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "us2" && stage >= RoomCommon.Stages.MEDIUM))
@@ -871,8 +871,8 @@ public class Room
 	private void AddStageVisibility(int index, RoomCommon.Stages target_stage)
 	{
 		stage_objects.object_visibilities[target_stage] = stage_objects.object_variations[target_stage].AddComponent<Visibility>();
-		stage_objects.object_visibilities[target_stage].aid = stage_objects.object_variations[target_stage].renderer;
-		stage_objects.object_visibilities[target_stage].aie = true;
+		stage_objects.object_visibilities[target_stage].Renderer = stage_objects.object_variations[target_stage].renderer;
+		stage_objects.object_visibilities[target_stage].enableDeactivation = true;
 		if (stage == target_stage)
 		{
 			stage_objects.object_visibilities[target_stage].aij(Visibility.Layers.LAYER_WORLD, 1f);
@@ -881,7 +881,7 @@ public class Room
 		{
 			stage_objects.object_visibilities[target_stage].aij(Visibility.Layers.LAYER_WORLD, 0f);
 		}
-		stage_objects.object_visibilities[target_stage].ࡓ = index;
+		stage_objects.object_visibilities[target_stage].startVisibility = index;
 	}
 
 	/// <summary>
@@ -893,7 +893,7 @@ public class Room
 	{
 		stage++;
 		stage_objects.object_variations[stage].SetActive(value: true);
-		stage_objects.object_visibilities[stage].aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+		stage_objects.object_visibilities[stage].FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
 		if (stage == RoomCommon.Stages.HIGH)
 		{
 			stage = RoomCommon.Stages.FULL;
@@ -901,12 +901,12 @@ public class Room
 		if ((interior_name == "b1" && stage >= RoomCommon.Stages.HIGH) || (interior_name == "s3" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "us2" && stage >= RoomCommon.Stages.MEDIUM))
 		{
 			stage_objects.interior_dynamic.SetActive(value: true);
-			stage_objects.interior_dynamic_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+			stage_objects.interior_dynamic_visibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
 		}
 		if ((interior_name == "s1" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "s2" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "s3" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "ub1" && stage >= RoomCommon.Stages.MEDIUM))
 		{
 			poltergeist.static_object.SetActive(value: true);
-			poltergeist.static_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+			poltergeist.static_visibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
 		}
 		// The delayed-appear sound is replayed through World.sn and replaced with a new instance;
 		// other sounds are played once.
@@ -930,8 +930,8 @@ public class Room
 	{
 		clock = default(Clock);
 		Vector3 position = new Vector3(x + RoomCommon.arl[interior_name].ࠋ, (float)floor * 2.5f, RoomCommon.arl[interior_name].ࡠ);
-		clock.clock_instance = UnityEngine.Object.Instantiate(House.ࡩ["clock"], position, World.so) as GameObject;
-		clock.clock_selected = UnityEngine.Object.Instantiate(House.ࡩ["clock_selection"], position, World.so) as GameObject;
+		clock.clock_instance = UnityEngine.Object.Instantiate(House.poltergeistObjects["clock"], position, World.identity) as GameObject;
+		clock.clock_selected = UnityEngine.Object.Instantiate(House.poltergeistObjects["clock_selection"], position, World.identity) as GameObject;
 		clock.clock_instance.name = "clock_" + index.ToString(World.ࢰ);
 		clock.clock_selected.name = "clock_selection_" + index.ToString(World.ࢰ);
 		clock.clock_selected.SetActive(value: false);
@@ -949,26 +949,26 @@ public class Room
 		clock.clock_visibility = clock.clock_instance.AddComponent<Visibility>();
 		clock.hour_visibility = clock.clock_hour_hand.AddComponent<Visibility>();
 		clock.minute_visibility = clock.clock_minute_hand.AddComponent<Visibility>();
-		clock.clock_visibility.aid = clock.clock_instance.renderer;
-		clock.hour_visibility.aid = clock.clock_hour_hand.renderer;
-		clock.minute_visibility.aid = clock.clock_minute_hand.renderer;
-		clock.minute_visibility.ࠂ = (clock.hour_visibility.ࠂ = Shader.Find("Transparent/Diffuse"));
+		clock.clock_visibility.Renderer = clock.clock_instance.renderer;
+		clock.hour_visibility.Renderer = clock.clock_hour_hand.renderer;
+		clock.minute_visibility.Renderer = clock.clock_minute_hand.renderer;
+		clock.minute_visibility.find = (clock.hour_visibility.find = Shader.Find("Transparent/Diffuse"));
 		clock.clock_visibility.aij(Visibility.Layers.LAYER_WORLD, alpha);
 		clock.hour_visibility.aij(Visibility.Layers.LAYER_WORLD, alpha);
 		clock.minute_visibility.aij(Visibility.Layers.LAYER_WORLD, alpha);
-		clock.clock_visibility.ࡍ = true;
-		clock.clock_visibility.ࠊ = index;
+		clock.clock_visibility.destructionRenderer = true;
+		clock.clock_visibility.endVisibility = index;
 		if (alpha == 0f)
 		{
-			clock.clock_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
-			clock.hour_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
-			clock.minute_visibility.aik(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+			clock.clock_visibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+			clock.hour_visibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
+			clock.minute_visibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
 		}
 		else if (alpha == 1f)
 		{
 			AddClockSelection();
 		}
-		clock.clock_arrow_move_start_value = UnityEngine.Random.Range(House.ࢉ, House.ࠉ);
+		clock.clock_arrow_move_start_value = UnityEngine.Random.Range(House.clockTimeBonusMin, House.clockTimeBonusMax);
 		if (play_sound)
 		{
 			Sounds.co(Sounds.bn, World.sn.ࠔ);
@@ -986,13 +986,13 @@ public class Room
 		ActiveInteriorObject value = default(ActiveInteriorObject);
 		value.instance = clock.clock_selected;
 		value.visibility = value.instance.AddComponent<Visibility>();
-		value.visibility.aid = value.instance.renderer;
-		value.visibility.aih = (value.visibility.ࠂ = Shader.Find("Custom/Selection"));
-		value.visibility.aic = 0.2f;
-		value.visibility.aie = true;
-		value.visibility.ahy = 1f;
-		value.visibility.ahz = 0f;
-		value.visibility.ࢯ = value.visibility.ahy * value.visibility.ahz;
+		value.visibility.Renderer = value.instance.renderer;
+		value.visibility.lost = (value.visibility.find = Shader.Find("Custom/Selection"));
+		value.visibility.velocityFinal = 0.2f;
+		value.visibility.enableDeactivation = true;
+		value.visibility.alpha = 1f;
+		value.visibility.darkMultiplier = 0f;
+		value.visibility.visibility = value.visibility.alpha * value.visibility.darkMultiplier;
 		interior_objects["clock"] = value;
 	}
 }

@@ -238,7 +238,7 @@ public class RoomLight
 	{
 		PoltergeistCommon.ࢴ(roomIndex);
 
-		if (House.girlDashenka != null)
+		if (House.Dashenka != null)
 		{
 			Dashenka.CheckForDashenka(roomIndex);
 		}

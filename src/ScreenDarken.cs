@@ -186,7 +186,7 @@ public class ScreenDarken : MonoBehaviour
   /* Public Functions */
   public static void Load(Actions ActionToDo)
   {
-    World.Logger.DebugMessage("Darken the screen before " + ActionToDo + ".", false);
+    World.logger.WriteLine("Darken the screen before " + ActionToDo + ".", false);
     // Saved so Update knows which screen to destroy once the screen is fully black.
     CurrentStateBackup = World.State;
     World.State = World.States.SCREEN_DARKEN;
@@ -198,9 +198,9 @@ public class ScreenDarken : MonoBehaviour
       DreamNumberBackup = -1;
     else if (Action == Actions.GO_TO_CORRIDOR || Action == Actions.GO_TO_FOREST || Action == Actions.NEXT_LEVEL)
     {
-      House.ActualFloor = House.ForcedFloor;
-      if (House.ForcedFloor == 1)
-        House.CompleteReset();
+      House.level = House.nextLevel;
+      if (House.nextLevel == 1)
+        House.ChangeBeforeExitToMap();
     }
     // Corridor changes keep stream and ambient audio playing.
     if (Action != Actions.CHANGE_CORRIDOR)

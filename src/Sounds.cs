@@ -335,7 +335,7 @@ public class Sounds
 	/// </summary>
 	private static void loadCategory(global::Sounds.Categories category)
 	{
-		World.sm.any("Load " + category.ToString() + " sounds.", false);
+		World.logger.WriteLine("Load " + category.ToString() + " sounds.", false);
 		Sounds.sounds = new Dictionary<string, Sounds.Audio>();
 		Sounds.audioSets = new Dictionary<string, List<Sounds.Audio>>();
 		Sounds.globalAmbientAudioSign = 0;
@@ -390,14 +390,14 @@ public class Sounds
 			Sounds.addSoundSet("radio_music", 6, 2, 0f, true);
 			Sounds.addSoundSet("repair_light", 4, 0, 0f, true);
 			Sounds.addSoundSet("thunder", 5, 0, 0f, true);
-			if (House.eventNumber == 1)
+			if (House.dreamNumber == 1)
 			{
 				Sounds.addSoundSet("murmur_home", 12, 0, 0f, true);
-				if (House.apartmentNumber == 3)
+				if (House.level == 3)
 				{
 					Sounds.addSound("diary_lost", 0f, true);
 				}
-				if (House.apartmentNumber == Midera.midera3rdApartment)
+				if (House.level == Midera.midera3rdApartment)
 				{
 					Sounds.addSound("wake_midera_home", 0f, true);
 				}
@@ -426,7 +426,7 @@ public class Sounds
 				Sounds.addSoundSet("teleport", 2, 0, 0f, true);
 				Sounds.addSoundSet("twin_appeared_" + World.buildVersion, 4, 0, 10f, true);
 				Sounds.addSoundSet("violin", 8, 0, 0f, true);
-				if (House.apartmentNumber < Midera.midera3rdApartment)
+				if (House.level < Midera.midera3rdApartment)
 				{
 					string text = "before_midera_" + World.buildVersion;
 					Sounds.addSoundSet(text, Sounds.maxSoundPack1RU[text], Sounds.maxSoundPack1EN[text], 0f, true);
@@ -456,11 +456,11 @@ public class Sounds
 				Sounds.pairAudioSets["hide"] = list;
 				// Apartments 1 to 3 use phrase set 3, apartments 4 to 6 use set 6, and all later
 				// apartments use set 9. writeEnemyStateLog builds its set name from this number.
-				if (House.apartmentNumber <= 3)
+				if (House.level <= 3)
 				{
 					Sounds.enemyPhraseNumber = 3;
 				}
-				else if (House.apartmentNumber <= 6)
+				else if (House.level <= 6)
 				{
 					Sounds.enemyPhraseNumber = 6;
 				}
@@ -536,7 +536,7 @@ public class Sounds
 			Sounds.sounds["portal_open"] = Sounds.audioSets["knock_knock"][1];
 			// The first apartment of the first event waits a fixed 20 s before the first knock.
 			// Every other case waits a random 20 to 40 s.
-			if (House.eventNumber == 1 && House.apartmentNumber == 1)
+			if (House.dreamNumber == 1 && House.level == 1)
 			{
 				Sounds.globalAmbientAudioTime = 20f;
 			}
@@ -738,7 +738,7 @@ public class Sounds
 		}
 		else
 		{
-			World.sm.any("EXCEPTION: There is no audio set '" + audioSetName + "'", false);
+			World.logger.WriteLine("EXCEPTION: There is no audio set '" + audioSetName + "'", false);
 		}
 		return result;
 	}
@@ -806,14 +806,14 @@ public class Sounds
 			string text2 = text.Remove(text.Length - 24, 24);
 			if (writeToLog)
 			{
-				World.sm.any("Play single sound '" + text2 + "'.", false);
+				World.logger.WriteLine("Play single sound '" + text2 + "'.", false);
 			}
 			// One-shot sounds always go through audioSource2, whatever source is passed in.
 			Sounds.audioSource2.PlayOneShot(sound.audioClip, num);
 		}
 		else
 		{
-			World.sm.any("EXCEPTION: AudioClip is null.", false);
+			World.logger.WriteLine("EXCEPTION: AudioClip is null.", false);
 		}
 	}
 
@@ -853,7 +853,7 @@ public class Sounds
 		string text2 = text.Remove(text.Length - 24, 24);
 		if (writeToLog)
 		{
-			World.sm.any("Play continuous sound '" + text2 + "'.", false);
+			World.logger.WriteLine("Play continuous sound '" + text2 + "'.", false);
 		}
 		audioSource.Play();
 	}
@@ -1059,12 +1059,12 @@ public class Sounds
 		{
 			return;
 		}
-		World.sm.any("KNOCK-KNOCK_SOUND has occured.", false);
+		World.logger.WriteLine("KNOCK-KNOCK_SOUND has occured.", false);
 		global::Sounds.Audio audio = Sounds.audioSets["knock_knock"][Sounds.knockKnockSoundIndex];
 		Sounds.play(Sounds.audioSource2, audio, -1f, true);
 		// In apartment 1 the knocks follow a fixed order: index 0, then 2, then 3, each 20 s
 		// apart, and then no more. Other apartments knock with any index every 20 to 40 s.
-		if (House.apartmentNumber == 1)
+		if (House.level == 1)
 		{
 			if (Sounds.knockKnockSoundIndex == 0)
 			{
@@ -1102,7 +1102,7 @@ public class Sounds
 			Sounds.globalAmbientAudioTime -= Time.deltaTime;
 			return;
 		}
-		World.sm.any("RANDOM_SOUND has occured.", false);
+		World.logger.WriteLine("RANDOM_SOUND has occured.", false);
 		global::Sounds.Audio randomSound = Sounds.getRandomSound(audioSetName, Sounds.globalAmbientPrevAudioClip, null);
 		Sounds.play(Sounds.audioSource2, randomSound, -1f, true);
 		Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(20f, 40f);
@@ -1122,7 +1122,7 @@ public class Sounds
 		// whether or not a sound played.
 		if (Sounds.audioSource1.clip == null && Sounds.musicAudioSource == null)
 		{
-			World.sm.any("RANDOM_SOUND has occured.", false);
+			World.logger.WriteLine("RANDOM_SOUND has occured.", false);
 			global::Sounds.Audio randomSound = Sounds.getRandomSound(audioSetName, Sounds.globalAmbientPrevAudioClip, null);
 			if (randomSound.audioClip.length + 5f < Sounds.longGlobalAmbientAudioTime)
 			{
@@ -1140,7 +1140,7 @@ public class Sounds
 			Sounds.longGlobalAmbientAudioTime -= Time.deltaTime;
 			return;
 		}
-		World.sm.any("LONG_RANDOM_SOUND has occured.", false);
+		World.logger.WriteLine("LONG_RANDOM_SOUND has occured.", false);
 		global::Sounds.Audio randomSound = Sounds.getRandomSound(audioSetName, Sounds.globalAmbientBackPrevAudioClip, null);
 		// Plays on audioSource1 without looping, so this replaces whatever ambient clip is set on
 		// that source.
@@ -1158,7 +1158,7 @@ public class Sounds
 			global::Sounds.Audio randomSound = Sounds.getRandomSound(audioSetName + "_" + World.buildVersion, Sounds.globalAmbientBehindPrevAudioClip, null);
 			if (randomSound.audioClip != null)
 			{
-				World.sm.any("Play random phrase.", false);
+				World.logger.WriteLine("Play random phrase.", false);
 				Sounds.play(Sounds.audioSource2, randomSound, -1f, true);
 				Sounds.globalAmbientBehindPrevAudioClip = randomSound.audioClip;
 				Sounds.lastFrequentRandomSoundPlay = Time.realtimeSinceStartup;
@@ -1185,13 +1185,13 @@ public class Sounds
 			}), Sounds.enemyStateAudioClip, null);
 			if (randomSound.audioClip != null)
 			{
-				World.sm.any("Play enemy state phrase.", false);
+				World.logger.WriteLine("Play enemy state phrase.", false);
 				Sounds.play(Sounds.audioSource2, randomSound, -1f, true);
 				Sounds.enemyStateAudioClip = randomSound.audioClip;
 				Sounds.lastFrequentRandomSoundPlay = Time.realtimeSinceStartup;
 				if (writeToCustomLog && !World.hero.debugMode)
 				{
-					TimeEvent.addRandomCustomLogTimeEvent(House.timeCounter);
+					TimeEvent.addRandomCustomLogTimeEvent(House.ࡑ);
 					// The log event lasts 0.5 s longer than the phrase clip.
 					TimeEvent.addFrequentCustomLogTimeEvent(TimeEvent.EventTypes.PHRASE, "mob_phrase", randomSound.audioClip.length + 0.5f, false, false, false);
 				}
@@ -1203,7 +1203,7 @@ public class Sounds
 	{
 		// Fires only when the hero is fully visible and in the NORMAL state, and turned toward the
 		// side where the angle lies: turn -1 with a smaller angle, or turn 1 with a larger one.
-		if (invisibility.visibility == 1f && World.hero.state == Hero.States.NORMAL && ((invisibility.angleToTake < World.hero.angleToTake && World.hero.turn == -1) || (invisibility.angleToTake > World.hero.angleToTake && World.hero.turn == 1)))
+		if (invisibility.visibility == 1f && World.hero.State == Hero.States.NORMAL && ((invisibility.XPos < World.hero.XPos && World.hero.Direction == -1) || (invisibility.XPos > World.hero.XPos && World.hero.Direction == 1)))
 		{
 			Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("violin", null, null), -1f, true);
 			detectHero = true;
@@ -1219,7 +1219,7 @@ public class Sounds
 	/// </summary>
 	public static void pauseAllSources()
 	{
-		World.sm.any("Pause all audio sources.", false);
+		World.logger.WriteLine("Pause all audio sources.", false);
 		AudioSource[] array = UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)) as AudioSource[];
 		foreach (AudioSource audioSource in array)
 		{
@@ -1229,7 +1229,7 @@ public class Sounds
 
 	public static void playAllSources()
 	{
-		World.sm.any("Play all audio sources.", false);
+		World.logger.WriteLine("Play all audio sources.", false);
 		AudioSource[] array = UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)) as AudioSource[];
 		foreach (AudioSource audioSource in array)
 		{
@@ -1248,7 +1248,7 @@ public class Sounds
 	/// </summary>
 	public static void stopAllSources()
 	{
-		World.sm.any("Stop all audio sources.", false);
+		World.logger.WriteLine("Stop all audio sources.", false);
 		AudioSource[] array = UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)) as AudioSource[];
 		foreach (AudioSource audioSource in array)
 		{
@@ -1263,7 +1263,7 @@ public class Sounds
 	/// </summary>
 	public static void unloadSounds()
 	{
-		World.sm.any("Unload all sounds.", false);
+		World.logger.WriteLine("Unload all sounds.", false);
 		Sounds.sounds = null;
 		Sounds.audioSets = null;
 		Sounds.pairAudioSets = null;

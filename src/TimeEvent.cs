@@ -192,7 +192,7 @@ public class TimeEvent {
                     phrase.type = PhraseTypes.NONE;
                 }
                 else {
-                    phrase.strings = Parsing.ࣂ(pair.Value, 100f);
+                    phrase.strings = Parsing.ConvertToList(pair.Value, 100f);
                     string val = string.Empty;
                     if (!properties.TryGetValue(key + "_strings_type", out val)) {
                         val = "hero";
@@ -207,7 +207,7 @@ public class TimeEvent {
                 }
             }
             else if (key2 == "events") {
-                phrase.events = Parsing.ࣂ(pair.Value, 100f);
+                phrase.events = Parsing.ConvertToList(pair.Value, 100f);
             }
             else if (key2 == "playcount") {
                 string val2 = string.Empty;
@@ -232,7 +232,7 @@ public class TimeEvent {
                 phrase.currentPlaycount = phrase.playcount;
             }
             else if (key2 == "house") {
-                phrase.house.houses = Parsing.agr(pair.Value);
+                phrase.house.houses = Parsing.ConvertStringToArrayInt(pair.Value);
                 string val3 = string.Empty;
                 if (!properties.TryGetValue(key + "_house_type", out val3)) {
                     val3 = "any";
@@ -428,7 +428,7 @@ public class TimeEvent {
             }
 
             // While ahu is set, only forced events may fire.
-            if (World.sn.ahu != null) {
+            if (World.hero.WakeUpObject != null) {
                 DelayedEvent delayedEvent = delayedEvents[i];
                 if (!delayedEvent.force) {
                     continue;
@@ -441,7 +441,7 @@ public class TimeEvent {
                 continue;
             }
 
-            World.sm.any("Event " + delayedEvents[i].name.ToUpper() + " has occured.", false);
+            World.logger.WriteLine("Event " + delayedEvents[i].name.ToUpper() + " has occured.", false);
             if (delayedEvents[i].type == EventTypes.MOVIE) {
                 Movie.ࢠ(Movie.ma[delayedEvents[i].name], false);
             }
@@ -450,7 +450,7 @@ public class TimeEvent {
             }
             else if (delayedEvents[i].type == EventTypes.TUTORIAL) {
                 if (World.rx == World.States.HOUSE) {
-                    House.ࡸ.ࢁ(delayedEvents[i].name);
+                    House.BackgroundObject.ࢁ(delayedEvents[i].name);
                 }
                 else if (World.rx == World.States.FOREST) {
                     Forest.axi.ࢁ(delayedEvents[i].name);
@@ -459,15 +459,15 @@ public class TimeEvent {
             else if (delayedEvents[i].type == EventTypes.PHRASE_ZOOM) {
                 float num = 0.5f;
                 // The room_added zoom uses 3 instead of 0.5 while House.ࢾ is below Midera.ࢼ.
-                if (delayedEvents[i].name == "room_added" && House.ࢾ < Midera.ࢼ) {
+                if (delayedEvents[i].name == "room_added" && House.dreamNumber < Midera.ࢼ) {
                     num = 3f;
                 }
 
                 if (World.rx == World.States.HOUSE) {
-                    House.ࡸ.iu = HUD.ViewTypes.NOTHING;
+                    House.BackgroundObject.iu = HUD.ViewTypes.NOTHING;
                 }
 
-                House.Rooms[World.sn.aht].aqw(World.sn.xj, false, false);
+                House.Rooms[World.hero.CurrentLocationID].aqw(World.hero.ClockObjectName, false, false);
                 World.ࠔ.rm(delayedEvents[i].position.x, delayedEvents[i].position.y, delayedEvents[i].position.z, num, true, 2f, delayedEvents[i].name);
                 Sounds.co(Sounds.bn, Sounds.bh["camera_fly"], -1f, true);
             }
@@ -521,7 +521,7 @@ public class TimeEvent {
             // House rules: OWN needs house 1, OTHER_ANY needs any house but 1, OTHER needs the
             // current house to be listed. A phrase also needs at least visitHome visits, which
             // defaults to 1.
-            if ((phrase.house.type != HouseTypes.ANY && !(phrase.house.type == HouseTypes.OWN && House.ࢣ == 1) && !(phrase.house.type == HouseTypes.OTHER_ANY && House.ࢣ != 1) && !(phrase.house.type == HouseTypes.OTHER && Array.IndexOf(phrase.house.houses, House.ࢣ) != -1)) || phrase.visitHome > House.ࢾ) {
+            if ((phrase.house.type != HouseTypes.ANY && !(phrase.house.type == HouseTypes.OWN && House.level == 1) && !(phrase.house.type == HouseTypes.OTHER_ANY && House.level != 1) && !(phrase.house.type == HouseTypes.OTHER && Array.IndexOf(phrase.house.houses, House.level) != -1)) || phrase.visitHome > House.dreamNumber) {
                 continue;
             }
 
@@ -607,7 +607,7 @@ public class TimeEvent {
                 }
             }
             else if (phrase3.type == PhraseTypes.NONE) {
-                World.sm.any("Phrase was skipped over.", false);
+                World.logger.WriteLine("Phrase was skipped over.", false);
             }
 
             return true;
@@ -619,7 +619,7 @@ public class TimeEvent {
             Timeline.oq(ScreenDarken.Actions.NEXT_LEVEL);
         }
         else {
-            World.sm.any("There are no phrases to play.", false);
+            World.logger.WriteLine("There are no phrases to play.", false);
         }
 
         return false;

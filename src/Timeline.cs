@@ -340,12 +340,12 @@ public class Timeline : GUIBase
         {
             // Reaching the house one past the last generated level adds one more house and eye
             // just beyond ExtraLevelsStart.
-            if (House.ࢾ == Midera.ࢼ && action == ScreenDarken.Actions.GO_TO_HOUSE)
+            if (House.dreamNumber == Midera.ࢼ && action == ScreenDarken.Actions.GO_TO_HOUSE)
             {
                 Houses.Add(new LinePoint(ExtraLevelsStart + 2f * ExtraPointStep, LinePointTypes.HOUSE, 0f, -1));
                 Eyes.Add(new LinePoint(ExtraLevelsStart + ExtraPointStep, LinePointTypes.EYE, 0f, -1));
             }
-            else if (House.ࢾ > Midera.ࢼ)
+            else if (House.dreamNumber > Midera.ࢼ)
             {
                 float position = ExtraLevelsStart + Midera.aak * extraLevelStep;
                 if (action == ScreenDarken.Actions.GO_TO_HOUSE)
@@ -392,7 +392,7 @@ public class Timeline : GUIBase
         // an eye. Spin mode inverts the choice.
         if (!spinMode)
         {
-            if (House.ࢤ == 1)
+            if (House.nextLevel == 1)
             {
                 heroProgress = startProgress = Eyes[CurrentIndex].Position;
             }
@@ -403,7 +403,7 @@ public class Timeline : GUIBase
         }
         else
         {
-            if (House.ࢤ == 1)
+            if (House.nextLevel == 1)
             {
                 heroProgress = startProgress = Houses[CurrentIndex].Position;
             }
@@ -573,13 +573,13 @@ public class Timeline : GUIBase
         // the next level targets the marker at that index.
         if (action == ScreenDarken.Actions.GO_TO_HOUSE || action == ScreenDarken.Actions.RESTART_LEVEL)
         {
-            CurrentIndex = House.ࢾ - 1;
+            CurrentIndex = House.dreamNumber - 1;
         }
         else if (action == ScreenDarken.Actions.NEXT_LEVEL)
         {
-            CurrentIndex = House.ࢾ;
+            CurrentIndex = House.dreamNumber;
         }
-        if (House.ࢤ == 1)
+        if (House.nextLevel == 1)
         {
             targetProgress = Houses[CurrentIndex].Position;
         }
@@ -655,7 +655,7 @@ public class Timeline : GUIBase
                 Hide();
             }
         }
-        if (!World.sm.ang && World.rx == World.States.TIMELINE)
+        if (!World.logger.enabled && World.rx == World.States.TIMELINE)
         {
             if (waitKeyRelease)
             {
@@ -697,7 +697,7 @@ public class Timeline : GUIBase
 
     public static void Show(ScreenDarken.Actions nextAction)
     {
-        World.sm.any("Show TIMELINE.", false);
+        World.logger.WriteLine("Show TIMELINE.", false);
         World.rx = World.States.TIMELINE;
         action = nextAction;
         // Restart always spins in place. Going to a house spins unless House.aay is 1. Every other
@@ -712,7 +712,7 @@ public class Timeline : GUIBase
         else
         {
             restart = false;
-            if (action == ScreenDarken.Actions.GO_TO_HOUSE && House.aay != 1)
+            if (action == ScreenDarken.Actions.GO_TO_HOUSE && House.nextLevel != 1)
             {
                 spinMode = true;
             }
@@ -728,7 +728,7 @@ public class Timeline : GUIBase
 
     private void Hide()
     {
-        World.sm.any("Hide TIMELINE.", false);
+        World.logger.WriteLine("Hide TIMELINE.", false);
         state = States.DISAPPEAR;
         ScreenDarken.be(action);
     }

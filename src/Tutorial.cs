@@ -116,7 +116,7 @@ public class Tutorial {
             if (lastTut != TutorialTypes.NONE)
                 TimeEvent.newPerpetualDuration(TimeEvent.EventTypes.TUTORIAL, tutStruct[lastTut].name, 0, tutStruct[lastTut].animation);
             else if (World.state == World.States.HOUSE)
-                House.instance.saveState();
+                House.BackgroundObject.saveState();
             else if (World.state == World.States.FOREST)
                 Forest.instance.saveState();
         }

@@ -15,7 +15,7 @@ public class Visibility : TransformBase
     public Shader find = Shader.Find("Transparent/Cutout/Diffuse");
     public Shader lost = Shader.Find("Transparent/Diffuse");
     public float visibility = 1.0f;
-    public float lightMultiplier = 1.0f;
+    public float alpha = 1.0f;
     public float darkMultiplier = 1.0f;
     public float velocityFinal = 1.0f;
     public VisibilityStates state = VisibilityStates.STABLE;
@@ -24,14 +24,14 @@ public class Visibility : TransformBase
     public float changeLength;
     public int startVisibility = -1;
     private float EvalDelta;
-    public Renderer renderers;
+    public Renderer Renderer;
     public bool enableDeactivation = false;
     public bool destructionRenderer = false;
     public int endVisibility = -1;
     protected bool doorsDependence = false;
     protected List<GameObject> doors = new List<GameObject>();
     protected bool triangelDependence = false;
-    protected Light triangelLighting = null;
+    protected Light Light = null;
 
     void Update()
     {
@@ -53,7 +53,7 @@ public class Visibility : TransformBase
         }
         if (layer == Layers.LAYER_AI)
         {
-            lightMultiplier = value;
+            alpha = value;
         }
         else if (layer == Layers.LAYER_WORLD)
         {
@@ -61,14 +61,14 @@ public class Visibility : TransformBase
         }
     }
 
-    public void SetVisibilty(Layers layer, float value)
+    public void aij(Layers layer, float value)
     {
         SetMultiplier(layer, value);
         // Final visibility is the product of both layer multipliers, each clamped to 0..1. For
         // example, 0.5 times 0.4 gives 0.2.
-        if (visibility != lightMultiplier * darkMultiplier)
+        if (visibility != alpha * darkMultiplier)
         {
-            visibility = lightMultiplier * darkMultiplier;
+            visibility = alpha * darkMultiplier;
         }
         if (visibility == 1.0f)
         {
@@ -92,15 +92,15 @@ public class Visibility : TransformBase
     /// real time so timeScale does not matter. If nothing changes and the result is 0, the object
     /// is deactivated or destroyed according to its flags.
     /// </summary>
-    public void SetVisibilty(Layers layer, float value, float velocity = 1.0f)
+    public void FadeTo(Layers layer, float value, float velocity = 1.0f)
     {
         SetMultiplier(layer, value);
-        if (visibility != lightMultiplier * darkMultiplier)
+        if (visibility != alpha * darkMultiplier)
         {
             delta = 0.0f;
             velocityFinal = velocity;
             lastVisibility = visibility;
-            changeLength = lightMultiplier * darkMultiplier;
+            changeLength = alpha * darkMultiplier;
             NormalVisible();
             EvalDelta = Time.realtimeSinceStartup;
             state = VisibilityStates.CHANGE;
@@ -168,7 +168,7 @@ public class Visibility : TransformBase
                 }
             }
             visibility = visibilityCost;
-            foreach (Material m in renderers.materials)
+            foreach (Material m in Renderer.materials)
             {
                 if (m.HasProperty("_Color"))
                 {
@@ -180,19 +180,19 @@ public class Visibility : TransformBase
 
     protected virtual void AlwaysVisible()
     {
-        if (!renderers.enabled)
+        if (!Renderer.enabled)
         {
-            renderers.enabled = true;
+            Renderer.enabled = true;
         }
-        for (int i = 0; i < renderers.materials.Length; i++)
+        for (int i = 0; i < Renderer.materials.Length; i++)
         {
-            if (renderers.materials[i].shader != find)
+            if (Renderer.materials[i].shader != find)
             {
-                renderers.materials[i].shader = find;
+                Renderer.materials[i].shader = find;
             }
-            if (renderers.materials[i].HasProperty("_Color"))
+            if (Renderer.materials[i].HasProperty("_Color"))
             {
-                renderers.materials[i].color = new Color(renderers.materials[i].color.r, renderers.materials[i].color.g, renderers.materials[i].color.b, 1.0f);
+                Renderer.materials[i].color = new Color(Renderer.materials[i].color.r, Renderer.materials[i].color.g, Renderer.materials[i].color.b, 1.0f);
             }
         }
         // When the fade-in reaches full, it fires room events. Rooms with degree 3 or higher show
@@ -215,7 +215,7 @@ public class Visibility : TransformBase
             House.Rooms[startVisibility].roomName == "ub1" ||
             House.Rooms[startVisibility].roomName == "ub3")
             {
-                if (Random.value <= House.diaryTriggerProbability)
+                if (Random.value <= House.diaryInteriorProbability)
                 {
                     TimeEvent.ActivateEvent(TimeEvent.EventTypes.PHRASE, "room_diary");
                 }
@@ -227,7 +227,7 @@ public class Visibility : TransformBase
         if (endVisibility != -1)
         {
             House.Rooms[endVisibility].Collapsed();
-            TimeEvent.lastRoomID = House.pathRoomID;
+            TimeEvent.lastRoomID = endVisibility;
         }
         int j;
         if (doorsDependence)
@@ -238,13 +238,13 @@ public class Visibility : TransformBase
             }
         }
         // doors[0] must exist whenever triangelDependence is set with the candle active.
-        if (triangelDependence && World.triangle.activeLight == Hero.HandLights.CANDLE)
+        if (triangelDependence && World.hero.HandLight == Hero.HandLights.CANDLE)
         {
             doors[0].SetActive(true);
         }
-        if (triangelLighting != null)
+        if (Light != null)
         {
-            triangelLighting.enabled = true;
+            Light.enabled = true;
         }
     }
 
@@ -269,18 +269,18 @@ public class Visibility : TransformBase
                 }
                 else
                 {
-                    if (renderers.enabled)
+                    if (Renderer.enabled)
                     {
-                        renderers.enabled = false;
+                        Renderer.enabled = false;
                     }
                 }
             }
         }
-        for (int i = 0; i < renderers.materials.Length; i++)
+        for (int i = 0; i < Renderer.materials.Length; i++)
         {
-            if (renderers.materials[i].HasProperty("_Color"))
+            if (Renderer.materials[i].HasProperty("_Color"))
             {
-                renderers.materials[i].color = new Color(renderers.materials[i].color.r, renderers.materials[i].color.g, renderers.materials[i].color.b, 0.0f);
+                Renderer.materials[i].color = new Color(Renderer.materials[i].color.r, Renderer.materials[i].color.g, Renderer.materials[i].color.b, 0.0f);
             }
         }
         int j;
@@ -291,31 +291,31 @@ public class Visibility : TransformBase
                 doors[j].SetActive(false);
             }
         }
-        if (triangelDependence && World.triangle.activeLight == Hero.HandLights.CANDLE)
+        if (triangelDependence && World.hero.HandLight == Hero.HandLights.CANDLE)
         {
             doors[0].SetActive(false);
         }
-        if (triangelLighting != null)
+        if (Light != null)
         {
-            triangelLighting.enabled = false;
+            Light.enabled = false;
         }
     }
 
     protected virtual void NormalVisible()
     {
-        if (!renderers.enabled)
+        if (!Renderer.enabled)
         {
-            renderers.enabled = true;
+            Renderer.enabled = true;
         }
-        for (int i = 0; i < renderers.materials.Length; i++)
+        for (int i = 0; i < Renderer.materials.Length; i++)
         {
-            if (renderers.materials[i].shader != lost)
+            if (Renderer.materials[i].shader != lost)
             {
-                renderers.materials[i].shader = lost;
+                Renderer.materials[i].shader = lost;
             }
-            if (renderers.materials[i].HasProperty("_Color"))
+            if (Renderer.materials[i].HasProperty("_Color"))
             {
-                renderers.materials[i].color = new Color(renderers.materials[i].color.r, renderers.materials[i].color.g, renderers.materials[i].color.b, visibility);
+                Renderer.materials[i].color = new Color(Renderer.materials[i].color.r, Renderer.materials[i].color.g, Renderer.materials[i].color.b, visibility);
             }
         }
         // Doors are hidden during a fade and shown again only when the fade ends at full
@@ -324,9 +324,9 @@ public class Visibility : TransformBase
         {
             doors[i].SetActive(false);
         }
-        if (triangelLighting != null)
+        if (Light != null)
         {
-            triangelLighting.enabled = false;
+            Light.enabled = false;
         }
     }
 }

@@ -363,7 +363,7 @@ public class World : MonoBehaviour {
 		Forest.RESET_DAMAGE_SPEED();
 		Corridor.ࣀ();
 		Dream.Initialize();
-		House.RestartLevel(false, false);
+		House.Restart(false, false);
 	}
 
 	// Back to the start-up menu without a darken, after a failed level start.

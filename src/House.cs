@@ -438,7 +438,7 @@ public class House
 				if(lLevelRoomsCount < minRoomsCount)
 					lLevelRoomsCount = minRoomsCount;
 				else
-					World.logger.WriteLine("Rooms count reduced to " + lLevelRoomsCount.ToString(World.CULTURE) + ".");
+					World.logger.WriteLine("Rooms count reduced to " + lLevelRoomsCount.ToString(World.invariantCultureInfo) + ".");
 			}
 			else
 			{
@@ -460,7 +460,7 @@ public class House
 				World.logger.WriteLine("House random seed is " + houseSeed[level].ToString(World.CULTURE) + ".");
 
 			Rooms = HouseBuilder.BuildHouse (level, lLevelRoomsCount, closedDoorsCount, houseSeed[level]);
-			World.logger.WriteLine("Total rooms count is " + Rooms.Count.ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("Total rooms count is " + Rooms.Count.ToString(World.invariantCultureInfo) + ".");
 
 			World.logger.WriteLine("Random house was created.");
 
@@ -908,7 +908,7 @@ public class House
 			}
 			else
 			{
-				World.map.SetType(Hero.Locations.HOUSE);
+				World.hero.ResetParams(Hero.Locations.HOUSE);
 			}
 
 			BackgroundObject.LoadInventory();
@@ -1180,7 +1180,7 @@ public class House
 			nextLevel = level;
 			World.logger.WriteLine("Hero has fallen asleep again.");
 
-			World.map.KillTimer();
+			World.hero.HandleGhostCatch();
 
 			BackgroundObject.view = HUD.ViewTypes.NOTHING;
 
@@ -1225,7 +1225,7 @@ public class House
 		World.gameCamera.MoveTo(0f, GameCamera.normalCorridorHeight, GameCamera.normalCorridorDistance, 2f, true, 0f, string.Empty);
 
 		Sounds.StartNextSound ();
-		World.map.RemoveListeners ();
+		World.hero.InitializeDawn ();
 		BackgroundObject.RemoveTimers ();
 
 		// The dawn sequence lasts the longest of the three phase durations plus one more line
@@ -1292,7 +1292,7 @@ public class House
 	public static void Restart(bool backFromDream = false, bool afterDream = false)
 	{
 		if(backFromDream)
-			World.logger.WriteLine("Restart level " + nextLevel.ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("Restart level " + nextLevel.ToString(World.invariantCultureInfo) + ".");
 		else
 			World.logger.WriteLine("Go to level " + nextLevel.ToString(World.CULTURE) + ".");
 

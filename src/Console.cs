@@ -438,7 +438,7 @@ public class Console : MonoBehaviour
 					if(enabled)
 						Switch();
 
-					RoomLight.RunBreakSequence(World.hero.CurrentLocationID, Sounds.breakSound);
+					RoomLight.RunBreakSequence(World.hero.CurrentLocationID, Sounds.audioSource2);
 				}
 			}
 			else if(command == "hsave")
@@ -810,8 +810,8 @@ public class Console : MonoBehaviour
 				}
 
 				// The dream entry sound is loaded on demand in the house before the dream starts.
-				if (World.state == World.States.HOUSE && !Sounds.houseSounds.ContainsKey("dream_in"))
-					Sounds.InitializeDreamInSound();
+				if (World.gameState == World.States.HOUSE && !Sounds.sounds.ContainsKey("dream_in"))
+					Sounds.addDreamInMusicBox();
 
 				if(arguments.Count > 1)
 				{
@@ -822,7 +822,7 @@ public class Console : MonoBehaviour
 				int count = 1;
 				if(arguments.Count == 0)
 				{
-					ScreenDarken.BeginDarkenAction(ScreenDarken.Actions.BEGIN_DREAM);
+					ScreenDarken.DarkenScreen(ScreenDarken.Actions.BEGIN_DREAM);
 				}
 				else if(arguments.Count == 1)
 				{
@@ -834,12 +834,12 @@ public class Console : MonoBehaviour
 						return;
 					}
 
-					ScreenDarken.BeginDarkenAction(ScreenDarken.Actions.BEGIN_DREAM);
+					ScreenDarken.DarkenScreen(ScreenDarken.Actions.BEGIN_DREAM);
 				}
 
 				// The command uses 1-based dream numbers, stored 0-based: "dream 3" sets id 2.
 				// With no argument id 0 is used.
-				ScreenDarken.SetDreamId(count - 1);
+				ScreenDarken.SetDreamNumber(count - 1);
 
 				if(enabled)
 					Switch();

@@ -130,22 +130,22 @@ public class Corridor
         Corridor.ࠃ = true;
         World.logger.WriteLine("EVIL_CORRIDOR started.", false);
       }
-      Sounds.ct();
-      World.sn.ࢺ(Hero.Locations.CORRIDOR);
+      Sounds.createCorridorContent();
+      World.hero.ResetParams(Hero.Locations.CORRIDOR);
       World.ࠔ.ࢺ();
-      TimeEvent.ࡠ();
+      TimeEvent.Clear();
       if (Corridor.ࠃ)
-        TimeEvent.aos(TimeEvent.EventTypes.PHRASE, "enter_evil_corridor", 5f, false, false, false);
+        TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_evil_corridor", 5f, false, false, false);
       else
-        TimeEvent.aos(TimeEvent.EventTypes.PHRASE, "enter_corridor", 5f, false, false, false);
+        TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_corridor", 5f, false, false, false);
       // This one-time sound is guarded by TimeEvent.ࡼ, so it plays only on the first qualifying
       // entry.
       if (!TimeEvent.ࡼ && House.dreamNumber >= Midera.ࢼ)
       {
         SoundPlayDestroy soundPlayDestroy = World.ࠔ.gameObject.AddComponent<SoundPlayDestroy>();
-        soundPlayDestroy.ࢋ = Sounds.bh["corridor_midera_came"];
-        Sounds.bo = soundPlayDestroy.ࢆ;
-        Sounds.ࡵ.Add(soundPlayDestroy);
+        soundPlayDestroy.ࢋ = Sounds.sounds["corridor_midera_came"];
+        Sounds.musicAudioSource = soundPlayDestroy.ࢆ;
+        Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
         TimeEvent.ࡼ = true;
       }
       Corridor.asx = new GameObject("Corridor");
@@ -256,13 +256,13 @@ public class Corridor
         {
           World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0.875f, 0.0f);
           // Poem audio is skipped if it already played or another voice line is still set in
-          // Sounds.bo.
-          if (!TimeEvent.aop && Sounds.bo == null)
+          // Sounds.musicAudioSource.
+          if (!TimeEvent.aop && Sounds.musicAudioSource == null)
           {
             SoundPlayDestroy soundPlayDestroy = World.ࠔ.gameObject.AddComponent<SoundPlayDestroy>();
-            soundPlayDestroy.ࢋ = Sounds.cl("winter_poem_" + World.rz, null, null);
-            Sounds.bo = soundPlayDestroy.ࢆ;
-            Sounds.ࡵ.Add(soundPlayDestroy);
+            soundPlayDestroy.ࢋ = Sounds.getRandomSound("winter_poem_" + World.buildVersion, null, null);
+            Sounds.musicAudioSource = soundPlayDestroy.ࢆ;
+            Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
             TimeEvent.aop = true;
           }
         }
@@ -346,20 +346,20 @@ public class Corridor
           }
         }
       }
-      Sounds.cy("scary_corridor");
-      Sounds.cz("corridor_solo");
+      Sounds.writeLongGlobalAmbientLog("scary_corridor");
+      Sounds.writeBackGlobalAmbientLog("corridor_solo");
     }
 
     public static void auc()
     {
       if (Corridor.currentDoorPath == Corridor.DoorPaths.CORRIDOR)
       {
-        ScreenDarken.be(ScreenDarken.Actions.CHANGE_CORRIDOR);
-        Sounds.co(Sounds.bn, Sounds.bh["door_open_close"], -1f, true);
+        ScreenDarken.DarkenScreen(ScreenDarken.Actions.CHANGE_CORRIDOR);
+        Sounds.play(Sounds.audioSource2, Sounds.sounds["door_open_close"], -1f, true);
       }
       else if (Corridor.currentDoorPath == Corridor.DoorPaths.DREAM)
       {
-        ScreenDarken.be(ScreenDarken.Actions.BEGIN_DREAM);
+        ScreenDarken.DarkenScreen(ScreenDarken.Actions.BEGIN_DREAM);
         // A dream door works once. After it, later door rolls in this corridor cannot produce
         // dreams.
         Corridor.dreamEnabled = false;
@@ -371,8 +371,8 @@ public class Corridor
           return;
         // House.ࢤ is set before the screen darkens, so the house timeline starts from it.
         House.nextLevel = House.GetRandomLevel(0.0f);
-        ScreenDarken.be(ScreenDarken.Actions.GO_TO_HOUSE_TIMELINE);
-        Sounds.co(Sounds.bn, Sounds.bh["door_open_close"], -1f, true);
+        ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_HOUSE_TIMELINE);
+        Sounds.play(Sounds.audioSource2, Sounds.sounds["door_open_close"], -1f, true);
       }
     }
 
@@ -410,7 +410,7 @@ public class Corridor
       // This undoes the texture offset the poem may have set.
       if (World.hero.Renderer.materials[1].mainTextureOffset.x != 0.0f)
         World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0.0f, 0.0f);
-      World.sn.vr = false;
+      World.hero.IsActiveMouseDown = false;
       GenerateDoors(Corridor.corridorNumber);
       if (Corridor.ࠃ && Corridor.poltergeists.Count > 0)
         GeneratePoltergeists(Corridor.corridorNumber);

@@ -156,7 +156,7 @@ public class Dashenka : Personage
     
     actionFade = base.gameObject.AddComponent<SoundFade>();
     actionFade.src = actionAudio;
-    actionFade.clip = Sounds.soundParts["dashenka_cry"];
+    actionFade.clip = Sounds.sounds["dashenka_cry"];
     
     CurrentLocationID = -1;
     hitDiary = false;
@@ -292,7 +292,7 @@ public class Dashenka : Personage
     // Fade in to full visibility over one second.
     FadeTo(Visibility.Layers.LAYER_AI, 1f, 1f);
     
-    actionFade.Fade(Sounds.soundParts["dashenka_cry"].priority, 1f);
+    actionFade.Fade(Sounds.sounds["dashenka_cry"].volume, 1f);
     
     behaviour = Behaviours.APPEAR; //Done!
   }
@@ -405,7 +405,7 @@ public class Dashenka : Personage
       
       if (hitDiary)
       {
-        TimeEvent.Create(TimeEvent.EventTypes.PHRASE, "dashenka_diary");
+        TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "dashenka_diary");
         House.girlDashenkaAvailable = false;
         Destroy(gameObject);
       }

@@ -122,9 +122,9 @@ public class Diary : MonoBehaviour
             gameObject = new GameObject("Diary");
             diaryInst = gameObject.AddComponent<Diary>();
             diaryInst.ShowPaper(key);
-            House.BackgroundObject.PlayerPause();
+            House.BackgroundObject.SetViewModeForDiary();
 
-            Sounds.Play(Sounds.instGO, Sounds.gameAmbient["diary_read"], false, true);
+            Sounds.play(Sounds.radioEffectsAudioSource, Sounds.sounds["diary_read"], false, true);
 
             World.gameState = World.States.DIARY;
 
@@ -155,12 +155,12 @@ public class Diary : MonoBehaviour
         // Otherwise the game returns to the house.
         if (_nextAction == ScreenDarken.Actions.NEXT_LEVEL_TIMELINE)
         {
-            ScreenDarken.StartDarken(_nextAction);
+            ScreenDarken.DarkenScreen(_nextAction);
         }
         else
         {
             GameObject.Destroy(gameObject);
-            House.BackgroundObject.PlayerPauseStop(false);
+            House.BackgroundObject.TransitionToHouse(false);
             // Clears held input so the closing press is not also read as gameplay input.
             Input.ResetInputAxes();
             World.WeaponUnsholdLong(-1);
@@ -168,11 +168,11 @@ public class Diary : MonoBehaviour
             // The closing phrase is skipped for child pages on timeline 1 only.
             if (House.level != 1 || !_key.StartsWith("child_page"))
             {
-                TimeEvent.Add(TimeEvent.EventTypes.PHRASE, "diary_close", 0, false, false, false);
+                TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "diary_close", 0, false, false, false);
             }
 
-            Sounds.instGO.clip = null;
-            Sounds.instGO.volume = 0.0f;
+            Sounds.radioEffectsAudioSource.clip = null;
+            Sounds.radioEffectsAudioSource.volume = 0.0f;
         }
     }
 }

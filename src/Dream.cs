@@ -108,9 +108,9 @@ public class Dream : BehaviourBase{
 
 	private void Start(){
 
-		Sounds.Audio audio = Sounds.Play("music_box");
-		_musicDuration = audio.clip.length;
-		Sounds.PlayAsBackground(Sounds.mus, audio);
+		Sounds.Audio audio = Sounds.getRandomSound("music_box");
+		_musicDuration = audio.audioClip.length;
+		Sounds.play(Sounds.musicAudioSource, audio, -1f, true);
 
 		if(curDream == DreamTypes.MOON_HORN_BERRIES){
 			// Every scene is built at y = -500 and turned 180 degrees around Y, apart from the
@@ -284,14 +284,14 @@ public class Dream : BehaviourBase{
 				if(House.settingsChangeOnDreamFinish){
 					House.ChangeSettingsOnDreamFinish();
 				}
-				ScreenDarken.TransitionNotHouse(ScreenDarken.Actions.END_DREAM);
+				ScreenDarken.DarkenScreen(ScreenDarken.Actions.END_DREAM);
 			}
 			// Pressing down, Use or Action skips the dream; both this and the natural end switch
 			// to SCREEN_DARKEN at once, so the transition is requested only once per dream.
 			if(Input.GetAxis("Vertical") < 0 || Input.GetButtonDown("Use") || Input.GetButtonDown("Action") ){
 				World.logger.WriteLine("DREAM did NOT finished.");
 				dreamState = States.SCREEN_DARKEN;
-				ScreenDarken.TransitionNotHouse(ScreenDarken.Actions.END_DREAM);
+				ScreenDarken.DarkenScreen(ScreenDarken.Actions.END_DREAM);
 			}
 		}
 		
@@ -585,7 +585,7 @@ public class Dream : BehaviourBase{
         World.worldControl.ActivateMenu(true);
         obj = new GameObject("Dream");
          dreamManager = obj.AddComponent<Dream>();
-		Sounds.PlayOnce(Sounds.s_env, Sounds.AllSounds["dream_in"], -1, true);
+		Sounds.play(Sounds.audioSource2, Sounds.sounds["dream_in"], -1, true);
 		// seenCount counts every play, repeats included, so DREAM unlocks on the first dream and
 		// DREAM_3 on the third.
 		seenCount++;
@@ -619,7 +619,7 @@ public class Dream : BehaviourBase{
 			House.BackgroundObject.textViewType = HUD.ViewTypes.ALL;
 			World.worldControl.SetMapFilterUndelwater();
 		}
-		TimeEvent.Run(TimeEvent.EventTypes.PHRASE, "after_dream", 1, false, true, false);
+		TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "after_dream", 1, false, true, false);
 		// Destroying the manager triggers OnDestroy, which removes the instantiated scene as well.
 		UnityEngine.Object.Destroy(dreamManager.gameObject);
 		World.lodControl.lodVisibility = false;

@@ -388,13 +388,13 @@ public class Forest
 		if (!IS_CREDITS)
 		{
 			House.PreClean(false);
-			Sounds.REQUEST(Sounds.Categories.FOREST);
+			Sounds.createContent(Sounds.Categories.FOREST);
 		}
 		else
 		{
 			UnityEngine.Object.Destroy(House.HOUSE_OBJECT);
 			UnityEngine.Object.Destroy(FOREST_GAME_OBJECT);
-			Sounds.REQUEST(Sounds.Categories.CREDITS);
+			Sounds.createContent(Sounds.Categories.CREDITS);
 		}
 		
 		//Link to hero
@@ -405,14 +405,14 @@ public class Forest
 		
 		//Loading correct environment
 		if (!IS_CREDITS)
-			World.HERO.SET_LOCATION(Hero.Locations.FOREST);
+			World.hero.ResetParams(Hero.Locations.FOREST);
 		else
-			World.HERO.SET_LOCATION(Hero.Locations.CREDITS);
+			World.hero.ResetParams(Hero.Locations.CREDITS);
 			
 		World.CAMERA_CONTROLLER.FOG_CONTROLLER();
 		
 		//Clear timed events
-		TimeEvent.CLEAR();
+		TimeEvent.Clear();
 		
 		//Drop use flag
 		USE_PRESSED = false;
@@ -455,11 +455,11 @@ public class Forest
 		//Adding phrases
 		if (IS_EVIL)
 		{
-			TimeEvent.ADD(TimeEvent.EventTypes.PHRASE, "enter_evil_forest", 5f, false, false, false);
+			TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_evil_forest", 5f, false, false, false);
 		}
 		else
 		{
-			TimeEvent.ADD(TimeEvent.EventTypes.PHRASE, "enter_forest", 5f, false, false, false);
+			TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_forest", 5f, false, false, false);
 		}
 		
 		//Creating FOREST object
@@ -941,7 +941,7 @@ public class Forest
 						{
 							LAYERS_START = -1f;
 							World.IN_CENTER = true;
-							World.HERO.RETURNED();
+							World.hero.StopWalking();
 						}
 					}
 					else
@@ -1033,13 +1033,13 @@ public class Forest
 									}
 								}
 
-								Sounds.PLAY(Sounds.SCENERY, Sounds.CLIPS["bird_fly_away"], -1f, true);
+								Sounds.play(Sounds.audioSource2, Sounds.sounds["bird_fly_away"], -1f, true);
 								GIRL_FLYING_AWAY = false;
 							}
 							if (DREAM_PENDING)
 							{
 								RemoveGirls();
-								ScreenDarken.START(ScreenDarken.Actions.BEGIN_DREAM);
+								ScreenDarken.DarkenScreen(ScreenDarken.Actions.BEGIN_DREAM);
 								DREAM_PENDING = false;
 							}
 						}
@@ -1137,7 +1137,7 @@ public class Forest
 		#region ENVIRONMENT DAMAGE
 		if (IS_EVIL)
 		{
-			World.HERO.SANITY_DAMAGE(environment_damage_speed * Time.deltaTime, HUD_CONTROLLER, false);
+			World.hero.zl(environment_damage_speed * Time.deltaTime, HUD_CONTROLLER, false);
 
 			//Poltergeists
 			if (POLTERGEISTS_SET.Count > 0)
@@ -1193,8 +1193,8 @@ public class Forest
 					if (NEAR_HOUSE)
 					{
 						House.nextLevel = House.GetRandomLevel(0f);
-						ScreenDarken.START(ScreenDarken.Actions.GO_TO_HOUSE_TIMELINE);
-						Sounds.PLAY(Sounds.SCENERY, Sounds.CLIPS["door_open_close"], -1f, true);
+						ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_HOUSE_TIMELINE);
+						Sounds.play(Sounds.audioSource2, Sounds.sounds["door_open_close"], -1f, true);
 					}
 				}
 			}
@@ -1209,11 +1209,11 @@ public class Forest
 		//Ambient sounds
 		if (!World.IS_SCENERY_AUDIO)
 		{
-			Sounds.SCENERY_STATUS();
+			Sounds.changeVolumeTick();
 		}
 		if (!IS_CREDITS)
 		{
-			Sounds.START("scary_forest", false);
+			Sounds.PlayAmbient("scary_forest", false);
 		}
 	}
 	
@@ -1405,7 +1405,7 @@ public class Forest
 		{
 			if (!BIRD_HEARD)
 			{
-				Sounds.PLAY(Sounds.SCENERY, Sounds.RANDOM_CLIP("bird", null, null), -1f, true);
+				Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("bird", null, null), -1f, true);
 				BIRD_HEARD = true;
 			}
 		}
@@ -1734,7 +1734,7 @@ public class Forest
 			//Step back into a passage
 			if (this_delta == -1 && !HeroInPassage(ACTIVE_LAYER))
 			{
-				World.HERO.GO_TO(NearestPassagePoint(ACTIVE_LAYER), 1f);
+				World.hero.EnterForestHouse(NearestPassagePoint(ACTIVE_LAYER), 1f);
 			}
 			
 			//Set visible layers in right order
@@ -1756,7 +1756,7 @@ public class Forest
 			
 			//Start interpolations
 			LAYERS_START = 0f;
-			World.HERO.LAYER_CHANGED();
+			World.hero.StartWalking();
 		}
 	}
 	

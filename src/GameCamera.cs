@@ -193,11 +193,11 @@ public class GameCamera : MonoBehaviour
     {
         if (isMovementForTutorialLocked == false) // if not locked
         {
-            if (cameraState == GameCamera.States.HOUSE && !isCloseUp && !Hero.IsStopped)
+            if (cameraState == GameCamera.States.HOUSE && !isCloseUp && !World.musicMode)
             {
                 if (World.CurrentState == World.States.HOUSE && cameraMoveState == GameCamera.CameraMoveStates.STILL)
                 {
-                    if (World.hero.heroState == Hero.States.NORMAL || World.hero.heroState == Hero.States.CLIMB_LADDER || World.hero.isLadderTutorialActive)
+                    if (World.hero.State == Hero.States.NORMAL || World.hero.State == Hero.States.CLIMB_LADDER || World.hero.isLadderTutorialActive)
                         OnZoomHouse(); // moving playing in house and getting to zoom
                 }
 
@@ -210,7 +210,7 @@ public class GameCamera : MonoBehaviour
 
             if (cameraState == GameCamera.States.CORRIDOR || cameraState == GameCamera.States.FOREST)
             {
-                if (!Hero.IsStopped)
+                if (!World.musicMode)
                     OnCorridorOrForest();
             }
 
@@ -233,9 +233,9 @@ public class GameCamera : MonoBehaviour
             if (cameraState == GameCamera.States.FLASH)
                 OnFlash();
 
-            // This runs even when Hero.IsStopped skips the house and corridor branches above.
-            if (World.isSlendermanTime && Hero.IsStopped)
-                World.hero.MoveOfLens();
+            // This runs even when World.musicMode skips the house and corridor branches above.
+            if (World.isSlendermanTime && World.musicMode)
+                World.hero.UpdateScreenBubbleSpeech();
         }
     }
 
@@ -361,7 +361,7 @@ public class GameCamera : MonoBehaviour
             int direction = GetCamDirection();
             if (direction == 0)
             {
-                if (World.hero.heroState != Hero.States.CLIMB_LADDER)
+                if (World.hero.State != Hero.States.CLIMB_LADDER)
                     posX = World.hero.XPos + (0 - World.hero.XPos) * wasZoomed;
             }
             else if (direction == 2)
@@ -403,19 +403,19 @@ public class GameCamera : MonoBehaviour
                     shiftToMideraIsDownside = false;
                     // A roar is skipped while the previous roar's audio reference is still set.
                     // After the first roar, later ones play with a 25% chance per crossing.
-                    if (Sounds.mideraRoarAppearWithPause == null)
+                    if (Sounds.soundPlayDestroyAudioSource == null)
                     {
                         if (TimeEvent.mideraRoarPlayed == false || UnityEngine.Random.value <= 0.25f)
                         {
                             SoundPlayDestroy soundPlayDestroy = World.midera.gameObject.AddComponent<SoundPlayDestroy>();
 
                             if (TimeEvent.mideraRoarPlayed == false)
-                                soundPlayDestroy.wantedClip = Sounds.soundEffects["midera_roar_appear_pause"];
+                                soundPlayDestroy.wantedClip = Sounds.sounds["midera_roar_appear_pause"];
                             else
-                                soundPlayDestroy.wantedClip = Sounds.GetHouseSoundAddPhrases("midera_roar_zoom_out");
+                                soundPlayDestroy.wantedClip = Sounds.getRandomSound("midera_roar_zoom_out");
 
-                            Sounds.mideraRoarAppearWithPause = soundPlayDestroy.myAudio;
-                            Sounds.destroyableSounds.Add(soundPlayDestroy);
+                            Sounds.soundPlayDestroyAudioSource = soundPlayDestroy.myAudio;
+                            Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
 
                             TimeEvent.mideraRoarPlayed = true;
                         }
@@ -578,7 +578,7 @@ public class GameCamera : MonoBehaviour
             {
                 HouseBuilder.SetRoomListViaIndex(House.Rooms);
                 RoomLight.SetLightToRoom(HouseBuilder.GlobalRoomIndex, Room.LightStates.ON, false, false);
-                Sounds.PlaySoundInScene(Sounds.lightningUnitedSoundSource, Sounds.GetHouseSoundAddPhrases("door_open"), -1, true);
+                Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("door_open"), -1, true);
             }
         }
         cameraMoveState = GameCamera.CameraMoveStates.MOVE_TO_SCENE;
@@ -602,7 +602,7 @@ public class GameCamera : MonoBehaviour
             posZ = scenePointZ;
             lastPosZ = posZ;
             thisTransform.position = new Vector3(posX, posY, posZ);
-            if (Hero.IsStopped)
+            if (World.musicMode)
                 isOnTarget = true;
             if (waitingTime > 0)
                 cameraMoveState = GameCamera.CameraMoveStates.WAIT;
@@ -616,8 +616,8 @@ public class GameCamera : MonoBehaviour
             // ends before flying back.
             if (eventAfterCameraMove == "room_added" && playRoarOnRoomAdded)
             {
-                waitingTime = Sounds.soundEffects["midera_roar_appear"].clip.length;
-                Sounds.PlaySoundInScene(Sounds.lightningUnitedSoundSource, Sounds.soundEffects["midera_roar_appear"], -1, true);
+                waitingTime = Sounds.sounds["midera_roar_appear"].audioClip.length;
+                Sounds.play(Sounds.audioSource2, Sounds.sounds["midera_roar_appear"], -1, true);
                 playRoarOnRoomAdded = false;
             }
         }
@@ -662,7 +662,7 @@ public class GameCamera : MonoBehaviour
             if (House.Rooms[newRoomIndex].lightState != Room.LightStates.ON)
             {
                 RoomLight.SetLightToRoom(newRoomIndex, Room.LightStates.ON, false, false);
-                Sounds.PlaySoundInScene(Sounds.lightningUnitedSoundSource, Sounds.soundEffects["new_room_clock"], -1, true);
+                Sounds.play(Sounds.audioSource2, Sounds.sounds["new_room_clock"], -1, true);
             }
         }
     }
@@ -689,7 +689,7 @@ public class GameCamera : MonoBehaviour
             isMovementRandom = false;
         }
 
-        if (Hero.IsStopped)
+        if (World.musicMode)
             isOnTarget = false;
 
         prevTime = Time.realtimeSinceStartup;
@@ -708,8 +708,8 @@ public class GameCamera : MonoBehaviour
             posZ = scenePointZ_was;
             lastPosZ = posZ;
             thisTransform.position = new Vector3(posX, posY, posZ);
-            if (Hero.IsStopped)
-                World.hero.FallIfNoGround();
+            if (World.musicMode)
+                World.hero.StopTalking();
             World.SetCompSleepSecondsForOK();
             cameraMoveState = GameCamera.CameraMoveStates.STILL;
             if (World.CurrentState == World.States.HOUSE) // house
@@ -727,21 +727,21 @@ public class GameCamera : MonoBehaviour
             {
                 House.isPoltergeistRevealed = false;
                 World.logger.WriteLine("Hero was thrown out of room " + World.hero.CurrentLocationID.ToString(World.invariantCultureInfo) + " because of REVEALED POLTERGEIST.");
-                World.hero.ThrowOut();
+                World.hero.KickedByGhost();
             }
             else
                 FallInWall();
             if (isFlashMove)
             {
                 if (World.isFromCorridorFast == false)
-                    TimeEvent.AddPhrase(TimeEvent.EventTypes.PHRASE, "thunder");
+                    TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "thunder");
                 isFlashMove = false;
             }
             // The queued event fires only after the full flight and return, then is cleared so the
             // next MoveTo can queue one.
             if (eventAfterCameraMove != string.Empty)
             {
-                TimeEvent.ActivateEvent(eventAfterCameraMove);
+                TimeEvent.PlayPhrase(eventAfterCameraMove);
                 eventAfterCameraMove = string.Empty; // preventing from using again
             }
         }
@@ -848,10 +848,10 @@ public class GameCamera : MonoBehaviour
             House.Rooms[World.hero.CurrentLocationID].SwitchAllTo(World.hero.ClockObjectName, false, false); // unlighting all and setting new light
             World.gameCamera.OnFlash();
             MoveTo(flashPosX, flashPosY, StartPosZ, 1.5f, true, 0, string.Empty);
-            Sounds.backgroundSoundSource.Pause(); // pausing all
-            Sounds.stepsSoundSource.Pause();
-            World.hero.talkingSoundSource.Pause();
-            Sounds.PlaySoundInScene(Sounds.lightningUnitedSoundSource, Sounds.soundEffects["camera_fly"], -1, true);
+            Sounds.audioSource1.Pause(); // pausing all
+            Sounds.audioSource2.Pause();
+            World.hero.Audio.Pause();
+            Sounds.play(Sounds.audioSource2, Sounds.sounds["camera_fly"], -1, true);
             // This overrides the 0 that MoveTo sets, giving the flash flight a 5-unit pull-back
             // bump.
             movementLockOnPosZ = 5;
@@ -863,7 +863,7 @@ public class GameCamera : MonoBehaviour
         House.dayLightTransform.eulerAngles = House.dayLightAngles;
         // thunderOrder is 1-based.
         currentLightningEffect = Lightning.lightningEffects[thunderOrder - 1];
-        Sounds.PlaySoundInScene(Sounds.lightningUnitedSoundSource, Sounds.GetHouseSoundAddPhrases("thunder"), -1, true);
+        Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("thunder"), -1, true);
 
         prevTime = Time.realtimeSinceStartup;
     }

@@ -87,7 +87,7 @@ public class Hero : Personage
 	private float DelayedLightTimer;
 	private float PlayerInactiveTimeAccumulator;
 	
-	public Sounds.Audio DelayedAppearSound;
+	public Sounds.Audio ࠔ;
 	
 	public ClockWindUp ClockWindUp;
 	private bool WasInteriorWaitSpoken;
@@ -186,6 +186,19 @@ public class Hero : Personage
 	private float PoltergeistActivationTimer = -1f;
 	
 	public static bool IsTalkingEnabled = true;
+	/// <summary>
+	/// Console "ghost": enemies that search or chase the hero do not find it, as if it were hiding.
+	/// </summary>
+	public bool flyMode;
+	/// <summary>
+	/// Set by HandleGhostCatch (an enemy caught the hero, or it fell asleep); the next house level
+	/// then wakes with the "dead_wake" phrase and clears it.
+	/// </summary>
+	public bool isDead;
+	/// <summary>
+	/// The camera zooms as in NORMAL while this is set. No ladder tutorial sets it.
+	/// </summary>
+	public bool isLadderTutorialActive;
 
 	/// <summary>
 	/// Builds the light rig, reads the difficulty tuning values and places the hero for the current
@@ -274,7 +287,7 @@ public class Hero : Personage
 				YPos = 0f;
 			}
 			
-			WasOnLocation = true;
+			created = true;
 		}
 		catch (Exception ex)
 		{
@@ -348,11 +361,11 @@ public class Hero : Personage
 				HandLightSpeedMultiplier = CandleBaseSpeedMultiplier / NoLightSpeedMultiplier;
 				Light.intensity = 1f;
 				doors[0].SetActive(true);
-				DelayedAppearSound = Sounds.profile("interior_delayed_appear");
+				ࠔ = Sounds.getRandomSound("interior_delayed_appear");
 			}
 
-			StepsSounds = Sounds.Profiles["hero_house_step_1a"];
-			RepairLightSound = Sounds.profile("repair_light");
+			StepsSounds = Sounds.sounds["hero_house_step_1a"];
+			RepairLightSound = Sounds.getRandomSound("repair_light");
 			IsOnLocation = true;
 			IsHiding = false;
 
@@ -408,7 +421,7 @@ public class Hero : Personage
 			Light.intensity = 1f;
 			doors[0].SetActive(true);
 			
-			StepsSounds = Sounds.Profiles["hero_house_step_1a"];
+			StepsSounds = Sounds.sounds["hero_house_step_1a"];
 			TalkTime = -3.2f;
 			
 			State = States.NORMAL;
@@ -436,7 +449,7 @@ public class Hero : Personage
 			// sounds after 18 to 28 steps.
 			RandomSteps = Random.Range(MinRandomSteps, MaxRandomSteps);
 			
-			StepsSounds = Sounds.profile("hero_forest_step");
+			StepsSounds = Sounds.getRandomSound("hero_forest_step");
 			TalkTime = -5f;
 			
 			State = States.NORMAL;
@@ -561,7 +574,7 @@ public class Hero : Personage
 			PortalCommon.ActivePortals[previousPortalID].Deactivate();
 		}
 		
-		Sounds.TreeSound.clip = null;
+		Sounds.ambientAudioSource.clip = null;
 		
 		IsMurmurAnglePlaying = false;
 		// The cricket ambience plays in murmur rooms only while the start room has no keys, and
@@ -580,7 +593,7 @@ public class Hero : Personage
 	/// </summary>
 	void Update()
 	{
-		if (!IsPaused)
+		if (!World.musicMode)
 		{
 			SetupRoomSounds();
 			
@@ -1173,15 +1186,15 @@ public class Hero : Personage
 		{
 			LastStepTime = Anim[AnimationState].time;
 			
-			Sounds.PlaySimpleSound(Audio, StepsSounds, -1f, false);
+			Sounds.play(Audio, StepsSounds, -1f, false);
 			
-			if (StepsSounds.Clip == Sounds.Profiles["hero_house_step_1a"].Clip)
+			if (StepsSounds.audioClip == Sounds.sounds["hero_house_step_1a"].audioClip)
 			{
-				StepsSounds = Sounds.Profiles["hero_house_step_1b"];
+				StepsSounds = Sounds.sounds["hero_house_step_1b"];
 			}
 			else
 			{
-				StepsSounds = Sounds.Profiles["hero_house_step_1a"];
+				StepsSounds = Sounds.sounds["hero_house_step_1a"];
 			}
 			
 			if (Location == Locations.HOUSE)
@@ -1205,21 +1218,21 @@ public class Hero : Personage
 			
 			if (Steps == RandomSteps)
 			{
-				Sounds.PlaySimpleSound(Audio, Sounds.profile("alt_forest_step"), -1f, false);
+				Sounds.play(Audio, Sounds.getRandomSound("alt_forest_step"), -1f, false);
 				
 				Steps = 0;
 				RandomSteps = Random.Range(MinRandomSteps, MaxRandomSteps);
 				
 				if (Random.value <= 0.5f)
 				{
-					Sounds.PlaySimpleSound(Audio, StepsSounds, -1f, false);
-					StepsSounds = Sounds.profile("hero_forest_step", StepsSounds.Clip);
+					Sounds.play(Audio, StepsSounds, -1f, false);
+					StepsSounds = Sounds.getRandomSound("hero_forest_step", StepsSounds.audioClip);
 				}
 			}
 			else
 			{
-				Sounds.PlaySimpleSound(Audio, StepsSounds, -1f, false);
-				StepsSounds = Sounds.profile("hero_forest_step", StepsSounds.Clip);
+				Sounds.play(Audio, StepsSounds, -1f, false);
+				StepsSounds = Sounds.getRandomSound("hero_forest_step", StepsSounds.audioClip);
 			}
 		}
 	}
@@ -1228,7 +1241,7 @@ public class Hero : Personage
 	{
 		if (Random.value <= House.Rooms[CurrentLocationID].FloorSqueakChance)
 		{
-			Sounds.PlaySimpleSound(Sounds.PrimaryAudioSource, Sounds.profile("floor_squeak"), -1f, false);
+			Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("floor_squeak"), -1f, false);
 		}
 	}
 	
@@ -1362,8 +1375,8 @@ public class Hero : Personage
 		ClockWindUp.ClockPlacementDirection = House.Rooms[CurrentLocationID]._ClockWindow._Placement;
 		
 		TimeEvent.WasClockPlayedMoreThanOnce = House.ࡑ;
-		Sounds.PlaySimpleSound(Sounds.PrimaryAudioSource, Sounds.Profiles["clock_wind_up"], -1f, true);
-		Sounds.PlayLoopedSound(Sounds.ClockSound, Sounds.Profiles["ticking_clock"], false, true, -1f, true);
+		Sounds.play(Sounds.audioSource2, Sounds.sounds["clock_wind_up"], -1f, true);
+		Sounds.play(Sounds.ClockSound, Sounds.sounds["ticking_clock"], false, true, -1f, true);
 		
 		ResetInteriorTimers();
 		
@@ -1485,7 +1498,7 @@ public class Hero : Personage
 		// If it's the 1-st time hero holds the button while ghosts are around, play a disappointment phrase.
 		if (WasRepairing == false && EnemyCommon.ListOfEnemys.Count > 0)
 		{
-			Sounds.TryPlayCustomHeroSpeech("ph_" + Sounds.HouseDifficulty.ToString(World.Culture) + "_repair_light_ghost");
+			Sounds.writeBehindGlobalAmbientLog("ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_repair_light_ghost");
 			WasRepairing = true;
 		}
 		
@@ -1670,7 +1683,7 @@ public class Hero : Personage
 		Anim.CrossFade("approach", 0.1f);
 		AnimationState = "approach";
 		
-		Sounds.PlaySimpleSound(Audio, Sounds.Profiles["ladder_approach"], -1f, false);
+		Sounds.play(Audio, Sounds.sounds["ladder_approach"], -1f, false);
 		
 		House.BackgroundObject.ResetOffsetPos();
 		
@@ -1744,7 +1757,7 @@ public class Hero : Personage
 			AnimationState = "go_down";
 		}
 
-		Sounds.PlayLoopedSound(Audio, Sounds.Profiles["ladder_climb"], false, true, -1f, false);
+		Sounds.play(Audio, Sounds.sounds["ladder_climb"], false, true, -1f, false);
 		
 		State = States.CLIMB_LADDER;
 	}
@@ -1834,7 +1847,7 @@ public class Hero : Personage
 		Audio.clip = null;
 		
 		// Play sound
-		Sounds.PlaySimpleSound(Audio, Sounds.Profiles["ladder_approach"], -1f, false);
+		Sounds.play(Audio, Sounds.sounds["ladder_approach"], -1f, false);
 		
 		State = States.MOVE_TO_NORMAL;
 	}
@@ -2032,38 +2045,38 @@ public class Hero : Personage
 	{
 		if (House.Rooms[roomID].FloorHeight < 0)
 		{
-			Sounds.MainHum = Sounds.Profiles["basement_hum"];
+			Sounds.globalAmbientAudio = Sounds.sounds["basement_hum"];
 		}
 		else if (HouseBuilder.FloorsCount >= 4 && House.Rooms[roomID].FloorHeight >= HouseBuilder.FloorsCount - 2)
 		{
-			Sounds.Audio roofHum = Sounds.Profiles["roof_hum"];
+			Sounds.Audio roofHum = Sounds.sounds["roof_hum"];
 			
 			if (House.Rooms[roomID].FloorHeight == HouseBuilder.FloorsCount - 2)
 			{
-				roofHum.Volume = 0.7f;
+				roofHum.volume = 0.7f;
 			}
 			else
 			{
-				roofHum.Volume = 1f;
+				roofHum.volume = 1f;
 			}
 			
-			Sounds.Profiles["roof_hum"] = roofHum;
-			Sounds.MainHum = roofHum;
+			Sounds.sounds["roof_hum"] = roofHum;
+			Sounds.globalAmbientAudio = roofHum;
 		}
 		else
 		{
-			Sounds.MainHum = Sounds.Profiles["rooms_hum"];
+			Sounds.globalAmbientAudio = Sounds.sounds["rooms_hum"];
 		}
 		
 		// A fade starts only when neither the playing clip nor the fade target is already the hum,
 		// so it is not restarted every frame.
-		if (Sounds.MurmurSound.clip != Sounds.MainHum.Clip && Sounds.FadeTargetAudio.Clip != Sounds.MainHum.Clip)
+		if (Sounds.audioSource1.clip != Sounds.globalAmbientAudio.audioClip && Sounds.newGlobalAmbientAudio.audioClip != Sounds.globalAmbientAudio.audioClip)
 		{
-			Sounds.TweenFadeSoundVolume(0f, Sounds.MainHum, 3f);
+			Sounds.changeVolume(0f, Sounds.globalAmbientAudio, 3f);
 		}
-		else if (Sounds.MurmurSound.clip == Sounds.MainHum.Clip && Sounds.MurmurSound.volume != Sounds.MainHum.Volume && Sounds.FadeTargetVolume != Sounds.MainHum.Volume)
+		else if (Sounds.audioSource1.clip == Sounds.globalAmbientAudio.audioClip && Sounds.audioSource1.volume != Sounds.globalAmbientAudio.volume && Sounds.endGlobalAmbientAudioVolume != Sounds.globalAmbientAudio.volume)
 		{
-			Sounds.TweenFadeSoundVolume(Sounds.MainHum.Volume, new Sounds.Audio(), 3f);
+			Sounds.changeVolume(Sounds.globalAmbientAudio.volume, new Sounds.Audio(), 3f);
 		}
 	}
 	
@@ -2078,7 +2091,7 @@ public class Hero : Personage
 		
 		if (path.Count >= 2)
 		{
-			RoomLight.PlayEchoSound(CurrentLocationID, Sounds.PrimaryAudioSource);
+			RoomLight.PlayEchoSound(CurrentLocationID, Sounds.audioSource2);
 			
 			if (path[0].RoomID == CurrentLocationID)
 			{
@@ -2124,7 +2137,7 @@ public class Hero : Personage
 		
 		MoveToReceiverRoom(roomID);
 
-		TimeEvent.TelegraphTimeToCameraScript(House.ࡑ);
+		TimeEvent.Start(House.ࡑ);
 		TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "kicked_by_ghost", 1f, false, false, false);
 		
 		// Cleared after MoveToReceiverRoom, so the entry phrase does not overlap the kicked
@@ -2183,7 +2196,7 @@ public class Hero : Personage
 		
 		World.gameCamera.HeroMovementEvent = true;
 
-		Sounds.PlaySimpleSound(Audio, Sounds.profileByName("hide"), -1f, true);
+		Sounds.play(Audio, Sounds.getPairSound("hide"), -1f, true);
 		
 		House.BackgroundObject.ResetOffsetPos();
 		
@@ -2221,11 +2234,11 @@ public class Hero : Personage
 	
 	private void SpawnInNextRoom()
 	{
-		Sounds.BackgroundFadeSound = Sounds.profile("hide_hum");
+		Sounds.BackgroundFadeSound = Sounds.getRandomSound("hide_hum");
 		
-		if (Sounds.WindSound.clip == null)
+		if (Sounds.auraAudioSource.clip == null)
 		{
-			Sounds.PlayLoopedSound(Sounds.WindSound, Sounds.BackgroundFadeSound, true, true, -1f, true);
+			Sounds.play(Sounds.auraAudioSource, Sounds.BackgroundFadeSound, true, true, -1f, true);
 		}
 		
 		int enemyListID = EnemyCommon.GetGhostEnemyIDByRoomID(CurrentLocationID);
@@ -2238,7 +2251,7 @@ public class Hero : Personage
 		}
 		else if (PortalCommon.GetActivePortalsCount() > 0 && Random.value <= 0.08f)
 		{
-			Sounds.plSnd(Sounds.PrimaryAudioSource, "spring_hide_" + World.SpringAmbReplacementID, -1f);
+			Sounds.playContiniousSound(Sounds.audioSource2, "spring_hide_" + World.buildVersion, -1f);
 		}
 		
 		House.levelTimeSpeed = House.levelTimeSpeedHide;
@@ -2280,7 +2293,7 @@ public class Hero : Personage
 		World.gameCamera.HeroMovementEvent = true;
 		
 		Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
-		Sounds.PlaySimpleSound(Audio, UnhideSound, -1f, true);
+		Sounds.play(Audio, UnhideSound, -1f, true);
 		
 		House.levelTimeSpeed = House.levelTimeSpeedUsual;
 		
@@ -2352,6 +2365,7 @@ public class Hero : Personage
 	public void HandleGhostCatch()
 	{
 		State = States.WAKE_UP;
+		isDead = true;
 	}
 	
 	public void InitializeDawn()
@@ -2413,11 +2427,11 @@ public class Hero : Personage
 			
 			if (Location == Locations.HOUSE && House.level == 1)
 			{
-				PreviousMurmurClip = Sounds.profile("murmur_home");
+				PreviousMurmurClip = Sounds.getRandomSound("murmur_home");
 			}
 			else
 			{
-				PreviousMurmurClip = Sounds.profile("murmur_dreamhouse");
+				PreviousMurmurClip = Sounds.getRandomSound("murmur_dreamhouse");
 			}
 			
 			// Real time is used, so the speech advances even while time is scaled or paused.
@@ -2497,15 +2511,15 @@ public class Hero : Personage
 			// The murmur loops through different clips each time the current one ends.
 			if (Audio.clip == null || Audio.time >= Audio.clip.length || !Audio.isPlaying)
 			{
-				Sounds.PlayLoopedSound(Audio, PreviousMurmurClip, false, false, -1f, false);
+				Sounds.play(Audio, PreviousMurmurClip, false, false, -1f, false);
 				
 				if (Location == Locations.HOUSE && House.level == 1)
 				{
-					PreviousMurmurClip = Sounds.profile("murmur_home", PreviousMurmurClip.Clip);
+					PreviousMurmurClip = Sounds.getRandomSound("murmur_home", PreviousMurmurClip.audioClip);
 				}
 				else
 				{
-					PreviousMurmurClip = Sounds.profile("murmur_dreamhouse", PreviousMurmurClip.Clip);
+					PreviousMurmurClip = Sounds.getRandomSound("murmur_dreamhouse", PreviousMurmurClip.audioClip);
 				}
 			}
 		}
@@ -2719,7 +2733,7 @@ public class Hero : Personage
 				
 				if (WasInteriorWaitSpoken == false && EnemyCommon.ListOfEnemys.Count > 0)
 				{
-					Sounds.TryPlayCustomHeroSpeech("ph_" + Sounds.HouseDifficulty.ToString(World.Culture) + "_interior_wait");
+					Sounds.writeBehindGlobalAmbientLog("ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_interior_wait");
 					
 					WasInteriorWaitSpoken = true;
 				}
@@ -2752,36 +2766,36 @@ public class Hero : Personage
 			// Loop background sound
 			if (State == States.HIDE && (World.gameCamera.IsEnemyRoomLabelOpened || World.gameCamera.IsPortalRoomLabelOpened))
 			{
-				if (Sounds.MurmurSound.clip != Sounds.Profiles["fear_eye_hum"].Clip)
+				if (Sounds.audioSource1.clip != Sounds.sounds["fear_eye_hum"].audioClip)
 				{
-					Sounds.PlayLoopedSound(Sounds.MurmurSound, Sounds.Profiles["fear_eye_hum"], true, true, -1f, true);
+					Sounds.play(Sounds.audioSource1, Sounds.sounds["fear_eye_hum"], true, true, -1f, true);
 				}
 				
-				if (Sounds.MaxVolumeValue != 0f)
+				if (Sounds.endAuraAudioVolume != 0f)
 				{
 					Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
 				}
 			}
 			else if (PortalCommon.GetPortalIDByRoomID(CurrentLocationID) != -1)
 			{
-				if (Sounds.MurmurSound.clip != Sounds.Profiles["portal_wind_hum"].Clip && Sounds.FadeTargetAudio.Clip != Sounds.Profiles["portal_wind_hum"].Clip)
+				if (Sounds.audioSource1.clip != Sounds.sounds["portal_wind_hum"].audioClip && Sounds.newGlobalAmbientAudio.audioClip != Sounds.sounds["portal_wind_hum"].audioClip)
 				{
-					Sounds.TweenFadeSoundVolume(0f, Sounds.Profiles["portal_wind_hum"], 3f);
+					Sounds.changeVolume(0f, Sounds.sounds["portal_wind_hum"], 3f);
 				}
 				
-				if (Sounds.MaxVolumeValue != 0f)
+				if (Sounds.endAuraAudioVolume != 0f)
 				{
 					Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
 				}
 			}
 			else if (PortalCommon.GetHouseExitPortalIDByRoomID(CurrentLocationID) != -1 || EnemyCommon.GetGhostEnemyIDByRoomID(CurrentLocationID) != -1 || EnemyCommon.GetGremgEnemyIDByRoomID(CurrentLocationID) != -1)
 			{
-				if (Sounds.FadeTargetVolume != 0f)
+				if (Sounds.endGlobalAmbientAudioVolume != 0f)
 				{
-					Sounds.TweenFadeSoundVolume(0f, new Sounds.Audio(), 3f);
+					Sounds.changeVolume(0f, new Sounds.Audio(), 3f);
 				}
 
-				if (Sounds.MaxVolumeValue != 0f)
+				if (Sounds.endAuraAudioVolume != 0f)
 				{
 					Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
 				}
@@ -2790,32 +2804,32 @@ public class Hero : Personage
 			{
 				PlayMainHum(CurrentLocationID);
 
-				if (Sounds.WindSound.isPlaying == false && State == States.HIDE)
+				if (Sounds.auraAudioSource.isPlaying == false && State == States.HIDE)
 				{
-					Sounds.PlayLoopedSound(Sounds.WindSound, Sounds.BackgroundFadeSound, true, true, -1f, true);
+					Sounds.play(Sounds.auraAudioSource, Sounds.BackgroundFadeSound, true, true, -1f, true);
 				}
 			}
 
-			if (Sounds.TreeSound.clip == null)
+			if (Sounds.ambientAudioSource.clip == null)
 			{
 				audio = new Sounds.Audio();
 				
 				if (IsMurmurAnglePlaying == true)
 				{
-					audio = Sounds.HouseSounds["forest_crickets_hum"];
+					audio = Sounds.continuousSounds["forest_crickets_hum"];
 				}
 				else if (House.Rooms[CurrentLocationID]._Type == "ub2" && (int)House.Rooms[CurrentLocationID].Stage >= 2)
 				{
-					audio = Sounds.Profiles["bathroom_hum"];
+					audio = Sounds.sounds["bathroom_hum"];
 				}
 				else if (House.Rooms[CurrentLocationID]._Type == "us2" && (int)House.Rooms[CurrentLocationID].Stage >= 2)
 				{
-					audio = Sounds.Profiles["ventilator_hum"];
+					audio = Sounds.sounds["ventilator_hum"];
 				}
 				
-				if (audio.Clip != null)
+				if (audio.audioClip != null)
 				{
-					Sounds.PlayLoopedSound(Sounds.TreeSound, audio, false, true, -1f, true);
+					Sounds.play(Sounds.ambientAudioSource, audio, false, true, -1f, true);
 				}
 			}
 		}
@@ -2823,24 +2837,24 @@ public class Hero : Personage
 		{
 			if (Forest.IsRoomEnclosed() == true)
 			{
-				if (Sounds.FadeTargetVolume != 0f)
+				if (Sounds.endGlobalAmbientAudioVolume != 0f)
 				{
-					Sounds.TweenFadeSoundVolume(0f, new Sounds.Audio(), 3f);
+					Sounds.changeVolume(0f, new Sounds.Audio(), 3f);
 				}
 				
-				if (Sounds.WindSound.clip != Sounds.Profiles["forest_house_hum"].Clip)
+				if (Sounds.auraAudioSource.clip != Sounds.sounds["forest_house_hum"].audioClip)
 				{
-					Sounds.PlayLoopedSound(Sounds.WindSound, Sounds.Profiles["forest_house_hum"], true, true, -1f, true);
+					Sounds.play(Sounds.auraAudioSource, Sounds.sounds["forest_house_hum"], true, true, -1f, true);
 				}
 			}
 			else
 			{
-				if (Sounds.MurmurSound.clip != Sounds.HouseSounds["forest_crickets_hum"].Clip)
+				if (Sounds.audioSource1.clip != Sounds.continuousSounds["forest_crickets_hum"].audioClip)
 				{
-					Sounds.PlayLoopedSound(Sounds.MurmurSound, Sounds.HouseSounds["forest_crickets_hum"], true, true, -1f, true);
+					Sounds.play(Sounds.audioSource1, Sounds.continuousSounds["forest_crickets_hum"], true, true, -1f, true);
 				}
 				
-				if (Sounds.MaxVolumeValue != 0f)
+				if (Sounds.endAuraAudioVolume != 0f)
 				{
 					Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
 				}
@@ -2853,7 +2867,7 @@ public class Hero : Personage
 	/// below is reliable. From 0.9 upward the colour goes from 0.2 to 0, for example 0.95 gives
 	/// 0.1.
 	/// </summary>
-	public void UpdateSanity(float value, HUD hud, bool playSound = true)
+	public void zl(float value, HUD hud, bool playSound = true)
 	{
 		value /= 100f;
 		
@@ -2908,9 +2922,9 @@ public class Hero : Personage
 		if (playSound == true)
 		{
 			// Two different random clicks play together.
-			Sounds.Audio sound = Sounds.randomProfile("click_aka_sanity", null);
-			Sounds.PlaySimpleSound(Sounds.PrimaryAudioSource, sound, -1f, true);
-			Sounds.PlaySimpleSound(Sounds.PrimaryAudioSource, Sounds.randomProfile("click_aka_sanity", sound.Clip), -1f, true);
+			Sounds.Audio sound = Sounds.getBulletByMood("click_aka_sanity", null);
+			Sounds.play(Sounds.audioSource2, sound, -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", sound.audioClip), -1f, true);
 		}
 	}
 	
@@ -2926,7 +2940,7 @@ public class Hero : Personage
 			Forest.ForestHUD.ResetOffsetPos();
 		}
 		
-		Sounds.PlayLoopedSound(Audio, Sounds.Profiles["hero_forest_multi_steps"], false, true, -1f, false);
+		Sounds.play(Audio, Sounds.sounds["hero_forest_multi_steps"], false, true, -1f, false);
 	}
 	
 	public void StopWalking()

@@ -107,12 +107,12 @@ public class HeroWakeUp : MonoBehaviour
 				if (!House.isMideraStoped && House.dreamNumber == Midera.mideraIsStoppedTime) {
 					SoundPlayDestroy component = World.mainCamera.gameObject.AddComponent<SoundPlayDestroy>();
 					if (House.level == 1) {
-						component.clip = Sounds.get["wake_midera_home"];
+						component.clip = Sounds.sounds["wake_midera_home"];
 						component.isWakeMidera_Home = true;
 					} else {
-						component.clip = Sounds.get["wake_midera_dreamhouse"];
+						component.clip = Sounds.sounds["wake_midera_dreamhouse"];
 					}
-					Sounds.last = component.audio;
+					Sounds.soundPlayDestroyAudioSource = component.audio;
 					Sounds.soundPlayDestroyObjects.Add(component);
 				}
 			}

@@ -868,7 +868,7 @@ public class House
 			dayLight.intensity = startIntensity;
 			dayLightStartIntensity = startIntensity;
 
-			Sounds.StartMusic();
+			Sounds.createContent();
 
 			GameObject enemiesParent = new GameObject("Enemies");
 			EnemyCommon.enemiesParent = enemiesParent.transform;
@@ -933,7 +933,7 @@ public class House
 
 			World.gameCamera.Reset();
 
-			TimeEvent.LoadEvents();
+			TimeEvent.NextLevel();
 
 			if (girlDashenkaAvailable)
 			{
@@ -954,7 +954,7 @@ public class House
 
 				if(dreamNumber == 1 && !World.vacationMode)
 				{
-					TimeEvent.Add(TimeEvent.EventTypes.MOVIE, "hard_work", 0f, false, false);
+					TimeEvent.Start(TimeEvent.EventTypes.MOVIE, "hard_work", 0f, false, false);
 				}
 
 				if(dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
@@ -968,7 +968,7 @@ public class House
 
 					if(!World.vacationMode)
 					{
-						TimeEvent.Add(TimeEvent.EventTypes.MOVIE, "lost_diary", 0f, false, false);
+						TimeEvent.Start(TimeEvent.EventTypes.MOVIE, "lost_diary", 0f, false, false);
 					}
 
 					if(World.debugMode)
@@ -988,7 +988,7 @@ public class House
 					{
 						pos = new Vector3(0f, GameCamera.normalCorridorHeight, GameCamera.normalCorridorDistance);
 					}
-					if(TimeEvent.Add(TimeEvent.EventTypes.PHRASE_ZOOM, "room_added", sideTimerEvent, pos, false))
+					if(TimeEvent.Start(TimeEvent.EventTypes.PHRASE_ZOOM, "room_added", sideTimerEvent, pos, false))
 						sideTimerEvent += 3f;
 				}
 			}
@@ -997,17 +997,17 @@ public class House
 			{
 				if(!TimeEvent.timeEventsExists && level != 1 && dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
 				{
-					TimeEvent.Add(TimeEvent.EventTypes.PHRASE, "wake_midera", 3f, false, false);
+					TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "wake_midera", 3f, false, false);
 					TimeEvent.timeEventsExists = true;
 				}
 				else if(World.map.isDead)
 				{
-					TimeEvent.Add(TimeEvent.EventTypes.PHRASE, "dead_wake", 3f, false, false);
+					TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "dead_wake", 3f, false, false);
 					World.map.isDead = false;
 				}
 				else
 				{
-					TimeEvent.Add(TimeEvent.EventTypes.PHRASE, "wake", 3f, false, false);
+					TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "wake", 3f, false, false);
 				}
 			}
 
@@ -1108,7 +1108,7 @@ public class House
 		
 		// wind in the house
 		if(!World.musicMode)
-			Sounds.PlayWind();
+			Sounds.writeKnockKnockLog();
 
 		// clock sound in the first level room
 		if(level == 1 && Rooms[HouseBuilder.firstLevelRoomIndex].type == 0)
@@ -1207,15 +1207,15 @@ public class House
 		{
 			if(tempDawnTimeReversed > 0f)
 			{
-				Sounds.PlaySound(Sounds.ambient, Sounds.sounds["ticking_clock"], -1f, true);
+				Sounds.play(Sounds.ambientAudioSource, Sounds.sounds["ticking_clock"], -1f, true);
 			}
 			else if(dawnTimeReversed > 0f)
 			{
-				Sounds.PlaySound(Sounds.ambient, Sounds.sounds["clock_back_low"], -1f, true);
+				Sounds.play(Sounds.ambientAudioSource, Sounds.sounds["clock_back_low"], -1f, true);
 			}
 			else
 			{
-				Sounds.PlaySound(Sounds.ambient, Sounds.GetClockSound("clock_back"), -1f, true);
+				Sounds.play(Sounds.ambientAudioSource, Sounds.getRandomSound("clock_back"), -1f, true);
 			}
 		}
 	}
@@ -1224,7 +1224,7 @@ public class House
 	{
 		World.gameCamera.MoveTo(0f, GameCamera.normalCorridorHeight, GameCamera.normalCorridorDistance, 2f, true, 0f, string.Empty);
 
-		Sounds.StartNextSound ();
+		Sounds.pauseAllSources ();
 		World.hero.InitializeDawn ();
 		BackgroundObject.RemoveTimers ();
 
@@ -1243,7 +1243,7 @@ public class House
 		dawnPaperRenderer = go.renderer;
 		dawnPaperRenderer.material.color = new Color(dawnPaperRenderer.material.color.r, dawnPaperRenderer.material.color.g, dawnPaperRenderer.material.color.b, 0f);
 
-		Sounds.Play3D(Sounds.effects, Sounds.sounds["sunrise"], false, true, -1f, true);
+		Sounds.play(Sounds.radioEffectsAudioSource, Sounds.sounds["sunrise"], false, true, -1f, true);
 
 		World.gameState = World.States.DAWN;
 	}
@@ -1284,7 +1284,7 @@ public class House
 		{
 			// ScreenDarken.isWorking is checked so the transition is only requested once and is
 			// not restarted on every frame after the timer runs out.
-			if(!ScreenDarken.isWorking)
+			if(!ScreenDarken.IsStarted)
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEXT_LEVEL_DIARY);
 		}
 	}

@@ -436,8 +436,8 @@ public class HouseBuilder
         finalDoor.layer = rooms[adw].ࢱ;
 
         AudioSource asComponent = finalDoor.AddComponent<AudioSource>();
-        asComponent.clip = Sounds.ࡸ["forest_crickets_hum"].ࡨ;
-        asComponent.volume = Sounds.ࡸ["forest_crickets_hum"].ࡌ;
+        asComponent.clip = Sounds.continuousSounds["forest_crickets_hum"].audioClip;
+        asComponent.volume = Sounds.continuousSounds["forest_crickets_hum"].volume;
         asComponent.loop = true;
 
         rooms[adw].ࣄ = 1;

@@ -201,7 +201,7 @@ public class MainMenu : GUIBase {
 		// Ambient sounds are advanced only on the start-up menu. In-game, the running scene is
 		// assumed to keep updating them.
 		if (!World.OverrideMenu) {
-			Sounds.updateSounds();
+			Sounds.changeVolumeTick();
 		}
 	}
 
@@ -307,7 +307,7 @@ public class MainMenu : GUIBase {
 				else {
 					ScreenDarken.DarkenScreen(ScreenDarken.Actions.LOAD_LEVEL);
 				}
-				Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+				Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 				this.buttonsReady 		= false;
 			}
 		}
@@ -321,21 +321,21 @@ public class MainMenu : GUIBase {
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEW_GAME);
 				this.buttonsReady 		= false;
 			}
-			Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 		}
 
 		if (continueButtonPosY != -1) {
 			// Credits is drawn always but responds only after the game has been finished once.
 			if (GUI.Button(new Rect(0, creditsPosY, totalButtonWidth, buttonHeightWW2), creditsString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady && World.GameFinishedOnce) {
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.CREDITS);
-				Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+				Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 				this.buttonsReady 		= false;
 			}
 		}
 
 		if (GUI.Button(new Rect(0, exitPosY, totalButtonWidth, buttonHeightWW2), exitString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
 			this.currentState 			= States.EXIT_CONFIRM;
-			Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 		}
 		
 		GUI.EndGroup();
@@ -360,7 +360,7 @@ public class MainMenu : GUIBase {
 		GUI.BeginGroup(new Rect(overlayPosX, overlayPosY, Screen.width, Screen.height));
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.stringMenuList["menuLanguageEnglish_" + World.LanguageToUse], World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
-			Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 
 			// Choosing the current language just goes back to the menu. Any other choice is stored
 			// and the game quits, because strings are loaded only in Preload at start-up.
@@ -374,8 +374,8 @@ public class MainMenu : GUIBase {
 					PlayerPrefs.SetString("Language", "EN");
 					PlayerPrefs.Save();
 				} catch (Exception e) {
-					World.logger.Log("EXCEPTION: an error occured while trying to save 'Language' setting.", false);
-					World.logger.Log(e.Message, false);
+					World.logger.WriteLine("EXCEPTION: an error occured while trying to save 'Language' setting.", false);
+					World.logger.WriteLine(e.Message, false);
 				}
 				
 				Application.Quit();
@@ -385,7 +385,7 @@ public class MainMenu : GUIBase {
 		btnPos += 115 * ConstScreenWidth;
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.stringMenuList["menuLanguageGerman_" + World.LanguageToUse], World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
-			Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 			
 			if (World.LanguageToUse == "GE") {
 				this.currentState 		= States.MAIN;
@@ -395,8 +395,8 @@ public class MainMenu : GUIBase {
 					PlayerPrefs.SetString("Language", "GE");
 					PlayerPrefs.Save();
 				} catch (Exception e) {
-					World.logger.Log("EXCEPTION: an error occured while trying to save 'Language' setting.", false);
-					World.logger.Log(e.Message, false);
+					World.logger.WriteLine("EXCEPTION: an error occured while trying to save 'Language' setting.", false);
+					World.logger.WriteLine(e.Message, false);
 				}
 				
 				Application.Quit();
@@ -406,7 +406,7 @@ public class MainMenu : GUIBase {
 		btnPos += 115 * ConstScreenWidth;
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.stringMenuList["menuLanguagePolish_" + World.LanguageToUse], World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
-			Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 			
 			if (World.LanguageToUse == "PL") {
 				this.currentState 		= States.MAIN;
@@ -416,8 +416,8 @@ public class MainMenu : GUIBase {
 					PlayerPrefs.SetString("Language", "PL");
 					PlayerPrefs.Save();
 				} catch (Exception e) {
-					World.logger.Log("EXCEPTION: an error occured while trying to save 'Language' setting.", false);
-					World.logger.Log(e.Message, false);
+					World.logger.WriteLine("EXCEPTION: an error occured while trying to save 'Language' setting.", false);
+					World.logger.WriteLine(e.Message, false);
 				}
 				
 				Application.Quit();
@@ -427,7 +427,7 @@ public class MainMenu : GUIBase {
 		btnPos += 115 * ConstScreenWidth;
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.stringMenuList["menuLanguageRussian_" + World.LanguageToUse], World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
-			Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 			
 			if (World.LanguageToUse == "RU") {
 				this.currentState 		= States.MAIN;
@@ -437,8 +437,8 @@ public class MainMenu : GUIBase {
 					PlayerPrefs.SetString("Language", "RU");
 					PlayerPrefs.Save();
 				} catch (Exception e) {
-					World.logger.Log("EXCEPTION: an error occured while trying to save 'Language' setting.", false);
-					World.logger.Log(e.Message, false);
+					World.logger.WriteLine("EXCEPTION: an error occured while trying to save 'Language' setting.", false);
+					World.logger.WriteLine(e.Message, false);
 				}
 
 				Application.Quit();
@@ -461,13 +461,13 @@ public class MainMenu : GUIBase {
 
 		if (GUI.Button(new Rect(yesButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelYesString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
 			ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEW_GAME);
-			Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 			this.buttonsReady 		= false;
 		}
 		
 		if (GUI.Button(new Rect(noButtonPosX, this.confirmLabelPosY, this.confirmButtonWidth, buttonHeightWW2), labelNoString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
 			this.currentState 		= States.MAIN;
-			Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 		}
 		
 		GUI.EndGroup();
@@ -485,20 +485,20 @@ public class MainMenu : GUIBase {
 			// returns later in the frame.
 			this.currentState 		= States.EXIT;
 			Application.Quit();
-			Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 			this.buttonsReady 		= false;
 		}
 		
 		if (GUI.Button(new Rect(noButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelNoString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
 			this.currentState 		= States.MAIN;
-			Sounds.playUISound(Sounds.UIIndex2D, Sounds.getSound("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 		}
 
 		GUI.EndGroup();
 	}
 	
 	private void ContinueGame() {
-		World.logger.Log("Continue game.", false);
+		World.logger.WriteLine("Continue game.", false);
 
 		if (World.OverrideMenu) {
 			// Only the overlay instance is destroyed. On the start-up menu the object is left for
@@ -523,7 +523,7 @@ public class MainMenu : GUIBase {
 	/// expected to destroy the previous one.
 	/// </summary>
 	public static void OpenMainMenu(World.States gameStateToSet) {
-		World.logger.Log("MAIN MENU opened.", false);
+		World.logger.WriteLine("MAIN MENU opened.", false);
         MainMenuObject 					= new GameObject("MainMenu");
         MainMenu.MainMenuMono				= MainMenuObject.AddComponent<MainMenu>();
 		gameStateToGo 					= gameStateToSet;
@@ -531,7 +531,7 @@ public class MainMenu : GUIBase {
 		// The crickets ambience plays only on the fresh start-up menu, not in the overlay or after
 		// an ending.
 		if (!World.hadPanicAttack && !World.GameCanBeFinished && !World.OverrideMenu) {
-			Sounds.playSound(Sounds.Animals, Sounds.AmbientSounds["forest_crickets_hum"], true, true, -1f, true);
+			Sounds.play(Sounds.audioSource1, Sounds.continuousSounds["forest_crickets_hum"], true, true, -1f, true);
 		}
 	}
 }

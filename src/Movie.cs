@@ -111,7 +111,7 @@ public class Movie : GUIBase {
 	public static void PlayMovie(SceneNames sceneName, bool ignoreSaveLoad = false) {
         World.logger.WriteLine("Play the movie " + sceneName.ToString() + ".", false);
 		World.firstPersonGuidePause(true);
-		Sounds.stopFootsteps();
+		Sounds.StopAllMusic();
 
 		Scene currScene = AllScenesInfo[sceneName];
 		
@@ -304,9 +304,9 @@ public class Movie : GUIBase {
 				// After the lost-diary intro, a one-shot sound component is attached to the
 				// player.
 				SoundPlayDestroy SPD		= World.firstPersonGuide.gameObject.AddComponent<SoundPlayDestroy>();				
-				SPD.SFXToSpawn				= Sounds.AllSounds["diary_lost"];
-				Sounds.CurrentSound			= SPD.audioMixer;
-				Sounds.spawnedSounds.Add(SPD);
+				SPD.SFXToSpawn				= Sounds.sounds["diary_lost"];
+				Sounds.soundPlayDestroyAudioSource			= SPD.audioMixer;
+				Sounds.soundPlayDestroyObjects.Add(SPD);
 			}
 			
 			World.startWithCollider					= World.GlobalStartWithCollider;
@@ -314,7 +314,7 @@ public class Movie : GUIBase {
 			World.calculateBrightness(-1.0f);
 
 			if (World.houseDataObject != null) {
-				World.houseDataObject.haveDoneAlmostNothing = true;
+				World.hero.IsOnLocation = true;
 			}
 			
 			Destroy(this.gameObject);

@@ -161,7 +161,7 @@ public class PoltergeistBall : PoltergeistBase
     {
       // Plays the roll sound once per room, only in the player's room and only when that room is
       // dark. RollToRoom re-arms it.
-      Sounds.ReleaseBall(this, ref releaseBallSound);
+      Sounds.checkViolin(this, ref releaseBallSound);
     }
   }  
 
@@ -184,13 +184,13 @@ public class PoltergeistBall : PoltergeistBase
     }
     
     //Smash this poltergeist for a failed hit
-    if (visibility >= 0.5f && World.Player.locked && !World.Player.stunned &&
+    if (visibility >= 0.5f && World.hero.IsOnLocation && !World.hero.IsHiding &&
         House.Rooms[World.hero.CurrentLocationID].cEnd == House.Rooms[CurrentLocationID].cEnd &&
         Mathf.Abs(XPos - World.hero.XPos) < radius - 0.1f) //about distance to hit
     {
       if (House.Rooms[CurrentLocationID].lightState != Room.LightStates.ON)
       {
-        Sounds.PlayOnSource(Sounds.playerSource, Sounds.GetSoundPart("poltergeist_disappear", null, null), -1f, true); //Player hits a poltergeist
+        Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("poltergeist_disappear", null, null), -1f, true); //Player hits a poltergeist
       }
       
       DisappearStaticByFlashLight();

@@ -95,7 +95,7 @@ public abstract class PoltergeistBase : Personage
         
         if (CurrentLocationID == World.hero.CurrentLocationID)
         {
-          TimeEvent.Create(TimeEvent.EventTypes.PHRASE, "ghost_appeared");
+          TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "ghost_appeared");
           
           // The ghost is on the side opposite to where the player faces.
           if ((XPos > World.hero.XPos && World.hero.Direction == -1) ||
@@ -104,7 +104,7 @@ public abstract class PoltergeistBase : Personage
             //Behind player
             if (EnemyCommon.spirits.Count > 0)
             {
-              Sounds.Say("poltergeist_behind");
+              Sounds.writeBehindGlobalAmbientLog("poltergeist_behind");
             }
           }
         }
@@ -116,7 +116,7 @@ public abstract class PoltergeistBase : Personage
 
           if (voiceDybovsky == 0)
           {
-            Sounds.PlayOnSource(Sounds.playerSource, Sounds.soundParts["dybovsky_sigh"], -1f, true);
+            Sounds.play(Sounds.audioSource2, Sounds.sounds["dybovsky_sigh"], -1f, true);
           }
         }
       }
@@ -169,12 +169,12 @@ public abstract class PoltergeistBase : Personage
       {
         if (byPlayerForce)
         {
-          TimeEvent.Create(TimeEvent.EventTypes.PHRASE, "ghost_player_disappeared");
+          TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "ghost_player_disappeared");
         }
         
         else
         {
-          TimeEvent.Create(TimeEvent.EventTypes.PHRASE, "ghost_disappeared");
+          TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "ghost_disappeared");
         }
       }
     }

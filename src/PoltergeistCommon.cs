@@ -48,7 +48,7 @@ public class PoltergeistCommon {
 	
 	// Set probability coefficients of poltergeists
 	public static void aku () {
-		probabilityCoefficients = Parsing.ConvertStringToArrayFloat(World.rv["ptgProbCoef"]);
+		probabilityCoefficients = Parsing.ConvertStringToArrayFloat(World.settings["ptgProbCoef"]);
 	}
 
 	// Set poltergeist probabilities manualy (for testing)
@@ -97,7 +97,7 @@ public class PoltergeistCommon {
 					// ࢯ equal to 1 is the fully faded state; only then is a full fade-in with map
 					// and dialog refresh done, otherwise just a partial fade-in.
 					if (akk[i].visibility == 1f) {
-						TimeEvent.aot(House.ࡑ);																	// Update next time event
+						TimeEvent.Start(House.ࡑ);																	// Update next time event
 						akk[i].akf(PoltergeistBase.ajv, false, true);											// Fade in
 						House.DreamTime(House.poltergeistsEffectOnLightTurnOn, true, true);														// Draw map ceiling
 						if (World.gameState == World.States.HOUSE && House.throwOutOfPoltergeistRoom) {
@@ -199,7 +199,7 @@ public class PoltergeistCommon {
 		if (ࠂ > 0f)
 			ࠂ -= Time.deltaTime;
 		else if (akp != -1) {
-			RoomLight.ࡒ(akp, Sounds.bn);
+			RoomLight.ࡒ(akp, Sounds.audioSource2);
 			World.logger.WriteLine("Light was broken in room " + akp.ToString(World.ࢰ) + ".");
 			akp = -1;
 		}
@@ -238,14 +238,14 @@ public class PoltergeistCommon {
 			// Half of light breaks happen at once; the rest play the sound first and break when
 			// the countdown in Update ends.
 			if (UnityEngine.Random.value < 0.5f) {
-				RoomLight.ࡒ(lightRoomIndex, Sounds.bn);
+				RoomLight.ࡒ(lightRoomIndex, Sounds.audioSource2);
 				World.logger.WriteLine("Light was broken in room " + lightRoomIndex.ToString(World.ࢰ) + ".");
 			}
 			else {
 				// Gradually break light
-				Sounds.Audio sfx = Sounds.cl("invasion");
-				Sounds.co(Sounds.bn, sfx);
-				ࠂ = sfx.ࡨ.length;
+				Sounds.Audio sfx = Sounds.getRandomSound("invasion");
+				Sounds.play(Sounds.audioSource2, sfx, -1f, true);
+				ࠂ = sfx.audioClip.length;
 				akp = lightRoomIndex;
 			}
 		}
@@ -270,16 +270,16 @@ public class PoltergeistCommon {
 		// Play with 'attacked by rats' audio (if hero is in 'rats' level)
 		if (House.Rooms[World.hero.CurrentLocationID].aqa == "ub2") {
 			List<Sounds.Audio> extraSounds = new List<Sounds.Audio>();
-			extraSounds.Add(Sounds.bh["bathroom_rats"]);
-			caveFullOfSnakesSfx = Sounds.cl("scary_house", null, extraSounds);
+			extraSounds.Add(Sounds.sounds["bathroom_rats"]);
+			caveFullOfSnakesSfx = Sounds.getRandomSound("scary_house", null, extraSounds);
 		}
 		else
-			caveFullOfSnakesSfx = Sounds.cl("scary_house");
+			caveFullOfSnakesSfx = Sounds.getRandomSound("scary_house");
 
 		// Succeeds only when a clip was actually picked, so an empty sound pool does not count as
 		// an event.
-		if (caveFullOfSnakesSfx.ࡨ != null) {
-			Sounds.co(Sounds.bn, caveFullOfSnakesSfx);
+		if (caveFullOfSnakesSfx.audioClip != null) {
+			Sounds.play(Sounds.audioSource2, caveFullOfSnakesSfx, -1f, true);
 			return true;
 		}
 		return false;
@@ -287,7 +287,7 @@ public class PoltergeistCommon {
 	
 	// Scatter scary ball leaves and branches from the space
 	public static bool ࢹ (string ballName) {
-		if (World.sn.ࢽ == Hero.States.NORMAL) {
+		if (World.hero.State == Hero.States.NORMAL) {
 			float ball_distance;
 			Poltergeists ptgEnum;
 			if (ballName == "leaves_branches_ball_big") {
@@ -381,7 +381,7 @@ public class PoltergeistCommon {
 			ptgEnum = Poltergeists.SPIDER;
 		}
 
-		if (World.sn.ࢽ == Hero.States.NORMAL) {
+		if (World.hero.State == Hero.States.NORMAL) {
 		    // Get room aray and one of valid point near wall to align poltergeist mesh (do not align poltergeist in small forbidden room index zone)
 			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.hero.CurrentLocationID, World.hero.XPos - House.Rooms[World.hero.CurrentLocationID].ࡊ);
 			float deltaDir = 6f * PoltergeistStatic.ale;

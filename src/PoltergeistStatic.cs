@@ -21,9 +21,9 @@ public class PoltergeistStatic : PoltergeistBase {
 
 	void Start () {
 		if (World.rx == World.States.HOUSE)
-            gameObject.layer = House.Rooms[aht].ࢱ;
+            gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
             
-        if (World.rx == World.States.HOUSE && House.Rooms[aht].aqb == Room.LightStates.ON) {
+        if (World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].aqb == Room.LightStates.ON) {
 			aij(Visibility.Layers.LAYER_AI, 0f);
             ࡤ();
         }
@@ -43,8 +43,8 @@ public class PoltergeistStatic : PoltergeistBase {
 
             // The "too long stay" sound plays once per poltergeist, only while the hero shares its
             // room and the light there is not on.
-            if (!isStaySoundPlayed && World.rx == World.States.HOUSE && House.Rooms[aht].aqb != Room.LightStates.ON && aht == World.sn.aht)
-                Sounds.ࡺ(this, ref isStaySoundPlayed, "ghost_to_long_stay");
+            if (!isStaySoundPlayed && World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].aqb != Room.LightStates.ON && CurrentLocationID == World.hero.CurrentLocationID)
+                Sounds.checkViolin(this, ref isStaySoundPlayed, "ghost_to_long_stay");
 		}
 
         if (ajt == Behaviours.DISAPPEAR)            // Despawn
@@ -53,8 +53,8 @@ public class PoltergeistStatic : PoltergeistBase {
         if (ajt == Behaviours.SLEEP)                // Only lowering its transparency when light opens (because it is not hidden from hero's sight)
             ࡄ();
 
-        if (ࢳ == Visibility.VisibilityStates.CHANGE)
-                ail();
+        if (state == Visibility.VisibilityStates.CHANGE)
+                UpdateVisibilty();
     }
     
     // Counting down poltergeist observation lifetime and checking if it is not standed
@@ -63,8 +63,8 @@ public class PoltergeistStatic : PoltergeistBase {
         // zero travel means the hero stood still and the poltergeist fades.
         if (ࡨ > 0f) {
             ࡨ -= Time.deltaTime;
-            ajy += Mathf.Abs(ajx - World.sn.ahv);                   // Count distance hero has walked since last update
-            ajx = World.sn.ahv;
+            ajy += Mathf.Abs(ajx - World.hero.XPos);                   // Count distance hero has walked since last update
+            ajx = World.hero.XPos;
         }
         else if (ajy == 0f)
             akf(alf, false, true);                                  // If hero has not moved during observation time
@@ -80,24 +80,24 @@ public class PoltergeistStatic : PoltergeistBase {
         // In the house, bumps count only when the hero is on the same floor (ࣆ) and the hero's
         // flags we and xk allow it; in the forest only on the poltergeist's own level.
         if (World.rx == World.States.CORRIDOR || (World.rx == World.States.FOREST && Forest.ࡷ == ࡓ || World.rx == World.States.HOUSE
-            && World.sn.we && !World.sn.xk && House.Rooms[World.sn.aht].ࣆ == House.Rooms[aht].ࣆ)) {
-            float dist = Mathf.Abs(ahv - World.sn.ahv);
+            && World.hero.IsOnLocation && !World.hero.IsHiding && House.Rooms[World.hero.CurrentLocationID].ࣆ == House.Rooms[CurrentLocationID].ࣆ)) {
+            float dist = Mathf.Abs(XPos - World.hero.XPos);
             // A margin of 0.1 below the spawn distance keeps a hero standing at the spawn spacing
             // from triggering a bump.
             if (dist < ࢲ - 0.1f) {                                   // Hero is close
                 // Play disappear sound (in house only when light is not on)
-                if (World.rx != World.States.HOUSE || World.rx == World.States.HOUSE && House.Rooms[aht].aqb != Room.LightStates.ON)
-                    Sounds.co(Sounds.bn, Sounds.cl("poltergeist_disappear"));
+                if (World.gameState != World.States.HOUSE || World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].aqb != Room.LightStates.ON)
+                    Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("poltergeist_disappear"), -1f, true);
 
                 if (World.rx == World.States.HOUSE) {		            // Timeout with dialog text
                     aki();                                              // Interact with poltergeist by hero
-                    World.sm.any("Hero bumped into " + gameObject.name.ToUpper() + " in room " + aht.ToString(World.ࢰ) + ".");
+                    World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".");
                 } else if (World.rx == World.States.FOREST) {		    // Timeout with side loss message and far teleport
                     World.sn.zl(ajz, Forest.axi, true);
-                    World.sm.any("Hero bumped into " + gameObject.name.ToUpper() + " on level " + ࡓ.ToString(World.ࢰ) + ".");
+                    World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " on level " + ࡓ.ToString(World.ࢰ) + ".");
                 } else if (World.rx == World.States.CORRIDOR) {
                     World.sn.zl(ajz, Corridor.atb, true);
-                    World.sm.any("Hero bumped into " + gameObject.name.ToUpper() + ".");
+                    World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + ".");
                 }
                     
                 // Achievement

@@ -214,7 +214,7 @@ public class Portal : Personage
       
       if(House.Rooms[CurrentLocationID].lightState != Room.LightStates.BROKEN)
       {
-        RoomLight.BreakLight(CurrentLocationID, Sounds.generic);
+        RoomLight.BreakLight(CurrentLocationID, Sounds.audioSource2);
         PoltergeistCommon.timeInHouse = House.ࡑ;
 		if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToOpen) + " seconds. Light was broken in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
       }
@@ -332,7 +332,7 @@ public class Portal : Personage
     timeToBlink = UnityEngine.Random.Range(5, 10);
     PoltergeistCommon.timeInHouse = House.ࡑ;
 	
-	Sounds.Play(Sounds.generic, Sounds.audio["portal_open"], -1, true);
+	Sounds.play(Sounds.audioSource2, Sounds.sounds["portal_open"], -1, true);
   }
   
   public void SwitchRoomPhraseHappened()
@@ -402,7 +402,7 @@ public class Portal : Personage
     // The monster is destroyed only when requested; otherwise it stays after the portal closes.
     if(destroyMonster && enemyRef != null) enemyRef.Destroy();
     House.Rooms[CurrentLocationID].portalIndex = -1;
-    World.player.enemyPortalIndex = -1;
+    World.hero.CurrentPortalID = -1;
     if(smoke)GameObject.Destroy(smokeRef);
     // Restore must come before BreakLights, which restores lights only when CountPortals reaches
     // zero, and this portal must already be out of the open states.

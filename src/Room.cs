@@ -550,14 +550,14 @@ public class Room
 							poltergeist.animated_visibility.aij(Visibility.Layers.LAYER_WORLD, 1f);
 						}
 					}
-					if (active && Sounds.bh.ContainsKey("poltergeist_" + interior_name))
+					if (active && Sounds.sounds.ContainsKey("poltergeist_" + interior_name))
 					{
-						Sounds.co(Sounds.bn, Sounds.bh["poltergeist_" + interior_name]);
+						Sounds.play(Sounds.audioSource2, Sounds.sounds["poltergeist_" + interior_name], -1f, true);
 					}
 					if (active && interior_name == "s1")
 					{
 						AudioSource audioSource = poltergeist.animated_object.AddComponent<AudioSource>();
-						Sounds.cp(audioSource, Sounds.bh["fire_hum"], false, true, -1f, true);
+						Sounds.play(audioSource, Sounds.sounds["fire_hum"], false, true, -1f, true);
 					}
 				}
 				if (poltergeist.static_object != null)
@@ -912,12 +912,12 @@ public class Room
 		// other sounds are played once.
 		if (sound == "interior_delayed_appear")
 		{
-			Sounds.co(Sounds.bn, World.sn.ࠔ);
-			World.sn.ࠔ = Sounds.cl(sound, World.sn.ࠔ.ࡨ);
+			Sounds.play(Sounds.audioSource2, World.hero.ࠔ, -1f, true);
+			World.hero.ࠔ = Sounds.getRandomSound(sound, World.hero.ࠔ.audioClip);
 		}
 		else
 		{
-			Sounds.co(Sounds.bn, Sounds.cl(sound, null));
+			Sounds.play(Sounds.audioSource2, Sounds.getRandomSound(sound, null), -1f, true);
 		}
 	}
 
@@ -971,8 +971,8 @@ public class Room
 		clock.clock_arrow_move_start_value = UnityEngine.Random.Range(House.clockTimeBonusMin, House.clockTimeBonusMax);
 		if (play_sound)
 		{
-			Sounds.co(Sounds.bn, World.sn.ࠔ);
-			World.sn.ࠔ = Sounds.cl("interior_delayed_appear", World.sn.ࠔ.ࡨ);
+			Sounds.play(Sounds.audioSource2, World.hero.ࠔ, -1f, true);
+			World.hero.ࠔ = Sounds.getRandomSound("interior_delayed_appear", World.hero.ࠔ.audioClip);
 		}
 	}
 

@@ -107,7 +107,7 @@ public class ScreenDarken : MonoBehaviour
 
             // Matches Load, which leaves audio playing for CHANGE_CORRIDOR.
             if (Action != Actions.CHANGE_CORRIDOR)
-              Sounds.InitializeStreams();
+              Sounds.StopAllMusic();
 
             if (Action == Actions.DISCLAIMER)
               World.LoadDisclaimer();
@@ -124,7 +124,7 @@ public class ScreenDarken : MonoBehaviour
             else if (Action == Actions.RESTART_LEVEL)
               House.Restart(true, false);
             else if (Action == Actions.NEXT_LEVEL_DIARY)
-              TimeEvent.Insert("sunrise_diary");
+              TimeEvent.PlayPhrase("sunrise_diary");
             else if (Action == Actions.NEXT_LEVEL_TIMELINE)
               Timeline.DisplayNextImage(Actions.NEXT_LEVEL);
             else if (Action == Actions.NEXT_LEVEL)
@@ -163,7 +163,7 @@ public class ScreenDarken : MonoBehaviour
         else Transparency = LastTransparency + (Multiplier - LastTransparency) * Percentage;
         // Runs on every frame of the darkening phase, not just once.
         if (Multiplier == 1.0f)
-          Sounds.PlaySoundAndDestroy();
+          Sounds.changeVolumeTick();
       }
       else ExtraTime -= DeltaTime;
     }
@@ -184,7 +184,7 @@ public class ScreenDarken : MonoBehaviour
     IsStarted = false;
   }
   /* Public Functions */
-  public static void Load(Actions ActionToDo)
+  public static void DarkenScreen(Actions ActionToDo)
   {
     World.logger.WriteLine("Darken the screen before " + ActionToDo + ".", false);
     // Saved so Update knows which screen to destroy once the screen is fully black.
@@ -205,8 +205,8 @@ public class ScreenDarken : MonoBehaviour
     // Corridor changes keep stream and ambient audio playing.
     if (Action != Actions.CHANGE_CORRIDOR)
     {
-      Sounds.FadeOutStream(0.0f, default(Sounds.Audio), 1.0f);
-      Sounds.FadeOutAmbient(0.0f, default(Sounds.Audio), 1.0f);
+      Sounds.changeVolume(0.0f, default(Sounds.Audio), 1.0f);
+      Sounds.TweenMaxSoundVolume(0.0f, default(Sounds.Audio), 1.0f);
     }
     // Each call creates a new overlay. Action and Parent are shared statics, so a second call
     // while one is running changes what the first one will load.

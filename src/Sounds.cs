@@ -22,6 +22,10 @@ public class Sounds
 	public static AudioSource musicAudioSource;
 	public static AudioSource soundPlayDestroyAudioSource;
 	public static AudioSource dashWalkingAudioSource;
+	/// <summary>
+	/// Loops the ticking clock: after the hero winds a clock, and in the first room of level 1.
+	/// </summary>
+	public static AudioSource ClockSound;
 	public static Audio silentAudio;
 	public static Audio globalAmbientAudio;
 	private static float globalAmbientAudioSpeed;
@@ -34,6 +38,11 @@ public class Sounds
 	private static int auraAudioSign;
 	public static Audio newGlobalAmbientAudio;
 	public static Audio newAuraAudio;
+	/// <summary>
+	/// The hide hum the aura source plays while the hero hides, and plays again when the source has
+	/// stopped; the end of the hide clears it.
+	/// </summary>
+	public static Audio BackgroundFadeSound;
 	public static List<SoundPlayDestroy> soundPlayDestroyObjects;
 	public static float globalAmbientLastFrameTime;
 	private static float globalAmbientAudioTime;
@@ -71,6 +80,7 @@ public class Sounds
 		ambientAudioSource = gameObject.AddComponent<AudioSource>();
 		radioEffectsAudioSource = gameObject.AddComponent<AudioSource>();
 		audioSource2 = gameObject.AddComponent<AudioSource>();
+		ClockSound = gameObject.AddComponent<AudioSource>();
 		// This list has to be created before clear() runs, because clear() iterates over it.
 		soundPlayDestroyObjects = new List<SoundPlayDestroy>();
 		Sounds.enemyStateAudioClip = null;
@@ -777,7 +787,7 @@ public class Sounds
 		global::Sounds.Audio sound = list[index].sound;
 		if (pairName == "hide")
 		{
-			World.hero.hideOutSound = list[index].secondarySound;
+			World.hero.UnhideSound = list[index].secondarySound;
 		}
 		return sound;
 	}
@@ -842,7 +852,7 @@ public class Sounds
 			}
 			else if (audioSource == Sounds.auraAudioSource)
 			{
-				Sounds.changeAuraVolume(num, default(global::Sounds.Audio), 3f);
+				Sounds.TweenMaxSoundVolume(num, default(global::Sounds.Audio), 3f);
 			}
 		}
 		else
@@ -954,7 +964,7 @@ public class Sounds
 	/// Same as changeVolume, but for auraAudioSource. It does not reset globalAmbientLastFrameTime,
 	/// because both fades share the one tick clock in changeVolumeTick.
 	/// </summary>
-	public static void changeAuraVolume(float endVolume, [Optional] global::Sounds.Audio audio, float changeTime = 3f)
+	public static void TweenMaxSoundVolume(float endVolume, [Optional] global::Sounds.Audio audio, float changeTime = 3f)
 	{
 		Sounds.newAuraAudio = audio;
 		if (endVolume != Sounds.auraAudioSource.volume)
@@ -1048,7 +1058,7 @@ public class Sounds
 	/// </summary>
 	public static void writeKnockKnockLog()
 	{
-		// globalAmbientAudioTime is shared with writeGlobalAmbientLog and
+		// globalAmbientAudioTime is shared with PlayAmbient and
 		// writeLongGlobalAmbientLog, so only one of these schedulers should run at a time.
 		if (Sounds.globalAmbientAudioTime > 0f)
 		{
@@ -1091,7 +1101,7 @@ public class Sounds
 	/// With onlyOneTime set, nothing plays within 10 s of the last phrase or random sound, and the
 	/// timer is not advanced during that gap.
 	/// </summary>
-	public static void writeGlobalAmbientLog(string audioSetName, bool onlyOneTime = false)
+	public static void PlayAmbient(string audioSetName, bool onlyOneTime = false)
 	{
 		if (onlyOneTime && Time.realtimeSinceStartup - Sounds.lastFrequentRandomSoundPlay <= 10f)
 		{
@@ -1189,11 +1199,11 @@ public class Sounds
 				Sounds.play(Sounds.audioSource2, randomSound, -1f, true);
 				Sounds.enemyStateAudioClip = randomSound.audioClip;
 				Sounds.lastFrequentRandomSoundPlay = Time.realtimeSinceStartup;
-				if (writeToCustomLog && !World.hero.debugMode)
+				if (writeToCustomLog && !World.debugMode)
 				{
-					TimeEvent.addRandomCustomLogTimeEvent(House.ࡑ);
+					TimeEvent.Start(House.ࡑ);
 					// The log event lasts 0.5 s longer than the phrase clip.
-					TimeEvent.addFrequentCustomLogTimeEvent(TimeEvent.EventTypes.PHRASE, "mob_phrase", randomSound.audioClip.length + 0.5f, false, false, false);
+					TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "mob_phrase", randomSound.audioClip.length + 0.5f, false, false, false);
 				}
 			}
 		}
@@ -1209,8 +1219,19 @@ public class Sounds
 			detectHero = true;
 			if (logText != string.Empty)
 			{
-				TimeEvent.addFrequentCustomLogTimeEvent(TimeEvent.EventTypes.PHRASE, logText, 3f, false, false, false);
+				TimeEvent.Start(TimeEvent.EventTypes.PHRASE, logText, 3f, false, false, false);
 			}
+		}
+	}
+
+	/// <summary>
+	/// Starts the ticking loop on ClockSound unless it is already playing.
+	/// </summary>
+	public static void PlayClock()
+	{
+		if (!Sounds.ClockSound.isPlaying)
+		{
+			Sounds.play(Sounds.ClockSound, Sounds.sounds["ticking_clock"], false, true, -1f, true);
 		}
 	}
 
@@ -1246,7 +1267,7 @@ public class Sounds
 	/// Clears the clip on every source in the scene, then resets this class's state through
 	/// clear().
 	/// </summary>
-	public static void stopAllSources()
+	public static void StopAllMusic()
 	{
 		World.logger.WriteLine("Stop all audio sources.", false);
 		AudioSource[] array = UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)) as AudioSource[];

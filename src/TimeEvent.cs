@@ -356,7 +356,7 @@ public class TimeEvent {
         }
     }
 
-    public static bool AddEvent(EventTypes type, string name, float delay = 0f, bool force = false, bool resetTime = false, bool replace = false) {
+    public static bool Start(EventTypes type, string name, float delay = 0f, bool force = false, bool resetTime = false, bool replace = false) {
         // Resetting the time base to the current scene clock restarts the delay of every event in
         // the queue, not only the new one.
         if (resetTime) {
@@ -393,7 +393,7 @@ public class TimeEvent {
         return false;
     }
 
-    public static bool AddEvent(EventTypes type, string name, float delay, Vector3 position, bool resetTime = false) {
+    public static bool Start(EventTypes type, string name, float delay, Vector3 position, bool resetTime = false) {
         if (resetTime) {
             if (World.rx == World.States.CORRIDOR) {
                 lastEventTime = Corridor.ࡽ;
@@ -437,7 +437,7 @@ public class TimeEvent {
 
             // Events wait in the queue while the hero is not in its normal state or is busy; they
             // fire later rather than being dropped.
-            if (World.sn.ࢽ != Hero.States.NORMAL || World.sn.wa != null || Hero.xq || World.sn.xy) {
+            if (World.hero.State != Hero.States.NORMAL || World.hero.ClockWindUp != null || Hero.IsTalking || World.hero.IsTwinChanging) {
                 continue;
             }
 
@@ -469,7 +469,7 @@ public class TimeEvent {
 
                 House.Rooms[World.hero.CurrentLocationID].aqw(World.hero.ClockObjectName, false, false);
                 World.ࠔ.rm(delayedEvents[i].position.x, delayedEvents[i].position.y, delayedEvents[i].position.z, num, true, 2f, delayedEvents[i].name);
-                Sounds.co(Sounds.bn, Sounds.bh["camera_fly"], -1f, true);
+                Sounds.play(Sounds.audioSource2, Sounds.sounds["camera_fly"], -1f, true);
             }
 
             if (eventCounts.ContainsKey(delayedEvents[i].name)) {
@@ -590,7 +590,7 @@ public class TimeEvent {
             }
 
             if (phrase3.type == PhraseTypes.HERO) {
-                World.sn.zf(dictionary[key3] + "_" + World.ࣈ);
+                World.hero.Talk(dictionary[key3] + "_" + World.LanguageToUse);
                 if (dictionary[key3] == "replic_wake_1") {
                     wakePhrasePlayed = true;
                 }
@@ -615,7 +615,7 @@ public class TimeEvent {
 
         // When no phrase is found during a screen darken that waits on a diary entry, the level
         // advance is started here so it does not stall.
-        if (World.rx == World.States.SCREEN_DARKEN && ScreenDarken.ࡀ == ScreenDarken.Actions.NEXT_LEVEL_DIARY) {
+        if (World.gameState == World.States.SCREEN_DARKEN && ScreenDarken.Action == ScreenDarken.Actions.NEXT_LEVEL_DIARY) {
             Timeline.oq(ScreenDarken.Actions.NEXT_LEVEL);
         }
         else {

@@ -723,14 +723,14 @@ public class Timeline : GUIBase
         // must be set first.
         TimelineObject = new GameObject("Timeline");
         TimelineObject.AddComponent<Timeline>();
-        Sounds.cp(Sounds.bm, Sounds.ࡸ["timeline"], false, true, -1f, true);
+        Sounds.play(Sounds.radioEffectsAudioSource, Sounds.continuousSounds["timeline"], false, true, -1f, true);
     }
 
     private void Hide()
     {
         World.logger.WriteLine("Hide TIMELINE.", false);
         state = States.DISAPPEAR;
-        ScreenDarken.be(action);
+        ScreenDarken.DarkenScreen(action);
     }
 
     public struct LinePoint

@@ -277,7 +277,7 @@ public class Console : MonoBehaviour
 
 			World.Pause(true);
 
-			World.instance.pauseEnabled = true;
+			World.gameCamera.isMovementForTutorialLocked = true;
 			ScreenDarken.useScreenDarken = true;
 		}
 		else
@@ -286,7 +286,7 @@ public class Console : MonoBehaviour
 
 			World.Resume(savedTimeScale);
 
-			World.instance.pauseEnabled = false;
+			World.gameCamera.isMovementForTutorialLocked = false;
 			ScreenDarken.useScreenDarken = false;
 		}
 	}
@@ -476,9 +476,9 @@ public class Console : MonoBehaviour
 
 						// Validated before any use; -1 remains possible only when no argument was
 						// given.
-						if(viewMode < 0 || viewMode > HUD.HUD_VIEW_MODE_MAX)
+						if(viewMode < 0 || viewMode > HUD.enumLength - 1)
 						{
-							WriteLine("View type can vary only from 0 to " + HUD.HUD_VIEW_MODE_MAX.ToString(World.numberFormat) + ".");
+							WriteLine("View type can vary only from 0 to " + (HUD.enumLength - 1).ToString(World.invariantCultureInfo) + ".");
 							WriteHUDHelp();
 							return;
 						}
@@ -486,7 +486,7 @@ public class Console : MonoBehaviour
 
 					if(World.state == World.States.HOUSE)
 					{
-						House.BackgroundObject.SetViewMode(viewMode);
+						House.BackgroundObject.ChangeViewState(viewMode);
 					}
 					else if(World.state == World.States.MAIN_MENU)
 					{
@@ -547,7 +547,7 @@ public class Console : MonoBehaviour
 						t2 = System.Convert.ToSingle(arguments[4], World.numberFormat);
 					}
 
-					World.instance.SetCameraShake(t0, a1, t1, a2, t2);
+					World.gameCamera.SwitchOnShake(t0, a1, t1, a2, t2);
 					if(enabled)
 						Switch();
 				}
@@ -628,7 +628,7 @@ public class Console : MonoBehaviour
 					}
 
 					// The close-up always targets the most recently added enemy.
-					World.instance.FocusCameraOnEnemy(
+					World.gameCamera.CloseUpFocus(
 						EnemyCommon.enemies[EnemyCommon.enemies.Count - 1],
 						zoomTime, followTime);
 
@@ -651,9 +651,9 @@ public class Console : MonoBehaviour
 					int lightningIndex = System.Convert.ToInt32(arguments[0], World.numberFormat);
 					// Settings numbers are 1-based in the command, so valid values run from 1 to
 					// the list size.
-					if(lightningIndex <= 0 || lightningIndex > Lightning.lightningList.Count)
+					if(lightningIndex <= 0 || lightningIndex > Lightning.frames.Count)
 					{
-						WriteLine("Settings number can vary only from 1 to " + Lightning.lightningList.Count + ".");
+						WriteLine("Settings number can vary only from 1 to " + Lightning.frames.Count + ".");
 						return;
 					}
 
@@ -681,7 +681,7 @@ public class Console : MonoBehaviour
 					if(enabled)
 						Switch();
 
-					World.instance.SetLightning(roomIndex, lightningIndex, cameraFly);
+					World.gameCamera.SwitchOnFlash(roomIndex, lightningIndex, cameraFly);
 				}
 				else
 				{

@@ -132,7 +132,7 @@ public class Corridor
       }
       Sounds.createCorridorContent();
       World.hero.ResetParams(Hero.Locations.CORRIDOR);
-      World.ࠔ.ࢺ();
+      World.gameCamera.AssignForCorridor();
       TimeEvent.Clear();
       if (Corridor.ࠃ)
         TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_evil_corridor", 5f, false, false, false);
@@ -153,7 +153,7 @@ public class Corridor
       Corridor.hudObject = new GameObject("HUD");
       Corridor.hudObject.transform.parent = Corridor.root;
       Corridor.atb = Corridor.hudObject.AddComponent<HUD>();
-      Corridor.atb.kj();
+      Corridor.atb.TransitionToCorridor();
       // Range(1, 4) yields 1 to 3. This must be set before the CorridorLevel constructors run,
       // because they activate only the level equal to currentLevel.
       Corridor.currentLevel = Random.Range(1, 4);
@@ -269,9 +269,9 @@ public class Corridor
         Corridor.poemPending = false;
       }
       Vector3 position = new Vector3(Corridor.leftEdge, 0.0f, Corridor.depth);
-      Vector3 vector3_1 = World.ࠔ.ࡳ.WorldToScreenPoint(position);
+      Vector3 vector3_1 = World.gameCamera.thisCamera.WorldToScreenPoint(position);
       Vector3 position1 = new Vector3(Corridor.rightEdge, 0.0f, Corridor.depth);
-      Vector3 vector3_2 = World.ࠔ.ࡳ.WorldToScreenPoint(position1);
+      Vector3 vector3_2 = World.gameCamera.thisCamera.WorldToScreenPoint(position1);
       float num1 = Mathf.Abs(vector3_1.x);
       float num2 = Mathf.Abs(Screen.width - vector3_2.x);
       if (!Corridor.segmentMoved)
@@ -415,7 +415,7 @@ public class Corridor
       if (Corridor.ࠃ && Corridor.poltergeists.Count > 0)
         GeneratePoltergeists(Corridor.corridorNumber);
       Corridor.levels[Corridor.currentLevel].Show();
-      World.ࠔ.pl = false;
+      World.gameCamera.isMovementForTutorialLocked = false;
       World.rx = World.States.CORRIDOR;
     }
 
@@ -493,7 +493,7 @@ public class Corridor
       {
         CorridorPoint corridorPoint = Corridor.doors[index];
         Vector3 position = new Vector3(corridorPoint.position, 0.0f, Corridor.depth);
-        Vector3 vector3 = World.ࠔ.ࡳ.WorldToScreenPoint(position);
+        Vector3 vector3 = World.gameCamera.thisCamera.WorldToScreenPoint(position);
         float num1 = vector3.x;
         float num2 = Screen.width - vector3.x;
         // An object is kept spawned while it lies behind the hero on screen, or up to 100 pixels
@@ -524,7 +524,7 @@ public class Corridor
       {
         CorridorPoint corridorPoint = Corridor.poltergeistPoints[index];
         Vector3 position = new Vector3(corridorPoint.position, 0.0f, Corridor.depth);
-        Vector3 vector3 = World.ࠔ.ࡳ.WorldToScreenPoint(position);
+        Vector3 vector3 = World.gameCamera.thisCamera.WorldToScreenPoint(position);
         float num1 = vector3.x;
         float num2 = Screen.width - vector3.x;
         if (World.hero.XPos > Corridor.poltergeistPoints[index].position && num1 > -100f || World.hero.XPos < Corridor.poltergeistPoints[index].position && num2 > -100f)

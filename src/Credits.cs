@@ -113,7 +113,7 @@ public class Credits : GUIBase
 
     public static void InitStatic()
     {
-        lines = Parsing.Split(Forest.nodes["list"]);
+        lines = Parsing.SplitString(Forest.nodes["list"]);
         World.stylesPrestored[World.Styles.CREDITS].ApplyFontSizeByStep();
     }
 
@@ -186,7 +186,7 @@ public class Credits : GUIBase
 
         // plr counts how long the player has stood still. The fades and the sprite frame change
         // depend on it.
-        if (World.player.x == cur)
+        if (World.hero.XPos == cur)
         {
             this.plr += Time.deltaTime;
         }
@@ -197,14 +197,14 @@ public class Credits : GUIBase
 
         if (this.plr > 1)
         {
-            World.player.rendererTgt.materials[1].mainTextureOffset = new Vector2(0.75f, 0);
+            World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0.75f, 0);
         }
         else
         {
-            World.player.rendererTgt.materials[1].mainTextureOffset = new Vector2(0, 0);
+            World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0, 0);
         }
 
-        this.cur = World.player.x;
+        this.cur = World.hero.XPos;
     }
 
     override protected void Initialize()

@@ -513,7 +513,7 @@ public class EnemyBase : Personage
 		{
 			return;
 		}
-		bool hidden = hero.IsHiding;
+		bool hidden = hero.IsHiding || hero.flyMode;
 		EndCheck();
 		if (hidden)
 		{
@@ -551,7 +551,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private void UpdateDirectFollow(Hero hero, float dt)
 	{
-		if (hero.IsHiding)
+		if (hero.IsHiding || hero.flyMode)
 		{
 			hero.HidAfterSearch = true;
 			Leave(hero);

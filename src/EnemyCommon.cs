@@ -319,7 +319,7 @@ public class EnemyCommon
             fearEyeLF = lightGO.AddComponent<LightFade>();
             fearEyeLF.FadeTo(1.0f, 1.0f);
 
-            World.cs.Add(World.player.id, player);
+            World.gameCamera.StartRandomCameraWander(World.hero.CurrentLocationID, player);
 
             World.logger.WriteLine(player.gameObject.name.ToUpper() + " started to seek hero.");
         }
@@ -341,8 +341,8 @@ public class EnemyCommon
             chaseObj = null;
             fearEyeVisibility.aij(Visibility.Layers.LAYER_WORLD, 0.0f);
             fearEyeLF.FadeTo(0f, 1.0f);
-            World.fog.StartFog(0.5f, true);
-            World.flashlight.isActivatable = true;
+            World.gameCamera.MoveBack(0.5f, true);
+            World.gameCamera.HeroMovementEvent = true;
             World.logger.WriteLine("FEAR EYE has stopped.");
         }
     }

@@ -409,7 +409,7 @@ public class Forest
 		else
 			World.hero.ResetParams(Hero.Locations.CREDITS);
 			
-		World.CAMERA_CONTROLLER.FOG_CONTROLLER();
+		World.gameCamera.AssignForForest();
 		
 		//Clear timed events
 		TimeEvent.Clear();
@@ -484,7 +484,7 @@ public class Forest
 			HUD_GAME_OBJECT = new GameObject("HUD");
 			HUD_GAME_OBJECT.transform.parent = TRANSFORM;
 			HUD_CONTROLLER = HUD_GAME_OBJECT.AddComponent<HUD>();
-			HUD_CONTROLLER.INITIALIZE();
+			HUD_CONTROLLER.TransitionToForest();
 		}
 
 		//Calculating TOTAL_HOUSES number
@@ -864,9 +864,9 @@ public class Forest
 			for (int p = 0; p < layers.Count; p++)
 			{
 				Vector3 float_left = new Vector3(layers[p].LX, layers[p].LEFT.position.y, layers[p].LZ);
-				Vector3 float_lefts = World.CAMERA_CONTROLLER.CAMERA.WorldToScreenPoint(float_left);
+				Vector3 float_lefts = World.gameCamera.thisCamera.WorldToScreenPoint(float_left);
 				Vector3 float_right = new Vector3(layers[p].RX, layers[p].RIGHT.position.y, layers[p].LZ);
-				Vector3 float_rights = World.CAMERA_CONTROLLER.CAMERA.WorldToScreenPoint(float_right);
+				Vector3 float_rights = World.gameCamera.thisCamera.WorldToScreenPoint(float_right);
 				float screen_left = Mathf.Abs(float_lefts.x);
 				float screen_right = Mathf.Abs(Screen.width - float_rights.x);
 				float front_left = Mathf.Abs(layers[p].LX - World.hero.XPos);
@@ -1304,9 +1304,9 @@ public class Forest
 				// Index [1] is the tree sprite pair and [2] is the credits sprite pair of the same
 				// level. Both share LX, so tree intervals are measured from the trees' LX.
 				Vector3 f_left = new Vector3(current_tree.x + LAYERS_DICTIONARY[i][1].LX, LAYERS_DICTIONARY[i][2].LEFT.position.y, LAYERS_DICTIONARY[i][2].LZ);
-				Vector3 f_lefts = World.CAMERA_CONTROLLER.CAMERA.WorldToScreenPoint(f_left);
+				Vector3 f_lefts = World.gameCamera.thisCamera.WorldToScreenPoint(f_left);
 				Vector3 f_right = new Vector3(TREE_INTERVALS_DICTIONARY[i][p].y + LAYERS_DICTIONARY[i][1].LX, LAYERS_DICTIONARY[i][2].LEFT.position.y, LAYERS_DICTIONARY[i][2].LZ);
-				Vector3 f_rights = World.CAMERA_CONTROLLER.CAMERA.WorldToScreenPoint(f_right);
+				Vector3 f_rights = World.gameCamera.thisCamera.WorldToScreenPoint(f_right);
 				float s_left = Mathf.Abs(f_lefts.x);
 				float s_right = Mathf.Abs(Screen.width - f_rights.x);
 
@@ -1399,8 +1399,8 @@ public class Forest
 		if (second_off < 1)
 			second_off += POSITIONS_NUMBER;
 
-		Vector3 first_point = World.CAMERA_CONTROLLER.CAMERA.WorldToScreenPoint(GIRLS_PORT_DICTIONARY[first_off].OBJECT_PLACE.position);
-		Vector3 second_point = World.CAMERA_CONTROLLER.CAMERA.WorldToScreenPoint(GIRLS_PORT_DICTIONARY[second_off].OBJECT_PLACE.position);
+		Vector3 first_point = World.gameCamera.thisCamera.WorldToScreenPoint(GIRLS_PORT_DICTIONARY[first_off].OBJECT_PLACE.position);
+		Vector3 second_point = World.gameCamera.thisCamera.WorldToScreenPoint(GIRLS_PORT_DICTIONARY[second_off].OBJECT_PLACE.position);
 		if ((0f <= first_point.x && first_point.x <= Screen.width) || (0f <= second_point.x && second_point.x <= Screen.width))
 		{
 			if (!BIRD_HEARD)
@@ -1457,7 +1457,7 @@ public class Forest
 				}
 				
 				//The visible girl of the active layer leaves
-				Vector3 final_point = World.CAMERA_CONTROLLER.CAMERA.WorldToScreenPoint(GIRLS_PORT_DICTIONARY[ACTIVE_LAYER].OBJECT_PLACE.position);
+				Vector3 final_point = World.gameCamera.thisCamera.WorldToScreenPoint(GIRLS_PORT_DICTIONARY[ACTIVE_LAYER].OBJECT_PLACE.position);
 				// The girl in view on the layer being left is taken out of its point list, so she
 				// is not placed again.
 				if (-100f <= final_point.x && final_point.x <= Screen.width + 100)
@@ -1534,7 +1534,7 @@ public class Forest
 					if (GIRLS_ENABLED)
 					{
 						PlaceGirls(HIDDEN_LAYER, segment, true, false);
-						Vector3 position_second = World.CAMERA_CONTROLLER.CAMERA.WorldToScreenPoint(GIRLS_PORT_DICTIONARY[ACTIVE_LAYER].OBJECT_PLACE.position);
+						Vector3 position_second = World.gameCamera.thisCamera.WorldToScreenPoint(GIRLS_PORT_DICTIONARY[ACTIVE_LAYER].OBJECT_PLACE.position);
 						if (position_second.x >= -100f && position_second.x <= Screen.width + 100)
 						{
 							GIRL_FLYING_AWAY = true;
@@ -2114,9 +2114,9 @@ public class Forest
 			{
 				Vector3 world = new Vector3(all_details[i].HORIZONTAL,
 				                            LAYERS_DICTIONARY[for_port][0].LALTITUDE_END + POSITIONS_DICTIONARY[for_port].GIRL_ALTITUDE,
-				                            LAYERS_DICTIONARY[for_port][0].LZ_END + POSITIONS_DICTIONARY[for_port].GIRL_DEPTH + Mathf.Abs(World.CAMERA_CONTROLLER.HEIGHT));
+				                            LAYERS_DICTIONARY[for_port][0].LZ_END + POSITIONS_DICTIONARY[for_port].GIRL_DEPTH + Mathf.Abs(World.gameCamera.posZ));
 
-				Vector3 point = World.CAMERA_CONTROLLER.CAMERA.WorldToScreenPoint(world);
+				Vector3 point = World.gameCamera.thisCamera.WorldToScreenPoint(world);
 				float left = point.x;
 				float right = point.x - Screen.width;
 				// A poltergeist exists only while it is within half a screen past the edge on its

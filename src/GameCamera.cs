@@ -67,7 +67,7 @@ public class GameCamera : MonoBehaviour
     private static float wallHeight;
 
     private float horizontalViewBorder;
-    public bool mouseScrollWheel_isNotZoom;
+    public bool HeroMovementEvent;
     public float prevTime;
     private float rotationTick;
 
@@ -330,7 +330,7 @@ public class GameCamera : MonoBehaviour
         float zoom_speed = ZOOM_SPEED;
         // This flag forces a zoom back in at the faster speed. It is cleared only once posZ is
         // back exactly at StartPosZ.
-        if (mouseScrollWheel_isNotZoom)
+        if (HeroMovementEvent)
         {
             zoomCoef = 0;
             zoom_speed = ZOOM_MAX_SPEED;
@@ -378,7 +378,7 @@ public class GameCamera : MonoBehaviour
         posZ = StartPosZ + (ZoomedOutPosZ - StartPosZ) * wasZoomed;
         if (posZ == StartPosZ)
         {
-            mouseScrollWheel_isNotZoom = false;
+            HeroMovementEvent = false;
             // Returning to full zoom-in this frame re-snaps the camera to the room walls once.
             if (lastPosZ != posZ)
                 FallInWall();
@@ -715,7 +715,7 @@ public class GameCamera : MonoBehaviour
             if (World.CurrentState == World.States.HOUSE) // house
             {
                 cameraState = GameCamera.States.HOUSE;
-                House.BackgroundObject.Show_hide = HUD.ViewTypes.ALL;
+                House.BackgroundObject.viewState = HUD.ViewTypes.ALL;
             }
             else if (World.CurrentState == World.States.CORRIDOR)
                 cameraState = GameCamera.States.CORRIDOR;
@@ -844,7 +844,7 @@ public class GameCamera : MonoBehaviour
             flashPosX = House.Rooms[wantedRoom].leftPosX + House.Rooms[wantedRoom].GetScaledWidth() / 2;
             // Floors are 2.5 units tall. The flash flight aims at the room centre at head height.
             flashPosY = House.Rooms[wantedRoom].floorIndex * 2.5f + FocusOffsetY;
-            House.BackgroundObject.Show_hide = HUD.ViewTypes.NOTHING;
+            House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
             House.Rooms[World.hero.CurrentLocationID].SwitchAllTo(World.hero.ClockObjectName, false, false); // unlighting all and setting new light
             World.gameCamera.OnFlash();
             MoveTo(flashPosX, flashPosY, StartPosZ, 1.5f, true, 0, string.Empty);
@@ -862,7 +862,7 @@ public class GameCamera : MonoBehaviour
 
         House.dayLightTransform.eulerAngles = House.dayLightAngles;
         // thunderOrder is 1-based.
-        currentLightningEffect = Lightning.lightningEffects[thunderOrder - 1];
+        currentLightningEffect = Lightning.frames[thunderOrder - 1];
         Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("thunder"), -1, true);
 
         prevTime = Time.realtimeSinceStartup;

@@ -326,15 +326,15 @@ public class HUD : GUIBase {
 			hydroVignetteChangedMaterial.SetVector ("_ResultColor", new Vector4 (targetColorR, 0f, 0f, 1f));
 		}
 		// Tutorial icons only follow the hero in the game camera and outside mode transitions.
-		if (tutorialDict.ContainsKey (tutorialCurrentType) && World.gameCamera.index == GameCamera.gameKey && !World.isMovingToAnotherMode) {
-			ShowTutorialIcon ();
+		if (tutorialDict.ContainsKey (tutorialCurrentType) && World.gameCamera.cameraMoveState == GameCamera.CameraMoveStates.STILL && !World.isMovingToAnotherMode) {
+			ResetOffsetPos ();
 		}
 		Tutorial.UpdateIfCloseToIcon ();
 	}
 
 	private void UpdateClockValues () {
 		float pulse;
-		if (World.manHero.midera != null) {
+		if (World.hero.ClockWindUp != null) {
 			// With a midera present the clock pulses at a fixed rate and half strength.
 			rotation += 3.1415f * Time.deltaTime * 5f;
 			pulse = 0.5f;
@@ -372,7 +372,7 @@ public class HUD : GUIBase {
 				GUI.Label (new Rect (Screen.width - labelRightShift, labelTop, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Level: " + House.level.ToString (World.numberInvariantCulture), World.styles [World.Styles.LABELS].label);
 				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Visit home: " + House.dreamNumber.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].label);
 				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos2, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Time: " + Mathf.Floor (House.ࡑ) + " s", World.styles [World.Styles.LABELS].label);
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos3, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.manHero.insanity * 100f), World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos3, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
 			}
 
 			// Graphics.DrawTexture with a material is only issued during Repaint events.
@@ -381,7 +381,7 @@ public class HUD : GUIBase {
 			}
 
 			//draw item in tutorial
-			if (tutorialDict.ContainsKey (tutorialCurrentType) && World.gameCamera.index == GameCamera.gameKey && !World.isMovingToAnotherMode) {
+			if (tutorialDict.ContainsKey (tutorialCurrentType) && World.gameCamera.cameraMoveState == GameCamera.CameraMoveStates.STILL && !World.isMovingToAnotherMode) {
 				Rect iconRect = new Rect (iconPosition.x, iconPosition.y, Tutorial.dict [tutorialCurrentType].size.x, Tutorial.dict [tutorialCurrentType].size.y);
 				if (tutorialCurrentType == Tutorial.TutorialTypes.INTERIOR || tutorialCurrentType == Tutorial.TutorialTypes.REPAIR_LIGHT_PROGRESS || tutorialCurrentType == Tutorial.TutorialTypes.OPEN_DOOR_PROGRESS) {
 					Graphics.DrawTexture (iconRect, tutorialDict [tutorialCurrentType], sandClockMaterial);
@@ -391,7 +391,7 @@ public class HUD : GUIBase {
 			}
 
 			// On house level 1 the headache is drawn only once darkness reaches 0.2.
-			if (House.level != 1 || (House.level == 1 && World.gameCamera.indicatorDarkness >= darknessThreshold)) {
+			if (House.level != 1 || (House.level == 1 && World.gameCamera.zoomValue >= darknessThreshold)) {
 				DrawBlood ();
 			}
 
@@ -464,7 +464,7 @@ public class HUD : GUIBase {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
 				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Time: " + Mathf.Floor (Corridor.timeRemaining) + " s", World.styles [World.Styles.LABELS].label);
-				GUI.Label (new Rect (debugLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.manHero.insanity * 100f), World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (debugLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
 			}
 			DrawHydroVignette ();
 			DrawBlood ();
@@ -486,7 +486,7 @@ public class HUD : GUIBase {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
 				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Time: " + Mathf.Floor (Forest.timeRemaining) + " s", World.styles [World.Styles.LABELS].label);
-				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.manHero.insanity * 100f), World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
 			}
 			DrawHydroVignette ();
 			DrawBlood ();
@@ -498,8 +498,8 @@ public class HUD : GUIBase {
 
 	private void UpdateParametersRain () {
 		if (House.dreamNumber >= Midera.bloodMinVisitsToActivateHeadache) {
-			if ((state == States.HOUSE) && House.level == 1 && World.gameCamera.indicatorDarkness >= darknessThreshold) {
-				headacheMaterial.SetFloat ("_Opacity", World.gameCamera.indicatorDarkness);
+			if ((state == States.HOUSE) && House.level == 1 && World.gameCamera.zoomValue >= darknessThreshold) {
+				headacheMaterial.SetFloat ("_Opacity", World.gameCamera.zoomValue);
 			}
 			// The threshold is rescaled by 1.1 / 0.9 in every update, overriding the value set at
 			// start.
@@ -558,8 +558,8 @@ public class HUD : GUIBase {
 	private void DrawHints () {
 		if (viewState == ViewTypes.ALL || viewState == ViewTypes.BOTTOM) {
 			// In the house, hints show only from the game camera; other areas always allow them.
-			if (state != States.HOUSE || (state == States.HOUSE && World.gameCamera.index == GameCamera.gameKey)) {
-				if (!World.isMovingToAnotherMode && !Hero.dialogInProcess) {
+			if (state != States.HOUSE || (state == States.HOUSE && World.gameCamera.cameraMoveState == GameCamera.CameraMoveStates.STILL)) {
+				if (!World.isMovingToAnotherMode && !Hero.IsTalking) {
 					Tutorial.TutorialStruct ts = Tutorial.dict [tutorialCurrentType];
 					// Types with an empty message, such as after DeleteHints, draw no hint label.
 					if (ts.message != string.Empty) {
@@ -572,8 +572,8 @@ public class HUD : GUIBase {
 
 	private void DrawAdditionalMessage () {
 		if (viewState == ViewTypes.ALL || viewState == ViewTypes.BOTTOM) {
-			if (Hero.dialogInProcess && World.gameCamera.hudIsVisable) {
-				DrawLabel (new Rect (subtitlesLeft, subtitlesTop, subtitlesWidth, Screen.height), World.manHero.cloudThought, World.Styles.SUBTITLES);
+			if (Hero.IsTalking && World.gameCamera.isOnTarget) {
+				DrawLabel (new Rect (subtitlesLeft, subtitlesTop, subtitlesWidth, Screen.height), World.hero.HeroSpeech, World.Styles.SUBTITLES);
 			}
 		}
 	}
@@ -629,11 +629,11 @@ public class HUD : GUIBase {
 		// Types without an icon, such as CLOCK or PORTAL, keep the text hint but get no icon
 		// position.
 		if (tutorialDict.ContainsKey (tutorialCurrentType)) {
-			ShowTutorialIcon ();
+			ResetOffsetPos ();
 		}
 	}
 
-	private void ShowTutorialIcon () {
+	public void ResetOffsetPos () {
 		float iconOffset;
 		if (tutorialCurrentType == Tutorial.TutorialTypes.REPAIR_LIGHT_PROGRESS) {
 			iconOffset = 2.05f;
@@ -644,7 +644,7 @@ public class HUD : GUIBase {
 		}
 		// The icon anchors above the hero's head; Y is flipped because screen space starts at the
 		// bottom and GUI space at the top.
-		Vector3 pos = World.gameCamera.cam.WorldToScreenPoint (new Vector3 (World.hero.XPos, World.hero.YPos + iconOffset, 1.45f));
+		Vector3 pos = World.gameCamera.thisCamera.WorldToScreenPoint (new Vector3 (World.hero.XPos, World.hero.YPos + iconOffset, 1.45f));
 		iconPosition = new Vector3 (pos.x - Tutorial.dict [tutorialCurrentType].size.x / 2f, Screen.height - pos.y - Tutorial.dict [tutorialCurrentType].size.y / 2f, 0f);
 	}
 

@@ -273,7 +273,7 @@ public class Hero : Personage
 			CurrentLocationID = 0;
 			if (World.State == World.States.HOUSE)
 			{
-				XPos = House.Rooms[CurrentLocationID].XCentralPoint + 2f;
+				XPos = House.Rooms[CurrentLocationID].x + 2f;
 				YPos = House.Rooms[CurrentLocationID].FloorHeight * 2.5f + GroundOffset;
 			}
 			else if (World.State == World.States.CORRIDOR)
@@ -325,7 +325,7 @@ public class Hero : Personage
 		if (Location == Locations.HOUSE)
 		{
 			CurrentLocationID = 0;
-			XPos = House.Rooms[CurrentLocationID].XCentralPoint + 2f;
+			XPos = House.Rooms[CurrentLocationID].x + 2f;
 			YPos = House.Rooms[CurrentLocationID].FloorHeight * 2.5f + GroundOffset;
 			ZPos = Z_Pos_Back;
 
@@ -381,9 +381,9 @@ public class Hero : Personage
 				WakeUpObject = new GameObject("HeroWakeUp");
 				WakeUpObject.name = "HeroWakeUp";
 				HeroWakeUp heroWakeUp = WakeUpObject.AddComponent<HeroWakeUp>();
-				heroWakeUp.OwnerScript = this;
-				heroWakeUp.OldLayer = Graphics.layer;
-				heroWakeUp.YGroundPos = new Vector3(House.Rooms[CurrentLocationID].XCentralPoint, House.Rooms[CurrentLocationID].FloorHeight * 2.5f, 0f);
+				heroWakeUp.hero = this;
+				heroWakeUp.LayerId = Graphics.layer;
+				heroWakeUp.position = new Vector3(House.Rooms[CurrentLocationID].x, House.Rooms[CurrentLocationID].FloorHeight * 2.5f, 0f);
 				
 				// Outside the tutorial the hero starts invisible (0) and HeroWakeUp fades it in.
 				// In the tutorial it is fully visible (1) at once.
@@ -584,7 +584,7 @@ public class Hero : Personage
 			IsMurmurAnglePlaying = true;
 		}
 
-		World.gameCamera.ResetParams();
+		World.gameCamera.FallInWall();
 	}
 	
 	/// <summary>
@@ -713,7 +713,7 @@ public class Hero : Personage
 		{
 			// TempX is the position inside the room, clamped to the range 0 to room length. All
 			// room checks use it, but XPos itself is only changed through CheckIfMovedOutsideRoom.
-			TempX = newXPos - House.Rooms[CurrentLocationID].XCentralPoint;
+			TempX = newXPos - House.Rooms[CurrentLocationID].x;
 			if (TempX < 0f)
 			{
 				TempX = 0f;
@@ -967,11 +967,11 @@ public class Hero : Personage
 			}
 			
 			// Detect a closed door next to the hero.
-			if (Direction == 1 && House.Rooms[CurrentLocationID]._RightRoomID != -1 && !House.Rooms[House.Rooms[CurrentLocationID]._RightRoomID].IsLeftDoorOpen && House.Rooms[CurrentLocationID].XCentralPoint + House.Rooms[CurrentLocationID].GetRoomLength() - XPos < 1f)
+			if (Direction == 1 && House.Rooms[CurrentLocationID]._RightRoomID != -1 && !House.Rooms[House.Rooms[CurrentLocationID]._RightRoomID].IsLeftDoorOpen && House.Rooms[CurrentLocationID].x + House.Rooms[CurrentLocationID].GetRoomLength() - XPos < 1f)
 			{
 				DoorMovementDirection = 1;
 			}
-			else if (Direction == -1 && House.Rooms[CurrentLocationID]._LeftRoomID != -1 && !House.Rooms[CurrentLocationID].IsLeftDoorOpen && XPos - House.Rooms[CurrentLocationID].XCentralPoint < 1f)
+			else if (Direction == -1 && House.Rooms[CurrentLocationID]._LeftRoomID != -1 && !House.Rooms[CurrentLocationID].IsLeftDoorOpen && XPos - House.Rooms[CurrentLocationID].x < 1f)
 			{
 				DoorMovementDirection = -1;
 			}
@@ -1282,7 +1282,7 @@ public class Hero : Personage
 		
 		if (House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON || House.hideInLightRoom)
 		{
-			float f = XPos - House.Rooms[CurrentLocationID].XCentralPoint;
+			float f = XPos - House.Rooms[CurrentLocationID].x;
 			
 			foreach (KeyValuePair<string, RoomCommon.InteriorObject> io in RoomCommon.GetPropertiesByID(CurrentLocationID).InteriorObjects)
 			{
@@ -1325,7 +1325,7 @@ public class Hero : Personage
 		
 		if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON && House.Rooms[CurrentLocationID].InteriorObjects.ContainsKey("clock"))
 		{
-			float f = XPos - House.Rooms[CurrentLocationID].XCentralPoint;
+			float f = XPos - House.Rooms[CurrentLocationID].x;
 			
 			if (f >= RoomCommon.GetPropertiesByID(CurrentLocationID).ClockObjectXPos - 0.5f && f <= RoomCommon.GetPropertiesByID(CurrentLocationID).ClockObjectXPos + 0.5f)
 			{
@@ -1406,7 +1406,7 @@ public class Hero : Personage
 						// needs no waiting.
 						if (House.ࡑ - PoltergeistCommon.TimeCounterStartTime > PoltergeistCommon.TimeCounterStopTime || PoltergeistCommon.CurrentActivePolCount == 0)
 						{
-							float f = XPos - House.Rooms[CurrentLocationID].XCentralPoint;
+							float f = XPos - House.Rooms[CurrentLocationID].x;
 							
 							if (f >= pol.MinPosX && f <= pol.MaxPosX) // At close enough position.
 							{
@@ -1481,7 +1481,7 @@ public class Hero : Personage
 		
 		if (PortalCommon.ActivePortals[id].CanPlaceStatus == true)
 		{
-			float f = XPos - House.Rooms[CurrentLocationID].XCentralPoint;
+			float f = XPos - House.Rooms[CurrentLocationID].x;
 			
 			float min = House.Rooms[CurrentLocationID].GetRoomLength() / 2f - 1f;
 			float max = House.Rooms[CurrentLocationID].GetRoomLength() / 2f + 1f;
@@ -1511,7 +1511,7 @@ public class Hero : Personage
 		if (IsRepairing == true && WakeUpObject == null)
 		{
 			House.BackgroundObject.ResetOffsetPos();
-			House.BackgroundObject.GradientMaterial.SetFloat("_Threshold", 0f);
+			House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", 0f);
 			
 			CreatePrimaryLight("hero_repair", "hero_light", Graphics, 1f);
 			
@@ -1546,7 +1546,7 @@ public class Hero : Personage
 		if (CurrentDoorID != -1 && WakeUpObject == null)
 		{
 			House.BackgroundObject.ResetOffsetPos();
-			House.BackgroundObject.GradientMaterial.SetFloat("_Threshold", 0f);
+			House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", 0f);
 
 			CreatePrimaryLight("hero_open_door", "hero_door", Graphics, 1f);
 			
@@ -1630,11 +1630,11 @@ public class Hero : Personage
 			
 			if (Random.value <= Corridor.IsActiveMomChance)
 			{
-				ScreenDarken.Start(ScreenDarken.Actions.GO_TO_CORRIDOR);
+				ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_CORRIDOR);
 			}
 			else
 			{
-				ScreenDarken.Start(ScreenDarken.Actions.GO_TO_FOREST);
+				ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_FOREST);
 			}
 		}
 		else if (IsWindUpClock == true)
@@ -1870,7 +1870,7 @@ public class Hero : Personage
 			
 			AnimatePosition();
 			SetLightSourceCurrentFloorMask(CurrentLocationID);
-			World.gameCamera.ResetParams();
+			World.gameCamera.FallInWall();
 		}
 		else
 		{
@@ -1891,7 +1891,7 @@ public class Hero : Personage
 				ScaleDirection = -1;
 			}
 			
-			if (StairsPoint(XPos - House.Rooms[CurrentLocationID].XCentralPoint, ScaleDirection))
+			if (StairsPoint(XPos - House.Rooms[CurrentLocationID].x, ScaleDirection))
 			{
 				World.gameCamera.HeroMovementEvent = true;
 				
@@ -1964,11 +1964,11 @@ public class Hero : Personage
 					}
 					else if (Midera.Progress < 1f)
 					{
-						ScreenDarken.Start(ScreenDarken.Actions.GO_TO_FOREST);
+						ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_FOREST);
 					}
 					else
 					{
-						Movie.Start(Movie.SceneNames.MAX_HEADACHE, false);
+						Movie.Play(Movie.SceneNames.MAX_HEADACHE, false);
 					}
 				}
 			}
@@ -2005,7 +2005,7 @@ public class Hero : Personage
 					// Detect stairs area.
 					if (Mathf.Abs(heroDistanceToCentralPointX - stairsXOffset) < LadderDetectionTolerance)
 					{
-						ScaleThreeshold = House.Rooms[CurrentLocationID].XCentralPoint + stairsXOffset;
+						ScaleThreeshold = House.Rooms[CurrentLocationID].x + stairsXOffset;
 						LadderRoomID = House.Rooms[CurrentLocationID]._LaddersUp[i];
 						
 						return true;
@@ -2024,7 +2024,7 @@ public class Hero : Personage
 					// Detect stairs area.
 					if (Mathf.Abs(heroDistanceToCentralPointX - stairsXOffset) < LadderDetectionTolerance)
 					{
-						ScaleThreeshold = House.Rooms[CurrentLocationID].XCentralPoint + stairsXOffset;
+						ScaleThreeshold = House.Rooms[CurrentLocationID].x + stairsXOffset;
 						LadderRoomID = House.Rooms[CurrentLocationID]._LaddersDown[i];
 						
 						return true;
@@ -2128,7 +2128,7 @@ public class Hero : Personage
 	{
 		Direction = 1;
 
-		XPos = House.Rooms[roomID].XCentralPoint + House.Rooms[roomID].GetRoomLength() * 0.5f;
+		XPos = House.Rooms[roomID].x + House.Rooms[roomID].GetRoomLength() * 0.5f;
 		YPos = House.Rooms[roomID].FloorHeight * 2.5f + GroundOffset;
 		ZPos = Z_Pos_Back;
 		
@@ -2191,7 +2191,7 @@ public class Hero : Personage
 		WakeUpObject.name = "HeroHide";
 		
 		Hide = WakeUpObject.AddComponent<HeroHide>();
-		Hide.BodyLayer = Graphics.layer;
+		Hide.LayerId = Graphics.layer;
 		Hide.PoseType = pose;
 		
 		World.gameCamera.HeroMovementEvent = true;
@@ -2264,9 +2264,9 @@ public class Hero : Personage
 		// Fade in an evil eye and evil music
 		EnemyBase enemyObj = EnemyCommon.GetEnemyAndPlaySound(CurrentLocationID, 0.3f);
 		
-		if (enemyObj != null && enemyObj.WasCheckingAnimCreated == true && World.gameCamera.State == GameCamera.CameraMoveStates.STILL)
+		if (enemyObj != null && enemyObj.WasCheckingAnimCreated == true && World.gameCamera.cameraMoveState == GameCamera.CameraMoveStates.STILL)
 		{
-			World.gameCamera.FocusOnEnemy(enemyObj, 1f, -1f);
+			World.gameCamera.CloseUpFocus(enemyObj, 1f, -1f);
 		}
 		
 		// Press a button to stop hiding
@@ -2283,7 +2283,7 @@ public class Hero : Personage
 	/// </summary>
 	public void EndHide()
 	{
-		Hide.Remove();
+		Hide.Disappear();
 		
 		HideTime = HideDuration;
 		HideStartZPos = ZPos;
@@ -2345,9 +2345,9 @@ public class Hero : Personage
 				EnemyCommon.ListOfEnemys[enemyListID].NeedToTriggerCheckWarning = true;
 				EnemyCommon.DestroyHUDAttantionSigns();
 			}
-			else if (World.gameCamera.State != GameCamera.CameraMoveStates.STILL || World.gameCamera.LastState != GameCamera.CameraMoveStates.STILL)
+			else if (World.gameCamera.cameraMoveState != GameCamera.CameraMoveStates.STILL || World.gameCamera.cameraFollowTargetMoveState != GameCamera.CameraMoveStates.STILL)
 			{
-				World.gameCamera.ReturnBack(0.5f, true);
+				World.gameCamera.MoveBack(0.5f, true);
 			}
 			
 			Sounds.BackgroundFadeSound = new Sounds.Audio();
@@ -2397,20 +2397,20 @@ public class Hero : Personage
 			
 			IsTalking = true;
 
-			World.gameCamera.SetupSpeech(XPos, YPos + 1.18f, TalkTime, 0.5f, true, 0f, string.Empty);
+			World.gameCamera.MoveTo(XPos, YPos + 1.18f, TalkTime, 0.5f, true, 0f, string.Empty);
 			
 			if (Location == Locations.HOUSE)
 			{
 				House.Rooms[CurrentLocationID].HighlightInteriorObject(ClockObjectName, false, false);
-				House.BackgroundObject.Hud = HUD.ViewTypes.BOTTOM;
+				House.BackgroundObject.viewState = HUD.ViewTypes.BOTTOM;
 			}
 			else if (Location == Locations.CORRIDOR)
 			{
-				Corridor.CorridorHUD.Hud = HUD.ViewTypes.BOTTOM;
+				Corridor.CorridorHUD.viewState = HUD.ViewTypes.BOTTOM;
 			}
 			else if (Location == Locations.FOREST)
 			{
-				Forest.ForestHUD.Hud = HUD.ViewTypes.BOTTOM;
+				Forest.ForestHUD.viewState = HUD.ViewTypes.BOTTOM;
 			}
 			
 			// Setup phrase.
@@ -2449,7 +2449,7 @@ public class Hero : Personage
 		float rt = Time.realtimeSinceStartup - TimeBeforeTalk;
 		TimeBeforeTalk = Time.realtimeSinceStartup;
 		
-		if (World.gameCamera.IsSpeechActive)
+		if (World.gameCamera.isOnTarget)
 		{
 			// Check VO skip.
 			if (Time.realtimeSinceStartup - WindowTime > 1f) // Action should not take place if the dialog window appears on the screen for less than 1 second.
@@ -2501,11 +2501,11 @@ public class Hero : Personage
 				TalkSegmentAccumulator += CurrentHeroSpeechSegments[0].duration;
 				CurrentHeroSpeechSegmentsIndex = 1;
 			}
-			else if (World.gameCamera.LastState != GameCamera.CameraMoveStates.MOVE_TO_INITIAL) // Trigger the camera moving back.
+			else if (World.gameCamera.cameraFollowTargetMoveState != GameCamera.CameraMoveStates.MOVE_TO_INITIAL) // Trigger the camera moving back.
 			{
 				Renderer.materials[1].mainTextureOffset = new Vector2(0f, 0f);
 				
-				World.gameCamera.ReturnBack(0.5f, false);
+				World.gameCamera.MoveBack(0.5f, false);
 			}
 			
 			// The murmur loops through different clips each time the current one ends.
@@ -2544,15 +2544,15 @@ public class Hero : Personage
 	{
 		if (Location == Locations.HOUSE)
 		{
-			House.BackgroundObject.Hud = HUD.ViewTypes.ALL;
+			House.BackgroundObject.viewState = HUD.ViewTypes.ALL;
 		}
 		else if (Location == Locations.CORRIDOR)
 		{
-			Corridor.CorridorHUD.Hud = HUD.ViewTypes.ALL;
+			Corridor.CorridorHUD.viewState = HUD.ViewTypes.ALL;
 		}
 		else if (Location == Locations.FOREST)
 		{
-			Forest.ForestHUD.Hud = HUD.ViewTypes.ALL;
+			Forest.ForestHUD.viewState = HUD.ViewTypes.ALL;
 		}
 		
 		// Change the state.
@@ -2641,7 +2641,7 @@ public class Hero : Personage
 			Renderer.materials[1].mainTextureOffset = new Vector2(0f, 0f);
 		}
 		
-		House.BackgroundObject.GradientMaterial.SetFloat("_Threshold", 0f);
+		House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", 0f);
 		
 		if (Tutorial.CurrentType == Tutorial.TutorialTypes.INTERIOR)
 		{
@@ -2680,7 +2680,7 @@ public class Hero : Personage
 								delayedLightPercent = 1f;
 							}
 							
-							House.BackgroundObject.GradientMaterial.SetFloat("_Threshold", delayedLightPercent);
+							House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", delayedLightPercent);
 
 							if (DelayedLightTimer >= delayedLightMaxTime)
 							{
@@ -2695,7 +2695,7 @@ public class Hero : Personage
 								}
 								
 								House.BackgroundObject.ResetOffsetPos();
-								House.BackgroundObject.GradientMaterial.SetFloat("_Threshold", 0f);
+								House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", 0f);
 								
 								TimeEvent.WasClockPlayedMoreThanOnce = House.ࡑ;
 							}
@@ -2747,7 +2747,7 @@ public class Hero : Personage
 			
 			if (PortalCloseTimeAccumulator >= PortalCloseTime)
 			{
-				PortalCommon.ActivePortals[CurrentPortalID].Close();
+				PortalCommon.ActivePortals[CurrentPortalID].Close(House.enemyDiesAfterPortalWasClosed);
 				CurrentPortalID = -1;
 			}
 		}
@@ -2764,7 +2764,7 @@ public class Hero : Personage
 		if (Location == Locations.HOUSE)
 		{
 			// Loop background sound
-			if (State == States.HIDE && (World.gameCamera.IsEnemyRoomLabelOpened || World.gameCamera.IsPortalRoomLabelOpened))
+			if (State == States.HIDE && (World.gameCamera.isCloseUp || World.gameCamera.isMovementRandom))
 			{
 				if (Sounds.audioSource1.clip != Sounds.sounds["fear_eye_hum"].audioClip)
 				{
@@ -2891,7 +2891,7 @@ public class Hero : Personage
 		}
 		
 		// The bar threshold runs from 1.1 at 0 insanity to 0 at full insanity.
-		hud.SanityMaterial.SetFloat("_Threshold", 1.1f - Insanity * 1.1f);
+		hud.hydroVignetteMaterial.SetFloat("_Threshold", 1.1f - Insanity * 1.1f);
 		
 		if (World.State == World.States.HOUSE)
 		{
@@ -2911,12 +2911,12 @@ public class Hero : Personage
 		
 		if (Insanity >= 0.9f)
 		{
-			hud.SanityMaterial.SetVector("_ResultColor", new Vector4(gradientColor, 0f, 0f, 1f));
+			hud.hydroVignetteMaterial.SetVector("_ResultColor", new Vector4(gradientColor, 0f, 0f, 1f));
 		}
 		
 		if (Insanity == 1f && World.State == World.States.FOREST)
 		{
-			Movie.Start(Movie.SceneNames.MAX_HEADACHE, false);
+			Movie.Play(Movie.SceneNames.MAX_HEADACHE, false);
 		}
 		
 		if (playSound == true)

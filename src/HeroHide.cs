@@ -44,30 +44,30 @@ public class HeroHide : Visibility
 	// Use this for initialization
 	void Start()
 	{
-		myTransform = gameObject.transform;
+		Heroes_Body = gameObject.transform;
 		
-		heroPosX = myTransform.position.x;
-		heroPosY = myTransform.position.y;
-		heroPosZ = myTransform.position.z;
+		XPos = Heroes_Body.position.x;
+		YPos = Heroes_Body.position.y;
+		ZPos = Heroes_Body.position.z;
 		
 		if (PoseType == PoseTypes.STAND) {
-			myRenderer = gameObject.renderer;
+			Renderer = gameObject.renderer;
 			gameObject.layer = LayerId;
 		} else if (PoseType == PoseTypes.SIT) {
 			// SIT poses render through the child named "hero_hide_sit"; the lookup throws if that
 			// child is absent.
 			var child = gameObject.transform.FindChild("hero_hide_sit").gameObject;
-			myRenderer = child.renderer;
+			Renderer = child.renderer;
 			child.layer = LayerId;
 		}
 		
 		// Starts fully transparent, then fades in over the same 0.25 s as the vertical slide so
 		// both finish together.
-		ApplyTransparency(Layers.LAYER_AI, 0);
-		ApplyTransparencySmoothly(Layers.LAYER_AI, 1, elevatorTimer);
+		aij(Layers.LAYER_AI, 0);
+		FadeTo(Layers.LAYER_AI, 1, elevatorTimer);
 		
 		startHeroY = gameObject.transform.position.y;
-		endHeroY = World.sn.heroPosY;
+		endHeroY = World.hero.YPos;
 	}
 	
 	void Update()
@@ -82,8 +82,8 @@ public class HeroHide : Visibility
 		
 		// Fade progress runs every frame in any state, so fades continue while appearing or
 		// disappearing.
-		if (visibilityState == VisibilityStates.CHANGE) {
-			Visible();
+		if (base.state == VisibilityStates.CHANGE) {
+			UpdateVisibilty();
 		}
 	}
 	
@@ -98,11 +98,11 @@ public class HeroHide : Visibility
 			// 0.2 each frame. Clamping at 1 stops overshoot past endHeroY.
 			float t = (elevatorTimer - disappearTimer) / elevatorTimer;
 			if (t >= 1.0f) {
-				heroPosY = endHeroY;
-				myTransform.position = new Vector3(heroPosX, heroPosY, heroPosZ);
+				YPos = endHeroY;
+				Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
 			} else {
-				heroPosY = startHeroY + (endHeroY - startHeroY) * t;
-				myTransform.position = new Vector3(heroPosX, heroPosY, heroPosZ);
+				YPos = startHeroY + (endHeroY - startHeroY) * t;
+				Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
 			}
 		} else {	
 			state = States.STABLE;
@@ -117,7 +117,7 @@ public class HeroHide : Visibility
 		// Restarting the timer keeps the object alive until its fade-out over elevatorTimer
 		// completes.
 		disappearTimer = elevatorTimer;
-		ApplyTransparencySmoothly(Layers.LAYER_AI, 0, elevatorTimer);
+		FadeTo(Layers.LAYER_AI, 0, elevatorTimer);
 		state = States.DISAPPEAR;
 	}
 	

@@ -668,7 +668,7 @@ public class House
 
 			HouseParent = new GameObject("HUD");
 			BackgroundObject = HouseParent.AddComponent<HUD>();
-			BackgroundObject.SetNewIcons(true);
+			BackgroundObject.TransitionToHouse(true);
 
 			// find originals
 			Originals = new GameObject ("Originals");
@@ -911,7 +911,7 @@ public class House
 				World.hero.ResetParams(Hero.Locations.HOUSE);
 			}
 
-			BackgroundObject.LoadInventory();
+			BackgroundObject.SetViewModeForMainMenu();
 			RoomLight.Action(0, Room.LightStates.ON);
 
 			float sideTimerEvent = (float)3f;
@@ -931,7 +931,7 @@ public class House
 				}
 			}
 
-			World.gameCamera.Reset();
+			World.gameCamera.AssignForHouse();
 
 			TimeEvent.NextLevel();
 
@@ -982,11 +982,11 @@ public class House
 					Vector3 pos;
 					if(dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
 					{
-						pos = new Vector3(Rooms[secretRoomIndex].x + Rooms[secretRoomIndex].GetRealWidth()/2f, Rooms[secretRoomIndex].y*2.5f+GameCamera.normalHeight, GameCamera.normalDistance);
+						pos = new Vector3(Rooms[secretRoomIndex].x + Rooms[secretRoomIndex].GetRealWidth()/2f, Rooms[secretRoomIndex].y*2.5f+GameCamera.FocusOffsetY, GameCamera.StartPosZ);
 					}
 					else
 					{
-						pos = new Vector3(0f, GameCamera.normalCorridorHeight, GameCamera.normalCorridorDistance);
+						pos = new Vector3(0f, GameCamera.ZoomedOutPosY, GameCamera.ZoomedOutPosZ);
 					}
 					if(TimeEvent.Start(TimeEvent.EventTypes.PHRASE_ZOOM, "room_added", sideTimerEvent, pos, false))
 						sideTimerEvent += 3f;
@@ -1182,7 +1182,7 @@ public class House
 
 			World.hero.HandleGhostCatch();
 
-			BackgroundObject.view = HUD.ViewTypes.NOTHING;
+			BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
 
 			ScreenDarken.DarkenScreen(ScreenDarken.Actions.RESTART_LEVEL_TIMELINE);
 		}
@@ -1199,7 +1199,7 @@ public class House
 				else
 					lColor = 0.3f;
 
-				BackgroundObject.View_CorrectClockTimer(lColor);
+				BackgroundObject.StartHydroVignetteChange(lColor);
 			}
 		}
 
@@ -1222,11 +1222,11 @@ public class House
 
 	private static void GoToNextLevel()
 	{
-		World.gameCamera.MoveTo(0f, GameCamera.normalCorridorHeight, GameCamera.normalCorridorDistance, 2f, true, 0f, string.Empty);
+		World.gameCamera.MoveTo(0f, GameCamera.ZoomedOutPosY, GameCamera.ZoomedOutPosZ, 2f, true, 0f, string.Empty);
 
 		Sounds.pauseAllSources ();
 		World.hero.InitializeDawn ();
-		BackgroundObject.RemoveTimers ();
+		BackgroundObject.DeleteHints ();
 
 		// The dawn sequence lasts the longest of the three phase durations plus one more line
 		// time, so with 6, 6 and 2 it runs for 8 seconds of real time before the next level screen
@@ -1357,11 +1357,11 @@ public class House
 						// Visibility follows the camera zoom: fully invisible with no zoom, fading
 						// in while the zoom is below invisibilityZoomRate, and fully visible after
 						// that.
-						if(World.gameCamera.zoomTimer == 0f && EnemyCommon.enemies[i].invisibility != 1f)
+						if(World.gameCamera.zoomValue == 0f && EnemyCommon.enemies[i].invisibility != 1f)
 						{
 							EnemyCommon.enemies[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, 1f, 1f);
 						}
-						else if(World.gameCamera.zoomTimer < invisibilityZoomRate)
+						else if(World.gameCamera.zoomValue < invisibilityZoomRate)
 						{
 							float checkInvisbility = CalculateCorridorInvisibility();
 
@@ -1409,7 +1409,7 @@ public class House
 	{
 		// The value is 1 with no zoom and falls linearly to 0 at invisibilityZoomRate; with a rate
 		// of 2 and a zoom of 0.5 the result is 0.75.
-		float result = World.gameCamera.zoomTimer / invisibilityZoomRate;
+		float result = World.gameCamera.zoomValue / invisibilityZoomRate;
 
 		if(result > 1f)
 			result = 1f;

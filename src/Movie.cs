@@ -97,7 +97,7 @@ public class Movie : GUIBase {
 	}
 	
 	public static void Play(SceneNames sceneName, bool ignoreSaveLoad = false) {
-		PlayMovie(sceneName, ignoreSaveLoad);
+		PlayScene(sceneName, ignoreSaveLoad);
 	}
 	
 	/// <summary>
@@ -105,10 +105,10 @@ public class Movie : GUIBase {
 	/// </summary>
 	public static void Play() {
         SceneNames movieName = IntroMovies.Dequeue();
-        PlayMovie(movieName, false);
+        PlayScene(movieName, false);
     }
 	
-	public static void PlayMovie(SceneNames sceneName, bool ignoreSaveLoad = false) {
+	public static void PlayScene(SceneNames sceneName, bool ignoreSaveLoad = false) {
         World.logger.WriteLine("Play the movie " + sceneName.ToString() + ".", false);
 		World.firstPersonGuidePause(true);
 		Sounds.StopAllMusic();
@@ -129,9 +129,9 @@ public class Movie : GUIBase {
 			} else if (World.gameState == World.States.HOUSE) {
 				House.PreClean(false);
 			} else if (World.gameState == World.States.CORRIDOR) {
-				Destroy(Corridor.CorridorObject);
+				Destroy(Corridor.asx);
 			} else if (World.gameState == World.States.FOREST) {
-				Destroy(Forest.ForestObject);
+				Destroy(Forest.FOREST_GAME_OBJECT);
 			} else if (World.gameState == World.States.MOVIE) {
 				Destroy(movieObject);
 			}
@@ -139,7 +139,7 @@ public class Movie : GUIBase {
 			Destroy(World.HERO_OBJECT);
 		} else {
 			if (World.gameState == World.States.HOUSE) {
-				House.BackgroundObject.hudToggle			= HUD.ViewTypes.NOTHING;
+				House.BackgroundObject.viewState			= HUD.ViewTypes.NOTHING;
 			} else if (World.gameState == World.States.CORRIDOR) {
 				Corridor.iData.hudToggle		= HUD.ViewTypes.NOTHING;
 			} else if (World.gameState == World.States.FOREST) {
@@ -152,7 +152,7 @@ public class Movie : GUIBase {
 		movieObject						= new GameObject("Movie");
 		MovieMono						= movieObject.AddComponent<Movie>();
 		MovieMono.currentScene			= AllScenesInfo[sceneName];
-		World.firstPersonGuide.toggleHUD(false);
+		World.gameCamera.AssignForBlackBackground(false);
 	}
 	
 	/// <summary>
@@ -297,8 +297,8 @@ public class Movie : GUIBase {
 			}
 		} else if (currentScene.sceneType == SceneTypes.INTRO) {
 			World.gameState 						= World.States.HOUSE;
-			World.firstPersonGuide.setCameraState();
-			House.BackgroundObject.hudToggle			= HUD.ViewTypes.ALL;
+			World.gameCamera.AssignForHouse();
+			House.BackgroundObject.viewState			= HUD.ViewTypes.ALL;
 
 			if (currentScene.sceneName == SceneNames.LOST_DIARY) {
 				// After the lost-diary intro, a one-shot sound component is attached to the

@@ -149,7 +149,7 @@ public class PoltergeistBall : PoltergeistBase
       MoveByForcep();
     }
     
-    if (state == VisibilityStates.CHANGE)
+    if (base.state == VisibilityStates.CHANGE)
     {
       UpdateVisibilty();
     }

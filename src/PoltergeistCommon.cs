@@ -102,7 +102,7 @@ public class PoltergeistCommon {
 						House.DreamTime(House.poltergeistsEffectOnLightTurnOn, true, true);														// Draw map ceiling
 						if (World.gameState == World.States.HOUSE && House.throwOutOfPoltergeistRoom) {
 							House.isPoltergeistRevealed = true;																	// Update dialog text
-							World.gameCamera.rm(akk[i].XPos, akk[i].YPos + 1.18f, GameCamera.pq, 1f, true, 1f, string.Empty);
+							World.gameCamera.MoveTo(akk[i].XPos, akk[i].YPos + 1.18f, GameCamera.StartPosZ, 1f, true, 1f, string.Empty);
 						}
 					}
 					else
@@ -255,7 +255,7 @@ public class PoltergeistCommon {
 
 	// Make lightning thunder form the space
 	private static bool MakeThunder () {
-		if (Lightning.ajg(World.hero.CurrentLocationID, false))
+		if (Lightning.CallLightning(World.hero.CurrentLocationID, false))
 			World.logger.WriteLine("Poltergeist THUNDER has occured.");
 		// Reported as occurred even when the lightning call returns false, so the global pause is
 		// still applied.

@@ -222,7 +222,7 @@ public class Portal : Personage
       {
 		if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToOpen) + " seconds. Light was already broken in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
       }
-      Lightning.Strike(CurrentLocationID, true);
+      Lightning.CallLightning(CurrentLocationID, true);
       
       // touch is false from here until Close, marking the portal as in play.
       touch = false;

@@ -117,7 +117,7 @@ public class PortalCommon
         || portalsArray[portalIndex].states == Portal.States.SPAWN_MONSTER
         || portalsArray[portalIndex].states == Portal.States.IDLE)
       {
-        TimeEvent.FalsifyEnableBurningObjectEvent(House.ࡑ);
+        TimeEvent.Start(House.ࡑ);
         // Close calls Restore, which sets the state to RESTORE before the check below.
         portalsArray[portalIndex].Close(House.enemyDiesAfterPortalWasClosed);
           

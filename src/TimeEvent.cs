@@ -443,17 +443,17 @@ public class TimeEvent {
 
             World.logger.WriteLine("Event " + delayedEvents[i].name.ToUpper() + " has occured.", false);
             if (delayedEvents[i].type == EventTypes.MOVIE) {
-                Movie.ࢠ(Movie.ma[delayedEvents[i].name], false);
+                Movie.Play(Movie.AllScenesNames[delayedEvents[i].name], false);
             }
             else if (delayedEvents[i].type == EventTypes.PHRASE) {
                 PlayPhrase(delayedEvents[i].name);
             }
             else if (delayedEvents[i].type == EventTypes.TUTORIAL) {
                 if (World.rx == World.States.HOUSE) {
-                    House.BackgroundObject.ࢁ(delayedEvents[i].name);
+                    House.BackgroundObject.SetTutorialType(delayedEvents[i].name);
                 }
                 else if (World.rx == World.States.FOREST) {
-                    Forest.axi.ࢁ(delayedEvents[i].name);
+                    Forest.axi.SetTutorialType(delayedEvents[i].name);
                 }
             }
             else if (delayedEvents[i].type == EventTypes.PHRASE_ZOOM) {
@@ -464,11 +464,11 @@ public class TimeEvent {
                 }
 
                 if (World.rx == World.States.HOUSE) {
-                    House.BackgroundObject.iu = HUD.ViewTypes.NOTHING;
+                    House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
                 }
 
                 House.Rooms[World.hero.CurrentLocationID].aqw(World.hero.ClockObjectName, false, false);
-                World.ࠔ.rm(delayedEvents[i].position.x, delayedEvents[i].position.y, delayedEvents[i].position.z, num, true, 2f, delayedEvents[i].name);
+                World.gameCamera.MoveTo(delayedEvents[i].position.x, delayedEvents[i].position.y, delayedEvents[i].position.z, num, true, 2f, delayedEvents[i].name);
                 Sounds.play(Sounds.audioSource2, Sounds.sounds["camera_fly"], -1f, true);
             }
 

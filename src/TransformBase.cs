@@ -2,9 +2,9 @@ using UnityEngine;
 
 public abstract class TransformBase : BehaviourBase
 {
-    public Transform transformBase;
-    public float offsetXrepair;
-    public float offsetZ;
-    public float posY;
-    public int indexSide;
+    public Transform Heroes_Body;
+    public float XPos;
+    public float YPos;
+    public float ZPos;
+    public int Direction;
 }

@@ -217,11 +217,11 @@ public class Visibility : TransformBase
             {
                 if (Random.value <= House.diaryInteriorProbability)
                 {
-                    TimeEvent.ActivateEvent(TimeEvent.EventTypes.PHRASE, "room_diary");
+                    TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "room_diary");
                 }
-                else TimeEvent.ActivateEvent(TimeEvent.EventTypes.PHRASE, "interior_appeared");
+                else TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "interior_appeared");
             }
-            else TimeEvent.ActivateEvent(TimeEvent.EventTypes.PHRASE, "interior_appeared");
+            else TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "interior_appeared");
         }
         // When this object becomes fully visible, the room at endVisibility collapses.
         if (endVisibility != -1)

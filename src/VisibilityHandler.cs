@@ -17,9 +17,9 @@ public class VisibilityHandler : MonoBehaviour
 
 	private void Update()
 	{
-		if (this.visibility.conscious == 0f)
+		if (this.visibility.visibility == 0f)
 		{
-			this.visibility.SetValue(Visibility.Layers.LAYER_AI, 1f, 2.5f);
+			this.visibility.FadeTo(Visibility.Layers.LAYER_AI, 1f, 2.5f);
 		}
 		// A timer of -1 means idle, and any other value that is zero or below means expired.
 		if (this.timer > 0f)
@@ -28,10 +28,10 @@ public class VisibilityHandler : MonoBehaviour
 		}
 		else if (this.timer != -1f)
 		{
-			this.visibility.SetValue(Visibility.Layers.LAYER_AI, 0f, 2.5f);
+			this.visibility.FadeTo(Visibility.Layers.LAYER_AI, 0f, 2.5f);
 			this.timer = -1f;
 		}
-		else if (this.visibility.conscious == 1f)
+		else if (this.visibility.visibility == 1f)
 		{
 			// One frame after consciousness reaches 1, this starts a countdown that later hides
 			// the character from the AI layer.

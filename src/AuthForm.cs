@@ -79,7 +79,7 @@ public class AuthForm : GUIBase
             current = cur;
             // The submitted text is remembered in current, so a later edit can be detected in
             // Update.
-            Encryption.Ctrl(cur);
+            Encryption.Check(cur);
         }
 
         GUI.Label(new Rect(20, 110, 320, 70), btn, World.stylesPrestored[World.Styles.CONSOLE_TEXT].style);
@@ -106,8 +106,8 @@ public class AuthForm : GUIBase
     public static AuthForm Init()
     {
         World.gameState = World.States.AUTH_FORM;
-        World.cons.Log("Show AUTH_FORM.");
-        World.playerControl.Activate(false);
+        World.logger.WriteLine("Show AUTH_FORM.");
+        World.gameCamera.AssignForBlackBackground(false);
 
         gameObject = new GameObject("AuthForm");
         var af = gameObject.AddComponent<AuthForm>();

@@ -111,7 +111,7 @@ public class Diary : MonoBehaviour
             // Before a timeline transition, player control is also disabled.
             if (_nextAction == ScreenDarken.Actions.NEXT_LEVEL_TIMELINE)
             {
-                World.playerControl.Activate(false);
+                World.gameCamera.AssignForBlackBackground(false);
                 World.DisableFlashlight(false);
             }
             else

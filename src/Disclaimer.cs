@@ -62,7 +62,7 @@ public class Disclaimer : GUIBase {
 			Hide ();
 		}
 
-		if (!World.sm.freeCamera) {
+		if (!World.logger.enabled) {
 			if (firstUpdate) {
 				if (!Input.anyKey) {
 					firstUpdate = false;
@@ -83,8 +83,8 @@ public class Disclaimer : GUIBase {
 	}
 
 	public static void Show (string key) {
-		World.sm.Log ("Show DISCLAIMER.", false);
-		World.gameCamera.SetPause (false);
+		World.logger.WriteLine ("Show DISCLAIMER.", false);
+		World.gameCamera.AssignForBlackBackground (false);
 
 		gameObj = new GameObject ("Disclaimer");
 		Disclaimer disclaimer = gameObj.AddComponent<Disclaimer> ();
@@ -92,11 +92,11 @@ public class Disclaimer : GUIBase {
 	}
 
 	public static void Hide () {
-		World.sm.Log ("Hide DISCLAIMER.", false);
+		World.logger.WriteLine ("Hide DISCLAIMER.", false);
 		// Hide keeps state static, so it stops every Disclaimer instance; repeated calls replay
 		// the darken effect.
 		state = States.STOP;
-		ScreenDarken.Play (ScreenDarken.Actions.MAIN_MENU);
+		ScreenDarken.DarkenScreen (ScreenDarken.Actions.MAIN_MENU);
 	}
 
 	#endregion

@@ -559,11 +559,11 @@ public class Dream : BehaviourBase{
 		if(prevState == World.States.HOUSE){
 			// The HUD text of the scene being left is hidden here and shown again in StopDream;
 			// only HOUSE, CORRIDOR and FOREST are handled.
-			House.BackgroundObject.textViewType = HUD.ViewTypes.NOTHING;
+			House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
 		}else if(prevState == World.States.CORRIDOR){
-			Corridor.window.textViewType = HUD.ViewTypes.NOTHING;
+			Corridor.window.viewState = HUD.ViewTypes.NOTHING;
 		}else if(prevState == World.States.FOREST){
-			Forest.window.textViewType = HUD.ViewTypes.NOTHING;
+			Forest.HUD_CONTROLLER.viewState = HUD.ViewTypes.NOTHING;
 		}
         World.curState = World.States.DREAM;
 
@@ -582,7 +582,7 @@ public class Dream : BehaviourBase{
 		}
 		curDream = (DreamTypes)index;
 		World.logger.WriteLine("Play dream " + curDream.ToString() + ".");
-        World.worldControl.ActivateMenu(true);
+        World.gameCamera.AssignForBlackBackground(true);
         obj = new GameObject("Dream");
          dreamManager = obj.AddComponent<Dream>();
 		Sounds.play(Sounds.audioSource2, Sounds.sounds["dream_in"], -1, true);
@@ -609,20 +609,20 @@ public class Dream : BehaviourBase{
 		// Each previous scene gets its own map filter back; the corridor also gets its music
 		// theme, since Start replaced the background music with the music box.
 		if(World.curState == World.States.CORRIDOR){
-			Corridor.window.textViewType = HUD.ViewTypes.ALL;
-			World.worldControl.SetMapFilterOn();
+			Corridor.window.viewState = HUD.ViewTypes.ALL;
+			World.gameCamera.AssignForCorridor();
 			Corridor.PlayMusicTheme();
 		}else if(World.curState == World.States.FOREST){
-			Forest.window.textViewType = HUD.ViewTypes.ALL;
-			World.worldControl.SetMapFilterNeutral();
+			Forest.HUD_CONTROLLER.viewState = HUD.ViewTypes.ALL;
+			World.gameCamera.AssignForForest();
 		}else if(World.curState == World.States.HOUSE){
-			House.BackgroundObject.textViewType = HUD.ViewTypes.ALL;
-			World.worldControl.SetMapFilterUndelwater();
+			House.BackgroundObject.viewState = HUD.ViewTypes.ALL;
+			World.gameCamera.AssignForHouse();
 		}
 		TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "after_dream", 1, false, true, false);
 		// Destroying the manager triggers OnDestroy, which removes the instantiated scene as well.
 		UnityEngine.Object.Destroy(dreamManager.gameObject);
-		World.lodControl.lodVisibility = false;
+		World.gameCamera.isShakeOn = false;
 		if(World.debugMode){
 			World.logger.WriteLine("Hero has seen " + seenCount.ToString(World.culture) + " dreams. Unseen dreams count is " + indexList.Count.ToString(World.culture) + ".");
 		}

@@ -138,7 +138,7 @@ public class Forest
 	public static float PLAY_TIME = 0f;
 	private static bool USE_PRESSED = false; //Prevents repeated entering
 	private static Vector2 PLEDGERS_ATLAS_SIZE = new Vector2(512f, 1024f);
-	public static Nullable<int> pledgers_last_text_id = default(Nullable<int>);
+	public static Nullable<int> treeNum = default(Nullable<int>);
 	
 	#region INITIALIZING
 
@@ -321,7 +321,7 @@ public class Forest
 		}
 		
 		//Pledgers - credits init
-		Credits.INIT();
+		Credits.InitStatic();
 		
 		//Settings: environment
 		DAMAGE_SPEED_BEGIN = Convert.ToSingle(World.SETTINGS["forestSanityDamageSpeedBegin"], World.CULTURE);
@@ -376,7 +376,7 @@ public class Forest
 	#region CREATE
 	
 	//Create forest
-	public static void CREATE(bool is_credits = false)
+	public static void LoadForest(bool is_credits = false)
 	{
 		//Update state
 		World.STATE = World.States.FOREST;
@@ -1279,11 +1279,11 @@ public class Forest
 		Nullable<ForestTree> hero_tree = GetHeroTree();
 		if (!hero_tree.HasValue)
 		{
-			pledgers_last_text_id = null;
+			treeNum = null;
 		}
 		else
 		{
-			pledgers_last_text_id = GetTooltip(ACTIVE_LAYER, hero_tree.Value.ID);
+			treeNum = GetTooltip(ACTIVE_LAYER, hero_tree.Value.ID);
 		}
 
 		World.STYLES[World.Styles.TREE_PLEDGERS].SHOW();

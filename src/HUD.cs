@@ -485,7 +485,7 @@ public class HUD : GUIBase {
 	private void DrawForest () {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Time: " + Mathf.Floor (Forest.timeRemaining) + " s", World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Time: " + Mathf.Floor (Forest.PLAY_TIME) + " s", World.styles [World.Styles.LABELS].label);
 				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
 			}
 			DrawHydroVignette ();

@@ -753,7 +753,7 @@ public class Hero : Personage
 			}
 			else if (Location == Locations.FOREST || Location == Locations.CREDITS)
 			{
-				Forest.MoveForestHouse(ScaleDirection);
+				Forest.GO(ScaleDirection);
 			}
 		}
 		
@@ -1131,7 +1131,7 @@ public class Hero : Personage
 			
 			if (IsIgnoreInput == false)
 			{
-				if (Forest.WasEnteredHouse == true)
+				if (Forest.NEAR_HOUSE == true)
 				{
 					Tutorial.StartTutorial(Tutorial.TutorialTypes.FOREST_HOUSE);
 				}
@@ -2410,7 +2410,7 @@ public class Hero : Personage
 			}
 			else if (Location == Locations.FOREST)
 			{
-				Forest.ForestHUD.viewState = HUD.ViewTypes.BOTTOM;
+				Forest.HUD_CONTROLLER.viewState = HUD.ViewTypes.BOTTOM;
 			}
 			
 			// Setup phrase.
@@ -2552,7 +2552,7 @@ public class Hero : Personage
 		}
 		else if (Location == Locations.FOREST)
 		{
-			Forest.ForestHUD.viewState = HUD.ViewTypes.ALL;
+			Forest.HUD_CONTROLLER.viewState = HUD.ViewTypes.ALL;
 		}
 		
 		// Change the state.
@@ -2835,7 +2835,7 @@ public class Hero : Personage
 		}
 		else if (Location == Locations.FOREST)
 		{
-			if (Forest.IsRoomEnclosed() == true)
+			if (Forest.HOUSE_NEARBY() == true)
 			{
 				if (Sounds.endGlobalAmbientAudioVolume != 0f)
 				{
@@ -2937,7 +2937,7 @@ public class Hero : Personage
 		
 		if (Forest.MultiStepsPlayedSound == false)
 		{
-			Forest.ForestHUD.ResetOffsetPos();
+			Forest.HUD_CONTROLLER.ResetOffsetPos();
 		}
 		
 		Sounds.play(Audio, Sounds.sounds["hero_forest_multi_steps"], false, true, -1f, false);

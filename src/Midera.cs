@@ -93,11 +93,11 @@ public class Midera : MonoBehaviour
 		
 		// The view is refreshed at the stop time or when the rate crosses 0.45 or first reaches 1.
 		if (House.dreamNumber == mideraIsStoppedTime || lastMovementRate < movementRateRandomIntervaleMin && movementRate >= movementRateRandomIntervaleMin || lastMovementRate < 1 && movementRate == 1) {
-			World.mainCamera.updateMidera = true;
+			World.gameCamera.playRoarOnRoomAdded = true;
 		}
 		
 		if (House.dreamNumber > mideraIsStoppedTime && World.isMideraAlive) {
-			World.logger.WriteLine("House time is " + Mathf.Round(House.ࡑ).ToString(World.invariantCultureInfo) + " sec, corridor time is " + Mathf.Round(Corridor.time).ToString(World.invariantCultureInfo) + " sec, forest time is " + Mathf.Round(Forest.time).ToString(World.invariantCultureInfo) + " sec.", false);
+			World.logger.WriteLine("House time is " + Mathf.Round(House.ࡑ).ToString(World.invariantCultureInfo) + " sec, corridor time is " + Mathf.Round(Corridor.time).ToString(World.invariantCultureInfo) + " sec, forest time is " + Mathf.Round(Forest.PLAY_TIME).ToString(World.invariantCultureInfo) + " sec.", false);
 		}
 		World.logger.WriteLine("Midera movement rate is " + movementRate.ToString(World.cc) + ".", false);
 		lastMovementRate = movementRate;

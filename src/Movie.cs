@@ -141,9 +141,9 @@ public class Movie : GUIBase {
 			if (World.gameState == World.States.HOUSE) {
 				House.BackgroundObject.viewState			= HUD.ViewTypes.NOTHING;
 			} else if (World.gameState == World.States.CORRIDOR) {
-				Corridor.iData.hudToggle		= HUD.ViewTypes.NOTHING;
+				Corridor.iData.viewState		= HUD.ViewTypes.NOTHING;
 			} else if (World.gameState == World.States.FOREST) {
-				Forest.iData.hudToggle			= HUD.ViewTypes.NOTHING;
+				Forest.HUD_CONTROLLER.viewState			= HUD.ViewTypes.NOTHING;
 			}
 		}
 

@@ -102,7 +102,7 @@ public class ScreenDarken : MonoBehaviour
               RenderSettings.fog = false;
               RenderSettings.ambientLight = World.ambientLight;
               UnityEngine.Object.Destroy(World.Sky);
-              UnityEngine.Object.Destroy(Forest.Parent);
+              UnityEngine.Object.Destroy(Forest.FOREST_GAME_OBJECT);
             }
 
             // Matches Load, which leaves audio playing for CHANGE_CORRIDOR.
@@ -216,7 +216,7 @@ public class ScreenDarken : MonoBehaviour
     if (Action != Actions.END_DREAM)
     {
       World.SetParentObject(false);
-      World.Instance.IsFading = true;
+      World.gameCamera.isMovementForTutorialLocked = true;
     }
   }
   /* Auxiliary Functions */

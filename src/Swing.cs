@@ -41,7 +41,7 @@ public class Swing : MonoBehaviour
 		GetStartTimes();
 	}
 
-	public void SetOffsets(float Offset, float Offset2, float Speed, float x_off = 0, float y_off = 0)
+	public void Setup(float Offset, float Offset2, float Speed, float x_off = 0, float y_off = 0)
 	{
 		size = Offset;
 		r = Offset2;

@@ -364,7 +364,7 @@ public class TimeEvent {
                 lastEventTime = Corridor.ࡽ;
             }
             else if (World.rx == World.States.FOREST) {
-                lastEventTime = Forest.axn;
+                lastEventTime = Forest.PLAY_TIME;
             }
             else if (World.rx == World.States.HOUSE) {
                 lastEventTime = House.ࡑ;
@@ -399,7 +399,7 @@ public class TimeEvent {
                 lastEventTime = Corridor.ࡽ;
             }
             else if (World.rx == World.States.FOREST) {
-                lastEventTime = Forest.axn;
+                lastEventTime = Forest.PLAY_TIME;
             }
             else if (World.rx == World.States.HOUSE) {
                 lastEventTime = House.ࡑ;
@@ -453,7 +453,7 @@ public class TimeEvent {
                     House.BackgroundObject.SetTutorialType(delayedEvents[i].name);
                 }
                 else if (World.rx == World.States.FOREST) {
-                    Forest.axi.SetTutorialType(delayedEvents[i].name);
+                    Forest.HUD_CONTROLLER.SetTutorialType(delayedEvents[i].name);
                 }
             }
             else if (delayedEvents[i].type == EventTypes.PHRASE_ZOOM) {

@@ -718,7 +718,7 @@ public class Timeline : GUIBase
             }
         }
         World.ࣃ(restart);
-        World.ࠔ.rk(false);
+        World.gameCamera.AssignForBlackBackground(false);
         // The screen is a new GameObject. Awake reads the static action and spinMode, so those
         // must be set first.
         TimelineObject = new GameObject("Timeline");

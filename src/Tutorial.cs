@@ -114,11 +114,11 @@ public class Tutorial {
         if (lastTut != tut) {
             lastTut = tut;
             if (lastTut != TutorialTypes.NONE)
-                TimeEvent.newPerpetualDuration(TimeEvent.EventTypes.TUTORIAL, tutStruct[lastTut].name, 0, tutStruct[lastTut].animation);
+                TimeEvent.Start(TimeEvent.EventTypes.TUTORIAL, tutStruct[lastTut].name, 0, tutStruct[lastTut].animation);
             else if (World.state == World.States.HOUSE)
-                House.BackgroundObject.saveState();
+                House.BackgroundObject.DeleteHints();
             else if (World.state == World.States.FOREST)
-                Forest.instance.saveState();
+                Forest.HUD_CONTROLLER.saveState();
         }
     }
 }

@@ -390,8 +390,8 @@ public class GameCamera : MonoBehaviour
         // below are expressed in this 0..1 range.
         zoomValue = (posZ - StartPosZ) / (ZoomedOutPosZ - StartPosZ);
 
-        if (!TimeEvent.wasZoomedOut && zoomValue >= 0.1f)
-            TimeEvent.wasZoomedOut = true;
+        if (!TimeEvent.zoomOutTutorialShown && zoomValue >= 0.1f)
+            TimeEvent.zoomOutTutorialShown = true;
 
         if (House.dreamNumber < Midera.differenceCounter)
         {
@@ -846,7 +846,6 @@ public class GameCamera : MonoBehaviour
             flashPosY = House.Rooms[wantedRoom].floorIndex * 2.5f + FocusOffsetY;
             House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
             House.Rooms[World.hero.CurrentLocationID].SwitchAllTo(World.hero.ClockObjectName, false, false); // unlighting all and setting new light
-            World.gameCamera.OnFlash();
             MoveTo(flashPosX, flashPosY, StartPosZ, 1.5f, true, 0, string.Empty);
             Sounds.audioSource1.Pause(); // pausing all
             Sounds.audioSource2.Pause();

@@ -109,8 +109,8 @@ public class Tutorial {
     }
 
     public static void setTutorial() {
-        // Runs only on a change, so the timed event starts once per hint and closing a hint saves
-        // the current scene's state once.
+        // Runs only on a change, so the timed event starts once per hint and closing a hint clears
+        // the current scene's HUD hint once.
         if (lastTut != tut) {
             lastTut = tut;
             if (lastTut != TutorialTypes.NONE)
@@ -118,7 +118,7 @@ public class Tutorial {
             else if (World.state == World.States.HOUSE)
                 House.BackgroundObject.DeleteHints();
             else if (World.state == World.States.FOREST)
-                Forest.HUD_CONTROLLER.saveState();
+                Forest.HUD_CONTROLLER.DeleteHints();
         }
     }
 }

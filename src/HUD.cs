@@ -325,11 +325,11 @@ public class HUD : GUIBase {
 			hydroVignetteChangedMaterial.SetFloat ("_Threshold", 1.1f - targetThreshold * 1.1f);
 			hydroVignetteChangedMaterial.SetVector ("_ResultColor", new Vector4 (targetColorR, 0f, 0f, 1f));
 		}
-		// Tutorial icons only follow the hero in the game camera and outside mode transitions.
+		// Tutorial icons only follow the hero while the camera is still and outside mode transitions.
 		if (tutorialDict.ContainsKey (tutorialCurrentType) && World.gameCamera.cameraMoveState == GameCamera.CameraMoveStates.STILL && !World.isMovingToAnotherMode) {
 			ResetOffsetPos ();
 		}
-		Tutorial.UpdateIfCloseToIcon ();
+		Tutorial.ProcessAll ();
 	}
 
 	private void UpdateClockValues () {
@@ -382,7 +382,7 @@ public class HUD : GUIBase {
 
 			//draw item in tutorial
 			if (tutorialDict.ContainsKey (tutorialCurrentType) && World.gameCamera.cameraMoveState == GameCamera.CameraMoveStates.STILL && !World.isMovingToAnotherMode) {
-				Rect iconRect = new Rect (iconPosition.x, iconPosition.y, Tutorial.dict [tutorialCurrentType].size.x, Tutorial.dict [tutorialCurrentType].size.y);
+				Rect iconRect = new Rect (iconPosition.x, iconPosition.y, Tutorial.tutStruct [tutorialCurrentType].size.x, Tutorial.tutStruct [tutorialCurrentType].size.y);
 				if (tutorialCurrentType == Tutorial.TutorialTypes.INTERIOR || tutorialCurrentType == Tutorial.TutorialTypes.REPAIR_LIGHT_PROGRESS || tutorialCurrentType == Tutorial.TutorialTypes.OPEN_DOOR_PROGRESS) {
 					Graphics.DrawTexture (iconRect, tutorialDict [tutorialCurrentType], sandClockMaterial);
 				} else {
@@ -390,7 +390,7 @@ public class HUD : GUIBase {
 				}
 			}
 
-			// On house level 1 the headache is drawn only once darkness reaches 0.2.
+			// On house level 1 the headache is drawn only once the zoom-out reaches 0.2.
 			if (House.level != 1 || (House.level == 1 && World.gameCamera.zoomValue >= darknessThreshold)) {
 				DrawBlood ();
 			}
@@ -441,7 +441,7 @@ public class HUD : GUIBase {
 
 	private void DrawDiary () {
 		GUI.DrawTexture (new Rect (diaryLeft, diaryTop, diaryWidth, diaryHeight), diaryPage);
-		GUI.Label (new Rect (diaryTextLeft, diaryTextTop, diaryTextWidth, diaryTextHeight), Diary.curDiaryText.text, World.styles [World.Styles.DIARY].label);
+		GUI.Label (new Rect (diaryTextLeft, diaryTextTop, diaryTextWidth, diaryTextHeight), Diary.diaryInst.paper, World.styles [World.Styles.DIARY].style);
 	}
 
 	#endregion
@@ -463,7 +463,7 @@ public class HUD : GUIBase {
 	private void DrawCorridor () {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Time: " + Mathf.Floor (Corridor.timeRemaining) + " s", World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Corridor.ࡽ) + " s", World.styles [World.Styles.LABELS].style);
 				GUI.Label (new Rect (debugLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
 			}
 			DrawHydroVignette ();
@@ -485,7 +485,7 @@ public class HUD : GUIBase {
 	private void DrawForest () {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Time: " + Mathf.Floor (Forest.PLAY_TIME) + " s", World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Forest.PLAY_TIME) + " s", World.styles [World.Styles.LABELS].style);
 				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
 			}
 			DrawHydroVignette ();
@@ -557,13 +557,13 @@ public class HUD : GUIBase {
 
 	private void DrawHints () {
 		if (viewState == ViewTypes.ALL || viewState == ViewTypes.BOTTOM) {
-			// In the house, hints show only from the game camera; other areas always allow them.
+			// In the house, hints show only while the camera is still; other areas always allow them.
 			if (state != States.HOUSE || (state == States.HOUSE && World.gameCamera.cameraMoveState == GameCamera.CameraMoveStates.STILL)) {
 				if (!World.isMovingToAnotherMode && !Hero.IsTalking) {
-					Tutorial.TutorialStruct ts = Tutorial.dict [tutorialCurrentType];
+					Tutorial.TutorialStruct ts = Tutorial.tutStruct [tutorialCurrentType];
 					// Types with an empty message, such as after DeleteHints, draw no hint label.
-					if (ts.message != string.Empty) {
-						DrawLabel (new Rect (subtitlesLeft, subtitlesTop, subtitlesWidth, Screen.height), Tutorial.dict [tutorialCurrentType].message, World.Styles.TUTORIAL);
+					if (ts.text != string.Empty) {
+						DrawLabel (new Rect (subtitlesLeft, subtitlesTop, subtitlesWidth, Screen.height), Tutorial.tutStruct [tutorialCurrentType].text, World.Styles.TUTORIAL);
 					}
 				}
 			}
@@ -645,13 +645,13 @@ public class HUD : GUIBase {
 		// The icon anchors above the hero's head; Y is flipped because screen space starts at the
 		// bottom and GUI space at the top.
 		Vector3 pos = World.gameCamera.thisCamera.WorldToScreenPoint (new Vector3 (World.hero.XPos, World.hero.YPos + iconOffset, 1.45f));
-		iconPosition = new Vector3 (pos.x - Tutorial.dict [tutorialCurrentType].size.x / 2f, Screen.height - pos.y - Tutorial.dict [tutorialCurrentType].size.y / 2f, 0f);
+		iconPosition = new Vector3 (pos.x - Tutorial.tutStruct [tutorialCurrentType].size.x / 2f, Screen.height - pos.y - Tutorial.tutStruct [tutorialCurrentType].size.y / 2f, 0f);
 	}
 
 	public void DeleteHints () {
-		tutorialCurrentType = Tutorial.TutorialTypes.EMPTY;
+		tutorialCurrentType = Tutorial.TutorialTypes.NONE;
 		// The shared Tutorial.currentType is reset too so both sides agree that no hint is active.
-		Tutorial.currentType = tutorialCurrentType;
+		Tutorial.lastTut = tutorialCurrentType;
 	}
 
 	#endregion

@@ -55,29 +55,29 @@ public class Achievements : MonoBehaviour
         {
 
             message = "The native dll is already loaded, this should not happen if ReleaseManagedResources is used and Steam.Initialize() is only called once.";
-            World.logger.Log(message);
-            World.logger.Log(e.Message);
+            World.logger.WriteLine(message);
+            World.logger.WriteLine(e.Message);
             failed = true;
         }
         catch (SteamInitializeFailedException e)
         {
             message = "Could not initialize the native Steamworks API. This is usually caused by a missing steam_appid.txt file or if the Steam client is not running.";
-            World.logger.Log(message);
-            World.logger.Log(e.Message);
+            World.logger.WriteLine(message);
+            World.logger.WriteLine(e.Message);
             failed = true;
         }
         catch (SteamInterfaceInitializeFailedException e)
         {
             message = "Could not initialize the wanted versions of the Steamworks API. Make sure that you have the correct Steamworks SDK version. See the documentation for more info.";
-            World.logger.Log(message);
-            World.logger.Log(e.Message);
+            World.logger.WriteLine(message);
+            World.logger.WriteLine(e.Message);
             failed = true;
         }
         catch (System.DllNotFoundException e)
         {
             message = "Could not load a dll file. Make sure that the steam_api.dll/libsteam_api.dylib file is placed at the correct location. See the documentation for more info.";
-            World.logger.Log(message);
-            World.logger.Log(e.Message);
+            World.logger.WriteLine(message);
+            World.logger.WriteLine(e.Message);
             failed = true;
         }
 
@@ -110,7 +110,7 @@ public class Achievements : MonoBehaviour
 		
 		if (callback.Result != SteamTypes.Result.OK)
 		{
-			World.logger.Log("Failed to download stats.");
+			World.logger.WriteLine("Failed to download stats.");
 			
 			return;
 		}
@@ -125,11 +125,11 @@ public class Achievements : MonoBehaviour
 		
 		if (callback.Result == SteamTypes.Result.OK)
 		{
-			World.logger.Log("Stats saved to the server successfully.");
+			World.logger.WriteLine("Stats saved to the server successfully.");
 		}
 		else
 		{
-			World.logger.Log("Failed to save stats to the server.");
+			World.logger.WriteLine("Failed to save stats to the server.");
 		}
 	}
 
@@ -137,17 +137,17 @@ public class Achievements : MonoBehaviour
     {
         if (callback.Active)
         {
-            World.logger.Log("Overlay shown");
+            World.logger.WriteLine("Overlay shown");
         }
         else
         {
-            World.logger.Log("Overlay closed");
+            World.logger.WriteLine("Overlay closed");
         }
     }
 
     void SteamException(System.Exception exception)
     {
-        World.logger.Log(exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace);
+        World.logger.WriteLine(exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace);
     }
 
     void Update()

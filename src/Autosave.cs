@@ -44,23 +44,23 @@ public class Autosave
             }
 
             // phrases flags
-            foreach (KeyValuePair<string, TimeEvent.Phrase> cur_phrase_time in TimeEvent.ev_phrases)
+            foreach (KeyValuePair<string, TimeEvent.Phrase> cur_phrase_time in TimeEvent.phrases)
             {
                 // Bools use their invariant text, "True" or "False", which Convert.ToBoolean reads
                 // back.
                 game_data["phrase_" + cur_phrase_time.Key + "_played"] = cur_phrase_time.Value.played.ToString(World.NUM);
                 game_data["phrase_" + cur_phrase_time.Key + "_playcount_val"] = 
-                    cur_phrase_time.Value.playcount_intrv.val.ToString(World.NUM);
+                    cur_phrase_time.Value.currentPlaycount.value.ToString(World.invariantCultureInfo);
             }
 
             // event occures flags
-            foreach (KeyValuePair<string, TimeEvent.EventCount> cur_event in TimeEvent.events_count)
+            foreach (KeyValuePair<string, TimeEvent.EventCount> cur_event in TimeEvent.eventCounts)
             {
                 game_data["event_" + cur_event.Key + "_occured_count"] = cur_event.Value.count.ToString(World.NUM);
             }
 
             // counters
-            foreach (KeyValuePair<string, List<int>> cur_phraseloop_counter in TimeEvent.phrase_counter)
+            foreach (KeyValuePair<string, List<int>> cur_phraseloop_counter in TimeEvent.counterValues)
             {
                 // Load reads only keys that exist in the live collections. Saved keys it does not
                 // know are ignored, and a missing key makes the load fail.
@@ -68,15 +68,15 @@ public class Autosave
             }
 
             // this bools
-            game_data["first_phrase_on_home_wake_played"] = TimeEvent.first_phrase_on_home_wake_played.ToString(World.NUM);
-            game_data["first_phrase_on_home_room_played"] = TimeEvent.first_phrase_on_home_room_played.ToString(World.NUM);
+            game_data["first_phrase_on_home_wake_played"] = TimeEvent.wakePhrasePlayed.ToString(World.invariantCultureInfo);
+            game_data["first_phrase_on_home_room_played"] = TimeEvent.enterPhrasePlayed.ToString(World.invariantCultureInfo);
             game_data["first_phrase_on_midera_wake_played"] = TimeEvent.first_phrase_on_midera_wake_played.ToString(World.NUM);
-            game_data["winter_poem_played"] = TimeEvent.winter_poem_played.ToString(World.NUM);
+            game_data["winter_poem_played"] = TimeEvent.progressFlag2.ToString(World.invariantCultureInfo);
             game_data["corridor_midera_came_music_played"] = TimeEvent.corridor_midera_came_music_played.ToString(World.NUM);
-            game_data["manual_zoom_out"] = TimeEvent.manual_zoom_out.ToString(World.NUM);
+            game_data["manual_zoom_out"] = TimeEvent.zoomOutTutorialShown.ToString(World.invariantCultureInfo);
             game_data["manual_zoom_out_on_midera"] = TimeEvent.manual_zoom_out_on_midera.ToString(World.NUM);
-            game_data["diary_enabled"] = Diary.diary_enabled.ToString(World.NUM);
-            game_data["diary_child_pages_count"] = Diary.pages_count_child.ToString(World.NUM);
+            game_data["diary_enabled"] = Diary.isEnabled.ToString(World.invariantCultureInfo);
+            game_data["diary_child_pages_count"] = Diary.totalPaperNum.ToString(World.invariantCultureInfo);
 
             game_data["evil_twin_probability"] = EnemyCommon.k_evil_twin_appear.ToString(World.NUM);
             game_data["midera_appears_after_return_home_count"] = Midera.come_to_arvid_in_n_level.ToString(World.NUM);
@@ -90,35 +90,35 @@ public class Autosave
             game_data["eye_textures"] = string.Empty;
             {
                 // house linepoints
-                for (int i = 0; i < Timeline.lpList.Count; ++i)
+                for (int i = 0; i < Timeline.Houses.Count; ++i)
                 {
                     // Each value is followed by a comma, so two points give "a,b,". The lists are
                     // written in parallel and must have the same length when read back.
-                    game_data["house_length"] += Timeline.lpList[i].length.ToString(World.NUM) + ",";
-                    game_data["house_angles"] += Timeline.lpList[i].angle.ToString(World.NUM) + ",";
-                    game_data["house_textures"] += Timeline.lpList[i].texture.ToString(World.NUM) + ",";
+                    game_data["house_length"] += Timeline.Houses[i].Position.ToString(World.invariantCultureInfo) + ",";
+                    game_data["house_angles"] += Timeline.Houses[i].ExtraAngle.ToString(World.invariantCultureInfo) + ",";
+                    game_data["house_textures"] += Timeline.Houses[i].TextureIndex.ToString(World.invariantCultureInfo) + ",";
 				}
 
                 // eye linepoints
-                for (int i = 0; i < Timeline.lpListE.Count; ++i)
+                for (int i = 0; i < Timeline.Eyes.Count; ++i)
                 {
-                    game_data["eye_length"] += Timeline.lpListE[i].length.ToString(World.NUM) + ",";
-                    game_data["eye_textures"] += Timeline.lpListE[i].texture.ToString(World.NUM) + ",";
+                    game_data["eye_length"] += Timeline.Eyes[i].Position.ToString(World.invariantCultureInfo) + ",";
+                    game_data["eye_textures"] += Timeline.Eyes[i].TextureIndex.ToString(World.invariantCultureInfo) + ",";
                 }
 
                 // hero house params
-                game_data["hero_house_number"] = Timeline.house_number.ToString(World.NUM);
+                game_data["hero_house_number"] = Timeline.CurrentIndex.ToString(World.invariantCultureInfo);
                 
                 // corridor params
                 game_data["portal_to_corridor_probability"] = Corridor.chance_to_return.ToString(World.NUM);
-                game_data["corridor_sanity_damage_speed"] = Corridor.COEF_HEIGHT_HEALTH_MINUS.ToString(World.NUM);
+                game_data["corridor_sanity_damage_speed"] = Corridor.ࡾ.ToString(World.invariantCultureInfo);
 
                 // forest params
-                game_data["forest_sanity_damage_speed"] = Forest.COEF_HEIGHT_HEALTH_MINUS.ToString(World.NUM);
+                game_data["forest_sanity_damage_speed"] = Forest.environment_damage_speed.ToString(World.invariantCultureInfo);
 
                 // hero cycling parameters
-                game_data["seen_dreams_count"] = Dream.seen_dreams_count.ToString(World.NUM);
-                game_data["unseen_dreams"] = Parsing.ConvertListIntToString(Dream.unseen_dreams);
+                game_data["seen_dreams_count"] = Dream.seenCount.ToString(World.invariantCultureInfo);
+                game_data["unseen_dreams"] = Parsing.ConvertListIntToString(Dream.indexList);
                 game_data["poltergeist_bump_count"] = PoltergeistBase.count_hero_on_plase.ToString(World.NUM);
                 game_data["hero_search_count"] = EnemyBase.hero_search.ToString(World.NUM);
 
@@ -227,42 +227,42 @@ public class Autosave
             }
 
             // phrases flags
-            for (int cur_phrase_event = 0; cur_phrase_event < TimeEvent.ev_phrases.Count; ++cur_phrase_event)
+            for (int cur_phrase_event = 0; cur_phrase_event < TimeEvent.phrases.Count; ++cur_phrase_event)
             {
                 // The values are copied out, changed and written back. This matters if they are
                 // value types, where changing the copy alone would not touch the dictionary.
-                var cur_phrase = TimeEvent.ev_phrases[TimeEvent.ev_phrases.Keys.ElementAt(cur_phrase_event)];
-                cur_phrase.played = Convert.ToBoolean(game_data["phrase_" + TimeEvent.ev_phrases.Keys.ElementAt(cur_phrase_event) + "_played"], World.NUM);
-                cur_phrase.playcount_intrv.val = Convert.ToSingle(game_data["phrase_" + TimeEvent.ev_phrases.Keys.ElementAt(cur_phrase_event) + "_playcount_val"], World.NUM);
-                TimeEvent.ev_phrases[TimeEvent.ev_phrases.Keys.ElementAt(cur_phrase_event)] = cur_phrase;
+                var cur_phrase = TimeEvent.phrases[TimeEvent.phrases.Keys.ElementAt(cur_phrase_event)];
+                cur_phrase.played = Convert.ToBoolean(game_data["phrase_" + TimeEvent.phrases.Keys.ElementAt(cur_phrase_event) + "_played"], World.invariantCultureInfo);
+                cur_phrase.currentPlaycount.value = Convert.ToSingle(game_data["phrase_" + TimeEvent.phrases.Keys.ElementAt(cur_phrase_event) + "_playcount_val"], World.invariantCultureInfo);
+                TimeEvent.phrases[TimeEvent.phrases.Keys.ElementAt(cur_phrase_event)] = cur_phrase;
             }
 
             // event occures flags
-            for (int cur_event = 0; cur_event < TimeEvent.events_count.Count; ++cur_event)
+            for (int cur_event = 0; cur_event < TimeEvent.eventCounts.Count; ++cur_event)
             {
-                var cur_e = TimeEvent.events_count[TimeEvent.events_count.Keys.ElementAt(cur_event)];
-                cur_e.count = Convert.ToInt32(game_data["event_" + TimeEvent.events_count.Keys.ElementAt(cur_event) + "_occured_count"], World.NUM);                
-                TimeEvent.events_count[TimeEvent.events_count.Keys.ElementAt(cur_event)] = cur_e;
+                var cur_e = TimeEvent.eventCounts[TimeEvent.eventCounts.Keys.ElementAt(cur_event)];
+                cur_e.count = Convert.ToInt32(game_data["event_" + TimeEvent.eventCounts.Keys.ElementAt(cur_event) + "_occured_count"], World.invariantCultureInfo);                
+                TimeEvent.eventCounts[TimeEvent.eventCounts.Keys.ElementAt(cur_event)] = cur_e;
             }
 
             // counters
-            for (int cur_phlp_cnt = 0; cur_phlp_cnt < TimeEvent.phrase_counter.Count; ++cur_phlp_cnt)
+            for (int cur_phlp_cnt = 0; cur_phlp_cnt < TimeEvent.counterValues.Count; ++cur_phlp_cnt)
             {
-                string cur_phlp_cnt_key = "phrase_counter_" + TimeEvent.phrase_counter.Keys.ElementAt(cur_phlp_cnt);
+                string cur_phlp_cnt_key = "phrase_counter_" + TimeEvent.counterValues.Keys.ElementAt(cur_phlp_cnt);
                 string cur_phlp_cnt_val = game_data[cur_phlp_cnt_key];
-                TimeEvent.phrase_counter[TimeEvent.phrase_counter.Keys.ElementAt(cur_phlp_cnt)] = Parsing.ConvertStringToListInt(cur_phlp_cnt_val);
+                TimeEvent.counterValues[TimeEvent.counterValues.Keys.ElementAt(cur_phlp_cnt)] = Parsing.ConvertStringToListInt(cur_phlp_cnt_val);
             }
 
             // this bools
-            TimeEvent.first_phrase_on_home_wake_played = Convert.ToBoolean(game_data["first_phrase_on_home_wake_played"], World.NUM);
-            TimeEvent.first_phrase_on_home_room_played = Convert.ToBoolean(game_data["first_phrase_on_home_room_played"], World.NUM);
+            TimeEvent.wakePhrasePlayed = Convert.ToBoolean(game_data["first_phrase_on_home_wake_played"], World.invariantCultureInfo);
+            TimeEvent.enterPhrasePlayed = Convert.ToBoolean(game_data["first_phrase_on_home_room_played"], World.invariantCultureInfo);
             TimeEvent.first_phrase_on_midera_wake_played = Convert.ToBoolean(game_data["first_phrase_on_midera_wake_played"], World.NUM);
-            TimeEvent.winter_poem_played = Convert.ToBoolean(game_data["winter_poem_played"], World.NUM);
+            TimeEvent.progressFlag2 = Convert.ToBoolean(game_data["winter_poem_played"], World.invariantCultureInfo);
             TimeEvent.corridor_midera_came_music_played = Convert.ToBoolean(game_data["corridor_midera_came_music_played"], World.NUM);
-            TimeEvent.manual_zoom_out = Convert.ToBoolean(game_data["manual_zoom_out"], World.NUM);
+            TimeEvent.zoomOutTutorialShown = Convert.ToBoolean(game_data["manual_zoom_out"], World.invariantCultureInfo);
             TimeEvent.manual_zoom_out_on_midera = Convert.ToBoolean(game_data["manual_zoom_out_on_midera"], World.NUM);
-            Diary.diary_enabled = Convert.ToBoolean(game_data["diary_enabled"], World.NUM);
-            Diary.pages_count_child = System.Convert.ToInt32(game_data["diary_child_pages_count"], World.NUM);
+            Diary.isEnabled = Convert.ToBoolean(game_data["diary_enabled"], World.invariantCultureInfo);
+            Diary.totalPaperNum = System.Convert.ToInt32(game_data["diary_child_pages_count"], World.invariantCultureInfo);
 
             EnemyCommon.k_evil_twin_appear = Convert.ToSingle(game_data["evil_twin_probability"], World.NUM);
             Midera.come_to_arvid_in_n_level = System.Convert.ToInt32(game_data["midera_appears_after_return_home_count"], World.NUM);
@@ -278,8 +278,8 @@ public class Autosave
             int[] eye_textures = Parsing.ConvertStringToArrayInt(game_data["eye_textures"]);
 
             // restore lists
-            Timeline.lpList = new List<Timeline.LinePoint>();
-            Timeline.lpListE = new List<Timeline.LinePoint>();
+            Timeline.Houses = new List<Timeline.LinePoint>();
+            Timeline.Eyes = new List<Timeline.LinePoint>();
 
             // fill house list
             for (int i = 0; i < house_length.Length; ++i)
@@ -287,7 +287,7 @@ public class Autosave
                 // Angles and textures are indexed by the length array. A shorter array throws,
                 // which counts as a bad save.
                 Timeline.LinePoint cur_linepoint = new Timeline.LinePoint(house_length[i], Timeline.LinePointTypes.HOUSE, house_angles[i], house_textures[i]);
-                Timeline.lpList.Add(cur_linepoint);
+                Timeline.Houses.Add(cur_linepoint);
             }
             
             // fill eye list
@@ -295,22 +295,22 @@ public class Autosave
             {
                 // Eye points have no saved angle, so 0 is used.
                 Timeline.LinePoint cur_linepoint = new Timeline.LinePoint(eye_length[i], Timeline.LinePointTypes.EYE, 0, eye_textures[i]);
-                Timeline.lpListE.Add(cur_linepoint);
+                Timeline.Eyes.Add(cur_linepoint);
             }
 
             // hero house params
-            Timeline.house_number = Convert.ToInt32(game_data["hero_house_number"], World.NUM);
+            Timeline.CurrentIndex = Convert.ToInt32(game_data["hero_house_number"], World.invariantCultureInfo);
 
             // corridor params
             Corridor.chance_to_return = Convert.ToSingle(game_data["portal_to_corridor_probability"], World.NUM);
-            Corridor.COEF_HEIGHT_HEALTH_MINUS = Convert.ToSingle(game_data["corridor_sanity_damage_speed"], World.NUM);
+            Corridor.ࡾ = Convert.ToSingle(game_data["corridor_sanity_damage_speed"], World.invariantCultureInfo);
 
             // forest params
-            Forest.COEF_HEIGHT_HEALTH_MINUS = Convert.ToSingle(game_data["forest_sanity_damage_speed"], World.NUM);
+            Forest.environment_damage_speed = Convert.ToSingle(game_data["forest_sanity_damage_speed"], World.invariantCultureInfo);
 
             // hero cycling parameters
-            Dream.seen_dreams_count = Convert.ToInt32(game_data["seen_dreams_count"], World.NUM);
-            Dream.unseen_dreams = Parsing.ConvertStringToListInt(game_data["unseen_dreams"]);
+            Dream.seenCount = Convert.ToInt32(game_data["seen_dreams_count"], World.invariantCultureInfo);
+            Dream.indexList = Parsing.ConvertStringToListInt(game_data["unseen_dreams"]);
             PoltergeistBase.count_hero_on_plase = Convert.ToInt32(game_data["poltergeist_bump_count"], World.NUM);
             EnemyBase.hero_search = Convert.ToInt32(game_data["hero_search_count"], World.NUM);
 

@@ -494,22 +494,22 @@ public class Console : MonoBehaviour
 						// both count as off.
 						if(viewMode > 0)
 						{
-							MainMenu.instance.StopHideVisibles(true);
+							MainMenu.MainMenuMono.ToggleLabel(true);
 						}
 						else
 						{
-							MainMenu.instance.StopHideVisibles(false);
+							MainMenu.MainMenuMono.ToggleLabel(false);
 						}
 					}
 					else if(World.state == World.States.DREAM)
 					{
 						if(viewMode > 0)
 						{
-							Dream.hud.SetEnabled(true);
+							Dream.dreamManager.SetPauseQuit(true);
 						}
 						else
 						{
-							Dream.hud.SetEnabled(false);
+							Dream.dreamManager.SetPauseQuit(false);
 						}
 					}
 
@@ -827,7 +827,7 @@ public class Console : MonoBehaviour
 				else if(arguments.Count == 1)
 				{
 					count = System.Convert.ToInt32(arguments[0], World.numberFormat);
-					if(count < 1 || count > Dream.DREAM_MAX)
+					if(count < 1 || count > Dream.dreamsCount)
 					{
 						WriteLine("Dream type can vary only from 1 to 8.");
 						WriteDreamHelp();
@@ -1078,7 +1078,7 @@ public class Console : MonoBehaviour
 					diaryKey = arguments[0];
 
 				// The console closes only if the diary page was opened.
-				if(Diary.Read(diaryKey, ScreenDarken.Actions.NONE))
+				if(Diary.ࡎ(diaryKey, ScreenDarken.Actions.NONE))
 					if(enabled)
 						Switch();
 			}

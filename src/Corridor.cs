@@ -45,7 +45,7 @@ public class Corridor
     private static DoorPaths currentDoorPath;
     public static float atn;
     public static float ato;
-    public static float ࣇ;
+    public static float chance_to_return;
     public static int atp;
     private static float houseProbability;
     private static float corridorDreamProbability;
@@ -112,7 +112,7 @@ public class Corridor
 
     public static void ࣀ()
     {
-      ࣇ = atn;
+      chance_to_return = atn;
       ࡾ = sanityDamageSpeedBegin;
     }
 
@@ -138,15 +138,15 @@ public class Corridor
         TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_evil_corridor", 5f, false, false, false);
       else
         TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_corridor", 5f, false, false, false);
-      // This one-time sound is guarded by TimeEvent.ࡼ, so it plays only on the first qualifying
+      // This one-time sound is guarded by TimeEvent.corridor_midera_came_music_played, so it plays only on the first qualifying
       // entry.
-      if (!TimeEvent.ࡼ && House.dreamNumber >= Midera.ࢼ)
+      if (!TimeEvent.corridor_midera_came_music_played && House.dreamNumber >= Midera.ࢼ)
       {
         SoundPlayDestroy soundPlayDestroy = World.ࠔ.gameObject.AddComponent<SoundPlayDestroy>();
         soundPlayDestroy.ࢋ = Sounds.sounds["corridor_midera_came"];
         Sounds.musicAudioSource = soundPlayDestroy.ࢆ;
         Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
-        TimeEvent.ࡼ = true;
+        TimeEvent.corridor_midera_came_music_played = true;
       }
       Corridor.asx = new GameObject("Corridor");
       Corridor.root = Corridor.asx.transform;
@@ -257,13 +257,13 @@ public class Corridor
           World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0.875f, 0.0f);
           // Poem audio is skipped if it already played or another voice line is still set in
           // Sounds.musicAudioSource.
-          if (!TimeEvent.aop && Sounds.musicAudioSource == null)
+          if (!TimeEvent.progressFlag2 && Sounds.musicAudioSource == null)
           {
             SoundPlayDestroy soundPlayDestroy = World.ࠔ.gameObject.AddComponent<SoundPlayDestroy>();
             soundPlayDestroy.ࢋ = Sounds.getRandomSound("winter_poem_" + World.buildVersion, null, null);
             Sounds.musicAudioSource = soundPlayDestroy.ࢆ;
             Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
-            TimeEvent.aop = true;
+            TimeEvent.progressFlag2 = true;
           }
         }
         Corridor.poemPending = false;
@@ -348,6 +348,17 @@ public class Corridor
       }
       Sounds.writeLongGlobalAmbientLog("scary_corridor");
       Sounds.writeBackGlobalAmbientLog("corridor_solo");
+    }
+
+    /// <summary>
+    /// Back from a dream: the dream's music box stops and a clip of the corridor's solo set plays
+    /// at once on the ambient source, as the long ambient timer in Update does.
+    /// </summary>
+    public static void PlayMusicTheme()
+    {
+      if (Sounds.musicAudioSource != null)
+        Sounds.musicAudioSource.Stop();
+      Sounds.play(Sounds.audioSource1, Sounds.getRandomSound("corridor_solo"), false, false, -1f, true);
     }
 
     public static void auc()

@@ -113,7 +113,7 @@ public class Credits : GUIBase
 
     public static void InitStatic()
     {
-        lines = Parsing.SplitString(Forest.nodes["list"]);
+        lines = Parsing.SplitString(Forest.PLEDGERS_STRINGS["list"]);
         World.stylesPrestored[World.Styles.CREDITS].ApplyFontSizeByStep();
     }
 
@@ -264,7 +264,7 @@ public class Credits : GUIBase
 
         var num = Forest.treeNum.Value;
         // The tree text must hold at least three parts separated by ###, or indexing props throws.
-        var props = Forest.texts[num].Split(new string[] { "###" }, StringSplitOptions.None);
+        var props = Forest.PLEDGERS_TREES[num].Split(new string[] { "###" }, StringSplitOptions.None);
         var prop1 = props[0];
         prop1 = prop1.Trim();
         var prop2 = props[1];

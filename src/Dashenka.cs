@@ -331,7 +331,7 @@ public class Dashenka : Personage
         {
           // If the diary is inactive she always shows her face. If it is active she shows it with
           // showFaceProbability, and otherwise hits the diary.
-          if (!Diary.isActive || UnityEngine.Random.value <= showFaceProbability)
+          if (!Diary.isEnabled || UnityEngine.Random.value <= showFaceProbability)
           {
             FaceModeOn();
           }
@@ -401,7 +401,7 @@ public class Dashenka : Personage
     // room.
     if (visibility == 0f)
     {
-      Achievements.DoAchievement("DASHENKA");
+      Achievements.UnlockAchievement("DASHENKA");
       
       if (hitDiary)
       {

@@ -80,7 +80,7 @@ public class Diary : MonoBehaviour
     /// Opens the diary page for key. Returns false without any state change if World.paper has no
     /// such key.
     /// </summary>
-    public static bool New(string key, ScreenDarken.Actions nextAction = ScreenDarken.Actions.NONE)
+    public static bool ࡎ(string key, ScreenDarken.Actions nextAction = ScreenDarken.Actions.NONE)
     {
         if (World.paper.ContainsKey(key))
         {
@@ -92,15 +92,15 @@ public class Diary : MonoBehaviour
 
                 if (totalPaperNum == 1)
                 {
-                    Achievements.GiveName("DIARY");
+                    Achievements.UnlockAchievement("DIARY");
                 }
                 else if (totalPaperNum == 5)
                 {
-                    Achievements.GiveName("DIARY_5");
+                    Achievements.UnlockAchievement("DIARY_5");
                 }
                 else if (totalPaperNum == 10)
                 {
-                    Achievements.GiveName("DIARY_ALL");
+                    Achievements.UnlockAchievement("DIARY_ALL");
                 }
             }
 

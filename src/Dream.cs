@@ -561,7 +561,7 @@ public class Dream : BehaviourBase{
 			// only HOUSE, CORRIDOR and FOREST are handled.
 			House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
 		}else if(prevState == World.States.CORRIDOR){
-			Corridor.window.viewState = HUD.ViewTypes.NOTHING;
+			Corridor.atb.viewState = HUD.ViewTypes.NOTHING;
 		}else if(prevState == World.States.FOREST){
 			Forest.HUD_CONTROLLER.viewState = HUD.ViewTypes.NOTHING;
 		}
@@ -609,7 +609,7 @@ public class Dream : BehaviourBase{
 		// Each previous scene gets its own map filter back; the corridor also gets its music
 		// theme, since Start replaced the background music with the music box.
 		if(World.curState == World.States.CORRIDOR){
-			Corridor.window.viewState = HUD.ViewTypes.ALL;
+			Corridor.atb.viewState = HUD.ViewTypes.ALL;
 			World.gameCamera.AssignForCorridor();
 			Corridor.PlayMusicTheme();
 		}else if(World.curState == World.States.FOREST){

@@ -28,17 +28,17 @@ public class Encryption {
 			DoCheck(serialNumber, "http://license-server.example/fence/knock_check.php");
 			isException = false;
 		} catch (Exception e) {
-			World.sm.Log("EXCEPTION: an error occured while trying to check serial number on server 1.", false);
-			World.sm.Log(e.Message, false);
+			World.logger.WriteLine("EXCEPTION: an error occured while trying to check serial number on server 1.", false);
+			World.logger.WriteLine(e.Message, false);
 		}
 		
 		if(isException) {
 			try {
 				DoCheck(serialNumber, "http://license-backup.example/fence/knock_check_light.php");
 			} catch (Exception e2) {
-				World.sm.Log("EXCEPTION: an error occured while trying to check serial number on server 2.", false);
-				World.sm.Log(e2.Message, false);
-				m_authForm.OnError(AuthForm.m_errorSeverConnection);
+				World.logger.WriteLine("EXCEPTION: an error occured while trying to check serial number on server 2.", false);
+				World.logger.WriteLine(e2.Message, false);
+				m_authForm.PushSerialButton(AuthForm.errorSerialNumber);
 			}
 		}
 		
@@ -76,37 +76,37 @@ public class Encryption {
 		HttpWebResponse wr = (HttpWebResponse)hwr.GetResponse();
 		string response = new StreamReader(wr.GetResponseStream()).ReadToEnd();
 		if(response == "0") {
-			World.sm.Log("SERVER RESPONSE: Unknown error.", false);
-			m_authForm.OnError(AuthForm.m_errorSeverConnection);
+			World.logger.WriteLine("SERVER RESPONSE: Unknown error.", false);
+			m_authForm.PushSerialButton(AuthForm.errorSerialNumber);
 		} else if(response == "1") {
-			World.sm.Log("SERVER RESPONSE: Not initialized.", false);
-			m_authForm.OnError(AuthForm.m_errorSeverConnection);
+			World.logger.WriteLine("SERVER RESPONSE: Not initialized.", false);
+			m_authForm.PushSerialButton(AuthForm.errorSerialNumber);
 		} else if(response == "2") {
-			World.sm.Log("SERVER RESPONSE: Invalid serial number.", false);
-			m_authForm.OnError(AuthForm.m_errorSerialInvalid);
+			World.logger.WriteLine("SERVER RESPONSE: Invalid serial number.", false);
+			m_authForm.PushSerialButton(AuthForm.invalidSerialNumber);
 		} else if(response == "3") {
-			World.sm.Log("SERVER RESPONSE: Disabled serial number.", false);
-			m_authForm.OnError(AuthForm.m_errorSerialDisabled);
+			World.logger.WriteLine("SERVER RESPONSE: Disabled serial number.", false);
+			m_authForm.PushSerialButton(AuthForm.disabledSerialNumber);
 		} else if(response == "4") {
-			World.sm.Log("SERVER RESPONSE: An error occured while trying to send request to server.", false);
-			m_authForm.OnError(AuthForm.m_errorSeverConnection);
+			World.logger.WriteLine("SERVER RESPONSE: An error occured while trying to send request to server.", false);
+			m_authForm.PushSerialButton(AuthForm.errorSerialNumber);
 		} else {
 			string serialNumber = CheckResponse(response, creationTime);
 			if(serialNumber == string.Empty) {
-				m_authForm.OnError(AuthForm.m_errorSeverConnection);
+				m_authForm.PushSerialButton(AuthForm.errorSerialNumber);
 			} else {
 				// login
 				try {
 					PlayerPrefs.SetString(m_additional, response);
 					PlayerPrefs.Save();
 				} catch (Exception e) {
-					World.sm.Log("EXCEPTION: An error occured while trying to save server response.", false);
-					World.sm.Log(e.Message, false);
+					World.logger.WriteLine("EXCEPTION: An error occured while trying to save server response.", false);
+					World.logger.WriteLine(e.Message, false);
 				}
 				
 				m_key = Encoding.UTF8.GetBytes(serialNumber);
 				
-				GameObject.Destroy(AuthForm.m_formObject);
+				GameObject.Destroy(AuthForm.gameObject);
 				World.Handler();
 			}
 		}
@@ -135,7 +135,7 @@ public class Encryption {
 		string url_path = "Settings/fence";
 		TextAsset bindata = Resources.Load(url_path) as TextAsset;
 		if(bindata == null) {
-			World.sm.Log("EXCEPTION: File '"+url_path+"' does not exist.", false);
+			World.logger.WriteLine("EXCEPTION: File '"+url_path+"' does not exist.", false);
 			return string.Empty;
 		}
 		
@@ -153,7 +153,7 @@ public class Encryption {
 		if(decryptStrings.Length == 2 && decryptStrings [1] == creationTime) {
 			return decryptStrings [0];
 		} else {
-			World.sm.Log("EXCEPTION: an error occured while trying to check server response.", false);
+			World.logger.WriteLine("EXCEPTION: an error occured while trying to check server response.", false);
 			return string.Empty;
 		}
 	}

@@ -139,6 +139,12 @@ public class Forest
 	private static bool USE_PRESSED = false; //Prevents repeated entering
 	private static Vector2 PLEDGERS_ATLAS_SIZE = new Vector2(512f, 1024f);
 	public static Nullable<int> treeNum = default(Nullable<int>);
+	// Time since the hero last changed layer in this forest (the vertical-move hint waits for it).
+	public static float WalkingTimeAccumulator = 0f;
+	// Set once the hero has walked to another layer in this forest.
+	public static bool MultiStepsPlayedSound = false;
+	// The forest scene stands, so leaving it tears it down.
+	public static bool HasScreenshot { get { return FOREST_GAME_OBJECT != null; } }
 	
 	#region INITIALIZING
 
@@ -416,6 +422,8 @@ public class Forest
 		
 		//Drop use flag
 		USE_PRESSED = false;
+		WalkingTimeAccumulator = 0f;
+		MultiStepsPlayedSound = false;
 		
 		//Set fogs
 		RenderSettings.fog = true;
@@ -843,6 +851,7 @@ public class Forest
 	{
 		//Delta time
 		PLAY_TIME += Time.deltaTime;
+		WalkingTimeAccumulator += Time.deltaTime;
 		Midera.UPDATE(Midera.STATE);
 		TimeEvent.Update(PLAY_TIME);
 
@@ -1757,6 +1766,8 @@ public class Forest
 			//Start interpolations
 			LAYERS_START = 0f;
 			World.hero.StartWalking();
+			WalkingTimeAccumulator = 0f;
+			MultiStepsPlayedSound = true;
 		}
 	}
 	

@@ -984,7 +984,7 @@ public class Hero : Personage
 			{
 				Tutorial.ProcessAll();
 				
-				if (TimeEvent.IsTutorial == false && House.level == 1 && House.startRoomsCount >= 2 && House.ࡑ >= 10f && House.ࡑ <= 20f)
+				if (TimeEvent.zoomOutTutorialShown == false && House.level == 1 && House.startRoomsCount >= 2 && House.ࡑ >= 10f && House.ࡑ <= 20f)
 				{
 					// The zoom tutorial fires only in the first room-opening window, between 10
 					// and 20 seconds in the house, on easy difficulty (1). It has a variant per
@@ -1001,14 +1001,14 @@ public class Hero : Personage
 				
 				if (IsWindUpClock == true)
 				{
-					TimeEvent.EventCount windUpEvent = TimeEvent.TimeEvents["clock_wind_up"];
-					if (windUpEvent.Count < TimeEvent.TimeEvents["clock_wind_up"].MaxCount)
+					TimeEvent.EventCount windUpEvent = TimeEvent.eventCounts["clock_wind_up"];
+					if (windUpEvent.count < TimeEvent.eventCounts["clock_wind_up"].maxCount)
 					{
 						// The clock tutorial's count is written back as zero, so the tutorial can
 						// show again for as long as wind-ups remain.
-						TimeEvent.EventCount clockTutorialEvent = TimeEvent.TimeEvents["tutorial_clock"];
-						clockTutorialEvent.Count = 0;
-						TimeEvent.TimeEvents["tutorial_clock"] = clockTutorialEvent;
+						TimeEvent.EventCount clockTutorialEvent = TimeEvent.eventCounts["tutorial_clock"];
+						clockTutorialEvent.count = 0;
+						TimeEvent.eventCounts["tutorial_clock"] = clockTutorialEvent;
 						Tutorial.StartTutorial(Tutorial.TutorialTypes.CLOCK);
 					}
 				}
@@ -1157,7 +1157,7 @@ public class Hero : Personage
 			{
 				IsActiveMouseDown = true;
 				
-				Corridor.CheckIfMomStairsInReach();
+				Corridor.auc();
 			}
 		}
 	}
@@ -1361,9 +1361,9 @@ public class Hero : Personage
 		
 		// The event count is read, changed and written back so the new count is stored in the
 		// dictionary.
-		TimeEvent.EventCount timeEvent = TimeEvent.TimeEvents["clock_wind_up"];
-		timeEvent.Count++;
-		TimeEvent.TimeEvents["clock_wind_up"] = timeEvent;
+		TimeEvent.EventCount timeEvent = TimeEvent.eventCounts["clock_wind_up"];
+		timeEvent.count++;
+		TimeEvent.eventCounts["clock_wind_up"] = timeEvent;
 		
 		ClockObjectName = string.Empty;
 		House.Rooms[CurrentLocationID].InteriorObjects["clock"].State.CollisionObject = false;
@@ -1374,7 +1374,7 @@ public class Hero : Personage
 		ClockWindUp.ClockRoomID = CurrentLocationID;
 		ClockWindUp.ClockPlacementDirection = House.Rooms[CurrentLocationID]._ClockWindow._Placement;
 		
-		TimeEvent.WasClockPlayedMoreThanOnce = House.ࡑ;
+		TimeEvent.lastEventTime = House.ࡑ;
 		Sounds.play(Sounds.audioSource2, Sounds.sounds["clock_wind_up"], -1f, true);
 		Sounds.play(Sounds.ClockSound, Sounds.sounds["ticking_clock"], false, true, -1f, true);
 		
@@ -1576,11 +1576,11 @@ public class Hero : Personage
 		
 		House.Rooms[CurrentLocationID]._RepairTimer = 0f;
 		
-		if (Tutorial.CurrentType == Tutorial.TutorialTypes.REPAIR_LIGHT_PROGRESS)
+		if (Tutorial.lastTut == Tutorial.TutorialTypes.REPAIR_LIGHT_PROGRESS)
 		{
-			TimeEvent.EventCount count = TimeEvent.TimeEvents[Tutorial.Tutorials[Tutorial.CurrentType].TriggerName];
-			count.Count--;
-			TimeEvent.TimeEvents[Tutorial.Tutorials[Tutorial.CurrentType].TriggerName] = count;
+			TimeEvent.EventCount count = TimeEvent.eventCounts[Tutorial.tutStruct[Tutorial.lastTut].name];
+			count.count--;
+			TimeEvent.eventCounts[Tutorial.tutStruct[Tutorial.lastTut].name] = count;
 		}
 		
 		House.BackgroundObject.ResetOffsetPos();
@@ -1626,9 +1626,9 @@ public class Hero : Personage
 	{
 		if (IsInPortalRange == true)
 		{
-			Achievements.AddOne("PORTAL_ENTER");
+			Achievements.UnlockAchievement("PORTAL_ENTER");
 			
-			if (Random.value <= Corridor.IsActiveMomChance)
+			if (Random.value <= Corridor.chance_to_return)
 			{
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_CORRIDOR);
 			}
@@ -2406,7 +2406,7 @@ public class Hero : Personage
 			}
 			else if (Location == Locations.CORRIDOR)
 			{
-				Corridor.CorridorHUD.viewState = HUD.ViewTypes.BOTTOM;
+				Corridor.atb.viewState = HUD.ViewTypes.BOTTOM;
 			}
 			else if (Location == Locations.FOREST)
 			{
@@ -2548,7 +2548,7 @@ public class Hero : Personage
 		}
 		else if (Location == Locations.CORRIDOR)
 		{
-			Corridor.CorridorHUD.viewState = HUD.ViewTypes.ALL;
+			Corridor.atb.viewState = HUD.ViewTypes.ALL;
 		}
 		else if (Location == Locations.FOREST)
 		{
@@ -2621,7 +2621,7 @@ public class Hero : Personage
 			
 			IsTwinChanging = false;
 			
-			Achievements.AddOne("DVOINIK");
+			Achievements.UnlockAchievement("DVOINIK");
 			
 			TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "twin_change", 1f, false, true, false);
 		}
@@ -2643,11 +2643,11 @@ public class Hero : Personage
 		
 		House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", 0f);
 		
-		if (Tutorial.CurrentType == Tutorial.TutorialTypes.INTERIOR)
+		if (Tutorial.lastTut == Tutorial.TutorialTypes.INTERIOR)
 		{
-			TimeEvent.EventCount count = TimeEvent.TimeEvents[Tutorial.Tutorials[Tutorial.CurrentType].TriggerName];
-			count.Count--;
-			TimeEvent.TimeEvents[Tutorial.Tutorials[Tutorial.CurrentType].TriggerName] = count;
+			TimeEvent.EventCount count = TimeEvent.eventCounts[Tutorial.tutStruct[Tutorial.lastTut].name];
+			count.count--;
+			TimeEvent.eventCounts[Tutorial.tutStruct[Tutorial.lastTut].name] = count;
 		}
 	}
 	
@@ -2697,7 +2697,7 @@ public class Hero : Personage
 								House.BackgroundObject.ResetOffsetPos();
 								House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", 0f);
 								
-								TimeEvent.WasClockPlayedMoreThanOnce = House.ࡑ;
+								TimeEvent.lastEventTime = House.ࡑ;
 							}
 						}
 					}

@@ -896,8 +896,8 @@ public class House
 			PoltergeistCommon.poltergeistsStandingTime = 0f;
 
 			// corridor and enemies move settings
-			float levelProcess = (dreamNumber-1) * 1f / Corridor.LEVELS_MAX_COUNT;
-			Corridor.moveSpeed = Corridor.minMoveSpeed + (Corridor.maxMoveSpeed - Corridor.minMoveSpeed) * levelProcess;
+			float levelProcess = (dreamNumber-1) * 1f / Corridor.atp;
+			Corridor.chance_to_return = Corridor.atn + (Corridor.ato - Corridor.atn) * levelProcess;
 			EnemyCommon.enemyMoveSpeed = EnemyCommon.enemyMinMoveSpeed + (EnemyCommon.enemyMaxMoveSpeed - EnemyCommon.enemyMinMoveSpeed) * levelProcess;
 
 			PortalCommon.RemovePortals();
@@ -964,7 +964,7 @@ public class House
 
 				if(dreamNumber == 3)
 				{
-					Diary.isPresent = true;
+					Diary.isEnabled = true;
 
 					if(!World.vacationMode)
 					{
@@ -995,10 +995,10 @@ public class House
 
 			if(!World.vacationMode)
 			{
-				if(!TimeEvent.timeEventsExists && level != 1 && dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
+				if(!TimeEvent.first_phrase_on_midera_wake_played && level != 1 && dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
 				{
 					TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "wake_midera", 3f, false, false);
-					TimeEvent.timeEventsExists = true;
+					TimeEvent.first_phrase_on_midera_wake_played = true;
 				}
 				else if(World.map.isDead)
 				{
@@ -1020,7 +1020,7 @@ public class House
 			// The game is not autosaved when coming back from a dream.
 			if(!backAfterDream)
 			{
-				Autosave.Do();
+				Autosave.Save();
 			}
 		}
 		catch(Exception e)
@@ -1148,15 +1148,15 @@ public class House
 			if(level == 1)
 			{
 				// change to next
-				if(Dream.currentPart >= Dream.partsCount)
+				if(Dream.seenCount >= Dream.dreamsCount)
 				{
 					Movie.Play(Movie.SceneNames.MEET_GIRL, false);
-					Achievements.EarnIfNot("FINAL_EXIT");
+					Achievements.UnlockAchievement("FINAL_EXIT");
 				}
 				else
 				{
 					Movie.Play(Movie.SceneNames.STAY_IN_HOUSE, false);
-					Achievements.EarnIfNot("FINAL_STAY");
+					Achievements.UnlockAchievement("FINAL_STAY");
 				}
 			}
 			else

@@ -19,7 +19,7 @@ public class Lightning
       // One curve per data entry, in dictionary enumeration order.
       foreach (KeyValuePair<string, string> text in tempFrames)
       {
-        int[] splittedLightning = Parsing.ExtractIntArray(text.Value);
+        int[] splittedLightning = Parsing.ConvertStringToArrayInt(text.Value);
         
         List<float> oneHitFrames = new List<float>();
         for (int fId = 0; fId < splittedLightning.Length; fId++)
@@ -43,7 +43,7 @@ public class Lightning
       // Picks a 1-based curve number, from 1 to frames.Count inclusive. frames must be loaded,
       // because it stays null if loading fails.
       int random = UnityEngine.Random.Range(1, frames.Count + 1);
-      World.Main.Report("lightning " +
+      World.logger.WriteLine("lightning " +
                          random.ToString(World.Format) + " " +
                          lightningType.ToString(World.Format) + " " +
                          withSound.ToString(World.Format), true);

@@ -75,7 +75,7 @@ public class Midera : MonoBehaviour
 	{
 		_type = type;
 		if (_type == 0) {
-			if (Dream.count >= Dream.maxDreamsToStop) {
+			if (Dream.seenCount >= Dream.dreamsCount) {
 				_type = 2;
 			} else {
 				_type = 1;
@@ -97,7 +97,7 @@ public class Midera : MonoBehaviour
 		}
 		
 		if (House.dreamNumber > mideraIsStoppedTime && World.isMideraAlive) {
-			World.logger.WriteLine("House time is " + Mathf.Round(House.ࡑ).ToString(World.invariantCultureInfo) + " sec, corridor time is " + Mathf.Round(Corridor.time).ToString(World.invariantCultureInfo) + " sec, forest time is " + Mathf.Round(Forest.PLAY_TIME).ToString(World.invariantCultureInfo) + " sec.", false);
+			World.logger.WriteLine("House time is " + Mathf.Round(House.ࡑ).ToString(World.invariantCultureInfo) + " sec, corridor time is " + Mathf.Round(Corridor.ࡽ).ToString(World.invariantCultureInfo) + " sec, forest time is " + Mathf.Round(Forest.PLAY_TIME).ToString(World.invariantCultureInfo) + " sec.", false);
 		}
 		World.logger.WriteLine("Midera movement rate is " + movementRate.ToString(World.cc) + ".", false);
 		lastMovementRate = movementRate;

@@ -141,7 +141,7 @@ public class Movie : GUIBase {
 			if (World.gameState == World.States.HOUSE) {
 				House.BackgroundObject.viewState			= HUD.ViewTypes.NOTHING;
 			} else if (World.gameState == World.States.CORRIDOR) {
-				Corridor.iData.viewState		= HUD.ViewTypes.NOTHING;
+				Corridor.atb.viewState		= HUD.ViewTypes.NOTHING;
 			} else if (World.gameState == World.States.FOREST) {
 				Forest.HUD_CONTROLLER.viewState			= HUD.ViewTypes.NOTHING;
 			}

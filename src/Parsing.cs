@@ -78,7 +78,7 @@ public class Parsing {
 		}
 	}
 	
-	public static Dictionary<string, float> ParseDictionaryValues (string text, float defaultValue = 100) {
+	public static Dictionary<string, float> ConvertToList (string text, float defaultValue = 100) {
 		Dictionary<string, float> result = new Dictionary<string, float>();
 		
 		string[] entries = text.Split(new char[]{';'});
@@ -94,7 +94,7 @@ public class Parsing {
 		return result;
 	}
 	
-	public static string AccumulateProbabilityString (Dictionary<string, float> probabilities, string prefix = "") {
+	public static string agp (Dictionary<string, float> probabilities, string prefix = "") {
 		float total = 0f;
 		foreach(KeyValuePair<string, float> pair in probabilities) {
 			string keyPrefix = "";
@@ -163,7 +163,7 @@ public class Parsing {
 		public int charIndex;
 	}
 
-	public static List<SpeechSegment> ParseSpeechSegments (string text) {
+	public static List<SpeechSegment> ParseSpeech (string text) {
 		List<SpeechSegment> segments = new List<SpeechSegment>();
 		
 		int letterCount = 0;
@@ -231,7 +231,7 @@ public class Parsing {
 	}
 	
 	// char with code "," -> arr [0] = code
-	public static int[] ParseStringToInt (string text) {
+	public static int[] ConvertStringToArrayInt (string text) {
 		string[] elements = text.Split(new string[]{","}, StringSplitOptions.RemoveEmptyEntries);
 		int[] tmpArray = new int[elements.Length];
 		
@@ -242,7 +242,7 @@ public class Parsing {
 		return tmpArray;
 	}
 	
-	public static List<int> ParseStringToIntList (string s) {
+	public static List<int> ConvertStringToListInt (string s) {
 		List<int> result = new List<int>();
 		string[] a = s.Split(new string[]{","}, StringSplitOptions.RemoveEmptyEntries);
 		
@@ -253,7 +253,7 @@ public class Parsing {
 		return result;
 	}
 	
-	public static float[] ParseStringToFloat (string text) {
+	public static float[] ConvertStringToArrayFloat (string text) {
 		string[] elements = text.Split(new string[]{","}, StringSplitOptions.RemoveEmptyEntries);
 		float[] tmpArray = new float[elements.Length];
 		
@@ -264,7 +264,7 @@ public class Parsing {
 		return tmpArray;
 	}
 
-    public static string IntListToString (List<int> a) {
+    public static string ConvertListIntToString (List<int> a) {
         string result = string.Empty;
 		for(int i = 0; i < a.Count; ++i) {
 			result += a [i].ToString(World.Culture) + ",";

@@ -200,13 +200,13 @@ public class PoltergeistBall : PoltergeistBase
       
       if (forceCount == 1)
       {
-        Achievements.DoAchievement("POYAVLYASHKA");
+        Achievements.UnlockAchievement("POYAVLYASHKA");
         
       }
       
       else if (forceCount == 10)
       {
-        Achievements.DoAchievement("POYAVLYASHKA_10");
+        Achievements.UnlockAchievement("POYAVLYASHKA_10");
       }
       
       DisappearModeOn(PoltergeistBase.disappearTimeMax, true, true);

@@ -22,6 +22,7 @@ public abstract class PoltergeistBase : Personage
   public static float disappearTimeMax;
   public static float checkTime;
   public static float sleepTime;
+  public static float poltergeistNoMovableEntryDelay; // House sets it to 20 s with the level settings
   
   protected float time;
   protected float timeout;
@@ -102,7 +103,7 @@ public abstract class PoltergeistBase : Personage
               (XPos < World.hero.XPos && World.hero.Direction == 1))
           {
             //Behind player
-            if (EnemyCommon.spirits.Count > 0)
+            if (EnemyCommon.enemies.Count > 0)
             {
               Sounds.writeBehindGlobalAmbientLog("poltergeist_behind");
             }
@@ -112,7 +113,7 @@ public abstract class PoltergeistBase : Personage
         // Half the time, and only when the voices counter is zero, the player sighs.
         if (UnityEngine.Random.value <= 0.5f)
         {
-          int voiceDybovsky = PortalCommon.GetVoicesCounterState();
+          int voiceDybovsky = PortalCommon.CountPortals();
 
           if (voiceDybovsky == 0)
           {
@@ -155,7 +156,7 @@ public abstract class PoltergeistBase : Personage
       if (World.Place == World.States.HOUSE)
       {
         World.logger.WriteLine("Poltergeist " + gameObject.name.ToUpper() + " disappeared.", false);
-        PoltergeistCommon.poltergeists.Remove(this);
+        PoltergeistCommon.akk.Remove(this);
         Destroy(gameObject);
       }
       
@@ -214,8 +215,8 @@ public abstract class PoltergeistBase : Personage
       else
       {
         // Non-ball types use the static poltergeist timings.
-        timeout = PoltergeistStatic.freezeTime;
-        AppearModeOn(PoltergeistStatic.disappearTime);
+        timeout = PoltergeistStatic.alg;
+        AppearModeOn(PoltergeistStatic.alf);
       }
 
     }

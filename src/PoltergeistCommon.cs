@@ -89,16 +89,16 @@ public class PoltergeistCommon {
 		// Only the first non-disappearing poltergeist in room r is handled. The method returns
 		// true only in exactBehaviour mode; the visibility update path always reports false.
 		for (int i = 0; i < akk.Count; i++) {
-			if (akk[i].CurrentLocationID == r && akk[i].ajt != PoltergeistBase.Behaviours.DISAPPEAR) {
+			if (akk[i].CurrentLocationID == r && akk[i].stateAction != PoltergeistBase.Behaviours.DISAPPEAR) {
 				if (exactBehaviour)
 					return true;
 
-				if (House.Rooms[r].aqb == Room.LightStates.ON) {													// Make visible
-					// ࢯ equal to 1 is the fully faded state; only then is a full fade-in with map
-					// and dialog refresh done, otherwise just a partial fade-in.
+				if (House.Rooms[r].aqb == Room.LightStates.ON) {													// Make invisible
+					// visibility equal to 1 is the fully visible state; only then is a full fade-out with map
+					// and dialog refresh done, otherwise just a partial fade-out.
 					if (akk[i].visibility == 1f) {
 						TimeEvent.Start(House.ࡑ);																	// Update next time event
-						akk[i].akf(PoltergeistBase.ajv, false, true);											// Fade in
+						akk[i].DisappearModeOn(PoltergeistBase.disappearTimeMax, false, true);											// Fade out
 						House.DreamTime(House.poltergeistsEffectOnLightTurnOn, true, true);														// Draw map ceiling
 						if (World.gameState == World.States.HOUSE && House.throwOutOfPoltergeistRoom) {
 							House.isPoltergeistRevealed = true;																	// Update dialog text
@@ -106,9 +106,9 @@ public class PoltergeistCommon {
 						}
 					}
 					else
-						akk[i].akf(0.5f, false, false);														// Little fade in (from blink)
+						akk[i].DisappearModeOn(0.5f, false, false);														// Little fade out (from blink)
 				} else
-					akk[i].akd(PoltergeistBase.ajv);															// Fade out
+					akk[i].AppearModeOn(PoltergeistBase.disappearTimeMax);															// Fade in
 				break;
 			}
 		}
@@ -116,23 +116,23 @@ public class PoltergeistCommon {
 	}
 
 	// Find nearest portal occurence
-	public static void akx () {
-		// 1000 acts as "no portal pending"; only portals in WAIT, BEFORE_OPEN or RESTORE lower it
+	public static void UpdateVariables () {
+		// 1000 acts as "no portal pending"; only portals in GROW, BEFORE_OPEN or RESTORE lower it
 		// to the soonest absolute house time.
 		ࢮ = 1000f;
 
-		for (int i = 0; i < PortalCommon.amz.Count; i++) {
-			if (PortalCommon.amz[i].alj == Portal.States.WAIT) {
-				if (House.ࡑ + PortalCommon.amz[i].aly < ࢮ)
-					ࢮ = House.ࡑ + PortalCommon.amz[i].aly;
+		for (int i = 0; i < PortalCommon.portalsArray.Count; i++) {
+			if (PortalCommon.portalsArray[i].states == Portal.States.GROW) {
+				if (House.ࡑ + PortalCommon.portalsArray[i].timeToGrow < ࢮ)
+					ࢮ = House.ࡑ + PortalCommon.portalsArray[i].timeToGrow;
 			}
-			if (PortalCommon.amz[i].alj == Portal.States.BEFORE_OPEN) {
-				if (House.ࡑ + PortalCommon.amz[i].alz < ࢮ)
-					ࢮ = House.ࡑ + PortalCommon.amz[i].alz;
+			if (PortalCommon.portalsArray[i].states == Portal.States.BEFORE_OPEN) {
+				if (House.ࡑ + PortalCommon.portalsArray[i].timeToOpen < ࢮ)
+					ࢮ = House.ࡑ + PortalCommon.portalsArray[i].timeToOpen;
 			}
-			if (PortalCommon.amz[i].alj == Portal.States.RESTORE) {
-				if (House.ࡑ + PortalCommon.amz[i].ࢯ < ࢮ)
-					ࢮ = House.ࡑ + PortalCommon.amz[i].ࢯ;
+			if (PortalCommon.portalsArray[i].states == Portal.States.RESTORE) {
+				if (House.ࡑ + PortalCommon.portalsArray[i].timeToClose < ࢮ)
+					ࢮ = House.ࡑ + PortalCommon.portalsArray[i].timeToClose;
 			}
 		}
 	}
@@ -166,7 +166,7 @@ public class PoltergeistCommon {
 						poltergeistIsOccured = PlayScarySound();
 					else if (ࡦ.ElementAt(i).Key == "leaves_branches_ball_small" || ࡦ.ElementAt(i).Key == "leaves_branches_ball_big") {
 						string name = ࡦ.ElementAt(i).Key;
-						poltergeistIsOccured = ࢹ(name);
+						poltergeistIsOccured = PoltergeistTask(name);
 					}
 					else if (ࡦ.ElementAt(i).Key == "box_man" || ࡦ.ElementAt(i).Key == "hive" || ࡦ.ElementAt(i).Key == "leaves_face"
 						|| ࡦ.ElementAt(i).Key == "leaves_man_1"  || ࡦ.ElementAt(i).Key == "leaves_man_2" || ࡦ.ElementAt(i).Key == "leaves_man_3"
@@ -286,7 +286,7 @@ public class PoltergeistCommon {
 	}
 	
 	// Scatter scary ball leaves and branches from the space
-	public static bool ࢹ (string ballName) {
+	public static bool PoltergeistTask (string ballName) {
 		if (World.hero.State == Hero.States.NORMAL) {
 			float ball_distance;
 			Poltergeists ptgEnum;
@@ -331,7 +331,7 @@ public class PoltergeistCommon {
 	}
 
 	// Add static poltergeist on wall
-	public static bool akz (string ptgName) {
+	public static bool DynamicPoltergeist (string ptgName) {
 		// Unknown names fall through as BOX_MAN with zero distance, which also makes the bump
 		// check in PoltergeistStatic unreachable.
 		float dist = 0f;

@@ -11,11 +11,11 @@ public class PoltergeistStatic : PoltergeistBase {
     
     
     void Awake () {
-        akc();
+        CommonInAwake();
 
         // Total lifetime starts from the shared alg value; the observation countdown ࡨ is seeded
         // in Start.
-        ࣄ = alg;
+        timeout = alg;
         isStaySoundPlayed = false;
     }
 
@@ -25,19 +25,19 @@ public class PoltergeistStatic : PoltergeistBase {
             
         if (World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].aqb == Room.LightStates.ON) {
 			aij(Visibility.Layers.LAYER_AI, 0f);
-            ࡤ();
+            WatchModeOn();
         }
         else
-            akd(alf);                                               // Light is off - sneak away
+            AppearModeOn(alf);                                               // Light is off - sneak away
             
-        ࡨ = ࡿ;
+        time = checkTime;
     }
 
     void Update () {
-        if (ajt == Behaviours.SPAWN)
-            ake();
+        if (stateAction == Behaviours.APPEAR)
+            AppearBehaviour();
 
-		if (ajt == Behaviours.WATCH) {              // Stand and watch (only when light is on)
+		if (stateAction == Behaviours.WATCH) {              // Stand and watch (only when light is on)
             CountDownLifetime();
             CheckHeroBump();
 
@@ -47,11 +47,11 @@ public class PoltergeistStatic : PoltergeistBase {
                 Sounds.checkViolin(this, ref isStaySoundPlayed, "ghost_to_long_stay");
 		}
 
-        if (ajt == Behaviours.DISAPPEAR)            // Despawn
-            akg();
+        if (stateAction == Behaviours.DISAPPEAR)            // Despawn
+            DisappearBehaviour();
 
-        if (ajt == Behaviours.SLEEP)                // Only lowering its transparency when light opens (because it is not hidden from hero's sight)
-            ࡄ();
+        if (stateAction == Behaviours.SLEEP)                // Only lowering its transparency when light opens (because it is not hidden from hero's sight)
+            SleepBehaviour();
 
         if (state == Visibility.VisibilityStates.CHANGE)
                 UpdateVisibilty();
@@ -61,25 +61,25 @@ public class PoltergeistStatic : PoltergeistBase {
     private void CountDownLifetime () {
         // While the observation window runs, the hero's horizontal travel is summed. Afterwards,
         // zero travel means the hero stood still and the poltergeist fades.
-        if (ࡨ > 0f) {
-            ࡨ -= Time.deltaTime;
-            ajy += Mathf.Abs(ajx - World.hero.XPos);                   // Count distance hero has walked since last update
-            ajx = World.hero.XPos;
+        if (time > 0f) {
+            time -= Time.deltaTime;
+            rollSpeedX += Mathf.Abs(currentCoordX - World.hero.XPos);                   // Count distance hero has walked since last update
+            currentCoordX = World.hero.XPos;
         }
-        else if (ajy == 0f)
-            akf(alf, false, true);                                  // If hero has not moved during observation time
+        else if (rollSpeedX == 0f)
+            DisappearModeOn(alf, false, true);                                  // If hero has not moved during observation time
 
-        if (ࣄ > 0f) {
-            ࣄ -= Time.deltaTime;
+        if (timeout > 0f) {
+            timeout -= Time.deltaTime;
         } else
-            akf(alf, false, true);                                  // Lifetime is over
+            DisappearModeOn(alf, false, true);                                  // Lifetime is over
     }
     
     // Check if hero arrived disappear poltergeist at hidden position (hero could be on level, in corridor, in insane level etc.)
     private void CheckHeroBump () {
         // In the house, bumps count only when the hero is on the same floor (ࣆ) and the hero's
         // flags we and xk allow it; in the forest only on the poltergeist's own level.
-        if (World.rx == World.States.CORRIDOR || (World.rx == World.States.FOREST && Forest.ࡷ == ࡓ || World.rx == World.States.HOUSE
+        if (World.gameState == World.States.CORRIDOR || (World.gameState == World.States.FOREST && Forest.ACTIVE_LAYER == ࡓ || World.gameState == World.States.HOUSE
             && World.hero.IsOnLocation && !World.hero.IsHiding && House.Rooms[World.hero.CurrentLocationID].ࣆ == House.Rooms[CurrentLocationID].ࣆ)) {
             float dist = Mathf.Abs(XPos - World.hero.XPos);
             // A margin of 0.1 below the spawn distance keeps a hero standing at the spawn spacing
@@ -90,26 +90,26 @@ public class PoltergeistStatic : PoltergeistBase {
                     Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("poltergeist_disappear"), -1f, true);
 
                 if (World.rx == World.States.HOUSE) {		            // Timeout with dialog text
-                    aki();                                              // Interact with poltergeist by hero
+                    DisappearStaticByFlashLight();                                              // Interact with poltergeist by hero
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".");
                 } else if (World.rx == World.States.FOREST) {		    // Timeout with side loss message and far teleport
-                    World.sn.zl(ajz, Forest.axi, true);
+                    World.hero.zl(watchTime, Forest.HUD_CONTROLLER, true);
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " on level " + ࡓ.ToString(World.ࢰ) + ".");
                 } else if (World.rx == World.States.CORRIDOR) {
-                    World.sn.zl(ajz, Corridor.atb, true);
+                    World.sn.zl(watchTime, Corridor.atb, true);
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + ".");
                 }
                     
                 // Achievement
-                ࣆ += 1;
+                forceCount += 1;
                 // Achievements fire exactly at the 1st and 10th bump; the counter ࣆ keeps
                 // increasing past that.
-                if (ࣆ == 1)
-                    Achievements.ࢬ("POYAVLYASHKA");
-                else if (ࣆ == 10)
-                    Achievements.ࢬ("POYAVLYASHKA_10");
+                if (forceCount == 1)
+                    Achievements.UnlockAchievement("POYAVLYASHKA");
+                else if (forceCount == 10)
+                    Achievements.UnlockAchievement("POYAVLYASHKA_10");
                 
-                akf(ajv, true, true);            // Despawn poltergeist
+                DisappearModeOn(disappearTimeMax, true, true);            // Despawn poltergeist
             }
         }
     }

@@ -128,7 +128,7 @@ public class PortalCommon
           if(portalsArray[portalIndex].noMonsters)
           {
             House.DreamTime(House.portalClosedHeroEffect, true, true);
-            Achievements.IncreaseCounter("PORTAL_LIGHTED");
+            Achievements.UnlockAchievement("PORTAL_LIGHTED");
             if(World.state == World.States.HOUSE) World.gameCamera.SwitchOnShake(0.7f, 0.05f, 0.4f, 0.1f, 0.15f);
           }
         }

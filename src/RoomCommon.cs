@@ -173,7 +173,7 @@ public class RoomCommon
 			lightStatesPending = false;
 			foreach (Room room in House.Rooms)
 			{
-				room.light_state = (Room.LightStates)Enum.Parse(typeof(Room.LightStates), Parsing.AccumulateProbabilityString(lightStates));
+				room.light_state = (Room.LightStates)Enum.Parse(typeof(Room.LightStates), Parsing.agp(lightStates));
 				room.light_level = (room.light_state == Room.LightStates.BROKEN) ? 0f : 100f;
 			}
 		}

@@ -25,6 +25,8 @@ public class ScreenDarken : MonoBehaviour
   public static GameObject Parent;
   public static ScreenDarken Darken;
   public static bool IsDestroyed = false, IsStarted = false;
+  // Set by the console while it is open (Console.Switch), cleared when it closes.
+  public static bool useScreenDarken = false;
   private static World.States CurrentStateBackup;
   private static int DreamNumberBackup;
   private static Texture2D Black;
@@ -90,13 +92,13 @@ public class ScreenDarken : MonoBehaviour
 
             // CurrentStateBackup is the state saved in Load, before it became SCREEN_DARKEN.
             if (CurrentStateBackup == World.States.DISCLAIMER)
-              UnityEngine.Object.Destroy(Disclaimer.Parent);
+              UnityEngine.Object.Destroy(Disclaimer.gameObj);
             else if (CurrentStateBackup == World.States.MAIN_MENU)
-              UnityEngine.Object.Destroy(MainMenu.Parent);
+              UnityEngine.Object.Destroy(MainMenu.MainMenuObject);
             else if (CurrentStateBackup == World.States.TIMELINE)
-              UnityEngine.Object.Destroy(Timeline.Parent);
+              UnityEngine.Object.Destroy(Timeline.TimelineObject);
             else if (CurrentStateBackup == World.States.DIARY)
-              UnityEngine.Object.Destroy(Diary.Parent);
+              UnityEngine.Object.Destroy(Diary.gameObject);
             else if (CurrentStateBackup == World.States.FOREST && Forest.HasScreenshot)
             {
               RenderSettings.fog = false;
@@ -134,15 +136,15 @@ public class ScreenDarken : MonoBehaviour
             else if (Action == Actions.GO_TO_HOUSE)
               House.Restart(false, false);
             else if (Action == Actions.CHANGE_CORRIDOR)
-              Corridor.CloseDoor();
+              Corridor.aud();
             else if (Action == Actions.GO_TO_CORRIDOR)
-              Corridor.OpenDoor();
+              Corridor.aub();
             else if (Action == Actions.GO_TO_FOREST)
               Forest.LoadForest(false);
             else if (Action == Actions.BEGIN_DREAM)
-              Dream.CreateDream(CurrentStateBackup, DreamNumberBackup);
+              Dream.Play(CurrentStateBackup, DreamNumberBackup);
             else if (Action == Actions.END_DREAM)
-              Dream.LoadDream();
+              Dream.StopDream();
           }
           else
           {

@@ -601,7 +601,7 @@ public class Sounds
 			list5.AddRange(Sounds.addSoundSet("midera_roar_corridor", 2, 0, 0f, false));
 			Sounds.audioSets["scary_corridor"] = list5;
 			Sounds.audioSets["corridor_solo"] = new List<Sounds.Audio>();
-			if (Corridor.pianoAppear)
+			if (Corridor.ࠃ)
 			{
 				Sounds.audioSets["corridor_solo"].Add(Sounds.addSound("piano_play", 0f, false));
 				Sounds.audioSets["corridor_solo"].AddRange(Sounds.addSoundSet("spring_song", 2, 0, 0f, false));

@@ -130,15 +130,27 @@ public class TimeEvent {
 
     public static bool enterPhrasePlayed;
 
-    public static bool progressFlag1;
+    public static bool first_phrase_on_midera_wake_played;
 
     public static bool zoomOutTutorialShown;
 
     public static bool progressFlag2;
 
-    public static bool progressFlag3;
+    public static bool corridor_midera_came_music_played;
 
-    public static bool progressFlag4;
+    public static bool manual_zoom_out_on_midera;
+
+    // Set by the camera once Midera's first zoom-out roar has played; later roars are left to chance.
+    public static bool mideraRoarPlayed;
+
+    // The room that collapsed last when an interior became fully visible (-1: none yet).
+    public static int lastRoomID = -1;
+
+    // Hints run once the phrase and event tables are loaded (their show limits live in eventCounts).
+    public static bool IsInitialized { get { return eventCounts != null; } }
+
+    // Tutorial hints are on; each hint's own show limit still applies.
+    public static bool AreTutorialsEnabled = true;
 
     public static System.Collections.Generic.Dictionary<string, Phrase> phrases;
 
@@ -616,7 +628,7 @@ public class TimeEvent {
         // When no phrase is found during a screen darken that waits on a diary entry, the level
         // advance is started here so it does not stall.
         if (World.gameState == World.States.SCREEN_DARKEN && ScreenDarken.Action == ScreenDarken.Actions.NEXT_LEVEL_DIARY) {
-            Timeline.oq(ScreenDarken.Actions.NEXT_LEVEL);
+            Timeline.DisplayNextImage(ScreenDarken.Actions.NEXT_LEVEL);
         }
         else {
             World.logger.WriteLine("There are no phrases to play.", false);
@@ -687,9 +699,10 @@ public class TimeEvent {
         bool reset = false;
         enterPhrasePlayed = reset;
         wakePhrasePlayed = reset;
-        progressFlag1 = reset;
+        first_phrase_on_midera_wake_played = reset;
         progressFlag2 = zoomOutTutorialShown = false;
-        progressFlag4 = progressFlag3 = false;
+        manual_zoom_out_on_midera = corridor_midera_came_music_played = false;
+        mideraRoarPlayed = false;
     }
 
     public static void Clear() {

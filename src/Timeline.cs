@@ -695,7 +695,7 @@ public class Timeline : GUIBase
         GUIUtility.RotateAroundPivot(-heroAngle, heroPivot);
     }
 
-    public static void Show(ScreenDarken.Actions nextAction)
+    public static void DisplayNextImage(ScreenDarken.Actions nextAction)
     {
         World.logger.WriteLine("Show TIMELINE.", false);
         World.rx = World.States.TIMELINE;

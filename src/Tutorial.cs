@@ -92,14 +92,14 @@ public class Tutorial {
         }
     }
 
-    public static void setHiden() {
+    public static void ProcessAll() {
         tut = TutorialTypes.NONE;
     }
 
-    public static void newTutorial(TutorialTypes t) {
+    public static void StartTutorial(TutorialTypes t) {
         // A hint is accepted while its counter is under its limit, or when it is already the last
         // shown one, so a running hint can be re-requested after its count is used up.
-        if (lastTut == t || TimeEvent.eventCounts[tutStruct[t].name].count < TimeEvent.eventCounts[tutStruct[t].name].limit) {
+        if (lastTut == t || TimeEvent.eventCounts[tutStruct[t].name].count < TimeEvent.eventCounts[tutStruct[t].name].maxCount) {
             TutorialStruct _t = tutStruct[tut];
             // Priority is the step count: a hint replaces the current one only with strictly more
             // steps, so NONE (0 steps) yields to any hint and ties keep the current one.
@@ -108,7 +108,7 @@ public class Tutorial {
         }
     }
 
-    public static void setTutorial() {
+    public static void CheckIfLastSceneFinished() {
         // Runs only on a change, so the timed event starts once per hint and closing a hint clears
         // the current scene's HUD hint once.
         if (lastTut != tut) {

@@ -650,7 +650,7 @@ public class HUD : GUIBase {
 
 	public void DeleteHints () {
 		tutorialCurrentType = Tutorial.TutorialTypes.NONE;
-		// The shared Tutorial.currentType is reset too so both sides agree that no hint is active.
+		// The shared Tutorial.lastTut is reset too so both sides agree that no hint is active.
 		Tutorial.lastTut = tutorialCurrentType;
 	}
 

@@ -1282,7 +1282,7 @@ public class House
 		}
 		else
 		{
-			// ScreenDarken.isWorking is checked so the transition is only requested once and is
+			// ScreenDarken.IsStarted is checked so the transition is only requested once and is
 			// not restarted on every frame after the timer runs out.
 			if(!ScreenDarken.IsStarted)
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEXT_LEVEL_DIARY);

@@ -90,7 +90,7 @@ public class ScreenDarken : MonoBehaviour
             LastTransparency = 1.0f;
             Multiplier = 0.0f;
 
-            // CurrentStateBackup is the state saved in Load, before it became SCREEN_DARKEN.
+            // CurrentStateBackup is the state saved in DarkenScreen, before it became SCREEN_DARKEN.
             if (CurrentStateBackup == World.States.DISCLAIMER)
               UnityEngine.Object.Destroy(Disclaimer.gameObj);
             else if (CurrentStateBackup == World.States.MAIN_MENU)
@@ -194,7 +194,7 @@ public class ScreenDarken : MonoBehaviour
     World.State = World.States.SCREEN_DARKEN;
 
     Action = ActionToDo;
-    // BEGIN_DREAM resets the dream number. SetDreamNumber must be called after Load, and before
+    // BEGIN_DREAM resets the dream number. SetDreamNumber must be called after DarkenScreen, and before
     // the screen is black, to take effect.
     if (Action == Actions.BEGIN_DREAM)
       DreamNumberBackup = -1;

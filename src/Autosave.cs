@@ -78,9 +78,9 @@ public class Autosave
             game_data["diary_enabled"] = Diary.isEnabled.ToString(World.invariantCultureInfo);
             game_data["diary_child_pages_count"] = Diary.totalPaperNum.ToString(World.invariantCultureInfo);
 
-            game_data["evil_twin_probability"] = EnemyCommon.k_evil_twin_appear.ToString(World.NUM);
-            game_data["midera_appears_after_return_home_count"] = Midera.come_to_arvid_in_n_level.ToString(World.NUM);
-            game_data["midera_movement_rate"] = Midera.movement_rate_koeffitient.ToString(World.NUM);
+            game_data["evil_twin_probability"] = EnemyCommon.evilProbabilityCurrent.ToString(World.NUM);
+            game_data["midera_appears_after_return_home_count"] = Midera.ENTER_ROOM_AFTER_COUNT.ToString(World.NUM);
+            game_data["midera_movement_rate"] = Midera.movementRate.ToString(World.NUM);
 
             // timeline
             game_data["house_length"] = string.Empty;
@@ -119,7 +119,7 @@ public class Autosave
                 // hero cycling parameters
                 game_data["seen_dreams_count"] = Dream.seenCount.ToString(World.invariantCultureInfo);
                 game_data["unseen_dreams"] = Parsing.ConvertListIntToString(Dream.indexList);
-                game_data["poltergeist_bump_count"] = PoltergeistBase.count_hero_on_plase.ToString(World.NUM);
+                game_data["poltergeist_bump_count"] = PoltergeistBase.forceCount.ToString(World.NUM);
                 game_data["hero_search_count"] = EnemyBase.hero_search.ToString(World.NUM);
 
                 // add data to format string
@@ -264,9 +264,9 @@ public class Autosave
             Diary.isEnabled = Convert.ToBoolean(game_data["diary_enabled"], World.invariantCultureInfo);
             Diary.totalPaperNum = System.Convert.ToInt32(game_data["diary_child_pages_count"], World.invariantCultureInfo);
 
-            EnemyCommon.k_evil_twin_appear = Convert.ToSingle(game_data["evil_twin_probability"], World.NUM);
-            Midera.come_to_arvid_in_n_level = System.Convert.ToInt32(game_data["midera_appears_after_return_home_count"], World.NUM);
-            Midera.movement_rate_koeffitient = System.Convert.ToSingle(game_data["midera_movement_rate"], World.NUM);
+            EnemyCommon.evilProbabilityCurrent = Convert.ToSingle(game_data["evil_twin_probability"], World.NUM);
+            Midera.ENTER_ROOM_AFTER_COUNT = System.Convert.ToInt32(game_data["midera_appears_after_return_home_count"], World.NUM);
+            Midera.movementRate = System.Convert.ToSingle(game_data["midera_movement_rate"], World.NUM);
 
             // timeline
             // convert string to array by comma separator and parse to array float
@@ -311,7 +311,7 @@ public class Autosave
             // hero cycling parameters
             Dream.seenCount = Convert.ToInt32(game_data["seen_dreams_count"], World.invariantCultureInfo);
             Dream.indexList = Parsing.ConvertStringToListInt(game_data["unseen_dreams"]);
-            PoltergeistBase.count_hero_on_plase = Convert.ToInt32(game_data["poltergeist_bump_count"], World.NUM);
+            PoltergeistBase.forceCount = Convert.ToInt32(game_data["poltergeist_bump_count"], World.NUM);
             EnemyBase.hero_search = Convert.ToInt32(game_data["hero_search_count"], World.NUM);
 
             // log

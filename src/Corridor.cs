@@ -120,7 +120,7 @@ public class Corridor
     {
       World.rx = World.States.CORRIDOR;
       House.PreClean(false);
-      if (House.dreamNumber < Midera.ࢼ)
+      if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
       {
         Corridor.ࠃ = false;
         World.logger.WriteLine("GOOD_CORRIDOR started.", false);
@@ -140,7 +140,7 @@ public class Corridor
         TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_corridor", 5f, false, false, false);
       // This one-time sound is guarded by TimeEvent.corridor_midera_came_music_played, so it plays only on the first qualifying
       // entry.
-      if (!TimeEvent.corridor_midera_came_music_played && House.dreamNumber >= Midera.ࢼ)
+      if (!TimeEvent.corridor_midera_came_music_played && House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
       {
         SoundPlayDestroy soundPlayDestroy = World.ࠔ.gameObject.AddComponent<SoundPlayDestroy>();
         soundPlayDestroy.ࢋ = Sounds.sounds["corridor_midera_came"];
@@ -202,10 +202,10 @@ public class Corridor
       Corridor.poltergeistPoints = new List<CorridorPoint>();
       if (Corridor.ࠃ)
       {
-        PoltergeistBase.ࡿ = poltergeistHeroMovementCheckTime;
-        PoltergeistBase.ajv = poltergeistHeroFadeTime;
-        PoltergeistBase.ajw = poltergeistSleepTime;
-        PoltergeistBase.ajz = poltergeistSanityDamage;
+        PoltergeistBase.checkTime = poltergeistHeroMovementCheckTime;
+        PoltergeistBase.disappearTimeMax = poltergeistHeroFadeTime;
+        PoltergeistBase.sleepTime = poltergeistSleepTime;
+        PoltergeistBase.watchTime = poltergeistSanityDamage;
         PoltergeistStatic.alf = poltergeistFadeTime;
         PoltergeistStatic.alg = poltergeistLifeTime;
         Corridor.poltergeists = new List<CorridorPoltergeist>();
@@ -246,7 +246,7 @@ public class Corridor
     {
       Corridor.ࡽ += Time.deltaTime;
       Corridor.poemTimer += Time.deltaTime;
-      Midera.ࡨ(Midera.ࣆ);
+      Midera.MoveMidera(Midera.movementRateInCorridor);
       TimeEvent.Update(Corridor.ࡽ);
       if (Corridor.poemPending && Corridor.poemTimer >= Corridor.poemDelay)
       {
@@ -721,7 +721,7 @@ public class Corridor
         if (!(this.item.instance == null))
           return;
         CorridorPoltergeist poltergeist = Corridor.poltergeists[this.item.poltergeistIndex];
-        GameObject gameObject = UnityEngine.Object.Instantiate(poltergeist.original, new Vector3(this.position, 0.0f, PoltergeistBase.aju), World.so) as GameObject;
+        GameObject gameObject = UnityEngine.Object.Instantiate(poltergeist.original, new Vector3(this.position, 0.0f, PoltergeistBase.rareLightningDistance), World.so) as GameObject;
         gameObject.SetActive(true);
         gameObject.name = level.ToString(World.ࢰ) + "_" + Corridor.poltergeists[this.item.poltergeistIndex].key;
         this.item = new Corridor.CorridorObject(gameObject, this.item.poltergeistIndex, level);

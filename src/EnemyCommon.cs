@@ -187,7 +187,7 @@ public class EnemyCommon
     /// Returns the list index of the first enemy found in any room of the same house as houseIndex,
     /// or -1 if there is none.
     /// </summary>
-    public static int GetIndexByHouse(int houseIndex)
+    public static int GetGhostEnemyIDByRoomID(int houseIndex)
     {
         var list = House.Rooms[houseIndex].GetSameHouseIds(true, false);
         foreach (var id in list)
@@ -289,9 +289,9 @@ public class EnemyCommon
             // StopFearEye restores it.
             chaseObj.aij(Visibility.Layers.LAYER_AI, 0.0f);
 
-            fearEyeGO = UnityEngine.Object.Instantiate(House.poltergeistObjects["fear_eye"], new Vector3(0f, 0f, zBasePos), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
-            fearEyeTransform = fearEyeGO.transform;
-            fearEyeTransform.parent = root;
+            fearEyeGO = UnityEngine.Object.Instantiate(House.poltergeistObjects["fear_eye"], new Vector3(0f, 0f, cameraEnemyZ), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            cameraEnemy = fearEyeGO.transform;
+            cameraEnemy.parent = root;
 
             fearEyeVisibility = fearEyeGO.AddComponent<Visibility>();
             fearEyeVisibility.Renderer = fearEyeGO.renderer;
@@ -313,7 +313,7 @@ public class EnemyCommon
             light.intensity = 0.0f;
             light.shadows = LightShadows.Hard;
             light.shadowStrength = 0.7f;
-            lightGO.transform.parent = fearEyeTransform;
+            lightGO.transform.parent = cameraEnemy;
             lightGO.transform.localPosition = new Vector3(0f, 0.3f, -1.5f);
 
             fearEyeLF = lightGO.AddComponent<LightFade>();
@@ -358,10 +358,10 @@ public class EnemyCommon
     public static GameObject fearEyeGO;
     public static int enemyTypesLen = Enum.GetNames(typeof(EnemyTypes)).Length;
     public static Personage chaseObj;
-    public static Transform fearEyeTransform;
+    public static Transform cameraEnemy;
     private static Visibility fearEyeVisibility;
     private static LightFade fearEyeLF;
-    public static float zBasePos = -0.05f;
+    public static float cameraEnemyZ = -0.05f;
     public static Transform root;
     public static Dictionary<string, EnemyTypes> enemyTypes;
     public static Dictionary<int, float> probability;

@@ -435,7 +435,7 @@ public class Forest
 		RenderSettings.ambientLight = new Color(0.32941177f, 0.32941177f, 0.32941177f);
 		
 		//Calculate environment damage speed
-		if (House.dreamNumber < Midera.FIRST_EVIL_DAY || IS_CREDITS)
+		if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT || IS_CREDITS)
 		{
 			IS_EVIL = false;
 			if (!IS_CREDITS)
@@ -616,12 +616,12 @@ public class Forest
 		if (IS_EVIL)
 		{
 			//Preparing static settings
-			PoltergeistBase.MOVEMENT_CHECK_TIME = POLTERGEIST_HERO_MOVEMENT_CHECK_TIME;
-			PoltergeistBase.HERO_FADE_TIME = POLTERGEIST_HERO_FADE_TIME;
-			PoltergeistBase.SLEEP_TIME = POLTERGEIST_SLEEP_TIME;
-			PoltergeistBase.SANITY_DAMAGE = POLTERGEIST_SANITY_DAMAGE;
-			PoltergeistStatic.DEFAULT_FADE_TIME = POLTERGEIST_DEFAULT_FADE_TIME;
-			PoltergeistStatic.LIFE_TIME = POLTERGEIST_LIFE_TIME;
+			PoltergeistBase.checkTime = POLTERGEIST_HERO_MOVEMENT_CHECK_TIME;
+			PoltergeistBase.disappearTimeMax = POLTERGEIST_HERO_FADE_TIME;
+			PoltergeistBase.sleepTime = POLTERGEIST_SLEEP_TIME;
+			PoltergeistBase.watchTime = POLTERGEIST_SANITY_DAMAGE;
+			PoltergeistStatic.alf = POLTERGEIST_DEFAULT_FADE_TIME;
+			PoltergeistStatic.alg = POLTERGEIST_LIFE_TIME;
 			
 			//Create list
 			POLTERGEISTS_SET = new List<ForestPoltergeist>();
@@ -852,7 +852,7 @@ public class Forest
 		//Delta time
 		PLAY_TIME += Time.deltaTime;
 		WalkingTimeAccumulator += Time.deltaTime;
-		Midera.UPDATE(Midera.STATE);
+		Midera.MoveMidera(Midera.movementRateInForest);
 		TimeEvent.Update(PLAY_TIME);
 
 		//Interpolations
@@ -2613,7 +2613,7 @@ public class Forest
 			OBJECT_DEPTH = LAYERS_DICTIONARY[port][0].LALTITUDE;
 			VISIBILITY = null;
 			POLTERGEIST_CONTROLLER = OBJECT.AddComponent<PoltergeistStatic>();
-			POLTERGEIST_CONTROLLER.WIDTH = POLTERGEISTS_SET[poltergeist_id].POLTERGEIST_WIDTH;
+			POLTERGEIST_CONTROLLER.ࢲ = POLTERGEISTS_SET[poltergeist_id].POLTERGEIST_WIDTH;
 			POLTERGEIST_CONTROLLER.ࡓ = port;
 			int left_position = ACTIVE_LAYER - 1;
 			int alt_left_position = ACTIVE_LAYER - 2;

@@ -393,7 +393,7 @@ public class GameCamera : MonoBehaviour
         if (!TimeEvent.zoomOutTutorialShown && zoomValue >= 0.1f)
             TimeEvent.zoomOutTutorialShown = true;
 
-        if (House.dreamNumber < Midera.differenceCounter)
+        if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
         {
             // MIDERA ROAR
             if (shiftToMideraIsDownside == true)
@@ -571,7 +571,7 @@ public class GameCamera : MonoBehaviour
             eventAfterCameraMove = teId;
             if (eventAfterCameraMove == "room_added")
             {
-                if (House.dreamNumber < Midera.differenceCounter)
+                if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
                     movementLockOnPosZ = 10f;
             }
             else if (eventAfterCameraMove == "main_door_opened")

@@ -173,7 +173,7 @@ public class HUD : GUIBase {
 	}
 
 	void SetParametersRain () {
-		if (House.dreamNumber >= Midera.bloodMinVisitsToActivateHeadache) {
+		if (House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT) {
 			headacheTexture = Resources.Load ("Interface/Bars/headache_tex") as Texture2D;
 			// Unlike SetParameters, this width scales by Screen.width over the base width rather
 			// than heightFactor.
@@ -189,7 +189,7 @@ public class HUD : GUIBase {
 			} else {
 				headacheMaterial.SetFloat ("_Opacity", 1f);
 			}
-			headacheMaterial.SetFloat ("_Threshold", Midera.bloodStartHeadacheThreshold);
+			headacheMaterial.SetFloat ("_Threshold", Midera.movementRate);
 		}
 	}
 
@@ -279,7 +279,7 @@ public class HUD : GUIBase {
 
 		DeleteHints ();
 
-		if (House.dreamNumber >= Midera.bloodMinVisitsToActivateHeadache && headacheTexture == null) {
+		if (House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT && headacheTexture == null) {
 			SetParametersRain ();
 		}
 	}
@@ -497,13 +497,13 @@ public class HUD : GUIBase {
 	}
 
 	private void UpdateParametersRain () {
-		if (House.dreamNumber >= Midera.bloodMinVisitsToActivateHeadache) {
+		if (House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT) {
 			if ((state == States.HOUSE) && House.level == 1 && World.gameCamera.zoomValue >= darknessThreshold) {
 				headacheMaterial.SetFloat ("_Opacity", World.gameCamera.zoomValue);
 			}
 			// The threshold is rescaled by 1.1 / 0.9 in every update, overriding the value set at
 			// start.
-			headacheMaterial.SetFloat ("_Threshold", Midera.bloodStartHeadacheThreshold * 1.1f / 0.9f);
+			headacheMaterial.SetFloat ("_Threshold", Midera.movementRate * 1.1f / 0.9f);
 		}
 	}
 
@@ -550,7 +550,7 @@ public class HUD : GUIBase {
 	private void DrawBlood () {
 		// headacheTexture is loaded only when visits reach the same minimum, so this guard also
 		// avoids drawing a null texture.
-		if (House.dreamNumber >= Midera.bloodMinVisitsToActivateHeadache && Event.current.type.Equals (EventType.Repaint)) {
+		if (House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT && Event.current.type.Equals (EventType.Repaint)) {
 			Graphics.DrawTexture (new Rect (headacheLeft, labelTop, headacheWidth, headacheHeight), headacheTexture, headacheMaterial);
 		}
 	}

@@ -571,7 +571,7 @@ public class Hero : Personage
 		int previousPortalID = PortalCommon.GetPortalIDByRoomID(PreviousRoomID);
 		if (previousPortalID != -1)
 		{
-			PortalCommon.ActivePortals[previousPortalID].Deactivate();
+			PortalCommon.portalsArray[previousPortalID].AlphaOut();
 		}
 		
 		Sounds.ambientAudioSource.clip = null;
@@ -1392,7 +1392,7 @@ public class Hero : Personage
 	{
 		bool isFoccus = false;
 
-		if (PoltergeistCommon.IsEnabled)
+		if (House.poltergeistsEnabled)
 		{
 			RoomCommon.Poltergeist pol = RoomCommon.GetPropertiesByID(CurrentLocationID).Poltergeist;
 			
@@ -1400,11 +1400,11 @@ public class Hero : Personage
 			{
 				if (House.Rooms[CurrentLocationID].IsInteraction == true || IsPoltergeistCanDoOpening == true)
 				{
-					if (House.Rooms[CurrentLocationID].IsActivePoltergeist == false && PoltergeistCommon.CurrentActivePolCount < PoltergeistCommon.ActivePolLimit)
+					if (House.Rooms[CurrentLocationID].IsActivePoltergeist == false && PoltergeistCommon.animatedPoltergeistCount < PoltergeistCommon.animatedPoltergeistMaxCount)
 					{
 						// The cooldown is skipped when no poltergeist is active, so the first one
 						// needs no waiting.
-						if (House.ࡑ - PoltergeistCommon.TimeCounterStartTime > PoltergeistCommon.TimeCounterStopTime || PoltergeistCommon.CurrentActivePolCount == 0)
+						if (House.ࡑ - PoltergeistCommon.animatedPoltergeistStartTime > PoltergeistCommon.animatedPoltergeistCooldown || PoltergeistCommon.animatedPoltergeistCount == 0)
 						{
 							float f = XPos - House.Rooms[CurrentLocationID].x;
 							
@@ -1420,7 +1420,7 @@ public class Hero : Personage
 								if (PoltergeistActivationTimer == -1f && House.PoltergeistChances[pol.TypeID] >= rnd)
 								{
 									IsPoltergeistCanDoOpening = true;
-									PoltergeistActivationTimer = Random.Range(0f, PoltergeistCommon.MaxActivationTime);
+									PoltergeistActivationTimer = Random.Range(0f, PoltergeistCommon.animatedPoltergeistMaxDelayTime);
 									
 									if (World.IsDebugEnabled == true)
 									{
@@ -1462,8 +1462,8 @@ public class Hero : Personage
 		{
 			PoltergeistActivationTimer = -1f;
 			
-			PoltergeistCommon.TimeCounterResetTime = PoltergeistCommon.TimeCounterStartTime = House.ࡑ;
-			PoltergeistCommon.CurrentActivePolCount++;
+			PoltergeistCommon.animatedPoltergeistEndTime = PoltergeistCommon.animatedPoltergeistStartTime = House.ࡑ;
+			PoltergeistCommon.animatedPoltergeistCount++;
 			
 			House.Rooms[CurrentLocationID].ActivatePoltergeist();
 			
@@ -1479,7 +1479,7 @@ public class Hero : Personage
 	{
 		IsInPortalRange = false;
 		
-		if (PortalCommon.ActivePortals[id].CanPlaceStatus == true)
+		if (PortalCommon.portalsArray[id].noMonsters == true)
 		{
 			float f = XPos - House.Rooms[CurrentLocationID].x;
 			
@@ -1496,7 +1496,7 @@ public class Hero : Personage
 	private void HoldLightRepairButton()
 	{
 		// If it's the 1-st time hero holds the button while ghosts are around, play a disappointment phrase.
-		if (WasRepairing == false && EnemyCommon.ListOfEnemys.Count > 0)
+		if (WasRepairing == false && EnemyCommon.enemies.Count > 0)
 		{
 			Sounds.writeBehindGlobalAmbientLog("ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_repair_light_ghost");
 			WasRepairing = true;
@@ -1962,7 +1962,7 @@ public class Hero : Personage
 						TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "opened_main_door", 0f, false, false, false);
 						CanSayMainDoorPhrase = false;
 					}
-					else if (Midera.Progress < 1f)
+					else if (Midera.movementRate < 1f)
 					{
 						ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_FOREST);
 					}
@@ -2244,12 +2244,12 @@ public class Hero : Personage
 		int enemyListID = EnemyCommon.GetGhostEnemyIDByRoomID(CurrentLocationID);
 		if (enemyListID != -1)
 		{
-			if (EnemyCommon.ListOfEnemys[enemyListID].WasCheckingAnimCreated == true)
+			if (EnemyCommon.enemies[enemyListID].WasCheckingAnimCreated == true)
 			{
-				EnemyCommon.DestroyHUDAttantionSign(EnemyCommon.ListOfEnemys[enemyListID]);
+				EnemyCommon.DestroyHUDAttantionSign(EnemyCommon.enemies[enemyListID]);
 			}
 		}
-		else if (PortalCommon.GetActivePortalsCount() > 0 && Random.value <= 0.08f)
+		else if (PortalCommon.CountPortals() > 0 && Random.value <= 0.08f)
 		{
 			Sounds.playContiniousSound(Sounds.audioSource2, "spring_hide_" + World.buildVersion, -1f);
 		}
@@ -2262,7 +2262,7 @@ public class Hero : Personage
 	private void Hiding()
 	{
 		// Fade in an evil eye and evil music
-		EnemyBase enemyObj = EnemyCommon.GetEnemyAndPlaySound(CurrentLocationID, 0.3f);
+		EnemyBase enemyObj = EnemyCommon.GetCloser(CurrentLocationID, 0.3f);
 		
 		if (enemyObj != null && enemyObj.WasCheckingAnimCreated == true && World.gameCamera.cameraMoveState == GameCamera.CameraMoveStates.STILL)
 		{
@@ -2340,10 +2340,10 @@ public class Hero : Personage
 			IsHiding = false;
 			
 			int enemyListID = EnemyCommon.GetGhostEnemyIDByRoomID(CurrentLocationID);
-			if (enemyListID != -1 && EnemyCommon.ListOfEnemys[enemyListID].WasCheckingAnimCreated == true)
+			if (enemyListID != -1 && EnemyCommon.enemies[enemyListID].WasCheckingAnimCreated == true)
 			{
-				EnemyCommon.ListOfEnemys[enemyListID].NeedToTriggerCheckWarning = true;
-				EnemyCommon.DestroyHUDAttantionSigns();
+				EnemyCommon.enemies[enemyListID].NeedToTriggerCheckWarning = true;
+				EnemyCommon.StopFearEye();
 			}
 			else if (World.gameCamera.cameraMoveState != GameCamera.CameraMoveStates.STILL || World.gameCamera.cameraFollowTargetMoveState != GameCamera.CameraMoveStates.STILL)
 			{
@@ -2731,7 +2731,7 @@ public class Hero : Personage
 					Renderer.materials[1].mainTextureOffset = new Vector2(0.75f, 0f);
 				}
 				
-				if (WasInteriorWaitSpoken == false && EnemyCommon.ListOfEnemys.Count > 0)
+				if (WasInteriorWaitSpoken == false && EnemyCommon.enemies.Count > 0)
 				{
 					Sounds.writeBehindGlobalAmbientLog("ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_interior_wait");
 					
@@ -2747,7 +2747,7 @@ public class Hero : Personage
 			
 			if (PortalCloseTimeAccumulator >= PortalCloseTime)
 			{
-				PortalCommon.ActivePortals[CurrentPortalID].Close(House.enemyDiesAfterPortalWasClosed);
+				PortalCommon.portalsArray[CurrentPortalID].Close(House.enemyDiesAfterPortalWasClosed);
 				CurrentPortalID = -1;
 			}
 		}
@@ -2788,7 +2788,7 @@ public class Hero : Personage
 					Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
 				}
 			}
-			else if (PortalCommon.GetHouseExitPortalIDByRoomID(CurrentLocationID) != -1 || EnemyCommon.GetGhostEnemyIDByRoomID(CurrentLocationID) != -1 || EnemyCommon.GetGremgEnemyIDByRoomID(CurrentLocationID) != -1)
+			else if (PortalCommon.FindNearbyPortal(CurrentLocationID) != -1 || EnemyCommon.GetGhostEnemyIDByRoomID(CurrentLocationID) != -1 || EnemyCommon.GetIndexById(CurrentLocationID) != -1)
 			{
 				if (Sounds.endGlobalAmbientAudioVolume != 0f)
 				{

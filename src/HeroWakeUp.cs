@@ -104,7 +104,7 @@ public class HeroWakeUp : MonoBehaviour
 				World.hideSaveinScreen(-1);
 				// The wake sound plays only when the house state equals the Midera stop time and
 				// Midera is not stopped; level 1 uses the home clip.
-				if (!House.isMideraStoped && House.dreamNumber == Midera.mideraIsStoppedTime) {
+				if (!House.isMideraStoped && House.dreamNumber == Midera.ENTER_ROOM_AFTER_COUNT) {
 					SoundPlayDestroy component = World.mainCamera.gameObject.AddComponent<SoundPlayDestroy>();
 					if (House.level == 1) {
 						component.clip = Sounds.sounds["wake_midera_home"];

@@ -265,22 +265,22 @@ public class House
 			}
 			else if(extraSettingsTypes[s] == "portals_list")
 			{
-				PortalCommon.allowedList = extraSettingsTypes[s+1].Split(new char[]{','});
+				PortalCommon.portalFiles = extraSettingsTypes[s+1].Split(new char[]{','});
 				// The single word none in the list means that no portal type is allowed.
-				if(PortalCommon.allowedList[0] == "none")
-					PortalCommon.allowedList = new string[0];
+				if(PortalCommon.portalFiles[0] == "none")
+					PortalCommon.portalFiles = new string[0];
 			}
 			else if(extraSettingsTypes[s] == "portals_count")
 			{
-				PortalCommon.portalsCount = System.Convert.ToInt32(extraSettingsTypes[s+1], World.CULTURE);
+				PortalCommon.maxPortalsOpened = System.Convert.ToInt32(extraSettingsTypes[s+1], World.CULTURE);
 			}
 			else if(extraSettingsTypes[s] == "poltergeists_start_time")
 			{
-				PoltergeistCommon.poltergeistsMinTime = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
+				PoltergeistCommon.akn = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
 			}
 			else if(extraSettingsTypes[s] == "poltergeists_interval")
 			{
-				PoltergeistCommon.poltergeistsInterval = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
+				PoltergeistCommon.ako = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
 			}
 			else if(extraSettingsTypes[s] == "animated_poltergeist_probability_after_play")
 			{
@@ -485,8 +485,8 @@ public class House
 			}
 
 			levelVariables = new Dictionary<string, string>();
-			PoltergeistCommon.poltergeistImages = new Dictionary<string, string>();
-			PoltergeistCommon.poltergeistTypes = new Dictionary<string, PoltergeistCommon.Poltergeist>();
+			PoltergeistCommon.akj = new Dictionary<string, string>();
+			PoltergeistCommon.ࡦ = new Dictionary<string, PoltergeistCommon.Poltergeist>();
 
 			// Defaults are applied first and then overwritten by values for this level, so the
 			// per-level files only need the keys that differ.
@@ -508,7 +508,7 @@ public class House
 
 			if(girlDashenkaAvailable)
 			{
-				Dashenka.Prepare();
+				Dashenka.LoadParams();
 			}
 		}
 
@@ -558,12 +558,12 @@ public class House
 
 				if(poltergeists_v.TryGetValue("poltergeist_hero_movement_check_time", out testVar))
 				{
-					PoltergeistBase.poltergeistHeroMovementCheckTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBase.checkTime = System.Convert.ToSingle(testVar, World.CULTURE);
 				}
 				
 				if(poltergeists_v.TryGetValue("poltergeist_hero_fade_time", out testVar))
 				{
-					PoltergeistBase.poltergeistHeroFadeTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBase.disappearTimeMax = System.Convert.ToSingle(testVar, World.CULTURE);
 				}
 				
 				// This delay is always set to 20 seconds; the file has no key for it.
@@ -572,38 +572,38 @@ public class House
 				// settings for ball poltergeist
 				if(poltergeists_v.TryGetValue("ball_poltergeist_distance_from_hero", out testVar))
 				{
-					PoltergeistBall.distanceFromHero = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBall.rollSpeedXMin = System.Convert.ToSingle(testVar, World.CULTURE);
 				}
 				
 				if(poltergeists_v.TryGetValue("ball_poltergeist_default_fade_time", out testVar))
 				{
-					PoltergeistBall.defaultFadeTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBall.disappearTime = System.Convert.ToSingle(testVar, World.CULTURE);
 				}
 				
 				if(poltergeists_v.TryGetValue("ball_poltergeist_life_time", out testVar))
 				{
-					PoltergeistBall.ballLifeTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBall.ballDisappearTime = System.Convert.ToSingle(testVar, World.CULTURE);
 				}
 				
 				if(poltergeists_v.TryGetValue("ball_poltergeist_stop_time", out testVar))
 				{
-					PoltergeistBall.ballStopMinTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBall.ballStopTime = System.Convert.ToSingle(testVar, World.CULTURE);
 				}
 				
 				// settings for static poltergeist
 				if(poltergeists_v.TryGetValue("static_poltergeist_distance_from_hero", out testVar))
 				{
-					PoltergeistStatic.distanceFromHero = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistStatic.ale = System.Convert.ToSingle(testVar, World.CULTURE);
 				}
 				
 				if(poltergeists_v.TryGetValue("static_poltergeist_default_fade_time", out testVar))
 				{
-					PoltergeistStatic.defaultFadeTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistStatic.alf = System.Convert.ToSingle(testVar, World.CULTURE);
 				}
 				
 				if(poltergeists_v.TryGetValue("static_poltergeist_life_time", out testVar))
 				{
-					PoltergeistStatic.staticLifeTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistStatic.alg = System.Convert.ToSingle(testVar, World.CULTURE);
 				}
 			}
 		}
@@ -871,36 +871,36 @@ public class House
 			Sounds.createContent();
 
 			GameObject enemiesParent = new GameObject("Enemies");
-			EnemyCommon.enemiesParent = enemiesParent.transform;
-			EnemyCommon.enemiesParent.parent = tEnvironment;
+			EnemyCommon.root = enemiesParent.transform;
+			EnemyCommon.root.parent = tEnvironment;
 			EnemyCommon.enemies = new List<EnemyBase>();
 
 			// create portals parent
 			GameObject portalsParent = new GameObject("Portals");
-			PortalCommon.portalsParent = portalsParent.transform;
-			PortalCommon.portalsParent.parent = tEnvironment;
+			PortalCommon.portals = portalsParent.transform;
+			PortalCommon.portals.parent = tEnvironment;
 			PortalCommon.portalsArray = new List<Portal>();
 
 			PoltergeistCommon.animatedPoltergeistWasCreated = false;
 			PoltergeistCommon.animatedPoltergeistCount = 0;
 			PoltergeistCommon.animatedPoltergeistStartTime = PoltergeistCommon.animatedPoltergeistEndTime = -1000f;
-			PoltergeistCommon.poltergeistsStartTime = 1000f;
+			PoltergeistCommon.ࢮ = 1000f;
 
 			// create poltergeists parent
 			GameObject poltergeistsParent = new GameObject("Poltergeists");
-			PoltergeistCommon.poltergeistsParent = poltergeistsParent.transform;
-			PoltergeistCommon.poltergeistsParent.parent = tEnvironment;
-			PoltergeistCommon.poltergeists = new List<PoltergeistBase>();
+			PoltergeistCommon.akm = poltergeistsParent.transform;
+			PoltergeistCommon.akm.parent = tEnvironment;
+			PoltergeistCommon.akk = new List<PoltergeistBase>();
 			
-			PoltergeistCommon.lastPoltergeistTypeIndex = -1;
-			PoltergeistCommon.poltergeistsStandingTime = 0f;
+			PoltergeistCommon.akp = -1;
+			PoltergeistCommon.akq = 0f;
 
 			// corridor and enemies move settings
 			float levelProcess = (dreamNumber-1) * 1f / Corridor.atp;
 			Corridor.chance_to_return = Corridor.atn + (Corridor.ato - Corridor.atn) * levelProcess;
 			EnemyCommon.enemyMoveSpeed = EnemyCommon.enemyMinMoveSpeed + (EnemyCommon.enemyMaxMoveSpeed - EnemyCommon.enemyMinMoveSpeed) * levelProcess;
 
-			PortalCommon.RemovePortals();
+			PortalCommon.SetPortals();
 
 			if(World.mapGo == null)
 			{
@@ -937,7 +937,7 @@ public class House
 
 			if (girlDashenkaAvailable)
 			{
-				Dashenka.SetupImages();
+				Dashenka.CreatePoint();
 			}
 
 			RoomLight.wasAlwaysLight = false;
@@ -959,7 +959,7 @@ public class House
 
 				if(dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
 				{
-					Midera.ShowIfTutorial(0);
+					Midera.Create(0);
 				}
 
 				if(dreamNumber == 3)
@@ -1042,7 +1042,7 @@ public class House
 		ࡑ += Time.deltaTime;
 
 		if(level != 1)
-			Midera.RestPoltergeists(Midera.ENEMY_FADE_TIME);
+			Midera.MoveMidera(Midera.movementRateInOtherHouse);
 
 		TimeEvent.Update(ࡑ);
 
@@ -1089,7 +1089,7 @@ public class House
 			PoltergeistCommon.Update();
 		
 		if(girlDashenkaAvailable && Dashenka == null)
-			Dashenka.Create();
+			Dashenka.UpdateDashenka();
 
 		if(level != 1 && EnemyCommon.enemies.Count > 0)
 		{
@@ -1349,7 +1349,7 @@ public class House
 		{
 			if(EnemyCommon.enemies[i].model != null)
 			{
-				if(Rooms[EnemyCommon.enemies[i].roomID].lightState != Room.LightStates.ON)
+				if(Rooms[EnemyCommon.enemies[i].CurrentLocationID].lightState != Room.LightStates.ON)
 				{
 					// An enemy in the dark room where the hero is hiding is left as it is.
 					if(!(EnemyCommon.enemies[i].CurrentLocationID == World.hero.CurrentLocationID && World.hero.IsHiding))
@@ -1375,7 +1375,7 @@ public class House
 					}
 				}
 				
-				if(Rooms[EnemyCommon.enemies[i].roomID].lightState == Room.LightStates.ON)
+				if(Rooms[EnemyCommon.enemies[i].CurrentLocationID].lightState == Room.LightStates.ON)
 				{
 					// A fade that is already running towards 0 is left alone, so it is not
 					// restarted every frame.
@@ -1387,19 +1387,19 @@ public class House
 			}
 		}
 
-		for (int i=0; i<PoltergeistCommon.poltergeists.Count; i++)
+		for (int i=0; i<PoltergeistCommon.akk.Count; i++)
 		{
-			if(PoltergeistCommon.poltergeists[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_SMALL || PoltergeistCommon.poltergeists[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_BIG)
+			if(PoltergeistCommon.akk[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_SMALL || PoltergeistCommon.akk[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_BIG)
 			{
-				if(Rooms[PoltergeistCommon.poltergeists[i].roomIndex].lightState == Room.LightStates.ON)
+				if(Rooms[PoltergeistCommon.akk[i].CurrentLocationID].lightState == Room.LightStates.ON)
 				{
-					if(PoltergeistCommon.poltergeists[i].currentState != Visibility.VisibilityStates.CHANGE || PoltergeistCommon.poltergeists[i].invisibility != 0f)	// keep in mind last change!
-						PoltergeistCommon.poltergeists[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, 0f, PoltergeistBase.poltergeistHeroFadeTime);
+					if(PoltergeistCommon.akk[i].state != Visibility.VisibilityStates.CHANGE || PoltergeistCommon.akk[i].visibility != 0f)	// keep in mind last change!
+						PoltergeistCommon.akk[i].FadeTo(Visibility.Layers.LAYER_WORLD, 0f, PoltergeistBase.disappearTimeMax);
 				}
 				else
 				{
-					if(PoltergeistCommon.poltergeists[i].currentState != Visibility.VisibilityStates.CHANGE || PoltergeistCommon.poltergeists[i].invisibility != 1f)	// keep in mind last change!
-						PoltergeistCommon.poltergeists[i].SetInvisibility(Visibility.Layers.LAYER_WORLD, 1f, PoltergeistBase.poltergeistHeroFadeTime);
+					if(PoltergeistCommon.akk[i].state != Visibility.VisibilityStates.CHANGE || PoltergeistCommon.akk[i].visibility != 1f)	// keep in mind last change!
+						PoltergeistCommon.akk[i].FadeTo(Visibility.Layers.LAYER_WORLD, 1f, PoltergeistBase.disappearTimeMax);
 				}
 			}
 		}

@@ -38,7 +38,7 @@ public class Lightning
   /* Call it all and forget */
   public static bool CallLightning(int lightningType, bool withSound)
   {
-    if (EnemyCommon.spirit == null)
+    if (EnemyCommon.chaseObj == null)
     {
       // Picks a 1-based curve number, from 1 to frames.Count inclusive. frames must be loaded,
       // because it stays null if loading fails.

@@ -15,7 +15,7 @@ public class Midera : MonoBehaviour
 	private static float movementRateRandomIntervaleMin;
 	private static int movementRateMin;
 	private static int movementRateMax;
-	public static int mideraIsStoppedTime;
+	public static int ENTER_ROOM_AFTER_COUNT;
 	
 	public static float movementRateInForest;
 	public static float movementRateInCorridor;
@@ -57,11 +57,11 @@ public class Midera : MonoBehaviour
 	{
 		// Random.Range with ints excludes the upper bound, so the +1 makes the configured max
 		// reachable.
-		mideraIsStoppedTime = Random.Range(movementRateMin, movementRateMax + 1);
+		ENTER_ROOM_AFTER_COUNT = Random.Range(movementRateMin, movementRateMax + 1);
 		movementRate = 0f;
 		
 		if (World.isTestTetris) {
-			mideraIsStoppedTime = 5;
+			ENTER_ROOM_AFTER_COUNT = 5;
 		}
 	}
 	
@@ -92,11 +92,11 @@ public class Midera : MonoBehaviour
 		}
 		
 		// The view is refreshed at the stop time or when the rate crosses 0.45 or first reaches 1.
-		if (House.dreamNumber == mideraIsStoppedTime || lastMovementRate < movementRateRandomIntervaleMin && movementRate >= movementRateRandomIntervaleMin || lastMovementRate < 1 && movementRate == 1) {
+		if (House.dreamNumber == ENTER_ROOM_AFTER_COUNT || lastMovementRate < movementRateRandomIntervaleMin && movementRate >= movementRateRandomIntervaleMin || lastMovementRate < 1 && movementRate == 1) {
 			World.gameCamera.playRoarOnRoomAdded = true;
 		}
 		
-		if (House.dreamNumber > mideraIsStoppedTime && World.isMideraAlive) {
+		if (House.dreamNumber > ENTER_ROOM_AFTER_COUNT && World.isMideraAlive) {
 			World.logger.WriteLine("House time is " + Mathf.Round(House.ࡑ).ToString(World.invariantCultureInfo) + " sec, corridor time is " + Mathf.Round(Corridor.ࡽ).ToString(World.invariantCultureInfo) + " sec, forest time is " + Mathf.Round(Forest.PLAY_TIME).ToString(World.invariantCultureInfo) + " sec.", false);
 		}
 		World.logger.WriteLine("Midera movement rate is " + movementRate.ToString(World.cc) + ".", false);
@@ -122,12 +122,12 @@ public class Midera : MonoBehaviour
 			k = corridorScaleXZ - maxKchangeBy;
 		}
 		
-		// Type 1 always gets a level suffix, type 2 only on the winter level.
+		// Type 1 always gets a season suffix, type 2 only in winter.
 		string path = "Midera" + _type.ToString(World.cc) + "/midera" + _type.ToString(World.cc);
 		if (_type == 1) {
-			path = path + "_" + House.level;
-		} else if (_type == 2 && House.level == "winter") {
-			path = path + "_" + House.level;
+			path = path + "_" + House.levelSeason;
+		} else if (_type == 2 && House.levelSeason == "winter") {
+			path = path + "_" + House.levelSeason;
 		}
 		// Rotated 180° about Y so the creature faces the camera.
 		_midera = Instantiate(Resources.Load("Personage/" + path), new Vector3(0, 0, zPos), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
@@ -154,7 +154,7 @@ public class Midera : MonoBehaviour
 	/// </param>
 	public static void MoveMidera(float movementTime)
 	{
-		if (House.dreamNumber >= mideraIsStoppedTime) {
+		if (House.dreamNumber >= ENTER_ROOM_AFTER_COUNT) {
 			// The rate rises by a fraction of movementTime per frame and is capped at 1; with 66
 			// s, it takes 66 s to reach 1.
 			movementRate += Time.deltaTime / movementTime;

@@ -23,6 +23,13 @@ public class PoltergeistCommon {
 	public static float ࡴ;															// House time since new rooms are added (for poltergeists to appear VIP observers)
 	public static int akp = -1;															// Current 'broken light' poltergeist room
 	public static bool ࡖ;																// Is it time for a poltergeist?
+	public static float animatedPoltergeistCooldown;									// Min house time between animated (interior) poltergeist activations
+	public static int animatedPoltergeistMaxCount;										// Max number of animated poltergeists active at once
+	public static float animatedPoltergeistMaxDelayTime;								// Max random delay before an animated poltergeist is activated
+	public static int animatedPoltergeistCount;											// Number of animated poltergeists activated in this house
+	public static float animatedPoltergeistStartTime;									// House time of the last animated poltergeist activation (cooldown start)
+	public static float animatedPoltergeistEndTime;										// House time the activation timer was last reset
+	public static bool animatedPoltergeistWasCreated;									// Cleared when a house starts
 	
 	// Possible poltergeists
 	public enum Poltergeists {
@@ -52,7 +59,7 @@ public class PoltergeistCommon {
 	}
 
 	// Set poltergeist probabilities manualy (for testing)
-	public static void akv (string ptgs) {
+	public static void SetPoltergeistImages (string ptgs) {
 		string[] ptgsArr = ptgs.Split(';');
 		
 		// Entries come in name;value pairs; a trailing unpaired name is ignored, and a name only
@@ -64,7 +71,7 @@ public class PoltergeistCommon {
 	}
 
 	// Calculate next occurence date of all poltergeists
-	public static void akw () {
+	public static void CreatePoltergeistsVariation () {
 		// Each probability string is "weight,minTime". Entries whose scaled weight is zero or
 		// negative get no schedule entry at all, so they never fire.
 		foreach (KeyValuePair<string, string> ptg in akj) {
@@ -173,7 +180,7 @@ public class PoltergeistCommon {
 						|| ࡦ.ElementAt(i).Key == "leaves_man_4"  || ࡦ.ElementAt(i).Key == "leaves_man_5" || ࡦ.ElementAt(i).Key == "masks"
 						|| ࡦ.ElementAt(i).Key == "sack_man" || ࡦ.ElementAt(i).Key == "spider_ptg") {
 						string name = ࡦ.ElementAt(i).Key;
-						poltergeistIsOccured = akz(name);
+						poltergeistIsOccured = DynamicPoltergeist(name);
 					}
 					
 					// Save time
@@ -309,13 +316,13 @@ public class PoltergeistCommon {
 			if (ballGhostPoint.ࢽ != -1 && !ࢴ(World.hero.CurrentLocationID, true)) {
 				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.ࢽ.ToString(World.ࢰ) + ").");				
 				// The floor height is taken as level index ࣆ times 2.5.
-				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.ࢽ].ࡊ + ballGhostPoint.aeu, House.Rooms[ballGhostPoint.ࢽ].ࣆ * 2.5f + ball_distance, PoltergeistBase.aju);																																			// Ball is situated at predefined distance from floor
+				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.ࢽ].ࡊ + ballGhostPoint.aeu, House.Rooms[ballGhostPoint.ࢽ].ࣆ * 2.5f + ball_distance, PoltergeistBase.rareLightningDistance);																																			// Ball is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.poltergeistObjects[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
 				g.transform.parent = akm;
 				g.name = "ptg_ball";
 				PoltergeistBall script = g.AddComponent<PoltergeistBall>();
-				script.ࡀ = ptgEnum;
-				script.ࢣ = ball_distance;
+				script.type = ptgEnum;
+				script.radius = ball_distance;
 				script.CurrentLocationID = ballGhostPoint.ࢽ;
 				akk.Add(script);
 				return true;
@@ -390,12 +397,12 @@ public class PoltergeistCommon {
 			HouseBuilder.RoomPoint staticGhostPoint = PathFinding.GetPointForEnemyIntoBrick(House.Rooms, hero, deltaDir, dist, -1 * World.hero.Direction);
 			if (staticGhostPoint.ࢽ != -1 && !ࢴ(staticGhostPoint.ࢽ, true)) {
 				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
-				Vector3 pos = new Vector3(House.Rooms[staticGhostPoint.ࢽ].ࡊ + staticGhostPoint.aeu, House.Rooms[staticGhostPoint.ࢽ].ࣆ * 2.5f + PoltergeistStatic.ald, PoltergeistBase.aju);	// Static poltergeist is situated at predefined distance from floor
+				Vector3 pos = new Vector3(House.Rooms[staticGhostPoint.ࢽ].ࡊ + staticGhostPoint.aeu, House.Rooms[staticGhostPoint.ࢽ].ࣆ * 2.5f + PoltergeistStatic.ald, PoltergeistBase.rareLightningDistance);	// Static poltergeist is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.poltergeistObjects[ptgName], pos, World.identity);
 				g.transform.parent = akm;
 				g.name = ptgName;
 				PoltergeistStatic script = g.AddComponent<PoltergeistStatic>();
-				script.ࡀ = ptgEnum;
+				script.type = ptgEnum;
 				script.CurrentLocationID = staticGhostPoint.ࢽ;
 				script.ࢲ = dist;
 				akk.Add(script);

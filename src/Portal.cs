@@ -145,7 +145,7 @@ public class Portal : Personage
  
   private void Update()
   {
-    if(!pause)
+    if(!World.musicMode)
     {
       if(states == States.GROW) Grow();
       if(states == States.BEFORE_OPEN) UpdateBeforeOpen();
@@ -215,7 +215,7 @@ public class Portal : Personage
       if(House.Rooms[CurrentLocationID].lightState != Room.LightStates.BROKEN)
       {
         RoomLight.BreakLight(CurrentLocationID, Sounds.audioSource2);
-        PoltergeistCommon.timeInHouse = House.ࡑ;
+        PoltergeistCommon.akq = House.ࡑ;
 		if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToOpen) + " seconds. Light was broken in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
       }
       else
@@ -330,7 +330,7 @@ public class Portal : Personage
       RoomDoor.UpdateVariables();
     }
     timeToBlink = UnityEngine.Random.Range(5, 10);
-    PoltergeistCommon.timeInHouse = House.ࡑ;
+    PoltergeistCommon.akq = House.ࡑ;
 	
 	Sounds.play(Sounds.audioSource2, Sounds.sounds["portal_open"], -1, true);
   }
@@ -382,7 +382,7 @@ public class Portal : Personage
     else
     {
       // The monster spawns at the portal's room-local x, matching the quad offset.
-      enemyRef = EnemyCommon.GetEnemy(enemyType, CurrentLocationID, XPos - roomStartPosX, enemyDesc);
+      enemyRef = EnemyCommon.Create(enemyType, CurrentLocationID, XPos - roomStartPosX, enemyDesc);
       GoIdle();
     }
   }

@@ -19,7 +19,7 @@ public class PortalCommon
     {
       foreach(KeyValuePair<string, int> pair in World.enemyDistricts)
       {
-        if(EnemyCommon.classes.ContainsKey(pair.Key) && pair.Value <= House.dreamNumber)
+        if(EnemyCommon.enemyTypes.ContainsKey(pair.Key) && pair.Value <= House.dreamNumber)
         {
           enemyList.Add(pair.Key);
         }
@@ -94,7 +94,7 @@ public class PortalCommon
           {
             // Non-none names must be keys in EnemyCommon.classes or the lookup throws.
             World.ReadFile("enemies/" + enemyName, enemyDesc, string.Empty, false);
-            portal.enemyType = EnemyCommon.classes[enemyName];
+            portal.enemyType = EnemyCommon.enemyTypes[enemyName];
           }
           portal.enemyDesc = enemyDesc;
           portalsArray.Add(portal);
@@ -197,7 +197,7 @@ public class PortalCommon
     }
   }
   
-  public static int IfPortalInRoom(int roomIndex)
+  public static int GetPortalIDByRoomID(int roomIndex)
   {
     int portalIndex = House.Rooms[roomIndex].portalIndex;
     if(portalIndex != -1)
@@ -218,7 +218,7 @@ public class PortalCommon
     List<int> nearbyRooms = House.Rooms[roomIndex].FindConnection(true, false);
     foreach(int nearbyRoom in nearbyRooms)
     {
-      int j = IfPortalInRoom(nearbyRoom);
+      int j = GetPortalIDByRoomID(nearbyRoom);
       if(j != -1)
       {
         return j;

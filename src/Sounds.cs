@@ -407,7 +407,7 @@ public class Sounds
 				{
 					Sounds.addSound("diary_lost", 0f, true);
 				}
-				if (House.level == Midera.midera3rdApartment)
+				if (House.level == Midera.ENTER_ROOM_AFTER_COUNT)
 				{
 					Sounds.addSound("wake_midera_home", 0f, true);
 				}
@@ -436,7 +436,7 @@ public class Sounds
 				Sounds.addSoundSet("teleport", 2, 0, 0f, true);
 				Sounds.addSoundSet("twin_appeared_" + World.buildVersion, 4, 0, 10f, true);
 				Sounds.addSoundSet("violin", 8, 0, 0f, true);
-				if (House.level < Midera.midera3rdApartment)
+				if (House.level < Midera.ENTER_ROOM_AFTER_COUNT)
 				{
 					string text = "before_midera_" + World.buildVersion;
 					Sounds.addSoundSet(text, Sounds.maxSoundPack1RU[text], Sounds.maxSoundPack1EN[text], 0f, true);

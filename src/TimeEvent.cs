@@ -471,7 +471,7 @@ public class TimeEvent {
             else if (delayedEvents[i].type == EventTypes.PHRASE_ZOOM) {
                 float num = 0.5f;
                 // The room_added zoom uses 3 instead of 0.5 while House.ࢾ is below Midera.ࢼ.
-                if (delayedEvents[i].name == "room_added" && House.dreamNumber < Midera.ࢼ) {
+                if (delayedEvents[i].name == "room_added" && House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT) {
                     num = 3f;
                 }
 
@@ -537,7 +537,7 @@ public class TimeEvent {
                 continue;
             }
 
-            int num = PortalCommon.ࡅ();
+            int num = PortalCommon.CountPortals();
             // NO_PORTAL needs a result of 0 from PortalCommon.ࡅ and PORTAL needs a non-zero one.
             if (phrase.portal != PortalTypes.ANY && (phrase.portal != PortalTypes.NO_PORTAL || num != 0) && (phrase.portal != PortalTypes.PORTAL || num == 0)) {
                 continue;

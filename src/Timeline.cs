@@ -200,16 +200,16 @@ public class Timeline : GUIBase
     {
         // Houses and eyes alternate along the first EyeScale (0.4) of the path. With 3 levels the
         // step is 0.4/5 = 0.08, giving houses at 0.08, 0.24, 0.40 and eyes at 0.16, 0.32.
-        float step = EyeScale / (Midera.ࢼ * 2 - 1);
+        float step = EyeScale / (Midera.ENTER_ROOM_AFTER_COUNT * 2 - 1);
         Houses = new List<LinePoint>();
         Eyes = new List<LinePoint>();
-        for (int i = 0; i < Midera.ࢼ * 2; i += 2)
+        for (int i = 0; i < Midera.ENTER_ROOM_AFTER_COUNT * 2; i += 2)
         {
             int level = Mathf.RoundToInt(i / 2f);
             float angle;
             // The last house always faces forward (angle 0). The others are flipped 180 degrees at
             // random, about half the time.
-            if (level == Midera.ࢼ - 1 || 0.5f <= Random.value)
+            if (level == Midera.ENTER_ROOM_AFTER_COUNT - 1 || 0.5f <= Random.value)
             {
                 angle = 0f;
             }
@@ -220,7 +220,7 @@ public class Timeline : GUIBase
             Houses.Add(new LinePoint(step * (i + 1), LinePointTypes.HOUSE, angle, -1));
             // Each level has one eye after it except the last, so Eyes.Count is always
             // Houses.Count - 1 here.
-            if (level < Midera.ࢼ - 1)
+            if (level < Midera.ENTER_ROOM_AFTER_COUNT - 1)
             {
                 Eyes.Add(new LinePoint(step * (i + 2), LinePointTypes.EYE, 0f, -1));
             }
@@ -340,14 +340,14 @@ public class Timeline : GUIBase
         {
             // Reaching the house one past the last generated level adds one more house and eye
             // just beyond ExtraLevelsStart.
-            if (House.dreamNumber == Midera.ࢼ && action == ScreenDarken.Actions.GO_TO_HOUSE)
+            if (House.dreamNumber == Midera.ENTER_ROOM_AFTER_COUNT && action == ScreenDarken.Actions.GO_TO_HOUSE)
             {
                 Houses.Add(new LinePoint(ExtraLevelsStart + 2f * ExtraPointStep, LinePointTypes.HOUSE, 0f, -1));
                 Eyes.Add(new LinePoint(ExtraLevelsStart + ExtraPointStep, LinePointTypes.EYE, 0f, -1));
             }
-            else if (House.dreamNumber > Midera.ࢼ)
+            else if (House.dreamNumber > Midera.ENTER_ROOM_AFTER_COUNT)
             {
-                float position = ExtraLevelsStart + Midera.aak * extraLevelStep;
+                float position = ExtraLevelsStart + Midera.movementRate * extraLevelStep;
                 if (action == ScreenDarken.Actions.GO_TO_HOUSE)
                 {
                     // Keeps new houses at least 0.05 of the path beyond the previous one, so

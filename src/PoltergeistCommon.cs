@@ -100,7 +100,7 @@ public class PoltergeistCommon {
 				if (exactBehaviour)
 					return true;
 
-				if (House.Rooms[r].aqb == Room.LightStates.ON) {													// Make invisible
+				if (House.Rooms[r].LightState == Room.LightStates.ON) {													// Make invisible
 					// visibility equal to 1 is the fully visible state; only then is a full fade-out with map
 					// and dialog refresh done, otherwise just a partial fade-out.
 					if (akk[i].visibility == 1f) {
@@ -218,7 +218,7 @@ public class PoltergeistCommon {
 		// Find room index with light turned on
 		List<int> ligths = new List<int>();
 		for (int i = 0; i < House.Rooms.Count; i++) {
-			if (House.Rooms[i].aqb == Room.LightStates.ON)
+			if (House.Rooms[i].LightState == Room.LightStates.ON)
 				ligths.Add(i);
 		}
 		
@@ -275,7 +275,7 @@ public class PoltergeistCommon {
 		Sounds.Audio caveFullOfSnakesSfx;
 		
 		// Play with 'attacked by rats' audio (if hero is in 'rats' level)
-		if (House.Rooms[World.hero.CurrentLocationID].aqa == "ub2") {
+		if (House.Rooms[World.hero.CurrentLocationID].interior_name == "ub2") {
 			List<Sounds.Audio> extraSounds = new List<Sounds.Audio>();
 			extraSounds.Add(Sounds.sounds["bathroom_rats"]);
 			caveFullOfSnakesSfx = Sounds.getRandomSound("scary_house", null, extraSounds);
@@ -306,29 +306,29 @@ public class PoltergeistCommon {
 			}
 		    
 		    // Get room aray and one of valid point 'far enought' to spawn scary ball (enought to not scare the hero when appear)
-			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.hero.CurrentLocationID, World.hero.XPos - House.Rooms[World.hero.CurrentLocationID].ࡊ);
+			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.hero.CurrentLocationID, World.hero.XPos - House.Rooms[World.hero.CurrentLocationID].WorldPositionX);
 			// The search radius scales with the shared static spacing value; ball_distance doubles
 			// as the ball's height above the floor.
 			float dist = 6f * PoltergeistStatic.ale;
 			HouseBuilder.RoomPoint ballGhostPoint = PathFinding.GetPointForEnemyIntoBrick(House.Rooms, hero, dist, ball_distance);
 			// Unlike static poltergeists, this checks the hero's room, not the spawn room, for an
 			// existing poltergeist.
-			if (ballGhostPoint.ࢽ != -1 && !ࢴ(World.hero.CurrentLocationID, true)) {
-				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.ࢽ.ToString(World.ࢰ) + ").");				
+			if (ballGhostPoint.roomID != -1 && !ࢴ(World.hero.CurrentLocationID, true)) {
+				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.roomID.ToString(World.ࢰ) + ").");				
 				// The floor height is taken as level index ࣆ times 2.5.
-				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.ࢽ].ࡊ + ballGhostPoint.aeu, House.Rooms[ballGhostPoint.ࢽ].ࣆ * 2.5f + ball_distance, PoltergeistBase.rareLightningDistance);																																			// Ball is situated at predefined distance from floor
+				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.roomID].WorldPositionX + ballGhostPoint.localX, House.Rooms[ballGhostPoint.roomID].ࣆ * 2.5f + ball_distance, PoltergeistBase.rareLightningDistance);																																			// Ball is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.poltergeistObjects[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
 				g.transform.parent = akm;
 				g.name = "ptg_ball";
 				PoltergeistBall script = g.AddComponent<PoltergeistBall>();
 				script.type = ptgEnum;
 				script.radius = ball_distance;
-				script.CurrentLocationID = ballGhostPoint.ࢽ;
+				script.CurrentLocationID = ballGhostPoint.roomID;
 				akk.Add(script);
 				return true;
 			}
 			if (World.ࢿ)
-				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has not occured because of lack of space (room " + ballGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
+				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has not occured because of lack of space (room " + ballGhostPoint.roomID.ToString(World.ࢰ) + ").");
 		}
 		else {
 			if (World.ࢿ)
@@ -390,26 +390,26 @@ public class PoltergeistCommon {
 
 		if (World.hero.State == Hero.States.NORMAL) {
 		    // Get room aray and one of valid point near wall to align poltergeist mesh (do not align poltergeist in small forbidden room index zone)
-			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.hero.CurrentLocationID, World.hero.XPos - House.Rooms[World.hero.CurrentLocationID].ࡊ);
+			HouseBuilder.RoomPoint hero = new HouseBuilder.RoomPoint(World.hero.CurrentLocationID, World.hero.XPos - House.Rooms[World.hero.CurrentLocationID].WorldPositionX);
 			float deltaDir = 6f * PoltergeistStatic.ale;
 			// The hero's facing is negated so the spawn point is searched for on the side the hero
 			// is not looking toward.
 			HouseBuilder.RoomPoint staticGhostPoint = PathFinding.GetPointForEnemyIntoBrick(House.Rooms, hero, deltaDir, dist, -1 * World.hero.Direction);
-			if (staticGhostPoint.ࢽ != -1 && !ࢴ(staticGhostPoint.ࢽ, true)) {
-				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
-				Vector3 pos = new Vector3(House.Rooms[staticGhostPoint.ࢽ].ࡊ + staticGhostPoint.aeu, House.Rooms[staticGhostPoint.ࢽ].ࣆ * 2.5f + PoltergeistStatic.ald, PoltergeistBase.rareLightningDistance);	// Static poltergeist is situated at predefined distance from floor
+			if (staticGhostPoint.roomID != -1 && !ࢴ(staticGhostPoint.roomID, true)) {
+				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.roomID.ToString(World.ࢰ) + ").");
+				Vector3 pos = new Vector3(House.Rooms[staticGhostPoint.roomID].WorldPositionX + staticGhostPoint.localX, House.Rooms[staticGhostPoint.roomID].ࣆ * 2.5f + PoltergeistStatic.ald, PoltergeistBase.rareLightningDistance);	// Static poltergeist is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.poltergeistObjects[ptgName], pos, World.identity);
 				g.transform.parent = akm;
 				g.name = ptgName;
 				PoltergeistStatic script = g.AddComponent<PoltergeistStatic>();
 				script.type = ptgEnum;
-				script.CurrentLocationID = staticGhostPoint.ࢽ;
+				script.CurrentLocationID = staticGhostPoint.roomID;
 				script.ࢲ = dist;
 				akk.Add(script);
 				return true;
 			}
 			if (World.ࢿ)
-				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has not occured because of lack of space (room " + staticGhostPoint.ࢽ.ToString(World.ࢰ) + ").");
+				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has not occured because of lack of space (room " + staticGhostPoint.roomID.ToString(World.ࢰ) + ").");
 		}
 		else {
 			if (World.ࢿ)
@@ -454,7 +454,7 @@ public class PoltergeistCommon {
 					i = UnityEngine.Random.value;
 				}
 				// Inverse-CDF sampling with a base-10 log: with i = 0.9 and alb = 0.3, interval is
-				// -1 / -0.3, about 3.33 seconds. Zero alb is excluded because akw only builds
+				// -1 / -0.3, about 3.33 seconds. Zero alb is excluded because CreatePoltergeistsVariation only builds
 				// entries with a positive weight.
 				interval = Mathf.Log10(1f - i) / -alb;
 				

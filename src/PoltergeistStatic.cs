@@ -13,7 +13,7 @@ public class PoltergeistStatic : PoltergeistBase {
     void Awake () {
         CommonInAwake();
 
-        // Total lifetime starts from the shared alg value; the observation countdown ࡨ is seeded
+        // Total lifetime starts from the shared alg value; the observation countdown time is seeded
         // in Start.
         timeout = alg;
         isStaySoundPlayed = false;
@@ -23,7 +23,7 @@ public class PoltergeistStatic : PoltergeistBase {
 		if (World.rx == World.States.HOUSE)
             gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
             
-        if (World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].aqb == Room.LightStates.ON) {
+        if (World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON) {
 			aij(Visibility.Layers.LAYER_AI, 0f);
             WatchModeOn();
         }
@@ -43,7 +43,7 @@ public class PoltergeistStatic : PoltergeistBase {
 
             // The "too long stay" sound plays once per poltergeist, only while the hero shares its
             // room and the light there is not on.
-            if (!isStaySoundPlayed && World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].aqb != Room.LightStates.ON && CurrentLocationID == World.hero.CurrentLocationID)
+            if (!isStaySoundPlayed && World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON && CurrentLocationID == World.hero.CurrentLocationID)
                 Sounds.checkViolin(this, ref isStaySoundPlayed, "ghost_to_long_stay");
 		}
 
@@ -86,7 +86,7 @@ public class PoltergeistStatic : PoltergeistBase {
             // from triggering a bump.
             if (dist < ࢲ - 0.1f) {                                   // Hero is close
                 // Play disappear sound (in house only when light is not on)
-                if (World.gameState != World.States.HOUSE || World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].aqb != Room.LightStates.ON)
+                if (World.gameState != World.States.HOUSE || World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON)
                     Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("poltergeist_disappear"), -1f, true);
 
                 if (World.rx == World.States.HOUSE) {		            // Timeout with dialog text
@@ -102,7 +102,7 @@ public class PoltergeistStatic : PoltergeistBase {
                     
                 // Achievement
                 forceCount += 1;
-                // Achievements fire exactly at the 1st and 10th bump; the counter ࣆ keeps
+                // Achievements fire exactly at the 1st and 10th bump; the counter forceCount keeps
                 // increasing past that.
                 if (forceCount == 1)
                     Achievements.UnlockAchievement("POYAVLYASHKA");

@@ -470,7 +470,7 @@ public class TimeEvent {
             }
             else if (delayedEvents[i].type == EventTypes.PHRASE_ZOOM) {
                 float num = 0.5f;
-                // The room_added zoom uses 3 instead of 0.5 while House.ࢾ is below Midera.ࢼ.
+                // The room_added zoom uses 3 instead of 0.5 while House.dreamNumber is below Midera.ENTER_ROOM_AFTER_COUNT.
                 if (delayedEvents[i].name == "room_added" && House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT) {
                     num = 3f;
                 }
@@ -479,7 +479,7 @@ public class TimeEvent {
                     House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
                 }
 
-                House.Rooms[World.hero.CurrentLocationID].aqw(World.hero.ClockObjectName, false, false);
+                House.Rooms[World.hero.CurrentLocationID].HighlightInteriorObject(World.hero.ClockObjectName, false, false);
                 World.gameCamera.MoveTo(delayedEvents[i].position.x, delayedEvents[i].position.y, delayedEvents[i].position.z, num, true, 2f, delayedEvents[i].name);
                 Sounds.play(Sounds.audioSource2, Sounds.sounds["camera_fly"], -1f, true);
             }

@@ -1049,7 +1049,7 @@ public class Console : MonoBehaviour
 
 				// Uses the room the player is standing in; the console closes only when that room
 				// actually started a poltergeist.
-				if(House.Rooms[World.hero.CurrentLocationID].RunPoltergeist())
+				if(House.Rooms[World.hero.CurrentLocationID].ActivatePoltergeist())
 				{
 					if(enabled)
 						Switch();

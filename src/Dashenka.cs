@@ -115,7 +115,7 @@ public class Dashenka : Personage
       if (House.Dashenka.CurrentLocationID == currentRoom)
       {
         
-        if (House.Rooms[currentRoom].lightState == Room.LightStates.ON)
+        if (House.Rooms[currentRoom].LightState == Room.LightStates.ON)
         {
           // Light on in her room: she fades out and returns to ABSENT without sleeping or
           // triggering the diary.
@@ -216,18 +216,18 @@ public class Dashenka : Personage
 
     else
     {
-      randomDeltaX = House.Rooms[CurrentLocationID].GetWidth() - 0.6f;
+      randomDeltaX = House.Rooms[CurrentLocationID].GetRoomLength() - 0.6f;
     }
 
-    XPos = House.Rooms[CurrentLocationID].cNumB + randomDeltaX;
+    XPos = House.Rooms[CurrentLocationID].WorldPositionX + randomDeltaX;
 
     // Height comes from the room's cEnd times 2.5, so rooms that share a cEnd share a ghost
     // height.
-    YPos = House.Rooms[CurrentLocationID].cEnd * 2.5f;
+    YPos = House.Rooms[CurrentLocationID].ࣆ * 2.5f;
     ZPos = Dashenka.DISTANCE;
 
     Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
-    gameObject.layer = House.Rooms[CurrentLocationID].cLayer;
+    gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
 
     if (World.DebugMode)
     {
@@ -236,7 +236,7 @@ public class Dashenka : Personage
     }
 
     //Next state works if room light is on
-    if (House.Rooms[CurrentLocationID].lightState == Room.LightStates.ON)
+    if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON)
     {
       // In a lit room the ghost waits unseen in ABSENT. CheckForDashenka starts her appearance
       // once the player is in her room and it is dark.

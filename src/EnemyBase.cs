@@ -336,7 +336,7 @@ public class EnemyBase : Personage
 			{
 				if (hero.CurrentLocationID != lastHeroRoom)
 				{
-					SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].x);
+					SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].WorldPositionX);
 				}
 				if (behaviour == Behaviours.BH_FOLLOW && MoveAlongPath(speed * EnemyCommon.enemyMoveSpeed * dt, hero))
 				{
@@ -422,7 +422,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private void ChooseWalk(Hero hero)
 	{
-		if (hero.CurrentLocationID >= 0 && UnityEngine.Random.value < EnemyCommon.probability[0] && SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].x))
+		if (hero.CurrentLocationID >= 0 && UnityEngine.Random.value < EnemyCommon.probability[0] && SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].WorldPositionX))
 		{
 			behaviour = Behaviours.BH_FOLLOW;
 			Sounds.writeEnemyStateLog("enemy_switch_state", true);
@@ -576,7 +576,7 @@ public class EnemyBase : Personage
 			XPos += Direction * Math.Min(step, Mathf.Abs(dx));
 			return;
 		}
-		if (hero.CurrentLocationID != lastHeroRoom && !SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].x))
+		if (hero.CurrentLocationID != lastHeroRoom && !SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].WorldPositionX))
 		{
 			Leave(hero);
 			return;
@@ -663,9 +663,9 @@ public class EnemyBase : Personage
 		}
 		if (localX == float.MinValue)
 		{
-			localX = House.Rooms[room].GetWidth() * 0.5f;
+			localX = House.Rooms[room].GetRoomLength() * 0.5f;
 		}
-		path = PathFinding.GetDestinationVectors(CurrentLocationID, XPos - House.Rooms[CurrentLocationID].x, room, localX, House.Rooms, PathWidth);
+		path = PathFinding.GetDestinationVectors(CurrentLocationID, XPos - House.Rooms[CurrentLocationID].WorldPositionX, room, localX, House.Rooms, PathWidth);
 		pathIndex = 1;
 		pathRoom = room;
 		return true;
@@ -684,18 +684,18 @@ public class EnemyBase : Personage
 		while (step > 0f && pathIndex < path.Count)
 		{
 			HouseBuilder.RoomPoint point = path[pathIndex];
-			if (point.ࢽ != CurrentLocationID)
+			if (point.roomID != CurrentLocationID)
 			{
-				if (behaviour == Behaviours.BH_FOLLOW && point.ࢽ == hero.CurrentLocationID)
+				if (behaviour == Behaviours.BH_FOLLOW && point.roomID == hero.CurrentLocationID)
 				{
 					StartCheck(hero);
 					return false;
 				}
-				EnterRoom(point.ࢽ);
+				EnterRoom(point.roomID);
 			}
-			Room room = House.Rooms[point.ࢽ];
-			float dx = room.x + point.aeu - XPos;
-			float dy = room.floor * 2.5f - YPos;
+			Room room = House.Rooms[point.roomID];
+			float dx = room.WorldPositionX + point.localX - XPos;
+			float dy = room.ࣆ * 2.5f - YPos;
 			float length = Mathf.Sqrt(dx * dx + dy * dy);
 			if (dx != 0f)
 			{
@@ -728,12 +728,12 @@ public class EnemyBase : Personage
 		bool changed = room != CurrentLocationID;
 		CurrentLocationID = room;
 		Room entered = House.Rooms[room];
-		gameObject.layer = entered.layer;
+		gameObject.layer = entered.ࢱ;
 		if (model != null)
 		{
-			model.layer = entered.layer;
+			model.layer = entered.ࢱ;
 		}
-		if (House.enemyBreaksLightOnRoomEnter && entered.light_state == Room.LightStates.ON)
+		if (House.enemyBreaksLightOnRoomEnter && entered.LightState == Room.LightStates.ON)
 		{
 			RoomLight.BreakLight(room, enemyAudio);
 		}
@@ -788,9 +788,9 @@ public class EnemyBase : Personage
 			LeavePrint();
 		}
 		Room room = House.Rooms[CurrentLocationID];
-		if ((Direction == 1 && XPos > room.x + room.GetWidth()) || (Direction == -1 && XPos < room.x))
+		if ((Direction == 1 && XPos > room.WorldPositionX + room.GetRoomLength()) || (Direction == -1 && XPos < room.WorldPositionX))
 		{
-			int next = Direction == 1 ? room.right_room : room.left_room;
+			int next = Direction == 1 ? room.RightChildID : room.LeftChildID;
 			if (next == -1)
 			{
 				Destroy();
@@ -798,7 +798,7 @@ public class EnemyBase : Personage
 			else
 			{
 				EnterRoom(next);
-				YPos = House.Rooms[next].floor * 2.5f;
+				YPos = House.Rooms[next].ࣆ * 2.5f;
 			}
 		}
 	}
@@ -807,11 +807,11 @@ public class EnemyBase : Personage
 	{
 		Room room = House.Rooms[CurrentLocationID];
 		string key = "footprints_" + (onCeiling ? "ceiling" : "floor") + "_" + (bigPrints ? "big" : "small");
-		float y = onCeiling ? (room.floor + 1) * 2.5f : room.floor * 2.5f;
+		float y = onCeiling ? (room.ࣆ + 1) * 2.5f : room.ࣆ * 2.5f;
 		GameObject print = UnityEngine.Object.Instantiate(House.poltergeistObjects[key], new Vector3(XPos, y, ZPos), transform.rotation) as GameObject;
 		print.transform.parent = transform.parent;
 		print.transform.localScale = new Vector3(Direction, 1f, leftFoot ? 1f : -1f);
-		print.layer = room.layer;
+		print.layer = room.ࢱ;
 		leftFoot = !leftFoot;
 		prints.Add(print);
 		printEnds.Add(Time.time + printLifeTime);

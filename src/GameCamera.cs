@@ -366,7 +366,7 @@ public class GameCamera : MonoBehaviour
             }
             else if (direction == 2)
             {
-                float destPosX = House.Rooms[World.hero.CurrentLocationID].GetScaledUnitedUnlockedStairs_rightMostPoint();
+                float destPosX = House.Rooms[World.hero.CurrentLocationID].GetCenterX();
                 if (posX != destPosX)
                     MoveTo(destPosX, posY, posZ, 0.25f, false, 0, string.Empty);
             }
@@ -437,14 +437,14 @@ public class GameCamera : MonoBehaviour
         // This returns 0 when free, 1 at the right edge, -1 at the left edge, and 2 when both
         // edges apply, such as a room narrower than the view. A neighbour index of -1 means none,
         // so the edge is not kept there.
-        float heroOffsetX = World.hero.XPos - House.Rooms[World.hero.CurrentLocationID].leftPosX;
+        float heroOffsetX = World.hero.XPos - House.Rooms[World.hero.CurrentLocationID].WorldPositionX;
         float leftBorder = horizontalViewBorder;
-        float rightBorder = House.Rooms[World.hero.CurrentLocationID].GetScaledWidth() - leftBorder;
+        float rightBorder = House.Rooms[World.hero.CurrentLocationID].GetRoomLength() - leftBorder;
 
-        if (heroOffsetX >= rightBorder && House.Rooms[World.hero.CurrentLocationID].index_of_RightNeighbor != -1 && !House.Rooms[House.Rooms[World.hero.CurrentLocationID].index_of_RightNeighbor].isLocked)
+        if (heroOffsetX >= rightBorder && House.Rooms[World.hero.CurrentLocationID].RightChildID != -1 && House.Rooms[House.Rooms[World.hero.CurrentLocationID].RightChildID].IsLeftDoorOpen)
             direction = 1;
         // For the left side, the lock tested is the current room's, not the left neighbour's.
-        if (heroOffsetX <= leftBorder && House.Rooms[World.hero.CurrentLocationID].index_of_LeftNeighbor != -1 && !House.Rooms[World.hero.CurrentLocationID].isLocked)
+        if (heroOffsetX <= leftBorder && House.Rooms[World.hero.CurrentLocationID].LeftChildID != -1 && House.Rooms[World.hero.CurrentLocationID].IsLeftDoorOpen)
         {
             if (direction == 1)
                 direction = 2;
@@ -467,11 +467,11 @@ public class GameCamera : MonoBehaviour
             if (direction == 0)
                 destPosX = World.hero.XPos;
             else if (direction == 1)
-                destPosX = House.Rooms[World.hero.CurrentLocationID].leftPosX + House.Rooms[World.hero.CurrentLocationID].GetScaledWidth() - horizontalViewBorder;
+                destPosX = House.Rooms[World.hero.CurrentLocationID].WorldPositionX + House.Rooms[World.hero.CurrentLocationID].GetRoomLength() - horizontalViewBorder;
             else if (direction == -1)
-                destPosX = House.Rooms[World.hero.CurrentLocationID].leftPosX + horizontalViewBorder;
+                destPosX = House.Rooms[World.hero.CurrentLocationID].WorldPositionX + horizontalViewBorder;
             else
-                destPosX = House.Rooms[World.hero.CurrentLocationID].GetScaledUnitedUnlockedStairs_rightMostPoint();
+                destPosX = House.Rooms[World.hero.CurrentLocationID].GetCenterX();
 
             if (posX != destPosX)
                 MoveTo(destPosX, posY, posZ, 0.25f, false, 0, string.Empty);
@@ -577,7 +577,7 @@ public class GameCamera : MonoBehaviour
             else if (eventAfterCameraMove == "main_door_opened")
             {
                 HouseBuilder.SetRoomListViaIndex(House.Rooms);
-                RoomLight.SetLightToRoom(HouseBuilder.GlobalRoomIndex, Room.LightStates.ON, false, false);
+                RoomLight.SetLightToRoom(HouseBuilder.adw, Room.LightStates.ON, false, false);
                 Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("door_open"), -1, true);
             }
         }
@@ -635,7 +635,7 @@ public class GameCamera : MonoBehaviour
             if (isMovementRandom)
             {
                 float deltaX = Mathf.Abs(World.hero.XPos - randomMoveTarget.XPos);
-                float controlDistance = House.Rooms[randomMoveTarget.CurrentLocationID].GetScaledWidth() / 6;
+                float controlDistance = House.Rooms[randomMoveTarget.CurrentLocationID].GetRoomLength() / 6;
                 // When the hero comes within a sixth of the target's room width, the wander
                 // switches to a close-up on the target that follows it with no time limit (-1).
                 if (deltaX < controlDistance)
@@ -659,7 +659,7 @@ public class GameCamera : MonoBehaviour
         if (eventAfterCameraMove == "room_added" && waitingTime <= 1f)
         {
             int newRoomIndex = House.Rooms.Count - 1;
-            if (House.Rooms[newRoomIndex].lightState != Room.LightStates.ON)
+            if (House.Rooms[newRoomIndex].LightState != Room.LightStates.ON)
             {
                 RoomLight.SetLightToRoom(newRoomIndex, Room.LightStates.ON, false, false);
                 Sounds.play(Sounds.audioSource2, Sounds.sounds["new_room_clock"], -1, true);
@@ -796,7 +796,7 @@ public class GameCamera : MonoBehaviour
             if (isMovementRandom)
             {
                 float deltaX = Mathf.Abs(World.hero.XPos - randomMoveTarget.XPos);
-                float controlDistance = House.Rooms[randomMoveTarget.CurrentLocationID].GetScaledWidth() / 6;
+                float controlDistance = House.Rooms[randomMoveTarget.CurrentLocationID].GetRoomLength() / 6;
                 // During a close-up the wander resumes when the hero moves more than a sixth of
                 // the room width away from the target.
                 if (deltaX > controlDistance)
@@ -821,7 +821,7 @@ public class GameCamera : MonoBehaviour
             if (isMovementRandom)
             {
                 float deltaX = Mathf.Abs(World.hero.XPos - randomMoveTarget.XPos);
-                float controlDistance = House.Rooms[randomMoveTarget.CurrentLocationID].GetScaledWidth() / 6;
+                float controlDistance = House.Rooms[randomMoveTarget.CurrentLocationID].GetRoomLength() / 6;
                 if (deltaX > controlDistance)
                     RandomMovement(movementRandomizerIndex);
             }
@@ -841,11 +841,11 @@ public class GameCamera : MonoBehaviour
         isFlashMove = shouldMove;
         if (isFlashMove)
         {
-            flashPosX = House.Rooms[wantedRoom].leftPosX + House.Rooms[wantedRoom].GetScaledWidth() / 2;
+            flashPosX = House.Rooms[wantedRoom].WorldPositionX + House.Rooms[wantedRoom].GetRoomLength() / 2;
             // Floors are 2.5 units tall. The flash flight aims at the room centre at head height.
-            flashPosY = House.Rooms[wantedRoom].floorIndex * 2.5f + FocusOffsetY;
+            flashPosY = House.Rooms[wantedRoom].ࣆ * 2.5f + FocusOffsetY;
             House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
-            House.Rooms[World.hero.CurrentLocationID].SwitchAllTo(World.hero.ClockObjectName, false, false); // unlighting all and setting new light
+            House.Rooms[World.hero.CurrentLocationID].HighlightInteriorObject(World.hero.ClockObjectName, false, false); // unlighting all and setting new light
             MoveTo(flashPosX, flashPosY, StartPosZ, 1.5f, true, 0, string.Empty);
             Sounds.audioSource1.Pause(); // pausing all
             Sounds.audioSource2.Pause();
@@ -958,12 +958,12 @@ public class GameCamera : MonoBehaviour
         isCloseUp = false;
         cameraFollowTargetMoveState = GameCamera.CameraMoveStates.STILL;
         float random_x, random_y;
-        float minX = House.Rooms[sector].leftPosX;
-        float maxX = House.Rooms[sector].leftPosX + House.Rooms[sector].GetScaledWidth();
+        float minX = House.Rooms[sector].WorldPositionX;
+        float maxX = House.Rooms[sector].WorldPositionX + House.Rooms[sector].GetRoomLength();
         // The target point stays 0.5 units inside the room's walls and its floor band.
         random_x = UnityEngine.Random.Range(minX + 0.5f, maxX - 0.5f);
-        float minY = House.Rooms[sector].floorIndex * 2.5f;
-        float maxY = (House.Rooms[sector].floorIndex + 1) * 2.5f;
+        float minY = House.Rooms[sector].ࣆ * 2.5f;
+        float maxY = (House.Rooms[sector].ࣆ + 1) * 2.5f;
         random_y = UnityEngine.Random.Range(minY + 0.5f, maxY - 0.5f);
         MoveTo(random_x, random_y, closeUpPosZ, 3, false, 0, string.Empty);
     }

@@ -26,7 +26,7 @@ public class GroundSidePlanes : GroundSpacesBase
 			List<HouseBuilder.RoomSegment> combinedSegments = new List<HouseBuilder.RoomSegment>();
 			if (!hideSpaces) {
 				List<HouseBuilder.RoomSegment> newSegementsA = HouseBuilder.CreateFromRooms(rooms, -mult);
-				combinedSegments = HouseBuilder.SubstractFromAInSegments(segments, newSegementsA, true);
+				combinedSegments = HouseBuilder.ࡰ(segments, newSegementsA, true);
 			} else {
 				combinedSegments.Add(segments[0]);
 			}
@@ -35,29 +35,29 @@ public class GroundSidePlanes : GroundSpacesBase
 				HouseBuilder.RoomSegment combinedSegment = combinedSegments[j];
 
 				// left bottom
-				x = combinedSegment.posX;
+				x = combinedSegment.ࠤ;
 				// Vertices go bottom-left, top-left, top-right, bottom-right, the order
 				// DrawGroundSegments triangulates as a quad.
 				y = -mult * 2.5f;
 				vertices.Add(new Vector3(x, y, 0));
 				// U is measured from the left edge at -15 and tiled every 6 units, V every 10
 				// units of depth.
-				uvs.Add(new Vector2((x - segments[0].posX) / sideMuliplier, y / deepMuliplier));
+				uvs.Add(new Vector2((x - segments[0].ࠤ) / sideMuliplier, y / deepMuliplier));
 
 				// left top
 				y += 2.5f;
 				vertices.Add(new Vector3(x, y, 0));
-				uvs.Add(new Vector2((x - segments[0].posX) / sideMuliplier, y / deepMuliplier));
+				uvs.Add(new Vector2((x - segments[0].ࠤ) / sideMuliplier, y / deepMuliplier));
 
 				// rigth top
-				x = combinedSegments[j].endPosX;
+				x = combinedSegments[j].ࢵ;
 				vertices.Add(new Vector3(x, y, 0));
-				uvs.Add(new Vector2((x - segments[0].posX) / sideMuliplier, y / deepMuliplier));
+				uvs.Add(new Vector2((x - segments[0].ࠤ) / sideMuliplier, y / deepMuliplier));
 
 				// rigth bottom
 				y = -mult * 2.5f;
 				vertices.Add(new Vector3(x, y, 0));
-				uvs.Add(new Vector2((x - segments[0].posX) / sideMuliplier, y / deepMuliplier));
+				uvs.Add(new Vector2((x - segments[0].ࠤ) / sideMuliplier, y / deepMuliplier));
 			}
 		}
 	}

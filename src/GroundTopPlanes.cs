@@ -22,7 +22,7 @@ public class GroundTopPlanes : GroundSpacesBase
 			List<HouseBuilder.RoomSegment> newSegementsA = HouseBuilder.CreateFromRooms(rooms, 0);
 			// Openings cut by rooms at depth 0 are removed; with hideSpaces the whole -15 to 15
 			// strip is used.
-			combinedSegments = HouseBuilder.SubstractFromAInSegments(segments, newSegementsA, true);
+			combinedSegments = HouseBuilder.ࡰ(segments, newSegementsA, true);
 		} else {
 			combinedSegments.Add(segments[0]);
 		}
@@ -31,7 +31,7 @@ public class GroundTopPlanes : GroundSpacesBase
 			float x, y;
 			HouseBuilder.RoomSegment combinedSegment = combinedSegments[j];
 			// left bottom
-			x = combinedSegment.posX;
+			x = combinedSegment.ࠤ;
 			// The strip lies flat at height 0 and runs 3 units deep in z; UVs equal world x and z,
 			// so the texture tiles once per unit.
 			y = 0;
@@ -44,7 +44,7 @@ public class GroundTopPlanes : GroundSpacesBase
 			uvs.Add(new Vector2(x, y));
 			
 			// rigth top
-			x = combinedSegments[j].endPosX;
+			x = combinedSegments[j].ࢵ;
 			vertices.Add(new Vector3(x, 0, y));
 			uvs.Add(new Vector2(x, y));
 			

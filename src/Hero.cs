@@ -273,8 +273,8 @@ public class Hero : Personage
 			CurrentLocationID = 0;
 			if (World.State == World.States.HOUSE)
 			{
-				XPos = House.Rooms[CurrentLocationID].x + 2f;
-				YPos = House.Rooms[CurrentLocationID].FloorHeight * 2.5f + GroundOffset;
+				XPos = House.Rooms[CurrentLocationID].WorldPositionX + 2f;
+				YPos = House.Rooms[CurrentLocationID].ࣆ * 2.5f + GroundOffset;
 			}
 			else if (World.State == World.States.CORRIDOR)
 			{
@@ -325,8 +325,8 @@ public class Hero : Personage
 		if (Location == Locations.HOUSE)
 		{
 			CurrentLocationID = 0;
-			XPos = House.Rooms[CurrentLocationID].x + 2f;
-			YPos = House.Rooms[CurrentLocationID].FloorHeight * 2.5f + GroundOffset;
+			XPos = House.Rooms[CurrentLocationID].WorldPositionX + 2f;
+			YPos = House.Rooms[CurrentLocationID].ࣆ * 2.5f + GroundOffset;
 			ZPos = Z_Pos_Back;
 
 			// CurrentLocationID is already 0, so the previous room and the receiver room are the
@@ -383,7 +383,7 @@ public class Hero : Personage
 				HeroWakeUp heroWakeUp = WakeUpObject.AddComponent<HeroWakeUp>();
 				heroWakeUp.hero = this;
 				heroWakeUp.LayerId = Graphics.layer;
-				heroWakeUp.position = new Vector3(House.Rooms[CurrentLocationID].x, House.Rooms[CurrentLocationID].FloorHeight * 2.5f, 0f);
+				heroWakeUp.position = new Vector3(House.Rooms[CurrentLocationID].WorldPositionX, House.Rooms[CurrentLocationID].ࣆ * 2.5f, 0f);
 				
 				// Outside the tutorial the hero starts invisible (0) and HeroWakeUp fades it in.
 				// In the tutorial it is fully visible (1) at once.
@@ -483,7 +483,7 @@ public class Hero : Personage
 	/// </summary>
 	private void SetLightSourceCurrentFloorMask(int currentLightSourceFloor)
 	{
-		if (House.Rooms[currentLightSourceFloor]._GameObjectLayer == 9 || House.Rooms[currentLightSourceFloor]._GameObjectLayer == 10)
+		if (House.Rooms[currentLightSourceFloor].ࢱ == 9 || House.Rooms[currentLightSourceFloor].ࢱ == 10)
 		{
 			Light.cullingMask -= (1 << 11);
 			Light.cullingMask -= (1 << 12);
@@ -552,7 +552,7 @@ public class Hero : Personage
 		House.BackgroundObject.ResetOffsetPos();
 		
 		TempX = 0f;
-		Graphics.layer = House.Rooms[CurrentLocationID]._GameObjectLayer;
+		Graphics.layer = House.Rooms[CurrentLocationID].ࢱ;
 		
 		ResetInteriorTimers();
 		
@@ -579,7 +579,7 @@ public class Hero : Personage
 		IsMurmurAnglePlaying = false;
 		// The cricket ambience plays in murmur rooms only while the start room has no keys, and
 		// then only on about 5% of entries.
-		if (RoomCommon.GetPropertiesByID(CurrentLocationID).IsMurmur && House.Rooms[HouseBuilder.StartRoomID].Keys == 0 && Random.value <= 0.05f)
+		if (RoomCommon.GetPropertiesByID(CurrentLocationID).IsMurmur && House.Rooms[HouseBuilder.adw].Keys == 0 && Random.value <= 0.05f)
 		{
 			IsMurmurAnglePlaying = true;
 		}
@@ -666,7 +666,7 @@ public class Hero : Personage
 			// any window light that got switched on is forced off again.
 			if (Location == Locations.HOUSE && House.Rooms[World._Hero.CurrentLocationID].LightState == Room.LightStates.BROKEN)
 			{
-				if (House.Rooms[World._Hero.CurrentLocationID]._RepairTimer <= 50f)
+				if (House.Rooms[World._Hero.CurrentLocationID].light_level <= 50f)
 				{
 					RoomLight.ToggleDarkness();
 				}
@@ -713,7 +713,7 @@ public class Hero : Personage
 		{
 			// TempX is the position inside the room, clamped to the range 0 to room length. All
 			// room checks use it, but XPos itself is only changed through CheckIfMovedOutsideRoom.
-			TempX = newXPos - House.Rooms[CurrentLocationID].x;
+			TempX = newXPos - House.Rooms[CurrentLocationID].WorldPositionX;
 			if (TempX < 0f)
 			{
 				TempX = 0f;
@@ -903,7 +903,7 @@ public class Hero : Personage
 			
 			// The entry phrase plays only once per room, when the hero first crosses within 0.1 of
 			// the room centre. It is skipped in the start room and in rooms that have a clock.
-			if (JustEnteredRoom == true && HouseBuilder.StartRoomID != CurrentLocationID && House.Rooms[CurrentLocationID]._ClockWindow._Object == null && ClockWindUp == null)
+			if (JustEnteredRoom == true && HouseBuilder.adw != CurrentLocationID && House.Rooms[CurrentLocationID].clock.clock_instance == null && ClockWindUp == null)
 			{
 				float roomCentre = House.Rooms[CurrentLocationID].GetRoomLength() * 0.5f;
 				
@@ -928,7 +928,7 @@ public class Hero : Personage
 			// exist, the reach checks are skipped.
 			if (WakeUpObject == null) // Ignore actions until hero wakes up.
 			{
-				if (House.Rooms[CurrentLocationID]._ClockWindow._Object != null && ClockWindUp == null)
+				if (House.Rooms[CurrentLocationID].clock.clock_instance != null && ClockWindUp == null)
 				{
 					CheckClockWindUpReach();
 				}
@@ -937,7 +937,7 @@ public class Hero : Personage
 					IsWindUpClock = false;
 				}
 				
-				if (House.level != 1 && IsWindUpClock == false && House.Rooms[CurrentLocationID].HasHideObjects == true)
+				if (House.level != 1 && IsWindUpClock == false && House.Rooms[CurrentLocationID].has_interior_objects == true)
 				{
 					CheckObjectReach();
 				}
@@ -946,7 +946,7 @@ public class Hero : Personage
 					WasObjectInFoccus = false;
 				}
 				
-				if (House.Rooms[CurrentLocationID].IsPoltergeist == true && IsDelayedLightEffectProcessing == false)
+				if (House.Rooms[CurrentLocationID].has_poltergeist == true && IsDelayedLightEffectProcessing == false)
 				{
 					CheckPoltergeistWindow();
 				}
@@ -967,11 +967,11 @@ public class Hero : Personage
 			}
 			
 			// Detect a closed door next to the hero.
-			if (Direction == 1 && House.Rooms[CurrentLocationID]._RightRoomID != -1 && !House.Rooms[House.Rooms[CurrentLocationID]._RightRoomID].IsLeftDoorOpen && House.Rooms[CurrentLocationID].x + House.Rooms[CurrentLocationID].GetRoomLength() - XPos < 1f)
+			if (Direction == 1 && House.Rooms[CurrentLocationID].RightChildID != -1 && !House.Rooms[House.Rooms[CurrentLocationID].RightChildID].IsLeftDoorOpen && House.Rooms[CurrentLocationID].WorldPositionX + House.Rooms[CurrentLocationID].GetRoomLength() - XPos < 1f)
 			{
 				DoorMovementDirection = 1;
 			}
-			else if (Direction == -1 && House.Rooms[CurrentLocationID]._LeftRoomID != -1 && !House.Rooms[CurrentLocationID].IsLeftDoorOpen && XPos - House.Rooms[CurrentLocationID].x < 1f)
+			else if (Direction == -1 && House.Rooms[CurrentLocationID].LeftChildID != -1 && !House.Rooms[CurrentLocationID].IsLeftDoorOpen && XPos - House.Rooms[CurrentLocationID].WorldPositionX < 1f)
 			{
 				DoorMovementDirection = -1;
 			}
@@ -1239,7 +1239,7 @@ public class Hero : Personage
 	
 	private void FloorSqueakAction()
 	{
-		if (Random.value <= House.Rooms[CurrentLocationID].FloorSqueakChance)
+		if (Random.value <= House.Rooms[CurrentLocationID].daylight)
 		{
 			Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("floor_squeak"), -1f, false);
 		}
@@ -1282,11 +1282,11 @@ public class Hero : Personage
 		
 		if (House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON || House.hideInLightRoom)
 		{
-			float f = XPos - House.Rooms[CurrentLocationID].x;
+			float f = XPos - House.Rooms[CurrentLocationID].WorldPositionX;
 			
 			foreach (KeyValuePair<string, RoomCommon.InteriorObject> io in RoomCommon.GetPropertiesByID(CurrentLocationID).InteriorObjects)
 			{
-				if ((int)io.Value.RequiredStage <= (int)House.Rooms[CurrentLocationID].Stage)
+				if ((int)io.Value.RequiredStage <= (int)House.Rooms[CurrentLocationID].stage)
 				{
 					if (f >= io.Value.MinPosX)
 					{
@@ -1323,9 +1323,9 @@ public class Hero : Personage
 	{
 		IsWindUpClock = false;
 		
-		if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON && House.Rooms[CurrentLocationID].InteriorObjects.ContainsKey("clock"))
+		if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON && House.Rooms[CurrentLocationID].interior_objects.ContainsKey("clock"))
 		{
-			float f = XPos - House.Rooms[CurrentLocationID].x;
+			float f = XPos - House.Rooms[CurrentLocationID].WorldPositionX;
 			
 			if (f >= RoomCommon.GetPropertiesByID(CurrentLocationID).ClockObjectXPos - 0.5f && f <= RoomCommon.GetPropertiesByID(CurrentLocationID).ClockObjectXPos + 0.5f)
 			{
@@ -1366,13 +1366,13 @@ public class Hero : Personage
 		TimeEvent.eventCounts["clock_wind_up"] = timeEvent;
 		
 		ClockObjectName = string.Empty;
-		House.Rooms[CurrentLocationID].InteriorObjects["clock"].State.CollisionObject = false;
-		House.Rooms[CurrentLocationID].InteriorObjects["clock"].State.IsCanUse = true;
+		House.Rooms[CurrentLocationID].interior_objects["clock"].State.CollisionObject = false;
+		House.Rooms[CurrentLocationID].interior_objects["clock"].State.IsCanUse = true;
 		House.Rooms[CurrentLocationID].HighlightInteriorObject("clock", false, false);
-		House.Rooms[CurrentLocationID].InteriorObjects.Remove("clock");
-		ClockWindUp = House.Rooms[CurrentLocationID]._ClockWindow._Object.AddComponent<ClockWindUp>();
+		House.Rooms[CurrentLocationID].interior_objects.Remove("clock");
+		ClockWindUp = House.Rooms[CurrentLocationID].clock.clock_instance.AddComponent<ClockWindUp>();
 		ClockWindUp.ClockRoomID = CurrentLocationID;
-		ClockWindUp.ClockPlacementDirection = House.Rooms[CurrentLocationID]._ClockWindow._Placement;
+		ClockWindUp.ClockPlacementDirection = House.Rooms[CurrentLocationID].clock._Placement;
 		
 		TimeEvent.lastEventTime = House.ࡑ;
 		Sounds.play(Sounds.audioSource2, Sounds.sounds["clock_wind_up"], -1f, true);
@@ -1396,17 +1396,17 @@ public class Hero : Personage
 		{
 			RoomCommon.Poltergeist pol = RoomCommon.GetPropertiesByID(CurrentLocationID).Poltergeist;
 			
-			if ((int)House.Rooms[CurrentLocationID].Stage >= (int)pol.MinStageToOpen)
+			if ((int)House.Rooms[CurrentLocationID].stage >= (int)pol.MinStageToOpen)
 			{
 				if (House.Rooms[CurrentLocationID].IsInteraction == true || IsPoltergeistCanDoOpening == true)
 				{
-					if (House.Rooms[CurrentLocationID].IsActivePoltergeist == false && PoltergeistCommon.animatedPoltergeistCount < PoltergeistCommon.animatedPoltergeistMaxCount)
+					if (House.Rooms[CurrentLocationID].poltergeist_activated == false && PoltergeistCommon.animatedPoltergeistCount < PoltergeistCommon.animatedPoltergeistMaxCount)
 					{
 						// The cooldown is skipped when no poltergeist is active, so the first one
 						// needs no waiting.
 						if (House.ࡑ - PoltergeistCommon.animatedPoltergeistStartTime > PoltergeistCommon.animatedPoltergeistCooldown || PoltergeistCommon.animatedPoltergeistCount == 0)
 						{
-							float f = XPos - House.Rooms[CurrentLocationID].x;
+							float f = XPos - House.Rooms[CurrentLocationID].WorldPositionX;
 							
 							if (f >= pol.MinPosX && f <= pol.MaxPosX) // At close enough position.
 							{
@@ -1481,7 +1481,7 @@ public class Hero : Personage
 		
 		if (PortalCommon.portalsArray[id].noMonsters == true)
 		{
-			float f = XPos - House.Rooms[CurrentLocationID].x;
+			float f = XPos - House.Rooms[CurrentLocationID].WorldPositionX;
 			
 			float min = House.Rooms[CurrentLocationID].GetRoomLength() / 2f - 1f;
 			float max = House.Rooms[CurrentLocationID].GetRoomLength() / 2f + 1f;
@@ -1534,7 +1534,7 @@ public class Hero : Personage
 		
 		if (DoorMovementDirection == 1)
 		{
-			CurrentDoorID = RoomDoor.OpenPuzzleDoor(House.Rooms[CurrentLocationID]._RightRoomID, value);
+			CurrentDoorID = RoomDoor.OpenPuzzleDoor(House.Rooms[CurrentLocationID].RightChildID, value);
 		}
 		else
 		{
@@ -1574,7 +1574,7 @@ public class Hero : Personage
 		
 		ResetInteriorTimers();
 		
-		House.Rooms[CurrentLocationID]._RepairTimer = 0f;
+		House.Rooms[CurrentLocationID].light_level = 0f;
 		
 		if (Tutorial.lastTut == Tutorial.TutorialTypes.REPAIR_LIGHT_PROGRESS)
 		{
@@ -1606,11 +1606,11 @@ public class Hero : Personage
 		
 		if (DoorMovementDirection == 1)
 		{
-			House.Rooms[House.Rooms[CurrentLocationID]._RightRoomID].DoorOpeningTimeAccumulator = 0f;
+			House.Rooms[House.Rooms[CurrentLocationID].RightChildID].power_level = 0f;
 		}
 		else
 		{
-			House.Rooms[CurrentLocationID].DoorOpeningTimeAccumulator = 0f;
+			House.Rooms[CurrentLocationID].power_level = 0f;
 		}
 		
 		House.BackgroundObject.ResetOffsetPos();
@@ -1891,7 +1891,7 @@ public class Hero : Personage
 				ScaleDirection = -1;
 			}
 			
-			if (StairsPoint(XPos - House.Rooms[CurrentLocationID].x, ScaleDirection))
+			if (StairsPoint(XPos - House.Rooms[CurrentLocationID].WorldPositionX, ScaleDirection))
 			{
 				World.gameCamera.HeroMovementEvent = true;
 				
@@ -1914,7 +1914,7 @@ public class Hero : Personage
 	{
 		if (Direction == 1)
 		{
-			int nextRoomID = House.Rooms[CurrentLocationID]._RightRoomID;
+			int nextRoomID = House.Rooms[CurrentLocationID].RightChildID;
 			if (nextRoomID == -1 || House.Rooms[nextRoomID].IsLeftDoorOpen == false)
 			{
 				if (delta <= House.Rooms[CurrentLocationID].GetRoomLength() - width)
@@ -1937,7 +1937,7 @@ public class Hero : Personage
 		}
 		else if (Direction == -1)
 		{
-			int prevRoomID = House.Rooms[CurrentLocationID]._LeftRoomID;
+			int prevRoomID = House.Rooms[CurrentLocationID].LeftChildID;
 			if (prevRoomID == -1 || House.Rooms[CurrentLocationID].IsLeftDoorOpen == false)
 			{
 				if (delta >= width)
@@ -1996,17 +1996,17 @@ public class Hero : Personage
 		
 		if (scaleDirection == 1)
 		{
-			for (int i = 0; i < House.Rooms[CurrentLocationID]._LaddersUp.Length; i++)
+			for (int i = 0; i < House.Rooms[CurrentLocationID].upper_rooms.Length; i++)
 			{
-				if (House.Rooms[CurrentLocationID]._LaddersUp[i] != -1)
+				if (House.Rooms[CurrentLocationID].upper_rooms[i] != -1)
 				{	
 					stairsXOffset = House.Rooms[CurrentLocationID].GetStairsXPosByArrayID(i);
 					
 					// Detect stairs area.
 					if (Mathf.Abs(heroDistanceToCentralPointX - stairsXOffset) < LadderDetectionTolerance)
 					{
-						ScaleThreeshold = House.Rooms[CurrentLocationID].x + stairsXOffset;
-						LadderRoomID = House.Rooms[CurrentLocationID]._LaddersUp[i];
+						ScaleThreeshold = House.Rooms[CurrentLocationID].WorldPositionX + stairsXOffset;
+						LadderRoomID = House.Rooms[CurrentLocationID].upper_rooms[i];
 						
 						return true;
 					}
@@ -2015,17 +2015,17 @@ public class Hero : Personage
 		}
 		else if (scaleDirection == -1)
 		{
-			for (int i = 0; i < House.Rooms[CurrentLocationID]._LaddersDown.Length; i++)
+			for (int i = 0; i < House.Rooms[CurrentLocationID].lower_rooms.Length; i++)
 			{
-				if (House.Rooms[CurrentLocationID]._LaddersDown[i] != -1)
+				if (House.Rooms[CurrentLocationID].lower_rooms[i] != -1)
 				{	
 					stairsXOffset = House.Rooms[CurrentLocationID].GetStairsXPosByArrayID(i);
 				
 					// Detect stairs area.
 					if (Mathf.Abs(heroDistanceToCentralPointX - stairsXOffset) < LadderDetectionTolerance)
 					{
-						ScaleThreeshold = House.Rooms[CurrentLocationID].x + stairsXOffset;
-						LadderRoomID = House.Rooms[CurrentLocationID]._LaddersDown[i];
+						ScaleThreeshold = House.Rooms[CurrentLocationID].WorldPositionX + stairsXOffset;
+						LadderRoomID = House.Rooms[CurrentLocationID].lower_rooms[i];
 						
 						return true;
 					}
@@ -2043,15 +2043,15 @@ public class Hero : Personage
 	/// </summary>
 	private void PlayMainHum(int roomID)
 	{
-		if (House.Rooms[roomID].FloorHeight < 0)
+		if (House.Rooms[roomID].ࣆ < 0)
 		{
 			Sounds.globalAmbientAudio = Sounds.sounds["basement_hum"];
 		}
-		else if (HouseBuilder.FloorsCount >= 4 && House.Rooms[roomID].FloorHeight >= HouseBuilder.FloorsCount - 2)
+		else if (HouseBuilder.FloorsCount >= 4 && House.Rooms[roomID].ࣆ >= HouseBuilder.FloorsCount - 2)
 		{
 			Sounds.Audio roofHum = Sounds.sounds["roof_hum"];
 			
-			if (House.Rooms[roomID].FloorHeight == HouseBuilder.FloorsCount - 2)
+			if (House.Rooms[roomID].ࣆ == HouseBuilder.FloorsCount - 2)
 			{
 				roofHum.volume = 0.7f;
 			}
@@ -2093,15 +2093,15 @@ public class Hero : Personage
 		{
 			RoomLight.PlayEchoSound(CurrentLocationID, Sounds.audioSource2);
 			
-			if (path[0].RoomID == CurrentLocationID)
+			if (path[0].roomID == CurrentLocationID)
 			{
-				SetHeroLocation(path[1].RoomID);
-				RoomDoor.SetDoorOpen(path[1].RoomID, false);
+				SetHeroLocation(path[1].roomID);
+				RoomDoor.SetDoorOpen(path[1].roomID, false);
 			}
-			else if (path[path.Count - 1].RoomID == CurrentLocationID)
+			else if (path[path.Count - 1].roomID == CurrentLocationID)
 			{
-				SetHeroLocation(path[path.Count - 2].RoomID);
-				RoomDoor.SetDoorOpen(path[path.Count - 1].RoomID, false);
+				SetHeroLocation(path[path.Count - 2].roomID);
+				RoomDoor.SetDoorOpen(path[path.Count - 1].roomID, false);
 			}
 			else
 			{
@@ -2109,13 +2109,13 @@ public class Hero : Personage
 				
 				if (Random.value < 0.5f)
 				{
-					SetHeroLocation(path[index - 1].RoomID);
-					RoomDoor.SetDoorOpen(path[index].RoomID, false);
+					SetHeroLocation(path[index - 1].roomID);
+					RoomDoor.SetDoorOpen(path[index].roomID, false);
 				}
 				else
 				{
-					SetHeroLocation(path[index + 1].RoomID);
-					RoomDoor.SetDoorOpen(path[index + 1].RoomID, false);
+					SetHeroLocation(path[index + 1].roomID);
+					RoomDoor.SetDoorOpen(path[index + 1].roomID, false);
 				}
 			}
 		}
@@ -2128,8 +2128,8 @@ public class Hero : Personage
 	{
 		Direction = 1;
 
-		XPos = House.Rooms[roomID].x + House.Rooms[roomID].GetRoomLength() * 0.5f;
-		YPos = House.Rooms[roomID].FloorHeight * 2.5f + GroundOffset;
+		XPos = House.Rooms[roomID].WorldPositionX + House.Rooms[roomID].GetRoomLength() * 0.5f;
+		YPos = House.Rooms[roomID].ࣆ * 2.5f + GroundOffset;
 		ZPos = Z_Pos_Back;
 		
 		Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
@@ -2668,11 +2668,11 @@ public class Hero : Personage
 					
 					if (!properties.IsMurmur && IsDelayedLightEffectProcessing)
 					{
-						if (House.Rooms[CurrentLocationID].Stage == RoomCommon.Stages.LOW || House.Rooms[CurrentLocationID].Stage == RoomCommon.Stages.MEDIUM)
+						if (House.Rooms[CurrentLocationID].stage == RoomCommon.Stages.LOW || House.Rooms[CurrentLocationID].stage == RoomCommon.Stages.MEDIUM)
 						{
 							DelayedLightTimer += Time.deltaTime;
 							
-							float delayedLightMaxTime = RoomCommon.GetPropertiesByID(CurrentLocationID).DelayedLightTimes[House.Rooms[CurrentLocationID].Stage];
+							float delayedLightMaxTime = RoomCommon.GetPropertiesByID(CurrentLocationID).DelayedLightTimes[House.Rooms[CurrentLocationID].stage];
 							float delayedLightPercent = DelayedLightTimer / delayedLightMaxTime;
 							
 							if (delayedLightPercent > 1f)
@@ -2686,7 +2686,7 @@ public class Hero : Personage
 							{
 								DelayedLightTimer = 0f;
 								
-								House.Rooms[CurrentLocationID].SetupBackgroundEffect("interior_delayed_appear");
+								House.Rooms[CurrentLocationID].AdvanceStage("interior_delayed_appear");
 								IsDelayedLightEffectProcessing = false;
 								
 								if (PlayerInactiveTimeAccumulator < 2f)
@@ -2712,7 +2712,7 @@ public class Hero : Personage
 						PlayerInactiveTimeAccumulator = 0f;
 						
 						House.Rooms[CurrentLocationID].PlayerInactiveTime = 0f;
-						House.Rooms[CurrentLocationID].PerformMinTensionAction(CurrentLocationID, 0f, true);
+						House.Rooms[CurrentLocationID].CreateClock(CurrentLocationID, 0f, true);
 						
 						if (DelayedLightTimer < 2f)
 						{
@@ -2818,11 +2818,11 @@ public class Hero : Personage
 				{
 					audio = Sounds.continuousSounds["forest_crickets_hum"];
 				}
-				else if (House.Rooms[CurrentLocationID]._Type == "ub2" && (int)House.Rooms[CurrentLocationID].Stage >= 2)
+				else if (House.Rooms[CurrentLocationID].interior_name == "ub2" && (int)House.Rooms[CurrentLocationID].stage >= 2)
 				{
 					audio = Sounds.sounds["bathroom_hum"];
 				}
-				else if (House.Rooms[CurrentLocationID]._Type == "us2" && (int)House.Rooms[CurrentLocationID].Stage >= 2)
+				else if (House.Rooms[CurrentLocationID].interior_name == "us2" && (int)House.Rooms[CurrentLocationID].stage >= 2)
 				{
 					audio = Sounds.sounds["ventilator_hum"];
 				}

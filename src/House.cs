@@ -522,7 +522,7 @@ public class House
 		}
 
 		// This runs for built and loaded houses alike, so it must stay outside the branch above.
-		HouseBuilder.levelMoveCoefficient = HouseBuilder.GetLevelMoveCoefficient(Rooms);
+		HouseBuilder.levelMoveCoefficient = HouseBuilder.aek(Rooms);
 	}
 	
 	private static void SetSettingsForLevel(string source)
@@ -922,7 +922,7 @@ public class House
 				if(startRoomsCount > 0 || dreamNumber == 1)
 				{
 					int secretRoomIndex = Rooms.Count - 1;
-					Rooms[secretRoomIndex].AssignRoomSecret (secretRoomIndex, 1f);
+					Rooms[secretRoomIndex].CreateClock (secretRoomIndex, 1f);
 
 					if(dreamNumber == 1)
 					{
@@ -982,7 +982,7 @@ public class House
 					Vector3 pos;
 					if(dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
 					{
-						pos = new Vector3(Rooms[secretRoomIndex].x + Rooms[secretRoomIndex].GetRealWidth()/2f, Rooms[secretRoomIndex].y*2.5f+GameCamera.FocusOffsetY, GameCamera.StartPosZ);
+						pos = new Vector3(Rooms[secretRoomIndex].WorldPositionX + Rooms[secretRoomIndex].GetRoomLength()/2f, Rooms[secretRoomIndex].ࣆ*2.5f+GameCamera.FocusOffsetY, GameCamera.StartPosZ);
 					}
 					else
 					{
@@ -1111,7 +1111,7 @@ public class House
 			Sounds.writeKnockKnockLog();
 
 		// clock sound in the first level room
-		if(level == 1 && Rooms[HouseBuilder.firstLevelRoomIndex].type == 0)
+		if(level == 1 && Rooms[HouseBuilder.adw].Keys == 0)
 			Sounds.PlayClock();
 	}
 
@@ -1349,7 +1349,7 @@ public class House
 		{
 			if(EnemyCommon.enemies[i].model != null)
 			{
-				if(Rooms[EnemyCommon.enemies[i].CurrentLocationID].lightState != Room.LightStates.ON)
+				if(Rooms[EnemyCommon.enemies[i].CurrentLocationID].LightState != Room.LightStates.ON)
 				{
 					// An enemy in the dark room where the hero is hiding is left as it is.
 					if(!(EnemyCommon.enemies[i].CurrentLocationID == World.hero.CurrentLocationID && World.hero.IsHiding))
@@ -1375,7 +1375,7 @@ public class House
 					}
 				}
 				
-				if(Rooms[EnemyCommon.enemies[i].CurrentLocationID].lightState == Room.LightStates.ON)
+				if(Rooms[EnemyCommon.enemies[i].CurrentLocationID].LightState == Room.LightStates.ON)
 				{
 					// A fade that is already running towards 0 is left alone, so it is not
 					// restarted every frame.
@@ -1391,7 +1391,7 @@ public class House
 		{
 			if(PoltergeistCommon.akk[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_SMALL || PoltergeistCommon.akk[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_BIG)
 			{
-				if(Rooms[PoltergeistCommon.akk[i].CurrentLocationID].lightState == Room.LightStates.ON)
+				if(Rooms[PoltergeistCommon.akk[i].CurrentLocationID].LightState == Room.LightStates.ON)
 				{
 					if(PoltergeistCommon.akk[i].state != Visibility.VisibilityStates.CHANGE || PoltergeistCommon.akk[i].visibility != 0f)	// keep in mind last change!
 						PoltergeistCommon.akk[i].FadeTo(Visibility.Layers.LAYER_WORLD, 0f, PoltergeistBase.disappearTimeMax);

@@ -11,13 +11,13 @@ public class HouseBuilder
         /// <summary>
         /// Index of room in the list.
         /// </summary>
-        public int ࢽ;
-        public float aeu;
+        public int roomID;
+        public float localX;
 
         public RoomPoint(int a_Index, float a_fStep = 0)
         {
-            ࢽ = a_Index;
-            aeu = a_fStep;
+            roomID = a_Index;
+            localX = a_fStep;
         }
     }
 
@@ -72,7 +72,7 @@ public class HouseBuilder
 
         public float ࡁ(List<Room> a_rooms)
         {
-            return a_rooms[ࡪ].ࢪ(aez);
+            return a_rooms[ࡪ].GetStairsXPosByArrayID(aez);
         }
     }
 
@@ -133,8 +133,12 @@ public class HouseBuilder
 
     private static GameObject finalDoor;
 
-    public static int ࣃ;
+    public static int FloorsCount;
     public static int adw;
+    /// <summary>
+    /// A room reachable from room 0 in the house last set up (aek).
+    /// </summary>
+    public static int levelMoveCoefficient;
 
     public static System.Random adx;
 
@@ -146,7 +150,7 @@ public class HouseBuilder
     /// more rooms are attached to existing ones. Every attempt, successful or not, counts toward
     /// roomCount * 10, so the result can hold fewer rooms than asked for.
     /// </summary>
-    public static List<Room> ࡴ(int firstRoomType, int roomCount, int closedDoors, int seed)
+    public static List<Room> BuildHouse(int firstRoomType, int roomCount, int closedDoors, int seed)
     {
         List<Room> rooms = new List<Room>();
 
@@ -158,7 +162,7 @@ public class HouseBuilder
             rooms.Add(new Room(1, 0.0f, 0, "b3"));
         }
 
-        rooms[0].ࢦ = RoomCommon.Stages.FULL;
+        rooms[0].stage = RoomCommon.Stages.FULL;
 
         int attempt = 1;
         int maxAttempts = roomCount * 10;
@@ -237,20 +241,20 @@ public class HouseBuilder
                     switch (candidate.Type)
                     {
                         case 0:
-                            rooms[rooms.Count - 1].ࡪ[candidate.NewLadder] = parent;
-                            rooms[parent].apv[candidate.ParentLadder] = rooms.Count - 1;
+                            rooms[rooms.Count - 1].lower_rooms[candidate.NewLadder] = parent;
+                            rooms[parent].upper_rooms[candidate.ParentLadder] = rooms.Count - 1;
                             break;
                         case 1:
-                            rooms[rooms.Count - 1].apt = parent;
-                            rooms[parent].apu = rooms.Count - 1;
+                            rooms[rooms.Count - 1].LeftChildID = parent;
+                            rooms[parent].RightChildID = rooms.Count - 1;
                             break;
                         case 2:
-                            rooms[rooms.Count - 1].apv[candidate.NewLadder] = parent;
-                            rooms[parent].ࡪ[candidate.ParentLadder] = rooms.Count - 1;
+                            rooms[rooms.Count - 1].upper_rooms[candidate.NewLadder] = parent;
+                            rooms[parent].lower_rooms[candidate.ParentLadder] = rooms.Count - 1;
                             break;
                         case 3:
-                            rooms[rooms.Count - 1].apu = parent;
-                            rooms[parent].apt = rooms.Count - 1;
+                            rooms[rooms.Count - 1].RightChildID = parent;
+                            rooms[parent].LeftChildID = rooms.Count - 1;
                             break;
                         default:
                             break;
@@ -263,13 +267,13 @@ public class HouseBuilder
         }
 
         #region CLOSE_OFF
-        // Only rooms with a right neighbour (apt != -1) are candidates for a closed door.
+        // Only rooms with a left neighbour (LeftChildID != -1) are candidates for a closed door.
         // closedDoors is capped at the number of candidates, and each room can be picked at most
         // once because it is removed from the list after the pick.
         List<int> doorRooms = new List<int>();
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].apt != -1)
+            if (rooms[i].LeftChildID != -1)
             {
                 doorRooms.Add(i);
             }
@@ -282,8 +286,8 @@ public class HouseBuilder
         {
             int doorPick = adx.Next(0, doorRooms.Count);
             int roomIndex = doorRooms[doorPick];
-            rooms[roomIndex].aqe = false;
-            rooms[roomIndex].aqf = 0.0f;
+            rooms[roomIndex].IsLeftDoorOpen = false;
+            rooms[roomIndex].power_level = 0.0f;
             doorRooms.RemoveAt(doorPick);
         }
         #endregion
@@ -349,7 +353,7 @@ public class HouseBuilder
         // 0.75 gives position 0 + 2.25 - 0.75 = 1.5.
         if (type == 0 || type == 2)
         {
-            if (rooms[parent].ࢲ == 0)
+            if (rooms[parent].size == 0)
             {
                 parentLadder = adx.Next(0, 2);
                 position = ࠒ[parentLadder];
@@ -367,7 +371,7 @@ public class HouseBuilder
                 position -= ࡦ[newLadder];
             }
             
-            position += rooms[parent].ࡊ;
+            position += rooms[parent].WorldPositionX;
 
             if (type == 0)
             {
@@ -378,14 +382,14 @@ public class HouseBuilder
         } else if (type == 1) {
             // A room to the right starts exactly where the parent ends. A room to the left ends
             // exactly where the parent starts, so its width (3 or 6) is subtracted.
-            position = rooms[parent].ࡊ + rooms[parent].aqs();
+            position = rooms[parent].WorldPositionX + rooms[parent].GetRoomLength();
             floor = rooms[parent].ࣆ;
         } else if (type == 3) {
             if (size == 0)
             {
-                position = rooms[parent].ࡊ - ࡍ;
+                position = rooms[parent].WorldPositionX - ࡍ;
             } else { 
-                position = rooms[parent].ࡊ - ࠨ;
+                position = rooms[parent].WorldPositionX - ࠨ;
             }
             floor = rooms[parent].ࣆ;
         }
@@ -403,7 +407,7 @@ public class HouseBuilder
         List<int> result = new List<int>();
         for (int i = 1; i < rooms.Count; i++)
         {
-            int count = (rooms[i].ࡺ(false, true)).Count;
+            int count = (rooms[i].GetConnectedRooms(false, true)).Count;
             if (count == 0)
             {
                 result.Add(i);
@@ -419,18 +423,18 @@ public class HouseBuilder
     private static void SetFinalDoorRoom(List<Room> rooms)
     {
         List<RoomPoint> path = PathFinding.GetDynamicTracePoints(rooms, 0);
-        adw = path[0].ࢽ;
-        rooms[adw].ࣄ = 0;
+        adw = path[0].roomID;
+        rooms[adw].Keys = 0;
     }
 
     /// <summary>
     /// Swaps the closed exit door for the open one, with a looping ambient sound. It needs
     /// finalDoor and adw from an earlier build.
     /// </summary>
-    public static void ࠈ(List<Room> rooms)
+    public static void SetRoomListViaIndex(List<Room> rooms)
     {
         GameObject.Destroy(finalDoor);
-        finalDoor = GameObject.Instantiate(Resources.Load("House/Entrance/out_door_open"), new UnityEngine.Vector3(rooms[adw].ࡊ, rooms[adw].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+        finalDoor = GameObject.Instantiate(Resources.Load("House/Entrance/out_door_open"), new UnityEngine.Vector3(rooms[adw].WorldPositionX, rooms[adw].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
         finalDoor.name = "final_door";
         finalDoor.transform.parent = rooms[adw].apy;
         finalDoor.layer = rooms[adw].ࢱ;
@@ -440,7 +444,7 @@ public class HouseBuilder
         asComponent.volume = Sounds.continuousSounds["forest_crickets_hum"].volume;
         asComponent.loop = true;
 
-        rooms[adw].ࣄ = 1;
+        rooms[adw].Keys = 1;
     }
 
     public static List<Room> aea()
@@ -456,7 +460,7 @@ public class HouseBuilder
     /// transforms. Layers are assigned first because every piece created afterwards copies its
     /// room's layer.
     /// </summary>
-    public static UnityEngine.GameObject ࢨ(List<Room> rooms, List<RoomSegment> roofSegments)
+    public static UnityEngine.GameObject GetHouse(List<Room> rooms, List<RoomSegment> roofSegments)
     {
         GameObject house = new GameObject("House");
         GameObject indoorWalls = new GameObject("IndoorWalls");
@@ -503,6 +507,8 @@ public class HouseBuilder
         // Must come before the loop: walls, doors and lights read ࢱ, and a ladder top or left
         // doorway reads the layer of the neighbouring room.
         AssignRoomLayers(rooms);
+        // The floors of this house, 0 to the top (the hero's roof hum on the two top floors).
+        FloorsCount = ࡐ(rooms);
 
         GameObject obj;
 
@@ -513,19 +519,19 @@ public class HouseBuilder
             RoomCommon.Properties properties = RoomCommon.arn(roomIndex);
 
             #region rooms
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].aqx(false)), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetWallName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
             obj.transform.parent = indoorWalls.transform;
             obj.layer = rooms[roomIndex].ࢱ;
             obj.name = "walls_" + roomIndex.ToString(World.ࢰ);
             obj.renderer.castShadows = false;
 
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].ࢴ(false)), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetFloorName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
             obj.transform.parent = floors.transform;
             obj.layer = rooms[roomIndex].ࢱ;
             obj.name = "floor_" + roomIndex.ToString(World.ࢰ);
             obj.renderer.castShadows = false;
 
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].aqy(false)), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetCeilingName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
             obj.transform.parent = ceilings.transform;
             obj.layer = rooms[roomIndex].ࢱ;
             obj.name = "ceiling_" + roomIndex.ToString(World.ࢰ);
@@ -537,32 +543,32 @@ public class HouseBuilder
             rooms[roomIndex].apy = interior.transform;
             rooms[roomIndex].apy.parent = ࢉ;
 
-            if (rooms[roomIndex].aqa == "s1")
+            if (rooms[roomIndex].interior_name == "s1")
             {
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture1_nofear1", false, true, 0.0f);
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture1_fear1", true, true, 0.0f);
-            } else if(rooms[roomIndex].aqa == "s2") {
+            } else if(rooms[roomIndex].interior_name == "s2") {
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture2_nofear", false, true, 0.0f);
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture2_fear", true, true, 0.0f);
-            } else if(rooms[roomIndex].aqa == "s3") {
+            } else if(rooms[roomIndex].interior_name == "s3") {
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture3_nofear", false, true, 0.0f);
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/sfurniture3_fear", true, true, 0.0f);
-            } else if(rooms[roomIndex].aqa == "b2") {
+            } else if(rooms[roomIndex].interior_name == "b2") {
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/bfurniture2_fear", true, true, 0.0f);
-            } else if(rooms[roomIndex].aqa == "b5") {
+            } else if(rooms[roomIndex].interior_name == "b5") {
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/bfurniture5_fear", true, true, 0.0f);
-            } else if(rooms[roomIndex].aqa == "us1") {
+            } else if(rooms[roomIndex].interior_name == "us1") {
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/usfurniture1_fear", true, true, 0.0f);
-            } else if(rooms[roomIndex].aqa == "us2") {
+            } else if(rooms[roomIndex].interior_name == "us2") {
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/usfurniture2_fear", true, true, 0.0f);
-            } else if(rooms[roomIndex].aqa == "ub1") {
+            } else if(rooms[roomIndex].interior_name == "ub1") {
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/ubfurniture1_nofear", false, true, 0.0f);
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/ubfurniture1_fear", true, true, 0.0f);
             }
-            else if (rooms[roomIndex].aqa == "ub2")
+            else if (rooms[roomIndex].interior_name == "ub2")
             {
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/ubfurniture2_whale_tale", true, true, 4.8f);
-            } else if(rooms[roomIndex].aqa == "ub3") {
+            } else if(rooms[roomIndex].interior_name == "ub3") {
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/ubfurniture3_fear", true, true, 0.0f);
             }
 
@@ -571,83 +577,83 @@ public class HouseBuilder
             RoomCommon.Properties roomProperties = RoomCommon.arn(roomIndex);
             if (!roomProperties.aru)
             {
-                rooms[roomIndex].ࢂ(roomIndex, rooms[roomIndex].apy);
+                rooms[roomIndex].CreateInterior(roomIndex, rooms[roomIndex].apy);
             }
             #endregion
 
             #region selection_objects
             foreach (KeyValuePair<string, RoomCommon.InteriorObject> pair in properties.arq)
             {
-                Room.ActiveInteriorObject activeObject = rooms[roomIndex].aql[pair.Key];
+                Room.ActiveInteriorObject activeObject = rooms[roomIndex].interior_objects[pair.Key];
 
                 // A selection highlight is created only once for each interior object.
                 // ActiveInteriorObject is a struct, so the changed copy has to be written back
                 // into aql at the end.
-                if (activeObject.ࣇ == null)
+                if (activeObject.instance == null)
                 {
-                    GameObject selection = GameObject.Instantiate(Resources.Load(root + "Selection/" + pair.Value.ࢇ), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                    GameObject selection = GameObject.Instantiate(Resources.Load(root + "Selection/" + pair.Value.ࢇ), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
                     selection.transform.parent = rooms[roomIndex].apy;
                     selection.name = pair.Key + "_selection_" + roomIndex.ToString(World.ࢰ);
                     Renderer selectionRenderer = selection.renderer;
                     selection.renderer.receiveShadows = selection.renderer.castShadows = false;
                     selectionRenderer.material.SetFloat("_Lightness", 0.25f);
 
-                    Room.ActiveInteriorObject interiorObject = rooms[roomIndex].aql[pair.Key];
-                    interiorObject.arh = selection.AddComponent<Visibility>();
-                    interiorObject.arh.aid = selectionRenderer;
-                    interiorObject.arh.aih = interiorObject.arh.ࠂ = Shader.Find("Custom/Selection");
-                    interiorObject.arh.aic = 0.2f;
-                    interiorObject.arh.aie = true;
-                    interiorObject.arh.ahy = 1.0f;
-                    interiorObject.arh.ahz = 0.0f;
+                    Room.ActiveInteriorObject interiorObject = rooms[roomIndex].interior_objects[pair.Key];
+                    interiorObject.visibility = selection.AddComponent<Visibility>();
+                    interiorObject.visibility.Renderer = selectionRenderer;
+                    interiorObject.visibility.lost = interiorObject.visibility.find = Shader.Find("Custom/Selection");
+                    interiorObject.visibility.velocityFinal = 0.2f;
+                    interiorObject.visibility.enableDeactivation = true;
+                    interiorObject.visibility.alpha = 1.0f;
+                    interiorObject.visibility.darkMultiplier = 0.0f;
                     // Starts fully hidden: 1.0 * 0.0 gives 0.
-                    interiorObject.arh.ࢯ = interiorObject.arh.ahy * interiorObject.arh.ahz;
-                    interiorObject.ࣇ = selection;
-                    interiorObject.ࣇ.SetActive(false);
+                    interiorObject.visibility.visibility = interiorObject.visibility.alpha * interiorObject.visibility.darkMultiplier;
+                    interiorObject.instance = selection;
+                    interiorObject.instance.SetActive(false);
 
-                    rooms[roomIndex].aql[pair.Key] = interiorObject;
+                    rooms[roomIndex].interior_objects[pair.Key] = interiorObject;
                 }
             }
             #endregion
 
             #region ladders
-            for (int ladder = 0; ladder < rooms[roomIndex].apv.Length; ladder++)
+            for (int ladder = 0; ladder < rooms[roomIndex].upper_rooms.Length; ladder++)
             {
-                if (rooms[roomIndex].apv[ladder] != -1)
+                if (rooms[roomIndex].upper_rooms[ladder] != -1)
                 {
                     // The bottom of the stairs takes this room's layer and the top takes the layer
                     // of the room above, so each half is shown with the room it belongs to.
-                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_bottom"), new Vector3(rooms[roomIndex].ࡊ + rooms[roomIndex].ࢪ(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_bottom"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
                     obj.transform.parent = ladders.transform;
                     obj.layer = rooms[roomIndex].ࢱ;
                     obj.renderer.receiveShadows = false;
 
-                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_top"), new Vector3(rooms[roomIndex].ࡊ + rooms[roomIndex].ࢪ(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_top"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
                     obj.transform.parent = ladders.transform;
-                    obj.layer = rooms[rooms[roomIndex].apv[ladder]].ࢱ;
+                    obj.layer = rooms[rooms[roomIndex].upper_rooms[ladder]].ࢱ;
                     obj.renderer.receiveShadows = false;
                 }
             }
             #endregion
 
             #region interior_level_connections
-            // Only the room that owns the right-hand link builds the doorway pair, so a shared
-            // opening is never built twice. The left half takes the layer of the right neighbour.
-            if (rooms[roomIndex].apt != -1)
+            // Only the room that owns the left-hand link builds the doorway pair, so a shared
+            // opening is never built twice. The left half takes the layer of the left neighbour.
+            if (rooms[roomIndex].LeftChildID != -1)
             {
-                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].aqz() + "_right"), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName() + "_right"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
                 obj.name = "right_doorway_" + roomIndex.ToString(World.ࢰ);
                 obj.transform.parent = doorways.transform;
                 obj.layer = rooms[roomIndex].ࢱ;
                 obj.renderer.castShadows = false;
 
-                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].aqz()+ "_left"), new Vector3(rooms[roomIndex].ࡊ, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName()+ "_left"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
                 obj.name = "left_doorway_" + roomIndex.ToString(World.ࢰ);
                 obj.transform.parent = doorways.transform;
-                obj.layer = rooms[rooms[roomIndex].apt].ࢱ;
+                obj.layer = rooms[rooms[roomIndex].LeftChildID].ࢱ;
                 obj.renderer.castShadows = false;
 
-                if (!rooms[roomIndex].aqe)
+                if (!rooms[roomIndex].IsLeftDoorOpen)
                 {
                     aeb(rooms, roomIndex);
                 }
@@ -657,29 +663,29 @@ public class HouseBuilder
             #region lights
             // Uses Unity's global random, not adx, so the lights turned on differ between builds
             // of the same seed.
-            if (UnityEngine.Random.value < rooms[roomIndex].aqd)
+            if (UnityEngine.Random.value < rooms[roomIndex].light_probability)
             {
-                rooms[roomIndex].aqb = Room.LightStates.ON;
+                rooms[roomIndex].LightState = Room.LightStates.ON;
             }
 
-            rooms[roomIndex].ࡧ = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].ࡢ("off")), new Vector3(rooms[roomIndex].ࢡ(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
-            rooms[roomIndex].ࡧ.transform.parent = ࡱ;
-            rooms[roomIndex].ࡧ.name = "light_off_" + roomIndex.ToString(World.ࢰ);
-            rooms[roomIndex].ࡧ.layer = rooms[roomIndex].ࢱ;
-            rooms[roomIndex].ࡧ.renderer.receiveShadows = false;
-            rooms[roomIndex].ࡧ.renderer.castShadows = true;
-            if (rooms[roomIndex].aqb == Room.LightStates.ON)
+            rooms[roomIndex]._BrokenLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("off")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            rooms[roomIndex]._BrokenLightPart.transform.parent = ࡱ;
+            rooms[roomIndex]._BrokenLightPart.name = "light_off_" + roomIndex.ToString(World.ࢰ);
+            rooms[roomIndex]._BrokenLightPart.layer = rooms[roomIndex].ࢱ;
+            rooms[roomIndex]._BrokenLightPart.renderer.receiveShadows = false;
+            rooms[roomIndex]._BrokenLightPart.renderer.castShadows = true;
+            if (rooms[roomIndex].LightState == Room.LightStates.ON)
             {
-                rooms[roomIndex].ࡧ.renderer.enabled = false;
+                rooms[roomIndex]._BrokenLightPart.renderer.enabled = false;
             }
 
-            rooms[roomIndex].ࡏ = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].ࡢ("on")), new Vector3(rooms[roomIndex].ࢡ(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
-            rooms[roomIndex].ࡏ.transform.parent = ads;
-            rooms[roomIndex].ࡏ.name = "light_on_" + roomIndex.ToString(World.ࢰ);
-            rooms[roomIndex].ࡏ.renderer.receiveShadows = rooms[roomIndex].ࡏ.renderer.castShadows = false;
-            if (rooms[roomIndex].aqb == Room.LightStates.OFF || rooms[roomIndex].aqb == Room.LightStates.BROKEN)
+            rooms[roomIndex]._WindowLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("on")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            rooms[roomIndex]._WindowLightPart.transform.parent = ads;
+            rooms[roomIndex]._WindowLightPart.name = "light_on_" + roomIndex.ToString(World.ࢰ);
+            rooms[roomIndex]._WindowLightPart.renderer.receiveShadows = rooms[roomIndex]._WindowLightPart.renderer.castShadows = false;
+            if (rooms[roomIndex].LightState == Room.LightStates.OFF || rooms[roomIndex].LightState == Room.LightStates.BROKEN)
             {
-                rooms[roomIndex].ࡏ.renderer.enabled = false;
+                rooms[roomIndex]._WindowLightPart.renderer.enabled = false;
             }
 
             GameObject lightGroup = new GameObject("light_" + roomIndex.ToString(World.ࢰ));
@@ -688,13 +694,13 @@ public class HouseBuilder
             
             // One Light and one sparks transform per light slot. The "on" prefab must contain
             // children named light1..lightN and sparks1..sparksN for N = properties.ࢢ.
-            rooms[roomIndex].aqc = new Light[properties.ࢢ];
-            rooms[roomIndex].ࡽ = new Transform[properties.ࢢ];
+            rooms[roomIndex].WindowLights = new Light[properties.ࢢ];
+            rooms[roomIndex].points = new Transform[properties.ࢢ];
 
             for (int lightIndex = 0; lightIndex < properties.ࢢ; lightIndex++)
             {
-                Transform lightPoint = rooms[roomIndex].ࡏ.transform.Find("light" + (lightIndex + 1).ToString(World.ࢰ));
-                Transform sparks = rooms[roomIndex].ࡏ.transform.Find("sparks" + (lightIndex + 1).ToString(World.ࢰ));
+                Transform lightPoint = rooms[roomIndex]._WindowLightPart.transform.Find("light" + (lightIndex + 1).ToString(World.ࢰ));
+                Transform sparks = rooms[roomIndex]._WindowLightPart.transform.Find("sparks" + (lightIndex + 1).ToString(World.ࢰ));
                 lightPoint.gameObject.layer = rooms[roomIndex].ࢱ;
                 #region light_creation
                 GameObject lightObject = new GameObject("light_" + roomIndex.ToString(World.ࢰ) + "_" + lightIndex.ToString(World.ࢰ));
@@ -726,18 +732,18 @@ public class HouseBuilder
                 light.cullingMask -= 1 << (LayerMask.NameToLayer("Indoors1_0") & 31);
                 light.cullingMask -= 1 << (LayerMask.NameToLayer("Indoors1_1") & 31);
                 light.cullingMask += 1 << (rooms[roomIndex].ࢱ & 31);
-                if (rooms[roomIndex].aqb == Room.LightStates.OFF)
+                if (rooms[roomIndex].LightState == Room.LightStates.OFF)
                 {
                     light.enabled = false;
                 }
-                if (rooms[roomIndex].aqb == Room.LightStates.BROKEN)
+                if (rooms[roomIndex].LightState == Room.LightStates.BROKEN)
                 {
                     light.enabled = false;
                     // A broken light keeps half of its configured intensity but starts disabled.
                     light.intensity = properties.ࡵ[lightIndex].arw / 2.0f;
                 }
-                rooms[roomIndex].aqc[lightIndex] = light;
-                rooms[roomIndex].ࡽ[lightIndex] = sparks;
+                rooms[roomIndex].WindowLights[lightIndex] = light;
+                rooms[roomIndex].points[lightIndex] = sparks;
                 #endregion
             }
             #endregion
@@ -746,7 +752,7 @@ public class HouseBuilder
 
         #region doors
         // This is the closed exit door. ࠈ replaces it with the open version.
-        finalDoor = GameObject.Instantiate(Resources.Load(root + "Entrance/out_door"), new Vector3(rooms[adw].ࡊ, rooms[adw].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+        finalDoor = GameObject.Instantiate(Resources.Load(root + "Entrance/out_door"), new Vector3(rooms[adw].WorldPositionX, rooms[adw].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
         finalDoor.name = "final_door";
         finalDoor.transform.parent = rooms[adw].apy;
         finalDoor.layer = rooms[adw].ࢱ;
@@ -932,20 +938,20 @@ public class HouseBuilder
     }
 
     /// <summary>
-    /// Places both halves of a closed door, offset in z to 1.87. The left half takes the right
-    /// neighbour's layer, so apt must not be -1. Returns the left half.
+    /// Places both halves of a closed door, offset in z to 1.87. The left half takes the left
+    /// neighbour's layer, so LeftChildID must not be -1. Returns the left half.
     /// </summary>
     public static GameObject aeb(List<Room> rooms, int index)
     {
-        GameObject door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].ara() + "_right"), new Vector3(rooms[index].ࡊ, rooms[index].ࣆ * ࢽ, 1.87f), World.so) as GameObject;
+        GameObject door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName() + "_right"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * ࢽ, 1.87f), World.so) as GameObject;
         door.name = "door_right_" + index.ToString(World.ࢰ);
         door.transform.parent = ࡳ;
         door.layer = rooms[index].ࢱ;
         door.renderer.castShadows = false;
-        door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].ara()+ "_left"), new Vector3(rooms[index].ࡊ, rooms[index].ࣆ * ࢽ, 1.87f), World.so) as GameObject;
+        door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName()+ "_left"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * ࢽ, 1.87f), World.so) as GameObject;
         door.name = "door_left_" + index.ToString(World.ࢰ);
         door.transform.parent = ࡳ;
-        door.layer = rooms[rooms[index].apt].ࢱ;
+        door.layer = rooms[rooms[index].LeftChildID].ࢱ;
         door.renderer.castShadows = false;
         return door;
     }
@@ -956,18 +962,18 @@ public class HouseBuilder
     /// </summary>
     private static void SpawnPoltergeistObject(List<Room> rooms, int index, string resource, bool active, bool flag = false, float offset = 0.0f)
     {
-        GameObject obj = GameObject.Instantiate(Resources.Load(resource), new Vector3(rooms[index].ࡊ + offset, rooms[index].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+        GameObject obj = GameObject.Instantiate(Resources.Load(resource), new Vector3(rooms[index].WorldPositionX + offset, rooms[index].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
         Transform objTransform = obj.transform;
         objTransform.parent = rooms[index].apy;
         obj.layer = rooms[index].ࢱ;
 
-        string roomName = rooms[index].aqa;
+        string roomName = rooms[index].interior_name;
         if (active)
         {
             obj.name = "poltergeist_" + index.ToString(World.ࢰ) + "_active";
-            rooms[index].aqn.ࡷ = obj;
-            rooms[index].aqn.ࢃ = obj.AddComponent<Visibility>();
-            rooms[index].aqn.ࢃ.aid = obj.renderer;
+            rooms[index].poltergeist.animated_object = obj;
+            rooms[index].poltergeist.animated_visibility = obj.AddComponent<Visibility>();
+            rooms[index].poltergeist.animated_visibility.Renderer = obj.renderer;
             if (roomName == "s1")
             {
                 GameObject child = objTransform.GetChild(0).gameObject;
@@ -975,23 +981,23 @@ public class HouseBuilder
                 light.range = 1.0f;
                 light.color = new Color(0.4627451f, 0.03137255f, 0.03137255f, 1);
             } else {
-                rooms[index].aqn.ࢃ.aij(Visibility.Layers.LAYER_WORLD, 0);
+                rooms[index].poltergeist.animated_visibility.aij(Visibility.Layers.LAYER_WORLD, 0);
                 if (roomName == "b2")
                 {
-                    rooms[index].aqn.ࢃ.ࠂ = Shader.Find("Unlit/Transparent");
+                    rooms[index].poltergeist.animated_visibility.find = Shader.Find("Unlit/Transparent");
                 }
             }
         } else {
             obj.name = "poltergeist_" + index.ToString(World.ࢰ) + "_inactive";
-            rooms[index].aqn.ࠑ = obj;
-            rooms[index].aqn.ࢦ = obj.AddComponent<Visibility>();
-            rooms[index].aqn.ࢦ.aid = obj.renderer;
-            rooms[index].aqn.ࢦ.aie = true;
-            rooms[index].aqn.ࢦ.aij(Visibility.Layers.LAYER_WORLD, 0);
+            rooms[index].poltergeist.static_object = obj;
+            rooms[index].poltergeist.static_visibility = obj.AddComponent<Visibility>();
+            rooms[index].poltergeist.static_visibility.Renderer = obj.renderer;
+            rooms[index].poltergeist.static_visibility.enableDeactivation = true;
+            rooms[index].poltergeist.static_visibility.aij(Visibility.Layers.LAYER_WORLD, 0);
         }
         // Both variants start hidden, and the caller decides when to show them.
         obj.SetActive(false);
-        rooms[index].aqn.ࡡ = flag;
+        rooms[index].poltergeist.animated = flag;
     }
 
     /// <summary>
@@ -1014,8 +1020,8 @@ public class HouseBuilder
         {
             if (i != ignoredRoom && rooms[i].ࣆ == floor)
             {
-                float left = rooms[i].ࡊ;
-                float right = rooms[i].ࡊ + rooms[i].aqs();
+                float left = rooms[i].WorldPositionX;
+                float right = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
 
                 if ((left >= start && left <= end) || ((right < end && right > start) || (left <= start && right >= end)))
                 {
@@ -1030,26 +1036,26 @@ public class HouseBuilder
     /// Returns the bounding box of the house as {minX, minY, maxX, maxY} in world units. The list
     /// must not be empty.
     /// </summary>
-    public static float[] aed(List<Room> rooms)
+    public static float[] GetRoomRiseWidthHeight(List<Room> rooms)
     {
         float[] bounds = new float[4];
-        bounds[0] = rooms[0].ࡊ;
+        bounds[0] = rooms[0].WorldPositionX;
         bounds[1] = rooms[0].ࣆ * ࢽ;
-        bounds[2] = rooms[0].ࡊ + rooms[0].aqs();
+        bounds[2] = rooms[0].WorldPositionX + rooms[0].GetRoomLength();
         bounds[3] = rooms[0].ࣆ * ࢽ + ࢽ;
         for (int i = 1; i < rooms.Count; i++)
         {
-            if (rooms[i].ࡊ < bounds[0])
+            if (rooms[i].WorldPositionX < bounds[0])
             {
-                bounds[0] = rooms[i].ࡊ;
+                bounds[0] = rooms[i].WorldPositionX;
             }
             if (rooms[i].ࣆ * ࢽ < bounds[1])
             {
                 bounds[1] = rooms[i].ࣆ * ࢽ;
             }
-            if (rooms[i].ࡊ + rooms[i].aqs() > bounds[2])
+            if (rooms[i].WorldPositionX + rooms[i].GetRoomLength() > bounds[2])
             {
-                bounds[2] = rooms[i].ࡊ + rooms[i].aqs();
+                bounds[2] = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
             }
             if (rooms[i].ࣆ * ࢽ + ࢽ > bounds[3])
             {
@@ -1211,8 +1217,8 @@ public class HouseBuilder
                 RoomSegment segment;
                 segment = default(RoomSegment);
                 segment.aev = i;
-                segment.ࠤ = rooms[i].ࡊ;
-                segment.ࢵ = rooms[i].ࡊ + rooms[i].aqs();
+                segment.ࠤ = rooms[i].WorldPositionX;
+                segment.ࢵ = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
                 segment.ࠎ = segment.ࠨ = false;
                 result.Add(segment);
             }
@@ -1220,14 +1226,14 @@ public class HouseBuilder
         return result;
     }
 
-    public static List<RoomSegment> ࢫ(List<Room> rooms, int floor)
+    public static List<RoomSegment> CreateFromRooms(List<Room> rooms, int floor)
     {
         List<RoomSegment> segments = GetFloorSegments(rooms, floor);
         segments = MergeSegments(segments);
         return segments;
     }
 
-    public static List<int> aeg(List<Room> rooms, int floor)
+    public static List<int> GetAllSubRoomsOfBrickRoom(List<Room> rooms, int floor)
     {
         List<int> result = new List<int>();
         for (int i = 0; i < rooms.Count; i++)
@@ -1263,8 +1269,8 @@ public class HouseBuilder
             RoomSegment segment;
             segment = default(RoomSegment);
             segment.aev = i;
-            segment.ࠤ = rooms[i].ࡊ;
-            segment.ࢵ = rooms[i].ࡊ + rooms[i].aqs();
+            segment.ࠤ = rooms[i].WorldPositionX;
+            segment.ࢵ = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
             segment.ࠎ = segment.ࠨ = false;
             segment.aew = rooms[i].ࣆ;
             result[rooms[i].ࣆ].Add(segment);
@@ -1301,7 +1307,7 @@ public class HouseBuilder
     /// Segments that need a roof: the parts of each floor not covered by the floor above or by an
     /// attic. Attic cuts keep their ends uncleared.
     /// </summary>
-    public static List<RoomSegment> aei(List<Room> rooms)
+    public static List<RoomSegment> GetRoomSegments(List<Room> rooms)
     {
         List<List<RoomSegment>> floors = aeh(rooms);
         
@@ -1339,12 +1345,12 @@ public class HouseBuilder
         }
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].apw)
+            if (rooms[i].attic)
             {
                 RoomSegment segment;
                 segment = default(RoomSegment);
-                segment.ࠤ = rooms[i].ࡊ;
-                segment.ࢵ = rooms[i].ࡊ + rooms[i].aqs();
+                segment.ࠤ = rooms[i].WorldPositionX;
+                segment.ࢵ = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
                 segment.aew = rooms[i].ࣆ;
                 if (HouseBuilder.ࢶ(rooms, i) != -1)
                 {
@@ -1471,7 +1477,7 @@ public class HouseBuilder
         int i;
         for (i = 0; i < rooms.Count; i++)
         {
-            rooms[i].ࢷ = true;
+            rooms[i].marked = true;
         }
 
         Queue<PathFinding.PathRoom> queue = new Queue<PathFinding.PathRoom>();
@@ -1486,36 +1492,36 @@ public class HouseBuilder
             PathFinding.PathRoom current = queue.Dequeue();
             // A room is marked when it is dequeued, so it can be queued more than once. Each copy
             // only adds neighbours that are still unmarked.
-            rooms[current.root].ࢷ = false;
+            rooms[current.root].marked = false;
             PathFinding.PathRoom next;
             next.root = -1;
             next.leaf = current.root;
 
-            next.root = rooms[current.root].apt;
-            if (next.root != -1 && rooms[next.root].ࢷ)
+            next.root = rooms[current.root].LeftChildID;
+            if (next.root != -1 && rooms[next.root].marked)
             {
                 queue.Enqueue(next);
             }
 
-            next.root = rooms[current.root].apu;
-            if (next.root != -1 && rooms[next.root].ࢷ)
+            next.root = rooms[current.root].RightChildID;
+            if (next.root != -1 && rooms[next.root].marked)
             {
                 queue.Enqueue(next);
             }
 
-            for (int up = 0; up < rooms[current.root].apv.Length; up++)
+            for (int up = 0; up < rooms[current.root].upper_rooms.Length; up++)
             {
-                next.root = rooms[current.root].apv[up];
-                if (next.root != -1 && rooms[next.root].ࢷ)
+                next.root = rooms[current.root].upper_rooms[up];
+                if (next.root != -1 && rooms[next.root].marked)
                 {
                     queue.Enqueue(next);
                 }
             }
 
-            for (int down = 0; down < rooms[current.root].ࡪ.Length; down++)
+            for (int down = 0; down < rooms[current.root].lower_rooms.Length; down++)
             {
-                next.root = rooms[current.root].ࡪ[down];
-                if (next.root != -1 && rooms[next.root].ࢷ)
+                next.root = rooms[current.root].lower_rooms[down];
+                if (next.root != -1 && rooms[next.root].marked)
                 {
                     queue.Enqueue(next);
                 }
@@ -1534,7 +1540,7 @@ public class HouseBuilder
 
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (! rooms[(offset + i) % rooms.Count].ࢷ)
+            if (! rooms[(offset + i) % rooms.Count].marked)
             {
                 return ((offset + i) % rooms.Count);
             }
@@ -1550,7 +1556,7 @@ public class HouseBuilder
     {
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].ࣆ == rooms[index].ࣆ && rooms[i].ࡊ + rooms[i].aqs() == rooms[index].ࡊ)
+            if (rooms[i].ࣆ == rooms[index].ࣆ && rooms[i].WorldPositionX + rooms[i].GetRoomLength() == rooms[index].WorldPositionX)
             {
                 return i;
             }
@@ -1562,7 +1568,7 @@ public class HouseBuilder
     {
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].ࣆ == rooms[index].ࣆ && rooms[index].ࡊ + rooms[index].aqs() == rooms[i].ࡊ)
+            if (rooms[i].ࣆ == rooms[index].ࣆ && rooms[index].WorldPositionX + rooms[index].GetRoomLength() == rooms[i].WorldPositionX)
             {
                 return i;
             }
@@ -1571,7 +1577,37 @@ public class HouseBuilder
     }
 
     /// <summary>
-    /// Follows only the right links, then the left links from where that chain ended, to find to on
+    /// The first room above index by its stairs, or -1.
+    /// </summary>
+    public static int GetUpRoom(List<Room> rooms, int index)
+    {
+        for (int i = 0; i < rooms[index].upper_rooms.Length; i++)
+        {
+            if (rooms[index].upper_rooms[i] != -1)
+            {
+                return rooms[index].upper_rooms[i];
+            }
+        }
+        return -1;
+    }
+
+    /// <summary>
+    /// The first room below index by its stairs, or -1.
+    /// </summary>
+    public static int GetDownRoom(List<Room> rooms, int index)
+    {
+        for (int i = 0; i < rooms[index].lower_rooms.Length; i++)
+        {
+            if (rooms[index].lower_rooms[i] != -1)
+            {
+                return rooms[index].lower_rooms[i];
+            }
+        }
+        return -1;
+    }
+
+    /// <summary>
+    /// Follows only the left links, then the right links from where that chain ended, to find to on
     /// the same row of doors.
     /// </summary>
     public static bool aem(List<Room> rooms, int from, int to)
@@ -1582,17 +1618,17 @@ public class HouseBuilder
         }
 
         int current = from;
-        while (rooms[current].apt != -1)
+        while (rooms[current].LeftChildID != -1)
         {
-            current = rooms[current].apt;
+            current = rooms[current].LeftChildID;
             if (current == to)
             {
                 return true;
             }
         }
-        while (rooms[current].apu != -1)
+        while (rooms[current].RightChildID != -1)
         {
-            current = rooms[current].apu;
+            current = rooms[current].RightChildID;
             if (current == to)
             {
                 return true;
@@ -1612,11 +1648,11 @@ public class HouseBuilder
             return HouseBuilder.Direction.NONE;
         }
 
-        for (int i = 0; i < rooms[fromRoom].apv.Length; i++)
+        for (int i = 0; i < rooms[fromRoom].upper_rooms.Length; i++)
         {
-            if (rooms[fromRoom].apv[i] == toRoom)
+            if (rooms[fromRoom].upper_rooms[i] == toRoom)
             {
-                float upDistance = Mathf.Abs(rooms[fromRoom].ࡊ + rooms[fromRoom].ࢪ(i) - x);
+                float upDistance = Mathf.Abs(rooms[fromRoom].WorldPositionX + rooms[fromRoom].GetStairsXPosByArrayID(i) - x);
 
                 if (upDistance <= tolerance)
                 {
@@ -1626,11 +1662,11 @@ public class HouseBuilder
             }
         }
 
-        for (int j = 0; j < rooms[fromRoom].ࡪ.Length; j++)
+        for (int j = 0; j < rooms[fromRoom].lower_rooms.Length; j++)
         {
-            if (rooms[fromRoom].ࡪ[j] == toRoom)
+            if (rooms[fromRoom].lower_rooms[j] == toRoom)
             {
-                float downDistance = Mathf.Abs(rooms[fromRoom].ࡊ + rooms[fromRoom].ࢪ(j) - x);
+                float downDistance = Mathf.Abs(rooms[fromRoom].WorldPositionX + rooms[fromRoom].GetStairsXPosByArrayID(j) - x);
                 
                 if (downDistance <= tolerance)
                 {
@@ -1645,7 +1681,7 @@ public class HouseBuilder
     /// <summary>
     /// Switches all room lights together. It needs the objects created by ࢨ and finds them by name.
     /// </summary>
-    public static void aeo(List<Room> rooms, bool on)
+    public static void SetAllLights(List<Room> rooms, bool on)
     {
         for (int i = 0; i < rooms.Count; i++)
         {
@@ -1658,7 +1694,7 @@ public class HouseBuilder
                 }
                 ads.Find("light_on_" + i.ToString(World.ࢰ)).renderer.enabled = true;
                 ࡱ.Find("light_off_" + i.ToString(World.ࢰ)).renderer.enabled = false;
-                rooms[i].aqb = Room.LightStates.ON;
+                rooms[i].LightState = Room.LightStates.ON;
             } else {
                 Transform group = adr.Find("light_" + i.ToString(World.ࢰ));
                 foreach (Transform child in group)
@@ -1667,7 +1703,7 @@ public class HouseBuilder
                 }
                 ads.Find("light_on_" + i.ToString(World.ࢰ)).renderer.enabled = false;
                 ࡱ.Find("light_off_" + i.ToString(World.ࢰ)).renderer.enabled = true;
-                rooms[i].aqb = Room.LightStates.OFF;
+                rooms[i].LightState = Room.LightStates.OFF;
             }
         }
     }
@@ -1677,12 +1713,12 @@ public class HouseBuilder
     /// existing file is replaced. On an exception it logs the error and returns false; the writer
     /// is not closed in that case.
     /// </summary>
-    public static bool aep(ref List<Room> rooms, string fileName)
+    public static bool SaveHouse(ref List<Room> rooms, string fileName)
     {
         string filePath = string.Empty;
         string directory = string.Empty;
 
-        directory = Application.dataPath + "\\Levels\\";
+        directory = Application.dataPath + "/Levels/";
 
         try
         {
@@ -1716,20 +1752,20 @@ public class HouseBuilder
 
             for (int i = 0; i < rooms.Count; i++)
             {
-                // apw and apx appear twice in each line, so the Room(string) parser has to expect
-                // that column order.
-                string roomLine = rooms[i].ࡊ.ToString(World.ࢰ) + "," + rooms[i].ࣆ.ToString(World.ࢰ) + "," + rooms[i].ࢲ.ToString(World.ࢰ)
-                    + "," + rooms[i].apw.ToString(World.ࢰ) + "," + rooms[i].apx.ToString(World.ࢰ)
-                    + "," + rooms[i].aqa.ToString(World.ࢰ) + "," + rooms[i].apw.ToString(World.ࢰ) + "," + rooms[i].apx.ToString(World.ࢰ)
-                    + "," + rooms[i].aqb + "," + rooms[i].aqd.ToString(World.ࢰ)
-                    + "," + rooms[i].apt.ToString(World.ࢰ) + "," + rooms[i].apu.ToString(World.ࢰ);
-                for (int j = 0; j < rooms[i].apv.Length; j++)
+                // The columns Room(string) reads: x, floor, size, attic, state, left, right, then the
+                // upper and lower links; the interior (type - 1) and the light chance (%) go with the properties.
+                rooms[i].properties["interior_type"] = (rooms[i].interior_type - 1).ToString(World.ࢰ);
+                rooms[i].properties["light_probability"] = Mathf.RoundToInt(rooms[i].light_probability * 100f).ToString(World.ࢰ);
+                string roomLine = rooms[i].WorldPositionX.ToString(World.ࢰ) + "," + rooms[i].ࣆ.ToString(World.ࢰ) + "," + rooms[i].size.ToString(World.ࢰ)
+                    + "," + rooms[i].attic.ToString(World.ࢰ) + "," + rooms[i].state.ToString(World.ࢰ)
+                    + "," + rooms[i].LeftChildID.ToString(World.ࢰ) + "," + rooms[i].RightChildID.ToString(World.ࢰ);
+                for (int j = 0; j < rooms[i].upper_rooms.Length; j++)
                 {
-                    roomLine = roomLine + "," + rooms[i].apv[j];
-                    roomLine = roomLine + "," + rooms[i].ࡪ[j];
+                    roomLine = roomLine + "," + rooms[i].upper_rooms[j];
+                    roomLine = roomLine + "," + rooms[i].lower_rooms[j];
                 }
                 roomLine += "#";
-                foreach (KeyValuePair<string, string> property in rooms[i].ࢠ)
+                foreach (KeyValuePair<string, string> property in rooms[i].properties)
                 {
                     roomLine += property.Key + ";" + property.Value + ";";
                 }
@@ -1746,7 +1782,7 @@ public class HouseBuilder
         return false;
     }
 
-    public static bool ࠀ(ref List<Room> rooms, string fileName)
+    public static bool ParseSource(ref List<Room> rooms, string fileName)
     {
         World.logger.WriteLine("Try to load level settings from file '" + fileName + "'.", false);
 
@@ -1794,6 +1830,8 @@ public class HouseBuilder
                     rooms.Add(room);
                 }
             }
+            // A loaded house needs its exit door room as a built one does.
+            SetFinalDoorRoom(rooms);
             World.logger.WriteLine("Level properties were loaded from file '" + fileName + "'.", false);
             return true;
         } catch (Exception e)
@@ -1830,7 +1868,7 @@ public class HouseBuilder
             {
                 int roomLayer = i % roomLayerCount;
                 string layerName = "Indoors" + floorLayer.ToString(World.ࢰ) + "_" + roomLayer.ToString(World.ࢰ);
-                rooms[path[i].ࢽ].ࢱ = LayerMask.NameToLayer(layerName);
+                rooms[path[i].roomID].ࢱ = LayerMask.NameToLayer(layerName);
             }
         }
     }

@@ -57,14 +57,14 @@ public class PathFinding
             if (next_room.root != -1 && list[next_room.root].ParentID == -1) q.Enqueue(next_room);
             next_room.root = list[current_room.root].RightChildID;
             if (next_room.root != -1 && list[next_room.root].ParentID == -1) q.Enqueue(next_room);
-            for (int i = 0; i < list[current_room.root].NeighborIDs.Length; i++)
+            for (int i = 0; i < list[current_room.root].upper_rooms.Length; i++)
             {
-                next_room.root = list[current_room.root].NeighborIDs[i];
+                next_room.root = list[current_room.root].upper_rooms[i];
                 if (next_room.root != -1 && list[next_room.root].ParentID == -1) q.Enqueue(next_room);
             }
-            for (int i = 0; i < list[current_room.root].ExitIDs.Length; i++)
+            for (int i = 0; i < list[current_room.root].lower_rooms.Length; i++)
             {
-                next_room.root = list[current_room.root].ExitIDs[i];
+                next_room.root = list[current_room.root].lower_rooms[i];
                 if (next_room.root != -1 && list[next_room.root].ParentID == -1) q.Enqueue(next_room);
             }
         }
@@ -89,17 +89,17 @@ public class PathFinding
         points.Add(point);
         for (int i = 0; i < rooms.Count - 1; i++)
         {
-            if (list[rooms[i]].NeighborLeft < list[rooms[i + 1]].NeighborLeft)  //Provera unutrasnjeg komsija
+            if (list[rooms[i]].ࣆ < list[rooms[i + 1]].ࣆ)  //Provera unutrasnjeg komsija
             {
                 float oldPointX = 0.0f;
                 float minMagnitude = 1000.0f;
-                for (int j = 0; j < list[rooms[i]].NeighborIDs.Length; j++)
+                for (int j = 0; j < list[rooms[i]].upper_rooms.Length; j++)
                 {
-                    if (list[rooms[i]].NeighborIDs[j] == rooms[i + 1])
+                    if (list[rooms[i]].upper_rooms[j] == rooms[i + 1])
                     {
                         // Among several openings into the same next room, keep the one nearest the
                         // last point's local X.
-                        float newPointX = list[rooms[i]].NeighborLocalY(j);
+                        float newPointX = list[rooms[i]].GetStairsXPosByArrayID(j);
                         HouseBuilder.RoomPoint roomPoint = points[points.Count - 1];
                         float magnitude = Mathf.Abs(roomPoint.localX - newPointX);
                         if (magnitude < minMagnitude)
@@ -141,15 +141,15 @@ public class PathFinding
                 point.localX = endPointX - list[point.roomID].WorldPositionX;
                 points.Add(point);
             }
-            if (list[rooms[i]].NeighborLeft > list[rooms[i + 1]].NeighborLeft)  //Provera spoljasnjeg komsije
+            if (list[rooms[i]].ࣆ > list[rooms[i + 1]].ࣆ)  //Provera spoljasnjeg komsije
             {
                 float oldPointX = 0.0f;
                 float minMagnitude = 1000.0f;
-                for (int j = 0; j < list[rooms[i]].ExitIDs.Length; j++)
+                for (int j = 0; j < list[rooms[i]].lower_rooms.Length; j++)
                 {
-                    if (list[rooms[i]].ExitIDs[j] == rooms[i + 1])
+                    if (list[rooms[i]].lower_rooms[j] == rooms[i + 1])
                     {
-                        float newPointX = list[rooms[i]].NeighborLocalY(j);
+                        float newPointX = list[rooms[i]].GetStairsXPosByArrayID(j);
                         HouseBuilder.RoomPoint roomPoint = points[points.Count - 1];
                         float magnitude = Mathf.Abs(roomPoint.localX - newPointX);
                         if (magnitude < minMagnitude)
@@ -188,7 +188,7 @@ public class PathFinding
             // the current room.
             if (list[rooms[i]].RightChildID == rooms[i + 1])
             {
-                point.localX = list[rooms[i]].GetLocalRightWall();
+                point.localX = list[rooms[i]].GetRoomLength();
                 point.roomID = rooms[i];
                 points.Add(point);
                 tempPointX = 1000.0f;
@@ -330,7 +330,7 @@ public class PathFinding
             {
                 HouseBuilder.RoomPoint roomPoint = points[points.Count - 1];
                 point.roomID = roomPoint.roomID;
-                point.localX = list[point.roomID].WorldPositionX + list[point.roomID].GetLocalRightWall() - offset;
+                point.localX = list[point.roomID].WorldPositionX + list[point.roomID].GetRoomLength() - offset;
             }
             else if (backIndex == frontIndex)
             {
@@ -343,7 +343,7 @@ public class PathFinding
                 else
                 {
                     point.roomID = points[points.Count - 1].roomID;
-                    point.localX = list[point.roomID].WorldPositionX + list[point.roomID].GetLocalRightWall() - offset;
+                    point.localX = list[point.roomID].WorldPositionX + list[point.roomID].GetRoomLength() - offset;
                 }
             }
         }
@@ -392,7 +392,7 @@ public class PathFinding
         if (points.Count > 1)
         {
             HouseBuilder.RoomPoint lastTracePoint = point;
-            while ((side == 1 && rooms[lastTracePoint.roomID].WorldPositionX + rooms[lastTracePoint.roomID].GetLocalRightWall() <= pointX) ||
+            while ((side == 1 && rooms[lastTracePoint.roomID].WorldPositionX + rooms[lastTracePoint.roomID].GetRoomLength() <= pointX) ||
                     (side == -1 && rooms[lastTracePoint.roomID].WorldPositionX >= pointX))
             {
                 if (side == 1)
@@ -403,8 +403,8 @@ public class PathFinding
                         lastTracePoint = points[rootIndex];
                         pointLocal.roomID = lastTracePoint.roomID;
                         float delta = pointX - rooms[lastTracePoint.roomID].WorldPositionX;
-                        if (delta > rooms[pointLocal.roomID].GetLocalRightWall() - offsetBefore)
-                            delta = rooms[pointLocal.roomID].GetLocalRightWall() - offsetBefore;
+                        if (delta > rooms[pointLocal.roomID].GetRoomLength() - offsetBefore)
+                            delta = rooms[pointLocal.roomID].GetRoomLength() - offsetBefore;
                         pointLocal.localX = delta;
                     }
                     else if (indexTest == 0 && rooms[point.roomID].LeftChildID != -1)
@@ -451,7 +451,7 @@ public class PathFinding
         if (pointLocal.roomID == -1)
         {
             if ((side == 1 &&
-                (rooms[point.roomID].WorldPositionX + rooms[point.roomID].GetLocalRightWall() - offsetBefore >= pointX ||
+                (rooms[point.roomID].WorldPositionX + rooms[point.roomID].GetRoomLength() - offsetBefore >= pointX ||
                 (points.Count > 1 && point.roomID != points[points.Count - 1].roomID))) ||
                 (side == -1 &&
                 (rooms[point.roomID].WorldPositionX + offsetBefore <= pointX ||
@@ -463,7 +463,7 @@ public class PathFinding
         }
         // Rejects points too close to a wall without socle: offsetBefore from the room's left
         // wall, or from its right wall when the right neighbour has no socle.
-        if (pointLocal.roomID != -1 && pointLocal.localX <= House.Rooms[pointLocal.roomID].GetLocalRightWall())
+        if (pointLocal.roomID != -1 && pointLocal.localX <= House.Rooms[pointLocal.roomID].GetRoomLength())
         {
             if (!rooms[pointLocal.roomID].haveSocle && pointLocal.localX < offsetBefore)
             {
@@ -471,7 +471,7 @@ public class PathFinding
             }
             else if (rooms[pointLocal.roomID].RightChildID != -1 &&
             !rooms[rooms[pointLocal.roomID].RightChildID].haveSocle
-            && House.Rooms[pointLocal.roomID].GetLocalRightWall() - pointLocal.localX < offsetBefore)
+            && House.Rooms[pointLocal.roomID].GetRoomLength() - pointLocal.localX < offsetBefore)
             {
                 pointLocal = new HouseBuilder.RoomPoint(-1, 0.0f);
             }

@@ -51,12 +51,12 @@ public class PoltergeistBall : PoltergeistBase
       ball.rotationVector = Vector3.up;
     }
     
-    gameObject.layer = House.Rooms[CurrentLocationID].cLayer;
+    gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
     
     //Determine speed of motion
     ball.rotationSpeed = fadeTime / radius * Mathf.Rad2Deg;
     
-    if (House.Rooms[CurrentLocationID].lightState == Room.LightStates.ON)
+    if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON)
     {
       // In a lit room the ball stays invisible and starts rolling at once.
       aij(Visibility.Layers.LAYER_AI, 0f);
@@ -81,9 +81,9 @@ public class PoltergeistBall : PoltergeistBase
   {
     //Change rooms behind otherside wall
     CurrentLocationID = roomId;
-    gameObject.layer = House.Rooms[CurrentLocationID].cLayer;
+    gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
     
-    if (House.Rooms[CurrentLocationID].lightState == Room.LightStates.ON)
+    if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON)
     {
       FadeTo(Visibility.Layers.LAYER_AI, 0f, disappearTime);
     }
@@ -156,7 +156,7 @@ public class PoltergeistBall : PoltergeistBase
     
     //Stop ball roll
     if (!releaseBallSound &&
-        House.Rooms[CurrentLocationID].lightState != Room.LightStates.ON &&
+        House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON &&
         CurrentLocationID == World.hero.CurrentLocationID)
     {
       // Plays the roll sound once per room, only in the player's room and only when that room is
@@ -185,10 +185,10 @@ public class PoltergeistBall : PoltergeistBase
     
     //Smash this poltergeist for a failed hit
     if (visibility >= 0.5f && World.hero.IsOnLocation && !World.hero.IsHiding &&
-        House.Rooms[World.hero.CurrentLocationID].cEnd == House.Rooms[CurrentLocationID].cEnd &&
+        House.Rooms[World.hero.CurrentLocationID].ࣆ == House.Rooms[CurrentLocationID].ࣆ &&
         Mathf.Abs(XPos - World.hero.XPos) < radius - 0.1f) //about distance to hit
     {
-      if (House.Rooms[CurrentLocationID].lightState != Room.LightStates.ON)
+      if (House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON)
       {
         Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("poltergeist_disappear", null, null), -1f, true); //Player hits a poltergeist
       }
@@ -234,7 +234,7 @@ public class PoltergeistBall : PoltergeistBase
       {
         // Target point for rolling right is radius short of the room's right wall. Past it, the
         // ball heads for the next room on the path.
-        limitWidthPoint = House.Rooms[CurrentLocationID].cNumB + House.Rooms[CurrentLocationID].GetWidth() - radius;
+        limitWidthPoint = House.Rooms[CurrentLocationID].WorldPositionX + House.Rooms[CurrentLocationID].GetRoomLength() - radius;
         
         if (XPos < limitWidthPoint) //Находимся в текущей комнате
         {
@@ -243,7 +243,7 @@ public class PoltergeistBall : PoltergeistBase
 
         else if (pathIndex != pathToPlayer.Count - 1) //Исключить выход за границы пути
         {
-          targetRoom = pathToPlayer[pathIndex + 1].roomNum; //Двигаемся к той комнате, которую нам укажет путь
+          targetRoom = pathToPlayer[pathIndex + 1].roomID; //Двигаемся к той комнате, которую нам укажет путь
         }
 
         else //Мы прибыли.
@@ -255,7 +255,7 @@ public class PoltergeistBall : PoltergeistBase
 
       else //lookingAt == -1
       {
-        limitWidthPoint = House.Rooms[CurrentLocationID].cNumB + radius;
+        limitWidthPoint = House.Rooms[CurrentLocationID].WorldPositionX + radius;
 
         if (XPos > limitWidthPoint) //Находимся в текущей комнате
         {
@@ -264,7 +264,7 @@ public class PoltergeistBall : PoltergeistBase
 
         else if (pathIndex != 0) 
         {
-          targetRoom = pathToPlayer[pathIndex - 1].roomNum; //Двигаемся к той комнате, которую нам укажет путь
+          targetRoom = pathToPlayer[pathIndex - 1].roomID; //Двигаемся к той комнате, которую нам укажет путь
         }
 
         else //Мы прибыли.
@@ -280,12 +280,12 @@ public class PoltergeistBall : PoltergeistBase
         //Определить желаемую точку в этой комнате
         if (Direction == 1)
         {
-          targetCoordX = House.Rooms[targetRoom].cNumB + House.Rooms[targetRoom].GetWidth() - radius;
+          targetCoordX = House.Rooms[targetRoom].WorldPositionX + House.Rooms[targetRoom].GetRoomLength() - radius;
         }
         
         else
         {
-          targetCoordX = House.Rooms[targetRoom].cNumB + radius;
+          targetCoordX = House.Rooms[targetRoom].WorldPositionX + radius;
         }
       }
       
@@ -339,8 +339,8 @@ public class PoltergeistBall : PoltergeistBase
     XPos += Direction * Time.deltaTime * fadeTime;
     
     // The ball changes room as soon as its X enters the target room's span.
-    if (XPos >= House.Rooms[targetRoom].cNumB &&
-        XPos <= House.Rooms[targetRoom].cNumB + House.Rooms[targetRoom].GetWidth() &&
+    if (XPos >= House.Rooms[targetRoom].WorldPositionX &&
+        XPos <= House.Rooms[targetRoom].WorldPositionX + House.Rooms[targetRoom].GetRoomLength() &&
         CurrentLocationID != targetRoom)
     {
       RollToRoom(targetRoom);

@@ -225,7 +225,7 @@ public abstract class PoltergeistBase : Personage
   protected void DisappearStaticByFlashLight()
   {
     // Chooses the sound dose by room light.
-    if (House.Rooms[CurrentLocationID].lightState == Room.LightStates.ON)
+    if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON)
     {
       House.DreamTime(House.poltergeistEffectInLightRoom,
                      true, //force mix

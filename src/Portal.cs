@@ -195,10 +195,10 @@ public class Portal : Personage
     if(roomIndex != -1)
     {
       CurrentLocationID = roomIndex;
-      XPos = House.Rooms[CurrentLocationID].GetCenter() + roomStartPosX;
+      XPos = House.Rooms[CurrentLocationID].GetCenterX() + roomStartPosX;
       // Rooms are 2.5 units tall; +0.5 puts the portal at mid-height of the floor, e.g. floor 1
       // gives y = 3.75.
-      YPos = 2.5f * (House.Rooms[CurrentLocationID].floor + 0.5f);
+      YPos = 2.5f * (House.Rooms[CurrentLocationID].ࣆ + 0.5f);
       ZPos = distFromWalls;
       Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
       gameObject.SetActive(true);
@@ -212,7 +212,7 @@ public class Portal : Personage
       }
       else timeToOpen = breakLightTime;
       
-      if(House.Rooms[CurrentLocationID].lightState != Room.LightStates.BROKEN)
+      if(House.Rooms[CurrentLocationID].LightState != Room.LightStates.BROKEN)
       {
         RoomLight.BreakLight(CurrentLocationID, Sounds.audioSource2);
         PoltergeistCommon.akq = House.ࡑ;

@@ -153,8 +153,8 @@ public class PortalCommon
         // Preferred rooms exclude the player's room and are those with no door and no zero-length
         // doors, or one door whose second slot is empty; otherwise any free room is used, even the
         // player's.
-        if((rooms[roomIndexList[j]].haveDoor == 0 && !rooms[roomIndexList[j]].HasZeroLengthDoors())
-          || (rooms[roomIndexList[j]].haveDoor == 1 && rooms[roomIndexList[j]].doors[1] == -1))
+        if((rooms[roomIndexList[j]].size == 0 && !rooms[roomIndexList[j]].HasUpperRooms())
+          || (rooms[roomIndexList[j]].size == 1 && rooms[roomIndexList[j]].upper_rooms[1] == -1))
         {
           zeroDoorsRoomIndexList.Add(roomIndexList[j]);
         }
@@ -189,7 +189,7 @@ public class PortalCommon
     {
       for(int i = 0; i < House.Rooms.Count; i ++)
       {
-        if(House.Rooms[i].lightState == Room.LightStates.BROKEN)
+        if(House.Rooms[i].LightState == Room.LightStates.BROKEN)
         {
           RoomLight.RestoreLight(i, Room.LightStates.OFF, false, false);
         }
@@ -215,7 +215,7 @@ public class PortalCommon
   public static int FindNearbyPortal(int roomIndex)
   {
     // Returns the first connected room with an open portal, in FindConnection order, or -1.
-    List<int> nearbyRooms = House.Rooms[roomIndex].FindConnection(true, false);
+    List<int> nearbyRooms = House.Rooms[roomIndex].GetConnectedRooms(true, false);
     foreach(int nearbyRoom in nearbyRooms)
     {
       int j = GetPortalIDByRoomID(nearbyRoom);

@@ -22,6 +22,18 @@ public class Room
 		public string identifier;
 
 		public float volume;
+
+		/// <summary>
+		/// Use state of the object; the clock's is created by AddClockSelection.
+		/// </summary>
+		public InteriorObjectState State;
+	}
+
+	public class InteriorObjectState
+	{
+		public bool CollisionObject = true;
+
+		public bool IsCanUse;
 	}
 
 	public struct InteriorStageObjects
@@ -65,19 +77,24 @@ public class Room
 		public Visibility minute_visibility;
 
 		public float clock_arrow_move_start_value;
+
+		/// <summary>
+		/// 1 or -1 as the clock faces (ClockWindUp turns the hands by it); CreateClock places it facing 1.
+		/// </summary>
+		public int _Placement;
 	}
 
 	public RoomCommon.Stages stage = RoomCommon.Stages.LOW;
 
-	public float x;
+	public float WorldPositionX;
 
-	public int floor;
+	public int ࣆ;
 
 	public int size;
 
-	public int left_room;
+	public int LeftChildID;
 
-	public int right_room;
+	public int RightChildID;
 
 	public int[] upper_rooms;
 
@@ -89,29 +106,29 @@ public class Room
 
 	public int interior_type = -1;
 
-	public LightStates light_state = LightStates.BROKEN;
+	public LightStates LightState = LightStates.BROKEN;
 
-	public bool power_on = true;
+	public bool IsLeftDoorOpen = true;
 
-	public int layer;
+	public int ࢱ;
 
-	public int upper_index = -1;
+	public int Keys = -1;
 
 	public int lower_index = -1;
 
-	public Transform root;
+	public Transform apy;
 
 	public string interior_name;
 
-	public Light[] lights;
+	public Light[] WindowLights;
 
 	public Transform[] points;
 
 	public GameObject wall_object;
 
-	public GameObject floor_object;
+	public GameObject _BrokenLightPart;
 
-	public GameObject ceiling_object;
+	public GameObject _WindowLightPart;
 
 	public float light_level;
 
@@ -135,7 +152,7 @@ public class Room
 
 	public bool reachable = true;
 
-	public float event_time;
+	public float PlayerInactiveTime;
 
 	public Clock clock;
 
@@ -145,11 +162,35 @@ public class Room
 
 	public InteriorStageObjects stage_objects;
 
-	public int object_index = -1;
+	public int ParentID = -1;
 
 	public PoltergeistObjects poltergeist;
 
 	public bool marked;
+
+	/// <summary>
+	/// Index of the portal open in this room, -1 for none.
+	/// </summary>
+	public int portalIndex = -1;
+
+	/// <summary>
+	/// Interaction mode: the room may roll for a poltergeist; it ends on a roll and comes back when
+	/// the hero leaves the room.
+	/// </summary>
+	public bool IsInteraction = true;
+
+	/// <summary>
+	/// A portal piece shown in this room, destroyed when the hero leaves it (null when none).
+	/// </summary>
+	public GameObject _CurrentPortalPart;
+
+	/// <summary>
+	/// The left wall has its socle when no doorway is cut in it (no left neighbour).
+	/// </summary>
+	public bool haveSocle
+	{
+		get { return LeftChildID == -1; }
+	}
 
 	/// <summary>
 	/// Builds a room from scratch. An empty name means the interior is picked from the shared pool;
@@ -159,10 +200,10 @@ public class Room
 	public Room(int room_size, float position_x = 0f, int floor_index = 0, string name = "")
 	{
 		size = room_size;
-		x = position_x;
-		floor = floor_index;
-		left_room = -1;
-		right_room = -1;
+		WorldPositionX = position_x;
+		ࣆ = floor_index;
+		LeftChildID = -1;
+		RightChildID = -1;
 		// Size 0 is a small room with two vertical link slots; any other size is a big room with
 		// three. Every method that walks upper_rooms or lower_rooms relies on this length.
 		if (size == 0)
@@ -177,7 +218,7 @@ public class Room
 		}
 		// Rooms on floor 0 and above get a little daylight, while rooms below ground (negative
 		// floor) get none.
-		if (floor >= 0)
+		if (ࣆ >= 0)
 		{
 			daylight = 0.1f;
 		}
@@ -223,13 +264,13 @@ public class Room
 		string text = array[0];
 		string text2 = array[1];
 		string[] array2 = text.Split(',');
-		x = Convert.ToSingle(array2[0], World.ࢰ);
-		floor = Convert.ToInt32(array2[1], World.ࢰ);
+		WorldPositionX = Convert.ToSingle(array2[0], World.ࢰ);
+		ࣆ = Convert.ToInt32(array2[1], World.ࢰ);
 		size = Convert.ToInt32(array2[2], World.ࢰ);
 		attic = Convert.ToBoolean(array2[3], World.ࢰ);
 		state = Convert.ToInt32(array2[4], World.ࢰ);
-		left_room = Convert.ToInt32(array2[5], World.ࢰ);
-		right_room = Convert.ToInt32(array2[6], World.ࢰ);
+		LeftChildID = Convert.ToInt32(array2[5], World.ࢰ);
+		RightChildID = Convert.ToInt32(array2[6], World.ࢰ);
 		if (size == 0)
 		{
 			upper_rooms = new int[2]
@@ -258,7 +299,7 @@ public class Room
 				Convert.ToInt32(array2[12], World.ࢰ)
 			};
 		}
-		if (floor >= 0)
+		if (ࣆ >= 0)
 		{
 			daylight = 0.1f;
 		}
@@ -331,11 +372,11 @@ public class Room
 		InitFloorSounds();
 		// A BROKEN light, which is the field's default, starts at level 0; any other state starts
 		// at 100.
-		light_level = ((light_state == LightStates.BROKEN) ? 0f : 100f);
-		power_level = ((!power_on) ? 0f : 100f);
+		light_level = ((LightState == LightStates.BROKEN) ? 0f : 100f);
+		power_level = ((!IsLeftDoorOpen) ? 0f : 100f);
 		if (UnityEngine.Random.value <= House.clockLevelBeginProbability)
 		{
-			event_time = UnityEngine.Random.Range(House.clockAppearTimeMin, House.clockAppearTimeMax);
+			PlayerInactiveTime = UnityEngine.Random.Range(House.clockAppearTimeMin, House.clockAppearTimeMax);
 		}
 	}
 
@@ -366,7 +407,7 @@ public class Room
 		{
 			text += "a";
 		}
-		else if (floor < 0)
+		else if (ࣆ < 0)
 		{
 			text += "u";
 		}
@@ -408,10 +449,10 @@ public class Room
 	public Vector3 GetPosition()
 	{
 		// Each floor is 2.5 units tall, so floor -1 sits at y = -2.5. The z of 3 is fixed.
-		return new Vector3(x, (float)floor * 2.5f, 3f);
+		return new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 3f);
 	}
 
-	public float GetWidth()
+	public float GetRoomLength()
 	{
 		// A small room is 3 units wide and any other size is 6.
 		if (size == 0)
@@ -423,19 +464,19 @@ public class Room
 
 	public float GetCenterX()
 	{
-		return x + GetWidth() * 0.5f;
+		return WorldPositionX + GetRoomLength() * 0.5f;
 	}
 
-	public float GetFloorY()
+	public float GetYMinPosition()
 	{
-		return (float)floor * 2.5f;
+		return (float)ࣆ * 2.5f;
 	}
 
 	/// <summary>
 	/// The offset table depends on room size. The index must be within the range of the chosen
 	/// table.
 	/// </summary>
-	public float GetOffset(int index)
+	public float GetStairsXPosByArrayID(int index)
 	{
 		if (size == 0)
 		{
@@ -465,13 +506,13 @@ public class Room
 		List<int> list = new List<int>();
 		if (sides)
 		{
-			if (left_room != -1)
+			if (LeftChildID != -1)
 			{
-				list.Add(left_room);
+				list.Add(LeftChildID);
 			}
-			if (right_room != -1)
+			if (RightChildID != -1)
 			{
-				list.Add(right_room);
+				list.Add(RightChildID);
 			}
 		}
 		if (vertical)
@@ -510,9 +551,9 @@ public class Room
 		// same list appears in GetLightName.
 		if (interior_name == "s1" || interior_name == "s2" || interior_name == "s3" || interior_name == "b4" || interior_name == "s4" || interior_name == "ub2" || interior_name == "ub3")
 		{
-			return x;
+			return WorldPositionX;
 		}
-		return x + GetWidth() * 0.5f;
+		return WorldPositionX + GetRoomLength() * 0.5f;
 	}
 
 	/// <summary>
@@ -596,7 +637,7 @@ public class Room
 	/// keep_state, the object's current active state is kept and only its lightness is refreshed.
 	/// This path reads instance before the null check below.
 	/// </summary>
-	public void UpdateInteriorObject(string key, bool show, bool keep_state = false)
+	public void HighlightInteriorObject(string key, bool show, bool keep_state = false)
 	{
 		if (!interior_objects.ContainsKey(key))
 		{
@@ -626,7 +667,7 @@ public class Room
 			{
 				// Shown objects are brighter when the room light is ON (0.25) than when it is off
 				// or broken (0.075).
-				if (light_state == LightStates.ON)
+				if (LightState == LightStates.ON)
 				{
 					interior_objects[key].instance.renderer.material.SetFloat("_Lightness", 0.25f);
 					return;
@@ -644,14 +685,14 @@ public class Room
 	public string GetWallName(bool default_variant = false)
 	{
 		string text = string.Empty;
-		if (floor < 0)
+		if (ࣆ < 0)
 		{
 			text += "u";
 		}
 		text = ((size == 0) ? (text + "swall") : (text + "bwall"));
 		text += "_";
-		text = ((left_room == -1) ? (text + "0") : (text + "1"));
-		text = ((right_room == -1) ? (text + "0") : (text + "1"));
+		text = ((LeftChildID == -1) ? (text + "0") : (text + "1"));
+		text = ((RightChildID == -1) ? (text + "0") : (text + "1"));
 		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.ࢰ)) : (text + "_1"));
 		return text;
 	}
@@ -659,7 +700,7 @@ public class Room
 	public string GetFloorName(bool default_variant = false)
 	{
 		string text = string.Empty;
-		if (floor < 0)
+		if (ࣆ < 0)
 		{
 			text += "u";
 		}
@@ -677,7 +718,7 @@ public class Room
 	public string GetCeilingName(bool default_variant = false)
 	{
 		string text = string.Empty;
-		if (floor < 0)
+		if (ࣆ < 0)
 		{
 			text += "u";
 		}
@@ -694,7 +735,7 @@ public class Room
 
 	public string GetDoorwayName()
 	{
-		if (floor < 0)
+		if (ࣆ < 0)
 		{
 			return "doorway2";
 		}
@@ -703,7 +744,7 @@ public class Room
 
 	public string GetDoorName()
 	{
-		if (floor < 0)
+		if (ࣆ < 0)
 		{
 			return "door2";
 		}
@@ -719,7 +760,7 @@ public class Room
 		string text = string.Empty;
 		if (!attic)
 		{
-			if (floor < 0)
+			if (ࣆ < 0)
 			{
 				text += "u";
 			}
@@ -770,7 +811,7 @@ public class Room
 		{
 			text += "a";
 		}
-		else if (floor < 0)
+		else if (ࣆ < 0)
 		{
 			text += "u";
 		}
@@ -795,10 +836,10 @@ public class Room
 		stage_objects = default(InteriorStageObjects);
 		stage_objects.object_variations = new Dictionary<RoomCommon.Stages, GameObject>();
 		// The furniture is placed at the floor height, with z 0.
-		stage_objects.object_variations[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.MEDIUM)), new Vector3(x, (float)floor * 2.5f, 0f), World.so) as GameObject;
-		stage_objects.object_variations[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.HIGH)), new Vector3(x, (float)floor * 2.5f, 0f), World.so) as GameObject;
-		stage_objects.object_variations[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.LOW)), new Vector3(x, (float)floor * 2.5f, 0f), World.so) as GameObject;
-		stage_objects.object_variations[RoomCommon.Stages.FULL].layer = (stage_objects.object_variations[RoomCommon.Stages.HIGH].layer = (stage_objects.object_variations[RoomCommon.Stages.MEDIUM].layer = layer));
+		stage_objects.object_variations[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.MEDIUM)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.so) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.HIGH)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.so) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.LOW)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.so) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.FULL].layer = (stage_objects.object_variations[RoomCommon.Stages.HIGH].layer = (stage_objects.object_variations[RoomCommon.Stages.MEDIUM].layer = ࢱ));
 		stage_objects.object_variations[RoomCommon.Stages.MEDIUM].name = "interior_medium_" + index.ToString(World.ࢰ);
 		stage_objects.object_variations[RoomCommon.Stages.HIGH].name = "interior_high_" + index.ToString(World.ࢰ);
 		stage_objects.object_variations[RoomCommon.Stages.FULL].name = "interior_full_" + index.ToString(World.ࢰ);
@@ -818,12 +859,12 @@ public class Room
 		AddStageVisibility(index, RoomCommon.Stages.HIGH);
 		if (interior_name == "b1")
 		{
-			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(x, (float)floor * 2.5f, 0f), World.so) as GameObject;
+			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.so) as GameObject;
 			stage_objects.interior_dynamic.name = "bird_" + index.ToString(World.ࢰ);
 		}
 		else if (interior_name == "s3")
 		{
-			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(x, (float)floor * 2.5f, 0f), World.so) as GameObject;
+			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.so) as GameObject;
 			stage_objects.interior_dynamic.name = "radio_" + index.ToString(World.ࢰ);
 		}
 		else if (interior_name == "us2")
@@ -840,7 +881,7 @@ public class Room
 		if (stage_objects.interior_dynamic != null)
 		{
 			stage_objects.interior_dynamic.transform.parent = parent;
-			stage_objects.interior_dynamic.layer = layer;
+			stage_objects.interior_dynamic.layer = ࢱ;
 			stage_objects.interior_dynamic_visibility = stage_objects.interior_dynamic.AddComponent<Visibility>();
 			stage_objects.interior_dynamic_visibility.Renderer = stage_objects.interior_dynamic.renderer;
 			stage_objects.interior_dynamic_visibility.enableDeactivation = true;
@@ -929,7 +970,7 @@ public class Room
 	public void CreateClock(int index, float alpha = 0f, bool play_sound = true)
 	{
 		clock = default(Clock);
-		Vector3 position = new Vector3(x + RoomCommon.arl[interior_name].ࠋ, (float)floor * 2.5f, RoomCommon.arl[interior_name].ࡠ);
+		Vector3 position = new Vector3(WorldPositionX + RoomCommon.arl[interior_name].ࠋ, (float)ࣆ * 2.5f, RoomCommon.arl[interior_name].ࡠ);
 		clock.clock_instance = UnityEngine.Object.Instantiate(House.poltergeistObjects["clock"], position, World.identity) as GameObject;
 		clock.clock_selected = UnityEngine.Object.Instantiate(House.poltergeistObjects["clock_selection"], position, World.identity) as GameObject;
 		clock.clock_instance.name = "clock_" + index.ToString(World.ࢰ);
@@ -937,7 +978,7 @@ public class Room
 		clock.clock_selected.SetActive(value: false);
 		Transform transform = clock.clock_instance.transform;
 		Transform transform2 = clock.clock_selected.transform;
-		transform.parent = (transform2.parent = root);
+		transform.parent = (transform2.parent = apy);
 		Renderer renderer = clock.clock_selected.renderer;
 		renderer.receiveShadows = (renderer.castShadows = false);
 		renderer.material.SetFloat("_Lightness", 0.25f);
@@ -945,7 +986,7 @@ public class Room
 		// "clock2_minute_hand".
 		clock.clock_hour_hand = transform.Find("clock2_hour_hand").gameObject;
 		clock.clock_minute_hand = transform.Find("clock2_minute_hand").gameObject;
-		clock.clock_instance.layer = layer;
+		clock.clock_instance.layer = ࢱ;
 		clock.clock_visibility = clock.clock_instance.AddComponent<Visibility>();
 		clock.hour_visibility = clock.clock_hour_hand.AddComponent<Visibility>();
 		clock.minute_visibility = clock.clock_minute_hand.AddComponent<Visibility>();
@@ -968,6 +1009,7 @@ public class Room
 		{
 			AddClockSelection();
 		}
+		clock._Placement = 1;
 		clock.clock_arrow_move_start_value = UnityEngine.Random.Range(House.clockTimeBonusMin, House.clockTimeBonusMax);
 		if (play_sound)
 		{
@@ -993,6 +1035,7 @@ public class Room
 		value.visibility.alpha = 1f;
 		value.visibility.darkMultiplier = 0f;
 		value.visibility.visibility = value.visibility.alpha * value.visibility.darkMultiplier;
+		value.State = new InteriorObjectState();
 		interior_objects["clock"] = value;
 	}
 }

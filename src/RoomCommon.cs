@@ -173,8 +173,8 @@ public class RoomCommon
 			lightStatesPending = false;
 			foreach (Room room in House.Rooms)
 			{
-				room.light_state = (Room.LightStates)Enum.Parse(typeof(Room.LightStates), Parsing.agp(lightStates));
-				room.light_level = (room.light_state == Room.LightStates.BROKEN) ? 0f : 100f;
+				room.LightState = (Room.LightStates)Enum.Parse(typeof(Room.LightStates), Parsing.agp(lightStates));
+				room.light_level = (room.LightState == Room.LightStates.BROKEN) ? 0f : 100f;
 			}
 		}
 		return arl[House.Rooms[roomId].interior_name];

@@ -28,7 +28,7 @@ public class RoomDoor
 	{
 		Room room = House.Rooms[roomIndex];
 
-		if (room.power_on || room.left_room == -1)
+		if (room.IsLeftDoorOpen || room.LeftChildID == -1)
 		{
 			return -1;
 		}
@@ -68,12 +68,12 @@ public class RoomDoor
 	{
 		Room room = House.Rooms[roomIndex];
 
-		if (room.left_room == -1 || room.power_on == open)
+		if (room.LeftChildID == -1 || room.IsLeftDoorOpen == open)
 		{
 			return;
 		}
 
-		room.power_on = open;
+		room.IsLeftDoorOpen = open;
 		room.power_level = open ? 100f : 0f;
 
 		string index = roomIndex.ToString(World.CULTURE);
@@ -99,13 +99,13 @@ public class RoomDoor
 	{
 		List<int> doors = new List<int>();
 
-		if (rooms[roomIndex].left_room != -1)
+		if (rooms[roomIndex].LeftChildID != -1)
 		{
 			doors.Add(roomIndex);
 		}
-		if (rooms[roomIndex].right_room != -1)
+		if (rooms[roomIndex].RightChildID != -1)
 		{
-			doors.Add(rooms[roomIndex].right_room);
+			doors.Add(rooms[roomIndex].RightChildID);
 		}
 
 		foreach (int door in doors)
@@ -127,7 +127,7 @@ public class RoomDoor
 
 		for (int i = 0; i < doorRooms.Count; i++)
 		{
-			if (doorRooms[i].left_room != -1 && doorRooms[i].power_on)
+			if (doorRooms[i].LeftChildID != -1 && doorRooms[i].IsLeftDoorOpen)
 			{
 				openDoors.Add(i);
 			}
@@ -154,7 +154,7 @@ public class RoomDoor
 		List<int> candidates = new List<int>();
 		foreach (int door in openDoors)
 		{
-			if (door != transferDoor && door != heroRoom && doorRooms[door].left_room != heroRoom && doorRooms[door].power_on)
+			if (door != transferDoor && door != heroRoom && doorRooms[door].LeftChildID != heroRoom && doorRooms[door].IsLeftDoorOpen)
 			{
 				candidates.Add(door);
 			}

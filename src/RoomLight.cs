@@ -49,20 +49,20 @@ public class RoomLight
 
 		if (lightState == Room.LightStates.UNDEFINED)
 		{
-			lightState = (room.light_state == Room.LightStates.ON) ? Room.LightStates.OFF : Room.LightStates.ON;
+			lightState = (room.LightState == Room.LightStates.ON) ? Room.LightStates.OFF : Room.LightStates.ON;
 		}
 		if (lightState == Room.LightStates.BROKEN)
 		{
 			ࡒ(roomIndex, Sounds.audioSource2);
 			return;
 		}
-		if (room.light_state == lightState)
+		if (room.LightState == lightState)
 		{
 			return;
 		}
 
 		// Leaving BROKEN gives the lamps their full intensity back and removes the sparks.
-		if (room.light_state == Room.LightStates.BROKEN)
+		if (room.LightState == Room.LightStates.BROKEN)
 		{
 			SetIntensity(roomIndex, 1f);
 			foreach (Transform point in GetSparksPoints(roomIndex))
@@ -74,7 +74,7 @@ public class RoomLight
 			}
 		}
 
-		room.light_state = lightState;
+		room.LightState = lightState;
 		room.light_level = 100f;
 		ShowLight(roomIndex, lightState == Room.LightStates.ON);
 
@@ -118,12 +118,12 @@ public class RoomLight
 	{
 		Room room = House.Rooms[roomIndex];
 
-		if (room.light_state == Room.LightStates.BROKEN)
+		if (room.LightState == Room.LightStates.BROKEN)
 		{
 			return;
 		}
 
-		room.light_state = Room.LightStates.BROKEN;
+		room.LightState = Room.LightStates.BROKEN;
 		room.light_level = 0f;
 		ShowLight(roomIndex, false);
 		SetIntensity(roomIndex, 0.5f);
@@ -153,7 +153,7 @@ public class RoomLight
 	{
 		Room room = House.Rooms[roomIndex];
 
-		if (room.light_state != Room.LightStates.BROKEN)
+		if (room.LightState != Room.LightStates.BROKEN)
 		{
 			return true;
 		}
@@ -222,7 +222,7 @@ public class RoomLight
 	/// </summary>
 	public static void PlayEchoSound(int roomIndex, AudioSource source)
 	{
-		Room.LightStates lightState = House.Rooms[roomIndex].light_state;
+		Room.LightStates lightState = House.Rooms[roomIndex].LightState;
 
 		if (lightState == Room.LightStates.ON)
 		{

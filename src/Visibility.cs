@@ -200,20 +200,20 @@ public class Visibility : TransformBase
         // probability.
         if (startVisibility != -1)
         {
-            if ((int)House.Rooms[startVisibility].degree >= 3)
+            if ((int)House.Rooms[startVisibility].stage >= 3)
             {
-                House.Rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.MEDIUM].SetActive(false);
-                House.Rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.HIGH].SetActive(false);
-                House.Rooms[startVisibility].stagesEvent.stages[RoomCommon.Stages.FULL].SetActive(true);
+                House.Rooms[startVisibility].stage_objects.object_variations[RoomCommon.Stages.MEDIUM].SetActive(false);
+                House.Rooms[startVisibility].stage_objects.object_variations[RoomCommon.Stages.HIGH].SetActive(false);
+                House.Rooms[startVisibility].stage_objects.object_variations[RoomCommon.Stages.FULL].SetActive(true);
             }
-            if (House.Rooms[startVisibility].roomName == "s2" ||
-            House.Rooms[startVisibility].roomName == "s4" ||
-            House.Rooms[startVisibility].roomName == "s5" ||
-            House.Rooms[startVisibility].roomName == "s6" ||
-            House.Rooms[startVisibility].roomName == "b2" ||
-            House.Rooms[startVisibility].roomName == "b4" ||
-            House.Rooms[startVisibility].roomName == "ub1" ||
-            House.Rooms[startVisibility].roomName == "ub3")
+            if (House.Rooms[startVisibility].interior_name == "s2" ||
+            House.Rooms[startVisibility].interior_name == "s4" ||
+            House.Rooms[startVisibility].interior_name == "s5" ||
+            House.Rooms[startVisibility].interior_name == "s6" ||
+            House.Rooms[startVisibility].interior_name == "b2" ||
+            House.Rooms[startVisibility].interior_name == "b4" ||
+            House.Rooms[startVisibility].interior_name == "ub1" ||
+            House.Rooms[startVisibility].interior_name == "ub3")
             {
                 if (Random.value <= House.diaryInteriorProbability)
                 {
@@ -223,10 +223,10 @@ public class Visibility : TransformBase
             }
             else TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "interior_appeared");
         }
-        // When this object becomes fully visible, the room at endVisibility collapses.
+        // When this clock becomes fully visible, the clock of the room at endVisibility becomes selectable.
         if (endVisibility != -1)
         {
-            House.Rooms[endVisibility].Collapsed();
+            House.Rooms[endVisibility].AddClockSelection();
             TimeEvent.lastRoomID = endVisibility;
         }
         int j;

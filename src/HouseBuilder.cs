@@ -399,7 +399,7 @@ public class HouseBuilder
     }
 
     /// <summary>
-    /// Collects indices of rooms from 1 up whose ࡺ(false, true) list is empty. Room 0 is always
+    /// Collects indices of rooms from 1 up whose GetConnectedRooms(false, true) list is empty. Room 0 is always
     /// skipped.
     /// </summary>
     private static List<int> GetIsolatedRooms(List<Room> rooms)
@@ -572,8 +572,8 @@ public class HouseBuilder
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/ubfurniture3_fear", true, true, 0.0f);
             }
 
-            // Rooms whose properties do not set aru get their regular interior through ࢂ. This
-            // runs after apy exists, because ࢂ takes it as the parent.
+            // Rooms whose properties do not set aru get their regular interior through CreateInterior. This
+            // runs after apy exists, because CreateInterior takes it as the parent.
             RoomCommon.Properties roomProperties = RoomCommon.arn(roomIndex);
             if (!roomProperties.aru)
             {
@@ -751,7 +751,7 @@ public class HouseBuilder
         #endregion
 
         #region doors
-        // This is the closed exit door. ࠈ replaces it with the open version.
+        // This is the closed exit door. SetRoomListViaIndex replaces it with the open version.
         finalDoor = GameObject.Instantiate(Resources.Load(root + "Entrance/out_door"), new Vector3(rooms[adw].WorldPositionX, rooms[adw].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
         finalDoor.name = "final_door";
         finalDoor.transform.parent = rooms[adw].apy;
@@ -958,7 +958,7 @@ public class HouseBuilder
 
     /// <summary>
     /// Creates a hidden furniture variant in the room. The active variant is stored as the scare
-    /// object and the inactive one as its resting version. flag is stored in aqn.ࡡ.
+    /// object and the inactive one as its resting version. flag is stored in poltergeist.animated.
     /// </summary>
     private static void SpawnPoltergeistObject(List<Room> rooms, int index, string resource, bool active, bool flag = false, float offset = 0.0f)
     {
@@ -1469,7 +1469,7 @@ public class HouseBuilder
     }
 
     /// <summary>
-    /// Breadth-first search over doors and ladders. Afterwards ࢷ is false for every room that can
+    /// Breadth-first search over doors and ladders. Afterwards marked is false for every room that can
     /// be reached from start and true for all others.
     /// </summary>
     public static void ࡥ(List<Room> rooms, int start)
@@ -1679,7 +1679,7 @@ public class HouseBuilder
     }
 
     /// <summary>
-    /// Switches all room lights together. It needs the objects created by ࢨ and finds them by name.
+    /// Switches all room lights together. It needs the objects created by GetHouse and finds them by name.
     /// </summary>
     public static void SetAllLights(List<Room> rooms, bool on)
     {

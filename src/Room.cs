@@ -1021,7 +1021,7 @@ public class Room
 	/// <summary>
 	/// Registers the clock's selection highlight under the key "clock". It uses the
 	/// Custom/Selection shader and starts at an alpha of 0, so it is invisible until
-	/// UpdateInteriorObject fades it in.
+	/// HighlightInteriorObject fades it in.
 	/// </summary>
 	public void AddClockSelection()
 	{

@@ -7,7 +7,7 @@ using Random = UnityEngine.Random;
 /// <summary>
 /// The closed (puzzle) doors of the current house. A door belongs to the room on its right: it
 /// is that room's left doorway. Its openness is kept in the room's power_level (0 closed, 100
-/// open) and power_on; the door models are "door_right_N" and "door_left_N" (HouseBuilder).
+/// open) and IsLeftDoorOpen; the door models are "door_right_N" and "door_left_N" (HouseBuilder).
 /// </summary>
 public class RoomDoor
 {

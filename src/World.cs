@@ -193,7 +193,10 @@ public class World : MonoBehaviour {
 	private static bool gameCanBeFinished;
 	public static bool FEAR_ENABLED = true;
 	public static bool IsTutorial, IN_CENTER, IS_SCENERY_AUDIO, globalOption, house_is_open, isFromCorridorFast;
-	public static bool isSlendermanTime, isMideraAlive, isMovingToAnotherMode;
+	public static bool isMideraAlive, isMovingToAnotherMode;
+	// The hero speaks (Hero.Talk until StopTalking): while the camera holds the stopped hero, it
+	// advances the speech each frame (GameCamera calls Hero.UpdateScreenBubbleSpeech).
+	public static bool isSlendermanTime { get { return Hero.IsTalking; } }
 	public static bool GlobalStartWithCollider, startWithCollider, prologueMode, preDreamMode;
 
 	public static float GamePercent = 1f;

@@ -119,9 +119,9 @@ private bool _enabled = true;
 
   public bool isPlaying { get { return theOggStream != IntPtr.Zero && (!finished) && _enabled; } }
   /// <summary>
-  /// Pausing only clears _enabled. The stream stays open and resumes from its current frame.
+  /// Pausing clears _enabled and restarts the frame clock. The stream stays open and resumes from its current frame.
   /// </summary>
-  public bool pause { get { return !_enabled; } set { _enabled = !value; } }
+  public bool pause { get { return !_enabled; } set { _enabled = !value; startTime = Time.realtimeSinceStartup; } }
 
 /////////////////////////////////////////////////////////////////////////
 	void	OnDestroy() {

@@ -247,6 +247,8 @@ public class World : MonoBehaviour {
 		guiMouse = Resources.Load("Interface/cursor") as Texture2D;
 		ambientLight = RenderSettings.ambientLight;
 		GameFinishedOnce = PlayerPrefs.HasKey("GameFinishedOnce");
+		// A start has played no ending yet and shows no overlay.
+		gameCanBeFinished = hadPanicAttack = OverrideMenu = false;
 
 		gameObject.AddComponent<Achievements>();
 

@@ -1,0 +1,206 @@
+// The start and the screens around the game (jobs A1-A9, A13-A14, F; issues 14, 15, 16): the serial form and
+// the licence server stand-in, the intro movies, the disclaimer, the main menu and its overlay, an ending,
+// an achievement and the movie texture example. The serial-form tests need the licence server stand-in reached
+// through http_proxy (.ci/run starts it).
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using UnityEngine;
+using Xunit;
+
+public class FrontTests
+{
+	// The start-up main menu, reached as the disclaimer's darken reaches it (the serial form of the boot goes).
+	static void MainMenu(string prefs = null)
+	{
+		Play.Boot(prefs);
+		UnityEngine.Object.Destroy(AuthForm.gameObject);
+		World.LoadMainMenu();
+		Host.Frames(2);
+	}
+
+	static void Submit(string serial)
+	{
+		Host.Type(serial);
+		Host.Frame();
+		Assert.True(Host.Click("OK"));
+		Host.Frame();
+	}
+
+	[Fact]
+	public void SerialFormIsRefusedByTheLicenceServer()
+	{
+		Play.Boot();
+		Assert.Equal(World.States.AUTH_FORM, World.gameState);
+		Assert.True(Play.Shows("Enter your serial number:"));
+
+		Submit("1234-5678-9012");
+
+		Assert.True(Play.Shows(AuthForm.invalidSerialNumber + "\nIf the problem persists, contact the support team."));
+		Assert.Equal(World.States.AUTH_FORM, World.gameState);
+		Assert.False(PlayerPrefs.HasKey("Additional"));
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void IntroMoviesAreSkippedToTheDisclaimerAndTheMainMenu()
+	{
+		Play.Boot();
+		Play.BehindGate();
+		foreach (string next in new[] { "LOGO_TORLALOR", "TITLE" }) {
+			Host.Run(1.2f);
+			Host.Key(KeyCode.Space);
+			Host.Frame();
+			Assert.True(Play.Shows("Play the movie " + next + "."));
+		}
+		Host.Run(1.2f);
+		Host.Key(KeyCode.Space);
+		Assert.True(Play.Until(() => World.gameState == World.States.DISCLAIMER, 3));
+		Host.Frame();
+		Assert.True(Play.Shows(World.texts["disclaimer_EN"]));
+
+		Host.Frames(2);
+		Host.Key(KeyCode.Escape);
+		Assert.True(Play.Until(() => World.gameState == World.States.MAIN_MENU, 3));
+		Host.Frame();
+		Assert.Equal(new[] { "New game", "Credits", "Exit" }, Host.Buttons);
+	}
+
+	[Fact]
+	public void NewGameAsksFirstWhenASaveExists()
+	{
+		MainMenu("Autosave\tx\n");
+		Assert.Equal(new[] { "Continue", "New game", "Credits", "Exit" }, Host.Buttons);
+		Host.Click("New game");
+		Host.Frame();
+		Assert.True(Play.Shows("Start a new game? Your progress will be lost."));
+		Host.Click("No");
+		Host.Frame();
+		Assert.Equal(new[] { "Continue", "New game", "Credits", "Exit" }, Host.Buttons);
+
+		Host.Click("New game");
+		Host.Frame();
+		Host.Click("Yes");
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 5));
+		Assert.NotNull(World.hero);
+	}
+
+	[Fact]
+	public void ExitAsksFirstAndQuits()
+	{
+		MainMenu();
+		Host.Click("Exit");
+		Host.Frame();
+		Assert.True(Play.Shows("Exit the game?"));
+		Host.Click("No");
+		Host.Frame();
+		Assert.False(Host.QuitCalled);
+		Host.Click("Exit");
+		Host.Frame();
+		Host.Click("Yes");
+		Assert.True(Host.QuitCalled);
+	}
+
+	[Fact]
+	public void MainMenuButtonOpensAndClosesThePauseOverlay()
+	{
+		MainMenu();
+		Host.Click("New game");
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && !ScreenDarken.IsStarted, 5));
+
+		Host.Press("Main Menu");
+		Host.Frames(3);
+		Assert.Equal(World.States.MAIN_MENU, World.gameState);
+		Assert.Equal(new[] { "Continue", "New game", "Exit" }, Host.Buttons);
+		Assert.Equal(0f, Time.timeScale);
+
+		Host.Press("Main Menu");
+		Host.Frames(3);
+		Assert.Equal(World.States.HOUSE, World.gameState);
+		Assert.Empty(Host.Buttons);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void CreditsAnswerOnlyAfterTheGameWasFinishedOnce()
+	{
+		MainMenu();
+		Assert.True(Host.Click("Credits"));
+		Host.Run(2);
+		Assert.Equal(World.States.MAIN_MENU, World.gameState);
+
+		MainMenu("GameFinishedOnce\tTrue\n");
+		Host.Click("Credits");
+		Assert.True(Play.Until(() => Forest.IS_CREDITS && World.gameState == World.States.FOREST, 5));
+	}
+
+	[Fact]
+	public void EndingMovieLeadsToTheCredits()
+	{
+		MainMenu();
+		Host.Click("New game");
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 5));
+		Movie.Play(Movie.SceneNames.MEET_GIRL, false);
+		Host.Frame();
+		Assert.Equal(World.States.MOVIE, World.gameState);
+		Assert.True(Play.Until(() => World.gameState == World.States.FOREST, 8));
+		Assert.True(Forest.IS_CREDITS);
+		Assert.Equal("True", PlayerPrefs.GetString("GameFinishedOnce"));
+	}
+
+	[Fact]
+	public void ReadingADiaryPageUnlocksAnAchievement()
+	{
+		MainMenu();
+		Host.Click("New game");
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 5));
+		Host.Key(KeyCode.BackQuote);
+		Host.Frame();
+		Host.Type("diary child_page_01_EN\n");
+		Assert.True(Play.Until(() => World.gameState == World.States.DIARY, 2));
+		Host.Frames(3);
+		Assert.True(Achievements.steam.Stats.GetAchievement("DIARY", out bool achieved));
+		Assert.True(achieved);
+	}
+
+	[Fact]
+	public void MovieTextureExamplePlaysPausesAndFinishesOnce()
+	{
+		Play.Boot();
+		GameObject example = new GameObject("Example");
+		MobileMovieTexture movie = example.AddComponent<MobileMovieTexture>();
+		movie.autoplay = false;
+		movie.movieName = "example.ogv";
+		example.AddComponent<TestMobileTexture>();
+		int finished = 0;
+		movie.onFinished += m => finished++;
+		StringWriter log = new StringWriter();
+		TextWriter stdout = System.Console.Out;
+		System.Console.SetOut(log);
+		try {
+			Host.Frame();
+			Assert.True(Host.Click("Play"));
+			Host.Frames(15);
+			Assert.True(movie.isPlaying);
+			ChannelTexture luma = ((ChannelTexture[])typeof(MobileMovieTexture).GetField("textures", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(movie))[0];
+			// The placeholder's picture is a flat luma of 17.
+			Assert.Equal(17, luma.tex.GetPixels32(0)[0].r);
+
+			Assert.True(Host.Click("Pause"));
+			Host.Frames(60);
+			Assert.False(movie.isPlaying);
+			Assert.True(Host.Click("Play"));
+			Host.Frames(10);
+			// Resumed where it paused: more than the paused time is left.
+			Assert.True(movie.isPlaying);
+			Assert.Equal(0, finished);
+			Assert.True(Play.Until(() => finished > 0, 5));
+			Host.Run(1);
+		} finally {
+			System.Console.SetOut(stdout);
+		}
+		Assert.Equal(1, finished);
+		Assert.Contains("example.ogv has finished", log.ToString());
+	}
+}

@@ -400,14 +400,14 @@ public class Sounds
 			Sounds.addSoundSet("radio_music", 6, 2, 0f, true);
 			Sounds.addSoundSet("repair_light", 4, 0, 0f, true);
 			Sounds.addSoundSet("thunder", 5, 0, 0f, true);
-			if (House.dreamNumber == 1)
+			if (House.level == 1)
 			{
 				Sounds.addSoundSet("murmur_home", 12, 0, 0f, true);
-				if (House.level == 3)
+				if (House.dreamNumber == 3)
 				{
 					Sounds.addSound("diary_lost", 0f, true);
 				}
-				if (House.level == Midera.ENTER_ROOM_AFTER_COUNT)
+				if (House.dreamNumber == Midera.ENTER_ROOM_AFTER_COUNT)
 				{
 					Sounds.addSound("wake_midera_home", 0f, true);
 				}
@@ -436,7 +436,7 @@ public class Sounds
 				Sounds.addSoundSet("teleport", 2, 0, 0f, true);
 				Sounds.addSoundSet("twin_appeared_" + World.buildVersion, 4, 0, 10f, true);
 				Sounds.addSoundSet("violin", 8, 0, 0f, true);
-				if (House.level < Midera.ENTER_ROOM_AFTER_COUNT)
+				if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
 				{
 					string text = "before_midera_" + World.buildVersion;
 					Sounds.addSoundSet(text, Sounds.maxSoundPack1RU[text], Sounds.maxSoundPack1EN[text], 0f, true);
@@ -466,11 +466,11 @@ public class Sounds
 				Sounds.pairAudioSets["hide"] = list;
 				// Apartments 1 to 3 use phrase set 3, apartments 4 to 6 use set 6, and all later
 				// apartments use set 9. writeEnemyStateLog builds its set name from this number.
-				if (House.level <= 3)
+				if (House.dreamNumber <= 3)
 				{
 					Sounds.enemyPhraseNumber = 3;
 				}
-				else if (House.level <= 6)
+				else if (House.dreamNumber <= 6)
 				{
 					Sounds.enemyPhraseNumber = 6;
 				}
@@ -546,7 +546,7 @@ public class Sounds
 			Sounds.sounds["portal_open"] = Sounds.audioSets["knock_knock"][1];
 			// The first apartment of the first event waits a fixed 20 s before the first knock.
 			// Every other case waits a random 20 to 40 s.
-			if (House.dreamNumber == 1 && House.level == 1)
+			if (House.level == 1 && House.dreamNumber == 1)
 			{
 				Sounds.globalAmbientAudioTime = 20f;
 			}
@@ -1074,7 +1074,7 @@ public class Sounds
 		Sounds.play(Sounds.audioSource2, audio, -1f, true);
 		// In apartment 1 the knocks follow a fixed order: index 0, then 2, then 3, each 20 s
 		// apart, and then no more. Other apartments knock with any index every 20 to 40 s.
-		if (House.level == 1)
+		if (House.dreamNumber == 1)
 		{
 			if (Sounds.knockKnockSoundIndex == 0)
 			{

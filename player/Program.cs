@@ -1,6 +1,6 @@
 // The start: does the engine player's part. It creates the one object the first scene holds (World), runs
 // frames of 1/30 s and reads commands from standard input, one a line, until "quit" or the end of input:
-//   wait SECONDS | press BUTTON | hold AXIS VALUE SECONDS | key KEYCODE | type TEXT | click LABEL | screen | quit
+//   wait SECONDS | press BUTTON | hold AXIS VALUE SECONDS | key KEYCODE | type TEXT (\n Return, \b Backspace) | click LABEL | screen | quit
 // PlayerPrefs are kept in PlayerPrefs.txt in the program's folder.
 using System;
 using System.Globalization;
@@ -28,7 +28,7 @@ static class Program
 				Host.Run(float.Parse(hold[2], CultureInfo.InvariantCulture));
 				break;
 			case "key": Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest)); Host.Frames(2); break;
-			case "type": Host.Type(rest.Replace("\\n", "\n")); Host.Frames(2); break;
+			case "type": Host.Type(rest.Replace("\\n", "\n").Replace("\\b", "\b")); Host.Frames(2); break;
 			case "click":
 				if (!Host.Click(rest))
 					System.Console.WriteLine("(no button \"" + rest + "\" on the screen)");

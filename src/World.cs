@@ -368,6 +368,8 @@ public class World : MonoBehaviour {
 		Forest.RESET_DAMAGE_SPEED();
 		Corridor.ࣀ();
 		Dream.Initialize();
+		// The diary pages read count toward the page achievements of this game only.
+		Diary.totalPaperNum = 0;
 		House.Restart(false, false);
 	}
 

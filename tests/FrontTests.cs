@@ -155,11 +155,12 @@ public class FrontTests
 		MainMenu();
 		Host.Click("New game");
 		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 5));
+		Achievements.ResetAchievements();
 		Host.Key(KeyCode.BackQuote);
 		Host.Frame();
 		Host.Type("diary child_page_01_EN\n");
 		Assert.True(Play.Until(() => World.gameState == World.States.DIARY, 2));
-		Host.Frames(3);
+		Assert.True(Play.Until(() => Play.Shows("Stats saved to the server successfully."), 1));
 		Assert.True(Achievements.steam.Stats.GetAchievement("DIARY", out bool achieved));
 		Assert.True(achieved);
 	}
@@ -202,5 +203,138 @@ public class FrontTests
 		}
 		Assert.Equal(1, finished);
 		Assert.Contains("example.ogv has finished", log.ToString());
+	}
+
+	// The licence servers reached through a chosen proxy each: the stand-in (http_proxy) or a closed port.
+	class Route : IWebProxy
+	{
+		public Func<Uri, bool> Refused;
+		public ICredentials Credentials { get; set; }
+		public Uri GetProxy(Uri destination) { return Refused(destination) ? ClosedPort : new Uri(Environment.GetEnvironmentVariable("http_proxy")); }
+		public bool IsBypassed(Uri host) { return false; }
+
+		static readonly Uri ClosedPort = Closed();
+		static Uri Closed()
+		{
+			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return new Uri("http://127.0.0.1:" + port);
+		}
+	}
+
+	[Fact]
+	public void SerialFormSendsAnEmptySerialAndAnEditClearsTheAnswer()
+	{
+		Play.Boot();
+		Submit("");
+		Assert.True(Play.Shows(AuthForm.invalidSerialNumber));
+
+		Host.Type("7");
+		Host.Frames(2);
+		Assert.False(Play.Shows(AuthForm.invalidSerialNumber));
+		Assert.True(Play.Shows("[7]"));
+	}
+
+	[Fact]
+	public void SerialFormTriesTheSecondServerAndShowsTheConnectionError()
+	{
+		IWebProxy system = WebRequest.DefaultWebProxy;
+		try {
+			Play.Boot();
+			WebRequest.DefaultWebProxy = new Route { Refused = uri => uri.Host == "license-server.example" };
+			Submit("1234");
+			Assert.True(Play.Shows(AuthForm.invalidSerialNumber));
+
+			Host.Type("5");
+			WebRequest.DefaultWebProxy = new Route { Refused = uri => true };
+			Submit("");
+			Assert.True(Play.Shows(AuthForm.errorSerialNumber + "\nIf the problem persists, contact the support team."));
+			Assert.Equal(World.States.AUTH_FORM, World.gameState);
+			Assert.Empty(Host.Errors);
+		} finally {
+			WebRequest.DefaultWebProxy = system;
+		}
+	}
+
+	[Fact]
+	public void SerialFormAddsTheContactsToTheRefusalsOnly()
+	{
+		Play.Boot();
+		AuthForm form = AuthForm.gameObject.GetComponent<AuthForm>();
+		form.PushSerialButton(AuthForm.disabledSerialNumber);
+		Host.Frame();
+		Assert.True(Play.Shows("This serial number has been disabled.\nIf the problem persists, contact the support team."));
+		form.PushSerialButton("Checked.");
+		Host.Frame();
+		Assert.Contains("Checked.", Host.Texts);
+	}
+
+	[Fact]
+	public void IntroMovieSkipWaitsASecondForAReleasedKeyButTab()
+	{
+		Play.Boot();
+		Host.HoldKey(KeyCode.Space, 1.5f);
+		Play.BehindGate();
+		Host.Run(1.2f);
+		Host.Key(KeyCode.Escape);
+		Host.Frames(2);
+		Assert.False(Play.Shows("Play the movie LOGO_TORLALOR."));
+		Host.Run(0.4f);
+		Host.Key(KeyCode.Tab);
+		Host.Frames(2);
+		Assert.False(Play.Shows("Play the movie LOGO_TORLALOR."));
+		Host.Key(KeyCode.Space);
+		Host.Frames(2);
+		Assert.True(Play.Shows("Play the movie LOGO_TORLALOR."));
+
+		Host.Run(0.5f);
+		Host.Key(KeyCode.Space);
+		Host.Frames(2);
+		Assert.False(Play.Shows("Play the movie TITLE."));
+	}
+
+	[Fact]
+	public void DisclaimerGoesOnToTheMainMenuAfterItsTime()
+	{
+		Play.Boot();
+		UnityEngine.Object.Destroy(AuthForm.gameObject);
+		World.LoadDisclaimer();
+		Host.Run(55);
+		Assert.Equal(World.States.DISCLAIMER, World.gameState);
+		Assert.True(Play.Until(() => World.gameState == World.States.MAIN_MENU, 15));
+		Assert.True(Disclaimer.gameObj == null);
+	}
+
+	[Fact]
+	public void LanguageViewStoresTheChoiceForTheNextStart()
+	{
+		MainMenu();
+		global::MainMenu.MainMenuMono.currentState = global::MainMenu.States.CHANGE_LANGUAGE;
+		Host.Frame();
+		Host.Click("English");
+		Host.Frame();
+		Assert.Equal(global::MainMenu.States.MAIN, global::MainMenu.MainMenuMono.currentState);
+
+		global::MainMenu.MainMenuMono.currentState = global::MainMenu.States.CHANGE_LANGUAGE;
+		Host.Frame();
+		Host.Click("Polish");
+		Assert.True(Host.QuitCalled);
+		MainMenu(File.ReadAllText(Path.Combine(Host.PrefsFolder, "PlayerPrefs.txt")));
+		Assert.Equal(new[] { "Nowa gra", "Twórcy", "Wyjście" }, Host.Buttons);
+	}
+
+	[Fact]
+	public void PanicAttackEndingErasesTheSaveAndHidesCredits()
+	{
+		MainMenu("GameFinishedOnce\tTrue\n");
+		Host.Click("New game");
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && PlayerPrefs.HasKey("Autosave"), 5));
+		Movie.Play(Movie.SceneNames.MAX_HEADACHE, false);
+		Assert.True(Play.Until(() => World.gameState == World.States.MAIN_MENU, 8));
+		Host.Frame();
+		Assert.False(PlayerPrefs.HasKey("Autosave"));
+		Assert.Equal(new[] { "New game", "Exit" }, Host.Buttons);
 	}
 }

@@ -19,8 +19,8 @@
 //                                  ('\n' stands for Return and '\b' for Backspace, as in the engine's inputString)
 //   Host.Click(label)              runs one frame in which the first GUI.Button with that label returns true;
 //                                  returns whether such a button was drawn
-//   Host.Texts / Host.Buttons      texts the GUI drew in the last frame (labels, buttons, boxes, fields), in order;
-//                                  the labels of its buttons
+//   Host.Texts / Host.Buttons      texts the GUI drew in the last frame (labels, buttons, boxes, fields), in order,
+//                                  a text field's text in brackets ("[]" when empty); the labels of its buttons
 //   Host.QuitCalled                Application.Quit was called (the frame loop has then stopped)
 //   Host.Errors                    exceptions thrown by the game's messages (each is also printed), as the engine
 //                                  catches and logs them

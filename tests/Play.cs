@@ -23,6 +23,10 @@ static class Play
 		if (prefs != null)
 			File.WriteAllText(Path.Combine(Host.PrefsFolder, "PlayerPrefs.txt"), prefs);
 		Host.Reset();
+		// Statics a fresh process starts with: the loader numbers the phrases from 0 again (so a save made by an
+		// earlier boot fits) and no hero is speaking.
+		Parsing.iteration = 0;
+		Hero.IsTalking = false;
 		Host.Create<World>("World");
 		running = true;
 		Host.Frame();
@@ -36,6 +40,23 @@ static class Play
 		UnityEngine.Object.Destroy(AuthForm.gameObject);
 		Movie.Play();
 		Host.Frame();
+	}
+
+	/// <summary>
+	/// After BehindGate: the intro movies and then the disclaimer skipped with a key each, as a player does;
+	/// true when the main menu is up and its darken is over.
+	/// </summary>
+	public static bool ToMainMenu()
+	{
+		for (int i = 0; i < 3 && World.gameState == World.States.MOVIE; i++) {
+			Host.Run(1.2f);
+			Host.Key(KeyCode.Space);
+			Host.Frame();
+		}
+		if (!Until(() => World.gameState == World.States.DISCLAIMER && !ScreenDarken.IsStarted, 5))
+			return false;
+		Host.Key(KeyCode.Space);
+		return Until(() => World.gameState == World.States.MAIN_MENU && !ScreenDarken.IsStarted, 5);
 	}
 
 	/// <summary>Runs frames until the condition holds; false if it does not within the time.</summary>

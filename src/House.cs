@@ -1393,12 +1393,12 @@ public class House
 			{
 				if(Rooms[PoltergeistCommon.akk[i].CurrentLocationID].LightState == Room.LightStates.ON)
 				{
-					if(PoltergeistCommon.akk[i].state != Visibility.VisibilityStates.CHANGE || PoltergeistCommon.akk[i].visibility != 0f)	// keep in mind last change!
+					if(PoltergeistCommon.akk[i].state != Visibility.VisibilityStates.CHANGE && PoltergeistCommon.akk[i].visibility != 0f)	// keep in mind last change!
 						PoltergeistCommon.akk[i].FadeTo(Visibility.Layers.LAYER_WORLD, 0f, PoltergeistBase.disappearTimeMax);
 				}
 				else
 				{
-					if(PoltergeistCommon.akk[i].state != Visibility.VisibilityStates.CHANGE || PoltergeistCommon.akk[i].visibility != 1f)	// keep in mind last change!
+					if(PoltergeistCommon.akk[i].state != Visibility.VisibilityStates.CHANGE && PoltergeistCommon.akk[i].visibility != 1f)	// keep in mind last change!
 						PoltergeistCommon.akk[i].FadeTo(Visibility.Layers.LAYER_WORLD, 1f, PoltergeistBase.disappearTimeMax);
 				}
 			}

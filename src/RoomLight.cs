@@ -184,12 +184,20 @@ public class RoomLight
 	}
 
 	/// <summary>
-	/// Starts the flicker of a broken light from dark.
+	/// Starts the flicker of a broken light from dark. The hero calls it on entering a room with a
+	/// broken light, as every room with an open portal is: the portal there shows itself (it hides
+	/// again when the hero leaves, Portal.AlphaOut).
 	/// </summary>
 	public static void ResetToLightSources()
 	{
 		isFading = false;
 		flickerTime = Random.Range(1f, 4f);
+
+		int portalIndex = PortalCommon.GetPortalIDByRoomID(World.hero.CurrentLocationID);
+		if (portalIndex != -1)
+		{
+			PortalCommon.portalsArray[portalIndex].SwitchRoomPhraseHappened();
+		}
 	}
 
 	/// <summary>

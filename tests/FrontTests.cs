@@ -11,13 +11,20 @@ using Xunit;
 
 public class FrontTests
 {
-	// The start-up main menu, reached as the disclaimer's darken reaches it (the serial form of the boot goes).
+	// The start-up main menu, reached behind the gate as a player reaches it.
 	static void MainMenu(string prefs = null)
 	{
 		Play.Boot(prefs);
-		UnityEngine.Object.Destroy(AuthForm.gameObject);
-		World.LoadMainMenu();
-		Host.Frames(2);
+		Play.BehindGate();
+		Assert.True(Play.ToMainMenu());
+		Host.Frame();
+	}
+
+	// After New game's darken, the wake-up and the first visit's movie: the hero is the player's.
+	static bool Playing()
+	{
+		return Play.Until(() => World.gameState == World.States.MOVIE, 20)
+			&& Play.Until(() => World.gameState == World.States.HOUSE && World.IsInputEnabled && !ScreenDarken.IsStarted && World.hero.State == Hero.States.NORMAL, 20);
 	}
 
 	static void Submit(string serial)
@@ -107,7 +114,7 @@ public class FrontTests
 	{
 		MainMenu();
 		Host.Click("New game");
-		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && !ScreenDarken.IsStarted, 5));
+		Assert.True(Playing());
 
 		Host.Press("Main Menu");
 		Host.Frames(3);
@@ -119,6 +126,13 @@ public class FrontTests
 		Host.Frames(3);
 		Assert.Equal(World.States.HOUSE, World.gameState);
 		Assert.Empty(Host.Buttons);
+		Assert.Equal(1f, Time.timeScale);
+
+		Host.Press("Main Menu");
+		Host.Frames(3);
+		Host.Click("Continue");
+		Host.Frames(2);
+		Assert.Equal(World.States.HOUSE, World.gameState);
 		Assert.Equal(1f, Time.timeScale);
 	}
 
@@ -133,6 +147,7 @@ public class FrontTests
 		MainMenu("GameFinishedOnce\tTrue\n");
 		Host.Click("Credits");
 		Assert.True(Play.Until(() => Forest.IS_CREDITS && World.gameState == World.States.FOREST, 5));
+		Assert.True(Play.Until(() => Play.Shows("Thank you for playing"), 10));
 	}
 
 	[Fact]
@@ -140,7 +155,7 @@ public class FrontTests
 	{
 		MainMenu();
 		Host.Click("New game");
-		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 5));
+		Assert.True(Playing());
 		Movie.Play(Movie.SceneNames.MEET_GIRL, false);
 		Host.Frame();
 		Assert.Equal(World.States.MOVIE, World.gameState);
@@ -154,7 +169,7 @@ public class FrontTests
 	{
 		MainMenu();
 		Host.Click("New game");
-		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 5));
+		Assert.True(Playing());
 		Achievements.ResetAchievements();
 		Host.Key(KeyCode.BackQuote);
 		Host.Frame();
@@ -330,11 +345,30 @@ public class FrontTests
 	{
 		MainMenu("GameFinishedOnce\tTrue\n");
 		Host.Click("New game");
-		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && PlayerPrefs.HasKey("Autosave"), 5));
+		Assert.True(Playing());
+		Assert.True(PlayerPrefs.HasKey("Autosave"));
 		Movie.Play(Movie.SceneNames.MAX_HEADACHE, false);
 		Assert.True(Play.Until(() => World.gameState == World.States.MAIN_MENU, 8));
 		Host.Frame();
 		Assert.False(PlayerPrefs.HasKey("Autosave"));
 		Assert.Equal(new[] { "New game", "Exit" }, Host.Buttons);
+	}
+
+	[Fact]
+	public void ScreenDarkenKeepsTheMenuUntilBlackAndTheMenuTakesOneClick()
+	{
+		MainMenu();
+		Host.Click("New game");
+		Host.Run(0.5f);
+		Assert.Equal(World.States.SCREEN_DARKEN, World.gameState);
+		Assert.Contains("Exit", Host.Buttons);
+		Host.Click("Exit");
+		Host.Frame();
+		Assert.False(Play.Shows("Exit the game?"));
+
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 2));
+		Assert.True(global::MainMenu.MainMenuObject == null);
+		Assert.True(ScreenDarken.IsStarted);
+		Assert.True(Play.Until(() => !ScreenDarken.IsStarted, 2));
 	}
 }

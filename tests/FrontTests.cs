@@ -371,4 +371,23 @@ public class FrontTests
 		Assert.True(ScreenDarken.IsStarted);
 		Assert.True(Play.Until(() => !ScreenDarken.IsStarted, 2));
 	}
+
+	[Fact]
+	public void OverlayNewGameLeavesTheHouseForANewFirstLevel()
+	{
+		MainMenu();
+		Host.Click("New game");
+		Assert.True(Playing());
+		Hero first = World.hero;
+		Host.Press("Main Menu");
+		Host.Frames(3);
+		Host.Click("New game");
+		Host.Frame();
+		Host.Click("Yes");
+		Assert.True(Playing());
+		Assert.True(first == null);
+		Assert.Equal(1, House.level);
+		Assert.False(World.OverrideMenu);
+		Assert.Equal(1f, Time.timeScale);
+	}
 }

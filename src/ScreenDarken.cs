@@ -200,8 +200,8 @@ public class ScreenDarken : MonoBehaviour
       DreamNumberBackup = -1;
     else if (Action == Actions.GO_TO_CORRIDOR || Action == Actions.GO_TO_FOREST || Action == Actions.NEXT_LEVEL)
     {
-      House.level = House.nextLevel;
-      if (House.nextLevel == 1)
+      House.previous_level = House.level;
+      if (House.level == 1)
         House.ChangeBeforeExitToMap();
     }
     // Corridor changes keep stream and ambient audio playing.

@@ -41,6 +41,8 @@ public class FrontTests
 		Play.Boot();
 		Assert.Equal(World.States.AUTH_FORM, World.gameState);
 		Assert.True(Play.Shows("Enter your serial number:"));
+		Assert.Contains("[]", Host.Texts);
+		Assert.Contains("OK", Host.Buttons);
 
 		Submit("1234-5678-9012");
 

@@ -11,8 +11,28 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-public class KeeperTests
+public class KeeperTests : IDisposable
 {
+	// The log (Debug.Log, standard output) of the test, kept for the rule tests.
+	readonly TextWriter output = System.Console.Out;
+	readonly StringWriter log = new StringWriter();
+
+	public KeeperTests()
+	{
+		System.Console.SetOut(log);
+	}
+
+	public void Dispose()
+	{
+		System.Console.SetOut(output);
+		output.Write(log.ToString());
+	}
+
+	bool Logged(string line)
+	{
+		return log.ToString().Contains(line);
+	}
+
 	// Behind the gate to the main menu (prefs: lines of PlayerPrefs.txt).
 	static void MainMenu(string prefs = null)
 	{
@@ -24,9 +44,9 @@ public class KeeperTests
 	// From the main menu: New game (confirmed when a save exists), the first night's hard-work scene skipped.
 	static void NewGame()
 	{
-		Assert.True(Host.Click("New game"));
+		Assert.True(Host.Click(World.texts["menuNewGame_" + World.LanguageToUse]));
 		Host.Frame();
-		Host.Click("Yes");
+		Host.Click(World.texts["menuYes_" + World.LanguageToUse]);
 		Assert.True(Play.Until(() => World.gameState == World.States.MOVIE, 30));
 		Host.Run(1.2f);
 		Host.Key(KeyCode.Space);
@@ -210,5 +230,164 @@ public class KeeperTests
 		Command("hsave again");
 		Assert.Equal(saved, File.ReadAllText(Path.Combine(Host.DataFolder, "Levels", "again.txt")));
 		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void LoaderFallsBackWhereDataIsMissing()
+	{
+		MainMenu("Language\tGE\n");
+		Assert.All(World.texts.Keys, key => Assert.EndsWith("_GE", key));
+		Assert.Contains("Neues Spiel", Host.Buttons);
+
+		Dictionary<string, string> values = new Dictionary<string, string>();
+		Assert.False(World.ReadFile("no_such_file", values));
+		Assert.Empty(values);
+		Assert.True(Logged("File 'Settings/no_such_file' does not exist."));
+
+		values["a"] = "1";
+		values["d"] = "2";
+		Assert.Equal("1", World.IfUnknown(values, "a", "d"));
+		Assert.Equal("2", World.IfUnknown(values, "b", "d"));
+		Assert.Equal("f", World.IfUnknown(values, "b", "x", "f"));
+		Assert.Throws<KeyNotFoundException>(() => World.IfUnknown(values, "b", "x"));
+
+		// A level file that cannot be read gives a random house.
+		World.settings["randomLevel"] = "False";
+		World.settings["loadLevelFile1"] = "no_such_level";
+		NewGame();
+		Assert.True(Logged("File 'no_such_level' does not exist."));
+		Assert.True(Logged("Random house was created."));
+		Assert.Empty(Host.Errors);
+	}
+
+	// Continue (or its darken) fails and the main menu comes back.
+	void LoadFails(string report, bool viaButton = true)
+	{
+		if (viaButton)
+			Assert.True(Host.Click("Continue"));
+		else
+			ScreenDarken.DarkenScreen(ScreenDarken.Actions.LOAD_LEVEL);
+		Assert.True(Play.Until(() => Logged(report) && World.gameState == World.States.MAIN_MENU && !ScreenDarken.IsStarted, 10), report);
+		Assert.True(Logged("Break the loading and return to the menu."));
+		Assert.False(World.LOAD_GAME_NOW);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Contains("New game", Host.Buttons);
+	}
+
+	[Fact]
+	public void AutosaveFailuresReturnToTheMenu()
+	{
+		MainMenu("Autosave\t" + Base64("SAVE0") + ";\n");
+		LoadFails("Saved data is incompatible with the current game version.");
+
+		PlayerPrefs.SetString(Autosave.AUTOSAVE, Base64(World.magic) + ";" + Base64("current_level") + ";" + Base64("2") + ";");
+		LoadFails("EXCEPTION: an error occured while trying to load game properties.");
+		Assert.True(Logged("The given key 'previous_level' was not present in the dictionary."));
+
+		PlayerPrefs.DeleteKey(Autosave.AUTOSAVE);
+		LoadFails("There is no key 'Autosave' in the player preferences.", false);
+		Assert.DoesNotContain("Continue", Host.Buttons);
+		Assert.Empty(Host.Errors);
+	}
+
+	// Waits for the handler's first log line after from and for the state it leads to; a timeline on the
+	// way is skipped with a key, as a player does.
+	void Reaches(int from, string handler, World.States state)
+	{
+		int frame = 0;
+		Assert.True(Play.Until(() => {
+			if (World.gameState == World.States.TIMELINE && ++frame % 15 == 0)
+				Host.Key(KeyCode.Space);
+			return log.ToString().IndexOf(handler, from) >= 0 && World.gameState == state && !ScreenDarken.IsStarted;
+		}, 30), handler);
+	}
+
+	void Dispatches(ScreenDarken.Actions action, string handler, World.States state)
+	{
+		int from = log.ToString().Length;
+		ScreenDarken.DarkenScreen(action);
+		Reaches(from, handler, state);
+	}
+
+	[Fact]
+	public void ScreenDarkenRunsEachActionsHandler()
+	{
+		MainMenu();
+		NewGame();
+		Dispatches(ScreenDarken.Actions.GO_TO_CORRIDOR, "GOOD_CORRIDOR started.", World.States.CORRIDOR);
+		Dispatches(ScreenDarken.Actions.CHANGE_CORRIDOR, "", World.States.CORRIDOR);
+		House.nextLevel = 3;
+		int from = log.ToString().Length;
+		Dispatches(ScreenDarken.Actions.GO_TO_HOUSE_TIMELINE, "Show TIMELINE.", World.States.TIMELINE);
+		Reaches(from, "Go to level 3.", World.States.HOUSE);
+		Dispatches(ScreenDarken.Actions.GO_TO_FOREST, "GOOD_FOREST started.", World.States.FOREST);
+		Dispatches(ScreenDarken.Actions.BEGIN_DREAM, "Play dream", World.States.DREAM);
+		Dispatches(ScreenDarken.Actions.END_DREAM, "Stop DREAM.", World.States.FOREST);
+		House.nextLevel = 1;
+		from = log.ToString().Length;
+		Dispatches(ScreenDarken.Actions.NEXT_LEVEL_TIMELINE, "Show TIMELINE.", World.States.TIMELINE);
+		Reaches(from, "Go to level 1.", World.States.HOUSE);
+		from = log.ToString().Length;
+		Dispatches(ScreenDarken.Actions.RESTART_LEVEL_TIMELINE, "Show TIMELINE.", World.States.TIMELINE);
+		Reaches(from, "Restart level 1.", World.States.HOUSE);
+		Dispatches(ScreenDarken.Actions.NEXT_LEVEL_DIARY, "Open DIARY.", World.States.DIARY);
+		Dispatches(ScreenDarken.Actions.CREDITS, "CREDITS_FOREST started.", World.States.FOREST);
+		Dispatches(ScreenDarken.Actions.MAIN_MENU, "MAIN MENU opened.", World.States.MAIN_MENU);
+		Dispatches(ScreenDarken.Actions.LOAD_LEVEL, "Level parameters were successfully loaded.", World.States.HOUSE);
+		Dispatches(ScreenDarken.Actions.DISCLAIMER, "Show DISCLAIMER.", World.States.DISCLAIMER);
+		Dispatches(ScreenDarken.Actions.NEW_GAME, "Go to level 1.", World.States.HOUSE);
+		Assert.Empty(Host.Errors);
+	}
+
+	static XmlNodeList Nodes(string xml)
+	{
+		XmlDocument document = new XmlDocument();
+		document.LoadXml(xml);
+		return document.ChildNodes;
+	}
+
+	[Fact]
+	public void ParsingReadsFlatAndNumberedElements()
+	{
+		Play.Boot();
+		Play.BehindGate();
+		// Flat: each text element by its name, at any depth; a repeated name appends; attributes as name_attribute.
+		XmlNodeList strings = Nodes("<strings><a_EN>x</a_EN><a_GE>y</a_GE><b k=\"v\">1</b><b>2</b><g><c_EN>z</c_EN></g></strings>");
+		Dictionary<string, string> all = new Dictionary<string, string>();
+		Parsing.AssignNodesToList(all, strings, "", true);
+		Assert.Equal("12", all["b"]);
+		Assert.Equal("v", all["b_k"]);
+		Assert.Equal("z", all["c_EN"]);
+		Dictionary<string, string> english = new Dictionary<string, string>();
+		Parsing.AssignNodesToList(english, strings, "EN");
+		Assert.Equal(new[] { "a_EN", "c_EN" }, english.Keys.OrderBy(k => k));
+
+		// Numbered: each group's elements as group<number>_element, the number going on from the last read.
+		int next = Parsing.iteration;
+		Dictionary<string, string> phrases = new Dictionary<string, string>();
+		Parsing.AssignNodesToListIter(phrases, Nodes("<phrases><phrase><strings>a</strings><house type=\"my\">1</house></phrase><phrase><strings>b</strings></phrase></phrases>"), "", true, true);
+		Assert.Equal("a", phrases["phrase" + next + "_strings"]);
+		Assert.Equal("my", phrases["phrase" + next + "_house_type"]);
+		Assert.Equal("b", phrases["phrase" + (next + 1) + "_strings"]);
+		Assert.Equal(next + 2, Parsing.iteration);
+	}
+
+	[Fact]
+	public void ParsingConvertsTheDataFormats()
+	{
+		Play.Boot();
+		Play.BehindGate();
+		Dictionary<string, float> weights = Parsing.ConvertToList("s1,50;us1;b1,0.5", 100f);
+		Assert.Equal(new[] { 50f, 100f, 0.5f }, weights.Values);
+		Assert.Equal("a1", Parsing.agp(new Dictionary<string, float> { { "ua1", 100f }, { "a1", 100f } }, "a"));
+		// Lists as the save writes them: a comma after each value.
+		Assert.Equal(new[] { 0, 255, 180 }, Parsing.ConvertStringToArrayInt("0,255,180,"));
+		Assert.Equal(new[] { 0.5f, 1.25f }, Parsing.ConvertStringToArrayFloat("0.5,1.25,"));
+		Assert.Equal(new List<int> { 3, 1 }, Parsing.ConvertStringToListInt(Parsing.ConvertListIntToString(new List<int> { 3, 1 })));
+		Assert.Equal(new[] { "A###x", "B###y" }, Parsing.SplitLines("A###x\n\tB###y"));
+		Assert.Equal(new[] { "One.", "Two." }, Parsing.GenerateSplittingString("One.###Two."));
+		Assert.Equal(new[] { "Credits", "Art" }, Parsing.SplitString("Credits###Art"));
+		Assert.Equal(new[] { new Vector2(1f, 4f), new Vector2(5f, 8.5f) }, Parsing.ParseStringToVector2List("1,4;5,8.5"));
+		Assert.Equal(new Color(1f, 0f, 0.2f), Parsing.ParseStringToColor("255,0,51"));
 	}
 }

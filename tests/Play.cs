@@ -59,6 +59,92 @@ static class Play
 		return Until(() => World.gameState == World.States.MAIN_MENU && !ScreenDarken.IsStarted, 5);
 	}
 
+	/// <summary>
+	/// A fresh boot behind the gate, then the main menu's New game into the house of level after visits home, as a
+	/// saved game would start it (the level is switched in the frame between World.LoadLevel and the level start).
+	/// True once the hero has woken and takes input.
+	/// </summary>
+	public static bool StartAt(int level, int visits)
+	{
+		Boot();
+		BehindGate();
+		if (!ToMainMenu() || !Host.Click("New game") || !Until(() => World.gameState == World.States.CHANGE_LEVEL, 10))
+			return false;
+		House.nextLevel = level;
+		// Level 1 counts the visit when it starts.
+		House.dreamNumber = level == 1 ? visits - 1 : visits;
+		return Until(() => World.gameState == World.States.HOUSE && World.hero != null && World.hero.State == Hero.States.WAKE_UP, 10)
+			&& Until(Ready, 30);
+	}
+
+	/// <summary>The hero takes the player's input in the house.</summary>
+	public static bool Ready()
+	{
+		return World.gameState == World.States.HOUSE && World.IsInputEnabled && !World.logger.enabled && World.hero.State == Hero.States.NORMAL;
+	}
+
+	/// <summary>A console command typed as a player types it (BackQuote, the line, Return); the console is closed after.</summary>
+	public static void Command(string line)
+	{
+		Until(Ready, 30);
+		Host.Key(KeyCode.BackQuote);
+		Host.Frames(2);
+		Host.Type(line + "\n");
+		Host.Frames(2);
+		if (World.logger.enabled) {
+			Host.Key(KeyCode.BackQuote);
+			Host.Frames(2);
+		}
+	}
+
+	/// <summary>
+	/// The hero walks to localX in room as a player does, along the game's own route (PathFinding.GetRoute):
+	/// holding Action at a closed door until it opens, climbing with Vertical at a ladder.
+	/// </summary>
+	public static bool WalkTo(int room, float localX, float seconds = 90)
+	{
+		for (int i = 0; i < seconds * 30; i++) {
+			Hero hero = World.hero;
+			if (World.gameState != World.States.HOUSE)
+				return false;
+			if (!Ready()) {
+				Host.Frame();
+				continue;
+			}
+			Room here = House.Rooms[hero.CurrentLocationID];
+			float x = hero.XPos - here.WorldPositionX;
+			if (hero.CurrentLocationID == room) {
+				if (Mathf.Abs(x - localX) < 0.1f)
+					return true;
+				Host.Axis("Horizontal", x < localX ? 1 : -1, 0.01f);
+				Host.Frame();
+				continue;
+			}
+			int next = PathFinding.GetRoute(House.Rooms, hero.CurrentLocationID, room)[1];
+			int up = Array.IndexOf(here.upper_rooms, next), down = Array.IndexOf(here.lower_rooms, next);
+			if (next == here.RightChildID || next == here.LeftChildID) {
+				int side = next == here.RightChildID ? 1 : -1;
+				bool closed = side == 1 ? !House.Rooms[next].IsLeftDoorOpen : !here.IsLeftDoorOpen;
+				float toDoor = side == 1 ? here.GetRoomLength() - x : x;
+				if (closed && toDoor < 0.9f && hero.Direction == side) {
+					Host.Hold("Action", 2.2f);
+					Host.Run(2.3f);
+				} else {
+					Host.Axis("Horizontal", side, 0.01f);
+					Host.Frame();
+				}
+			} else {
+				float stairs = here.GetStairsXPosByArrayID(up != -1 ? up : down);
+				if (Mathf.Abs(x - stairs) < 0.1f)
+					Host.Axis("Vertical", up != -1 ? 1 : -1, 0.01f);
+				else
+					Host.Axis("Horizontal", x < stairs ? 1 : -1, 0.01f);
+				Host.Frame();
+			}
+		}
+		return false;
+	}
+
 	/// <summary>Runs frames until the condition holds; false if it does not within the time.</summary>
 	public static bool Until(Func<bool> condition, float seconds)
 	{

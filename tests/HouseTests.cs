@@ -250,4 +250,165 @@ public class HouseTests : IDisposable
 		Assert.Equal(0f, House.dawnTimeReversed, 1);
 		Assert.Empty(Host.Errors);
 	}
+
+	// Rooms joined by a doorway or a ladder.
+	static IEnumerable<int> Neighbours(List<Room> rooms, int i)
+	{
+		return new[] { rooms[i].LeftChildID, rooms[i].RightChildID }.Concat(rooms[i].upper_rooms).Concat(rooms[i].lower_rooms).Where(r => r != -1);
+	}
+
+	[Fact]
+	public void TheHouseBuilderJoinsRoomsByItsRules()
+	{
+		Assert.True(Play.StartAt(2, 1));
+		foreach (int seed in new[] { 1, 42, 1000 }) {
+			foreach (int firstRoomType in new[] { 1, 2 }) {
+				List<Room> rooms = HouseBuilder.BuildHouse(firstRoomType, 14, 2, seed);
+				Assert.InRange(rooms.Count, 2, 14);
+				Assert.Equal(firstRoomType == 1 ? "s1" : "b3", rooms[0].interior_name);
+				// The first room only grows sideways.
+				Assert.True(rooms[0].upper_rooms.Concat(rooms[0].lower_rooms).All(r => r == -1));
+				for (int i = 0; i < rooms.Count; i++) {
+					Room room = rooms[i];
+					Assert.InRange(room.WorldPositionX, -15f, 15f - room.GetRoomLength());
+					Assert.InRange(room.ࣆ, -2, 7);
+					Assert.DoesNotContain(rooms, other => other != room && other.ࣆ == room.ࣆ && other.WorldPositionX < room.WorldPositionX + room.GetRoomLength() && room.WorldPositionX < other.WorldPositionX + other.GetRoomLength());
+					if (room.RightChildID != -1) {
+						Room right = rooms[room.RightChildID];
+						Assert.Equal(i, right.LeftChildID);
+						Assert.Equal(room.ࣆ, right.ࣆ);
+						Assert.Equal(room.WorldPositionX + room.GetRoomLength(), right.WorldPositionX);
+					}
+					for (int slot = 0; slot < room.upper_rooms.Length; slot++) {
+						if (room.upper_rooms[slot] == -1)
+							continue;
+						Room upper = rooms[room.upper_rooms[slot]];
+						int other = Array.IndexOf(upper.lower_rooms, i);
+						Assert.Equal(room.ࣆ + 1, upper.ࣆ);
+						// Both ends of a ladder stand at one x.
+						Assert.Equal(room.WorldPositionX + room.GetStairsXPosByArrayID(slot), upper.WorldPositionX + upper.GetStairsXPosByArrayID(other));
+					}
+				}
+				Assert.Equal(Math.Min(2, rooms.Count(r => r.LeftChildID != -1)), rooms.Count(r => !r.IsLeftDoorOpen));
+				Assert.DoesNotContain(rooms, r => !r.IsLeftDoorOpen && r.LeftChildID == -1);
+				// The exit door is at the left end of the first room's floor.
+				Assert.Equal(0, rooms[HouseBuilder.adw].Keys);
+				Assert.Equal(-1, rooms[HouseBuilder.adw].LeftChildID);
+				Assert.Equal(0, rooms[HouseBuilder.adw].ࣆ);
+				// The same seed builds the same house.
+				List<Room> again = HouseBuilder.BuildHouse(firstRoomType, 14, 2, seed);
+				Assert.Equal(rooms.Select(r => r.WorldPositionX + "/" + r.ࣆ + "/" + r.size), again.Select(r => r.WorldPositionX + "/" + r.ࣆ + "/" + r.size));
+			}
+		}
+	}
+
+	[Fact]
+	public void TheRouteBetweenRoomsIsAShortestChainOfJoinedRooms()
+	{
+		Assert.True(Play.StartAt(2, 1));
+		List<Room> rooms = HouseBuilder.BuildHouse(2, 14, 0, 7);
+		for (int start = 0; start < rooms.Count; start++) {
+			// Breadth-first distances from start.
+			int[] distance = Enumerable.Repeat(-1, rooms.Count).ToArray();
+			Queue<int> queue = new Queue<int>(new[] { start });
+			distance[start] = 0;
+			while (queue.Count > 0) {
+				int room = queue.Dequeue();
+				foreach (int next in Neighbours(rooms, room).Where(n => distance[n] == -1)) {
+					distance[next] = distance[room] + 1;
+					queue.Enqueue(next);
+				}
+			}
+			for (int finish = 0; finish < rooms.Count; finish++) {
+				List<int> route = PathFinding.GetRoute(rooms, start, finish);
+				Assert.Equal(start, route[0]);
+				Assert.Equal(finish, route[route.Count - 1]);
+				Assert.Equal(distance[finish], route.Count - 1);
+				for (int i = 1; i < route.Count; i++)
+					Assert.Contains(route[i], Neighbours(rooms, route[i - 1]));
+			}
+		}
+		// A room cut off from the others has no route.
+		int last = rooms.Count - 1;
+		foreach (Room room in rooms) {
+			if (room.LeftChildID == last) room.LeftChildID = -1;
+			if (room.RightChildID == last) room.RightChildID = -1;
+			for (int i = 0; i < room.upper_rooms.Length; i++) {
+				if (room.upper_rooms[i] == last) room.upper_rooms[i] = -1;
+				if (room.lower_rooms[i] == last) room.lower_rooms[i] = -1;
+			}
+		}
+		Assert.Null(PathFinding.GetRoute(rooms, 0, last));
+	}
+
+	[Fact]
+	public void LightChangesMoveTheNightClockOnlyWhenTheHeroTurnsALightOn()
+	{
+		Assert.True(Play.StartAt(1, 1));
+		Settle();
+		int room = Hero.CurrentLocationID;
+		Room lit = House.Rooms[room];
+		float effect = House.lightTurnOnPoltergeistEffect / 100f;
+		Assert.NotEqual(0f, effect);
+		float clock = House.dawnTimeReversed;
+		RoomLight.UpdateRoomLight(room, Room.LightStates.UNDEFINED, false, true);
+		Assert.Equal(Room.LightStates.OFF, lit.LightState);
+		Assert.Equal(clock, House.dawnTimeReversed);
+		RoomLight.UpdateRoomLight(room, Room.LightStates.UNDEFINED, false, true);
+		Assert.Equal(Room.LightStates.ON, lit.LightState);
+		Assert.Equal(clock + effect, House.dawnTimeReversed, 4);
+		// Setting the state it has already changes nothing.
+		RoomLight.UpdateRoomLight(room, Room.LightStates.ON, false, true);
+		Assert.Equal(clock + effect, House.dawnTimeReversed, 4);
+		// A light turned on by the house itself, or in vacation mode, costs nothing.
+		RoomLight.UpdateRoomLight(room, Room.LightStates.OFF);
+		RoomLight.UpdateRoomLight(room, Room.LightStates.ON);
+		RoomLight.wasAlwaysLight = true;
+		RoomLight.UpdateRoomLight(room, Room.LightStates.OFF, false, true);
+		RoomLight.UpdateRoomLight(room, Room.LightStates.ON, false, true);
+		RoomLight.wasAlwaysLight = false;
+		Assert.Equal(clock + effect, House.dawnTimeReversed, 4);
+		// A broken light starts its repair from nothing; breaking it again keeps the progress made.
+		RoomLight.RunBreakSequence(room, Sounds.audioSource2);
+		Assert.Equal(Room.LightStates.BROKEN, lit.LightState);
+		Assert.Equal(0f, lit.light_level);
+		Assert.False(RoomLight.RepairLightThatIsBroken(room, 60f));
+		RoomLight.RunBreakSequence(room, Sounds.audioSource2);
+		Assert.Equal(60f, lit.light_level);
+		// A finished repair turns the light on as the hero's own switch does.
+		Assert.True(RoomLight.RepairLightThatIsBroken(room, 50f));
+		Assert.Equal(Room.LightStates.ON, lit.LightState);
+		Assert.Equal(clock + 2 * effect, House.dawnTimeReversed, 4);
+	}
+
+	[Fact]
+	public void RestartsTakeARoomAwayDownToTheLevelsMinimum()
+	{
+		Assert.True(Play.StartAt(2, 1));
+		int min = Convert.ToInt32(World.IfUnknown(World.settings, "roomsMinCount2", "roomsMinCountDefault"));
+		for (int count = House.Rooms.Count; count >= min; count--) {
+			// What the timeline does after the hero fell asleep.
+			World.ࣃ(true);
+			House.Restart(true);
+			Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 5));
+			Assert.Equal(Math.Max(count - 1, min), House.Rooms.Count);
+		}
+		Assert.True(Logged("Rooms count reduced to " + min + "."));
+	}
+
+	[Fact]
+	public void PerLevelSettingsFallBackToTheDefaultKey()
+	{
+		Play.Boot();
+		Play.BehindGate();
+		Dictionary<string, string> settings = World.settings;
+		Assert.Equal(settings["levelTimeSpeedUsual1"], World.IfUnknown(settings, "levelTimeSpeedUsual1", "levelTimeSpeedUsualDefault"));
+		Assert.Equal(settings["levelTimeSpeedUsualDefault"], World.IfUnknown(settings, "levelTimeSpeedUsual2", "levelTimeSpeedUsualDefault"));
+		// A fallback serves only when the default key is missing too.
+		Dictionary<string, string> dict = new Dictionary<string, string> { { "keyDefault", "default" } };
+		Assert.Equal("default", World.IfUnknown(dict, "key2", "keyDefault", "fallback"));
+		Assert.Equal("fallback", World.IfUnknown(dict, "other2", "otherDefault", "fallback"));
+		Assert.Equal(string.Empty, World.IfUnknown(settings, "loadLevelFile2", string.Empty, string.Empty));
+		Assert.Throws<KeyNotFoundException>(() => World.IfUnknown(dict, "other2", "otherDefault"));
+	}
 }

@@ -64,10 +64,17 @@ public class KeeperTests : IDisposable
 		Host.Frames(2);
 	}
 
+	// The console shows the report as a log line of its own.
 	static void Reports(string line, string report)
 	{
 		Command(line);
-		Assert.True(Play.Shows(report), line + ": " + report);
+		Assert.True(Host.Texts.Any(text => text.EndsWith(" s : " + report)), line + ": " + report);
+	}
+
+	static void CloseConsole()
+	{
+		Host.Key(KeyCode.BackQuote);
+		Host.Frames(2);
 	}
 
 	static string Prefs()
@@ -85,17 +92,14 @@ public class KeeperTests : IDisposable
 	{
 		Play.Boot();
 		Play.BehindGate();
-		Host.Run(0.5f);
 		Reports("dream", "This command can be called only in HOUSE, CORRIDOR or FOREST statements.");
 		Assert.Equal(World.States.MOVIE, World.gameState);
-		Host.Key(KeyCode.BackQuote);
-		Host.Frames(2);
+		CloseConsole();
 		Assert.False(World.logger.enabled);
 
 		Assert.True(Play.ToMainMenu());
 		Reports("dawn", "This command can be called only in HOUSE statement.");
-		Host.Key(KeyCode.BackQuote);
-		Host.Frames(2);
+		CloseConsole();
 
 		NewGame();
 		Host.Key(KeyCode.BackQuote);
@@ -107,8 +111,7 @@ public class KeeperTests : IDisposable
 		Host.Frames(2);
 		Assert.True(Play.Shows("AVAILABLE COMMANDS:"));
 		Reports("zzz", "Unknown command.");
-		Host.Key(KeyCode.BackQuote);
-		Host.Frames(2);
+		CloseConsole();
 		Assert.True(Play.Shows("Close CONSOLE."));
 		Assert.True(World.IsInputEnabled);
 		Assert.Equal(1f, Time.timeScale);
@@ -120,7 +123,7 @@ public class KeeperTests : IDisposable
 	{
 		MainMenu();
 		Reports("break", "This command can be called only in HOUSE statement.");
-		Host.Key(KeyCode.BackQuote);
+		CloseConsole();
 		NewGame();
 		Reports("lights x", "lights [on|off]");
 		Reports("hsave", "hsave <file_name>");

@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// The wound-up clock of room ClockRoomID: over WindUpTime its hands turn forward, then the night
-/// clock gets a bonus between House.clockTimeBonusMin and clockTimeBonusMax (House.DreamTime, which
-/// also keeps the clock ticking) and the component removes itself, which frees the hero's actions.
+/// clock gets the bonus the clock drew when it was placed (Room.CreateClock: between
+/// House.clockTimeBonusMin and clockTimeBonusMax; House.DreamTime, which also keeps the clock
+/// ticking) and the component removes itself, which frees the hero's actions.
 /// </summary>
 public class ClockWindUp : MonoBehaviour
 {
@@ -20,7 +21,7 @@ public class ClockWindUp : MonoBehaviour
 
 	private void Start()
 	{
-		bonus = Random.Range(House.clockTimeBonusMin, House.clockTimeBonusMax);
+		bonus = House.Rooms[ClockRoomID].clock.clock_arrow_move_start_value;
 		hourHand = House.Rooms[ClockRoomID].clock.clock_hour_hand.transform;
 		minuteHand = House.Rooms[ClockRoomID].clock.clock_minute_hand.transform;
 	}

@@ -185,7 +185,10 @@ public class HouseTests : IDisposable
 		Assert.False(House.Rooms[room].interior_objects.ContainsKey("clock"));
 		float clock = House.dawnTimeReversed;
 		Assert.True(Play.Until(() => Hero.ClockWindUp == null, 5));
-		Assert.True(House.dawnTimeReversed - clock >= House.clockTimeBonusMin / 100f);
+		// The bonus the clock drew when it was placed, with the night's own course meanwhile.
+		float bonus = House.Rooms[room].clock.clock_arrow_move_start_value / 100f;
+		Assert.InRange(bonus, House.clockTimeBonusMin / 100f, House.clockTimeBonusMax / 100f);
+		Assert.InRange(House.dawnTimeReversed - clock, bonus, bonus + 0.01f);
 		Assert.Empty(Host.Errors);
 	}
 

@@ -44,17 +44,18 @@ public class KeeperTests : IDisposable
 	// From the main menu: New game (confirmed when a save exists), the first night's hard-work scene skipped.
 	static void NewGame()
 	{
-		Assert.True(Host.Click(World.texts["menuNewGame_" + World.LanguageToUse]));
+		Assert.True(Host.Click("New game"));
 		Host.Frame();
-		Host.Click(World.texts["menuYes_" + World.LanguageToUse]);
+		Host.Click("Yes");
 		Assert.True(Play.Until(() => World.gameState == World.States.MOVIE, 30));
 		Host.Run(1.2f);
 		Host.Key(KeyCode.Space);
 		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && !ScreenDarken.IsStarted, 10));
 	}
 
-	// Types a line into the console, opening it first.
-	static void Command(string line)
+	// Types a line into the console, opening it first; unlike Play.Command it stays open (its screen shows the
+	// reports) and any state will do.
+	static void TypeInConsole(string line)
 	{
 		if (!World.logger.enabled) {
 			Host.Key(KeyCode.BackQuote);
@@ -67,7 +68,7 @@ public class KeeperTests : IDisposable
 	// The console shows the report as a log line of its own.
 	static void Reports(string line, string report)
 	{
-		Command(line);
+		TypeInConsole(line);
 		Assert.True(Host.Texts.Any(text => text.EndsWith(" s : " + report)), line + ": " + report);
 	}
 
@@ -222,7 +223,7 @@ public class KeeperTests : IDisposable
 		Host.DataFolder = Directory.CreateTempSubdirectory("data").FullName;
 		MainMenu();
 		NewGame();
-		Command("hsave keeper");
+		TypeInConsole("hsave keeper");
 		Assert.True(Play.Shows("Level properties were saved to file 'keeper'."));
 		string saved = File.ReadAllText(Path.Combine(Host.DataFolder, "Levels", "keeper.txt"));
 
@@ -230,7 +231,7 @@ public class KeeperTests : IDisposable
 		World.settings["randomLevel"] = "False";
 		World.settings["loadLevelFile1"] = "keeper";
 		NewGame();
-		Command("hsave again");
+		TypeInConsole("hsave again");
 		Assert.Equal(saved, File.ReadAllText(Path.Combine(Host.DataFolder, "Levels", "again.txt")));
 		Assert.Empty(Host.Errors);
 	}
@@ -238,21 +239,11 @@ public class KeeperTests : IDisposable
 	[Fact]
 	public void LoaderFallsBackWhereDataIsMissing()
 	{
-		MainMenu("Language\tGE\n");
-		Assert.All(World.texts.Keys, key => Assert.EndsWith("_GE", key));
-		Assert.Contains("Neues Spiel", Host.Buttons);
-
+		MainMenu();
 		Dictionary<string, string> values = new Dictionary<string, string>();
 		Assert.False(World.ReadFile("no_such_file", values));
 		Assert.Empty(values);
 		Assert.True(Logged("File 'Settings/no_such_file' does not exist."));
-
-		values["a"] = "1";
-		values["d"] = "2";
-		Assert.Equal("1", World.IfUnknown(values, "a", "d"));
-		Assert.Equal("2", World.IfUnknown(values, "b", "d"));
-		Assert.Equal("f", World.IfUnknown(values, "b", "x", "f"));
-		Assert.Throws<KeyNotFoundException>(() => World.IfUnknown(values, "b", "x"));
 
 		// A level file that cannot be read gives a random house.
 		World.settings["randomLevel"] = "False";

@@ -373,7 +373,7 @@ public class EnemyBase : Personage
 			break;
 		case Behaviours.BH_CATCH:
 			// The good twin waits until the hero, having swapped places, destroys it.
-			if (type != EnemyCommon.EnemyTypes.TWIN || isEvil)
+			if (!IsGoodTwin())
 			{
 				timer -= dt;
 				if (timer <= 0f)
@@ -453,7 +453,7 @@ public class EnemyBase : Personage
 		{
 			return false;
 		}
-		if (type == EnemyCommon.EnemyTypes.TWIN && !isEvil)
+		if (IsGoodTwin())
 		{
 			if (hero.State != Hero.States.NORMAL)
 			{
@@ -467,6 +467,11 @@ public class EnemyBase : Personage
 		}
 		StartCheck(hero);
 		return true;
+	}
+
+	private bool IsGoodTwin()
+	{
+		return type == EnemyCommon.EnemyTypes.TWIN && !isEvil;
 	}
 
 	/// <summary>
@@ -673,7 +678,8 @@ public class EnemyBase : Personage
 
 	/// <summary>
 	/// Walks step units along the path, room by room. A following enemy stops at the last point
-	/// before the hero's room and searches it from there. Returns true at the end of the path.
+	/// before the hero's room and searches it from there; the good twin walks in to meet the hero.
+	/// Returns true at the end of the path.
 	/// </summary>
 	private bool MoveAlongPath(float step, Hero hero)
 	{
@@ -686,7 +692,7 @@ public class EnemyBase : Personage
 			HouseBuilder.RoomPoint point = path[pathIndex];
 			if (point.roomID != CurrentLocationID)
 			{
-				if (behaviour == Behaviours.BH_FOLLOW && point.roomID == hero.CurrentLocationID)
+				if (behaviour == Behaviours.BH_FOLLOW && point.roomID == hero.CurrentLocationID && !IsGoodTwin())
 				{
 					StartCheck(hero);
 					return false;

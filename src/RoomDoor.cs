@@ -33,7 +33,7 @@ public class RoomDoor
 			return -1;
 		}
 
-		Hero hero = World.player;
+		Hero hero = World.hero;
 		Sounds.Audio sound = Sounds.sounds["repair_door"];
 		if (sound.audioClip != null && hero.Audio.clip != sound.audioClip)
 		{

@@ -158,7 +158,7 @@ public class RoomLight
 			return true;
 		}
 
-		Hero hero = World.player;
+		Hero hero = World.hero;
 		if (hero.RepairLightSound.audioClip != null && hero.Audio.clip != hero.RepairLightSound.audioClip)
 		{
 			Sounds.play(hero.Audio, hero.RepairLightSound, false, true, -1f, true);

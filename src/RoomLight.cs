@@ -74,6 +74,7 @@ public class RoomLight
 			}
 		}
 
+		bool wasLit = room.LightState == Room.LightStates.ON;
 		room.LightState = lightState;
 		room.light_level = 100f;
 		ShowLight(roomIndex, lightState == Room.LightStates.ON);
@@ -97,7 +98,7 @@ public class RoomLight
 			}
 		}
 
-		OnLightChanged(roomIndex);
+		OnLightChanged(roomIndex, wasLit);
 	}
 
 	public static void BreakLight(int roomIndex, AudioSource source)
@@ -123,6 +124,7 @@ public class RoomLight
 			return;
 		}
 
+		bool wasLit = room.LightState == Room.LightStates.ON;
 		room.LightState = Room.LightStates.BROKEN;
 		room.light_level = 0f;
 		ShowLight(roomIndex, false);
@@ -141,7 +143,7 @@ public class RoomLight
 			ResetToLightSources();
 		}
 
-		OnLightChanged(roomIndex);
+		OnLightChanged(roomIndex, wasLit);
 	}
 
 	/// <summary>
@@ -242,8 +244,15 @@ public class RoomLight
 		}
 	}
 
-	private static void OnLightChanged(int roomIndex)
+	// The poltergeists and the girl of the room answer the room turning lit or dark (a broken light
+	// going off leaves it dark).
+	private static void OnLightChanged(int roomIndex, bool wasLit)
 	{
+		if (wasLit == (House.Rooms[roomIndex].LightState == Room.LightStates.ON))
+		{
+			return;
+		}
+
 		PoltergeistCommon.ࢴ(roomIndex);
 
 		if (House.Dashenka != null)

@@ -191,7 +191,8 @@ public class World : MonoBehaviour {
 	// Menu and game progress.
 	public static bool OverrideMenu, hadPanicAttack, GameFinishedOnce;
 	private static bool gameCanBeFinished;
-	public static bool FEAR_ENABLED = true;
+	// The diary from the start (a test mode, off): otherwise it comes with the third visit home.
+	public static bool FEAR_ENABLED;
 	public static bool IsTutorial, IN_CENTER, IS_SCENERY_AUDIO, globalOption, house_is_open, isFromCorridorFast;
 	public static bool isMideraAlive, isMovingToAnotherMode;
 	// The hero speaks (Hero.Talk until StopTalking): while the camera holds the stopped hero, it

@@ -1,0 +1,392 @@
+// The haunting from level 2 on: portals and their enemies, poltergeists, the girl, Midera, the corridor, the
+// forest and dreams, reached behind the licence gate through the game's own flow.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public class HauntTests : IDisposable
+{
+	readonly TextWriter output = System.Console.Out;
+	readonly StringWriter log = new StringWriter();
+
+	public HauntTests()
+	{
+		// The game's log (Debug.Log) goes to standard output.
+		System.Console.SetOut(log);
+	}
+
+	public void Dispose()
+	{
+		System.Console.SetOut(output);
+	}
+
+	bool Logged(string text)
+	{
+		return log.ToString().Contains(text);
+	}
+
+	int Count(string text)
+	{
+		return log.ToString().Split(text).Length - 1;
+	}
+
+	// From the main menu a new game starts on level, after visits home, as a save of that game would.
+	static void StartAt(int level, int visits)
+	{
+		Play.Boot();
+		Play.BehindGate();
+		Assert.True(Play.Until(() => World.gameState == World.States.DISCLAIMER, 30));
+		Host.Frames(2);
+		Host.Key(KeyCode.Space);
+		Assert.True(Play.Until(() => World.gameState == World.States.MAIN_MENU, 10));
+		World.LoadLevel();
+		House.nextLevel = level;
+		House.dreamNumber = visits;
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && World.hero != null && World.hero.State == Hero.States.WAKE_UP, 10));
+		Assert.True(Play.Until(Ready, 30));
+	}
+
+	// The hero takes the player's input.
+	static bool Ready()
+	{
+		return World.gameState == World.States.HOUSE && World.IsInputEnabled && !World.logger.enabled && World.hero.State == Hero.States.NORMAL;
+	}
+
+	// A console command, given again while what it does has not happened (a poltergeist or dream needs
+	// the hero free, and a phrase or the camera may hold the hero just then).
+	static void Command(string line, Func<bool> done, Action again = null)
+	{
+		for (int i = 0; i < 10 && !done(); i++) {
+			if (i > 0 && again != null)
+				again();
+			Assert.True(Play.Until(Ready, 30));
+			Host.Key(KeyCode.BackQuote);
+			Host.Frames(2);
+			Host.Type(line + "\n");
+			Host.Frames(2);
+			if (World.logger.enabled) {
+				Host.Key(KeyCode.BackQuote);
+				Host.Frames(2);
+			}
+		}
+		Assert.True(done());
+	}
+
+	// The hero walks to localX in room as a player does: along the way through the house, holding Action
+	// at a closed door until it opens, climbing with Vertical at a ladder.
+	static bool WalkTo(int room, float localX, float seconds = 90)
+	{
+		for (int i = 0; i < seconds * 30; i++) {
+			Hero hero = World.hero;
+			if (World.gameState != World.States.HOUSE)
+				return false;
+			if (!Ready()) {
+				Host.Frame();
+				continue;
+			}
+			Room here = House.Rooms[hero.CurrentLocationID];
+			float x = hero.XPos - here.WorldPositionX;
+			if (hero.CurrentLocationID == room) {
+				if (Mathf.Abs(x - localX) < 0.1f)
+					return true;
+				Host.Axis("Horizontal", x < localX ? 1 : -1, 0.01f);
+				Host.Frame();
+				continue;
+			}
+			int next = PathFinding.GetRoute(House.Rooms, hero.CurrentLocationID, room)[1];
+			int up = Array.IndexOf(here.upper_rooms, next), down = Array.IndexOf(here.lower_rooms, next);
+			if (next == here.RightChildID || next == here.LeftChildID) {
+				int side = next == here.RightChildID ? 1 : -1;
+				bool closed = side == 1 ? !House.Rooms[next].IsLeftDoorOpen : !here.IsLeftDoorOpen;
+				float toDoor = side == 1 ? here.GetRoomLength() - x : x;
+				if (closed && toDoor < 0.9f && hero.Direction == side) {
+					Host.Hold("Action", 2.2f);
+					Host.Run(2.3f);
+				} else {
+					Host.Axis("Horizontal", side, 0.01f);
+					Host.Frame();
+				}
+			} else {
+				float stairs = here.GetStairsXPosByArrayID(up != -1 ? up : down);
+				if (Mathf.Abs(x - stairs) < 0.1f)
+					Host.Axis("Vertical", up != -1 ? 1 : -1, 0.01f);
+				else
+					Host.Axis("Horizontal", x < stairs ? 1 : -1, 0.01f);
+				Host.Frame();
+			}
+		}
+		return false;
+	}
+
+	static Portal OpenPortal()
+	{
+		return PortalCommon.portalsArray.FirstOrDefault(p => p.states == Portal.States.SPAWN_MONSTER || p.states == Portal.States.IDLE);
+	}
+
+	// A new game (on level 2 unless said), begun again until the first portal to open brings a monster, or none, as
+	// wanted (only one portal is open at a time).
+	static Portal StartWithPortal(int visits, bool monster, int level = 2)
+	{
+		for (int i = 0; i < 10; i++) {
+			StartAt(level, visits);
+			Assert.True(Play.Until(() => OpenPortal() != null, 90));
+			if ((OpenPortal().enemyType != EnemyCommon.EnemyTypes.NONE) == monster)
+				return OpenPortal();
+		}
+		throw new Exception("No such portal opened first.");
+	}
+
+	[Theory]
+	[InlineData(1f, World.States.CORRIDOR)]
+	[InlineData(0f, World.States.FOREST)]
+	public void EnteringAPortalLeadsToTheCorridorOrTheForest(float toCorridor, World.States location)
+	{
+		Portal portal = StartWithPortal(1, false);
+		Assert.True(WalkTo(portal.CurrentLocationID, House.Rooms[portal.CurrentLocationID].GetRoomLength() / 2f));
+		// The chance that a portal leads to the corridor (Autosave keeps it).
+		Corridor.chance_to_return = toCorridor;
+		// A press the hero's latch takes (a button let go while the hero was held) is pressed again.
+		for (int i = 0; i < 3 && World.gameState == World.States.HOUSE; i++) {
+			Assert.True(Play.Until(() => Ready() && portal.noMonsters, 10));
+			Host.Press("Use");
+			Play.Until(() => World.gameState != World.States.HOUSE, 2);
+		}
+		Assert.True(Play.Until(() => World.gameState == location, 10));
+		Assert.True(Logged("Location is " + location));
+	}
+
+	// The hero walks into the room of an open portal and mends its light there (holding Action; held up
+	// on the way, the hero tries again), which closes the portal.
+	static bool Mend(Portal portal)
+	{
+		int room = portal.CurrentLocationID;
+		if (!WalkTo(room, House.Rooms[room].GetRoomLength() / 2f, 60))
+			return false;
+		for (int i = 0; i < 3 && House.Rooms[room].LightState != Room.LightStates.ON; i++) {
+			Assert.True(Play.Until(() => Ready() && portal.noMonsters, 10));
+			Host.Hold("Action", 3.5f);
+			Play.Until(() => House.Rooms[room].LightState == Room.LightStates.ON, 4);
+		}
+		return House.Rooms[room].LightState == Room.LightStates.ON;
+	}
+
+	[Fact]
+	public void AnEnemyFromAPortalSearchesAndCatchesTheHero()
+	{
+		// After one visit home only the invalid is unlocked.
+		StartWithPortal(1, true);
+		float clock = 0f;
+		Assert.True(Play.Until(() => {
+			if (World.hero.State == Hero.States.WAKE_UP)
+				return true;
+			clock = House.dawnTimeReversed;
+			return false;
+		}, 150));
+		Assert.True(Logged("INVALID_0 started to seek hero."));
+		Assert.True(Logged("INVALID_0 caught the hero."));
+		Assert.True(House.dawnTimeReversed < clock - 0.15f || Logged("Hero has fallen asleep again."));
+	}
+
+	// The light of the hero's room goes off by the hero's own switch.
+	static void LightOff()
+	{
+		for (int i = 0; i < 10 && House.Rooms[World.hero.CurrentLocationID].LightState == Room.LightStates.ON; i++) {
+			Assert.True(Play.Until(Ready, 30));
+			Host.Press("Action");
+			Host.Frames(2);
+		}
+		Assert.NotEqual(Room.LightStates.ON, House.Rooms[World.hero.CurrentLocationID].LightState);
+	}
+
+	[Fact]
+	public void APoltergeistBallRollsAtTheHeroAndBursts()
+	{
+		StartAt(2, 3);
+		LightOff();
+		// The count of poltergeists the hero has put out (its 1st and 10th are achievements).
+		int bumps = PoltergeistBase.forceCount;
+		Command("ptg 2", () => PoltergeistCommon.akk.Count == 1);
+		Assert.True(Play.Until(() => PoltergeistBase.forceCount == bumps + 1, 20));
+		Assert.True(Play.Until(() => PoltergeistCommon.akk.Count == 0, 10));
+	}
+
+	[Fact]
+	public void TheGirlShowsHerFaceToTheHeroWhoStaysByHer()
+	{
+		// She comes from the third visit home; no monster is about.
+		StartWithPortal(3, false);
+		Assert.True(Play.Until(() => House.Dashenka != null, 120));
+		Dashenka girl = House.Dashenka;
+		Host.Frames(2);
+		Assert.True(WalkTo(girl.CurrentLocationID, girl.XPos - House.Rooms[girl.CurrentLocationID].WorldPositionX));
+		LightOff();
+		Assert.True(Play.Until(() => Logged("DASHENKA switched on FACE."), 30));
+		Assert.True(Play.Until(() => Logged("DASHENKA switched on SLEEP."), 10));
+	}
+
+	[Fact]
+	public void ADreamBeginsAndEnds()
+	{
+		StartAt(2, 3);
+		Command("dream 3", () => Play.Until(() => World.gameState == World.States.DREAM, 2));
+		Assert.True(Logged("Play dream PHRENOLOGY."));
+		Assert.True(Play.Until(() => Logged("DREAM finished."), 60));
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 10));
+		Assert.True(Logged("Stop DREAM."));
+	}
+
+	// An enemy of that type made where the hero stands, as a portal makes it (PortalCommon.SetPortals,
+	// Portal.UpdateSpawnMonster).
+	static EnemyBase Spawn(string name, float localX)
+	{
+		Dictionary<string, string> args = new Dictionary<string, string>();
+		World.ReadFile("enemies/" + name, args);
+		House.AddModel(name, name == "twin" ? "Personage/Hero/HeroPrefab" : name == "ghost" ? "Personage/Ghost/GhostPrefab" : "Personage/Invalid/InvalidPrefab");
+		int room = World.hero.CurrentLocationID;
+		return EnemyCommon.Create(EnemyCommon.enemyTypes[name], room, House.Rooms[room].WorldPositionX + localX, args);
+	}
+
+	[Theory]
+	[InlineData("invalid")]
+	[InlineData("ghost")]
+	[InlineData("twin")]
+	public void EnemiesTreatTheHeroTheyFindEachInTheirWay(string name)
+	{
+		StartAt(2, 1);
+		// Autosave keeps the evil twin's chance; at 0 the twin is the good one.
+		EnemyCommon.evilProbabilityCurrent = 0f;
+		int room = World.hero.CurrentLocationID;
+		float clock = House.dawnTimeReversed;
+		EnemyBase enemy = Spawn(name, 0.3f);
+		if (name == "twin") {
+			Assert.True(Play.Until(() => Logged("swaps places with the hero"), 20));
+			Assert.True(Play.Until(() => enemy == null && !World.hero.IsTwinChanging, 10));
+			Assert.Equal(0.3f, World.hero.XPos - House.Rooms[room].WorldPositionX, 2);
+			return;
+		}
+		Assert.True(Play.Until(() => enemy.behaviour == EnemyBase.Behaviours.BH_CHECK, 20));
+		Assert.True(World.hero.IsSearching);
+		Assert.True(Play.Until(() => enemy.behaviour == EnemyBase.Behaviours.BH_DIRECT_FOLLOW, 20));
+		Assert.True(Play.Until(() => Logged("caught the hero"), 30));
+		if (name == "ghost") {
+			// Thrown into the next room, behind a shut door.
+			Assert.NotEqual(room, World.hero.CurrentLocationID);
+			Room to = House.Rooms[World.hero.CurrentLocationID];
+			Assert.True(to.LeftChildID == room ? !to.IsLeftDoorOpen : !House.Rooms[room].IsLeftDoorOpen);
+		} else {
+			Assert.Equal(Hero.States.WAKE_UP, World.hero.State);
+			Assert.True(House.dawnTimeReversed < clock);
+		}
+	}
+
+	[Fact]
+	public void AHiddenHeroIsNotFoundAndTheEnemyGoesAway()
+	{
+		// A big house, so that some room has a place to hide from the start.
+		StartAt(12, 6);
+		int room = -1;
+		float spot = 0f;
+		foreach (int r in Enumerable.Range(0, House.Rooms.Count).OrderBy(r => PathFinding.GetRoute(House.Rooms, 0, r).Count)) {
+			if (!House.Rooms[r].has_interior_objects)
+				continue;
+			foreach (RoomCommon.InteriorObject place in RoomCommon.GetPropertiesByID(r).InteriorObjects.Values) {
+				if (place.RequiredStage <= House.Rooms[r].stage && room == -1) {
+					room = r;
+					spot = (place.MinPosX + place.MaxPosX) / 2f;
+				}
+			}
+		}
+		Assert.NotEqual(-1, room);
+		Assert.True(WalkTo(room, spot));
+		LightOff();
+		Assert.True(Play.Until(Ready, 30));
+		Host.Press("Use");
+		Assert.True(Play.Until(() => World.hero.IsHiding, 5));
+		EnemyBase enemy = Spawn("invalid", 0.5f);
+		string name = enemy.name.ToUpper();
+		Assert.True(Play.Until(() => Logged(name + " has not found the hero."), 30));
+		Assert.True(World.hero.HidAfterSearch);
+		Assert.Equal(EnemyBase.Behaviours.BH_LEAVE, enemy.behaviour);
+		Assert.False(Logged(name + " caught the hero"));
+	}
+
+	[Fact]
+	public void APortalClosesWhenTheLightOfItsRoomIsMended()
+	{
+		Portal portal = StartWithPortal(1, false);
+		int room = portal.CurrentLocationID;
+		Assert.Equal(Room.LightStates.BROKEN, House.Rooms[room].LightState);
+		Assert.True(Mend(portal));
+		Assert.True(Logged(portal.name.ToUpper() + " was closed."));
+		Assert.Equal(Portal.States.RESTORE, portal.states);
+		Assert.Equal(-1, World.hero.CurrentPortalID);
+		// Closing a portal the hero has seen is rewarded.
+		bool achieved;
+		Achievements.steam.Stats.GetAchievement("PORTAL_LIGHTED", out achieved);
+		Assert.True(achieved);
+		// With no portal open, the other broken lights are off again.
+		Assert.DoesNotContain(House.Rooms, r => r.LightState == Room.LightStates.BROKEN);
+	}
+
+	[Theory]
+	[InlineData(2)]
+	[InlineData(3)]
+	public void TheUnlockTableDecidesWhatAVisitHomeBrings(int visits)
+	{
+		StartAt(2, visits);
+		Assert.Equal(World.gameVariables["dashenka"] <= visits, House.girlDashenkaAvailable);
+		Assert.Equal(World.gameVariables["box_man"] <= visits, House.poltergeistObjects.ContainsKey("box_man"));
+		Assert.Equal(World.gameVariables["leaves_branches_ball_big"] <= visits, PoltergeistCommon.ࡦ.ContainsKey("leaves_branches_ball_big"));
+		// A portal brings an unlocked enemy, or none.
+		foreach (Portal portal in PortalCommon.portalsArray)
+			Assert.True(portal.enemyType == EnemyCommon.EnemyTypes.NONE || World.enemyDistricts.Any(d => d.Value <= visits && EnemyCommon.enemyTypes[d.Key] == portal.enemyType));
+	}
+
+	[Fact]
+	public void PoltergeistsKeepAPauseBetweenThem()
+	{
+		// Every poltergeist is unlocked after eight visits home, and from level 3 on they come more
+		// often; no monster is about to hold the hero (one portal at a time up to level 4).
+		StartWithPortal(8, false, 4);
+		// The house times of the frames in which poltergeists occur (each frame's check lets every one
+		// that is due then occur).
+		List<float> times = new List<float>();
+		int seen = Regex.Matches(log.ToString(), "Poltergeist [A-Z_0-9]+ has occured").Count;
+		Play.Until(() => {
+			int count = Regex.Matches(log.ToString(), "Poltergeist [A-Z_0-9]+ has occured").Count;
+			if (count > seen)
+				times.Add(House.ࡑ);
+			seen = count;
+			return times.Count >= 3;
+		}, 150);
+		Assert.True(times.Count >= 2, string.Join(", ", times));
+		for (int i = 1; i < times.Count; i++)
+			Assert.True(times[i] - times[i - 1] > PoltergeistCommon.ako, string.Join(", ", times));
+	}
+
+	[Fact]
+	public void AStaticPoltergeistLeavesAStillHeroAndIsBumpedByAWalkingOne()
+	{
+		StartAt(2, 3);
+		// It shows on the side the hero does not face, given room there: the hero turns about if not.
+		Action turn = () => {
+			Play.Until(Ready, 30);
+			Host.Axis("Horizontal", -World.hero.Direction, 0.01f);
+			Host.Frames(2);
+		};
+		Command("ptg 3", () => PoltergeistCommon.akk.Count == 1, turn);
+		Assert.True(Play.Until(() => Logged("Poltergeist BOX_MAN disappeared."), 20));
+		Assert.False(Logged("Hero bumped into"));
+		Command("ptg 3", () => PoltergeistCommon.akk.Count == 1, turn);
+		PoltergeistBase box = PoltergeistCommon.akk.Single();
+		int changes = Count("Time before the dawn has changed");
+		WalkTo(box.CurrentLocationID, box.XPos - House.Rooms[box.CurrentLocationID].WorldPositionX, 10);
+		Assert.True(Logged("Hero bumped into BOX_MAN in room " + box.CurrentLocationID + "."));
+		// The night clock moves by the poltergeist's effect.
+		Assert.Equal(changes + 1, Count("Time before the dawn has changed"));
+	}
+}

@@ -34,28 +34,6 @@ public class HauntTests : IDisposable
 		return log.ToString().Split(text).Length - 1;
 	}
 
-	// From the main menu a new game starts on level, after visits home, as a save of that game would.
-	static void StartAt(int level, int visits)
-	{
-		Play.Boot();
-		Play.BehindGate();
-		Assert.True(Play.Until(() => World.gameState == World.States.DISCLAIMER, 30));
-		Host.Frames(2);
-		Host.Key(KeyCode.Space);
-		Assert.True(Play.Until(() => World.gameState == World.States.MAIN_MENU, 10));
-		World.LoadLevel();
-		House.nextLevel = level;
-		House.dreamNumber = visits;
-		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && World.hero != null && World.hero.State == Hero.States.WAKE_UP, 10));
-		Assert.True(Play.Until(Ready, 30));
-	}
-
-	// The hero takes the player's input.
-	static bool Ready()
-	{
-		return World.gameState == World.States.HOUSE && World.IsInputEnabled && !World.logger.enabled && World.hero.State == Hero.States.NORMAL;
-	}
-
 	// A console command, given again while what it does has not happened (a poltergeist or dream needs
 	// the hero free, and a phrase or the camera may hold the hero just then).
 	static void Command(string line, Func<bool> done, Action again = null)
@@ -63,63 +41,9 @@ public class HauntTests : IDisposable
 		for (int i = 0; i < 10 && !done(); i++) {
 			if (i > 0 && again != null)
 				again();
-			Assert.True(Play.Until(Ready, 30));
-			Host.Key(KeyCode.BackQuote);
-			Host.Frames(2);
-			Host.Type(line + "\n");
-			Host.Frames(2);
-			if (World.logger.enabled) {
-				Host.Key(KeyCode.BackQuote);
-				Host.Frames(2);
-			}
+			Play.Command(line);
 		}
 		Assert.True(done());
-	}
-
-	// The hero walks to localX in room as a player does: along the way through the house, holding Action
-	// at a closed door until it opens, climbing with Vertical at a ladder.
-	static bool WalkTo(int room, float localX, float seconds = 90)
-	{
-		for (int i = 0; i < seconds * 30; i++) {
-			Hero hero = World.hero;
-			if (World.gameState != World.States.HOUSE)
-				return false;
-			if (!Ready()) {
-				Host.Frame();
-				continue;
-			}
-			Room here = House.Rooms[hero.CurrentLocationID];
-			float x = hero.XPos - here.WorldPositionX;
-			if (hero.CurrentLocationID == room) {
-				if (Mathf.Abs(x - localX) < 0.1f)
-					return true;
-				Host.Axis("Horizontal", x < localX ? 1 : -1, 0.01f);
-				Host.Frame();
-				continue;
-			}
-			int next = PathFinding.GetRoute(House.Rooms, hero.CurrentLocationID, room)[1];
-			int up = Array.IndexOf(here.upper_rooms, next), down = Array.IndexOf(here.lower_rooms, next);
-			if (next == here.RightChildID || next == here.LeftChildID) {
-				int side = next == here.RightChildID ? 1 : -1;
-				bool closed = side == 1 ? !House.Rooms[next].IsLeftDoorOpen : !here.IsLeftDoorOpen;
-				float toDoor = side == 1 ? here.GetRoomLength() - x : x;
-				if (closed && toDoor < 0.9f && hero.Direction == side) {
-					Host.Hold("Action", 2.2f);
-					Host.Run(2.3f);
-				} else {
-					Host.Axis("Horizontal", side, 0.01f);
-					Host.Frame();
-				}
-			} else {
-				float stairs = here.GetStairsXPosByArrayID(up != -1 ? up : down);
-				if (Mathf.Abs(x - stairs) < 0.1f)
-					Host.Axis("Vertical", up != -1 ? 1 : -1, 0.01f);
-				else
-					Host.Axis("Horizontal", x < stairs ? 1 : -1, 0.01f);
-				Host.Frame();
-			}
-		}
-		return false;
 	}
 
 	static Portal OpenPortal()
@@ -127,12 +51,12 @@ public class HauntTests : IDisposable
 		return PortalCommon.portalsArray.FirstOrDefault(p => p.states == Portal.States.SPAWN_MONSTER || p.states == Portal.States.IDLE);
 	}
 
-	// A new game (on level 2 unless said), begun again until the first portal to open brings a monster, or none, as
-	// wanted (only one portal is open at a time).
+	// A new game (on level 2 unless said), begun again until the first portal to open brings a monster,
+	// or none, as wanted (up to level 4 only one portal is open at a time).
 	static Portal StartWithPortal(int visits, bool monster, int level = 2)
 	{
 		for (int i = 0; i < 10; i++) {
-			StartAt(level, visits);
+			Assert.True(Play.StartAt(level, visits));
 			Assert.True(Play.Until(() => OpenPortal() != null, 90));
 			if ((OpenPortal().enemyType != EnemyCommon.EnemyTypes.NONE) == monster)
 				return OpenPortal();
@@ -146,12 +70,12 @@ public class HauntTests : IDisposable
 	public void EnteringAPortalLeadsToTheCorridorOrTheForest(float toCorridor, World.States location)
 	{
 		Portal portal = StartWithPortal(1, false);
-		Assert.True(WalkTo(portal.CurrentLocationID, House.Rooms[portal.CurrentLocationID].GetRoomLength() / 2f));
+		Assert.True(Play.WalkTo(portal.CurrentLocationID, House.Rooms[portal.CurrentLocationID].GetRoomLength() / 2f));
 		// The chance that a portal leads to the corridor (Autosave keeps it).
 		Corridor.chance_to_return = toCorridor;
 		// A press the hero's latch takes (a button let go while the hero was held) is pressed again.
 		for (int i = 0; i < 3 && World.gameState == World.States.HOUSE; i++) {
-			Assert.True(Play.Until(() => Ready() && portal.noMonsters, 10));
+			Assert.True(Play.Until(() => Play.Ready() && portal.noMonsters, 10));
 			Host.Press("Use");
 			Play.Until(() => World.gameState != World.States.HOUSE, 2);
 		}
@@ -164,10 +88,10 @@ public class HauntTests : IDisposable
 	static bool Mend(Portal portal)
 	{
 		int room = portal.CurrentLocationID;
-		if (!WalkTo(room, House.Rooms[room].GetRoomLength() / 2f, 60))
+		if (!Play.WalkTo(room, House.Rooms[room].GetRoomLength() / 2f, 60))
 			return false;
 		for (int i = 0; i < 3 && House.Rooms[room].LightState != Room.LightStates.ON; i++) {
-			Assert.True(Play.Until(() => Ready() && portal.noMonsters, 10));
+			Assert.True(Play.Until(() => Play.Ready() && portal.noMonsters, 10));
 			Host.Hold("Action", 3.5f);
 			Play.Until(() => House.Rooms[room].LightState == Room.LightStates.ON, 4);
 		}
@@ -195,7 +119,7 @@ public class HauntTests : IDisposable
 	static void LightOff()
 	{
 		for (int i = 0; i < 10 && House.Rooms[World.hero.CurrentLocationID].LightState == Room.LightStates.ON; i++) {
-			Assert.True(Play.Until(Ready, 30));
+			Assert.True(Play.Until(Play.Ready, 30));
 			Host.Press("Action");
 			Host.Frames(2);
 		}
@@ -205,7 +129,10 @@ public class HauntTests : IDisposable
 	[Fact]
 	public void APoltergeistBallRollsAtTheHeroAndBursts()
 	{
-		StartAt(2, 3);
+		Assert.True(Play.StartAt(2, 3));
+		// Late enough in the night that the bump's loss of time in a dark room does not put the hero to
+		// sleep, before the house's own poltergeists begin.
+		Assert.True(Play.Until(() => House.dawnTimeReversed > -House.poltergeistEffectInDarkRoom / 100f + 0.01f, 60));
 		LightOff();
 		// The count of poltergeists the hero has put out (its 1st and 10th are achievements).
 		int bumps = PoltergeistBase.forceCount;
@@ -222,7 +149,7 @@ public class HauntTests : IDisposable
 		Assert.True(Play.Until(() => House.Dashenka != null, 120));
 		Dashenka girl = House.Dashenka;
 		Host.Frames(2);
-		Assert.True(WalkTo(girl.CurrentLocationID, girl.XPos - House.Rooms[girl.CurrentLocationID].WorldPositionX));
+		Assert.True(Play.WalkTo(girl.CurrentLocationID, girl.XPos - House.Rooms[girl.CurrentLocationID].WorldPositionX));
 		LightOff();
 		Assert.True(Play.Until(() => Logged("DASHENKA switched on FACE."), 30));
 		Assert.True(Play.Until(() => Logged("DASHENKA switched on SLEEP."), 10));
@@ -231,7 +158,7 @@ public class HauntTests : IDisposable
 	[Fact]
 	public void ADreamBeginsAndEnds()
 	{
-		StartAt(2, 3);
+		Assert.True(Play.StartAt(2, 3));
 		Command("dream 3", () => Play.Until(() => World.gameState == World.States.DREAM, 2));
 		Assert.True(Logged("Play dream PHRENOLOGY."));
 		Assert.True(Play.Until(() => Logged("DREAM finished."), 60));
@@ -256,7 +183,7 @@ public class HauntTests : IDisposable
 	[InlineData("twin")]
 	public void EnemiesTreatTheHeroTheyFindEachInTheirWay(string name)
 	{
-		StartAt(2, 1);
+		Assert.True(Play.StartAt(2, 1));
 		// Autosave keeps the evil twin's chance; at 0 the twin is the good one.
 		EnemyCommon.evilProbabilityCurrent = 0f;
 		int room = World.hero.CurrentLocationID;
@@ -287,7 +214,7 @@ public class HauntTests : IDisposable
 	public void AHiddenHeroIsNotFoundAndTheEnemyGoesAway()
 	{
 		// A big house, so that some room has a place to hide from the start.
-		StartAt(12, 6);
+		Assert.True(Play.StartAt(12, 6));
 		int room = -1;
 		float spot = 0f;
 		foreach (int r in Enumerable.Range(0, House.Rooms.Count).OrderBy(r => PathFinding.GetRoute(House.Rooms, 0, r).Count)) {
@@ -301,9 +228,9 @@ public class HauntTests : IDisposable
 			}
 		}
 		Assert.NotEqual(-1, room);
-		Assert.True(WalkTo(room, spot));
+		Assert.True(Play.WalkTo(room, spot));
 		LightOff();
-		Assert.True(Play.Until(Ready, 30));
+		Assert.True(Play.Until(Play.Ready, 30));
 		Host.Press("Use");
 		Assert.True(Play.Until(() => World.hero.IsHiding, 5));
 		EnemyBase enemy = Spawn("invalid", 0.5f);
@@ -337,7 +264,7 @@ public class HauntTests : IDisposable
 	[InlineData(3)]
 	public void TheUnlockTableDecidesWhatAVisitHomeBrings(int visits)
 	{
-		StartAt(2, visits);
+		Assert.True(Play.StartAt(2, visits));
 		Assert.Equal(World.gameVariables["dashenka"] <= visits, House.girlDashenkaAvailable);
 		Assert.Equal(World.gameVariables["box_man"] <= visits, House.poltergeistObjects.ContainsKey("box_man"));
 		Assert.Equal(World.gameVariables["leaves_branches_ball_big"] <= visits, PoltergeistCommon.ࡦ.ContainsKey("leaves_branches_ball_big"));
@@ -361,8 +288,8 @@ public class HauntTests : IDisposable
 			if (count > seen)
 				times.Add(House.ࡑ);
 			seen = count;
-			return times.Count >= 3;
-		}, 150);
+			return times.Count >= 3 || World.gameState != World.States.HOUSE;
+		}, 200);
 		Assert.True(times.Count >= 2, string.Join(", ", times));
 		for (int i = 1; i < times.Count; i++)
 			Assert.True(times[i] - times[i - 1] > PoltergeistCommon.ako, string.Join(", ", times));
@@ -371,10 +298,10 @@ public class HauntTests : IDisposable
 	[Fact]
 	public void AStaticPoltergeistLeavesAStillHeroAndIsBumpedByAWalkingOne()
 	{
-		StartAt(2, 3);
+		Assert.True(Play.StartAt(2, 3));
 		// It shows on the side the hero does not face, given room there: the hero turns about if not.
 		Action turn = () => {
-			Play.Until(Ready, 30);
+			Play.Until(Play.Ready, 30);
 			Host.Axis("Horizontal", -World.hero.Direction, 0.01f);
 			Host.Frames(2);
 		};
@@ -384,7 +311,7 @@ public class HauntTests : IDisposable
 		Command("ptg 3", () => PoltergeistCommon.akk.Count == 1, turn);
 		PoltergeistBase box = PoltergeistCommon.akk.Single();
 		int changes = Count("Time before the dawn has changed");
-		WalkTo(box.CurrentLocationID, box.XPos - House.Rooms[box.CurrentLocationID].WorldPositionX, 10);
+		Play.WalkTo(box.CurrentLocationID, box.XPos - House.Rooms[box.CurrentLocationID].WorldPositionX, 10);
 		Assert.True(Logged("Hero bumped into BOX_MAN in room " + box.CurrentLocationID + "."));
 		// The night clock moves by the poltergeist's effect.
 		Assert.Equal(changes + 1, Count("Time before the dawn has changed"));

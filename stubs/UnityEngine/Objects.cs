@@ -288,6 +288,12 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
+			// The scene of an earlier run is gone: what statics still hold of it reads as destroyed (null), as
+			// in a fresh process.
+			foreach (GameObject go in objects) {
+				go.destroyed = true;
+				foreach (Component c in go.components) c.destroyed = true;
+			}
 			objects = new List<GameObject>();
 			behaviours = new List<MonoBehaviour>();
 			clocked = new List<Component>();

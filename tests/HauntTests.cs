@@ -64,14 +64,11 @@ public class HauntTests : IDisposable
 		throw new Exception("No such portal opened first.");
 	}
 
-	[Theory]
-	[InlineData(1f, World.States.CORRIDOR)]
-	[InlineData(0f, World.States.FOREST)]
-	public void EnteringAPortalLeadsToTheCorridorOrTheForest(float toCorridor, World.States location)
+	// The hero walks to the middle of the open portal's room and goes in with Use; toCorridor is the chance
+	// that a portal leads to the corridor (Autosave keeps it), else it leads to the forest.
+	static void Enter(Portal portal, float toCorridor)
 	{
-		Portal portal = StartWithPortal(1, false);
 		Assert.True(Play.WalkTo(portal.CurrentLocationID, House.Rooms[portal.CurrentLocationID].GetRoomLength() / 2f));
-		// The chance that a portal leads to the corridor (Autosave keeps it).
 		Corridor.chance_to_return = toCorridor;
 		// A press the hero's latch takes (a button let go while the hero was held) is pressed again.
 		for (int i = 0; i < 3 && World.gameState == World.States.HOUSE; i++) {
@@ -79,8 +76,29 @@ public class HauntTests : IDisposable
 			Host.Press("Use");
 			Play.Until(() => World.gameState != World.States.HOUSE, 2);
 		}
+	}
+
+	[Theory]
+	[InlineData(1f, World.States.CORRIDOR)]
+	[InlineData(0f, World.States.FOREST)]
+	public void EnteringAPortalLeadsToTheCorridorOrTheForest(float toCorridor, World.States location)
+	{
+		Enter(StartWithPortal(1, false), toCorridor);
 		Assert.True(Play.Until(() => World.gameState == location, 10));
 		Assert.True(Logged("Location is " + location));
+	}
+
+	[Fact]
+	public void TheCorridorIsEvilOnceMideraHasComeAndWearsDownTheHerosSanity()
+	{
+		Enter(StartWithPortal(8, false), 1f);
+		Assert.True(Play.Until(() => World.gameState == World.States.CORRIDOR && World.IsInputEnabled, 10));
+		Assert.True(House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT);
+		Assert.True(Logged("EVIL_CORRIDOR started."));
+		float sanity = World.hero.Insanity;
+		Host.Axis("Horizontal", 1, 10);
+		Host.Run(10);
+		Assert.True(World.hero.Insanity > sanity);
 	}
 
 	// The hero walks into the room of an open portal and mends its light there (holding Action; held up
@@ -164,6 +182,20 @@ public class HauntTests : IDisposable
 		Assert.True(Play.Until(() => Logged("DREAM finished."), 60));
 		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 10));
 		Assert.True(Logged("Stop DREAM."));
+	}
+
+	[Fact]
+	public void ADreamCutShortWithUseStillCountsAsSeen()
+	{
+		Assert.True(Play.StartAt(2, 3));
+		Command("dream 5", () => Play.Until(() => World.gameState == World.States.DREAM, 2));
+		Assert.True(Play.Until(() => !ScreenDarken.IsStarted, 5));
+		Host.Press("Use");
+		Assert.True(Play.Until(() => Logged("DREAM did NOT finished."), 2));
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 10));
+		Assert.False(Logged("DREAM finished."));
+		// A new game has seen no dream before.
+		Assert.Equal(1, Dream.seenCount);
 	}
 
 	// An enemy of that type made where the hero stands, as a portal makes it (PortalCommon.SetPortals,

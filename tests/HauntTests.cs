@@ -276,9 +276,11 @@ public class HauntTests : IDisposable
 	[Fact]
 	public void APortalClosesWhenTheLightOfItsRoomIsMended()
 	{
+		// Opening, the portal broke the light of its room in a lightning's flash.
 		Portal portal = StartWithPortal(1, false);
 		int room = portal.CurrentLocationID;
 		Assert.Equal(Room.LightStates.BROKEN, House.Rooms[room].LightState);
+		Assert.True(Logged("CAMERA switched on FLASH."));
 		Assert.True(Mend(portal));
 		Assert.True(Logged(portal.name.ToUpper() + " was closed."));
 		Assert.Equal(Portal.States.RESTORE, portal.states);

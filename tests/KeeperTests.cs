@@ -220,20 +220,26 @@ public class KeeperTests : IDisposable
 	[Fact]
 	public void HsaveWritesAHouseThatLoadsBack()
 	{
+		string dataFolder = Host.DataFolder;
 		Host.DataFolder = Directory.CreateTempSubdirectory("data").FullName;
-		MainMenu();
-		NewGame();
-		TypeInConsole("hsave keeper");
-		Assert.True(Play.Shows("Level properties were saved to file 'keeper'."));
-		string saved = File.ReadAllText(Path.Combine(Host.DataFolder, "Levels", "keeper.txt"));
+		try {
+			MainMenu();
+			NewGame();
+			TypeInConsole("hsave keeper");
+			Assert.True(Play.Shows("Level properties were saved to file 'keeper'."));
+			string saved = File.ReadAllText(Path.Combine(Host.DataFolder, "Levels", "keeper.txt"));
 
-		MainMenu();
-		World.settings["randomLevel"] = "False";
-		World.settings["loadLevelFile1"] = "keeper";
-		NewGame();
-		TypeInConsole("hsave again");
-		Assert.Equal(saved, File.ReadAllText(Path.Combine(Host.DataFolder, "Levels", "again.txt")));
-		Assert.Empty(Host.Errors);
+			MainMenu();
+			World.settings["randomLevel"] = "False";
+			World.settings["loadLevelFile1"] = "keeper";
+			NewGame();
+			TypeInConsole("hsave again");
+			Assert.Equal(saved, File.ReadAllText(Path.Combine(Host.DataFolder, "Levels", "again.txt")));
+			Assert.Empty(Host.Errors);
+		} finally {
+			// Later tests find StreamingAssets in the program's folder again.
+			Host.DataFolder = dataFolder;
+		}
 	}
 
 	[Fact]

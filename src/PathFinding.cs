@@ -364,7 +364,7 @@ public class PathFinding
         List<HouseBuilder.RoomPoint> points = GetUpTracePoints(rooms, point.roomID);
         int rootIndex = GetRoomIndex(new HouseBuilder.RoomPoint(point.roomID, 0.0f), points);
         int backupIndexL = rootIndex;
-        // Remembers whether the side was random, since only then may the search flip direction.
+        // Remembers whether the side was random, since only then may the search flip direction, once.
         int indexTest = side;
         //definisanje strane ako strana nije prevashodno odredjena
         if (side == 0)
@@ -410,6 +410,7 @@ public class PathFinding
                     else if (indexTest == 0 && rooms[point.roomID].LeftChildID != -1)
                     {
                         side = -1;
+                        indexTest = side;
                         rootIndex = backupIndexL;
                         pointX = rooms[point.roomID].WorldPositionX + point.localX - offset;
                         lastTracePoint = point;
@@ -434,6 +435,7 @@ public class PathFinding
                     else if (indexTest == 0 && rooms[point.roomID].RightChildID != -1)
                     {
                         side = 1;
+                        indexTest = side;
                         rootIndex = backupIndexL;
                         pointX = rooms[point.roomID].WorldPositionX + point.localX + offset;
                         lastTracePoint = point;

@@ -73,8 +73,6 @@ public class World : MonoBehaviour {
 
 	// Visit count from which a feature is on (Settings/unlocks); the fullest name is gameVariables.
 	public static Dictionary<string, int> gameVariables;
-	public static Dictionary<string, int> rw { get { return gameVariables; } }
-	public static Dictionary<string, int> POLTERGEIST_DAYS { get { return gameVariables; } }
 
 	// Level from which an enemy may be chosen (Settings/districts).
 	public static Dictionary<string, int> enemyDistricts;
@@ -87,8 +85,6 @@ public class World : MonoBehaviour {
 	// Voice language (EN or RU); the fullest name is buildVersion.
 	public static string buildVersion;
 	public static string version { get { return buildVersion; } }
-	public static string SpringAmbReplacementID { get { return buildVersion; } }
-	public static string rz { get { return buildVersion; } }
 
 	// Styles (Settings/styles); the fullest name is styles.
 	public static Dictionary<Styles, StyleStruct> styles;
@@ -98,28 +94,14 @@ public class World : MonoBehaviour {
 
 	// The logger is the Console; the fullest name is logger.
 	public static Console logger;
-	public static Console sm { get { return logger; } }
-	public static Console manager { get { return logger; } }
-	public static Console gui { get { return logger; } }
 	public static Console Main { get { return logger; } }
-	public static Console cons { get { return logger; } }
-	public static Console Debug { get { return logger; } }
-	public static Console GameManager { get { return logger; } }
-	public static Console LOGGER { get { return logger; } }
-	public static Console mainScript { get { return logger; } }
-	public static Console Logger { get { return logger; } }
 
 	// The hero; the fullest name is hero.
 	public static Hero hero;
 	public static Hero sn { get { return hero; } }
-	public static Hero HERO { get { return hero; } }
-	public static Hero Player { get { return hero; } }
-	public static Hero player { get { return hero; } }
 	public static Hero map { get { return hero; } }
-	public static Hero manHero { get { return hero; } }
 	public static Hero character { get { return hero; } }
 	public static Hero _Hero { get { return hero; } }
-	public static Hero triangle { get { return hero; } }
 	public static Hero houseDataObject { get { return hero; } }
 
 	// The hero's object; the fullest name is HERO_OBJECT.
@@ -128,19 +110,10 @@ public class World : MonoBehaviour {
 
 	// The camera; the fullest name is gameCamera.
 	public static GameCamera gameCamera;
-	public static GameCamera CAMERA_CONTROLLER { get { return gameCamera; } }
 	public static GameCamera ࠔ { get { return gameCamera; } }
-	public static GameCamera instance { get { return gameCamera; } }
-	public static GameCamera Instance { get { return gameCamera; } }
-	public static GameCamera worldControl { get { return gameCamera; } }
 	public static GameCamera firstPersonGuide { get { return gameCamera; } }
 	public static GameCamera mainCamera { get { return gameCamera; } }
-	public static GameCamera cs { get { return gameCamera; } }
-	public static GameCamera fog { get { return gameCamera; } }
 	public static GameCamera midera { get { return gameCamera; } }
-	public static GameCamera flashlight { get { return gameCamera; } }
-	public static GameCamera lodControl { get { return gameCamera; } }
-	public static GameCamera playerControl { get { return gameCamera; } }
 
 	// The state; the fullest name is gameState.
 	public static States gameState;
@@ -157,9 +130,7 @@ public class World : MonoBehaviour {
 	public static Quaternion so { get { return identity; } }
 	public static Quaternion ROTATION { get { return identity; } }
 	public static Quaternion rotation { get { return identity; } }
-	public static Quaternion QUAT_IDENTITY { get { return identity; } }
 	public static Quaternion noRotation { get { return identity; } }
-	public static Quaternion leftSideRotation { get { return identity; } }
 	public static Quaternion NormalXRotation { get { return identity; } }
 
 	// Debug messages on; the fullest name is debugMode.

@@ -21,7 +21,7 @@ public class SoundPlayDestroy : MonoBehaviour
 	public AudioSource audioMixer { get { return audioSource; } }
 	public AudioSource myAudio { get { return audioSource; } }
 	public AudioSource ࢆ { get { return audioSource; } }
-	public new AudioSource audio { get { return audioSource; } }
+	public AudioSource audio { get { return audioSource; } }
 
 	private void Awake()
 	{

@@ -10,11 +10,9 @@ namespace ManagedSteam.Exceptions
 
 	public class SteamInitializeFailedException : Exception
 	{
-		public SteamInitializeFailedException(string message) : base(message) { }
 	}
 
 	public class SteamInterfaceInitializeFailedException : Exception
 	{
-		public SteamInterfaceInitializeFailedException(string message) : base(message) { }
 	}
 }

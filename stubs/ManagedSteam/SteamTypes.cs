@@ -5,8 +5,7 @@ namespace ManagedSteam
 	{
 		public enum Result
 		{
-			OK = 1,
-			Fail = 2
+			OK = 1
 		}
 	}
 }

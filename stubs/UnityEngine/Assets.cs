@@ -60,7 +60,7 @@ namespace UnityEngine
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
-		public static Object Load(string path, Type systemTypeInstance)
+		internal static Object Load(string path, Type systemTypeInstance)
 		{
 			if (path == null) return null;
 			foreach (string file in Candidates(path)) {

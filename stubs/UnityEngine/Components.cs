@@ -189,7 +189,6 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
 		public bool loop { get; set; }
-		public int priority { get; set; } = 128;
 
 		public bool isPlaying { get { return playing || oneShots.Count > 0; } }
 
@@ -235,7 +234,7 @@ namespace UnityEngine
 		{
 			base.CopyTo(clone, remap);
 			AudioSource a = (AudioSource)clone;
-			a.clip = clip; a.volume = volume; a.loop = loop; a.priority = priority;
+			a.clip = clip; a.volume = volume; a.loop = loop;
 		}
 	}
 

@@ -5,7 +5,6 @@
 //                                  Application.dataPath (streamingAssetsPath = dataPath + "/StreamingAssets"), and
 //                                  the folder of PlayerPrefs.txt (null: prefs kept in memory only). Defaults: the
 //                                  program's folder + "/Resources", the program's folder, null.
-//   Host.SetScreen(w, h)           Screen.width/height (default 1600 x 900)
 //   Host.Reset(seed = 0)           forgets every object, the clock, input, GUI, PlayerPrefs in memory (read again
 //                                  from the file), the Resources cache, shaders, layers and render settings; seeds Random
 //   Host.Create<T>(name)           new GameObject(name).AddComponent<T>(): the scene's first object
@@ -37,12 +36,6 @@ namespace UnityEngine
 		public static string PrefsFolder;
 
 		internal static int frame;
-
-		public static void SetScreen(int width, int height)
-		{
-			Screen.s_width = width;
-			Screen.s_height = height;
-		}
 
 		public static void Reset(int seed = 0)
 		{

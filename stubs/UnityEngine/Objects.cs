@@ -154,7 +154,6 @@ namespace UnityEngine
 		public Renderer renderer { get { return m_gameObject.renderer; } }
 		public Light light { get { return m_gameObject.light; } }
 		public Animation animation { get { return m_gameObject.animation; } }
-		public AudioSource audio { get { return m_gameObject.audio; } }
 
 		public T GetComponent<T>() where T : Component { return m_gameObject.GetComponent<T>(); }
 

@@ -78,7 +78,6 @@ public class EnemyBase : Personage
 	private bool paused;
 	private List<HouseBuilder.RoomPoint> path;
 	private int pathIndex;
-	private int pathRoom = -1;
 	private int leaveRoom;
 	private int lastHeroRoom = -2;
 	private int lastRoom = -2;
@@ -672,7 +671,6 @@ public class EnemyBase : Personage
 		}
 		path = PathFinding.GetDestinationVectors(CurrentLocationID, XPos - House.Rooms[CurrentLocationID].WorldPositionX, room, localX, House.Rooms, PathWidth);
 		pathIndex = 1;
-		pathRoom = room;
 		return true;
 	}
 

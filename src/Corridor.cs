@@ -234,8 +234,8 @@ public class Corridor
           poltergeistsRight = poltergeistsCenter + halfPoltergeistsDistance;
           GeneratePoltergeists(Corridor.corridorNumber);
         }
-        // Sanity drain speed is interpolated by House.ࢾ. The 1f keeps the division in floating
-        // point. Example: begin 0.1, end 0.5, count 10, House.ࢾ 6 gives 0.5 of the way, which is
+        // Sanity drain speed is interpolated by House.dreamNumber. The 1f keeps the division in floating
+        // point. Example: begin 0.1, end 0.5, count 10, House.dreamNumber 6 gives 0.5 of the way, which is
         // 0.3. Values past count are not clamped and go beyond end.
         float num = (House.dreamNumber - 1) * 1f / sanityDamageSpeedCount;
         ࡾ = sanityDamageSpeedBegin + (sanityDamageSpeedEnd - sanityDamageSpeedBegin) * num;
@@ -380,7 +380,7 @@ public class Corridor
         // With no door in range (NONE), nothing happens.
         if (Corridor.currentDoorPath != Corridor.DoorPaths.HOUSE)
           return;
-        // House.ࢤ is set before the screen darkens, so the house timeline starts from it.
+        // House.nextLevel is set before the screen darkens, so the house timeline starts from it.
         House.nextLevel = House.GetRandomLevel(0.0f);
         ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_HOUSE_TIMELINE);
         Sounds.play(Sounds.audioSource2, Sounds.sounds["door_open_close"], -1f, true);

@@ -279,7 +279,7 @@ public class Dream : BehaviourBase{
 			}else{
 				World.logger.WriteLine("DREAM finished.");
 				dreamState = States.SCREEN_DARKEN;
-				// Only the natural end calls House.ExitFromDream; the skip path below goes
+				// Only the natural end calls House.ChangeSettingsOnDreamFinish; the skip path below goes
 				// straight to the transition.
 				if(House.settingsChangeOnDreamFinish){
 					House.ChangeSettingsOnDreamFinish();

@@ -417,7 +417,7 @@ public class HouseBuilder
     }
 
     /// <summary>
-    /// Puts the exit door in the first room returned by PathFinding.ahd for floor 0, and stores its
+    /// Puts the exit door in the first room returned by PathFinding.GetDynamicTracePoints for floor 0, and stores its
     /// index in adw. The rest of the builder relies on adw being set.
     /// </summary>
     private static void SetFinalDoorRoom(List<Room> rooms)
@@ -588,7 +588,7 @@ public class HouseBuilder
 
                 // A selection highlight is created only once for each interior object.
                 // ActiveInteriorObject is a struct, so the changed copy has to be written back
-                // into aql at the end.
+                // into interior_objects at the end.
                 if (activeObject.instance == null)
                 {
                     GameObject selection = GameObject.Instantiate(Resources.Load(root + "Selection/" + pair.Value.ࢇ), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;

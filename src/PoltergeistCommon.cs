@@ -76,7 +76,7 @@ public class PoltergeistCommon {
 		// negative get no schedule entry at all, so they never fire.
 		foreach (KeyValuePair<string, string> ptg in akj) {
 			string[] ptgArr = ptg.Value.Split(',');
-			// House.ࢣ is treated as 1-based; past the end of the coefficient table the last
+			// House.level is treated as 1-based; past the end of the coefficient table the last
 			// coefficient is reused, so later values keep the final scaling.
 			int probIndex = House.level - 1;
 			if (probIndex >= probabilityCoefficients.Length)

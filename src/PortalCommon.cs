@@ -92,7 +92,7 @@ public class PortalCommon
           }
           else
           {
-            // Non-none names must be keys in EnemyCommon.classes or the lookup throws.
+            // Non-none names must be keys in EnemyCommon.enemyTypes or the lookup throws.
             World.ReadFile("enemies/" + enemyName, enemyDesc, string.Empty, false);
             portal.enemyType = EnemyCommon.enemyTypes[enemyName];
           }
@@ -214,7 +214,7 @@ public class PortalCommon
   
   public static int FindNearbyPortal(int roomIndex)
   {
-    // Returns the first connected room with an open portal, in FindConnection order, or -1.
+    // Returns the first connected room with an open portal, in GetConnectedRooms order, or -1.
     List<int> nearbyRooms = House.Rooms[roomIndex].GetConnectedRooms(true, false);
     foreach(int nearbyRoom in nearbyRooms)
     {

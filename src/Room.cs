@@ -235,7 +235,7 @@ public class Room
 			interior_name = name;
 			interior_type = (int)char.GetNumericValue(interior_name[interior_name.Length - 1]);
 		}
-		// When House.ࢣ is 1 the room starts with all furniture shown; otherwise it starts at the
+		// When House.level is 1 the room starts with all furniture shown; otherwise it starts at the
 		// lowest stage and is revealed later.
 		if (House.level == 1)
 		{
@@ -353,7 +353,7 @@ public class Room
 	/// <summary>
 	/// Shared setup for both constructors. It sets the interior and poltergeist flags, creates
 	/// empty slots for every interior object, and loads the floor sounds. It also seeds the light
-	/// and power levels and, with chance House.acs, picks a random event time.
+	/// and power levels and, with chance House.clockLevelBeginProbability, picks a random event time.
 	/// </summary>
 	private void Initialize()
 	{
@@ -420,7 +420,7 @@ public class Room
 	}
 
 	/// <summary>
-	/// Draws an interior matching this room's key from the shared pool House.ࡣ. When RoomCommon.arl
+	/// Draws an interior matching this room's key from the shared pool House.RoomTypes. When RoomCommon.arl
 	/// marks that interior's aru as false, it is taken out of the pool, so no other room can draw
 	/// it.
 	/// </summary>
@@ -612,8 +612,8 @@ public class Room
 	}
 
 	/// <summary>
-	/// On success, every entry in House.abq grows by House.ࡆ. The entry for this room's poltergeist
-	/// is then reset to House.ࠆ.
+	/// On success, every entry in House.PoltergeistChances grows by House.invisibilityRate. The entry for this room's poltergeist
+	/// is then reset to House.poltergeistEffect.
 	/// </summary>
 	public bool ActivatePoltergeist()
 	{

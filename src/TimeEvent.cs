@@ -439,7 +439,7 @@ public class TimeEvent {
                 continue;
             }
 
-            // While ahu is set, only forced events may fire.
+            // While the hero's WakeUpObject is set, only forced events may fire.
             if (World.hero.WakeUpObject != null) {
                 DelayedEvent delayedEvent = delayedEvents[i];
                 if (!delayedEvent.force) {
@@ -538,7 +538,7 @@ public class TimeEvent {
             }
 
             int num = PortalCommon.CountPortals();
-            // NO_PORTAL needs a result of 0 from PortalCommon.ࡅ and PORTAL needs a non-zero one.
+            // NO_PORTAL needs a result of 0 from PortalCommon.CountPortals and PORTAL needs a non-zero one.
             if (phrase.portal != PortalTypes.ANY && (phrase.portal != PortalTypes.NO_PORTAL || num != 0) && (phrase.portal != PortalTypes.PORTAL || num == 0)) {
                 continue;
             }

@@ -388,7 +388,7 @@ public class Timeline : GUIBase
             }
         }
 
-        // The start is the marker the hero stands on now. House.ࢤ picks whether that is a house or
+        // The start is the marker the hero stands on now. House.nextLevel picks whether that is a house or
         // an eye. Spin mode inverts the choice.
         if (!spinMode)
         {
@@ -569,7 +569,7 @@ public class Timeline : GUIBase
     {
         state = States.HERO_MOVE;
         moveTime = 0f;
-        // The index follows House.ࢾ. Going to or restarting a house targets the marker before it;
+        // The index follows House.dreamNumber. Going to or restarting a house targets the marker before it;
         // the next level targets the marker at that index.
         if (action == ScreenDarken.Actions.GO_TO_HOUSE || action == ScreenDarken.Actions.RESTART_LEVEL)
         {
@@ -700,7 +700,7 @@ public class Timeline : GUIBase
         World.logger.WriteLine("Show TIMELINE.", false);
         World.rx = World.States.TIMELINE;
         action = nextAction;
-        // Restart always spins in place. Going to a house spins unless House.aay is 1. Every other
+        // Restart always spins in place. Going to a house spins unless House.nextLevel is 1. Every other
         // action walks along the path.
         spinMode = false;
         bool restart;

@@ -144,7 +144,7 @@ public class Dashenka : Personage
     alpha = 0f;
     visibility = alpha*darkMultiplier;
     
-    // Always true here, since vis starts at 0.
+    // Always true here, since visibility starts at 0.
     if (visibility == 0f)
     {
       AlwaysInvisible();
@@ -221,7 +221,7 @@ public class Dashenka : Personage
 
     XPos = House.Rooms[CurrentLocationID].WorldPositionX + randomDeltaX;
 
-    // Height comes from the room's cEnd times 2.5, so rooms that share a cEnd share a ghost
+    // Height comes from the room's floor ࣆ times 2.5, so rooms that share a floor share a ghost
     // height.
     YPos = House.Rooms[CurrentLocationID].ࣆ * 2.5f;
     ZPos = Dashenka.DISTANCE;
@@ -299,7 +299,7 @@ public class Dashenka : Personage
   
   private void AppearBehaviour()
   {
-    // Exact comparison; this relies on ChangeVisibility landing exactly on 1.
+    // Exact comparison; this relies on UpdateVisibilty landing exactly on 1.
     if(visibility == 1f)
     {
       WatchModeOn();

@@ -299,7 +299,7 @@ public class EnemyCommon
             fearEyeVisibility.enableDeactivation = true;
             fearEyeVisibility.alpha = 1.0f;
             fearEyeVisibility.darkMultiplier = 0.0f;
-            // alphaSum is kept as alpha times fadeCoef, so with fadeCoef at 0 the eye starts fully
+            // visibility is kept as alpha times darkMultiplier, so with darkMultiplier at 0 the eye starts fully
             // faded.
             fearEyeVisibility.visibility = fearEyeVisibility.alpha * fearEyeVisibility.darkMultiplier;
             fearEyeVisibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1.0f, 1.0f);

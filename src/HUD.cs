@@ -175,8 +175,8 @@ public class HUD : GUIBase {
 	void SetParametersRain () {
 		if (House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT) {
 			headacheTexture = Resources.Load ("Interface/Bars/headache_tex") as Texture2D;
-			// Unlike SetParameters, this width scales by Screen.width over the base width rather
-			// than heightFactor.
+			// Unlike Initialize, this width scales by Screen.width over the base width rather
+			// than coef.
 			headacheWidth = headacheTexture.width * Screen.width / w;
 			headacheHeight = headacheWidth * headacheTexture.height / headacheTexture.width;
 			headacheLeft = halfScreenWidth - headacheWidth / 2f;

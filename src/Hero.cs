@@ -313,7 +313,7 @@ public class Hero : Personage
 	
 	/// <summary>
 	/// Puts the hero back into the start pose of a location. It must run after Awake, because it
-	/// uses Light, Renderer, LightSourcesList and the speed multipliers set there.
+	/// uses Light, Renderer, doors and the speed multipliers set there.
 	/// </summary>
 	public void ResetParams(Locations location = Locations.HOUSE)
 	{
@@ -909,7 +909,7 @@ public class Hero : Personage
 				
 				if (Mathf.Abs(TempX - roomCentre) < 0.1f)
 				{
-					// Rooms whose index is in the last NewRoomsCount entries of House.Rooms count
+					// Rooms whose index is in the last House.startRoomsCount entries of House.Rooms count
 					// as new.
 					if (CurrentLocationID >= House.Rooms.Count - House.startRoomsCount)
 					{
@@ -1206,7 +1206,7 @@ public class Hero : Personage
 	
 	/// <summary>
 	/// Every RandomSteps steps an alternative step plays, and on half of those the normal step
-	/// plays as well. Passing the current clip to profile is meant to pick a different clip next.
+	/// plays as well. Passing the current clip to getRandomSound is meant to pick a different clip next.
 	/// </summary>
 	private void HandleForestSteps()
 	{

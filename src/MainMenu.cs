@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Menu shown both at start-up and as an in-game pause overlay (World.OverrideMenu). Layout fields
 /// are computed once in Awake in unscaled units, then multiplied by GUIBase.ConstScreenWidth in
-/// recalculatePositions.
+/// Initialize.
 /// </summary>
 public class MainMenu : GUIBase {
 	
@@ -106,7 +106,7 @@ public class MainMenu : GUIBase {
 		
 		this.totalButtonHeight 			= 0;
 		// Continue takes the first slot whenever a game is in progress or saved. Otherwise
-		// contPosYPreWW2 stays at -1, which MainView and recalculatePositions read as "no Continue
+		// contPosYPreWW2 stays at -1, which MainView and Initialize read as "no Continue
 		// button", and New Game moves up to 0.
 		if (World.OverrideMenu || this.doubleEscape) {
 			this.contPosYPreWW2 		= 0;
@@ -151,7 +151,7 @@ public class MainMenu : GUIBase {
 			this.exitButtonPosY = this.optionsPosYPreWW2 + buttonHeight + buttonMargin;
 		}
 		
-		// The last button adds no trailing margin, so centring in recalculatePositions uses the
+		// The last button adds no trailing margin, so centring in Initialize uses the
 		// real stack height.
 		totalButtonHeight += buttonHeight;
 		

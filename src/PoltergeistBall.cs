@@ -253,7 +253,7 @@ public class PoltergeistBall : PoltergeistBase
         }
       }
 
-      else //lookingAt == -1
+      else //Direction == -1
       {
         limitWidthPoint = House.Rooms[CurrentLocationID].WorldPositionX + radius;
 

@@ -85,7 +85,7 @@ public abstract class PoltergeistBase : Personage
   
   protected void AppearBehaviour()
   {
-    // Exact comparison; this relies on ChangeVisibility landing exactly on 1.
+    // Exact comparison; this relies on UpdateVisibilty landing exactly on 1.
     if (visibility == 1f)
     {
       WatchModeOn();

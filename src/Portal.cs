@@ -67,7 +67,7 @@ public class Portal : Personage
     portalRenderer = base.renderer;
     darkMultiplier = 1;
     alpha = 0;
-    // _alpha is alpha scaled by distanceFactor; every alpha change below recomputes it so the two
+    // visibility is alpha scaled by darkMultiplier; every alpha change below recomputes it so the two
     // stay in step.
     visibility = alpha * darkMultiplier;
     lost = find = Shader.Find("Custom/Portal");

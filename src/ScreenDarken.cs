@@ -214,7 +214,7 @@ public class ScreenDarken : MonoBehaviour
     // while one is running changes what the first one will load.
     Parent = new GameObject("ScreenDarken");
     Parent.AddComponent<ScreenDarken>();
-    // END_DREAM leaves the parent object and the IsFading flag untouched.
+    // END_DREAM leaves the parent object and the isMovementForTutorialLocked flag untouched.
     if (Action != Actions.END_DREAM)
     {
       World.SetParentObject(false);

@@ -107,7 +107,7 @@ public class ScreenDarken : MonoBehaviour
               UnityEngine.Object.Destroy(Forest.FOREST_GAME_OBJECT);
             }
 
-            // Matches Load, which leaves audio playing for CHANGE_CORRIDOR.
+            // Matches DarkenScreen, which leaves audio playing for CHANGE_CORRIDOR.
             if (Action != Actions.CHANGE_CORRIDOR)
               Sounds.StopAllMusic();
 

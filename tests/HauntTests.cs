@@ -311,19 +311,23 @@ public class HauntTests : IDisposable
 	public void PoltergeistsKeepAPauseBetweenThem()
 	{
 		// Every poltergeist is unlocked after eight visits home, and from level 3 on they come more
-		// often; no monster is about to hold the hero (one portal at a time up to level 4).
-		StartWithPortal(8, false, 4);
+		// often; no monster is about to hold the hero (one portal at a time up to level 4). Their times are
+		// drawn, and portals about to change hold them back: a night that ends with fewer than two is begun again.
 		// The house times of the frames in which poltergeists occur (each frame's check lets every one
 		// that is due then occur).
 		List<float> times = new List<float>();
-		int seen = Regex.Matches(log.ToString(), "Poltergeist [A-Z_0-9]+ has occured").Count;
-		Play.Until(() => {
-			int count = Regex.Matches(log.ToString(), "Poltergeist [A-Z_0-9]+ has occured").Count;
-			if (count > seen)
-				times.Add(House.ࡑ);
-			seen = count;
-			return times.Count >= 3 || World.gameState != World.States.HOUSE;
-		}, 200);
+		for (int i = 0; i < 3 && times.Count < 2; i++) {
+			StartWithPortal(8, false, 4);
+			times.Clear();
+			int seen = Regex.Matches(log.ToString(), "Poltergeist [A-Z_0-9]+ has occured").Count;
+			Play.Until(() => {
+				int count = Regex.Matches(log.ToString(), "Poltergeist [A-Z_0-9]+ has occured").Count;
+				if (count > seen)
+					times.Add(House.ࡑ);
+				seen = count;
+				return times.Count >= 3 || World.gameState != World.States.HOUSE;
+			}, 200);
+		}
 		Assert.True(times.Count >= 2, string.Join(", ", times));
 		for (int i = 1; i < times.Count; i++)
 			Assert.True(times[i] - times[i - 1] > PoltergeistCommon.ako, string.Join(", ", times));

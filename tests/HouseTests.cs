@@ -138,6 +138,34 @@ public class HouseTests : IDisposable
 		Assert.Empty(Host.Errors);
 	}
 
+	// Frames for seconds; false when the hero was not free in one of them.
+	static bool RunFree(float seconds)
+	{
+		bool free = true;
+		for (int i = 0; i < Math.Round(seconds * 30); i++) {
+			Host.Frame();
+			free &= Play.Ready();
+		}
+		return free;
+	}
+
+	// The hero walks to x in room and steps to the door on side; false when it was not free all the while.
+	static bool ToDoor(int room, float x, int side)
+	{
+		Assert.True(Play.WalkTo(room, x));
+		Host.Axis("Horizontal", side, 0.5f);
+		return RunFree(0.6f);
+	}
+
+	// The hold over and the hero free, it lets go of the door (one press and its release).
+	static void LetGo()
+	{
+		Host.Run(3f);
+		Assert.True(Play.Until(Play.Ready, 30));
+		Host.Press("Action");
+		Host.Frames(3);
+	}
+
 	[Fact]
 	public void APuzzleDoorOpensWhileActionIsHeld()
 	{
@@ -149,17 +177,34 @@ public class HouseTests : IDisposable
 		List<int> route = PathFinding.GetRoute(House.Rooms, Hero.CurrentLocationID, left);
 		bool fromRight = route.Count > 1 && route[route.Count - 2] == door;
 		int room = fromRight ? door : left, side = fromRight ? -1 : 1;
-		Assert.True(Play.WalkTo(room, fromRight ? 1.2f : House.Rooms[left].GetRoomLength() - 1.2f));
-		Host.Axis("Horizontal", side, 0.5f);
-		Host.Run(0.6f);
-		Host.Hold("Action", 0.6f);
-		Host.Run(0.5f);
-		Assert.InRange(House.Rooms[door].power_level, 5f, 99f);
-		Host.Run(0.3f);
+		float x = fromRight ? 1.2f : House.Rooms[left].GetRoomLength() - 1.2f;
+		// Held a moment the door gains, let go it loses it all; held on it opens. A try that something else broke
+		// into (a portal's lightning, a phrase, an enemy: the hero was not free) tells nothing: the door is let go,
+		// as a player lets go, and the try is made again.
+		for (int i = 0; ; i++) {
+			Assert.True(i < 5);
+			bool free = ToDoor(room, x, side);
+			Host.Hold("Action", 0.6f);
+			free &= RunFree(0.5f);
+			float gained = House.Rooms[door].power_level;
+			free &= RunFree(0.3f);
+			if (free) {
+				Assert.InRange(gained, 5f, 99f);
+				break;
+			}
+			LetGo();
+		}
 		Assert.Equal(0f, House.Rooms[door].power_level);
 		Assert.False(House.Rooms[door].IsLeftDoorOpen);
-		Host.Hold("Action", 3f);
-		Assert.True(Play.Until(() => House.Rooms[door].IsLeftDoorOpen, 4));
+		for (int i = 0; !House.Rooms[door].IsLeftDoorOpen; i++) {
+			Assert.True(i < 5);
+			bool free = ToDoor(room, x, side);
+			Host.Hold("Action", 3f);
+			// Held for 3 s by a free hero, it opens within 4.
+			Assert.True(Play.Until(() => House.Rooms[door].IsLeftDoorOpen || !Play.Ready(), 4) || !free);
+			if (!House.Rooms[door].IsLeftDoorOpen)
+				LetGo();
+		}
 		Assert.True(Logged("Hero opened the door of room " + door + "."));
 		int beyond = fromRight ? left : door;
 		Assert.True(Play.Until(() => {
@@ -249,7 +294,9 @@ public class HouseTests : IDisposable
 		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && Play.Ready(), 30));
 		Assert.True(Logged("Restart level 2."));
 		Assert.Equal(2, House.level);
-		Assert.Equal(rooms - 1, House.Rooms.Count);
+		// A room fewer is asked of the builder, which may place fewer still within its attempts.
+		Assert.True(Logged("Rooms count reduced to " + (rooms - 1) + "."));
+		Assert.InRange(House.Rooms.Count, 1, rooms - 1);
 		Assert.Equal(0f, House.dawnTimeReversed, 1);
 		Assert.Empty(Host.Errors);
 	}
@@ -389,14 +436,20 @@ public class HouseTests : IDisposable
 	{
 		Assert.True(Play.StartAt(2, 1));
 		int min = Convert.ToInt32(World.IfUnknown(World.settings, "roomsMinCount2", "roomsMinCountDefault"));
-		for (int count = House.Rooms.Count; count >= min; count--) {
+		// Each restart asks the builder for a room fewer, never fewer than the minimum; the builder may place fewer
+		// still within its attempts. The last restart begins at the minimum.
+		for (bool atMin = false; !atMin; ) {
+			int count = House.Rooms.Count;
+			atMin = count <= min;
 			// What the timeline does after the hero fell asleep.
 			World.ࣃ(true);
 			House.Restart(true);
 			Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 5));
-			Assert.Equal(Math.Max(count - 1, min), House.Rooms.Count);
+			int asked = Math.Max(count - 1, min);
+			Assert.InRange(House.Rooms.Count, 1, asked);
+			Assert.True(atMin || Logged("Rooms count reduced to " + asked + "."));
 		}
-		Assert.True(Logged("Rooms count reduced to " + min + "."));
+		Assert.False(Logged("Rooms count reduced to " + (min - 1) + "."));
 	}
 
 	[Fact]

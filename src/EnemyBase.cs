@@ -592,6 +592,13 @@ public class EnemyBase : Personage
 	{
 		World.logger.WriteLine(gameObject.name.ToUpper() + " caught the hero.");
 		SetAnimation("idle");
+		// A light under repair or a door being opened is let go first, as when the twin takes the hero's place
+		// (Hero.ChangeToTwin); left on, the hero's next release or step would end it later and destroy whatever
+		// effect the hero holds then (hiding under a table, so the hero could never come out).
+		if (hero.IsRepairing)
+			hero.RepairedLight();
+		if (hero.CurrentDoorID != -1)
+			hero.CancelOpeningDoor(true);
 		if (type == EnemyCommon.EnemyTypes.GHOST)
 		{
 			hero.KickedByGhost();

@@ -249,7 +249,17 @@ public class EnemyBase : Personage
 
 	private void OnDestroy()
 	{
-		// The entry stays in EnemyCommon.enemies; it no longer stands in any room.
+		// A search cut short by leaving the house ends as any other (the fear eye and the camera's wander over
+		// this enemy stop); the camera of the place left for is set already, so it does not fly back. The entry
+		// stays in EnemyCommon.enemies, no longer standing in any room.
+		if (EnemyCommon.chaseObj == this)
+		{
+			EndCheck();
+			if (World.gameState != World.States.HOUSE)
+			{
+				World.gameCamera.cameraMoveState = GameCamera.CameraMoveStates.STILL;
+			}
+		}
 		CurrentLocationID = -1;
 	}
 

@@ -51,12 +51,12 @@ public class HauntTests : IDisposable
 		return PortalCommon.portalsArray.FirstOrDefault(p => p.states == Portal.States.SPAWN_MONSTER || p.states == Portal.States.IDLE);
 	}
 
-	// A new game (on level 2 unless said), begun again until the first portal to open brings a monster,
-	// or none, as wanted (up to level 4 only one portal is open at a time).
+	// A new game (on level 2 unless said), begun again with another seed until the first portal to open brings a
+	// monster, or none, as wanted (up to level 4 only one portal is open at a time).
 	static Portal StartWithPortal(int visits, bool monster, int level = 2)
 	{
 		for (int i = 0; i < 10; i++) {
-			Assert.True(Play.StartAt(level, visits));
+			Assert.True(Play.StartAt(level, visits, i));
 			Assert.True(Play.Until(() => OpenPortal() != null, 90));
 			if ((OpenPortal().enemyType != EnemyCommon.EnemyTypes.NONE) == monster)
 				return OpenPortal();
@@ -133,11 +133,16 @@ public class HauntTests : IDisposable
 		Assert.True(House.dawnTimeReversed < clock - 0.15f || Logged("Hero has fallen asleep again."));
 	}
 
-	// The light of the hero's room goes off by the hero's own switch.
+	// The light of the hero's room goes off by the hero's own switch. Facing a closed door in reach, Action opens
+	// the door instead: a press that did not do it is tried again facing the other way.
 	static void LightOff()
 	{
 		for (int i = 0; i < 10 && House.Rooms[World.hero.CurrentLocationID].LightState == Room.LightStates.ON; i++) {
 			Assert.True(Play.Until(Play.Ready, 30));
+			if (i % 2 == 1) {
+				Host.Axis("Horizontal", -World.hero.Direction, 0.01f);
+				Host.Frames(2);
+			}
 			Host.Press("Action");
 			Host.Frames(2);
 		}

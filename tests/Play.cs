@@ -10,10 +10,10 @@ static class Play
 	static bool running;
 
 	/// <summary>
-	/// Starts World in a fresh engine with its own PlayerPrefs folder (prefs: lines of PlayerPrefs.txt).
-	/// The serial form is up. A previous run is quit first, as the player quits it.
+	/// Starts World in a fresh engine with its own PlayerPrefs folder (prefs: lines of PlayerPrefs.txt) and the
+	/// engine's Random seeded with seed. The serial form is up. A previous run is quit first, as the player quits it.
 	/// </summary>
-	public static void Boot(string prefs = null)
+	public static void Boot(string prefs = null, int seed = 0)
 	{
 		if (running) {
 			Application.Quit();
@@ -22,7 +22,7 @@ static class Play
 		Host.PrefsFolder = Directory.CreateTempSubdirectory("prefs").FullName;
 		if (prefs != null)
 			File.WriteAllText(Path.Combine(Host.PrefsFolder, "PlayerPrefs.txt"), prefs);
-		Host.Reset();
+		Host.Reset(seed);
 		// Statics a fresh process starts with: the loader numbers the phrases from 0 again (so a save made by an
 		// earlier boot fits) and no hero is speaking.
 		Parsing.iteration = 0;
@@ -62,11 +62,11 @@ static class Play
 	/// <summary>
 	/// A fresh boot behind the gate, then the main menu's New game into the house of level after visits home, as a
 	/// saved game would start it (the level is switched in the frame between World.LoadLevel and the level start).
-	/// True once the hero has woken and takes input.
+	/// True once the hero has woken and takes input. Another seed draws another night (the house is drawn anew each time).
 	/// </summary>
-	public static bool StartAt(int level, int visits)
+	public static bool StartAt(int level, int visits, int seed = 0)
 	{
-		Boot();
+		Boot(null, seed);
 		BehindGate();
 		if (!ToMainMenu() || !Host.Click("New game") || !Until(() => World.gameState == World.States.CHANGE_LEVEL, 10))
 			return false;

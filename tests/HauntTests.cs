@@ -341,7 +341,9 @@ public class HauntTests : IDisposable
 	[Fact]
 	public void AStaticPoltergeistLeavesAStillHeroAndIsBumpedByAWalkingOne()
 	{
-		Assert.True(Play.StartAt(2, 3));
+		// At home, which poltergeists haunt from the third visit on, with half of its night gone.
+		Assert.True(Play.StartAt(1, 3));
+		House.dawnTimeReversed = 0.5f;
 		// It shows on the side the hero does not face, given room there: the hero turns about if not.
 		Action turn = () => {
 			Play.Until(Play.Ready, 30);

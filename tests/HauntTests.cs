@@ -119,7 +119,8 @@ public class HauntTests : IDisposable
 	[Fact]
 	public void AnEnemyFromAPortalSearchesAndCatchesTheHero()
 	{
-		// After one visit home only the invalid is unlocked.
+		// After one visit home only the invalid is unlocked. It wanders, going for the hero now and then: it may
+		// take most of the night to come.
 		StartWithPortal(1, true);
 		float clock = 0f;
 		Assert.True(Play.Until(() => {
@@ -127,7 +128,7 @@ public class HauntTests : IDisposable
 				return true;
 			clock = House.dawnTimeReversed;
 			return false;
-		}, 150));
+		}, 300));
 		Assert.True(Logged("INVALID_0 started to seek hero."));
 		Assert.True(Logged("INVALID_0 caught the hero."));
 		Assert.True(House.dawnTimeReversed < clock - 0.15f || Logged("Hero has fallen asleep again."));

@@ -403,10 +403,12 @@ public class Sounds
 			if (House.level == 1)
 			{
 				Sounds.addSoundSet("murmur_home", 12, 0, 0f, true);
-				// From the third visit poltergeists haunt home too (House.ChangeSettings): their sigh, the clock's losses.
+				// From the third visit poltergeists haunt home too (House.ChangeSettings): their sigh and violin, the
+				// clock's losses.
 				Sounds.addSound("clock_back_low", 0f, true);
 				Sounds.addSound("dybovsky_sigh", 0f, true);
 				Sounds.addSoundSet("clock_back", 6, 0, 0f, true);
+				Sounds.addSoundSet("violin", 8, 0, 0f, true);
 				if (House.dreamNumber == 3)
 				{
 					Sounds.addSound("diary_lost", 0f, true);

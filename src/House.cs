@@ -993,6 +993,10 @@ public class House
 				}
 			}
 
+			// Then the camera flies to the front door, which opens for the night (GameCamera.MoveTo): the way out of home.
+			if(level == 1)
+				TimeEvent.Start(TimeEvent.EventTypes.PHRASE_ZOOM, "main_door_opened", sideTimerEvent, new Vector3(Rooms[HouseBuilder.adw].WorldPositionX, Rooms[HouseBuilder.adw].ࣆ*2.5f+GameCamera.FocusOffsetY, GameCamera.StartPosZ), false);
+
 			if(!World.vacationMode)
 			{
 				if(!TimeEvent.first_phrase_on_midera_wake_played && level != 1 && dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)

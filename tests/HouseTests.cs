@@ -259,6 +259,21 @@ public class HouseTests : IDisposable
 	}
 
 	[Fact]
+	public void TheFrontDoorOpensForTheNightAndLeadsToTheForest()
+	{
+		Assert.True(Play.StartAt(1, 1));
+		Assert.True(Play.Until(() => House.Rooms[HouseBuilder.adw].Keys == 1, 60));
+		Assert.True(Play.WalkTo(HouseBuilder.adw, 1f));
+		// Pushing on at the door: the hero speaks of it (once each time the hero comes to it), then goes out.
+		Assert.True(Play.Until(() => {
+			if (Play.Ready())
+				Host.Axis("Horizontal", -1, 0.01f);
+			return World.gameState != World.States.HOUSE;
+		}, 60));
+		Assert.True(Play.Until(() => World.gameState == World.States.FOREST, 10));
+	}
+
+	[Fact]
 	public void DawnInADreamHouseLeadsHomeThroughTheDiaryAndTheTimeline()
 	{
 		Assert.True(Play.StartAt(2, 1));

@@ -625,6 +625,8 @@ public class Sounds
 			Sounds.addSound("hero_forest_multi_steps", 0f, true);
 			Sounds.addSoundSet("alt_forest_step", 13, 0, 0f, true);
 			Sounds.addSoundSet("hero_forest_step", 4, 0, 0f, true);
+			// The credits forest has the hero speak its phrase too (Forest.INITIALIZE), to this murmur.
+			Sounds.addSoundSet("murmur_dreamhouse", 50, 0, 0f, true);
 		}
 	}
 

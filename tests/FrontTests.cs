@@ -164,6 +164,10 @@ public class FrontTests
 		Assert.True(Play.Until(() => World.gameState == World.States.FOREST, 8));
 		Assert.True(Forest.IS_CREDITS);
 		Assert.Equal("True", PlayerPrefs.GetString("GameFinishedOnce"));
+		// The hero speaks the forest's phrase in the credits too.
+		Assert.True(Play.Until(() => Hero.IsTalking, 15));
+		Host.Run(2);
+		Assert.Empty(Host.Errors);
 	}
 
 	[Fact]

@@ -292,7 +292,8 @@ public class EnemyBase : Personage
 		}
 		float dt = Time.deltaTime;
 		Hero hero = World.hero;
-		if (dt == 0f || hero == null)
+		// Enemies act in the house's play only, not from the dawn on (its diary, a darken, a level change).
+		if (dt == 0f || hero == null || World.gameState != World.States.HOUSE)
 		{
 			return;
 		}

@@ -134,6 +134,20 @@ public class HauntTests : IDisposable
 		Assert.True(House.dawnTimeReversed < clock - 0.15f || Logged("Hero has fallen asleep again."));
 	}
 
+	[Fact]
+	public void AnEnemyLetsTheHeroBeFromTheDawnOn()
+	{
+		StartWithPortal(1, true);
+		Assert.True(Play.Until(() => Logged("INVALID_0 started to seek hero."), 300));
+		Play.Command("dawn");
+		int catches = Count("caught the hero.");
+		// The diary of the dawn is left open a while.
+		Assert.True(Play.Until(() => World.gameState == World.States.DIARY, 20));
+		Host.Run(30);
+		Assert.Equal(catches, Count("caught the hero."));
+		Assert.Equal(1f, House.dawnTimeReversed);
+	}
+
 	// The light of the hero's room goes off by the hero's own switch. Facing a closed door in reach, Action opens
 	// the door instead: a press that did not do it is tried again facing the other way.
 	static void LightOff()

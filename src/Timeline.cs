@@ -700,8 +700,8 @@ public class Timeline : GUIBase
         World.logger.WriteLine("Show TIMELINE.", false);
         World.rx = World.States.TIMELINE;
         action = nextAction;
-        // Restart always spins in place. Going to a house spins unless House.nextLevel is 1. Every other
-        // action walks along the path.
+        // Restart always spins in place. Going to a house spins unless it is left from home (House.level 1):
+        // that and every other action walks along the path.
         spinMode = false;
         bool restart;
         if (action == ScreenDarken.Actions.RESTART_LEVEL)
@@ -712,7 +712,7 @@ public class Timeline : GUIBase
         else
         {
             restart = false;
-            if (action == ScreenDarken.Actions.GO_TO_HOUSE && House.nextLevel != 1)
+            if (action == ScreenDarken.Actions.GO_TO_HOUSE && House.level != 1)
             {
                 spinMode = true;
             }

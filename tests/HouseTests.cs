@@ -259,9 +259,13 @@ public class HouseTests : IDisposable
 	}
 
 	[Fact]
-	public void TheFrontDoorOpensForTheNightAndLeadsToTheForest()
+	public void TheFrontDoorOpensForTheNightAndLeadsThroughTheForestToADreamHouse()
 	{
-		Assert.True(Play.StartAt(1, 1));
+		// On the visit home that Midera comes at, the last one the timeline has a house drawn for (a new game
+		// draws it: begun again until it is the third).
+		for (int seed = 0; seed < 20 && !(Play.StartAt(1, 3, seed) && Midera.ENTER_ROOM_AFTER_COUNT == 3); seed++)
+			;
+		Assert.Equal(3, Midera.ENTER_ROOM_AFTER_COUNT);
 		Assert.True(Play.Until(() => House.Rooms[HouseBuilder.adw].Keys == 1, 60));
 		Assert.True(Play.WalkTo(HouseBuilder.adw, 1f));
 		// Pushing on at the door: the hero speaks of it (once each time the hero comes to it), then goes out.
@@ -271,6 +275,12 @@ public class HouseTests : IDisposable
 			return World.gameState != World.States.HOUSE;
 		}, 60));
 		Assert.True(Play.Until(() => World.gameState == World.States.FOREST, 10));
+		// What a house door of the forest does (Forest.Update): the timeline walks from home to the dream house.
+		House.nextLevel = House.GetRandomLevel(0f);
+		ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_HOUSE_TIMELINE);
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && World.hero.State == Hero.States.WAKE_UP, 30));
+		Assert.NotEqual(1, House.level);
+		Assert.Empty(Host.Errors);
 	}
 
 	[Fact]

@@ -149,8 +149,9 @@ public class ScreenDarken : MonoBehaviour
           else
           {
             // Set before Destroy because the object survives until the end of the frame, and this
-            // flag stops further work.
-            IsDestroyed = true;
+            // flag stops further work; an older overlay still fading out leaves the shared flags to the newest (Parent).
+            if (Parent == gameObject)
+              IsDestroyed = true;
             // ToggleMouse(-1) runs only for actions outside this list.
             if (Action != Actions.NEW_GAME && Action != Actions.LOAD_LEVEL && Action != Actions.RESTART_LEVEL_TIMELINE &&
               Action != Actions.NEXT_LEVEL_DIARY && Action != Actions.NEXT_LEVEL_TIMELINE && Action != Actions.NEXT_LEVEL &&
@@ -183,7 +184,8 @@ public class ScreenDarken : MonoBehaviour
   }
   void OnDestroy()
   {
-    IsStarted = false;
+    if (Parent == gameObject)
+      IsStarted = false;
   }
   /* Public Functions */
   public static void DarkenScreen(Actions ActionToDo)

@@ -330,7 +330,11 @@ public class KeeperTests : IDisposable
 		from = log.ToString().Length;
 		Dispatches(ScreenDarken.Actions.RESTART_LEVEL_TIMELINE, "Show TIMELINE.", World.States.TIMELINE);
 		Reaches(from, "Restart level 1.", World.States.HOUSE);
-		Dispatches(ScreenDarken.Actions.NEXT_LEVEL_DIARY, "Open DIARY.", World.States.DIARY);
+		// The next darken may be asked for while the last one still fades out (a diary page turned away at once).
+		ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEXT_LEVEL_DIARY);
+		Assert.True(Play.Until(() => World.gameState == World.States.DIARY, 5));
+		Host.Run(0.5f);
+		Assert.True(ScreenDarken.IsStarted);
 		Dispatches(ScreenDarken.Actions.CREDITS, "CREDITS_FOREST started.", World.States.FOREST);
 		Dispatches(ScreenDarken.Actions.MAIN_MENU, "MAIN MENU opened.", World.States.MAIN_MENU);
 		Dispatches(ScreenDarken.Actions.LOAD_LEVEL, "Level parameters were successfully loaded.", World.States.HOUSE);

@@ -53,9 +53,9 @@ public class HauntTests : IDisposable
 
 	// A new game (on level 2 unless said), begun again with another seed until the first portal to open brings a
 	// monster, or none, as wanted (up to level 4 only one portal is open at a time).
-	static Portal StartWithPortal(int visits, bool monster, int level = 2)
+	static Portal StartWithPortal(int visits, bool monster, int level = 2, int seed = 0)
 	{
-		for (int i = 0; i < 10; i++) {
+		for (int i = seed; i < seed + 10; i++) {
 			Assert.True(Play.StartAt(level, visits, i));
 			Assert.True(Play.Until(() => OpenPortal() != null, 90));
 			if ((OpenPortal().enemyType != EnemyCommon.EnemyTypes.NONE) == monster)
@@ -119,16 +119,21 @@ public class HauntTests : IDisposable
 	[Fact]
 	public void AnEnemyFromAPortalSearchesAndCatchesTheHero()
 	{
-		// After one visit home only the invalid is unlocked. It wanders, going for the hero now and then: it may
-		// take most of the night to come.
-		StartWithPortal(1, true);
+		// After one visit home only the invalid is unlocked. It wanders, going for the hero now and then: a night
+		// that dawns before it comes is begun again.
 		float clock = 0f;
-		Assert.True(Play.Until(() => {
-			if (World.hero.State == Hero.States.WAKE_UP)
-				return true;
-			clock = House.dawnTimeReversed;
-			return false;
-		}, 300));
+		bool caught = false;
+		for (int i = 0; i < 3 && !caught; i++) {
+			StartWithPortal(1, true, 2, i * 10);
+			Play.Until(() => {
+				caught = World.hero.State == Hero.States.WAKE_UP;
+				if (caught || World.gameState != World.States.HOUSE)
+					return true;
+				clock = House.dawnTimeReversed;
+				return false;
+			}, 300);
+		}
+		Assert.True(caught);
 		Assert.True(Logged("INVALID_0 started to seek hero."));
 		Assert.True(Logged("INVALID_0 caught the hero."));
 		Assert.True(House.dawnTimeReversed < clock - 0.15f || Logged("Hero has fallen asleep again."));

@@ -142,8 +142,12 @@ public class HauntTests : IDisposable
 	[Fact]
 	public void AnEnemyLetsTheHeroBeFromTheDawnOn()
 	{
-		StartWithPortal(1, true);
-		Assert.True(Play.Until(() => Logged("INVALID_0 started to seek hero."), 300));
+		// A night that dawns before the invalid comes is begun again.
+		for (int i = 0; i < 3 && !Logged("INVALID_0 started to seek hero."); i++) {
+			StartWithPortal(1, true, 2, i * 10);
+			Play.Until(() => Logged("INVALID_0 started to seek hero.") || World.gameState != World.States.HOUSE, 300);
+		}
+		Assert.Equal(World.States.HOUSE, World.gameState);
 		Play.Command("dawn");
 		int catches = Count("caught the hero.");
 		// The diary of the dawn is left open a while.

@@ -149,7 +149,8 @@ public class ScreenDarken : MonoBehaviour
           else
           {
             // Set before Destroy because the object survives until the end of the frame, and this
-            // flag stops further work; an older overlay still fading out leaves the shared flags to the newest (Parent).
+            // flag stops further work.
+            // An older overlay still fading out leaves the shared flags to the newest (Parent).
             if (Parent == gameObject)
               IsDestroyed = true;
             // ToggleMouse(-1) runs only for actions outside this list.

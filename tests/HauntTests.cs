@@ -8,32 +8,8 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-public class HauntTests : IDisposable
+public class HauntTests : LoggedTests
 {
-	readonly TextWriter output = System.Console.Out;
-	readonly StringWriter log = new StringWriter();
-
-	public HauntTests()
-	{
-		// The game's log (Debug.Log) goes to standard output.
-		System.Console.SetOut(log);
-	}
-
-	public void Dispose()
-	{
-		System.Console.SetOut(output);
-	}
-
-	bool Logged(string text)
-	{
-		return log.ToString().Contains(text);
-	}
-
-	int Count(string text)
-	{
-		return log.ToString().Split(text).Length - 1;
-	}
-
 	// A console command, given again while what it does has not happened (a poltergeist or dream needs
 	// the hero free, and a phrase or the camera may hold the hero just then).
 	static void Command(string line, Func<bool> done, Action again = null)

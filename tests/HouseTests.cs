@@ -7,27 +7,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class HouseTests : IDisposable
+public class HouseTests : LoggedTests
 {
-	readonly TextWriter output = System.Console.Out;
-	readonly StringWriter log = new StringWriter();
-
-	public HouseTests()
-	{
-		// The game's log (Debug.Log) goes to standard output.
-		System.Console.SetOut(log);
-	}
-
-	public void Dispose()
-	{
-		System.Console.SetOut(output);
-	}
-
-	bool Logged(string text)
-	{
-		return log.ToString().Contains(text);
-	}
-
 	static Hero Hero { get { return World.hero; } }
 	static Room HeroRoom { get { return House.Rooms[World.hero.CurrentLocationID]; } }
 
@@ -263,8 +244,9 @@ public class HouseTests : IDisposable
 	{
 		// On the visit home that Midera comes at, the last one the timeline has a house drawn for (a new game
 		// draws it: begun again until it is the third).
-		for (int seed = 0; seed < 20 && !(Play.StartAt(1, 3, seed) && Midera.ENTER_ROOM_AFTER_COUNT == 3); seed++)
-			;
+		for (int seed = 0; seed < 20; seed++)
+			if (Play.StartAt(1, 3, seed) && Midera.ENTER_ROOM_AFTER_COUNT == 3)
+				break;
 		Assert.Equal(3, Midera.ENTER_ROOM_AFTER_COUNT);
 		Assert.True(Play.Until(() => House.Rooms[HouseBuilder.adw].Keys == 1, 60));
 		Assert.True(Play.WalkTo(HouseBuilder.adw, 1f));

@@ -11,26 +11,13 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-public class KeeperTests : IDisposable
+public class KeeperTests : LoggedTests
 {
-	// The log (Debug.Log, standard output) of the test, kept for the rule tests.
-	readonly TextWriter output = System.Console.Out;
-	readonly StringWriter log = new StringWriter();
-
-	public KeeperTests()
+	// The test's log is shown after it too.
+	public override void Dispose()
 	{
-		System.Console.SetOut(log);
-	}
-
-	public void Dispose()
-	{
-		System.Console.SetOut(output);
-		output.Write(log.ToString());
-	}
-
-	bool Logged(string line)
-	{
-		return log.ToString().Contains(line);
+		base.Dispose();
+		System.Console.Write(log.ToString());
 	}
 
 	// Behind the gate to the main menu (prefs: lines of PlayerPrefs.txt).

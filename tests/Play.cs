@@ -161,3 +161,32 @@ static class Play
 		return Host.Texts.Any(t => t.Contains(text));
 	}
 }
+
+/// <summary>
+/// A test class that keeps the game's log (Debug.Log, standard output) of each of its tests.
+/// </summary>
+public abstract class LoggedTests : IDisposable
+{
+	readonly TextWriter output = System.Console.Out;
+	protected readonly StringWriter log = new StringWriter();
+
+	protected LoggedTests()
+	{
+		System.Console.SetOut(log);
+	}
+
+	public virtual void Dispose()
+	{
+		System.Console.SetOut(output);
+	}
+
+	protected bool Logged(string text)
+	{
+		return log.ToString().Contains(text);
+	}
+
+	protected int Count(string text)
+	{
+		return log.ToString().Split(text).Length - 1;
+	}
+}

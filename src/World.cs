@@ -340,8 +340,10 @@ public class World : MonoBehaviour {
 		Forest.RESET_DAMAGE_SPEED();
 		Corridor.ࣀ();
 		Dream.Initialize();
+		Diary.InitStatic();
 		// The diary pages read count toward the page achievements of this game only.
 		Diary.totalPaperNum = 0;
+		PoltergeistBase.forceCount = EnemyBase.hero_search = 0;
 		House.Restart(false, false);
 	}
 

@@ -381,9 +381,14 @@ public class FrontTests
 	[Fact]
 	public void OverlayNewGameLeavesTheHouseForANewFirstLevel()
 	{
-		MainMenu();
-		Host.Click("New game");
+		// A save of the third visit home (the diary comes), with pages read, bumps and searches counted, continued.
+		Assert.True(Play.StartAt(1, 3));
+		Diary.totalPaperNum = PoltergeistBase.forceCount = EnemyBase.hero_search = 2;
+		Autosave.Save();
+		MainMenu(File.ReadAllText(Path.Combine(Host.PrefsFolder, "PlayerPrefs.txt")));
+		Host.Click("Continue");
 		Assert.True(Playing());
+		Assert.True(Diary.isEnabled);
 		Hero first = World.hero;
 		Host.Press("Main Menu");
 		Host.Frames(3);
@@ -393,6 +398,10 @@ public class FrontTests
 		Assert.True(Playing());
 		Assert.True(first == null);
 		Assert.Equal(1, House.level);
+		Assert.Equal(1, House.dreamNumber);
+		// Nothing of the continued game is left.
+		Assert.False(Diary.isEnabled);
+		Assert.Equal(0, Diary.totalPaperNum + PoltergeistBase.forceCount + EnemyBase.hero_search);
 		Assert.False(World.OverrideMenu);
 		Assert.Equal(1f, Time.timeScale);
 	}

@@ -575,6 +575,7 @@ public class Dream : BehaviourBase{
 			index = indexList[temp_index];
 			indexList.RemoveAt(temp_index);
 			if(indexList.Count == 0){
+				Achievements.UnlockAchievement("DREAM_ALL");
 				for(int i = 0; i < dreamsCount; i++){
 					indexList.Add(i);
 				}
@@ -593,11 +594,6 @@ public class Dream : BehaviourBase{
 			Achievements.UnlockAchievement("DREAM");
 		}else if(seenCount == 3){
 			Achievements.UnlockAchievement("DREAM_3");
-		}
-		// Plays while the list is empty, which the shuffle above never leaves after refilling, so
-		// this achievement is reached only if some other caller drains indexList.
-		if(indexList.Count == 0){
-			Achievements.UnlockAchievement("DREAM_ALL");
 		}
 	}
 

@@ -203,6 +203,27 @@ public class HauntTests : LoggedTests
 		Assert.Equal(1, Dream.seenCount);
 	}
 
+	[Fact]
+	public void SeeingEveryDreamUnlocksTheirAchievement()
+	{
+		Assert.True(Play.StartAt(2, 3));
+		Sounds.addDreamInMusicBox();
+		Achievements.ResetAchievements();
+		bool achieved = false;
+		for (int i = 0; i < Dream.dreamsCount; i++) {
+			Assert.False(achieved);
+			// What a dream door of the corridor does: a dream of those not seen yet.
+			Assert.True(Play.Until(Play.Ready, 30));
+			ScreenDarken.DarkenScreen(ScreenDarken.Actions.BEGIN_DREAM);
+			Assert.True(Play.Until(() => World.gameState == World.States.DREAM && !ScreenDarken.IsStarted, 5));
+			// Use cuts a dream short once it takes input, else it ends by itself.
+			Host.Press("Use");
+			Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 60));
+			Achievements.steam.Stats.GetAchievement("DREAM_ALL", out achieved);
+		}
+		Assert.True(achieved);
+	}
+
 	// An enemy of that type made where the hero stands, as a portal makes it (PortalCommon.SetPortals,
 	// Portal.UpdateSpawnMonster).
 	static EnemyBase Spawn(string name, float localX)

@@ -757,6 +757,10 @@ public class Console : MonoBehaviour
 						return;
 					}
 
+					// The lost diary's sound is loaded on demand; home loads it on its third visit only.
+					if (introIndex == 2 && !Sounds.sounds.ContainsKey("diary_lost"))
+						Sounds.addSound("diary_lost");
+
 					if(introIndex == 1)
 						Movie.PlayScene(Movie.SceneNames.HARD_WORK, false);
 					else if(introIndex == 2)

@@ -658,7 +658,7 @@ public class Sounds
 		return result;
 	}
 
-	private static global::Sounds.Audio addSound(string soundName, float minPlayDelay = 0f, bool cache = true)
+	public static global::Sounds.Audio addSound(string soundName, float minPlayDelay = 0f, bool cache = true)
 	{
 		global::Sounds.Audio audio = Sounds.loadSound(soundName, minPlayDelay);
 		if (cache)

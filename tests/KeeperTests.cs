@@ -149,6 +149,19 @@ public class KeeperTests : LoggedTests
 		Assert.Empty(Host.Errors);
 	}
 
+	[Fact]
+	public void TheLostDiaryIntroPlaysInAnyHouse()
+	{
+		// A house other than home on the third visit: only home loads the lost diary's sound by itself.
+		Assert.True(Play.StartAt(2, 3));
+		Play.Command("intro 2");
+		Assert.True(Play.Until(() => World.gameState == World.States.MOVIE, 2));
+		Host.Run(1.2f);
+		Host.Key(KeyCode.Space);
+		Assert.True(Play.Until(Play.Ready, 10));
+		Assert.Empty(Host.Errors);
+	}
+
 	// The save's keys and values (each base64, ';' after each) after its magic.
 	static Dictionary<string, string> Saved()
 	{

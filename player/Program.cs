@@ -1,4 +1,5 @@
-// The start: does the engine player's part. It creates the one object the first scene holds (World), runs
+// The start: does the engine player's part. It creates the one object the first scene holds (World), or, given
+// the scene's name TestMobileTexture, the one object of the movie texture's test scene, runs
 // frames of 1/30 s and reads commands from standard input, one a line, until "quit" or the end of input:
 //   wait SECONDS | press BUTTON | hold AXIS VALUE SECONDS | key KEYCODE | type TEXT (\n Return, \b Backspace) | click LABEL | screen | quit
 // PlayerPrefs are kept in PlayerPrefs.txt in the program's folder.
@@ -8,11 +9,18 @@ using UnityEngine;
 
 static class Program
 {
-	static void Main()
+	static void Main(string[] args)
 	{
 		Host.PrefsFolder = Host.DataFolder;
 		Host.Reset(Environment.TickCount);
-		Host.Create<World>("World");
+		if (args.Length > 0 && args[0] == "TestMobileTexture") {
+			// The movie on StreamingAssets/example.ogv, started by the scene's Play button.
+			MobileMovieTexture movie = Host.Create<MobileMovieTexture>("TestMobileTexture");
+			movie.movieName = "example.ogv";
+			movie.autoplay = false;
+			movie.gameObject.AddComponent<TestMobileTexture>();
+		} else
+			Host.Create<World>("World");
 		Host.Frame();
 
 		string line;

@@ -657,6 +657,8 @@ public class Forest
 		//Behaviour settings
 		float no_movement = -1f;
 		LAYERS_START = no_movement;
+		// The hero starts in the centre row, where Use leads into a house.
+		World.IN_CENTER = true;
 		HOUSES_MOVING = no_movement;
 		GIRLS_MOVING = no_movement;
 		POLTERGEISTS_MOVING = no_movement;

@@ -257,9 +257,17 @@ public class HouseTests : LoggedTests
 			return World.gameState != World.States.HOUSE;
 		}, 60));
 		Assert.True(Play.Until(() => World.gameState == World.States.FOREST, 10));
-		// What a house door of the forest does (Forest.Update): the timeline walks from home to the dream house.
-		House.nextLevel = House.GetRandomLevel(0f);
-		ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_HOUSE_TIMELINE);
+		// Right to the lit house (back left if it stands left of the start: a forest's houses lie within 100 of
+		// it), and in with Use: the timeline walks from home to the dream house.
+		Assert.True(Play.Until(() => World.IsInputEnabled && !ScreenDarken.IsStarted, 10));
+		int side = 1;
+		Assert.True(Play.Until(() => {
+			side = World.hero.XPos > 110 ? -1 : side;
+			Host.Axis("Horizontal", side, 0.01f);
+			return Forest.NEAR_HOUSE;
+		}, 300));
+		Host.Press("Use");
+		Assert.True(Play.Until(() => World.gameState == World.States.TIMELINE, 10));
 		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && World.hero.State == Hero.States.WAKE_UP, 30));
 		Assert.NotEqual(1, House.level);
 		Assert.Empty(Host.Errors);

@@ -321,6 +321,9 @@ public class Hero : Personage
 		
 		Location = location;
 		Direction = 1;
+		// A poltergeist window still pending stays in the room left behind.
+		PoltergeistActivationTimer = -1f;
+		IsPoltergeistCanDoOpening = false;
 		
 		if (Location == Locations.HOUSE)
 		{

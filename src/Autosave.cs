@@ -74,7 +74,7 @@ public class Autosave
             game_data["winter_poem_played"] = TimeEvent.progressFlag2.ToString(World.invariantCultureInfo);
             game_data["corridor_midera_came_music_played"] = TimeEvent.corridor_midera_came_music_played.ToString(World.NUM);
             game_data["manual_zoom_out"] = TimeEvent.zoomOutTutorialShown.ToString(World.invariantCultureInfo);
-            game_data["manual_zoom_out_on_midera"] = TimeEvent.manual_zoom_out_on_midera.ToString(World.NUM);
+            game_data["manual_zoom_out_on_midera"] = TimeEvent.mideraRoarPlayed.ToString(World.NUM);
             game_data["diary_enabled"] = Diary.isEnabled.ToString(World.invariantCultureInfo);
             game_data["diary_child_pages_count"] = Diary.totalPaperNum.ToString(World.invariantCultureInfo);
 
@@ -260,7 +260,7 @@ public class Autosave
             TimeEvent.progressFlag2 = Convert.ToBoolean(game_data["winter_poem_played"], World.invariantCultureInfo);
             TimeEvent.corridor_midera_came_music_played = Convert.ToBoolean(game_data["corridor_midera_came_music_played"], World.NUM);
             TimeEvent.zoomOutTutorialShown = Convert.ToBoolean(game_data["manual_zoom_out"], World.invariantCultureInfo);
-            TimeEvent.manual_zoom_out_on_midera = Convert.ToBoolean(game_data["manual_zoom_out_on_midera"], World.NUM);
+            TimeEvent.mideraRoarPlayed = Convert.ToBoolean(game_data["manual_zoom_out_on_midera"], World.NUM);
             Diary.isEnabled = Convert.ToBoolean(game_data["diary_enabled"], World.invariantCultureInfo);
             Diary.totalPaperNum = System.Convert.ToInt32(game_data["diary_child_pages_count"], World.invariantCultureInfo);
 

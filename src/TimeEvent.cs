@@ -138,8 +138,6 @@ public class TimeEvent {
 
     public static bool corridor_midera_came_music_played;
 
-    public static bool manual_zoom_out_on_midera;
-
     // Set by the camera once Midera's first zoom-out roar has played; later roars are left to chance.
     public static bool mideraRoarPlayed;
 
@@ -701,8 +699,7 @@ public class TimeEvent {
         wakePhrasePlayed = reset;
         first_phrase_on_midera_wake_played = reset;
         progressFlag2 = zoomOutTutorialShown = false;
-        manual_zoom_out_on_midera = corridor_midera_came_music_played = false;
-        mideraRoarPlayed = false;
+        mideraRoarPlayed = corridor_midera_came_music_played = false;
     }
 
     public static void Clear() {

@@ -187,10 +187,16 @@ public class KeeperTests : LoggedTests
 		MainMenu();
 		NewGame();
 		Assert.Equal("1", Saved()["current_level"]);
+		// Zoomed out before Midera has come: the first roar is saved, so a later run's roars are left to chance.
+		Assert.True(Play.Until(Play.Ready, 30));
+		Host.Hold("Zoom", 1.5f);
+		Host.Run(1.5f);
 		ToLevel4();
 		Dictionary<string, string> saved = Saved();
 		Assert.Equal("4", saved["current_level"]);
 		Assert.Equal("1", saved["previous_level"]);
+		Assert.Equal("True", saved["manual_zoom_out"]);
+		Assert.Equal("True", saved["manual_zoom_out_on_midera"]);
 		Assert.Equal(13, saved.Keys.Count(k => k.StartsWith("house_") && k.EndsWith("_random_seed")));
 		Assert.Contains(PlayerPrefs.GetString(Autosave.AUTOSAVE), Prefs());
 		Assert.Empty(Host.Errors);

@@ -2938,7 +2938,7 @@ public class Hero : Personage
 		Anim.CrossFade("approach", 0.1f);
 		AnimationState = "approach";
 		
-		if (Forest.MultiStepsPlayedSound == false)
+		if (Forest.MultiStepsPlayedSound == false && !Forest.IS_CREDITS)
 		{
 			Forest.HUD_CONTROLLER.ResetOffsetPos();
 		}

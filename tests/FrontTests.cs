@@ -166,7 +166,12 @@ public class FrontTests
 		Assert.Equal("True", PlayerPrefs.GetString("GameFinishedOnce"));
 		// The hero speaks the forest's phrase in the credits too.
 		Assert.True(Play.Until(() => Hero.IsTalking, 15));
-		Host.Run(2);
+		// A row back, and one row only, as in the forest.
+		Assert.True(Play.Until(() => !Hero.IsTalking, 15));
+		int row = Forest.ACTIVE_LAYER;
+		Host.Axis("Vertical", -1, 0.1f);
+		Host.Run(3);
+		Assert.Equal(row + 1, Forest.ACTIVE_LAYER);
 		Assert.Empty(Host.Errors);
 	}
 

@@ -24,9 +24,10 @@ static class Play
 			File.WriteAllText(Path.Combine(Host.PrefsFolder, "PlayerPrefs.txt"), prefs);
 		Host.Reset(seed);
 		// Statics a fresh process starts with: the loader numbers the phrases from 0 again (so a save made by an
-		// earlier boot fits) and no hero is speaking.
+		// earlier boot fits), no hero is speaking and no forest has had its HUD.
 		Parsing.iteration = 0;
 		Hero.IsTalking = false;
+		Forest.HUD_CONTROLLER = null;
 		Host.Create<World>("World");
 		running = true;
 		Host.Frame();

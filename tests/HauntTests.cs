@@ -204,6 +204,21 @@ public class HauntTests : LoggedTests
 	}
 
 	[Fact]
+	public void ADreamInTheForestComesBackToTheForest()
+	{
+		Enter(StartWithPortal(1, false), 0f);
+		Assert.True(Play.Until(() => World.gameState == World.States.FOREST && !ScreenDarken.IsStarted, 10));
+		Host.Key(KeyCode.BackQuote);
+		Host.Frames(2);
+		Host.Type("dream 2\n");
+		Assert.True(Play.Until(() => World.gameState == World.States.DREAM && !ScreenDarken.IsStarted, 5));
+		Host.Press("Use");
+		Assert.True(Play.Until(() => World.gameState == World.States.FOREST && !ScreenDarken.IsStarted, 10));
+		Assert.True(Forest.FOREST_GAME_OBJECT != null);
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
 	public void SeeingEveryDreamUnlocksTheirAchievement()
 	{
 		Assert.True(Play.StartAt(2, 3));

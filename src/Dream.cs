@@ -606,6 +606,7 @@ public class Dream : BehaviourBase{
 		// theme, since Start replaced the background music with the music box.
 		if(World.curState == World.States.CORRIDOR){
 			Corridor.atb.viewState = HUD.ViewTypes.ALL;
+			World.hero.IsActiveMouseDown = false;
 			World.gameCamera.AssignForCorridor();
 			Corridor.PlayMusicTheme();
 		}else if(World.curState == World.States.FOREST){

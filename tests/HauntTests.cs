@@ -219,6 +219,30 @@ public class HauntTests : LoggedTests
 	}
 
 	[Fact]
+	public void AfterACorridorDreamDoorUseOpensTheNextDoorAtOnce()
+	{
+		// Every door of the corridor a dream door.
+		Portal portal = StartWithPortal(1, false);
+		World.settings["corridorDreamProbability"] = World.settings["doorDreamProbability"] = "100";
+		Corridor.ࠕ();
+		Enter(portal, 1f);
+		Assert.True(Play.Until(() => World.gameState == World.States.CORRIDOR && World.IsInputEnabled && !ScreenDarken.IsStarted, 10));
+		// Right to a door, pressing Use on the way.
+		Assert.True(Play.Until(() => {
+			Host.Axis("Horizontal", 1, 0.3f);
+			Host.Run(0.3f);
+			Host.Press("Use");
+			return World.gameState != World.States.CORRIDOR;
+		}, 60));
+		Assert.True(Play.Until(() => World.gameState == World.States.DREAM && !ScreenDarken.IsStarted, 5));
+		Host.Press("Use");
+		Assert.True(Play.Until(() => World.gameState == World.States.CORRIDOR && !ScreenDarken.IsStarted, 10));
+		// At the door the hero stands at, one press.
+		Host.Press("Use");
+		Assert.True(Play.Until(() => World.gameState != World.States.CORRIDOR, 1));
+	}
+
+	[Fact]
 	public void SeeingEveryDreamUnlocksTheirAchievement()
 	{
 		Assert.True(Play.StartAt(2, 3));

@@ -447,7 +447,7 @@ public class TimeEvent {
 
             // Events wait in the queue while the hero is not in its normal state or is busy; they
             // fire later rather than being dropped.
-            if (World.hero.State != Hero.States.NORMAL || World.hero.ClockWindUp != null || Hero.IsTalking || World.hero.IsTwinChanging) {
+            if (World.hero.State != Hero.States.NORMAL || World.hero.ClockWindUp != null || Hero.IsTalking || World.hero.IsTwinChanging || ScreenDarken.IsStarted) {
                 continue;
             }
 

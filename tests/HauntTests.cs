@@ -218,8 +218,12 @@ public class HauntTests : LoggedTests
 		Assert.Empty(Host.Errors);
 	}
 
-	[Fact]
-	public void AfterACorridorDreamDoorUseOpensTheNextDoorAtOnce()
+	// Back from a dream the hero speaks of it, or has nothing to say (the phrase grows rarer with each dream), and
+	// goes on at once.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void BackFromACorridorDreamDoorTheNextDoorOpensAtOnce(bool speaks)
 	{
 		// Every door of the corridor a dream door.
 		Portal portal = StartWithPortal(1, false);
@@ -235,8 +239,15 @@ public class HauntTests : LoggedTests
 			return World.gameState != World.States.CORRIDOR;
 		}, 60));
 		Assert.True(Play.Until(() => World.gameState == World.States.DREAM && !ScreenDarken.IsStarted, 5));
-		Host.Press("Use");
-		Assert.True(Play.Until(() => World.gameState == World.States.CORRIDOR && !ScreenDarken.IsStarted, 10));
+		Hero.IsTalkingEnabled = speaks;
+		try {
+			Host.Press("Use");
+			Assert.True(Play.Until(() => World.gameState == World.States.CORRIDOR && Logged("Event AFTER_DREAM has occured."), 10));
+			Assert.True(Play.Until(() => World.IsInputEnabled && !Hero.IsTalking, 15));
+			Assert.Equal(speaks, Logged("Hero is speaking phrase 'replic_after_dream"));
+		} finally {
+			Hero.IsTalkingEnabled = true;
+		}
 		// At the door the hero stands at, one press.
 		Host.Press("Use");
 		Assert.True(Play.Until(() => World.gameState != World.States.CORRIDOR, 1));

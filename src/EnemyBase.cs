@@ -519,7 +519,7 @@ public class EnemyBase : Personage
 			EndCheck();
 			WasCheckingAnimCreated = false;
 			behaviour = Behaviours.BH_FOLLOW;
-			lastHeroRoom = -2;
+			SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].WorldPositionX);
 			SetAnimation("walk");
 			return;
 		}
@@ -542,7 +542,7 @@ public class EnemyBase : Personage
 			WasCheckingAnimCreated = false;
 			behaviour = Behaviours.BH_DIRECT_FOLLOW;
 			timer = followTime;
-			lastHeroRoom = -2;
+			SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].WorldPositionX);
 			SetAnimation("walk");
 			Sounds.writeEnemyStateLog("enemy_switch_state", true);
 		}

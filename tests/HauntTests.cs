@@ -276,10 +276,12 @@ public class HauntTests : LoggedTests
 
 	// An enemy of that type made where the hero stands, as a portal makes it (PortalCommon.SetPortals,
 	// Portal.UpdateSpawnMonster).
-	static EnemyBase Spawn(string name, float localX)
+	static EnemyBase Spawn(string name, float localX, string searchTime = null)
 	{
 		Dictionary<string, string> args = new Dictionary<string, string>();
 		World.ReadFile("enemies/" + name, args);
+		if (searchTime != null)
+			args["searchTime"] = searchTime;
 		House.AddModel(name, name == "twin" ? "Personage/Hero/HeroPrefab" : name == "ghost" ? "Personage/Ghost/GhostPrefab" : "Personage/Invalid/InvalidPrefab");
 		int room = World.hero.CurrentLocationID;
 		return EnemyCommon.Create(EnemyCommon.enemyTypes[name], room, House.Rooms[room].WorldPositionX + localX, args);
@@ -316,6 +318,25 @@ public class HauntTests : LoggedTests
 			Assert.Equal(Hero.States.WAKE_UP, World.hero.State);
 			Assert.True(House.dawnTimeReversed < clock);
 		}
+	}
+
+	[Fact]
+	public void AHeroWhoRunsFromASearchIsFollowed()
+	{
+		Assert.True(Play.StartAt(12, 1));
+		int room = World.hero.CurrentLocationID;
+		EnemyBase enemy = Spawn("invalid", 0.3f, "40");
+		Assert.True(Play.Until(() => enemy.behaviour == EnemyBase.Behaviours.BH_CHECK, 20));
+		// Two rooms on, the hero is followed, and searched for again from the room before.
+		int far = Enumerable.Range(0, House.Rooms.Count).First(r => PathFinding.GetRoute(House.Rooms, room, r).Count == 3);
+		List<EnemyBase.Behaviours> seen = new List<EnemyBase.Behaviours>();
+		Assert.True(Play.Until(() => {
+			Play.WalkTo(far, House.Rooms[far].GetRoomLength() / 2f, 1f / 30);
+			if (seen.Count == 0 || seen[seen.Count - 1] != enemy.behaviour)
+				seen.Add(enemy.behaviour);
+			return enemy.behaviour == EnemyBase.Behaviours.BH_CHECK && enemy.CurrentLocationID != room;
+		}, 60));
+		Assert.DoesNotContain(EnemyBase.Behaviours.BH_IDLE, seen);
 	}
 
 	[Fact]

@@ -582,7 +582,8 @@ public class EnemyBase : Personage
 		if (hero.CurrentLocationID == CurrentLocationID)
 		{
 			float dx = hero.XPos - XPos;
-			if (Mathf.Abs(dx) <= catchDistance)
+			// A hero on a ladder is caught once off it (as the good twin meets a hero in the normal state only).
+			if (Mathf.Abs(dx) <= catchDistance && hero.State == Hero.States.NORMAL)
 			{
 				Catch(hero);
 				return;

@@ -340,6 +340,27 @@ public class HauntTests : LoggedTests
 	}
 
 	[Fact]
+	public void AGhostThrowsAHeroWhoTookTheLadderOnceOffIt()
+	{
+		// A ladder up to a room the ghost can throw the hero out of (one with a room beside it).
+		Assert.True(Play.StartAt(12, 1));
+		Predicate<int> throwable = r => r != -1 && PathFinding.GetUpTracePoints(House.Rooms, r).Count >= 2;
+		int room = Enumerable.Range(0, House.Rooms.Count).First(i => House.Rooms[i].upper_rooms.Any(r => throwable(r)));
+		float stairs = House.Rooms[room].GetStairsXPosByArrayID(Array.FindIndex(House.Rooms[room].upper_rooms, throwable));
+		Assert.True(Play.WalkTo(room, stairs));
+		EnemyBase ghost = Spawn("ghost", stairs);
+		Assert.True(Play.Until(() => ghost.behaviour == EnemyBase.Behaviours.BH_CHECK, 20));
+		// Up the ladder as the search ends.
+		Assert.True(Play.Until(() => ghost.behaviour != EnemyBase.Behaviours.BH_CHECK, 10));
+		Host.Axis("Vertical", 1, 0.1f);
+		Assert.True(Play.Until(() => Logged("caught the hero"), 30));
+		int caughtIn = ghost.CurrentLocationID;
+		Assert.True(Play.Until(() => World.hero.State == Hero.States.NORMAL, 10));
+		Host.Run(3);
+		Assert.Contains(World.hero.CurrentLocationID, new[] { House.Rooms[caughtIn].LeftChildID, House.Rooms[caughtIn].RightChildID });
+	}
+
+	[Fact]
 	public void AHiddenHeroIsNotFoundAndTheEnemyGoesAway()
 	{
 		// A big house, so that some room has a place to hide from the start.

@@ -1429,8 +1429,9 @@ public class Forest
 	//Move the hero one layer deeper (+1) or back (-1)
 	public static void GO(int this_delta)
 	{
-		// Moving deeper is allowed only from a passage. Moving back is always allowed.
-		if (this_delta == -1 || (this_delta == 1 && HeroInPassage(ACTIVE_LAYER)))
+		// Moving deeper is allowed only from a passage. Moving back is always allowed. Either waits until the last
+		// move has put the layers in place (IN_CENTER).
+		if (World.IN_CENTER && (this_delta == -1 || (this_delta == 1 && HeroInPassage(ACTIVE_LAYER))))
 		{
 			World.IN_CENTER = false;
 			

@@ -218,6 +218,25 @@ public class HauntTests : LoggedTests
 		Assert.Empty(Host.Errors);
 	}
 
+	[Fact]
+	public void APressInTheForestMovesTheHeroOneRowDeeper()
+	{
+		Enter(StartWithPortal(1, false), 0f);
+		Assert.True(Play.Until(() => World.gameState == World.States.FOREST && World.IsInputEnabled && !ScreenDarken.IsStarted, 10));
+		// Right, pressing Up now and then, until a passage between the trees lets the hero in.
+		int row = Forest.ACTIVE_LAYER;
+		Assert.True(Play.Until(() => {
+			Host.Axis("Horizontal", 1, 0.2f);
+			Host.Run(0.2f);
+			Host.Axis("Vertical", 1, 0.3f);
+			Host.Run(0.3f);
+			return Forest.ACTIVE_LAYER != row;
+		}, 60));
+		Assert.True(Play.Until(() => World.IN_CENTER, 5));
+		Assert.Equal(row == 1 ? 6 : row - 1, Forest.ACTIVE_LAYER);
+		Assert.Empty(Host.Errors);
+	}
+
 	// Back from a dream the hero speaks of it, or has nothing to say (the phrase grows rarer with each dream), and
 	// goes on at once.
 	[Theory]

@@ -163,6 +163,11 @@ public class GameCamera : MonoBehaviour
 
     void Update()
     {
+        if (World.OverlayUp)
+        {
+            prevTime = Time.realtimeSinceStartup;
+            return;
+        }
         BasicCameraMove();
     }
 

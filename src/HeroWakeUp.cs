@@ -77,6 +77,8 @@ public class HeroWakeUp : MonoBehaviour
 		// time is scaled or paused.
 		float deltaTime = Time.realtimeSinceStartup - lastTime;
 		lastTime = Time.realtimeSinceStartup;
+		if (World.OverlayUp)
+			return;
 
 		if (showSneakersTimer > 0) {
 			showSneakersTimer -= deltaTime;

@@ -182,6 +182,15 @@ public class World : MonoBehaviour {
 
 	// Last location played (house, corridor or forest), unloaded behind the timeline.
 	private static States location = States.HOUSE;
+	// The time scale and pause in force when the in-game menu opened: its Continue puts them back (a speech or
+	// the wake-up goes on), and the real-time camera flights and wake-up wait while it is up.
+	private static float menuTimeScale = 1f;
+	private static bool menuPaused;
+	public static bool OverlayUp { get { return OverrideMenu && gameState == States.MAIN_MENU; } }
+	public static void ResumeFromMenu () {
+		Resume(menuTimeScale);
+		paused |= menuPaused;
+	}
 	// Set by Break: the per-state updates stop until the main menu.
 	private static bool stopped;
 
@@ -287,6 +296,8 @@ public class World : MonoBehaviour {
 			OverrideMenu = false;
 		} else if (location == gameState && Input.GetButtonDown("Main Menu") && !ScreenDarken.IsStarted && !logger.enabled) {
 			OverrideMenu = true;
+			menuTimeScale = Time.timeScale;
+			menuPaused = paused;
 			Pause(true);
 			MainMenu.OpenMainMenu(gameState);
 			gameState = States.MAIN_MENU;

@@ -139,6 +139,32 @@ public class FrontTests
 	}
 
 	[Fact]
+	public void TheOverlayLeavesTheWakeUpAndASpeechAsItFoundThem()
+	{
+		MainMenu();
+		Host.Click("New game");
+		// The wake-up waits under the overlay, and goes on after Continue with the game's time still stopped.
+		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && World.hero.State == Hero.States.WAKE_UP && !ScreenDarken.IsStarted, 20));
+		Host.Press("Main Menu");
+		Host.Frames(3);
+		Host.Run(10);
+		Assert.Equal(Hero.States.WAKE_UP, World.hero.State);
+		Host.Click("Continue");
+		Host.Frames(2);
+		Assert.Equal(0f, Time.timeScale);
+		// After the first night's scene the hero's first words wait under the overlay too, and go on to their end
+		// after Continue.
+		Assert.True(Playing());
+		Assert.True(Play.Until(() => Hero.IsTalking, 20));
+		Host.Press("Main Menu");
+		Host.Frames(3);
+		Host.Run(10);
+		Assert.True(Hero.IsTalking);
+		Host.Click("Continue");
+		Assert.True(Play.Until(() => !Hero.IsTalking && World.IsInputEnabled, 15));
+	}
+
+	[Fact]
 	public void CreditsAnswerOnlyAfterTheGameWasFinishedOnce()
 	{
 		MainMenu();

@@ -143,8 +143,8 @@ public class Forest
 	public static float WalkingTimeAccumulator = 0f;
 	// Set once the hero has walked to another layer in this forest.
 	public static bool MultiStepsPlayedSound = false;
-	// The forest scene stands, so leaving it tears it down.
-	public static bool HasScreenshot { get { return FOREST_GAME_OBJECT != null; } }
+	// The forest scene stands, so leaving it tears it down; a dream comes back to it.
+	public static bool HasScreenshot { get { return FOREST_GAME_OBJECT != null && ScreenDarken.Action != ScreenDarken.Actions.BEGIN_DREAM; } }
 	
 	#region INITIALIZING
 
@@ -1429,9 +1429,8 @@ public class Forest
 	//Move the hero one layer deeper (+1) or back (-1)
 	public static void GO(int this_delta)
 	{
-		// Moving deeper is allowed only from a passage. Moving back is always allowed. Either waits until the last
-		// move has put the layers in place (IN_CENTER).
-		if (World.IN_CENTER && (this_delta == -1 || (this_delta == 1 && HeroInPassage(ACTIVE_LAYER))))
+		// Moving deeper is allowed only from a passage. Moving back is always allowed.
+		if (this_delta == -1 || (this_delta == 1 && HeroInPassage(ACTIVE_LAYER)))
 		{
 			World.IN_CENTER = false;
 			

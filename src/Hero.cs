@@ -756,7 +756,11 @@ public class Hero : Personage
 			}
 			else if (Location == Locations.FOREST || Location == Locations.CREDITS)
 			{
-				Forest.GO(ScaleDirection);
+				// One move at a time: the next waits until the last has put the layers in place (IN_CENTER).
+				if (World.IN_CENTER)
+				{
+					Forest.GO(ScaleDirection);
+				}
 			}
 		}
 		

@@ -505,7 +505,7 @@ public class MainMenu : GUIBase {
 			// the darken action to handle.
 			Destroy(MainMenu.MainMenuObject);
 		}
-		World.ResumeFromMenu();
+		World.calculateBrightness(-1.0f);
 		// gameStateToGo is the state passed to OpenMainMenu, which is the scene to return to when
 		// the menu is closed.
 		World.gameState 				= gameStateToGo;

@@ -182,15 +182,11 @@ public class World : MonoBehaviour {
 
 	// Last location played (house, corridor or forest), unloaded behind the timeline.
 	private static States location = States.HOUSE;
-	// The time scale and pause in force when the in-game menu opened: its Continue puts them back (a speech or
-	// the wake-up goes on), and the real-time camera flights and wake-up wait while it is up.
+	// The time scale and pause in force when the in-game menu opened: its Continue (calculateBrightness) puts them
+	// back, so a speech or the wake-up goes on, and the real-time camera flights and wake-up wait while it is up.
 	private static float menuTimeScale = 1f;
 	private static bool menuPaused;
 	public static bool OverlayUp { get { return OverrideMenu && gameState == States.MAIN_MENU; } }
-	public static void ResumeFromMenu () {
-		Resume(menuTimeScale);
-		paused |= menuPaused;
-	}
 	// Set by Break: the per-state updates stop until the main menu.
 	private static bool stopped;
 
@@ -439,7 +435,10 @@ public class World : MonoBehaviour {
 		// Play goes on, so the house has finished loading.
 		housePreload = false;
 	}
-	public static void calculateBrightness (float timeScale = -1f) { Resume(timeScale); }
+	public static void calculateBrightness (float timeScale = -1f) {
+		Resume(OverlayUp ? menuTimeScale : timeScale);
+		paused |= OverlayUp && menuPaused;
+	}
 	public static void ToggleMouse (float timeScale = -1f) { Resume(timeScale); }
 	public static void SetTransparent (float timeScale = -1f) { Resume(timeScale); }
 	public static void WeaponUnsholdLong (float timeScale = -1f) { Resume(timeScale); }

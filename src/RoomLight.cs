@@ -204,10 +204,15 @@ public class RoomLight
 
 	/// <summary>
 	/// Called each frame while the hero is in a room with a broken light: the lamp flashes on for
-	/// a moment now and then.
+	/// a moment now and then. Only a house whose lights stand flickers: behind the timeline or the
+	/// diary the house is gone while the hero may still play on in it.
 	/// </summary>
 	public static void ToggleDarkness()
 	{
+		if (HouseBuilder.adr == null)
+		{
+			return;
+		}
 		flickerTime -= Time.deltaTime;
 		if (flickerTime > 0f)
 		{

@@ -301,6 +301,11 @@ public class HouseTests : LoggedTests
 	{
 		Assert.True(Play.StartAt(2, 1));
 		int rooms = House.Rooms.Count;
+		// Begun in a room whose broken light flickers, during a phrase: its end lets play go on behind the timeline,
+		// where the house is gone.
+		Play.Command("break");
+		Assert.True(TimeEvent.PlayPhrase("dead_wake"));
+		Assert.True(Play.Until(() => World.gameCamera.isOnTarget, 5));
 		// What an enemy's catch costs the night; at the start of a dream house it is all of it.
 		House.DreamTime(House.enemyCaughtHeroEffect);
 		Assert.True(Logged("Hero has fallen asleep again."));

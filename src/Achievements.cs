@@ -47,6 +47,14 @@ public class Achievements : MonoBehaviour
     {
         bool failed = false;
 
+        // Steamworks is set up once. An instance started after that (the scene loaded again) leaves
+        // the handle to the first one: it neither pumps nor releases it.
+        if (steam != null)
+        {
+            enabled = false;
+            return;
+        }
+
         try
         {
             steam = Steam.Initialize();
@@ -164,7 +172,8 @@ public class Achievements : MonoBehaviour
 
     void OnDestroy()
     {
-        ReleaseSteam();
+        if (enabled)
+            ReleaseSteam();
     }
 
     void OnApplicationQuit()

@@ -208,6 +208,12 @@ public class FrontTests
 		Host.Click("New game");
 		Assert.True(Playing());
 		Achievements.ResetAchievements();
+		// A second instance, as the scene loaded again makes, and its end leave Steamworks to the first.
+		GameObject again = new GameObject("again");
+		again.AddComponent<Achievements>();
+		Host.Frame();
+		UnityEngine.Object.Destroy(again);
+		Host.Frame();
 		Host.Key(KeyCode.BackQuote);
 		Host.Frame();
 		Host.Type("diary child_page_01_EN\n");

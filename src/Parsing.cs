@@ -313,7 +313,7 @@ public class Parsing {
 	
 	// split string
 	public static List<string> SplitString (string text) {
-		string[] parts = text.Split(new string[]{"###"}, StringSplitOptions.RemoveEmptyEntries);
+		string[] parts = text.Split(new string[]{"###"}, StringSplitOptions.None);
 		
 		List<string> result = new List<string>();
 

@@ -397,6 +397,7 @@ public class KeeperTests : LoggedTests
 		Assert.Equal(new[] { "A###x", "B###y" }, Parsing.SplitLines("A###x\n\tB###y"));
 		Assert.Equal(new[] { "One.", "Two." }, Parsing.GenerateSplittingString("One.###Two."));
 		Assert.Equal(new[] { "Credits", "Art" }, Parsing.SplitString("Credits###Art"));
+		Assert.Equal(new[] { "Credits", "Art" }, Parsing.SplitString("###Credits###Art###"));
 		Assert.Equal(new[] { new Vector2(1f, 4f), new Vector2(5f, 8.5f) }, Parsing.ParseStringToVector2List("1,4;5,8.5"));
 		Assert.Equal(new Color(1f, 0f, 0.2f), Parsing.ParseStringToColor("255,0,51"));
 	}

@@ -701,10 +701,11 @@ public class Sounds
 				while (hashSet.Contains(num))
 				{
 					// The int overload of Random.Range excludes its upper bound, so the indices
-					// drawn run from 1 to maxSound-1. For example, murmur_dreamhouse (50, 20)
-					// loads 20 clips drawn from _1 to _49.
-					num = UnityEngine.Random.Range(1, maxSound);
+					// drawn run from 1 to maxSound. For example, murmur_dreamhouse (50, 20)
+					// loads 20 different clips drawn from _1 to _50.
+					num = UnityEngine.Random.Range(1, maxSound + 1);
 				}
+				hashSet.Add(num);
 				list.Add(Sounds.loadSound(audioSetName + "_" + num.ToString(World.invariantCultureInfo), minPlayDelay));
 			}
 		}
@@ -893,8 +894,7 @@ public class Sounds
 	}
 
 	/// <summary>
-	/// The delay check uses element 0 of the set. After a play, the chosen sound with its new time
-	/// is written into slot 0 of the set.
+	/// The delay check uses element 0 of the set. After a play, slot 0 of the set gets the new time.
 	/// </summary>
 	public static void playRandomSound(AudioSource audioSource, string audioSetName, float volume = -1f)
 	{
@@ -902,6 +902,7 @@ public class Sounds
 		if (Time.realtimeSinceStartup - Sounds.audioSets[audioSetName][0].timeFromLastPlay > Sounds.audioSets[audioSetName][0].minPlaydDelay)
 		{
 			Sounds.play(audioSource, audio, volume, true);
+			audio = Sounds.audioSets[audioSetName][0];
 			audio.timeFromLastPlay = Time.realtimeSinceStartup;
 			Sounds.audioSets[audioSetName][0] = audio;
 		}
@@ -1049,10 +1050,10 @@ public class Sounds
 		}
 		else if (Sounds.auraAudioSign == -1)
 		{
-			Sounds.auraAudioSource.volume = 0f;
-			Sounds.auraAudioSource.clip = null;
+			Sounds.auraAudioSource.volume = Sounds.endAuraAudioVolume;
+			if (Sounds.auraAudioSource.volume == 0f) Sounds.auraAudioSource.clip = null;
 			Sounds.auraAudioSign = 0;
-			if (Sounds.newAuraAudio.audioClip != null)
+			if (Sounds.auraAudioSource.volume == 0f && Sounds.newAuraAudio.audioClip != null)
 			{
 				Sounds.play(Sounds.auraAudioSource, Sounds.newAuraAudio, true, true, -1f, true);
 				Sounds.newAuraAudio.audioClip = null;
@@ -1101,6 +1102,7 @@ public class Sounds
 		}
 		else
 		{
+			Sounds.knockKnockSoundIndex = UnityEngine.Random.Range(0, Sounds.audioSets["knock_knock"].Count);
 			Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(20f, 40f);
 		}
 	}

@@ -230,6 +230,10 @@ public class HouseTests : LoggedTests
 		Assert.True(PressUntil("Action", () => House.Rooms[0].LightState != Room.LightStates.ON));
 		Assert.True(PressUntil("Use", () => Hero.State == Hero.States.HIDE, 5));
 		Assert.True(Logged("Hero hid IN in room 0."));
+		// The hums to hide to are two of the four, drawn without repeats; a set drawn whole holds each file once.
+		Assert.Equal(2, Sounds.audioSets["hide_hum"].Select(a => a.name).Distinct().Count());
+		string meet = "ph_3_enemy_meet_hero_" + World.buildVersion;
+		Assert.Equal(Enumerable.Range(1, 5).Select(i => meet + "_" + i), Sounds.audioSets[meet].Select(a => a.name).OrderBy(n => n));
 		Assert.Equal(Room.LightStates.OFF, House.Rooms[0].LightState);
 		Assert.Equal(House.levelTimeSpeedHide, House.levelTimeSpeed);
 		Host.Press("Use");

@@ -29,7 +29,8 @@ public class PathFinding
         {
             PathRoom current_room = q.Dequeue();
             // The parent is written on dequeue, not on enqueue, so a room queued twice before it
-            // is dequeued keeps the link of its last dequeue.
+            // is dequeued keeps the link of its first dequeue, the nearest; later ones are skipped.
+            if (list[current_room.root].ParentID != -1) continue;
             list[current_room.root].ParentID = current_room.leaf;
             PathRoom next_room = new PathRoom();
             if (current_room.root == finish_path.root)
@@ -414,6 +415,7 @@ public class PathFinding
                         rootIndex = backupIndexL;
                         pointX = rooms[point.roomID].WorldPositionX + point.localX - offset;
                         lastTracePoint = point;
+                        pointLocal = new HouseBuilder.RoomPoint(-1, 0.0f);
                     }
                     else
                     {
@@ -439,6 +441,7 @@ public class PathFinding
                         rootIndex = backupIndexL;
                         pointX = rooms[point.roomID].WorldPositionX + point.localX + offset;
                         lastTracePoint = point;
+                        pointLocal = new HouseBuilder.RoomPoint(-1, 0.0f);
                     }
                     else
                     {

@@ -413,6 +413,16 @@ public class HouseTests : LoggedTests
 			}
 		}
 		Assert.Null(PathFinding.GetRoute(rooms, 0, last));
+		// A standing point beyond the rooms to the right of it is taken to the left, into its own room, whichever
+		// side the draw tries first (the house the point is in, as its callers give it).
+		House.Rooms = rooms = HouseBuilder.BuildHouse(2, 14, 0, 4);
+		Room wide = rooms.First(r => r.LeftChildID != -1 && r.RightChildID != -1 && rooms[r.RightChildID].RightChildID == -1 && rooms[r.RightChildID].GetRoomLength() + 1f < r.GetRoomLength());
+		float beyond = rooms[wide.RightChildID].GetRoomLength() + 0.3f;
+		for (int i = 0; i < 8; i++) {
+			HouseBuilder.RoomPoint point = PathFinding.GetPointForEnemyIntoBrick(rooms, new HouseBuilder.RoomPoint(rooms.IndexOf(wide), wide.GetRoomLength() - 0.2f), beyond, 0.1f);
+			Assert.Equal(rooms.IndexOf(wide), point.roomID);
+			Assert.Equal(wide.GetRoomLength() - 0.2f - beyond, point.localX, 3);
+		}
 	}
 
 	[Fact]

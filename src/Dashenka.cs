@@ -108,9 +108,9 @@ public class Dashenka : Personage
   
   public static void CheckForDashenka(int currentRoom)
   {
-    // Does nothing while a disappearance that ends in the diary hit or in sleep is pending, so
-    // that outcome is not overwritten.
-    if (!House.Dashenka.nextHideTrusik && !House.Dashenka.hitDiary)
+    // Does nothing while a disappearance that ends in the diary hit or in sleep is pending, or
+    // while she sleeps, so that outcome is not overwritten.
+    if (!House.Dashenka.nextHideTrusik && !House.Dashenka.hitDiary && House.Dashenka.behaviour != Behaviours.SLEEP)
     {
       if (House.Dashenka.CurrentLocationID == currentRoom)
       {
@@ -397,11 +397,11 @@ public class Dashenka : Personage
   private void DisappearBehaviour()
   {
     // Outcomes are decided once fully faded out. The diary hit removes the ghost for good, a shown
-    // face leads to sleep and then a new room, and anything else returns her to ABSENT in the same
-    // room.
+    // face leads to the achievement, sleep and then a new room, and anything else returns her to
+    // ABSENT in the same room.
     if (visibility == 0f)
     {
-      Achievements.UnlockAchievement("DASHENKA");
+      if (nextHideTrusik) Achievements.UnlockAchievement("DASHENKA");
       
       if (hitDiary)
       {

@@ -173,9 +173,25 @@ public class HauntTests : LoggedTests
 		Dashenka girl = House.Dashenka;
 		Host.Frames(2);
 		Assert.True(Play.WalkTo(girl.CurrentLocationID, girl.XPos - House.Rooms[girl.CurrentLocationID].WorldPositionX));
+		Achievements.ResetAchievements();
+		bool achieved;
+		// Driven away by the light before her face (a broken one mended), she is no achievement.
+		LightOff();
+		Assert.True(Play.Until(() => Logged("DASHENKA switched on WATCH."), 10));
+		for (int i = 0; i < 5 && House.Rooms[World.hero.CurrentLocationID].LightState != Room.LightStates.ON; i++) {
+			Assert.True(Play.Until(Play.Ready, 30));
+			Host.Hold("Action", 3.5f);
+			Play.Until(() => House.Rooms[World.hero.CurrentLocationID].LightState == Room.LightStates.ON, 4);
+		}
+		Assert.True(Play.Until(() => girl.visibility == 0f, 5));
+		Host.Frame();
+		Achievements.steam.Stats.GetAchievement("DASHENKA", out achieved);
+		Assert.False(achieved);
 		LightOff();
 		Assert.True(Play.Until(() => Logged("DASHENKA switched on FACE."), 30));
 		Assert.True(Play.Until(() => Logged("DASHENKA switched on SLEEP."), 10));
+		Achievements.steam.Stats.GetAchievement("DASHENKA", out achieved);
+		Assert.True(achieved);
 	}
 
 	[Fact]

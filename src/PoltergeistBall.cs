@@ -21,6 +21,7 @@ public class PoltergeistBall : PoltergeistBase
   
   private float fadeTime = 0.5f;
   private bool releaseBallSound;
+  private float stopTime;
   
   //Lifecycle functions
   public static float rollSpeedXMin;
@@ -142,6 +143,11 @@ public class PoltergeistBall : PoltergeistBase
     {
       DisappearBehaviour();
       MoveToPlayer();
+    }
+    
+    if (stateAction == Behaviours.SLEEP)
+    {
+      SleepBehaviour();
     }
     
     if (state == States.AI_MOVE)
@@ -313,6 +319,7 @@ public class PoltergeistBall : PoltergeistBase
   private void StopPoltergeist()
   {
     Destroy(ball);
+    stopTime = ballStopTime;
     
     state = States.AI_FINISHED;
     stateAction = Behaviours.STOP;
@@ -321,10 +328,10 @@ public class PoltergeistBall : PoltergeistBase
   private void StopBehaviour()
   {
     //Do nothing and wait for destroy soon
-    if (ballStopTime > 0f)
+    if (stopTime > 0f)
     {
-      // ballStopTime is static, so this countdown uses up the shared value for every ball.
-      ballStopTime -= Time.deltaTime;
+      // Each ball counts down its own copy of the shared ballStopTime.
+      stopTime -= Time.deltaTime;
     }
 
     else

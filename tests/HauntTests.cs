@@ -162,6 +162,14 @@ public class HauntTests : LoggedTests
 		Command("ptg 2", () => PoltergeistCommon.akk.Count == 1);
 		Assert.True(Play.Until(() => PoltergeistBase.forceCount == bumps + 1, 20));
 		Assert.True(Play.Until(() => PoltergeistCommon.akk.Count == 0, 10));
+		// A ball that finishes fading out under the in-game menu sleeps, and comes back after it.
+		Command("ptg 2", () => PoltergeistCommon.akk.Count == 1);
+		PoltergeistBase ball = PoltergeistCommon.akk[0];
+		Assert.True(Play.Until(() => ball.stateAction == PoltergeistBase.Behaviours.DISAPPEAR, 30));
+		Host.Press("Main Menu");
+		Assert.True(Play.Until(() => World.gameState == World.States.MAIN_MENU && ball.stateAction != PoltergeistBase.Behaviours.DISAPPEAR, 10));
+		Assert.True(Host.Click("Continue"));
+		Assert.True(Play.Until(() => ball.visibility > 0f, 10));
 	}
 
 	[Fact]

@@ -104,9 +104,9 @@ public class Portal : Personage
 	float Z = ZPos;
 
 	
-	// A new mesh is made every frame so the UVs follow the portal camera's view of the corners; uv
-	// holds the projected corners, uv1 the plain 0..1 square.
-	Mesh mesh = new Mesh();
+	// The plane's mesh is filled again every frame so the UVs follow the portal camera's view of
+	// the corners; uv holds the projected corners, uv1 the plain 0..1 square.
+	Mesh mesh = portalMesh.mesh;
 	Vector3[] vertices = new Vector3[4];
 	vertices[0] = new Vector3(X - 1.32f, Y + 1.1f, Z);
 	vertices[1] = new Vector3(X + 1.32f, Y + 1.1f, Z);
@@ -256,6 +256,7 @@ public class Portal : Personage
     material.SetFloat("_OpenedAmount", 1);
     portalRenderer.materials[2] = material;
     
+    Destroy(renderTexture);
     renderTexture = new RenderTexture(512, 512, 0);
     renderTexture.isPowerOfTwo = true;
     
@@ -304,6 +305,7 @@ public class Portal : Personage
 	
 	portalMesh.mesh = mesh;
 	
+	Destroy(portalMaterial);
 	portalMaterial = new Material(Shader.Find("Custom/Portal"));
 	portalMaterial.mainTexture = renderTexture;
 	Texture2D portalAlphaTexture = Resources.Load("Portals/breach_cut1") as Texture2D;
@@ -350,9 +352,8 @@ public class Portal : Personage
     if(updatePlaneAlphaInterpolator < updatePlaneAlphaTime)
     {
       updatePlaneAlphaInterpolator += Time.deltaTime;
-      // The step grows with elapsed time rather than being a fixed rate, so alpha may overshoot 1
-      // before the else branch clamps it.
-      alpha += updatePlaneAlphaInterpolator * updatePlaneAlphaInc;
+      // A fixed rate, so alpha reaches 1 at the end of the fade, where the else branch sets it.
+      alpha += Time.deltaTime * updatePlaneAlphaInc;
       visibility = alpha * darkMultiplier;
       portalMaterial.SetFloat("_Alpha", alpha);
     }
@@ -448,7 +449,7 @@ public class Portal : Personage
     if(updatePlaneAlphaInterpolator < updatePlaneAlphaTime)
     {
       updatePlaneAlphaInterpolator += Time.deltaTime;
-      alpha -= updatePlaneAlphaInterpolator * updatePlaneAlphaInc;
+      alpha -= Time.deltaTime * updatePlaneAlphaInc;
       visibility = alpha * darkMultiplier;
       portalMaterial.SetFloat("_Alpha", alpha);
     }

@@ -442,6 +442,11 @@ public class HauntTests : LoggedTests
 		int room = portal.CurrentLocationID;
 		Assert.Equal(Room.LightStates.BROKEN, House.Rooms[room].LightState);
 		Assert.True(Logged("CAMERA switched on FLASH."));
+		// Its plane follows the portal camera in one mesh.
+		MeshFilter plane = GameObject.Find(portal.name + "_plane").GetComponent<MeshFilter>();
+		Mesh mesh = plane.mesh;
+		Host.Frame();
+		Assert.Same(mesh, plane.mesh);
 		Assert.True(Mend(portal));
 		Assert.True(Logged(portal.name.ToUpper() + " was closed."));
 		Assert.Equal(Portal.States.RESTORE, portal.states);

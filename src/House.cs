@@ -884,7 +884,7 @@ public class House
 			PoltergeistCommon.animatedPoltergeistWasCreated = false;
 			PoltergeistCommon.animatedPoltergeistCount = 0;
 			PoltergeistCommon.animatedPoltergeistStartTime = PoltergeistCommon.animatedPoltergeistEndTime = -1000f;
-			PoltergeistCommon.ࢮ = 1000f;
+			PoltergeistCommon.ࢮ = float.MaxValue;
 
 			// create poltergeists parent
 			GameObject poltergeistsParent = new GameObject("Poltergeists");

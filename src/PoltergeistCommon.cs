@@ -124,9 +124,9 @@ public class PoltergeistCommon {
 
 	// Find nearest portal occurence
 	public static void UpdateVariables () {
-		// 1000 acts as "no portal pending"; only portals in GROW, BEFORE_OPEN or RESTORE lower it
-		// to the soonest absolute house time.
-		ࢮ = 1000f;
+		// float.MaxValue acts as "no portal pending"; only portals in GROW, BEFORE_OPEN or RESTORE
+		// lower it to the soonest absolute house time.
+		ࢮ = float.MaxValue;
 
 		for (int i = 0; i < PortalCommon.portalsArray.Count; i++) {
 			if (PortalCommon.portalsArray[i].states == Portal.States.GROW) {

@@ -118,10 +118,11 @@ public class PortalCommon
         || portalsArray[portalIndex].states == Portal.States.IDLE)
       {
         TimeEvent.Start(House.ࡑ);
-        // Close calls Restore, which sets the state to RESTORE before the check below.
+        // Close calls Restore, which sets the state to RESTORE, so the state is read before.
+        Portal.States state = portalsArray[portalIndex].states;
         portalsArray[portalIndex].Close(House.enemyDiesAfterPortalWasClosed);
           
-        if(portalsArray[portalIndex].states != Portal.States.BEFORE_OPEN)
+        if(state != Portal.States.BEFORE_OPEN)
         {
           // Doors are reconnected, the counter raised and the camera shaken only when the plane
           // had fully faded in.

@@ -121,10 +121,10 @@ public class Credits : GUIBase
     {
         AdjustToCurrentResolution();
 
-        // The speeds are static and scaled here on every Awake, relative to a 900-pixel reference
-        // height.
-        speed = speed * Screen.height / 900; // relative h
-        speedDbl = speedDbl * Screen.height / 900;
+        // The speeds are static and set here on every Awake from their values at a 900-pixel
+        // reference height.
+        speed = 20.0f * 3f * Screen.height / 900; // relative h
+        speedDbl = 20.0f * 18f * Screen.height / 900;
 
         paper_texture = Resources.Load("Credits/paper_texture") as Texture2D;
 
@@ -165,7 +165,7 @@ public class Credits : GUIBase
         int l;
         CreditsItem item;
 
-        if (Forest.treeNum != null)
+        if (Forest.treeNum == null)
         {
             this.tcur += Time.deltaTime;
         }

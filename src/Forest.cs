@@ -275,7 +275,7 @@ public class Forest
 		forest3.Add(new Vector2(5.8f, 7.3f));
 		forest3.Add(new Vector2(9f, 11.1f));
 		forest3.Add(new Vector2(13.3f, 15.3f));
-		forest3.Add(new Vector2(16.7f, 17.8f));
+		forest3.Add(new Vector2(16.7f, 17.6f));
 		forest3.Add(new Vector2(19.5f, 23f));
 		forest3.Add(new Vector2(23.8f, 25.9f));
 		forest3.Add(new Vector2(27.6f, 29.1f));
@@ -1190,10 +1190,10 @@ public class Forest
 			if (World.IN_CENTER)
 			{
 				// While the key is held, USE_PRESSED stays set, so holding Use or Up does not
-				// enter again. It is cleared on Up or on releasing Use.
+				// enter again. It is cleared when Up is not held or on releasing Use.
 				if (USE_PRESSED)
 				{
-					if ((Input.GetAxis("Vertical") > 0f) || Input.GetButtonUp("Use"))
+					if ((Input.GetAxis("Vertical") <= 0f) || Input.GetButtonUp("Use"))
 					{
 						USE_PRESSED = false;
 					}

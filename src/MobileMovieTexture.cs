@@ -74,8 +74,8 @@ public partial class MobileMovieTexture : MonoBehaviour {
 	}
 	
 	[SerializeField]
-	private Material _material = Resources.Load("Materials/MobileMovie") as Material;
-	public Material material { get { return _material; } }
+	private Material _material;
+	public Material material { get { if (_material == null) _material = Resources.Load("Materials/MobileMovie") as Material; return _material; } }
 	
 	[SerializeField]
 	private bool loop;

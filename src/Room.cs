@@ -635,7 +635,6 @@ public class Room
 	/// <summary>
 	/// Fades an interior object in or out over one second. Unknown keys are ignored. With
 	/// keep_state, the object's current active state is kept and only its lightness is refreshed.
-	/// This path reads instance before the null check below.
 	/// </summary>
 	public void HighlightInteriorObject(string key, bool show, bool keep_state = false)
 	{
@@ -643,7 +642,7 @@ public class Room
 		{
 			return;
 		}
-		if (keep_state)
+		if (keep_state && interior_objects[key].instance != null)
 		{
 			show = interior_objects[key].instance.activeSelf;
 		}

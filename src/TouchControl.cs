@@ -112,6 +112,7 @@ public class TouchControl : MonoBehaviour
         // These flags last only one frame, so they are cleared before the touches are read.
         _isOffsetUp = false;
         _isButtonShoot = false;
+        _isButtonJump = false;
         lastMove = move;
 
         // if no input press on screen then no move

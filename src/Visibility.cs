@@ -10,10 +10,12 @@ public class Visibility : TransformBase
     }
     public enum VisibilityStates { STABLE = 0, CHANGE = 1 };
     /// <summary>
-    /// Cutout shader for fully visible, transparent shader while fading.
+    /// Cutout shader for fully visible, transparent shader while fading. Looked up on first use,
+    /// since the engine allows no lookup while the component is constructed.
     /// </summary>
-    public Shader find = Shader.Find("Transparent/Cutout/Diffuse");
-    public Shader lost = Shader.Find("Transparent/Diffuse");
+    public Shader find { get { if (_find == null) _find = Shader.Find("Transparent/Cutout/Diffuse"); return _find; } set { _find = value; } }
+    public Shader lost { get { if (_lost == null) _lost = Shader.Find("Transparent/Diffuse"); return _lost; } set { _lost = value; } }
+    private Shader _find, _lost;
     public float visibility = 1.0f;
     public float alpha = 1.0f;
     public float darkMultiplier = 1.0f;

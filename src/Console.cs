@@ -709,11 +709,9 @@ public class Console : MonoBehaviour
 				else if(arguments.Count == 1)
 				{
 					int finalIndex = System.Convert.ToInt32(arguments[0], World.numberFormat);
-					// Values 3 and 4 pass this check but start no scene; the console is still
-					// closed.
-					if(finalIndex < 0 || finalIndex > 4)
+					if(finalIndex < 0 || finalIndex > 2)
 					{
-						WriteLine("Final type can vary only from 0 to 4.");
+						WriteLine("Final type can vary only from 0 to 2.");
 						WriteFinalHelp();
 						return;
 					}

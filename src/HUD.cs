@@ -164,9 +164,11 @@ public class HUD : GUIBase {
 	void SetParametersVignette () {
 		forestRootsTexture = Resources.Load ("Interface/Bars/forest_roots_tex") as Texture2D;
 		Shader shader = Shader.Find ("Custom/Bars/BarGradientBlack");
+		Destroy (hydroVignetteMaterial);
 		hydroVignetteMaterial = new Material (shader);
 		hydroVignetteMaterial.SetFloat ("_Threshold", 1.1f);
 		if (state == States.HOUSE) {
+			Destroy (hydroVignetteChangedMaterial);
 			hydroVignetteChangedMaterial = new Material (shader);
 			hydroVignetteChangedMaterial.SetFloat ("_Threshold", 1.1f);
 		}
@@ -181,6 +183,7 @@ public class HUD : GUIBase {
 			headacheHeight = headacheWidth * headacheTexture.height / headacheTexture.width;
 			headacheLeft = halfScreenWidth - headacheWidth / 2f;
 			Shader shader = Shader.Find ("Custom/Bars/BarGradientAlpha");
+			Destroy (headacheMaterial);
 			headacheMaterial = new Material (shader);
 			// On house level 1 the headache starts invisible; UpdateParametersRain raises its
 			// opacity with darkness.
@@ -464,7 +467,7 @@ public class HUD : GUIBase {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
 				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Corridor.ࡽ) + " s", World.styles [World.Styles.LABELS].style);
-				GUI.Label (new Rect (debugLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
 			}
 			DrawHydroVignette ();
 			DrawBlood ();

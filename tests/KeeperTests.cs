@@ -139,7 +139,7 @@ public class KeeperTests : LoggedTests
 	{
 		MainMenu();
 		NewGame();
-		Reports("final 9", "Final type can vary only from 0 to 4.");
+		Reports("final 9", "Final type can vary only from 0 to 2.");
 		Reports("intro 3", "Introduction type can vary only from 1 to 2.");
 		Reports("midera 3", "Midera type can vary only from 1 to 2.");
 		Reports("dream 9", "Dream type can vary only from 1 to 8.");

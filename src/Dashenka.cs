@@ -401,7 +401,10 @@ public class Dashenka : Personage
     // ABSENT in the same room.
     if (visibility == 0f)
     {
-      if (nextHideTrusik) Achievements.UnlockAchievement("DASHENKA");
+      if (nextHideTrusik)
+      {
+        Achievements.UnlockAchievement("DASHENKA");
+      }
       
       if (hitDiary)
       {

@@ -1051,7 +1051,10 @@ public class Sounds
 		else if (Sounds.auraAudioSign == -1)
 		{
 			Sounds.auraAudioSource.volume = Sounds.endAuraAudioVolume;
-			if (Sounds.auraAudioSource.volume == 0f) Sounds.auraAudioSource.clip = null;
+			if (Sounds.auraAudioSource.volume == 0f)
+			{
+				Sounds.auraAudioSource.clip = null;
+			}
 			Sounds.auraAudioSign = 0;
 			if (Sounds.auraAudioSource.volume == 0f && Sounds.newAuraAudio.audioClip != null)
 			{

@@ -264,6 +264,13 @@ public class HouseTests : LoggedTests
 		// Right to the lit house (back left if it stands left of the start: a forest's houses lie within 100 of
 		// it), and in with Use: the timeline walks from home to the dream house.
 		Assert.True(Play.Until(() => World.IsInputEnabled && !ScreenDarken.IsStarted, 10));
+		// Up tapped where no passage is takes the hero nowhere, and the press at the house below still counts.
+		int row = Forest.ACTIVE_LAYER;
+		Host.Axis("Horizontal", 1, 1f);
+		Host.Run(1f);
+		Host.Axis("Vertical", 1, 0.01f);
+		Host.Frames(2);
+		Assert.Equal(row, Forest.ACTIVE_LAYER);
 		int side = 1;
 		Assert.True(Play.Until(() => {
 			side = World.hero.XPos > 110 ? -1 : side;

@@ -256,7 +256,7 @@ public class Dream : BehaviourBase{
 	}
 
 	private void Update(){
-		if(World.logger.enabled){return;}
+		if(World.logger.enabled){prevTime = Time.realtimeSinceStartup; return;}
 
 		// Real time is used instead of Time.deltaTime so the dream keeps its own clock independent
 		// of timeScale; prevTime is updated before the pause check so that resuming after a pause

@@ -208,6 +208,12 @@ public class HauntTests : LoggedTests
 		Assert.True(Play.StartAt(2, 3));
 		Command("dream 3", () => Play.Until(() => World.gameState == World.States.DREAM, 2));
 		Assert.True(Logged("Play dream PHRENOLOGY."));
+		// The console holds the dream for as long as it is open, and the dream goes on after it.
+		Host.Key(KeyCode.BackQuote);
+		Host.Run(60f);
+		Host.Key(KeyCode.BackQuote);
+		Host.Frames(2);
+		Assert.False(Logged("DREAM finished."));
 		Assert.True(Play.Until(() => Logged("DREAM finished."), 60));
 		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 10));
 		Assert.True(Logged("Stop DREAM."));

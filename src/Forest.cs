@@ -1462,7 +1462,7 @@ public class Forest
 			if (GIRLS_ENABLED)
 			{
 				GIRLS_PORT_DICTIONARY[FIRST_LAYER].VISIBILITY.FadeTo(Visibility.Layers.LAYER_WORLD, 0f, 1f);
-				if (FIRST_LAYER != ACTIVE_LAYER)
+				if (FIRST_LAYER != ACTIVE_LAYER && GIRLS_POINTS[ACTIVE_LAYER].Count > 0)
 				{
 					GIRLS_PORT_DICTIONARY[ACTIVE_LAYER].VISIBILITY.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
 				}
@@ -2096,6 +2096,9 @@ public class Forest
 	//Move the GIRL of a layer to the point nearest to the hero
 	private static void BEHAVIOUR_Interval_G(int for_port)
 	{
+		// A layer whose girl has flown away keeps her where she went.
+		if (GIRLS_POINTS[for_port].Count == 0)
+			return;
 		ForestPoint the_point = NearestPoint(World.hero.XPos, GIRLS_POINTS[for_port]);
 
 		ForestBehaviour the_behaviour = GIRLS_BEHAVIOUR_DIC[for_port];
@@ -2329,8 +2332,7 @@ public class Forest
 	//Point whose borders are nearest to a position
 	private static ForestPoint NearestPoint(float position, List<ForestPoint> points)
 	{
-		// With no points, this returns a point at the given position. The caller then sees the
-		// same HORIZONTAL and skips any change.
+		// With no points, this returns a point at the given position.
 		ForestPoint nearest = new ForestPoint(position, 0f);
 		float difference = (float)int.MaxValue;
 		float temp;

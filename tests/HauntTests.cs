@@ -253,17 +253,32 @@ public class HauntTests : LoggedTests
 	{
 		Enter(StartWithPortal(1, false), 0f);
 		Assert.True(Play.Until(() => World.gameState == World.States.FOREST && World.IsInputEnabled && !ScreenDarken.IsStarted, 10));
-		// Right, pressing Up now and then, until a passage between the trees lets the hero in.
+		// To and fro some steps from the girl of the next row, pressing Up now and then, until a passage between
+		// the trees lets the hero in.
 		int row = Forest.ACTIVE_LAYER;
+		Transform girl = Forest.FOREST_GAME_OBJECT.transform.Find("Level" + (row == 1 ? 6 : row - 1)).Find("girl(Clone)");
+		int side = 1;
 		Assert.True(Play.Until(() => {
-			Host.Axis("Horizontal", 1, 0.2f);
+			float away = World.hero.XPos - girl.position.x;
+			side = away > 6f ? -1 : away < -6f ? 1 : Mathf.Abs(away) < 3f ? (away > 0f ? 1 : -1) : side;
+			Host.Axis("Horizontal", side, 0.2f);
 			Host.Run(0.2f);
-			Host.Axis("Vertical", 1, 0.3f);
+			if (Mathf.Abs(away) <= 6f)
+				Host.Axis("Vertical", 1, 0.3f);
 			Host.Run(0.3f);
 			return Forest.ACTIVE_LAYER != row;
 		}, 60));
 		Assert.True(Play.Until(() => World.IN_CENTER, 5));
 		Assert.Equal(row == 1 ? 6 : row - 1, Forest.ACTIVE_LAYER);
+		// She flies away, and back on the row before she does not come again.
+		Assert.True(Logged("Play single sound 'bird_fly_away'."));
+		Host.Axis("Horizontal", 1, 1.5f);
+		Host.Run(1.5f);
+		Host.Axis("Vertical", -1, 0.1f);
+		Assert.True(Play.Until(() => Forest.ACTIVE_LAYER == row && World.IN_CENTER, 5));
+		Host.Axis("Horizontal", 1, 2f);
+		Host.Run(3.5f);
+		Assert.Equal(0f, girl.GetComponent<Visibility>().visibility);
 		Assert.Empty(Host.Errors);
 	}
 

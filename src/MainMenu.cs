@@ -120,10 +120,8 @@ public class MainMenu : GUIBase {
 		totalButtonHeight += buttonHeight + buttonMargin;
 		
 		// This value is overwritten with -1 two lines below, so the options slot is never laid
-		// out. The height added between the two lines still counts toward totalButtonHeight.
+		// out, and its height is not counted toward totalButtonHeight.
 		this.optionsButtonPosY 			= this.optionsPosYPreWW2 + buttonHeight + buttonMargin;
-		
-		totalButtonHeight += buttonHeight + buttonMargin;
 		
 		this.optionsButtonPosY 			= -1;
 		

@@ -406,8 +406,9 @@ public class HauntTests : LoggedTests
 	[Fact]
 	public void AGhostThrowsAHeroWhoTookTheLadderOnceOffIt()
 	{
-		// A ladder up to a room the ghost can throw the hero out of (one with a room beside it).
-		Assert.True(Play.StartAt(12, 1));
+		// A ladder up to a room the ghost can throw the hero out of (one with a room beside it), on a night where no
+		// phrase holds the hero as the search ends.
+		Assert.True(Play.StartAt(12, 1, 3));
 		Predicate<int> throwable = r => r != -1 && PathFinding.GetUpTracePoints(House.Rooms, r).Count >= 2;
 		int room = Enumerable.Range(0, House.Rooms.Count).First(i => House.Rooms[i].upper_rooms.Any(r => throwable(r)));
 		float stairs = House.Rooms[room].GetStairsXPosByArrayID(Array.FindIndex(House.Rooms[room].upper_rooms, throwable));

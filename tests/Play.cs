@@ -72,6 +72,10 @@ static class Play
 		if (!ToMainMenu() || !Host.Click("New game") || !Until(() => World.gameState == World.States.CHANGE_LEVEL, 10))
 			return false;
 		House.nextLevel = level;
+		// New game drew the houses, and with them the random draws so far, from the wall clock; a test's night is
+		// drawn from its seed.
+		House.houseSeed[level] = seed;
+		Host.Seed(seed);
 		// Level 1 counts the visit when it starts.
 		House.dreamNumber = level == 1 ? visits - 1 : visits;
 		return Until(() => World.gameState == World.States.HOUSE && World.hero != null && World.hero.State == Hero.States.WAKE_UP, 10)

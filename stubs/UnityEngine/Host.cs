@@ -7,6 +7,7 @@
 //                                  program's folder + "/Resources", the program's folder, null.
 //   Host.Reset(seed = 0)           forgets every object, the clock, input, GUI, PlayerPrefs in memory (read again
 //                                  from the file), the Resources cache, shaders, layers and render settings; seeds Random
+//   Host.Seed(seed)                seeds Random anew
 //   Host.Create<T>(name)           new GameObject(name).AddComponent<T>(): the scene's first object
 //   Host.Frame() / Frames(n) / Run(seconds)   steps frames of 1/30 s (Run: as many as fit, stopping early on Quit);
 //                                  a frame: Start where due, Update, clocks, OnGUI (once, as Repaint), Destroy queue
@@ -51,6 +52,8 @@ namespace UnityEngine
 			Random.Seed(seed);
 			frame = 0;
 		}
+
+		public static void Seed(int seed) { Random.Seed(seed); }
 
 		public static T Create<T>(string name) where T : Component
 		{

@@ -63,7 +63,7 @@ static class Play
 	/// <summary>
 	/// A fresh boot behind the gate, then the main menu's New game into the house of level after visits home, as a
 	/// saved game would start it (the level is switched in the frame between World.LoadLevel and the level start).
-	/// True once the hero has woken and takes input. Another seed draws another night (the house is drawn anew each time).
+	/// True once the hero has woken and takes input. The seed draws the night: its house and random draws.
 	/// </summary>
 	public static bool StartAt(int level, int visits, int seed = 0)
 	{
@@ -72,8 +72,7 @@ static class Play
 		if (!ToMainMenu() || !Host.Click("New game") || !Until(() => World.gameState == World.States.CHANGE_LEVEL, 10))
 			return false;
 		House.nextLevel = level;
-		// New game drew the houses, and with them the random draws so far, from the wall clock; a test's night is
-		// drawn from its seed.
+		// New game drew both from the wall clock.
 		House.houseSeed[level] = seed;
 		Host.Seed(seed);
 		// Level 1 counts the visit when it starts.

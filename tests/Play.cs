@@ -72,7 +72,7 @@ static class Play
 		if (!ToMainMenu() || !Host.Click("New game") || !Until(() => World.gameState == World.States.CHANGE_LEVEL, 10))
 			return false;
 		House.nextLevel = level;
-		// New game drew both from the wall clock.
+		// New game drew the house from the wall clock, and its trial houses moved the random draws.
 		House.houseSeed[level] = seed;
 		Host.Seed(seed);
 		// Level 1 counts the visit when it starts.

@@ -24,15 +24,15 @@ public class AuthForm : GUIBase
     private static void LocalizeText()
     {
         var options = new Dictionary<string, string>();
-        World.ParseStingStorage("authform", options);
+        World.ReadFile("authform", options);
 
-        // Each localized string is read by suffixing the key with World.language. A missing key
+        // Each localized string is read by suffixing the key with World.LanguageToUse. A missing key
         // for that language throws.
-        textSerial = options["enterSerialNumber_" + World.language];
-        invalidSerialNumber = options["invalid_" + World.language];
-        disabledSerialNumber = options["disabled_" + World.language];
-        errorSerialNumber = options["error_" + World.language];
-        textContacts = options["contacts_" + World.language];
+        textSerial = options["enterSerialNumber_" + World.LanguageToUse];
+        invalidSerialNumber = options["invalid_" + World.LanguageToUse];
+        disabledSerialNumber = options["disabled_" + World.LanguageToUse];
+        errorSerialNumber = options["error_" + World.LanguageToUse];
+        textContacts = options["contacts_" + World.LanguageToUse];
     }
 
     private void Awake()
@@ -70,9 +70,9 @@ public class AuthForm : GUIBase
     private void OnGUI()
     {
         GUI.BeginGroup(new Rect(TL.x, TL.y, Screen.width, Screen.height));
-        GUI.Box(new Rect(0, 0, panelSize.x, panelSize.y), string.Empty, World.stylesPrestored[World.Styles.CONSOLE_BOX].style);
+        GUI.Box(new Rect(0, 0, panelSize.x, panelSize.y), string.Empty, World.styles[World.Styles.CONSOLE_BOX].style);
 
-        GUI.Label(new Rect(20, 10, 320, 50), textSerial, World.stylesPrestored[World.Styles.CONSOLE_TEXT].style);
+        GUI.Label(new Rect(20, 10, 320, 50), textSerial, World.styles[World.Styles.CONSOLE_TEXT].style);
         cur = GUI.TextField(new Rect(20, 70, textSize.x, textSize.y), cur);
         if (GUI.Button(new Rect(290, 70, btnSize.x, btnSize.y), "OK"))
         {
@@ -82,7 +82,7 @@ public class AuthForm : GUIBase
             Encryption.Check(cur);
         }
 
-        GUI.Label(new Rect(20, 110, 320, 70), btn, World.stylesPrestored[World.Styles.CONSOLE_TEXT].style);
+        GUI.Label(new Rect(20, 110, 320, 70), btn, World.styles[World.Styles.CONSOLE_TEXT].style);
         GUI.EndGroup();
     }
 

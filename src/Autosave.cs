@@ -28,7 +28,7 @@ public class Autosave
 
             // level number and previous
             game_data["current_level"] = House.level.ToString(World.invariantCultureInfo);
-            game_data["previous_level"] = House.previous_level.ToString(World.NUM);
+            game_data["previous_level"] = House.previous_level.ToString(World.invariantCultureInfo);
 
             // level constructor fields
             game_data["prev_rooms_count"] = House.disposableRandomRooms.ToString(World.invariantCultureInfo);
@@ -40,7 +40,7 @@ public class Autosave
             {
                 // One entry per seed snapshot present. Load expects levels 1 through 13 and fails
                 // if one is missing.
-                game_data["house_" + seed_snapshot.Key.ToString(World.NUM) + "_random_seed"] = seed_snapshot.Value.ToString(World.NUM);
+                game_data["house_" + seed_snapshot.Key.ToString(World.invariantCultureInfo) + "_random_seed"] = seed_snapshot.Value.ToString(World.invariantCultureInfo);
             }
 
             // phrases flags
@@ -48,7 +48,7 @@ public class Autosave
             {
                 // Bools use their invariant text, "True" or "False", which Convert.ToBoolean reads
                 // back.
-                game_data["phrase_" + cur_phrase_time.Key + "_played"] = cur_phrase_time.Value.played.ToString(World.NUM);
+                game_data["phrase_" + cur_phrase_time.Key + "_played"] = cur_phrase_time.Value.played.ToString(World.invariantCultureInfo);
                 game_data["phrase_" + cur_phrase_time.Key + "_playcount_val"] = 
                     cur_phrase_time.Value.currentPlaycount.value.ToString(World.invariantCultureInfo);
             }
@@ -56,7 +56,7 @@ public class Autosave
             // event occures flags
             foreach (KeyValuePair<string, TimeEvent.EventCount> cur_event in TimeEvent.eventCounts)
             {
-                game_data["event_" + cur_event.Key + "_occured_count"] = cur_event.Value.count.ToString(World.NUM);
+                game_data["event_" + cur_event.Key + "_occured_count"] = cur_event.Value.count.ToString(World.invariantCultureInfo);
             }
 
             // counters
@@ -70,17 +70,17 @@ public class Autosave
             // this bools
             game_data["first_phrase_on_home_wake_played"] = TimeEvent.wakePhrasePlayed.ToString(World.invariantCultureInfo);
             game_data["first_phrase_on_home_room_played"] = TimeEvent.enterPhrasePlayed.ToString(World.invariantCultureInfo);
-            game_data["first_phrase_on_midera_wake_played"] = TimeEvent.first_phrase_on_midera_wake_played.ToString(World.NUM);
+            game_data["first_phrase_on_midera_wake_played"] = TimeEvent.first_phrase_on_midera_wake_played.ToString(World.invariantCultureInfo);
             game_data["winter_poem_played"] = TimeEvent.progressFlag2.ToString(World.invariantCultureInfo);
-            game_data["corridor_midera_came_music_played"] = TimeEvent.corridor_midera_came_music_played.ToString(World.NUM);
+            game_data["corridor_midera_came_music_played"] = TimeEvent.corridor_midera_came_music_played.ToString(World.invariantCultureInfo);
             game_data["manual_zoom_out"] = TimeEvent.zoomOutTutorialShown.ToString(World.invariantCultureInfo);
-            game_data["manual_zoom_out_on_midera"] = TimeEvent.mideraRoarPlayed.ToString(World.NUM);
+            game_data["manual_zoom_out_on_midera"] = TimeEvent.mideraRoarPlayed.ToString(World.invariantCultureInfo);
             game_data["diary_enabled"] = Diary.isEnabled.ToString(World.invariantCultureInfo);
             game_data["diary_child_pages_count"] = Diary.totalPaperNum.ToString(World.invariantCultureInfo);
 
-            game_data["evil_twin_probability"] = EnemyCommon.evilProbabilityCurrent.ToString(World.NUM);
-            game_data["midera_appears_after_return_home_count"] = Midera.ENTER_ROOM_AFTER_COUNT.ToString(World.NUM);
-            game_data["midera_movement_rate"] = Midera.movementRate.ToString(World.NUM);
+            game_data["evil_twin_probability"] = EnemyCommon.evilProbabilityCurrent.ToString(World.invariantCultureInfo);
+            game_data["midera_appears_after_return_home_count"] = Midera.ENTER_ROOM_AFTER_COUNT.ToString(World.invariantCultureInfo);
+            game_data["midera_movement_rate"] = Midera.movementRate.ToString(World.invariantCultureInfo);
 
             // timeline
             game_data["house_length"] = string.Empty;
@@ -110,7 +110,7 @@ public class Autosave
                 game_data["hero_house_number"] = Timeline.CurrentIndex.ToString(World.invariantCultureInfo);
                 
                 // corridor params
-                game_data["portal_to_corridor_probability"] = Corridor.chance_to_return.ToString(World.NUM);
+                game_data["portal_to_corridor_probability"] = Corridor.chance_to_return.ToString(World.invariantCultureInfo);
                 game_data["corridor_sanity_damage_speed"] = Corridor.ࡾ.ToString(World.invariantCultureInfo);
 
                 // forest params
@@ -119,8 +119,8 @@ public class Autosave
                 // hero cycling parameters
                 game_data["seen_dreams_count"] = Dream.seenCount.ToString(World.invariantCultureInfo);
                 game_data["unseen_dreams"] = Parsing.ConvertListIntToString(Dream.indexList);
-                game_data["poltergeist_bump_count"] = PoltergeistBase.forceCount.ToString(World.NUM);
-                game_data["hero_search_count"] = EnemyBase.hero_search.ToString(World.NUM);
+                game_data["poltergeist_bump_count"] = PoltergeistBase.forceCount.ToString(World.invariantCultureInfo);
+                game_data["hero_search_count"] = EnemyBase.hero_search.ToString(World.invariantCultureInfo);
 
                 // add data to format string
                 string pref_string = string.Empty;
@@ -209,7 +209,7 @@ public class Autosave
             
             // level number and previous
             House.level = House.nextLevel = System.Convert.ToInt32(game_data["current_level"], World.invariantCultureInfo);
-            House.previous_level = System.Convert.ToInt32(game_data["previous_level"], World.NUM);
+            House.previous_level = System.Convert.ToInt32(game_data["previous_level"], World.invariantCultureInfo);
 
             // level constructor fields
             House.disposableRandomRooms = System.Convert.ToInt32(game_data["prev_rooms_count"], World.invariantCultureInfo);
@@ -223,7 +223,7 @@ public class Autosave
                 // Any of the 13 seed keys missing throws, and the catch sends the player back to
                 // the menu.
                 House.houseSeed[cur_lvl] = 
-                    Convert.ToInt32(game_data["house_" + cur_lvl.ToString(World.NUM) + "_random_seed"], World.NUM);
+                    Convert.ToInt32(game_data["house_" + cur_lvl.ToString(World.invariantCultureInfo) + "_random_seed"], World.invariantCultureInfo);
             }
 
             // phrases flags
@@ -256,17 +256,17 @@ public class Autosave
             // this bools
             TimeEvent.wakePhrasePlayed = Convert.ToBoolean(game_data["first_phrase_on_home_wake_played"], World.invariantCultureInfo);
             TimeEvent.enterPhrasePlayed = Convert.ToBoolean(game_data["first_phrase_on_home_room_played"], World.invariantCultureInfo);
-            TimeEvent.first_phrase_on_midera_wake_played = Convert.ToBoolean(game_data["first_phrase_on_midera_wake_played"], World.NUM);
+            TimeEvent.first_phrase_on_midera_wake_played = Convert.ToBoolean(game_data["first_phrase_on_midera_wake_played"], World.invariantCultureInfo);
             TimeEvent.progressFlag2 = Convert.ToBoolean(game_data["winter_poem_played"], World.invariantCultureInfo);
-            TimeEvent.corridor_midera_came_music_played = Convert.ToBoolean(game_data["corridor_midera_came_music_played"], World.NUM);
+            TimeEvent.corridor_midera_came_music_played = Convert.ToBoolean(game_data["corridor_midera_came_music_played"], World.invariantCultureInfo);
             TimeEvent.zoomOutTutorialShown = Convert.ToBoolean(game_data["manual_zoom_out"], World.invariantCultureInfo);
-            TimeEvent.mideraRoarPlayed = Convert.ToBoolean(game_data["manual_zoom_out_on_midera"], World.NUM);
+            TimeEvent.mideraRoarPlayed = Convert.ToBoolean(game_data["manual_zoom_out_on_midera"], World.invariantCultureInfo);
             Diary.isEnabled = Convert.ToBoolean(game_data["diary_enabled"], World.invariantCultureInfo);
             Diary.totalPaperNum = System.Convert.ToInt32(game_data["diary_child_pages_count"], World.invariantCultureInfo);
 
-            EnemyCommon.evilProbabilityCurrent = Convert.ToSingle(game_data["evil_twin_probability"], World.NUM);
-            Midera.ENTER_ROOM_AFTER_COUNT = System.Convert.ToInt32(game_data["midera_appears_after_return_home_count"], World.NUM);
-            Midera.movementRate = System.Convert.ToSingle(game_data["midera_movement_rate"], World.NUM);
+            EnemyCommon.evilProbabilityCurrent = Convert.ToSingle(game_data["evil_twin_probability"], World.invariantCultureInfo);
+            Midera.ENTER_ROOM_AFTER_COUNT = System.Convert.ToInt32(game_data["midera_appears_after_return_home_count"], World.invariantCultureInfo);
+            Midera.movementRate = System.Convert.ToSingle(game_data["midera_movement_rate"], World.invariantCultureInfo);
 
             // timeline
             // convert string to array by comma separator and parse to array float
@@ -302,7 +302,7 @@ public class Autosave
             Timeline.CurrentIndex = Convert.ToInt32(game_data["hero_house_number"], World.invariantCultureInfo);
 
             // corridor params
-            Corridor.chance_to_return = Convert.ToSingle(game_data["portal_to_corridor_probability"], World.NUM);
+            Corridor.chance_to_return = Convert.ToSingle(game_data["portal_to_corridor_probability"], World.invariantCultureInfo);
             Corridor.ࡾ = Convert.ToSingle(game_data["corridor_sanity_damage_speed"], World.invariantCultureInfo);
 
             // forest params
@@ -311,8 +311,8 @@ public class Autosave
             // hero cycling parameters
             Dream.seenCount = Convert.ToInt32(game_data["seen_dreams_count"], World.invariantCultureInfo);
             Dream.indexList = Parsing.ConvertStringToListInt(game_data["unseen_dreams"]);
-            PoltergeistBase.forceCount = Convert.ToInt32(game_data["poltergeist_bump_count"], World.NUM);
-            EnemyBase.hero_search = Convert.ToInt32(game_data["hero_search_count"], World.NUM);
+            PoltergeistBase.forceCount = Convert.ToInt32(game_data["poltergeist_bump_count"], World.invariantCultureInfo);
+            EnemyBase.hero_search = Convert.ToInt32(game_data["hero_search_count"], World.invariantCultureInfo);
 
             // log
             World.logger.WriteLine("Level parameters were successfully loaded.");
@@ -332,8 +332,8 @@ public class Autosave
     {
         World.logger.WriteLine("Break the loading and return to the menu.");
         // Clears the load-in-progress flag before the menu is loaded.
-        World.LOAD_GAME_NOW = false;
-        World.SetTransparent(-1f);
+        World.housePreload = false;
+        World.Resume(-1f);
         World.DisplayMessageAndLoadMenu();
     }
 }

@@ -299,7 +299,7 @@ public class Console : MonoBehaviour
 	public void WriteLine(string logMessage, bool saveCommand = false)
 	{
 		if(!saveCommand)
-			logMessage = Mathf.Round(Time.realtimeSinceStartup).ToString(World.numberFormat) + " s : " + logMessage;
+			logMessage = Mathf.Round(Time.realtimeSinceStartup).ToString(World.invariantCultureInfo) + " s : " + logMessage;
 
 		if(!World.silentModeEnabled)
 		{
@@ -401,7 +401,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "lights")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in GAME statement.");
 				}
@@ -427,7 +427,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "break")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in HOUSE statement.");
 				}
@@ -458,7 +458,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "hud")
 			{
-				if((World.state != World.States.HOUSE) && (World.state != World.States.MAIN_MENU) && (World.state != World.States.DREAM))
+				if((World.gameState != World.States.HOUSE) && (World.gameState != World.States.MAIN_MENU) && (World.gameState != World.States.DREAM))
 				{
 					WriteLine("This command can be called only in MAIN_MENU, HOUSE or DREAM statement.");
 				}
@@ -472,7 +472,7 @@ public class Console : MonoBehaviour
 
 					if(arguments.Count == 1)
 					{
-						viewMode = System.Convert.ToInt32(arguments[0], World.numberFormat);
+						viewMode = System.Convert.ToInt32(arguments[0], World.invariantCultureInfo);
 
 						// Validated before any use; -1 remains possible only when no argument was
 						// given.
@@ -484,11 +484,11 @@ public class Console : MonoBehaviour
 						}
 					}
 
-					if(World.state == World.States.HOUSE)
+					if(World.gameState == World.States.HOUSE)
 					{
 						House.BackgroundObject.ChangeViewState(viewMode);
 					}
-					else if(World.state == World.States.MAIN_MENU)
+					else if(World.gameState == World.States.MAIN_MENU)
 					{
 						// Outside the house the mode only chooses on or off: 0 and the default -1
 						// both count as off.
@@ -501,7 +501,7 @@ public class Console : MonoBehaviour
 							MainMenu.MainMenuMono.ToggleLabel(false);
 						}
 					}
-					else if(World.state == World.States.DREAM)
+					else if(World.gameState == World.States.DREAM)
 					{
 						if(viewMode > 0)
 						{
@@ -527,15 +527,15 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "shake")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in HOUSE statement.");
 				}
 				else if(arguments.Count == 3 || arguments.Count == 5)
 				{
-					float t0 = System.Convert.ToSingle(arguments[0], World.numberFormat);
-					float a1 = System.Convert.ToSingle(arguments[1], World.numberFormat);
-					float t1 = System.Convert.ToSingle(arguments[2], World.numberFormat);
+					float t0 = System.Convert.ToSingle(arguments[0], World.invariantCultureInfo);
+					float a1 = System.Convert.ToSingle(arguments[1], World.invariantCultureInfo);
+					float t1 = System.Convert.ToSingle(arguments[2], World.invariantCultureInfo);
 
 					float a2 = 0.0f;
 					float t2 = 0.0f;
@@ -543,8 +543,8 @@ public class Console : MonoBehaviour
 					// With three arguments the second stage amplitude and time stay 0.
 					if(arguments.Count == 5)
 					{
-						a2 = System.Convert.ToSingle(arguments[3], World.numberFormat);
-						t2 = System.Convert.ToSingle(arguments[4], World.numberFormat);
+						a2 = System.Convert.ToSingle(arguments[3], World.invariantCultureInfo);
+						t2 = System.Convert.ToSingle(arguments[4], World.invariantCultureInfo);
 					}
 
 					World.gameCamera.SwitchOnShake(t0, a1, t1, a2, t2);
@@ -568,11 +568,11 @@ public class Console : MonoBehaviour
 					{
 						if(arguments[0] == "on" || arguments[0] == "1")
 						{
-							World.character.flyMode = true;
+							World.hero.flyMode = true;
 						}
 						else if(arguments[0] == "off" || arguments[0] == "0")
 						{
-							World.character.flyMode = false;
+							World.hero.flyMode = false;
 						}
 						else
 						{
@@ -581,10 +581,10 @@ public class Console : MonoBehaviour
 					}
 					else if(arguments.Count == 0)
 					{
-						World.character.flyMode = !World.character.flyMode;
+						World.hero.flyMode = !World.hero.flyMode;
 					}
 
-					if(World.character.flyMode)
+					if(World.hero.flyMode)
 						WriteLine("Hero became invisible.");
 					else
 						WriteLine("Hero became visible.");
@@ -592,7 +592,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "cup")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in HOUSE statement.");
 				}
@@ -607,7 +607,7 @@ public class Console : MonoBehaviour
 
 					if(arguments.Count >= 1)
 					{
-						zoomTime = System.Convert.ToSingle(arguments[0], World.numberFormat);
+						zoomTime = System.Convert.ToSingle(arguments[0], World.invariantCultureInfo);
 
 						if(zoomTime < 0f)
 						{
@@ -618,7 +618,7 @@ public class Console : MonoBehaviour
 
 					if(arguments.Count == 2)
 					{
-						followTime = System.Convert.ToSingle(arguments[1], World.numberFormat);
+						followTime = System.Convert.ToSingle(arguments[1], World.invariantCultureInfo);
 
 						if(followTime < 0f)
 						{
@@ -642,13 +642,13 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "lightning")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in HOUSE statement.");
 				}
 				else if(arguments.Count >= 1 && arguments.Count <= 3)
 				{
-					int lightningIndex = System.Convert.ToInt32(arguments[0], World.numberFormat);
+					int lightningIndex = System.Convert.ToInt32(arguments[0], World.invariantCultureInfo);
 					// Settings numbers are 1-based in the command, so valid values run from 1 to
 					// the list size.
 					if(lightningIndex <= 0 || lightningIndex > Lightning.frames.Count)
@@ -662,7 +662,7 @@ public class Console : MonoBehaviour
 
 					if(arguments.Count > 1)
 					{
-						roomIndex = System.Convert.ToInt32(arguments[1], World.numberFormat);
+						roomIndex = System.Convert.ToInt32(arguments[1], World.invariantCultureInfo);
 						if(roomIndex < 0)
 						{
 							WriteLine("Room number must be a positive value.");
@@ -690,7 +690,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "final")
 			{
-				if(World.state != World.States.HOUSE && World.state != World.States.MAIN_MENU && World.state != World.States.MOVIE)
+				if(World.gameState != World.States.HOUSE && World.gameState != World.States.MAIN_MENU && World.gameState != World.States.MOVIE)
 				{
 					WriteLine("This command can be called only in HOUSE, MAIN_MENU or MOVIE statements.");
 					return;
@@ -708,7 +708,7 @@ public class Console : MonoBehaviour
 				}
 				else if(arguments.Count == 1)
 				{
-					int finalIndex = System.Convert.ToInt32(arguments[0], World.numberFormat);
+					int finalIndex = System.Convert.ToInt32(arguments[0], World.invariantCultureInfo);
 					if(finalIndex < 0 || finalIndex > 2)
 					{
 						WriteLine("Final type can vary only from 0 to 2.");
@@ -729,7 +729,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "intro")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in HOUSE statement.");
 					return;
@@ -747,7 +747,7 @@ public class Console : MonoBehaviour
 				}
 				else if(arguments.Count == 1)
 				{
-					int introIndex = System.Convert.ToInt32(arguments[0], World.numberFormat);
+					int introIndex = System.Convert.ToInt32(arguments[0], World.invariantCultureInfo);
 					if(introIndex < 1 || introIndex > 2 )
 					{
 						WriteLine("Introduction type can vary only from 1 to 2.");
@@ -771,7 +771,7 @@ public class Console : MonoBehaviour
 
 			else if(command == "midera")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in HOUSE statement.");
 					return;
@@ -789,7 +789,7 @@ public class Console : MonoBehaviour
 				}
 				else if(arguments.Count == 1)
 				{
-					int mideraIndex = System.Convert.ToInt32(arguments[0], World.numberFormat);
+					int mideraIndex = System.Convert.ToInt32(arguments[0], World.invariantCultureInfo);
 					if(mideraIndex < 1 || mideraIndex > 2 )
 					{
 						WriteLine("Midera type can vary only from 1 to 2.");
@@ -805,7 +805,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "dream")
 			{
-				if(World.state != World.States.HOUSE && World.state != World.States.CORRIDOR && World.state != World.States.FOREST)
+				if(World.gameState != World.States.HOUSE && World.gameState != World.States.CORRIDOR && World.gameState != World.States.FOREST)
 				{
 					WriteLine("This command can be called only in HOUSE, CORRIDOR or FOREST statements.");
 					return;
@@ -828,7 +828,7 @@ public class Console : MonoBehaviour
 				}
 				else if(arguments.Count == 1)
 				{
-					count = System.Convert.ToInt32(arguments[0], World.numberFormat);
+					count = System.Convert.ToInt32(arguments[0], World.invariantCultureInfo);
 					if(count < 1 || count > Dream.dreamsCount)
 					{
 						WriteLine("Dream type can vary only from 1 to 8.");
@@ -848,7 +848,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "ptg")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in HOUSE statement.");
 					return;
@@ -879,7 +879,7 @@ public class Console : MonoBehaviour
 				}
 				else if(arguments.Count == 1)
 				{
-					int count = System.Convert.ToInt32(arguments[0], World.numberFormat);
+					int count = System.Convert.ToInt32(arguments[0], World.invariantCultureInfo);
 					if(count < 1 || count > 13)
 					{
 						WriteLine("Poltergeist type can vary only from 1 to 13.");
@@ -1037,7 +1037,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "ptgroom")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in HOUSE statement.");
 					return;
@@ -1063,7 +1063,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "diary")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in HOUSE statement.");
 					return;
@@ -1086,7 +1086,7 @@ public class Console : MonoBehaviour
 			}
 			else if(command == "dawn")
 			{
-				if(World.state != World.States.HOUSE)
+				if(World.gameState != World.States.HOUSE)
 				{
 					WriteLine("This command can be called only in HOUSE statement.");
 					return;
@@ -1118,7 +1118,7 @@ public class Console : MonoBehaviour
 				}
 				else
 				{
-					curFPS = System.Convert.ToInt32(arguments[0], World.numberFormat);
+					curFPS = System.Convert.ToInt32(arguments[0], World.invariantCultureInfo);
 				}
 
 				// A non-zero value makes game time step as if at that fixed framerate regardless

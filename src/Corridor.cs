@@ -74,32 +74,32 @@ public class Corridor
 
     public static void ࠕ()
     {
-      doorsFrequency = Convert.ToInt32(World.rv["doorsFrequenty"], World.ࢰ);
-      doorsDistance = Convert.ToSingle(World.rv["doorsDistance"], World.ࢰ);
-      doorsInterval = Convert.ToSingle(World.rv["doorsInterval"], World.ࢰ);
+      doorsFrequency = Convert.ToInt32(World.settings["doorsFrequenty"], World.invariantCultureInfo);
+      doorsDistance = Convert.ToSingle(World.settings["doorsDistance"], World.invariantCultureInfo);
+      doorsInterval = Convert.ToSingle(World.settings["doorsInterval"], World.invariantCultureInfo);
       halfDoorsDistance = doorsDistance / 2f;
       // Config values are percentages, and dividing by 100 maps them to 0..1. Example: 25 becomes
       // 0.25.
-      atn = Convert.ToSingle(World.rv["portalToCorridorProbabilityBegin"], World.ࢰ) / 100f;
-      ato = Convert.ToSingle(World.rv["portalToCorridorProbabilityEnd"], World.ࢰ) / 100f;
-      atp = Convert.ToInt32(World.rv["portalToCorridorProbabilityCount"], World.ࢰ);
-      houseProbability = Convert.ToSingle(World.rv["corridorToHouseProbability"], World.ࢰ) / 100f;
-      corridorDreamProbability = Convert.ToSingle(World.rv["corridorDreamProbability"], World.ࢰ) / 100f;
-      doorDreamProbability = Convert.ToSingle(World.rv["doorDreamProbability"], World.ࢰ) / 100f;
-      sanityDamageSpeedBegin = Convert.ToSingle(World.rv["corridorSanityDamageSpeedBegin"], World.ࢰ);
-      sanityDamageSpeedEnd = Convert.ToSingle(World.rv["corridorSanityDamageSpeedEnd"], World.ࢰ);
-      sanityDamageSpeedCount = Convert.ToInt32(World.rv["corridorSanityDamageSpeedCount"], World.ࢰ);
-      poltergeistsFrequency = Convert.ToInt32(World.rv["corridorPoltergeistsFrequenty"], World.ࢰ);
-      poltergeistsDistance = Convert.ToSingle(World.rv["corridorPoltergeistsDistance"], World.ࢰ);
-      poltergeistsInterval = Convert.ToSingle(World.rv["corridorPoltergeistsInterval"], World.ࢰ);
+      atn = Convert.ToSingle(World.settings["portalToCorridorProbabilityBegin"], World.invariantCultureInfo) / 100f;
+      ato = Convert.ToSingle(World.settings["portalToCorridorProbabilityEnd"], World.invariantCultureInfo) / 100f;
+      atp = Convert.ToInt32(World.settings["portalToCorridorProbabilityCount"], World.invariantCultureInfo);
+      houseProbability = Convert.ToSingle(World.settings["corridorToHouseProbability"], World.invariantCultureInfo) / 100f;
+      corridorDreamProbability = Convert.ToSingle(World.settings["corridorDreamProbability"], World.invariantCultureInfo) / 100f;
+      doorDreamProbability = Convert.ToSingle(World.settings["doorDreamProbability"], World.invariantCultureInfo) / 100f;
+      sanityDamageSpeedBegin = Convert.ToSingle(World.settings["corridorSanityDamageSpeedBegin"], World.invariantCultureInfo);
+      sanityDamageSpeedEnd = Convert.ToSingle(World.settings["corridorSanityDamageSpeedEnd"], World.invariantCultureInfo);
+      sanityDamageSpeedCount = Convert.ToInt32(World.settings["corridorSanityDamageSpeedCount"], World.invariantCultureInfo);
+      poltergeistsFrequency = Convert.ToInt32(World.settings["corridorPoltergeistsFrequenty"], World.invariantCultureInfo);
+      poltergeistsDistance = Convert.ToSingle(World.settings["corridorPoltergeistsDistance"], World.invariantCultureInfo);
+      poltergeistsInterval = Convert.ToSingle(World.settings["corridorPoltergeistsInterval"], World.invariantCultureInfo);
       halfPoltergeistsDistance = poltergeistsDistance / 2f;
       halfPoltergeistsInterval = poltergeistsInterval / 2f;
-      poltergeistFadeTime = Convert.ToSingle(World.rv["corridorPoltergeistDefaultFadeTime"], World.ࢰ);
-      poltergeistHeroFadeTime = Convert.ToSingle(World.rv["corridorPoltergeistHeroFadeTime"], World.ࢰ);
-      poltergeistHeroMovementCheckTime = Convert.ToSingle(World.rv["corridorPoltergeistHeroMovementCheckTime"], World.ࢰ);
-      poltergeistLifeTime = Convert.ToSingle(World.rv["corridorPoltergeistLifeTime"], World.ࢰ);
-      poltergeistSleepTime = Convert.ToSingle(World.rv["corridorPoltergeistSleepTime"], World.ࢰ);
-      poltergeistSanityDamage = Convert.ToSingle(World.rv["corridorPoltergeistSanityDamage"], World.ࢰ);
+      poltergeistFadeTime = Convert.ToSingle(World.settings["corridorPoltergeistDefaultFadeTime"], World.invariantCultureInfo);
+      poltergeistHeroFadeTime = Convert.ToSingle(World.settings["corridorPoltergeistHeroFadeTime"], World.invariantCultureInfo);
+      poltergeistHeroMovementCheckTime = Convert.ToSingle(World.settings["corridorPoltergeistHeroMovementCheckTime"], World.invariantCultureInfo);
+      poltergeistLifeTime = Convert.ToSingle(World.settings["corridorPoltergeistLifeTime"], World.invariantCultureInfo);
+      poltergeistSleepTime = Convert.ToSingle(World.settings["corridorPoltergeistSleepTime"], World.invariantCultureInfo);
+      poltergeistSanityDamage = Convert.ToSingle(World.settings["corridorPoltergeistSanityDamage"], World.invariantCultureInfo);
       // When World.ࡨ is set, these overrides replace the config values. They must come after the
       // reads above.
       if (World.ࡨ)
@@ -118,7 +118,7 @@ public class Corridor
 
     public static void aub()
     {
-      World.rx = World.States.CORRIDOR;
+      World.gameState = World.States.CORRIDOR;
       House.PreClean(false);
       if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
       {
@@ -142,7 +142,7 @@ public class Corridor
       // entry.
       if (!TimeEvent.corridor_midera_came_music_played && House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
       {
-        SoundPlayDestroy soundPlayDestroy = World.ࠔ.gameObject.AddComponent<SoundPlayDestroy>();
+        SoundPlayDestroy soundPlayDestroy = World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
         soundPlayDestroy.ࢋ = Sounds.sounds["corridor_midera_came"];
         Sounds.musicAudioSource = soundPlayDestroy.ࢆ;
         Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
@@ -188,13 +188,13 @@ public class Corridor
       if (Random.value <= corridorDreamProbability)
       {
         Corridor.dreamEnabled = true;
-        if (World.ࢿ)
+        if (World.debugMode)
           World.logger.WriteLine("Dream is enabled.", false);
       }
       else
       {
         Corridor.dreamEnabled = false;
-        if (World.ࢿ)
+        if (World.debugMode)
           World.logger.WriteLine("Dream is disabled.", false);
       }
       GenerateDoors(Corridor.corridorNumber);
@@ -259,7 +259,7 @@ public class Corridor
           // Sounds.musicAudioSource.
           if (!TimeEvent.progressFlag2 && Sounds.musicAudioSource == null)
           {
-            SoundPlayDestroy soundPlayDestroy = World.ࠔ.gameObject.AddComponent<SoundPlayDestroy>();
+            SoundPlayDestroy soundPlayDestroy = World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
             soundPlayDestroy.ࢋ = Sounds.getRandomSound("winter_poem_" + World.buildVersion, null, null);
             Sounds.musicAudioSource = soundPlayDestroy.ࢆ;
             Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
@@ -330,7 +330,7 @@ public class Corridor
       Corridor.currentDoorPath = Corridor.GetDoorPath();
       if (Corridor.ࠃ)
       {
-        World.sn.zl(Corridor.ࡾ * Time.deltaTime, Corridor.atb, false);
+        World.hero.zl(Corridor.ࡾ * Time.deltaTime, Corridor.atb, false);
         if (Corridor.poltergeists.Count > 0)
         {
           Corridor.UpdatePoltergeistObjects();
@@ -427,7 +427,7 @@ public class Corridor
         GeneratePoltergeists(Corridor.corridorNumber);
       Corridor.levels[Corridor.currentLevel].Show();
       World.gameCamera.isMovementForTutorialLocked = false;
-      World.rx = World.States.CORRIDOR;
+      World.gameState = World.States.CORRIDOR;
     }
 
     private static void GenerateDoors(int number)
@@ -589,15 +589,15 @@ public class Corridor
 
       public CorridorLevel(int level)
       {
-        this.firstSegment = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + level.ToString(World.ࢰ)), new Vector3(0.0f, 0.0f, 0.0f), World.so) as GameObject;
-        this.secondSegment = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + level.ToString(World.ࢰ)), new Vector3(12f, 0.0f, 0.0f), World.so) as GameObject;
+        this.firstSegment = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + level.ToString(World.invariantCultureInfo)), new Vector3(0.0f, 0.0f, 0.0f), World.identity) as GameObject;
+        this.secondSegment = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + level.ToString(World.invariantCultureInfo)), new Vector3(12f, 0.0f, 0.0f), World.identity) as GameObject;
         this.firstSegment.renderer.castShadows = false;
         this.secondSegment.renderer.castShadows = false;
-        this.firstSegment.name = "corridor_" + level.ToString(World.ࢰ) + "_1";
-        this.secondSegment.name = "corridor_" + level.ToString(World.ࢰ) + "_2";
+        this.firstSegment.name = "corridor_" + level.ToString(World.invariantCultureInfo) + "_1";
+        this.secondSegment.name = "corridor_" + level.ToString(World.invariantCultureInfo) + "_2";
         this.firstTransform = this.firstSegment.transform;
         this.secondTransform = this.secondSegment.transform;
-        GameObject levelObject = new GameObject("Level" + level.ToString(World.ࢰ));
+        GameObject levelObject = new GameObject("Level" + level.ToString(World.invariantCultureInfo));
         Transform transform = levelObject.transform;
         transform.parent = Corridor.root;
         this.firstTransform.parent = transform;
@@ -609,12 +609,12 @@ public class Corridor
           active = true;
         this.firstSegment.SetActive(active);
         this.secondSegment.SetActive(active);
-        this.closedDoor = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/doorway_corridor" + level.ToString(World.ࢰ)), new Vector3(0.0f, 0.0f, 0.0f), World.so) as GameObject;
-        this.openedDoor = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/doorway_corridor" + level.ToString(World.ࢰ) + "_open"), new Vector3(0.0f, 0.0f, 0.0f), World.so) as GameObject;
+        this.closedDoor = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/doorway_corridor" + level.ToString(World.invariantCultureInfo)), new Vector3(0.0f, 0.0f, 0.0f), World.identity) as GameObject;
+        this.openedDoor = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/doorway_corridor" + level.ToString(World.invariantCultureInfo) + "_open"), new Vector3(0.0f, 0.0f, 0.0f), World.identity) as GameObject;
         this.closedDoor.renderer.castShadows = false;
         this.openedDoor.renderer.castShadows = false;
-        this.closedDoor.name = "door_" + level.ToString(World.ࢰ) + "_closed";
-        this.openedDoor.name = "door_" + level.ToString(World.ࢰ) + "_opened";
+        this.closedDoor.name = "door_" + level.ToString(World.invariantCultureInfo) + "_closed";
+        this.openedDoor.name = "door_" + level.ToString(World.invariantCultureInfo) + "_opened";
         this.closedDoor.transform.parent = transform;
         this.openedDoor.transform.parent = transform;
         // The door models are inactive templates. SpawnDoor clones them and activates the clone.
@@ -687,7 +687,7 @@ public class Corridor
           return;
         // Corridor doors use the closed doorway model. Dream and house doors use the opened one.
         GameObject original = this.path == Corridor.DoorPaths.CORRIDOR ? Corridor.levels[level].closedDoor : Corridor.levels[level].openedDoor;
-        this.item.instance = UnityEngine.Object.Instantiate(original, new Vector3(this.position, 0.0f, 0.0f), World.so) as GameObject;
+        this.item.instance = UnityEngine.Object.Instantiate(original, new Vector3(this.position, 0.0f, 0.0f), World.identity) as GameObject;
         this.item.instance.transform.parent = Corridor.levels[level].firstTransform.parent;
         this.item.instance.SetActive(true);
         this.item.selection = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/doorway_corridor_sel"), new Vector3(this.position, 0.0f, 0.0f), Quaternion.AngleAxis(180f, new Vector3(0.0f, 1f, 0.0f))) as GameObject;
@@ -721,9 +721,9 @@ public class Corridor
         if (!(this.item.instance == null))
           return;
         CorridorPoltergeist poltergeist = Corridor.poltergeists[this.item.poltergeistIndex];
-        GameObject gameObject = UnityEngine.Object.Instantiate(poltergeist.original, new Vector3(this.position, 0.0f, PoltergeistBase.rareLightningDistance), World.so) as GameObject;
+        GameObject gameObject = UnityEngine.Object.Instantiate(poltergeist.original, new Vector3(this.position, 0.0f, PoltergeistBase.rareLightningDistance), World.identity) as GameObject;
         gameObject.SetActive(true);
-        gameObject.name = level.ToString(World.ࢰ) + "_" + Corridor.poltergeists[this.item.poltergeistIndex].key;
+        gameObject.name = level.ToString(World.invariantCultureInfo) + "_" + Corridor.poltergeists[this.item.poltergeistIndex].key;
         this.item = new Corridor.CorridorObject(gameObject, this.item.poltergeistIndex, level);
         // The range is recomputed from the same radius. The index is unchanged by the rebuild
         // above.
@@ -776,7 +776,7 @@ public class Corridor
       {
         // Templates are instantiated once and kept inactive under Originals. Spawned poltergeists
         // clone these and are activated explicitly.
-        this.original = UnityEngine.Object.Instantiate(Resources.Load("Poltergeists/" + path), new Vector3(0.0f, 0.0f, 0.0f), World.so) as GameObject;
+        this.original = UnityEngine.Object.Instantiate(Resources.Load("Poltergeists/" + path), new Vector3(0.0f, 0.0f, 0.0f), World.identity) as GameObject;
         this.original.transform.parent = Corridor.originals;
         this.original.SetActive(false);
         this.key = key;

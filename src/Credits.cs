@@ -42,7 +42,7 @@ public class Credits : GUIBase
 
             if (tag == string.Empty)
             {
-                height = World.stylesPrestored[World.Styles.CREDITS].style.CalcSize(new GUIContent(name)).y;
+                height = World.styles[World.Styles.CREDITS].style.CalcSize(new GUIContent(name)).y;
                 width = 0;
                 tex = null;
                 x = 0;
@@ -90,7 +90,7 @@ public class Credits : GUIBase
 
             if (tex == null)
             {
-                height = World.stylesPrestored[World.Styles.CREDITS].style.CalcSize(new GUIContent(name)).y;
+                height = World.styles[World.Styles.CREDITS].style.CalcSize(new GUIContent(name)).y;
             }
             else
             {
@@ -114,7 +114,7 @@ public class Credits : GUIBase
     public static void InitStatic()
     {
         lines = Parsing.SplitString(Forest.PLEDGERS_STRINGS["list"]);
-        World.stylesPrestored[World.Styles.CREDITS].ApplyFontSizeByStep();
+        World.styles[World.Styles.CREDITS].SetStyleStates();
     }
 
     void Awake()
@@ -209,7 +209,7 @@ public class Credits : GUIBase
 
     override protected void Initialize()
     {
-        World.stylesPrestored[World.Styles.CREDITS].ApplyFontSizeByStep();
+        World.styles[World.Styles.CREDITS].SetStyleStates();
 
         this.TL = GUIBase.coef * Credits.Width;
         this.BR = GUIBase.halfScreenWidth - TL / 2.0f;
@@ -236,7 +236,7 @@ public class Credits : GUIBase
                 var item = this.items[i];
                 if (item.tex == null)
                 {
-                    GUI.Label(new Rect(Screen.width / 40, this.items[i].pos, this.TL, Screen.height), this.items[i].name, World.stylesPrestored[World.Styles.CREDITS].style);
+                    GUI.Label(new Rect(Screen.width / 40, this.items[i].pos, this.TL, Screen.height), this.items[i].name, World.styles[World.Styles.CREDITS].style);
                 }
                 else
                 {
@@ -246,7 +246,7 @@ public class Credits : GUIBase
 
             if (this.tcur > 20.0f && this.tcur < 35.0f)
             {
-                DrawLabel(new Rect(0, Screen.height - World.stylesPrestored[World.Styles.TUTORIAL].style.fontSize * 2, Screen.width, Screen.height), "[press space]", World.Styles.TUTORIAL);
+                DrawLabel(new Rect(0, Screen.height - World.styles[World.Styles.TUTORIAL].style.fontSize * 2, Screen.width, Screen.height), "[press space]", World.Styles.TUTORIAL);
             }
         }
 
@@ -300,14 +300,14 @@ public class Credits : GUIBase
         top = 434 * k;
         width = 610 * k;
         height = 200 * k;
-        GUI.Label(new Rect(left, top, width, height), prop1, World.stylesPrestored[World.Styles.CREDITS_TREE_NAME].style);
+        GUI.Label(new Rect(left, top, width, height), prop1, World.styles[World.Styles.CREDITS_TREE_NAME].style);
 
         left = Screen.width / 2 - 185 * k;
         top = 534 * k;
         width = 410 * k;
         height = 410 * k;
         var text = prop2 + "\n" + prop3;
-        GUI.Label(new Rect(left, top, width, height), text, World.stylesPrestored[World.Styles.CREDITS_TREE].style);
+        GUI.Label(new Rect(left, top, width, height), text, World.styles[World.Styles.CREDITS_TREE].style);
 
         // Resets the GUI tint so later GUI code is not drawn with the page alpha.
         GUI.color = new Color(1.0f, 1.0f, 1.0f, 1.0f);

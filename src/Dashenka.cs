@@ -46,16 +46,16 @@ public class Dashenka : Personage
     Dictionary<string, string> tempParams = 
       new Dictionary<string, string>();
     
-    World.CommonLoader("poltergeists/dashenka", tempParams, string.Empty, false);
+    World.ReadFile("poltergeists/dashenka", tempParams, string.Empty, false);
     
-    showingTimeMin = Convert.ToSingle(tempParams["dashenkaStartTimeMin"], World.Format);
-    showingTimeMax = Convert.ToSingle(tempParams["dashenkaStartTimeMax"], World.Format);
-    showFaceTimeMax = Convert.ToSingle(tempParams["dashenkaActionTime"], World.Format);
+    showingTimeMin = Convert.ToSingle(tempParams["dashenkaStartTimeMin"], World.invariantCultureInfo);
+    showingTimeMax = Convert.ToSingle(tempParams["dashenkaStartTimeMax"], World.invariantCultureInfo);
+    showFaceTimeMax = Convert.ToSingle(tempParams["dashenkaActionTime"], World.invariantCultureInfo);
     // Stored as a fraction, e.g. 25 in data gives 0.25.
-    showFaceProbability = Convert.ToSingle(tempParams["dashenkaShowFaceProbability"], World.Format) / 100f;
-    showFaceTime = Convert.ToSingle(tempParams["dashenkaShowFaceTime"], World.Format);
-    sleepTimeMin = Convert.ToSingle(tempParams["dashenkaSleepTimeMin"], World.Format);
-    sleepTimeMax = Convert.ToSingle(tempParams["dashenkaSleepTimeMax"], World.Format);
+    showFaceProbability = Convert.ToSingle(tempParams["dashenkaShowFaceProbability"], World.invariantCultureInfo) / 100f;
+    showFaceTime = Convert.ToSingle(tempParams["dashenkaShowFaceTime"], World.invariantCultureInfo);
+    sleepTimeMin = Convert.ToSingle(tempParams["dashenkaSleepTimeMin"], World.invariantCultureInfo);
+    sleepTimeMax = Convert.ToSingle(tempParams["dashenkaSleepTimeMax"], World.invariantCultureInfo);
     
     if (World.ForFootage)
     {
@@ -98,7 +98,7 @@ public class Dashenka : Personage
     //Instantiate prefab >> put on scene >> get script
     GameObject dashenkaObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["dashenka"],
                                                                Vector3.zero,
-                                                               World.noRotation)
+                                                               World.identity)
                                                                as GameObject;
     dashenkaObject.transform.parent = House.tEnvironment;
     dashenkaObject.name = "dashenka";
@@ -229,7 +229,7 @@ public class Dashenka : Personage
     Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
     gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
 
-    if (World.DebugMode)
+    if (World.debugMode)
     {
       World.logger.WriteLine(name.ToUpper() + " appeared in room " +
                          CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);

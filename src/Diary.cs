@@ -77,12 +77,12 @@ public class Diary : MonoBehaviour
     }
 
     /// <summary>
-    /// Opens the diary page for key. Returns false without any state change if World.paper has no
+    /// Opens the diary page for key. Returns false without any state change if World.texts has no
     /// such key.
     /// </summary>
     public static bool ࡎ(string key, ScreenDarken.Actions nextAction = ScreenDarken.Actions.NONE)
     {
-        if (World.paper.ContainsKey(key))
+        if (World.texts.ContainsKey(key))
         {
             // Only child_page entries count toward the page achievements. child_page_end entries
             // are excluded. The counter is not guarded against opening the same page twice.
@@ -112,11 +112,11 @@ public class Diary : MonoBehaviour
             if (_nextAction == ScreenDarken.Actions.NEXT_LEVEL_TIMELINE)
             {
                 World.gameCamera.AssignForBlackBackground(false);
-                World.DisableFlashlight(false);
+                World.Pause(false);
             }
             else
             {
-                World.DisableFlashlight(true);
+                World.Pause(true);
             }
 
             gameObject = new GameObject("Diary");
@@ -140,7 +140,7 @@ public class Diary : MonoBehaviour
     public void ShowPaper(string key)
     {
         World.logger.WriteLine("Show diary entry '" + key + "'.");
-        paper = World.paper[key];
+        paper = World.texts[key];
     }
 
     /// <summary>
@@ -163,7 +163,7 @@ public class Diary : MonoBehaviour
             House.BackgroundObject.TransitionToHouse(false);
             // Clears held input so the closing press is not also read as gameplay input.
             Input.ResetInputAxes();
-            World.WeaponUnsholdLong(-1);
+            World.Resume(-1);
             World.gameState = World.States.HOUSE;
             // The closing phrase is skipped for child pages on timeline 1 only.
             if (House.level != 1 || !_key.StartsWith("child_page"))

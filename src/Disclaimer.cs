@@ -47,7 +47,7 @@ public class Disclaimer : GUIBase {
 		labelStyle.SetStyleStates ();
 
 		textWidth = ConstScreenWidth * labelWidth;
-		textHeight = World.styles [World.Styles.DISCLAIMER].label.CalcHeight (new GUIContent (text), textWidth);
+		textHeight = World.styles [World.Styles.DISCLAIMER].style.CalcHeight (new GUIContent (text), textWidth);
 
 		posX = halfScreenWidth - textWidth / 2f;
 		posY = halfScreenHeight - textHeight / 2f;
@@ -79,7 +79,7 @@ public class Disclaimer : GUIBase {
 	#region gui
 
 	void OnGUI () {
-		GUI.Label (new Rect (posX, posY, textWidth, textHeight), text, World.styles [World.Styles.DISCLAIMER].label);
+		GUI.Label (new Rect (posX, posY, textWidth, textHeight), text, World.styles [World.Styles.DISCLAIMER].style);
 	}
 
 	public static void Show (string key) {

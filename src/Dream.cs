@@ -266,7 +266,7 @@ public class Dream : BehaviourBase{
 		// Pausing or leaving the DREAM state freezes every timer below, including the music
 		// countdown that ends the dream.
 		if(World.logger.enabled){return;}
-		if(World.curState != World.States.DREAM){return;}
+		if(World.gameState != World.States.DREAM){return;}
 
 		if(dreamState == States.INTRO){
 			INTRO();
@@ -370,7 +370,7 @@ public class Dream : BehaviourBase{
 			temp_z = -.5f;
 		}
 
-        GameObject temp_obj = UnityEngine.Object.Instantiate(Resources.Load("Dreams/House/dom_cloud" + _house_prevSingle.ToString(World.culture)), new Vector3(10, temp_y, temp_z), World.rotation) as GameObject;
+        GameObject temp_obj = UnityEngine.Object.Instantiate(Resources.Load("Dreams/House/dom_cloud" + _house_prevSingle.ToString(World.invariantCultureInfo)), new Vector3(10, temp_y, temp_z), World.identity) as GameObject;
 
 		temp_obj.transform.parent = _dreamImageTransform;
 		InterpolatedMove temp_script = temp_obj.AddComponent<InterpolatedMove>();
@@ -396,7 +396,7 @@ public class Dream : BehaviourBase{
 		float shift_y = -495.5f;
 		float temp_scale = UnityEngine.Random.Range(ANIMALS_SIZE_MIN, 1);
 
-        GameObject temp_obj = UnityEngine.Object.Instantiate(Resources.Load("Dreams/House/dom_leaf" + _house_prevPlace.ToString(World.culture)), new Vector3(temp_x, shift_y, HOUSE_LEAF_Z), World.rotation) as GameObject;
+        GameObject temp_obj = UnityEngine.Object.Instantiate(Resources.Load("Dreams/House/dom_leaf" + _house_prevPlace.ToString(World.invariantCultureInfo)), new Vector3(temp_x, shift_y, HOUSE_LEAF_Z), World.identity) as GameObject;
 		
 		Transform temp_tr = temp_obj.transform;
 		temp_tr.parent = _dreamImageTransform;
@@ -565,7 +565,7 @@ public class Dream : BehaviourBase{
 		}else if(prevState == World.States.FOREST){
 			Forest.HUD_CONTROLLER.viewState = HUD.ViewTypes.NOTHING;
 		}
-        World.curState = World.States.DREAM;
+        World.gameState = World.States.DREAM;
 
 		// Without an explicit index, a dream is drawn from the unseen pool and removed, so no
 		// dream repeats until all dreamsCount have played; when the pool empties it is refilled
@@ -600,19 +600,19 @@ public class Dream : BehaviourBase{
 	// instructions for Dream closing
 	public static void StopDream(){
 		World.logger.WriteLine("Stop DREAM.");
-		World.curState = prevState;
+		World.gameState = prevState;
 
 		// Each previous scene gets its own map filter back; the corridor also gets its music
 		// theme, since Start replaced the background music with the music box.
-		if(World.curState == World.States.CORRIDOR){
+		if(World.gameState == World.States.CORRIDOR){
 			Corridor.atb.viewState = HUD.ViewTypes.ALL;
 			World.hero.IsActiveMouseDown = false;
 			World.gameCamera.AssignForCorridor();
 			Corridor.PlayMusicTheme();
-		}else if(World.curState == World.States.FOREST){
+		}else if(World.gameState == World.States.FOREST){
 			Forest.HUD_CONTROLLER.viewState = HUD.ViewTypes.ALL;
 			World.gameCamera.AssignForForest();
-		}else if(World.curState == World.States.HOUSE){
+		}else if(World.gameState == World.States.HOUSE){
 			House.BackgroundObject.viewState = HUD.ViewTypes.ALL;
 			World.gameCamera.AssignForHouse();
 		}
@@ -621,7 +621,7 @@ public class Dream : BehaviourBase{
 		UnityEngine.Object.Destroy(dreamManager.gameObject);
 		World.gameCamera.isShakeOn = false;
 		if(World.debugMode){
-			World.logger.WriteLine("Hero has seen " + seenCount.ToString(World.culture) + " dreams. Unseen dreams count is " + indexList.Count.ToString(World.culture) + ".");
+			World.logger.WriteLine("Hero has seen " + seenCount.ToString(World.invariantCultureInfo) + " dreams. Unseen dreams count is " + indexList.Count.ToString(World.invariantCultureInfo) + ".");
 		}
 	}
 

@@ -165,13 +165,13 @@ public class EnemyCommon
         probability[1] = 0.95f;
 
         // The config values are percentages. A config value of 30 becomes 0.30. Parsing uses
-        // World.numberFormat, so the decimal separator does not depend on the machine's locale.
-        evilProbabilityBegin = Convert.ToSingle(World.config["evilTwinProbabilityBegin"], World.numberFormat) / 100;
-        evilProbabilityEnd = Convert.ToSingle(World.config["evilTwinProbabilityEnd"], World.numberFormat) / 100;
-        evilProbabilityCount = Convert.ToInt32(World.config["evilTwinProbabilityCount"], World.numberFormat);
+        // World.invariantCultureInfo, so the decimal separator does not depend on the machine's locale.
+        evilProbabilityBegin = Convert.ToSingle(World.settings["evilTwinProbabilityBegin"], World.invariantCultureInfo) / 100;
+        evilProbabilityEnd = Convert.ToSingle(World.settings["evilTwinProbabilityEnd"], World.invariantCultureInfo) / 100;
+        evilProbabilityCount = Convert.ToInt32(World.settings["evilTwinProbabilityCount"], World.invariantCultureInfo);
         // House.StartLevel sets enemyMoveSpeed between these two by the dream number.
-        enemyMinMoveSpeed = Convert.ToSingle(World.config["enemyMinMoveSpeed"], World.numberFormat);
-        enemyMaxMoveSpeed = Convert.ToSingle(World.config["enemyMaxMoveSpeed"], World.numberFormat);
+        enemyMinMoveSpeed = Convert.ToSingle(World.settings["enemyMinMoveSpeed"], World.invariantCultureInfo);
+        enemyMaxMoveSpeed = Convert.ToSingle(World.settings["enemyMaxMoveSpeed"], World.invariantCultureInfo);
     }
 
     /// <summary>

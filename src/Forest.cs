@@ -309,7 +309,7 @@ public class Forest
 		
 		//Pledgers - names on trees
 		PLEDGERS_STRINGS = new Dictionary<string, string>();
-		World.LOAD_STRINGS("pledgers", PLEDGERS_STRINGS, string.Empty, false);
+		World.ReadFile("pledgers", PLEDGERS_STRINGS, string.Empty, false);
 		PLEDGERS_TREES = Parsing.SplitLines(PLEDGERS_STRINGS["trees"].Trim());
 		// The last entry is trimmed again so that a trailing newline does not end up inside the
 		// final name.
@@ -330,39 +330,39 @@ public class Forest
 		Credits.InitStatic();
 		
 		//Settings: environment
-		DAMAGE_SPEED_BEGIN = Convert.ToSingle(World.SETTINGS["forestSanityDamageSpeedBegin"], World.CULTURE);
-		DAMAGE_SPEED_END = Convert.ToSingle(World.SETTINGS["forestSanityDamageSpeedEnd"], World.CULTURE);
-		DAMAGE_SPEED_DAYS = Convert.ToInt32(World.SETTINGS["forestSanityDamageSpeedCount"], World.CULTURE);
+		DAMAGE_SPEED_BEGIN = Convert.ToSingle(World.settings["forestSanityDamageSpeedBegin"], World.invariantCultureInfo);
+		DAMAGE_SPEED_END = Convert.ToSingle(World.settings["forestSanityDamageSpeedEnd"], World.invariantCultureInfo);
+		DAMAGE_SPEED_DAYS = Convert.ToInt32(World.settings["forestSanityDamageSpeedCount"], World.invariantCultureInfo);
 
 		//Settings: houses
-		HOUSES_FREQUENTY = Convert.ToInt32(World.SETTINGS["housesFrequenty"], World.CULTURE);
-		HOUSES_DISTANCE = Convert.ToSingle(World.SETTINGS["housesDistance"], World.CULTURE);
-		HOUSES_INTERVAL = Convert.ToSingle(World.SETTINGS["housesInterval"], World.CULTURE);
+		HOUSES_FREQUENTY = Convert.ToInt32(World.settings["housesFrequenty"], World.invariantCultureInfo);
+		HOUSES_DISTANCE = Convert.ToSingle(World.settings["housesDistance"], World.invariantCultureInfo);
+		HOUSES_INTERVAL = Convert.ToSingle(World.settings["housesInterval"], World.invariantCultureInfo);
 		HOUSES_HALF_DISTANCE = HOUSES_DISTANCE / 2f;
 		
 		//Settings: girls
-		GIRLS_FREQUENTY = Convert.ToInt32(World.SETTINGS["girlsFrequenty"], World.CULTURE);
-		GIRLS_DISTANCE = Convert.ToSingle(World.SETTINGS["girlsDistance"], World.CULTURE);
-		GIRLS_INTERVAL = Convert.ToSingle(World.SETTINGS["girlsInterval"], World.CULTURE);
+		GIRLS_FREQUENTY = Convert.ToInt32(World.settings["girlsFrequenty"], World.invariantCultureInfo);
+		GIRLS_DISTANCE = Convert.ToSingle(World.settings["girlsDistance"], World.invariantCultureInfo);
+		GIRLS_INTERVAL = Convert.ToSingle(World.settings["girlsInterval"], World.invariantCultureInfo);
 		GIRLS_HALF_DISTANCE = GIRLS_DISTANCE / 2f;
 		
 		//Settings: dreams probability
-		FOREST_DREAM_PROBABILITY = Convert.ToSingle(World.SETTINGS["forestDreamProbability"], World.CULTURE) / 100f;
-		GIRL_DREAM_PROBABILITY = Convert.ToSingle(World.SETTINGS["girlDreamProbability"], World.CULTURE) / 100f;
+		FOREST_DREAM_PROBABILITY = Convert.ToSingle(World.settings["forestDreamProbability"], World.invariantCultureInfo) / 100f;
+		GIRL_DREAM_PROBABILITY = Convert.ToSingle(World.settings["girlDreamProbability"], World.invariantCultureInfo) / 100f;
 		
 		//Settings: POLTERGEISTS placing
-		POLTERGEISTS_FREQUENTY = Convert.ToInt32(World.SETTINGS["forestPoltergeistsFrequenty"], World.CULTURE);
-		POLTERGEISTS_DISTANCE = Convert.ToSingle(World.SETTINGS["forestPoltergeistsDistance"], World.CULTURE);
-		POLTERGEISTS_INTERVAL = Convert.ToSingle(World.SETTINGS["forestPoltergeistsInterval"], World.CULTURE);
+		POLTERGEISTS_FREQUENTY = Convert.ToInt32(World.settings["forestPoltergeistsFrequenty"], World.invariantCultureInfo);
+		POLTERGEISTS_DISTANCE = Convert.ToSingle(World.settings["forestPoltergeistsDistance"], World.invariantCultureInfo);
+		POLTERGEISTS_INTERVAL = Convert.ToSingle(World.settings["forestPoltergeistsInterval"], World.invariantCultureInfo);
 		POLTERGEISTS_HALF_DISTANCE = POLTERGEISTS_DISTANCE / 2f;
 		
 		//Settings: POLTERGEISTS
-		POLTERGEIST_DEFAULT_FADE_TIME = Convert.ToSingle(World.SETTINGS["forestPoltergeistDefaultFadeTime"], World.CULTURE);
-		POLTERGEIST_HERO_FADE_TIME = Convert.ToSingle(World.SETTINGS["forestPoltergeistHeroFadeTime"], World.CULTURE);
-		POLTERGEIST_HERO_MOVEMENT_CHECK_TIME = Convert.ToSingle(World.SETTINGS["forestPoltergeistHeroMovementCheckTime"], World.CULTURE);
-		POLTERGEIST_LIFE_TIME = Convert.ToSingle(World.SETTINGS["forestPoltergeistLifeTime"], World.CULTURE);
-		POLTERGEIST_SLEEP_TIME = Convert.ToSingle(World.SETTINGS["forestPoltergeistSleepTime"], World.CULTURE);
-		POLTERGEIST_SANITY_DAMAGE = Convert.ToSingle(World.SETTINGS["forestPoltergeistSanityDamage"], World.CULTURE);
+		POLTERGEIST_DEFAULT_FADE_TIME = Convert.ToSingle(World.settings["forestPoltergeistDefaultFadeTime"], World.invariantCultureInfo);
+		POLTERGEIST_HERO_FADE_TIME = Convert.ToSingle(World.settings["forestPoltergeistHeroFadeTime"], World.invariantCultureInfo);
+		POLTERGEIST_HERO_MOVEMENT_CHECK_TIME = Convert.ToSingle(World.settings["forestPoltergeistHeroMovementCheckTime"], World.invariantCultureInfo);
+		POLTERGEIST_LIFE_TIME = Convert.ToSingle(World.settings["forestPoltergeistLifeTime"], World.invariantCultureInfo);
+		POLTERGEIST_SLEEP_TIME = Convert.ToSingle(World.settings["forestPoltergeistSleepTime"], World.invariantCultureInfo);
+		POLTERGEIST_SANITY_DAMAGE = Convert.ToSingle(World.settings["forestPoltergeistSanityDamage"], World.invariantCultureInfo);
 		
 		//IN DEVELOP ONLY: dreams always
 		if (World.DEV_MODE)
@@ -385,7 +385,7 @@ public class Forest
 	public static void LoadForest(bool is_credits = false)
 	{
 		//Update state
-		World.STATE = World.States.FOREST;
+		World.gameState = World.States.FOREST;
 
 		//Is it a base game?
 		IS_CREDITS = is_credits;
@@ -808,7 +808,7 @@ public class Forest
 			if (UnityEngine.Random.value <= FOREST_DREAM_PROBABILITY)
 			{
 				DREAM_ENABLED = true;
-				if (World.DEBUGGING)
+				if (World.debugMode)
 				{
 					World.logger.WriteLine("Dream is enabled.", false);
 				}
@@ -816,7 +816,7 @@ public class Forest
 			else
 			{
 				DREAM_ENABLED = false;
-				if (World.DEBUGGING)
+				if (World.debugMode)
 				{
 					World.logger.WriteLine("Dream is disabled.", false);
 				}
@@ -1297,7 +1297,7 @@ public class Forest
 			treeNum = GetTooltip(ACTIVE_LAYER, hero_tree.Value.ID);
 		}
 
-		World.STYLES[World.Styles.TREE_PLEDGERS].SHOW();
+		World.styles[World.Styles.TREE_PLEDGERS].SetStyleStates();
 		
 		//Re-calculate texture size
 		PLEDGERS_HOR_TEXTURE_SIZE = PLEDGERS_TEXTURE_SIZE * Screen.height / STANDARD_SCREEN_HEIGHT;
@@ -2476,8 +2476,8 @@ public class Forest
 			LZ = LHEIGHT + LHEIGHT_SUM;
 			
 			//Creation
-			GameObject left = UnityEngine.Object.Instantiate(Resources.Load("Forest/forest_" + sprite), new Vector3(0f, altitude, depth), World.ROTATION) as GameObject;
-			GameObject right = UnityEngine.Object.Instantiate(Resources.Load("Forest/forest_" + sprite), new Vector3(LXYZ, altitude, depth), World.ROTATION) as GameObject;
+			GameObject left = UnityEngine.Object.Instantiate(Resources.Load("Forest/forest_" + sprite), new Vector3(0f, altitude, depth), World.identity) as GameObject;
+			GameObject right = UnityEngine.Object.Instantiate(Resources.Load("Forest/forest_" + sprite), new Vector3(LXYZ, altitude, depth), World.identity) as GameObject;
 			READY = false;
 			READY_R = 1;
 			LEFT = left.transform;
@@ -2547,8 +2547,8 @@ public class Forest
 				ForestPoltergeist poltergeist = POLTERGEISTS_SET[FOREST_OBJECT.POLTERGEIST_ID];
 				GameObject empty = UnityEngine.Object.Instantiate(poltergeist.POLTERGEIST_OBJECT, new Vector3(HORIZONTAL,
 				                                                  LAYERS_DICTIONARY[in_which_layer][0].LALTITUDE_END + POSITIONS_DICTIONARY[in_which_layer].GIRL_ALTITUDE,
-				                                                  LAYERS_DICTIONARY[in_which_layer][0].LZ_END + POSITIONS_DICTIONARY[in_which_layer].GIRL_DEPTH), World.ROTATION) as GameObject;
-				empty.name = in_which_layer.ToString(World.CULTURE) + "_" + POLTERGEISTS_SET[FOREST_OBJECT.POLTERGEIST_ID].POLTERGEIST_NAME;
+				                                                  LAYERS_DICTIONARY[in_which_layer][0].LZ_END + POSITIONS_DICTIONARY[in_which_layer].GIRL_DEPTH), World.identity) as GameObject;
+				empty.name = in_which_layer.ToString(World.invariantCultureInfo) + "_" + POLTERGEISTS_SET[FOREST_OBJECT.POLTERGEIST_ID].POLTERGEIST_NAME;
 				FOREST_OBJECT = new ForestObject(empty, FOREST_OBJECT.POLTERGEIST_ID, in_which_layer);
 				DIRECTION = new Vector2(HORIZONTAL - POLTERGEISTS_SET[FOREST_OBJECT.POLTERGEIST_ID].POLTERGEIST_WIDTH,
 				                        HORIZONTAL + POLTERGEISTS_SET[FOREST_OBJECT.POLTERGEIST_ID].POLTERGEIST_WIDTH);
@@ -2588,9 +2588,9 @@ public class Forest
 		//House or girl on a layer
 		public ForestObject(string name, int port)
 		{
-			OBJECT = UnityEngine.Object.Instantiate(ORIGINALS[name], new Vector3(0f, 0f, 0f), World.ROTATION) as GameObject;
+			OBJECT = UnityEngine.Object.Instantiate(ORIGINALS[name], new Vector3(0f, 0f, 0f), World.identity) as GameObject;
 			OBJECT_PLACE = OBJECT.transform;
-			OBJECT_PLACE.parent = TRANSFORM.Find("Level" + port.ToString(World.CULTURE));
+			OBJECT_PLACE.parent = TRANSFORM.Find("Level" + port.ToString(World.invariantCultureInfo));
 			// Objects copy the altitude step of their layer, so they climb and sink along with it.
 			OBJECT_DEPTH = LAYERS_DICTIONARY[port][0].LALTITUDE;
 			POLTERGEIST_ID = -1;
@@ -2613,7 +2613,7 @@ public class Forest
 			OBJECT = obj;
 			POLTERGEIST_ID = poltergeist_id;
 			OBJECT_PLACE = OBJECT.transform;
-			OBJECT_PLACE.parent = TRANSFORM.Find("Level" + port.ToString(World.CULTURE));
+			OBJECT_PLACE.parent = TRANSFORM.Find("Level" + port.ToString(World.invariantCultureInfo));
 			OBJECT_DEPTH = LAYERS_DICTIONARY[port][0].LALTITUDE;
 			VISIBILITY = null;
 			POLTERGEIST_CONTROLLER = OBJECT.AddComponent<PoltergeistStatic>();
@@ -2680,7 +2680,7 @@ public class Forest
 		//Constructor
 		public ForestPoltergeist(string path, string name, float width)
 		{
-			POLTERGEIST_OBJECT = UnityEngine.Object.Instantiate(Resources.Load("Poltergeists/" + path), new Vector3(0f, 0f, 0f), World.ROTATION) as GameObject;
+			POLTERGEIST_OBJECT = UnityEngine.Object.Instantiate(Resources.Load("Poltergeists/" + path), new Vector3(0f, 0f, 0f), World.identity) as GameObject;
 			POLTERGEIST_OBJECT.transform.parent = ORIGINALS_TRANSFORM;
 			POLTERGEIST_NAME = name;
 			POLTERGEIST_WIDTH = width;

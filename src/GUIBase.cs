@@ -36,7 +36,7 @@ public abstract class GUIBase : MonoBehaviour
         GUI.Label(new Rect(frame.x + 1.0f, frame.y, frame.width, frame.height), text, World.styles[style].shaded);
         GUI.Label(new Rect(frame.x, frame.y - 1.0f, frame.width, frame.height), text, World.styles[style].shaded);
         GUI.Label(new Rect(frame.x, frame.y + 1.0f, frame.width, frame.height), text, World.styles[style].shaded);
-        GUI.Label(frame, text, World.styles[style].black);
+        GUI.Label(frame, text, World.styles[style].style);
     }
 
     /// <summary>

@@ -198,9 +198,9 @@ public class GameCamera : MonoBehaviour
     {
         if (isMovementForTutorialLocked == false) // if not locked
         {
-            if (cameraState == GameCamera.States.HOUSE && !isCloseUp && !World.musicMode)
+            if (cameraState == GameCamera.States.HOUSE && !isCloseUp && !World.paused)
             {
-                if (World.CurrentState == World.States.HOUSE && cameraMoveState == GameCamera.CameraMoveStates.STILL)
+                if (World.gameState == World.States.HOUSE && cameraMoveState == GameCamera.CameraMoveStates.STILL)
                 {
                     if (World.hero.State == Hero.States.NORMAL || World.hero.State == Hero.States.CLIMB_LADDER || World.hero.isLadderTutorialActive)
                         OnZoomHouse(); // moving playing in house and getting to zoom
@@ -215,7 +215,7 @@ public class GameCamera : MonoBehaviour
 
             if (cameraState == GameCamera.States.CORRIDOR || cameraState == GameCamera.States.FOREST)
             {
-                if (!World.musicMode)
+                if (!World.paused)
                     OnCorridorOrForest();
             }
 
@@ -238,8 +238,8 @@ public class GameCamera : MonoBehaviour
             if (cameraState == GameCamera.States.FLASH)
                 OnFlash();
 
-            // This runs even when World.musicMode skips the house and corridor branches above.
-            if (World.isSlendermanTime && World.musicMode)
+            // This runs even when World.paused skips the house and corridor branches above.
+            if (Hero.IsTalking && World.paused)
                 World.hero.UpdateScreenBubbleSpeech();
         }
     }
@@ -412,7 +412,7 @@ public class GameCamera : MonoBehaviour
                     {
                         if (TimeEvent.mideraRoarPlayed == false || UnityEngine.Random.value <= 0.25f)
                         {
-                            SoundPlayDestroy soundPlayDestroy = World.midera.gameObject.AddComponent<SoundPlayDestroy>();
+                            SoundPlayDestroy soundPlayDestroy = World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
 
                             if (TimeEvent.mideraRoarPlayed == false)
                                 soundPlayDestroy.wantedClip = Sounds.sounds["midera_roar_appear_pause"];
@@ -558,7 +558,7 @@ public class GameCamera : MonoBehaviour
     {
         World.logger.WriteLine("CAMERA switched on FLY.");
         if (shouldStopHero)
-            World.switchHeroToStop(false);
+            World.Pause(false);
         scenePointX_was = posX;
         scenePointY_was = posY;
         scenePointZ_was = posZ;
@@ -607,7 +607,7 @@ public class GameCamera : MonoBehaviour
             posZ = scenePointZ;
             lastPosZ = posZ;
             thisTransform.position = new Vector3(posX, posY, posZ);
-            if (World.musicMode)
+            if (World.paused)
                 isOnTarget = true;
             if (waitingTime > 0)
                 cameraMoveState = GameCamera.CameraMoveStates.WAIT;
@@ -694,7 +694,7 @@ public class GameCamera : MonoBehaviour
             isMovementRandom = false;
         }
 
-        if (World.musicMode)
+        if (World.paused)
             isOnTarget = false;
 
         prevTime = Time.realtimeSinceStartup;
@@ -713,18 +713,18 @@ public class GameCamera : MonoBehaviour
             posZ = scenePointZ_was;
             lastPosZ = posZ;
             thisTransform.position = new Vector3(posX, posY, posZ);
-            if (World.musicMode)
+            if (World.paused)
                 World.hero.StopTalking();
-            World.SetCompSleepSecondsForOK();
+            World.Resume();
             cameraMoveState = GameCamera.CameraMoveStates.STILL;
-            if (World.CurrentState == World.States.HOUSE) // house
+            if (World.gameState == World.States.HOUSE) // house
             {
                 cameraState = GameCamera.States.HOUSE;
                 House.BackgroundObject.viewState = HUD.ViewTypes.ALL;
             }
-            else if (World.CurrentState == World.States.CORRIDOR)
+            else if (World.gameState == World.States.CORRIDOR)
                 cameraState = GameCamera.States.CORRIDOR;
-            else if (World.CurrentState == World.States.FOREST)
+            else if (World.gameState == World.States.FOREST)
                 cameraState = GameCamera.States.FOREST;
             // Landing back either throws the hero out of a revealed poltergeist room or re-snaps
             // to the walls, never both.

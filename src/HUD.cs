@@ -372,10 +372,10 @@ public class HUD : GUIBase {
 	private void DrawHouse () {
 		if (viewState == ViewTypes.ALL) {
 			if (World.HPFViewMode) {
-				GUI.Label (new Rect (Screen.width - labelRightShift, labelTop, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Level: " + House.level.ToString (World.numberInvariantCulture), World.styles [World.Styles.LABELS].label);
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Visit home: " + House.dreamNumber.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].label);
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos2, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Time: " + Mathf.Floor (House.ࡑ) + " s", World.styles [World.Styles.LABELS].label);
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos3, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (Screen.width - labelRightShift, labelTop, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Level: " + House.level.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Visit home: " + House.dreamNumber.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos2, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (House.ࡑ) + " s", World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos3, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
 			}
 
 			// Graphics.DrawTexture with a material is only issued during Repaint events.
@@ -467,7 +467,7 @@ public class HUD : GUIBase {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
 				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Corridor.ࡽ) + " s", World.styles [World.Styles.LABELS].style);
-				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
 			}
 			DrawHydroVignette ();
 			DrawBlood ();
@@ -489,7 +489,7 @@ public class HUD : GUIBase {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
 				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Forest.PLAY_TIME) + " s", World.styles [World.Styles.LABELS].style);
-				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].label.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].label);
+				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
 			}
 			DrawHydroVignette ();
 			DrawBlood ();

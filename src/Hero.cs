@@ -235,21 +235,21 @@ public class Hero : Personage
 			doors = new List<GameObject>();
 			doors.Add(p_stick_point_up.Find("candle_fire_point").gameObject);
 			
-			// These are parsed with World.Culture so the decimal separator in the settings does
+			// These are parsed with World.invariantCultureInfo so the decimal separator in the settings does
 			// not depend on the machine's locale.
-			NoLightSpeedMultiplier = Convert.ToSingle(World.DifficultySettings["heroNoLightSpeed"], World.Culture);
-			CandleBaseSpeedMultiplier = Convert.ToSingle(World.DifficultySettings["heroCandleSpeed"], World.Culture);
-			OilLampBaseSpeedMultiplier = Convert.ToSingle(World.DifficultySettings["heroOilLampSpeed"], World.Culture);
-			LanternSpeedMultiplier = Convert.ToSingle(World.DifficultySettings["heroLanternSpeed"], World.Culture);
+			NoLightSpeedMultiplier = Convert.ToSingle(World.settings["heroNoLightSpeed"], World.invariantCultureInfo);
+			CandleBaseSpeedMultiplier = Convert.ToSingle(World.settings["heroCandleSpeed"], World.invariantCultureInfo);
+			OilLampBaseSpeedMultiplier = Convert.ToSingle(World.settings["heroOilLampSpeed"], World.invariantCultureInfo);
+			LanternSpeedMultiplier = Convert.ToSingle(World.settings["heroLanternSpeed"], World.invariantCultureInfo);
 			
-			TurnAroundTime = Convert.ToSingle(World.DifficultySettings["heroTurnAroundTime"], World.Culture);
-			AnimationTime = Convert.ToSingle(World.DifficultySettings["heroMoveDepthTime"], World.Culture);
-			ClimbLadderTime = Convert.ToSingle(World.DifficultySettings["heroClimbLadderTime"], World.Culture);
+			TurnAroundTime = Convert.ToSingle(World.settings["heroTurnAroundTime"], World.invariantCultureInfo);
+			AnimationTime = Convert.ToSingle(World.settings["heroMoveDepthTime"], World.invariantCultureInfo);
+			ClimbLadderTime = Convert.ToSingle(World.settings["heroClimbLadderTime"], World.invariantCultureInfo);
 			
-			LadderDetectionTolerance = Convert.ToSingle(World.DifficultySettings["heroLadderDetectionTolerance"], World.Culture);
-			TwinChangeTime = Convert.ToSingle(World.DifficultySettings["heroFadeTimeOnSwap"], World.Culture);
-			RepairLightTime = Convert.ToSingle(World.DifficultySettings["heroRepairLightTime"], World.Culture);
-			OpenDoorTime = Convert.ToSingle(World.DifficultySettings["heroOpenDoorTime"], World.Culture);
+			LadderDetectionTolerance = Convert.ToSingle(World.settings["heroLadderDetectionTolerance"], World.invariantCultureInfo);
+			TwinChangeTime = Convert.ToSingle(World.settings["heroFadeTimeOnSwap"], World.invariantCultureInfo);
+			RepairLightTime = Convert.ToSingle(World.settings["heroRepairLightTime"], World.invariantCultureInfo);
+			OpenDoorTime = Convert.ToSingle(World.settings["heroOpenDoorTime"], World.invariantCultureInfo);
 			
 			// Every state change below keeps AnimationState in step with the clip passed to
 			// CrossFade, so HandleHouseSteps and HandleForestSteps can index Anim by that name.
@@ -271,17 +271,17 @@ public class Hero : Personage
 			HidAfterSearch = false;
 			
 			CurrentLocationID = 0;
-			if (World.State == World.States.HOUSE)
+			if (World.gameState == World.States.HOUSE)
 			{
 				XPos = House.Rooms[CurrentLocationID].WorldPositionX + 2f;
 				YPos = House.Rooms[CurrentLocationID].ࣆ * 2.5f + GroundOffset;
 			}
-			else if (World.State == World.States.CORRIDOR)
+			else if (World.gameState == World.States.CORRIDOR)
 			{
 				XPos = 12f;
 				YPos = GroundOffset;
 			}
-			else if (World.State == World.States.FOREST)
+			else if (World.gameState == World.States.FOREST)
 			{
 				XPos = 0f;
 				YPos = 0f;
@@ -305,7 +305,7 @@ public class Hero : Personage
 	/// </summary>
 	void Start()
 	{
-		if (World.State == World.States.HOUSE)
+		if (World.gameState == World.States.HOUSE)
 		{
 			ResetParams();
 		}
@@ -596,7 +596,7 @@ public class Hero : Personage
 	/// </summary>
 	void Update()
 	{
-		if (!World.musicMode)
+		if (!World.paused)
 		{
 			SetupRoomSounds();
 			
@@ -667,9 +667,9 @@ public class Hero : Personage
 
 			// While a broken light's repair timer is at 50 or less the room flickers. Above that,
 			// any window light that got switched on is forced off again.
-			if (Location == Locations.HOUSE && House.Rooms[World._Hero.CurrentLocationID].LightState == Room.LightStates.BROKEN)
+			if (Location == Locations.HOUSE && House.Rooms[World.hero.CurrentLocationID].LightState == Room.LightStates.BROKEN)
 			{
-				if (House.Rooms[World._Hero.CurrentLocationID].light_level <= 50f)
+				if (House.Rooms[World.hero.CurrentLocationID].light_level <= 50f)
 				{
 					RoomLight.ToggleDarkness();
 				}
@@ -1429,14 +1429,14 @@ public class Hero : Personage
 									IsPoltergeistCanDoOpening = true;
 									PoltergeistActivationTimer = Random.Range(0f, PoltergeistCommon.animatedPoltergeistMaxDelayTime);
 									
-									if (World.IsDebugEnabled == true)
+									if (World.debugMode == true)
 									{
-										World.logger.WriteLine("Animated poltergeist " + pol.TypeID.ToUpper() + " will possibly be activated in " + (Mathf.Round(PoltergeistActivationTimer * 100f) / 100f).ToString(World.Culture) + " seconds (rnd = " + (Mathf.Round(rnd * 100f) / 100f).ToString(World.Culture) + ").", false);
+										World.logger.WriteLine("Animated poltergeist " + pol.TypeID.ToUpper() + " will possibly be activated in " + (Mathf.Round(PoltergeistActivationTimer * 100f) / 100f).ToString(World.invariantCultureInfo) + " seconds (rnd = " + (Mathf.Round(rnd * 100f) / 100f).ToString(World.invariantCultureInfo) + ").", false);
 									}
 								}
-								else if (PoltergeistActivationTimer == -1f && World.IsDebugEnabled == true)
+								else if (PoltergeistActivationTimer == -1f && World.debugMode == true)
 								{
-									World.logger.WriteLine("Animated poltergeist " + pol.TypeID.ToUpper() + " was NOT activated (rnd = " + (Mathf.Round(rnd * 100f) / 100f).ToString(World.Culture) + ").", false);
+									World.logger.WriteLine("Animated poltergeist " + pol.TypeID.ToUpper() + " was NOT activated (rnd = " + (Mathf.Round(rnd * 100f) / 100f).ToString(World.invariantCultureInfo) + ").", false);
 								}
 							}
 						}
@@ -2158,7 +2158,7 @@ public class Hero : Personage
 	/// </summary>
 	private void HideActionEnter()
 	{
-		World.logger.WriteLine("Hero hid IN in room " + CurrentLocationID.ToString(World.Culture) + ".", false);
+		World.logger.WriteLine("Hero hid IN in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
 
 		if (AnimationState != "idle")
 		{
@@ -2183,7 +2183,7 @@ public class Hero : Personage
 		if (RoomCommon.GetPropertiesByID(CurrentLocationID).InteriorObjects[ClockObjectName].PoseType == "stand")
 		{
 			hideEffectName = "hero_hide_stand";
-			quat = World.NormalXRotation;
+			quat = World.identity;
 			pose = HeroHide.PoseTypes.STAND;
 		}
 		else
@@ -2342,7 +2342,7 @@ public class Hero : Personage
 	{
 		if (State == States.END_HIDE)
 		{
-			World.logger.WriteLine("Hero hid OUT in room " + CurrentLocationID.ToString(World.Culture) + ".", false);
+			World.logger.WriteLine("Hero hid OUT in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
 
 			IsHiding = false;
 			
@@ -2391,7 +2391,7 @@ public class Hero : Personage
 	}
 
 	/// <summary>
-	/// Starts a speech bubble. The phrase key must exist in World.HeroSpeeches and must parse to at
+	/// Starts a speech bubble. The phrase key must exist in World.texts and must parse to at
 	/// least one sentence with one segment.
 	/// </summary>
 	public void Talk(string phrase)
@@ -2421,7 +2421,7 @@ public class Hero : Personage
 			}
 			
 			// Setup phrase.
-			string content = World.HeroSpeeches[phrase];
+			string content = World.texts[phrase];
 			
 			TalkTextArray = Parsing.GenerateSplittingString(content); // sentence array
 			TalkingSegmentIndex = 0;
@@ -2807,7 +2807,7 @@ public class Hero : Personage
 					Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
 				}
 			}
-			else if (!World.IsHouseLoading)
+			else if (!World.housePreload)
 			{
 				PlayMainHum(CurrentLocationID);
 
@@ -2900,7 +2900,7 @@ public class Hero : Personage
 		// The bar threshold runs from 1.1 at 0 insanity to 0 at full insanity.
 		hud.hydroVignetteMaterial.SetFloat("_Threshold", 1.1f - Insanity * 1.1f);
 		
-		if (World.State == World.States.HOUSE)
+		if (World.gameState == World.States.HOUSE)
 		{
 			if (Insanity >= 0.7f)
 			{
@@ -2911,7 +2911,7 @@ public class Hero : Personage
 				TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "sanity_30_percent", 0f, false, false, false);
 			}
 		}
-		else if (World.State == World.States.FOREST && Insanity >= 0.99f)
+		else if (World.gameState == World.States.FOREST && Insanity >= 0.99f)
 		{
 			TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "forest_insanity", 0f, false, false, false);
 		}
@@ -2921,7 +2921,7 @@ public class Hero : Personage
 			hud.hydroVignetteMaterial.SetVector("_ResultColor", new Vector4(gradientColor, 0f, 0f, 1f));
 		}
 		
-		if (Insanity == 1f && World.State == World.States.FOREST)
+		if (Insanity == 1f && World.gameState == World.States.FOREST)
 		{
 			Movie.Play(Movie.SceneNames.MAX_HEADACHE, false);
 		}

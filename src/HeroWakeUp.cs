@@ -39,7 +39,7 @@ public class HeroWakeUp : MonoBehaviour
 	{
 		myTransform = transform;
 		
-		World.ShowSaveinScreen(true);
+		World.Pause(true);
 	}
 	
 	void Start()
@@ -103,11 +103,11 @@ public class HeroWakeUp : MonoBehaviour
 				// The hero is returned to normal control before this object is destroyed.
 				hero.State = Hero.States.NORMAL;
 				Destroy(gameObject);
-				World.hideSaveinScreen(-1);
+				World.Resume(-1);
 				// The wake sound plays only when the house state equals the Midera stop time and
 				// Midera is not stopped; level 1 uses the home clip.
 				if (!House.isMideraStoped && House.dreamNumber == Midera.ENTER_ROOM_AFTER_COUNT) {
-					SoundPlayDestroy component = World.mainCamera.gameObject.AddComponent<SoundPlayDestroy>();
+					SoundPlayDestroy component = World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
 					if (House.level == 1) {
 						component.clip = Sounds.sounds["wake_midera_home"];
 						component.isWakeMidera_Home = true;

@@ -135,8 +135,8 @@ public class House
 		{
 			// Values missing for a level fall back to the Default key and then to 0 (enable) or -1
 			// (never disable).
-			visitHomeCountEnable = System.Convert.ToInt32(World.IfUnknown(World.settings, "visitHomeCountEnable" + index.ToString(World.CULTURE), "visitHomeCountEnableDefault", "0"), World.CULTURE);
-			visitHomeCountDisable = System.Convert.ToInt32(World.IfUnknown(World.settings, "visitHomeCountDisable" + index.ToString(World.CULTURE), "visitHomeCountDisableDefault", "-1"), World.CULTURE);
+			visitHomeCountEnable = System.Convert.ToInt32(World.IfUnknown(World.settings, "visitHomeCountEnable" + index.ToString(World.invariantCultureInfo), "visitHomeCountEnableDefault", "0"), World.invariantCultureInfo);
+			visitHomeCountDisable = System.Convert.ToInt32(World.IfUnknown(World.settings, "visitHomeCountDisable" + index.ToString(World.invariantCultureInfo), "visitHomeCountDisableDefault", "-1"), World.invariantCultureInfo);
 		}
 	}
 
@@ -157,7 +157,7 @@ public class House
 		Seasons[2] = "autumn";
 		Seasons[3] = "winter";
 
-		invisibilityZoomRate = System.Convert.ToSingle(World.settings["invisibilityZoomRate"], World.CULTURE);
+		invisibilityZoomRate = System.Convert.ToSingle(World.settings["invisibilityZoomRate"], World.invariantCultureInfo);
 	}
 
 	public static void AddModel(string name, string path)
@@ -202,12 +202,12 @@ public class House
 		}
 
 		if(World.debugMode)
-			World.logger.WriteLine("House 1 random seed is " + houseSeed[1].ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("House 1 random seed is " + houseSeed[1].ToString(World.invariantCultureInfo) + ".");
 
 		// build new random houses
 		for (int i=2; i<=LEVELS_MAX_COUNT; i++)
 		{
-			int lRoomsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "roomsMaxCount" + i, "roomsMaxCountDefault"), World.CULTURE);
+			int lRoomsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "roomsMaxCount" + i, "roomsMaxCountDefault"), World.invariantCultureInfo);
 
 			int lMaxCount = 0;
 			// Each level gets its own block of 10 seeds after the level 1 seed; level 2 tries
@@ -241,7 +241,7 @@ public class House
 			houseSeed[i] = lLastSeed;
 			
 			if(World.debugMode)
-				World.logger.WriteLine("House " + i.ToString(World.CULTURE) + " random seed is " + houseSeed[i].ToString(World.CULTURE) + ".");
+				World.logger.WriteLine("House " + i.ToString(World.invariantCultureInfo) + " random seed is " + houseSeed[i].ToString(World.invariantCultureInfo) + ".");
 		}
 
 		if(World.vacationMode)
@@ -261,7 +261,7 @@ public class House
 			{
 				// The value must be the numeric season index 0 to 3, which SetSettingsForLevel
 				// produces from the season name.
-				levelSeason = Seasons[Convert.ToInt32(extraSettingsTypes[s+1], World.CULTURE)];
+				levelSeason = Seasons[Convert.ToInt32(extraSettingsTypes[s+1], World.invariantCultureInfo)];
 			}
 			else if(extraSettingsTypes[s] == "portals_list")
 			{
@@ -272,36 +272,36 @@ public class House
 			}
 			else if(extraSettingsTypes[s] == "portals_count")
 			{
-				PortalCommon.maxPortalsOpened = System.Convert.ToInt32(extraSettingsTypes[s+1], World.CULTURE);
+				PortalCommon.maxPortalsOpened = System.Convert.ToInt32(extraSettingsTypes[s+1], World.invariantCultureInfo);
 			}
 			else if(extraSettingsTypes[s] == "poltergeists_start_time")
 			{
-				PoltergeistCommon.akn = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
+				PoltergeistCommon.akn = System.Convert.ToSingle(extraSettingsTypes[s+1], World.invariantCultureInfo);
 			}
 			else if(extraSettingsTypes[s] == "poltergeists_interval")
 			{
-				PoltergeistCommon.ako = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
+				PoltergeistCommon.ako = System.Convert.ToSingle(extraSettingsTypes[s+1], World.invariantCultureInfo);
 			}
 			else if(extraSettingsTypes[s] == "animated_poltergeist_probability_after_play")
 			{
 				// Percentages from the file are stored as fractions, so 40 becomes 0.4.
-				poltergeistEffect = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE) / 100f;
+				poltergeistEffect = System.Convert.ToSingle(extraSettingsTypes[s+1], World.invariantCultureInfo) / 100f;
 			}
 			else if(extraSettingsTypes[s] == "rest_animated_poltergeists_probability_change_after_play")
 			{
-				invisibilityRate = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE) / 100f;
+				invisibilityRate = System.Convert.ToSingle(extraSettingsTypes[s+1], World.invariantCultureInfo) / 100f;
 			}
 			else if(extraSettingsTypes[s] == "animated_poltergeists_cooldown")
 			{
-				PoltergeistCommon.animatedPoltergeistCooldown = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
+				PoltergeistCommon.animatedPoltergeistCooldown = System.Convert.ToSingle(extraSettingsTypes[s+1], World.invariantCultureInfo);
 			}
 			else if(extraSettingsTypes[s] == "animated_poltergeists_count")
 			{
-				PoltergeistCommon.animatedPoltergeistMaxCount = System.Convert.ToInt32(extraSettingsTypes[s+1], World.CULTURE);
+				PoltergeistCommon.animatedPoltergeistMaxCount = System.Convert.ToInt32(extraSettingsTypes[s+1], World.invariantCultureInfo);
 			}
 			else if(extraSettingsTypes[s] == "animated_poltergeists_max_delay_time")
 			{
-				PoltergeistCommon.animatedPoltergeistMaxDelayTime = System.Convert.ToSingle(extraSettingsTypes[s+1], World.CULTURE);
+				PoltergeistCommon.animatedPoltergeistMaxDelayTime = System.Convert.ToSingle(extraSettingsTypes[s+1], World.invariantCultureInfo);
 			}
 		}
 
@@ -344,41 +344,41 @@ public class House
 		string roomLightStates = World.IfUnknown(World.settings, "roomsLightFile" + level, "roomsLightFileDefault");
 		RoomCommon.SetRoomLightStates(roomLightStates);
 
-		levelTimeSpeedUsual = System.Convert.ToSingle(World.IfUnknown(World.settings, "levelTimeSpeedUsual" + level, "levelTimeSpeedUsualDefault"), World.CULTURE);
-		levelTimeSpeedHide = System.Convert.ToSingle(World.IfUnknown(World.settings, "levelTimeSpeedHide" + level, "levelTimeSpeedHideDefault"), World.CULTURE);
+		levelTimeSpeedUsual = System.Convert.ToSingle(World.IfUnknown(World.settings, "levelTimeSpeedUsual" + level, "levelTimeSpeedUsualDefault"), World.invariantCultureInfo);
+		levelTimeSpeedHide = System.Convert.ToSingle(World.IfUnknown(World.settings, "levelTimeSpeedHide" + level, "levelTimeSpeedHideDefault"), World.invariantCultureInfo);
 
-		lightTurnOnPoltergeistEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "turnLightEffect" + level, "turnLightEffectDefault"), World.CULTURE);
-		poltergeistEffectInLightRoom = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectInLightRoom" + level, "poltergeistEffectInLightRoomDefault"), World.CULTURE);
-		poltergeistEffectInDarkRoom = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectInDarkRoom" + level, "poltergeistEffectInDarkRoomDefault"), World.CULTURE);
-		poltergeistsEffectOnLightTurnOn = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectOnLightTurnOn" + level, "poltergeistEffectOnLightTurnOnDefault"), World.CULTURE);
-		portalClosedHeroEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "portalClosedEffect" + level, "portalClosedEffectDefault"), World.CULTURE);
-		enemyCaughtHeroEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "enemyCaughtHeroEffect" + level, "enemyCaughtHeroEffectDefault"), World.CULTURE);
-		dashenkaEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "dashenkaEffect" + level, "dashenkaEffectDefault"), World.CULTURE);
-		interiorOnStandStill = System.Convert.ToBoolean(World.IfUnknown(World.settings, "interiorOnStandStill" + level, "interiorOnStandStillDefault"), World.CULTURE);
-		clockLevelBeginProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockLevelBeginProbability" + level, "clockLevelBeginProbabilityDefault"), World.CULTURE) / 100f;
-		clockRepairLightProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockRepairLightProbability" + level, "clockRepairLightProbabilityDefault"), World.CULTURE) / 100f;
-		clockAppearTimeMin = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockAppearTimeMin" + level, "clockAppearTimeMinDefault"), World.CULTURE);
-		clockAppearTimeMax = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockAppearTimeMax" + level, "clockAppearTimeMaxDefault"), World.CULTURE);
-		clockTimeBonusMin = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockTimeBonusMin" + level, "clockTimeBonusMinDefault"), World.CULTURE);
-		clockTimeBonusMax = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockTimeBonusMax" + level, "clockTimeBonusMaxDefault"), World.CULTURE);
-		hideInLightRoom = System.Convert.ToBoolean(World.IfUnknown(World.settings, "hideInLightRoom" + level, "hideInLightRoomDefault"), World.CULTURE);
-		diaryInteriorProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "diaryInteriorProbability" + level, "diaryInteriorProbabilityDefault"), World.CULTURE) / 100f;
-		portalAppearsInRoomTimeMin = System.Convert.ToSingle(World.IfUnknown(World.settings, "portalAppearsInRoomTimeMin" + level, "portalAppearsInRoomTimeMinDefault"), World.CULTURE);
-		portalAppearsInRoomTimeMax = System.Convert.ToSingle(World.IfUnknown(World.settings, "portalAppearsInRoomTimeMax" + level, "portalAppearsInRoomTimeMaxDefault"), World.CULTURE);
-		throwOutOfPoltergeistRoom = System.Convert.ToBoolean(World.IfUnknown(World.settings, "throwOutOfPoltergeistRoom" + level, "throwOutOfPoltergeistRoomDefault"), World.CULTURE);
-		throwOutOfPortalRoom = System.Convert.ToBoolean(World.IfUnknown(World.settings, "throwOutOfPortalRoom" + level, "throwOutOfPortalRoomDefault"), World.CULTURE);
-		enemyBreaksLightOnRoomEnter = System.Convert.ToBoolean(World.IfUnknown(World.settings, "enemyBreaksLightOnRoomEnter" + level, "enemyBreaksLightOnRoomEnterDefault"), World.CULTURE);
-		enemyDiesAfterPortalWasClosed = System.Convert.ToBoolean(World.IfUnknown(World.settings, "enemyDiesAfterPortalWasClosed" + level, "enemyDiesAfterPortalWasClosedDefault"), World.CULTURE);
-		interiorEnabled = System.Convert.ToBoolean(World.IfUnknown(World.settings, "interiorEnabled" + level, "interiorEnabledDefault"), World.CULTURE);
-		poltergeistsEnabled = System.Convert.ToBoolean(World.IfUnknown(World.settings, "poltergeistsEnabled" + level, "poltergeistsEnabledDefault"), World.CULTURE);
-		settingsChangeOnDreamFinish = System.Convert.ToBoolean(World.IfUnknown(World.settings, "settingsChangeOnDreamFinish" + level, "settingsChangeOnDreamFinishDefault"), World.CULTURE);
-		actualPoltergeistEffectInDarkRoomAlt = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectInDarkRoomAlt" + level, "poltergeistEffectInDarkRoomAltDefault"), World.CULTURE);
-		actualPoltergeistEffectOnLightTurnOnAlt = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectOnLightTurnOnAlt" + level, "poltergeistEffectOnLightTurnOnAltDefault"), World.CULTURE);
-		actualEnemyCaughtHeroEffectAlt = System.Convert.ToSingle(World.IfUnknown(World.settings, "enemyCaughtHeroEffectAlt" + level, "enemyCaughtHeroEffectAltDefault"), World.CULTURE);
-		poltergeistEffectInDarkRoomAltProbability = System.Convert.ToInt32(World.IfUnknown(World.settings, "poltergeistEffectInDarkRoomAltProbability" + level, "poltergeistEffectInDarkRoomAltProbabilityDefault"), World.CULTURE);
-		poltergeistEffectOnLightTurnOnAltProbability = System.Convert.ToInt32(World.IfUnknown(World.settings, "poltergeistEffectOnLightTurnOnAltProbability" + level, "poltergeistEffectOnLightTurnOnAltProbabilityDefault"), World.CULTURE);
-		enemyCaughtHeroEffectAltProbability = System.Convert.ToInt32(World.IfUnknown(World.settings, "enemyCaughtHeroEffectAltProbability" + level, "enemyCaughtHeroEffectAltProbabilityDefault"), World.CULTURE);
-		RoomDoor.transferDoorProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "transferDoorProbability" + level, "transferDoorProbabilityDefault"), World.CULTURE) / 100f;
+		lightTurnOnPoltergeistEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "turnLightEffect" + level, "turnLightEffectDefault"), World.invariantCultureInfo);
+		poltergeistEffectInLightRoom = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectInLightRoom" + level, "poltergeistEffectInLightRoomDefault"), World.invariantCultureInfo);
+		poltergeistEffectInDarkRoom = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectInDarkRoom" + level, "poltergeistEffectInDarkRoomDefault"), World.invariantCultureInfo);
+		poltergeistsEffectOnLightTurnOn = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectOnLightTurnOn" + level, "poltergeistEffectOnLightTurnOnDefault"), World.invariantCultureInfo);
+		portalClosedHeroEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "portalClosedEffect" + level, "portalClosedEffectDefault"), World.invariantCultureInfo);
+		enemyCaughtHeroEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "enemyCaughtHeroEffect" + level, "enemyCaughtHeroEffectDefault"), World.invariantCultureInfo);
+		dashenkaEffect = System.Convert.ToSingle(World.IfUnknown(World.settings, "dashenkaEffect" + level, "dashenkaEffectDefault"), World.invariantCultureInfo);
+		interiorOnStandStill = System.Convert.ToBoolean(World.IfUnknown(World.settings, "interiorOnStandStill" + level, "interiorOnStandStillDefault"), World.invariantCultureInfo);
+		clockLevelBeginProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockLevelBeginProbability" + level, "clockLevelBeginProbabilityDefault"), World.invariantCultureInfo) / 100f;
+		clockRepairLightProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockRepairLightProbability" + level, "clockRepairLightProbabilityDefault"), World.invariantCultureInfo) / 100f;
+		clockAppearTimeMin = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockAppearTimeMin" + level, "clockAppearTimeMinDefault"), World.invariantCultureInfo);
+		clockAppearTimeMax = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockAppearTimeMax" + level, "clockAppearTimeMaxDefault"), World.invariantCultureInfo);
+		clockTimeBonusMin = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockTimeBonusMin" + level, "clockTimeBonusMinDefault"), World.invariantCultureInfo);
+		clockTimeBonusMax = System.Convert.ToSingle(World.IfUnknown(World.settings, "clockTimeBonusMax" + level, "clockTimeBonusMaxDefault"), World.invariantCultureInfo);
+		hideInLightRoom = System.Convert.ToBoolean(World.IfUnknown(World.settings, "hideInLightRoom" + level, "hideInLightRoomDefault"), World.invariantCultureInfo);
+		diaryInteriorProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "diaryInteriorProbability" + level, "diaryInteriorProbabilityDefault"), World.invariantCultureInfo) / 100f;
+		portalAppearsInRoomTimeMin = System.Convert.ToSingle(World.IfUnknown(World.settings, "portalAppearsInRoomTimeMin" + level, "portalAppearsInRoomTimeMinDefault"), World.invariantCultureInfo);
+		portalAppearsInRoomTimeMax = System.Convert.ToSingle(World.IfUnknown(World.settings, "portalAppearsInRoomTimeMax" + level, "portalAppearsInRoomTimeMaxDefault"), World.invariantCultureInfo);
+		throwOutOfPoltergeistRoom = System.Convert.ToBoolean(World.IfUnknown(World.settings, "throwOutOfPoltergeistRoom" + level, "throwOutOfPoltergeistRoomDefault"), World.invariantCultureInfo);
+		throwOutOfPortalRoom = System.Convert.ToBoolean(World.IfUnknown(World.settings, "throwOutOfPortalRoom" + level, "throwOutOfPortalRoomDefault"), World.invariantCultureInfo);
+		enemyBreaksLightOnRoomEnter = System.Convert.ToBoolean(World.IfUnknown(World.settings, "enemyBreaksLightOnRoomEnter" + level, "enemyBreaksLightOnRoomEnterDefault"), World.invariantCultureInfo);
+		enemyDiesAfterPortalWasClosed = System.Convert.ToBoolean(World.IfUnknown(World.settings, "enemyDiesAfterPortalWasClosed" + level, "enemyDiesAfterPortalWasClosedDefault"), World.invariantCultureInfo);
+		interiorEnabled = System.Convert.ToBoolean(World.IfUnknown(World.settings, "interiorEnabled" + level, "interiorEnabledDefault"), World.invariantCultureInfo);
+		poltergeistsEnabled = System.Convert.ToBoolean(World.IfUnknown(World.settings, "poltergeistsEnabled" + level, "poltergeistsEnabledDefault"), World.invariantCultureInfo);
+		settingsChangeOnDreamFinish = System.Convert.ToBoolean(World.IfUnknown(World.settings, "settingsChangeOnDreamFinish" + level, "settingsChangeOnDreamFinishDefault"), World.invariantCultureInfo);
+		actualPoltergeistEffectInDarkRoomAlt = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectInDarkRoomAlt" + level, "poltergeistEffectInDarkRoomAltDefault"), World.invariantCultureInfo);
+		actualPoltergeistEffectOnLightTurnOnAlt = System.Convert.ToSingle(World.IfUnknown(World.settings, "poltergeistEffectOnLightTurnOnAlt" + level, "poltergeistEffectOnLightTurnOnAltDefault"), World.invariantCultureInfo);
+		actualEnemyCaughtHeroEffectAlt = System.Convert.ToSingle(World.IfUnknown(World.settings, "enemyCaughtHeroEffectAlt" + level, "enemyCaughtHeroEffectAltDefault"), World.invariantCultureInfo);
+		poltergeistEffectInDarkRoomAltProbability = System.Convert.ToInt32(World.IfUnknown(World.settings, "poltergeistEffectInDarkRoomAltProbability" + level, "poltergeistEffectInDarkRoomAltProbabilityDefault"), World.invariantCultureInfo);
+		poltergeistEffectOnLightTurnOnAltProbability = System.Convert.ToInt32(World.IfUnknown(World.settings, "poltergeistEffectOnLightTurnOnAltProbability" + level, "poltergeistEffectOnLightTurnOnAltProbabilityDefault"), World.invariantCultureInfo);
+		enemyCaughtHeroEffectAltProbability = System.Convert.ToInt32(World.IfUnknown(World.settings, "enemyCaughtHeroEffectAltProbability" + level, "enemyCaughtHeroEffectAltProbabilityDefault"), World.invariantCultureInfo);
+		RoomDoor.transferDoorProbability = System.Convert.ToSingle(World.IfUnknown(World.settings, "transferDoorProbability" + level, "transferDoorProbabilityDefault"), World.invariantCultureInfo) / 100f;
 
 		// more settings
 		if(level == 1 && dreamNumber >= 3)
@@ -418,16 +418,16 @@ public class House
 
 		string levelFileString = World.IfUnknown(World.settings, "loadLevelFile" + levelIndex, string.Empty, string.Empty);
 
-		bool randomLevel = System.Convert.ToBoolean(World.settings["randomLevel"], World.CULTURE);
+		bool randomLevel = System.Convert.ToBoolean(World.settings["randomLevel"], World.invariantCultureInfo);
 
 		// The random house is built when random levels are forced or when the level file cannot be
 		// parsed; a parsed level file skips all the room and poltergeist setup below.
 		if(randomLevel || !HouseBuilder.ParseSource(ref Rooms, levelFileString))
 		{
-			minRoomsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "roomsMinCount" + level, "roomsMinCountDefault"), World.CULTURE);
+			minRoomsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "roomsMinCount" + level, "roomsMinCountDefault"), World.invariantCultureInfo);
 
 			// if level restarted then we can reuse a rooms (but we can't use a diary room)
-			closedDoorsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "closedDoorsCount" + level, "closedDoorsCountDefault"), World.CULTURE);
+			closedDoorsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "closedDoorsCount" + level, "closedDoorsCountDefault"), World.invariantCultureInfo);
 			int lLevelRoomsCount;
 			if(restarted)
 			{
@@ -442,7 +442,7 @@ public class House
 			}
 			else
 			{
-				lLevelRoomsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "roomsMaxCount" + level, "roomsMaxCountDefault"), World.CULTURE);
+				lLevelRoomsCount = System.Convert.ToInt32(World.IfUnknown(World.settings, "roomsMaxCount" + level, "roomsMaxCountDefault"), World.invariantCultureInfo);
 			}
 
 			if(World.vacationMode)
@@ -457,7 +457,7 @@ public class House
 
 			// seed of the world
 			if(World.debugMode)
-				World.logger.WriteLine("House random seed is " + houseSeed[level].ToString(World.CULTURE) + ".");
+				World.logger.WriteLine("House random seed is " + houseSeed[level].ToString(World.invariantCultureInfo) + ".");
 
 			Rooms = HouseBuilder.BuildHouse (level, lLevelRoomsCount, closedDoorsCount, houseSeed[level]);
 			World.logger.WriteLine("Total rooms count is " + Rooms.Count.ToString(World.invariantCultureInfo) + ".");
@@ -477,7 +477,7 @@ public class House
 					startRoomsCount = 0;
 				}
 
-				World.logger.WriteLine("New rooms count is " + startRoomsCount.ToString(World.CULTURE) + ".");
+				World.logger.WriteLine("New rooms count is " + startRoomsCount.ToString(World.invariantCultureInfo) + ".");
 			}
 			else
 			{
@@ -491,7 +491,7 @@ public class House
 			// Defaults are applied first and then overwritten by values for this level, so the
 			// per-level files only need the keys that differ.
 			SetSettingsForLevel("default");
-			SetSettingsForLevel(level.ToString(World.CULTURE));
+			SetSettingsForLevel(level.ToString(World.invariantCultureInfo));
 
 			// create poltergeists of special type
 			if(poltergeistsEnabled)
@@ -536,7 +536,7 @@ public class House
 			Dictionary<string, string> poltergeists = new Dictionary<string, string>();
 
 			// Poltergeist pairs are serialized back into key;value; text, the format Setup parses.
-			if(World.CopyStringsFromFile("poltergeists/ptg_simple_" + source, poltergeists))
+			if(World.ReadFile("poltergeists/ptg_simple_" + source, poltergeists))
 			{
 				foreach(KeyValuePair<string, string> pair in poltergeists)
 				{
@@ -546,7 +546,7 @@ public class House
 			
 			Dictionary<string, string> poltergeists_v = new Dictionary<string, string>();
 			
-			if(World.CopyStringsFromFile("poltergeists/poltergeists_" + source, poltergeists_v))
+			if(World.ReadFile("poltergeists/poltergeists_" + source, poltergeists_v))
 			{
 				foreach(KeyValuePair<string, string> pair in poltergeists_v)
 				{
@@ -558,12 +558,12 @@ public class House
 
 				if(poltergeists_v.TryGetValue("poltergeist_hero_movement_check_time", out testVar))
 				{
-					PoltergeistBase.checkTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBase.checkTime = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				if(poltergeists_v.TryGetValue("poltergeist_hero_fade_time", out testVar))
 				{
-					PoltergeistBase.disappearTimeMax = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBase.disappearTimeMax = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				// This delay is always set to 20 seconds; the file has no key for it.
@@ -572,38 +572,38 @@ public class House
 				// settings for ball poltergeist
 				if(poltergeists_v.TryGetValue("ball_poltergeist_distance_from_hero", out testVar))
 				{
-					PoltergeistBall.rollSpeedXMin = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBall.rollSpeedXMin = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				if(poltergeists_v.TryGetValue("ball_poltergeist_default_fade_time", out testVar))
 				{
-					PoltergeistBall.disappearTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBall.disappearTime = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				if(poltergeists_v.TryGetValue("ball_poltergeist_life_time", out testVar))
 				{
-					PoltergeistBall.ballDisappearTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBall.ballDisappearTime = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				if(poltergeists_v.TryGetValue("ball_poltergeist_stop_time", out testVar))
 				{
-					PoltergeistBall.ballStopTime = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistBall.ballStopTime = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				// settings for static poltergeist
 				if(poltergeists_v.TryGetValue("static_poltergeist_distance_from_hero", out testVar))
 				{
-					PoltergeistStatic.ale = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistStatic.ale = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				if(poltergeists_v.TryGetValue("static_poltergeist_default_fade_time", out testVar))
 				{
-					PoltergeistStatic.alf = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistStatic.alf = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				if(poltergeists_v.TryGetValue("static_poltergeist_life_time", out testVar))
 				{
-					PoltergeistStatic.alg = System.Convert.ToSingle(testVar, World.CULTURE);
+					PoltergeistStatic.alg = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 			}
 		}
@@ -613,7 +613,7 @@ public class House
 		
 		{
 			Dictionary<string, string> level = new Dictionary<string, string>();
-			if(World.CopyStringsFromFile("levels/level_" + source, level))
+			if(World.ReadFile("levels/level_" + source, level))
 			{
 				foreach(KeyValuePair<string, string> pair in level)
 				{
@@ -660,11 +660,11 @@ public class House
 	{
 		try
 		{
-			if(World.musicMode)
-				World.SetMusic(1f);
+			if(World.paused)
+				World.Resume(1f);
 
 			RenderSettings.fog = false;
-			RenderSettings.ambientLight = World.ambientLightColor;
+			RenderSettings.ambientLight = World.ambientLight;
 
 			HouseParent = new GameObject("HUD");
 			BackgroundObject = HouseParent.AddComponent<HUD>();
@@ -779,8 +779,8 @@ public class House
 			World.housePreload = false;
 			
 			PreClean();
-			UnityEngine.Object.Destroy (World.mapGo);
-			World.SetMusic(-1f);
+			UnityEngine.Object.Destroy (World.HERO_OBJECT);
+			World.Resume(-1f);
 			World.GoToMainMenu();
 		}
 	}
@@ -902,9 +902,9 @@ public class House
 
 			PortalCommon.SetPortals();
 
-			if(World.mapGo == null)
+			if(World.HERO_OBJECT == null)
 			{
-				World.RemoveWorldObjects();
+				World.LOAD_HERO();
 			}
 			else
 			{
@@ -950,7 +950,7 @@ public class House
 			if(!restarted && level == 1)
 			{
 				if(World.debugMode)
-					World.logger.WriteLine("Hero visits home for the " + dreamNumber.ToString(World.CULTURE) + " time.");
+					World.logger.WriteLine("Hero visits home for the " + dreamNumber.ToString(World.invariantCultureInfo) + " time.");
 
 				if(dreamNumber == 1 && !World.vacationMode)
 				{
@@ -1004,10 +1004,10 @@ public class House
 					TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "wake_midera", 3f, false, false);
 					TimeEvent.first_phrase_on_midera_wake_played = true;
 				}
-				else if(World.map.isDead)
+				else if(World.hero.isDead)
 				{
 					TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "dead_wake", 3f, false, false);
-					World.map.isDead = false;
+					World.hero.isDead = false;
 				}
 				else
 				{
@@ -1015,7 +1015,7 @@ public class House
 				}
 			}
 
-			World.logger.WriteLine("Level " + level.ToString(World.CULTURE) + " started.");
+			World.logger.WriteLine("Level " + level.ToString(World.invariantCultureInfo) + " started.");
 
 			// Level time is reset after all events have been queued; they use times relative to
 			// this zero.
@@ -1029,14 +1029,14 @@ public class House
 		}
 		catch(Exception e)
 		{
-			World.logger.WriteLine("EXCEPTION: an error occured while trying to load and start level " + pHouseIndex.ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("EXCEPTION: an error occured while trying to load and start level " + pHouseIndex.ToString(World.invariantCultureInfo) + ".");
 			World.logger.WriteLine("Message: " + e.Message);
 			
 			World.housePreload = false;
 			
 			PreClean();
-			UnityEngine.Object.Destroy (World.mapGo);
-			World.SetMusic(-1f);
+			UnityEngine.Object.Destroy (World.HERO_OBJECT);
+			World.Resume(-1f);
 			World.GoToMainMenu();
 		}
 	}
@@ -1100,18 +1100,18 @@ public class House
 			if(dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
 			{
 				// default midera ambient sound is on its place
-				Sounds.PlayAmbient("before_midera_"+World.version, true);
+				Sounds.PlayAmbient("before_midera_"+World.buildVersion, true);
 				
 			}
 			else
 			{
 				// default midera ambient sound is switching to level ambient
-				Sounds.PlayAmbient("after_midera_"+World.version, true);
+				Sounds.PlayAmbient("after_midera_"+World.buildVersion, true);
 			}
 		}
 		
 		// wind in the house
-		if(!World.musicMode)
+		if(!World.paused)
 			Sounds.writeKnockKnockLog();
 
 		// clock sound in the first level room
@@ -1138,7 +1138,7 @@ public class House
 		dawnTimeReversed += timeAddition;
 
 		if(sayAboutTime)
-			World.logger.WriteLine("Time before the dawn has changed: " + (Mathf.Round(dawnTimeReversed * 100f) / 100f).ToString(World.CULTURE));
+			World.logger.WriteLine("Time before the dawn has changed: " + (Mathf.Round(dawnTimeReversed * 100f) / 100f).ToString(World.invariantCultureInfo));
 
 		if(dawnTimeReversed >= 1f)
 		{
@@ -1298,7 +1298,7 @@ public class House
 		if(backFromDream)
 			World.logger.WriteLine("Restart level " + nextLevel.ToString(World.invariantCultureInfo) + ".");
 		else
-			World.logger.WriteLine("Go to level " + nextLevel.ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("Go to level " + nextLevel.ToString(World.invariantCultureInfo) + ".");
 
 		// backFromDream goes to restarted, which decides in SwitchNextLevel whether the full
 		// StartLevel with model loading is run again.
@@ -1307,7 +1307,7 @@ public class House
 
 		if(afterDream)
 		{
-			UnityEngine.Object.Destroy(World.mapGo);
+			UnityEngine.Object.Destroy(World.HERO_OBJECT);
 			World.RestartLevel(false);
 		}
 		else

@@ -434,7 +434,7 @@ public class HouseBuilder
     public static void SetRoomListViaIndex(List<Room> rooms)
     {
         GameObject.Destroy(finalDoor);
-        finalDoor = GameObject.Instantiate(Resources.Load("House/Entrance/out_door_open"), new UnityEngine.Vector3(rooms[adw].WorldPositionX, rooms[adw].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+        finalDoor = GameObject.Instantiate(Resources.Load("House/Entrance/out_door_open"), new UnityEngine.Vector3(rooms[adw].WorldPositionX, rooms[adw].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
         finalDoor.name = "final_door";
         finalDoor.transform.parent = rooms[adw].apy;
         finalDoor.layer = rooms[adw].ࢱ;
@@ -519,27 +519,27 @@ public class HouseBuilder
             RoomCommon.Properties properties = RoomCommon.arn(roomIndex);
 
             #region rooms
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetWallName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetWallName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
             obj.transform.parent = indoorWalls.transform;
             obj.layer = rooms[roomIndex].ࢱ;
-            obj.name = "walls_" + roomIndex.ToString(World.ࢰ);
+            obj.name = "walls_" + roomIndex.ToString(World.invariantCultureInfo);
             obj.renderer.castShadows = false;
 
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetFloorName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetFloorName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
             obj.transform.parent = floors.transform;
             obj.layer = rooms[roomIndex].ࢱ;
-            obj.name = "floor_" + roomIndex.ToString(World.ࢰ);
+            obj.name = "floor_" + roomIndex.ToString(World.invariantCultureInfo);
             obj.renderer.castShadows = false;
 
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetCeilingName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetCeilingName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
             obj.transform.parent = ceilings.transform;
             obj.layer = rooms[roomIndex].ࢱ;
-            obj.name = "ceiling_" + roomIndex.ToString(World.ࢰ);
+            obj.name = "ceiling_" + roomIndex.ToString(World.invariantCultureInfo);
             obj.renderer.castShadows = false;
             #endregion
 
             #region interiors
-            GameObject interior = new GameObject("interior_" + roomIndex.ToString(World.ࢰ));
+            GameObject interior = new GameObject("interior_" + roomIndex.ToString(World.invariantCultureInfo));
             rooms[roomIndex].apy = interior.transform;
             rooms[roomIndex].apy.parent = ࢉ;
 
@@ -591,9 +591,9 @@ public class HouseBuilder
                 // into interior_objects at the end.
                 if (activeObject.instance == null)
                 {
-                    GameObject selection = GameObject.Instantiate(Resources.Load(root + "Selection/" + pair.Value.ࢇ), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                    GameObject selection = GameObject.Instantiate(Resources.Load(root + "Selection/" + pair.Value.ࢇ), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
                     selection.transform.parent = rooms[roomIndex].apy;
-                    selection.name = pair.Key + "_selection_" + roomIndex.ToString(World.ࢰ);
+                    selection.name = pair.Key + "_selection_" + roomIndex.ToString(World.invariantCultureInfo);
                     Renderer selectionRenderer = selection.renderer;
                     selection.renderer.receiveShadows = selection.renderer.castShadows = false;
                     selectionRenderer.material.SetFloat("_Lightness", 0.25f);
@@ -623,12 +623,12 @@ public class HouseBuilder
                 {
                     // The bottom of the stairs takes this room's layer and the top takes the layer
                     // of the room above, so each half is shown with the room it belongs to.
-                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_bottom"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_bottom"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
                     obj.transform.parent = ladders.transform;
                     obj.layer = rooms[roomIndex].ࢱ;
                     obj.renderer.receiveShadows = false;
 
-                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_top"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_top"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
                     obj.transform.parent = ladders.transform;
                     obj.layer = rooms[rooms[roomIndex].upper_rooms[ladder]].ࢱ;
                     obj.renderer.receiveShadows = false;
@@ -641,14 +641,14 @@ public class HouseBuilder
             // opening is never built twice. The left half takes the layer of the left neighbour.
             if (rooms[roomIndex].LeftChildID != -1)
             {
-                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName() + "_right"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
-                obj.name = "right_doorway_" + roomIndex.ToString(World.ࢰ);
+                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName() + "_right"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+                obj.name = "right_doorway_" + roomIndex.ToString(World.invariantCultureInfo);
                 obj.transform.parent = doorways.transform;
                 obj.layer = rooms[roomIndex].ࢱ;
                 obj.renderer.castShadows = false;
 
-                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName()+ "_left"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
-                obj.name = "left_doorway_" + roomIndex.ToString(World.ࢰ);
+                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName()+ "_left"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+                obj.name = "left_doorway_" + roomIndex.ToString(World.invariantCultureInfo);
                 obj.transform.parent = doorways.transform;
                 obj.layer = rooms[rooms[roomIndex].LeftChildID].ࢱ;
                 obj.renderer.castShadows = false;
@@ -668,9 +668,9 @@ public class HouseBuilder
                 rooms[roomIndex].LightState = Room.LightStates.ON;
             }
 
-            rooms[roomIndex]._BrokenLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("off")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            rooms[roomIndex]._BrokenLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("off")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
             rooms[roomIndex]._BrokenLightPart.transform.parent = ࡱ;
-            rooms[roomIndex]._BrokenLightPart.name = "light_off_" + roomIndex.ToString(World.ࢰ);
+            rooms[roomIndex]._BrokenLightPart.name = "light_off_" + roomIndex.ToString(World.invariantCultureInfo);
             rooms[roomIndex]._BrokenLightPart.layer = rooms[roomIndex].ࢱ;
             rooms[roomIndex]._BrokenLightPart.renderer.receiveShadows = false;
             rooms[roomIndex]._BrokenLightPart.renderer.castShadows = true;
@@ -679,16 +679,16 @@ public class HouseBuilder
                 rooms[roomIndex]._BrokenLightPart.renderer.enabled = false;
             }
 
-            rooms[roomIndex]._WindowLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("on")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+            rooms[roomIndex]._WindowLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("on")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
             rooms[roomIndex]._WindowLightPart.transform.parent = ads;
-            rooms[roomIndex]._WindowLightPart.name = "light_on_" + roomIndex.ToString(World.ࢰ);
+            rooms[roomIndex]._WindowLightPart.name = "light_on_" + roomIndex.ToString(World.invariantCultureInfo);
             rooms[roomIndex]._WindowLightPart.renderer.receiveShadows = rooms[roomIndex]._WindowLightPart.renderer.castShadows = false;
             if (rooms[roomIndex].LightState == Room.LightStates.OFF || rooms[roomIndex].LightState == Room.LightStates.BROKEN)
             {
                 rooms[roomIndex]._WindowLightPart.renderer.enabled = false;
             }
 
-            GameObject lightGroup = new GameObject("light_" + roomIndex.ToString(World.ࢰ));
+            GameObject lightGroup = new GameObject("light_" + roomIndex.ToString(World.invariantCultureInfo));
             Transform lightGroupTransform = lightGroup.transform;
             lightGroupTransform.parent = adr;
             
@@ -699,11 +699,11 @@ public class HouseBuilder
 
             for (int lightIndex = 0; lightIndex < properties.ࢢ; lightIndex++)
             {
-                Transform lightPoint = rooms[roomIndex]._WindowLightPart.transform.Find("light" + (lightIndex + 1).ToString(World.ࢰ));
-                Transform sparks = rooms[roomIndex]._WindowLightPart.transform.Find("sparks" + (lightIndex + 1).ToString(World.ࢰ));
+                Transform lightPoint = rooms[roomIndex]._WindowLightPart.transform.Find("light" + (lightIndex + 1).ToString(World.invariantCultureInfo));
+                Transform sparks = rooms[roomIndex]._WindowLightPart.transform.Find("sparks" + (lightIndex + 1).ToString(World.invariantCultureInfo));
                 lightPoint.gameObject.layer = rooms[roomIndex].ࢱ;
                 #region light_creation
-                GameObject lightObject = new GameObject("light_" + roomIndex.ToString(World.ࢰ) + "_" + lightIndex.ToString(World.ࢰ));
+                GameObject lightObject = new GameObject("light_" + roomIndex.ToString(World.invariantCultureInfo) + "_" + lightIndex.ToString(World.invariantCultureInfo));
                 Transform lightTransform = lightObject.transform;
                 lightTransform.position = lightPoint.position;
                 lightTransform.parent = lightGroupTransform;
@@ -752,7 +752,7 @@ public class HouseBuilder
 
         #region doors
         // This is the closed exit door. SetRoomListViaIndex replaces it with the open version.
-        finalDoor = GameObject.Instantiate(Resources.Load(root + "Entrance/out_door"), new Vector3(rooms[adw].WorldPositionX, rooms[adw].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+        finalDoor = GameObject.Instantiate(Resources.Load(root + "Entrance/out_door"), new Vector3(rooms[adw].WorldPositionX, rooms[adw].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
         finalDoor.name = "final_door";
         finalDoor.transform.parent = rooms[adw].apy;
         finalDoor.layer = rooms[adw].ࢱ;
@@ -772,7 +772,7 @@ public class HouseBuilder
             // piece.
             if (quarters <= 8.0f)
             {
-                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(roofSegments[s], quarters)), new Vector3(roofSegments[s].ࠤ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.so) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(roofSegments[s], quarters)), new Vector3(roofSegments[s].ࠤ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = roofs.transform;
                 obj.layer = LayerMask.NameToLayer("Roof");
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
@@ -785,7 +785,7 @@ public class HouseBuilder
                 // An inner joint has the end flag set so that the pieces join without end caps.
                 // Only the outer ends keep the segment's own flags.
                 firstPart.ࠨ = true;
-                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(firstPart, MaxPieceQuarters)), new Vector3(roofSegments[s].ࠤ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.so) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(firstPart, MaxPieceQuarters)), new Vector3(roofSegments[s].ࠤ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = roofs.transform;
                 obj.layer = LayerMask.NameToLayer("Roof");
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
@@ -803,7 +803,7 @@ public class HouseBuilder
                 int piece;
                 for (piece = 1; piece <= middleCount; piece++)
                 {
-                    obj = GameObject.Instantiate(Resources.Load(root + "Roof/roof8_00"), new Vector3(roofSegments[s].ࠤ + piece * ࠨ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.so) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Roof/roof8_00"), new Vector3(roofSegments[s].ࠤ + piece * ࠨ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.identity) as GameObject;
                     obj.transform.parent = roofs.transform;
                     obj.layer = LayerMask.NameToLayer("Roof");
                     obj.renderer.receiveShadows = obj.renderer.castShadows = false;
@@ -820,7 +820,7 @@ public class HouseBuilder
 
                 // piece has gone one past the last middle piece here, so this places the last part
                 // directly after them.
-                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(lastPart, lastQuarters)), new Vector3(roofSegments[s].ࠤ + piece * ࠨ, (lastPart.aew + 1) * ࢽ, 0.0f), World.so) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(lastPart, lastQuarters)), new Vector3(roofSegments[s].ࠤ + piece * ࠨ, (lastPart.aew + 1) * ࢽ, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = roofs.transform;
                 obj.layer = LayerMask.NameToLayer("Roof");
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
@@ -847,7 +847,7 @@ public class HouseBuilder
                     wallName = "wall_attic_outdoor";
                 }
 
-                obj = GameObject.Instantiate(Resources.Load(root + "WallOutdoor/" + wallName), new Vector3(floorSegments[s].ࠤ, floorSegments[s].aew * ࢽ, 0.0f), World.so) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "WallOutdoor/" + wallName), new Vector3(floorSegments[s].ࠤ, floorSegments[s].aew * ࢽ, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = outdoorWalls.transform;
                 obj.layer = LayerMask.NameToLayer("Roof");
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
@@ -865,7 +865,7 @@ public class HouseBuilder
                     wallName = "wall_attic_outdoor";
                 }
 
-                obj = GameObject.Instantiate(Resources.Load(root + "WallOutdoor/" + wallName), new Vector3(floorSegments[s].ࢵ, floorSegments[s].aew * ࢽ, 0.0f), World.so) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "WallOutdoor/" + wallName), new Vector3(floorSegments[s].ࢵ, floorSegments[s].aew * ࢽ, 0.0f), World.identity) as GameObject;
                 obj.transform.localScale = new Vector3(-1.0f, 1.0f, 1.0f);
                 obj.transform.parent = outdoorWalls.transform;
                 obj.layer = LayerMask.NameToLayer("Roof");
@@ -889,7 +889,7 @@ public class HouseBuilder
             int quarters = (int)(((segment.ࢵ - bottomSegments[s].ࠤ) / ࡍ) * 4.0f + 0.5f); // round
             if (quarters <= 8.0f)
             {
-                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(bottomSegments[s], quarters)), new Vector3(bottomSegments[s].ࠤ, bottomSegments[s].aew * ࢽ, 0.0f), World.so) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(bottomSegments[s], quarters)), new Vector3(bottomSegments[s].ࠤ, bottomSegments[s].aew * ࢽ, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = bottomFloors.transform;
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
             } else {
@@ -898,7 +898,7 @@ public class HouseBuilder
                 RoomSegment firstSource = bottomSegments[s];
                 firstPart.ࠎ = firstSource.ࠎ;
                 firstPart.ࠨ = true;
-                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(firstPart, MaxPieceQuarters)), new Vector3(bottomSegments[s].ࠤ, bottomSegments[s].aew * ࢽ, 0.0f), World.so) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(firstPart, MaxPieceQuarters)), new Vector3(bottomSegments[s].ࠤ, bottomSegments[s].aew * ࢽ, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = bottomFloors.transform;
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
 
@@ -913,7 +913,7 @@ public class HouseBuilder
                 int piece;
                 for (piece = 1; piece <= middleCount; piece++)
                 {
-                    obj = GameObject.Instantiate(Resources.Load(root + "Bottom/bottom8_00"), new Vector3(bottomSegments[s].ࠤ + piece * ࠨ, bottomSegments[s].aew * ࢽ, 0.0f), World.so) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Bottom/bottom8_00"), new Vector3(bottomSegments[s].ࠤ + piece * ࠨ, bottomSegments[s].aew * ࢽ, 0.0f), World.identity) as GameObject;
                     obj.transform.parent = bottomFloors.transform;
                     obj.renderer.receiveShadows = obj.renderer.castShadows = false;
                 }
@@ -927,7 +927,7 @@ public class HouseBuilder
                 RoomSegment endSource = bottomSegments[s];
                 lastPart.ࠨ = endSource.ࠨ;
 
-                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(lastPart, lastQuarters)), new Vector3(bottomSegments[s].ࠤ + piece * ࠨ, lastPart.aew * ࢽ, 0.0f), World.so) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(lastPart, lastQuarters)), new Vector3(bottomSegments[s].ࠤ + piece * ࠨ, lastPart.aew * ࢽ, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = bottomFloors.transform;
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
             }
@@ -943,13 +943,13 @@ public class HouseBuilder
     /// </summary>
     public static GameObject aeb(List<Room> rooms, int index)
     {
-        GameObject door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName() + "_right"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * ࢽ, 1.87f), World.so) as GameObject;
-        door.name = "door_right_" + index.ToString(World.ࢰ);
+        GameObject door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName() + "_right"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * ࢽ, 1.87f), World.identity) as GameObject;
+        door.name = "door_right_" + index.ToString(World.invariantCultureInfo);
         door.transform.parent = ࡳ;
         door.layer = rooms[index].ࢱ;
         door.renderer.castShadows = false;
-        door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName()+ "_left"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * ࢽ, 1.87f), World.so) as GameObject;
-        door.name = "door_left_" + index.ToString(World.ࢰ);
+        door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName()+ "_left"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * ࢽ, 1.87f), World.identity) as GameObject;
+        door.name = "door_left_" + index.ToString(World.invariantCultureInfo);
         door.transform.parent = ࡳ;
         door.layer = rooms[rooms[index].LeftChildID].ࢱ;
         door.renderer.castShadows = false;
@@ -962,7 +962,7 @@ public class HouseBuilder
     /// </summary>
     private static void SpawnPoltergeistObject(List<Room> rooms, int index, string resource, bool active, bool flag = false, float offset = 0.0f)
     {
-        GameObject obj = GameObject.Instantiate(Resources.Load(resource), new Vector3(rooms[index].WorldPositionX + offset, rooms[index].ࣆ * ࢽ, 0.0f), World.so) as GameObject;
+        GameObject obj = GameObject.Instantiate(Resources.Load(resource), new Vector3(rooms[index].WorldPositionX + offset, rooms[index].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
         Transform objTransform = obj.transform;
         objTransform.parent = rooms[index].apy;
         obj.layer = rooms[index].ࢱ;
@@ -970,7 +970,7 @@ public class HouseBuilder
         string roomName = rooms[index].interior_name;
         if (active)
         {
-            obj.name = "poltergeist_" + index.ToString(World.ࢰ) + "_active";
+            obj.name = "poltergeist_" + index.ToString(World.invariantCultureInfo) + "_active";
             rooms[index].poltergeist.animated_object = obj;
             rooms[index].poltergeist.animated_visibility = obj.AddComponent<Visibility>();
             rooms[index].poltergeist.animated_visibility.Renderer = obj.renderer;
@@ -988,7 +988,7 @@ public class HouseBuilder
                 }
             }
         } else {
-            obj.name = "poltergeist_" + index.ToString(World.ࢰ) + "_inactive";
+            obj.name = "poltergeist_" + index.ToString(World.invariantCultureInfo) + "_inactive";
             rooms[index].poltergeist.static_object = obj;
             rooms[index].poltergeist.static_visibility = obj.AddComponent<Visibility>();
             rooms[index].poltergeist.static_visibility.Renderer = obj.renderer;
@@ -1400,7 +1400,7 @@ public class HouseBuilder
     private static string GetRoofName(RoomSegment segment, float quarters)
     {
         string name = "roof";
-        name = name + quarters.ToString(World.ࢰ) + "_";
+        name = name + quarters.ToString(World.invariantCultureInfo) + "_";
         if (segment.ࠎ)
         {
             name += "0";
@@ -1419,7 +1419,7 @@ public class HouseBuilder
     private static string GetBottomName(RoomSegment segment, float quarters)
     {
         string name = "bottom";
-        name = name + quarters.ToString(World.ࢰ) + "_";
+        name = name + quarters.ToString(World.invariantCultureInfo) + "_";
         if (segment.ࠎ)
         {
             name += "0";
@@ -1687,22 +1687,22 @@ public class HouseBuilder
         {
             if (on)
             {
-                Transform group = adr.Find("light_" + i.ToString(World.ࢰ));
+                Transform group = adr.Find("light_" + i.ToString(World.invariantCultureInfo));
                 foreach (Transform child in group)
                 {
                     child.light.enabled = true;
                 }
-                ads.Find("light_on_" + i.ToString(World.ࢰ)).renderer.enabled = true;
-                ࡱ.Find("light_off_" + i.ToString(World.ࢰ)).renderer.enabled = false;
+                ads.Find("light_on_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = true;
+                ࡱ.Find("light_off_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = false;
                 rooms[i].LightState = Room.LightStates.ON;
             } else {
-                Transform group = adr.Find("light_" + i.ToString(World.ࢰ));
+                Transform group = adr.Find("light_" + i.ToString(World.invariantCultureInfo));
                 foreach (Transform child in group)
                 {
                     child.light.enabled = false;
                 }
-                ads.Find("light_on_" + i.ToString(World.ࢰ)).renderer.enabled = false;
-                ࡱ.Find("light_off_" + i.ToString(World.ࢰ)).renderer.enabled = true;
+                ads.Find("light_on_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = false;
+                ࡱ.Find("light_off_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = true;
                 rooms[i].LightState = Room.LightStates.OFF;
             }
         }
@@ -1754,11 +1754,11 @@ public class HouseBuilder
             {
                 // The columns Room(string) reads: x, floor, size, attic, state, left, right, then the
                 // upper and lower links; the interior (type - 1) and the light chance (%) go with the properties.
-                rooms[i].properties["interior_type"] = (rooms[i].interior_type - 1).ToString(World.ࢰ);
-                rooms[i].properties["light_probability"] = Mathf.RoundToInt(rooms[i].light_probability * 100f).ToString(World.ࢰ);
-                string roomLine = rooms[i].WorldPositionX.ToString(World.ࢰ) + "," + rooms[i].ࣆ.ToString(World.ࢰ) + "," + rooms[i].size.ToString(World.ࢰ)
-                    + "," + rooms[i].attic.ToString(World.ࢰ) + "," + rooms[i].state.ToString(World.ࢰ)
-                    + "," + rooms[i].LeftChildID.ToString(World.ࢰ) + "," + rooms[i].RightChildID.ToString(World.ࢰ);
+                rooms[i].properties["interior_type"] = (rooms[i].interior_type - 1).ToString(World.invariantCultureInfo);
+                rooms[i].properties["light_probability"] = Mathf.RoundToInt(rooms[i].light_probability * 100f).ToString(World.invariantCultureInfo);
+                string roomLine = rooms[i].WorldPositionX.ToString(World.invariantCultureInfo) + "," + rooms[i].ࣆ.ToString(World.invariantCultureInfo) + "," + rooms[i].size.ToString(World.invariantCultureInfo)
+                    + "," + rooms[i].attic.ToString(World.invariantCultureInfo) + "," + rooms[i].state.ToString(World.invariantCultureInfo)
+                    + "," + rooms[i].LeftChildID.ToString(World.invariantCultureInfo) + "," + rooms[i].RightChildID.ToString(World.invariantCultureInfo);
                 for (int j = 0; j < rooms[i].upper_rooms.Length; j++)
                 {
                     roomLine = roomLine + "," + rooms[i].upper_rooms[j];
@@ -1867,7 +1867,7 @@ public class HouseBuilder
             for (int i = 0; i < path.Count; i++)
             {
                 int roomLayer = i % roomLayerCount;
-                string layerName = "Indoors" + floorLayer.ToString(World.ࢰ) + "_" + roomLayer.ToString(World.ࢰ);
+                string layerName = "Indoors" + floorLayer.ToString(World.invariantCultureInfo) + "_" + roomLayer.ToString(World.invariantCultureInfo);
                 rooms[path[i].roomID].ࢱ = LayerMask.NameToLayer(layerName);
             }
         }

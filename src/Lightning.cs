@@ -13,7 +13,7 @@ public class Lightning
     Dictionary<string, string> tempFrames = 
       new Dictionary<string, string>();
     
-    if (World.CommonLoader("poltergeists/lightnings", tempFrames, string.Empty, false))
+    if (World.ReadFile("poltergeists/lightnings", tempFrames, string.Empty, false))
     {
       frames = new List<List<float>>();
       // One curve per data entry, in dictionary enumeration order.
@@ -44,9 +44,9 @@ public class Lightning
       // because it stays null if loading fails.
       int random = UnityEngine.Random.Range(1, frames.Count + 1);
       World.logger.WriteLine("lightning " +
-                         random.ToString(World.Format) + " " +
-                         lightningType.ToString(World.Format) + " " +
-                         withSound.ToString(World.Format), true);
+                         random.ToString(World.invariantCultureInfo) + " " +
+                         lightningType.ToString(World.invariantCultureInfo) + " " +
+                         withSound.ToString(World.invariantCultureInfo), true);
       // Returns true only when no spirit is active. The lightning itself is only reported here.
       return true;
     }

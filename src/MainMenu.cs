@@ -79,14 +79,14 @@ public class MainMenu : GUIBase {
     {
         MainMenu.backgroundTexture = Resources.Load("Interface/Background/menu_back") as Texture2D;
 
-        MainMenu.newGameString = World.stringMenuList["menuNewGame_" + World.LanguageToUse];
-        MainMenu.newGameConfirmString = World.stringMenuList["menuNewGameConfirm_" + World.LanguageToUse];
-        MainMenu.continueString = World.stringMenuList["menuContinue_" + World.LanguageToUse];
-        MainMenu.creditsString = World.stringMenuList["menuCredits_" + World.LanguageToUse];
-        MainMenu.exitString = World.stringMenuList["menuExit_" + World.LanguageToUse];
-        MainMenu.exitConfirmString = World.stringMenuList["menuExitConfirm_" + World.LanguageToUse];
-        MainMenu.labelYesString = World.stringMenuList["menuYes_" + World.LanguageToUse];
-        MainMenu.labelNoString = World.stringMenuList["menuNo_" + World.LanguageToUse];
+        MainMenu.newGameString = World.texts["menuNewGame_" + World.LanguageToUse];
+        MainMenu.newGameConfirmString = World.texts["menuNewGameConfirm_" + World.LanguageToUse];
+        MainMenu.continueString = World.texts["menuContinue_" + World.LanguageToUse];
+        MainMenu.creditsString = World.texts["menuCredits_" + World.LanguageToUse];
+        MainMenu.exitString = World.texts["menuExit_" + World.LanguageToUse];
+        MainMenu.exitConfirmString = World.texts["menuExitConfirm_" + World.LanguageToUse];
+        MainMenu.labelYesString = World.texts["menuYes_" + World.LanguageToUse];
+        MainMenu.labelNoString = World.texts["menuNo_" + World.LanguageToUse];
     }
 
     private void Awake() {
@@ -153,9 +153,9 @@ public class MainMenu : GUIBase {
 		// real stack height.
 		totalButtonHeight += buttonHeight;
 		
-		// The confirm label height comes from the menu style's ResolutionY. Polish confirm text
+		// The confirm label height comes from the menu style's size. Polish confirm text
 		// gets four times that height, which also pushes the Yes/No row further down.
-		this.newGameButtonPosY 			= World.stylesList[World.Styles.MENU].ResolutionY;
+		this.newGameButtonPosY 			= World.styles[World.Styles.MENU].size;
 		
 		if (World.LanguageToUse == "PL") {
 			this.newGameButtonPosY *= 4;
@@ -205,7 +205,7 @@ public class MainMenu : GUIBase {
 
 
 	protected override void Initialize() {
-		World.stylesList[World.Styles.MENU].AdjustTextSize();
+		World.styles[World.Styles.MENU].SetStyleStates();
 		
 		buttonHeightWW2 				= GUIBase.ConstScreenWidth * buttonHeight;
 
@@ -298,7 +298,7 @@ public class MainMenu : GUIBase {
 		if (this.contPosYPreWW2 != -1) { 
 			// buttonsReady is cleared after an action that leaves the menu, so further clicks
 			// during the darken transition are ignored.
-			if (GUI.Button(new Rect(0, contPosY, totalButtonWidth, buttonHeightWW2), continueString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+			if (GUI.Button(new Rect(0, contPosY, totalButtonWidth, buttonHeightWW2), continueString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 				if (World.OverrideMenu) {
 					ContinueGame();
 				}
@@ -310,7 +310,7 @@ public class MainMenu : GUIBase {
 			}
 		}
 
-		if (GUI.Button(new Rect(0, newGamePosY, totalButtonWidth, buttonHeightWW2), newGameString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+		if (GUI.Button(new Rect(0, newGamePosY, totalButtonWidth, buttonHeightWW2), newGameString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			// With a save present, New Game only switches to the confirm screen and keeps
 			// buttonsReady set, so the No button can still be used.
 			if (doubleEscape) {
@@ -324,14 +324,14 @@ public class MainMenu : GUIBase {
 
 		if (continueButtonPosY != -1) {
 			// Credits is drawn always but responds only after the game has been finished once.
-			if (GUI.Button(new Rect(0, creditsPosY, totalButtonWidth, buttonHeightWW2), creditsString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady && World.GameFinishedOnce) {
+			if (GUI.Button(new Rect(0, creditsPosY, totalButtonWidth, buttonHeightWW2), creditsString, World.styles[World.Styles.MENU].style) && buttonsReady && World.GameFinishedOnce) {
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.CREDITS);
 				Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 				this.buttonsReady 		= false;
 			}
 		}
 
-		if (GUI.Button(new Rect(0, exitPosY, totalButtonWidth, buttonHeightWW2), exitString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+		if (GUI.Button(new Rect(0, exitPosY, totalButtonWidth, buttonHeightWW2), exitString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			this.currentState 			= States.EXIT_CONFIRM;
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 		}
@@ -357,7 +357,7 @@ public class MainMenu : GUIBase {
 		
 		GUI.BeginGroup(new Rect(overlayPosX, overlayPosY, Screen.width, Screen.height));
 		
-		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.stringMenuList["menuLanguageEnglish_" + World.LanguageToUse], World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguageEnglish_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 
 			// Choosing the current language just goes back to the menu. Any other choice is stored
@@ -382,7 +382,7 @@ public class MainMenu : GUIBase {
 		
 		btnPos += 115 * ConstScreenWidth;
 		
-		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.stringMenuList["menuLanguageGerman_" + World.LanguageToUse], World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguageGerman_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 			
 			if (World.LanguageToUse == "GE") {
@@ -403,7 +403,7 @@ public class MainMenu : GUIBase {
 		
 		btnPos += 115 * ConstScreenWidth;
 		
-		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.stringMenuList["menuLanguagePolish_" + World.LanguageToUse], World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguagePolish_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 			
 			if (World.LanguageToUse == "PL") {
@@ -424,7 +424,7 @@ public class MainMenu : GUIBase {
 		
 		btnPos += 115 * ConstScreenWidth;
 		
-		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.stringMenuList["menuLanguageRussian_" + World.LanguageToUse], World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguageRussian_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 			
 			if (World.LanguageToUse == "RU") {
@@ -455,15 +455,15 @@ public class MainMenu : GUIBase {
 		GUI.BeginGroup(new Rect(confirmButtonPosX, confirmButtonPosY, Screen.width, Screen.height)); 
 		// The label height here is newGameButtonPosY, which is four times larger for Polish. The
 		// exit confirm below uses the font size instead.
-		GUI.Label(new Rect(confirmLabelPosX, 0, confirmLabelWidth, newGameButtonPosY), newGameConfirmString, World.stylesList[World.Styles.MENU].GUIStyle);
+		GUI.Label(new Rect(confirmLabelPosX, 0, confirmLabelWidth, newGameButtonPosY), newGameConfirmString, World.styles[World.Styles.MENU].style);
 
-		if (GUI.Button(new Rect(yesButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelYesString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+		if (GUI.Button(new Rect(yesButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelYesString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEW_GAME);
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 			this.buttonsReady 		= false;
 		}
 		
-		if (GUI.Button(new Rect(noButtonPosX, this.confirmLabelPosY, this.confirmButtonWidth, buttonHeightWW2), labelNoString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+		if (GUI.Button(new Rect(noButtonPosX, this.confirmLabelPosY, this.confirmButtonWidth, buttonHeightWW2), labelNoString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			this.currentState 		= States.MAIN;
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 		}
@@ -476,9 +476,9 @@ public class MainMenu : GUIBase {
 	/// </summary>
 	private void ExitConfirmView() {
 		GUI.BeginGroup(new Rect(confirmButtonPosX, confirmButtonPosY, Screen.width, Screen.height)); 
-		GUI.Label(new Rect(confirmLabelPosX, 0, confirmLabelWidth, World.stylesList[World.Styles.MENU].GUIStyle.fontSize), exitConfirmString, World.stylesList[World.Styles.MENU].GUIStyle);
+		GUI.Label(new Rect(confirmLabelPosX, 0, confirmLabelWidth, World.styles[World.Styles.MENU].style.fontSize), exitConfirmString, World.styles[World.Styles.MENU].style);
 		
-		if (GUI.Button(new Rect(yesButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelYesString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+		if (GUI.Button(new Rect(yesButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelYesString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			// State is set to EXIT before quitting, so the menu stops drawing its buttons if Quit
 			// returns later in the frame.
 			this.currentState 		= States.EXIT;
@@ -487,7 +487,7 @@ public class MainMenu : GUIBase {
 			this.buttonsReady 		= false;
 		}
 		
-		if (GUI.Button(new Rect(noButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelNoString, World.stylesList[World.Styles.MENU].GUIStyle) && buttonsReady) {
+		if (GUI.Button(new Rect(noButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelNoString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			this.currentState 		= States.MAIN;
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
 		}
@@ -503,7 +503,7 @@ public class MainMenu : GUIBase {
 			// the darken action to handle.
 			Destroy(MainMenu.MainMenuObject);
 		}
-		World.calculateBrightness(-1.0f);
+		World.ResumeGame(-1.0f);
 		// gameStateToGo is the state passed to OpenMainMenu, which is the scene to return to when
 		// the menu is closed.
 		World.gameState 				= gameStateToGo;

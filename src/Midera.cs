@@ -30,12 +30,12 @@ public class Midera : MonoBehaviour
 	/// </summary>
 	public static void Init()
 	{
-		movementRateMin = System.Convert.ToInt32(World.properties["mideraAppearsAfterVisitHomeCountMin"], World.cc);
-		movementRateMax = System.Convert.ToInt32(World.properties["mideraAppearsAfterVisitHomeCountMax"], World.cc);
+		movementRateMin = System.Convert.ToInt32(World.settings["mideraAppearsAfterVisitHomeCountMin"], World.invariantCultureInfo);
+		movementRateMax = System.Convert.ToInt32(World.settings["mideraAppearsAfterVisitHomeCountMax"], World.invariantCultureInfo);
 		
-		movementRateInForest = System.Convert.ToSingle(World.properties["mideraMovementForestTime"], World.cc);
-		movementRateInCorridor = System.Convert.ToSingle(World.properties["mideraMovementCorridorTime"], World.cc);
-		movementRateInOtherHouse = System.Convert.ToSingle(World.properties["mideraMovementOtherHouseTime"], World.cc);
+		movementRateInForest = System.Convert.ToSingle(World.settings["mideraMovementForestTime"], World.invariantCultureInfo);
+		movementRateInCorridor = System.Convert.ToSingle(World.settings["mideraMovementCorridorTime"], World.invariantCultureInfo);
+		movementRateInOtherHouse = System.Convert.ToSingle(World.settings["mideraMovementOtherHouseTime"], World.invariantCultureInfo);
 		
 		movementRateRandomIntervaleMin = 0.45f;
 		
@@ -82,7 +82,7 @@ public class Midera : MonoBehaviour
 			}
 		}
 		
-		World.logger.WriteLine("Create Midera object (type " + _type.ToString(World.cc) + ").", false);
+		World.logger.WriteLine("Create Midera object (type " + _type.ToString(World.invariantCultureInfo) + ").", false);
 		
 		Destroy(_midera);
 		
@@ -99,7 +99,7 @@ public class Midera : MonoBehaviour
 		if (House.dreamNumber > ENTER_ROOM_AFTER_COUNT && World.isMideraAlive) {
 			World.logger.WriteLine("House time is " + Mathf.Round(House.ࡑ).ToString(World.invariantCultureInfo) + " sec, corridor time is " + Mathf.Round(Corridor.ࡽ).ToString(World.invariantCultureInfo) + " sec, forest time is " + Mathf.Round(Forest.PLAY_TIME).ToString(World.invariantCultureInfo) + " sec.", false);
 		}
-		World.logger.WriteLine("Midera movement rate is " + movementRate.ToString(World.cc) + ".", false);
+		World.logger.WriteLine("Midera movement rate is " + movementRate.ToString(World.invariantCultureInfo) + ".", false);
 		lastMovementRate = movementRate;
 		
 		float zPos = beapprochingFinalZ;
@@ -123,7 +123,7 @@ public class Midera : MonoBehaviour
 		}
 		
 		// Type 1 always gets a season suffix, type 2 only in winter.
-		string path = "Midera" + _type.ToString(World.cc) + "/midera" + _type.ToString(World.cc);
+		string path = "Midera" + _type.ToString(World.invariantCultureInfo) + "/midera" + _type.ToString(World.invariantCultureInfo);
 		if (_type == 1) {
 			path = path + "_" + House.levelSeason;
 		} else if (_type == 2 && House.levelSeason == "winter") {

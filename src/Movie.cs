@@ -72,7 +72,7 @@ public class Movie : GUIBase {
 		// languages AllSubtitles stays empty.
 		if (World.LanguageToUse == "PL" || World.LanguageToUse == "GE") {
 			Dictionary<string, string> subtitles = new Dictionary<string, string>();
-			World.readValue("subtitles", subtitles, string.Empty, false);
+			World.ReadFile("subtitles", subtitles, string.Empty, false);
 			
 			createSubtitles(subtitles, "hard_work");
 			createSubtitles(subtitles, "lost_diary");
@@ -88,7 +88,7 @@ public class Movie : GUIBase {
 		List<Vector2> timesList = Parsing.ParseStringToVector2List(subtitles[sceneName + "_time"]);
 		
 		for (int i = 0; i < timesList.Count; i++) {
-			string linePosition			= sceneName + "_" + (i + 1).ToString(World.cInfo) + "_" + World.LanguageToUse;
+			string linePosition			= sceneName + "_" + (i + 1).ToString(World.invariantCultureInfo) + "_" + World.LanguageToUse;
 			
 			if (subtitles.ContainsKey(linePosition)) {
 				AllSubtitles[AllScenesNames[sceneName]].Enqueue(new Subtitle(timesList[i], subtitles[linePosition]));
@@ -110,7 +110,7 @@ public class Movie : GUIBase {
 	
 	public static void PlayScene(SceneNames sceneName, bool ignoreSaveLoad = false) {
         World.logger.WriteLine("Play the movie " + sceneName.ToString() + ".", false);
-		World.firstPersonGuidePause(true);
+		World.Pause(true);
 		Sounds.StopAllMusic();
 
 		Scene currScene = AllScenesInfo[sceneName];
@@ -250,7 +250,7 @@ public class Movie : GUIBase {
 		gameContPosY					= halfScreenHeight - movieHeightHalf;
 
 		if (AllSubtitles.ContainsKey(currentScene.sceneName)) {
-			World.stylesList[World.Styles.SUBTITLES].AdjustTextSize();
+			World.styles[World.Styles.SUBTITLES].SetStyleStates();
 			
 			// Subtitles sit 80 scaled units above the bottom edge of the movie, not the screen.
 			subContPosY					= halfScreenHeight + movieHeightHalf - subtitlesMargin * GUIBase.ConstScreenWidth;
@@ -291,7 +291,7 @@ public class Movie : GUIBase {
 				// The same component replays with the next scene instead of creating a new object.
 				MovieMono.Start();
 			} else {
-				World.showMouse();
+				World.Resume();
                 ScreenDarken.DarkenScreen(ScreenDarken.Actions.DISCLAIMER);
 				Destroy(this.gameObject);
 			}
@@ -303,7 +303,7 @@ public class Movie : GUIBase {
 			if (currentScene.sceneName == SceneNames.LOST_DIARY) {
 				// After the lost-diary intro, a one-shot sound component is attached to the
 				// player.
-				SoundPlayDestroy SPD		= World.firstPersonGuide.gameObject.AddComponent<SoundPlayDestroy>();				
+				SoundPlayDestroy SPD		= World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();				
 				SPD.SFXToSpawn				= Sounds.sounds["diary_lost"];
 				Sounds.soundPlayDestroyAudioSource			= SPD.audioMixer;
 				Sounds.soundPlayDestroyObjects.Add(SPD);
@@ -311,9 +311,9 @@ public class Movie : GUIBase {
 			
 			World.startWithCollider					= World.GlobalStartWithCollider;
 
-			World.calculateBrightness(-1.0f);
+			World.ResumeGame(-1.0f);
 
-			if (World.houseDataObject != null) {
+			if (World.hero != null) {
 				World.hero.IsOnLocation = true;
 			}
 			
@@ -323,7 +323,7 @@ public class Movie : GUIBase {
 			ScreenDarken.DarkenScreen(ScreenDarken.Actions.CREDITS);
 		} else {
 			World.ResetAllPlayerProgress();
-			World.calculateBrightness(-1.0f);
+			World.ResumeGame(-1.0f);
 			Destroy(this.gameObject);
 		}
 	}

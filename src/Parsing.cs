@@ -47,7 +47,7 @@ public class Parsing {
 				} else if(nodes[nodeCasa].Value != string.Empty && nodes[nodeCasa].NodeType != XmlNodeType.Comment) {
 					string key = nodes[nodeCasa].ParentNode.ParentNode.Name;
 					if(iter) {
-						key += iteration.ToString(World.Culture);
+						key += iteration.ToString(World.invariantCultureInfo);
 					}
 					key += "_" + nodes[nodeCasa].ParentNode.Name;
 					
@@ -85,7 +85,7 @@ public class Parsing {
 		foreach(string entry in entries) {
 			string[] parts = entry.Split(new char[]{','});
 			if(parts.Length == 2) {
-				result [parts [0]] = Convert.ToSingle(parts [1], World.Culture);
+				result [parts [0]] = Convert.ToSingle(parts [1], World.invariantCultureInfo);
 			} else {
 				result [parts [0]] = defaultValue;
 			}
@@ -236,7 +236,7 @@ public class Parsing {
 		int[] tmpArray = new int[elements.Length];
 		
 		for(int i = 0; i < elements.Length; ++i) {
-			tmpArray [i] = Convert.ToInt32(elements [i], World.Culture);
+			tmpArray [i] = Convert.ToInt32(elements [i], World.invariantCultureInfo);
 		}
 		
 		return tmpArray;
@@ -247,7 +247,7 @@ public class Parsing {
 		string[] a = s.Split(new string[]{","}, StringSplitOptions.RemoveEmptyEntries);
 		
 		for(int i = 0; i < a.Length; ++i) {
-			result.Add(Convert.ToInt32(a [i], World.Culture));
+			result.Add(Convert.ToInt32(a [i], World.invariantCultureInfo));
 		}
 		
 		return result;
@@ -258,7 +258,7 @@ public class Parsing {
 		float[] tmpArray = new float[elements.Length];
 		
 		for(int i = 0; i < elements.Length; ++i) {
-			tmpArray [i] = Convert.ToSingle(elements [i], World.Culture);
+			tmpArray [i] = Convert.ToSingle(elements [i], World.invariantCultureInfo);
 		}
 		
 		return tmpArray;
@@ -267,7 +267,7 @@ public class Parsing {
     public static string ConvertListIntToString (List<int> a) {
         string result = string.Empty;
 		for(int i = 0; i < a.Count; ++i) {
-			result += a [i].ToString(World.Culture) + ",";
+			result += a [i].ToString(World.invariantCultureInfo) + ",";
 		}
 		
 		return result;
@@ -292,8 +292,8 @@ public class Parsing {
 		foreach(string point in array) {
 			string[] rt = point.Split (new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
 			
-			float x = Convert.ToSingle(rt[0], World.Culture);
-			float z = Convert.ToSingle(rt[1], World.Culture);
+			float x = Convert.ToSingle(rt[0], World.invariantCultureInfo);
+			float z = Convert.ToSingle(rt[1], World.invariantCultureInfo);
 			
 			points.Add (new Vector2(x, z));
 		}
@@ -304,9 +304,9 @@ public class Parsing {
 	public static Color ParseStringToColor (string text) {
 		string[] parts = text.Split(new char[]{','});
 
-		int red = Convert.ToInt32(parts [0], World.Culture);
-		int green = Convert.ToInt32(parts [1], World.Culture);
-		int blue = Convert.ToInt32(parts [2], World.Culture);
+		int red = Convert.ToInt32(parts [0], World.invariantCultureInfo);
+		int green = Convert.ToInt32(parts [1], World.invariantCultureInfo);
+		int blue = Convert.ToInt32(parts [2], World.invariantCultureInfo);
 
 		return new Color(red / 255f, green/ 255f, blue/ 255f);
 	}

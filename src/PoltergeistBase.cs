@@ -90,7 +90,7 @@ public abstract class PoltergeistBase : Personage
     {
       WatchModeOn();
       
-      if (World.Place == World.States.HOUSE)
+      if (World.gameState == World.States.HOUSE)
       {
         World.logger.WriteLine("Poltergeist " + gameObject.name.ToUpper() + " appeared.", false);
         
@@ -153,7 +153,7 @@ public abstract class PoltergeistBase : Personage
     if (visibility == 0f)
     {      
       //Really delte object
-      if (World.Place == World.States.HOUSE)
+      if (World.gameState == World.States.HOUSE)
       {
         World.logger.WriteLine("Poltergeist " + gameObject.name.ToUpper() + " disappeared.", false);
         PoltergeistCommon.akk.Remove(this);
@@ -183,7 +183,7 @@ public abstract class PoltergeistBase : Personage
   
   private void SleepModeOn()
   {
-    if (World.Place == World.States.HOUSE)
+    if (World.gameState == World.States.HOUSE)
     {
       World.logger.WriteLine("Poltergeist " + gameObject.name.ToUpper() + " switched on SLEEP.", false);
     }

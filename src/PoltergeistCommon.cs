@@ -83,9 +83,9 @@ public class PoltergeistCommon {
 				probIndex = probabilityCoefficients.Length - 1;
 			// Example: weight "20" with coefficient 1.5 gives 30, which the Poltergeist
 			// constructor turns into lambda 0.3.
-			float healthMax = Convert.ToSingle(ptgArr[0], World.ࢰ) * probabilityCoefficients[probIndex];
+			float healthMax = Convert.ToSingle(ptgArr[0], World.invariantCultureInfo) * probabilityCoefficients[probIndex];
 			if (healthMax > 0f) {
-				float minTime = Convert.ToSingle(ptgArr[1], World.ࢰ);
+				float minTime = Convert.ToSingle(ptgArr[1], World.invariantCultureInfo);
 				ࡦ[ptg.Key] = new Poltergeist(ptg.Key, healthMax, minTime);
 			}
 		}
@@ -197,8 +197,8 @@ public class PoltergeistCommon {
 				ࡦ[ࡦ.ElementAt(i).Key] = ptg;
 
 				// Debug time to occur
-				if (World.ࢿ)
-					World.logger.WriteLine("Poltergeist " + ptg.ala.ToUpper() + " will possibly occur in " + Mathf.Round(nextInterval).ToString(World.ࢰ) + " seconds.");
+				if (World.debugMode)
+					World.logger.WriteLine("Poltergeist " + ptg.ala.ToUpper() + " will possibly occur in " + Mathf.Round(nextInterval).ToString(World.invariantCultureInfo) + " seconds.");
 			}
 		}
 
@@ -207,7 +207,7 @@ public class PoltergeistCommon {
 			ࠂ -= Time.deltaTime;
 		else if (akp != -1) {
 			RoomLight.ࡒ(akp, Sounds.audioSource2);
-			World.logger.WriteLine("Light was broken in room " + akp.ToString(World.ࢰ) + ".");
+			World.logger.WriteLine("Light was broken in room " + akp.ToString(World.invariantCultureInfo) + ".");
 			akp = -1;
 		}
 	}
@@ -239,14 +239,14 @@ public class PoltergeistCommon {
 		// event fails and the caller does not record it.
 		if (lightState == Room.LightStates.OFF) {
 			RoomLight.asl(lightRoomIndex, lightState, false);
-			World.logger.WriteLine("Light was turned off in room " + lightRoomIndex.ToString(World.ࢰ) + ".");
+			World.logger.WriteLine("Light was turned off in room " + lightRoomIndex.ToString(World.invariantCultureInfo) + ".");
 		}
 		else if (lightState == Room.LightStates.BROKEN) {
 			// Half of light breaks happen at once; the rest play the sound first and break when
 			// the countdown in Update ends.
 			if (UnityEngine.Random.value < 0.5f) {
 				RoomLight.ࡒ(lightRoomIndex, Sounds.audioSource2);
-				World.logger.WriteLine("Light was broken in room " + lightRoomIndex.ToString(World.ࢰ) + ".");
+				World.logger.WriteLine("Light was broken in room " + lightRoomIndex.ToString(World.invariantCultureInfo) + ".");
 			}
 			else {
 				// Gradually break light
@@ -314,7 +314,7 @@ public class PoltergeistCommon {
 			// Unlike static poltergeists, this checks the hero's room, not the spawn room, for an
 			// existing poltergeist.
 			if (ballGhostPoint.roomID != -1 && !ࢴ(World.hero.CurrentLocationID, true)) {
-				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.roomID.ToString(World.ࢰ) + ").");				
+				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.roomID.ToString(World.invariantCultureInfo) + ").");				
 				// The floor height is taken as level index ࣆ times 2.5.
 				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.roomID].WorldPositionX + ballGhostPoint.localX, House.Rooms[ballGhostPoint.roomID].ࣆ * 2.5f + ball_distance, PoltergeistBase.rareLightningDistance);																																			// Ball is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.poltergeistObjects[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
@@ -327,11 +327,11 @@ public class PoltergeistCommon {
 				akk.Add(script);
 				return true;
 			}
-			if (World.ࢿ)
-				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has not occured because of lack of space (room " + ballGhostPoint.roomID.ToString(World.ࢰ) + ").");
+			if (World.debugMode)
+				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has not occured because of lack of space (room " + ballGhostPoint.roomID.ToString(World.invariantCultureInfo) + ").");
 		}
 		else {
-			if (World.ࢿ)
+			if (World.debugMode)
 				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has not occured because hero is not in NORMAL state.");
 		}
 		return false;
@@ -396,7 +396,7 @@ public class PoltergeistCommon {
 			// is not looking toward.
 			HouseBuilder.RoomPoint staticGhostPoint = PathFinding.GetPointForEnemyIntoBrick(House.Rooms, hero, deltaDir, dist, -1 * World.hero.Direction);
 			if (staticGhostPoint.roomID != -1 && !ࢴ(staticGhostPoint.roomID, true)) {
-				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.roomID.ToString(World.ࢰ) + ").");
+				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.roomID.ToString(World.invariantCultureInfo) + ").");
 				Vector3 pos = new Vector3(House.Rooms[staticGhostPoint.roomID].WorldPositionX + staticGhostPoint.localX, House.Rooms[staticGhostPoint.roomID].ࣆ * 2.5f + PoltergeistStatic.ald, PoltergeistBase.rareLightningDistance);	// Static poltergeist is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.poltergeistObjects[ptgName], pos, World.identity);
 				g.transform.parent = akm;
@@ -408,11 +408,11 @@ public class PoltergeistCommon {
 				akk.Add(script);
 				return true;
 			}
-			if (World.ࢿ)
-				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has not occured because of lack of space (room " + staticGhostPoint.roomID.ToString(World.ࢰ) + ").");
+			if (World.debugMode)
+				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has not occured because of lack of space (room " + staticGhostPoint.roomID.ToString(World.invariantCultureInfo) + ").");
 		}
 		else {
-			if (World.ࢿ)
+			if (World.debugMode)
 				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has not occured because hero is not in NORMAL state.");
 		}
 		return false;
@@ -438,8 +438,8 @@ public class PoltergeistCommon {
 			ࢉ = 0f;
 			ࢉ = alc();
 
-			if (World.ࢿ)
-				World.logger.WriteLine("Poltergeist " + ala.ToUpper() + " will possibly occur in " + Mathf.Round(ࢉ).ToString(World.ࢰ) + " seconds.");
+			if (World.debugMode)
+				World.logger.WriteLine("Poltergeist " + ala.ToUpper() + " will possibly occur in " + Mathf.Round(ࢉ).ToString(World.invariantCultureInfo) + " seconds.");
 		}
 		// Calculate poltergeist occurence interval
 		public float alc () {

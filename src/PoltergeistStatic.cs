@@ -20,7 +20,7 @@ public class PoltergeistStatic : PoltergeistBase {
     }
 
 	void Start () {
-		if (World.rx == World.States.HOUSE)
+		if (World.gameState == World.States.HOUSE)
             gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
             
         if (World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON) {
@@ -89,14 +89,14 @@ public class PoltergeistStatic : PoltergeistBase {
                 if (World.gameState != World.States.HOUSE || World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON)
                     Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("poltergeist_disappear"), -1f, true);
 
-                if (World.rx == World.States.HOUSE) {		            // Timeout with dialog text
+                if (World.gameState == World.States.HOUSE) {		            // Timeout with dialog text
                     DisappearStaticByFlashLight();                                              // Interact with poltergeist by hero
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".");
-                } else if (World.rx == World.States.FOREST) {		    // Timeout with side loss message and far teleport
+                } else if (World.gameState == World.States.FOREST) {		    // Timeout with side loss message and far teleport
                     World.hero.zl(watchTime, Forest.HUD_CONTROLLER, true);
-                    World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " on level " + ࡓ.ToString(World.ࢰ) + ".");
-                } else if (World.rx == World.States.CORRIDOR) {
-                    World.sn.zl(watchTime, Corridor.atb, true);
+                    World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " on level " + ࡓ.ToString(World.invariantCultureInfo) + ".");
+                } else if (World.gameState == World.States.CORRIDOR) {
+                    World.hero.zl(watchTime, Corridor.atb, true);
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + ".");
                 }
                     

@@ -84,7 +84,7 @@ public class Portal : Personage
     // here; e.g. growTime 20, breakLightTime 5 gives 15 s before BeforeOpen.
     timeToGrow = growTime - breakLightTime;
     timeToRestore = breakLightTime + 1;
-		if (World.debug) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToGrow + breakLightTime)  + " seconds.", false);
+		if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToGrow + breakLightTime)  + " seconds.", false);
     PoltergeistCommon.UpdateVariables();
   }
   
@@ -145,7 +145,7 @@ public class Portal : Personage
  
   private void Update()
   {
-    if(!World.musicMode)
+    if(!World.paused)
     {
       if(states == States.GROW) Grow();
       if(states == States.BEFORE_OPEN) UpdateBeforeOpen();
@@ -374,7 +374,7 @@ public class Portal : Personage
     World.logger.WriteLine(name.ToUpper() + " switched on SPAWN.", false);
     timeToSpawn = spawnMonsterTime = UnityEngine.Random.Range(spawnMonsterTimeMin, spawnMonsterTimeMax);
     states = States.SPAWN_MONSTER;
-	if (World.debug) World.logger.WriteLine(name.ToUpper() + " will spawn monster " + enemyType.ToString().ToUpper() + " in " + Mathf.Round(timeToSpawn) + " seconds.", false);
+	if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will spawn monster " + enemyType.ToString().ToUpper() + " in " + Mathf.Round(timeToSpawn) + " seconds.", false);
   }
   
   private void UpdateSpawnMonster()
@@ -421,7 +421,7 @@ public class Portal : Personage
     else timeToClose = timeToRestore - breakLightTime;
     states = States.RESTORE;
     PoltergeistCommon.UpdateVariables();
-	if (World.debug) World.logger.WriteLine(name.ToUpper() + " will restore in " + Mathf.Round(timeToRestore).ToString(World.sysCulture) + " seconds.", false);
+	if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will restore in " + Mathf.Round(timeToRestore).ToString(World.invariantCultureInfo) + " seconds.", false);
   }
   
   private void UpdateRestore()

@@ -30,8 +30,8 @@ public class PortalCommon
       Dictionary<string, string> description = new Dictionary<string, string>();
       if(World.ReadFile("portals/" + portalFiles[i], description, string.Empty, false))
       {
-        float growMin = Convert.ToSingle(description["portalGrowTimeMin"], World.sysCulture);
-        float growMax = Convert.ToSingle(description["portalGrowTimeMax"], World.sysCulture);
+        float growMin = Convert.ToSingle(description["portalGrowTimeMin"], World.invariantCultureInfo);
+        float growMax = Convert.ToSingle(description["portalGrowTimeMax"], World.invariantCultureInfo);
         string[] enemies = description["portalEnemies"].Split(',');
         // One entry of the comma list is picked at random; "any" then draws from the unlocked
         // list, falling back to none_strict when that list is empty.
@@ -56,7 +56,7 @@ public class PortalCommon
           GameObject portalObj = (GameObject)GameObject.Instantiate(House.poltergeistObjects["portal"], new Vector3(0, 0, 0), Quaternion.AngleAxis(180, new Vector3(0, 1, 0)));
           portalObj.transform.parent = portals;
           portalObj.transform.position = new Vector3(0, -1000, 0);
-          portalObj.name = "portal_" + (i + 1).ToString(World.sysCulture);
+          portalObj.name = "portal_" + (i + 1).ToString(World.invariantCultureInfo);
           Portal portal = portalObj.AddComponent<Portal>();
           // Each portal gets its own x band 100 units apart, e.g. the third file gives 300; Portal
           // subtracts it back for room-local positions.
@@ -65,12 +65,12 @@ public class PortalCommon
           // the index can differ from the list position.
           portal.portalIndex = i;
           portal.growTime = UnityEngine.Random.Range(growMin, growMax);
-          portal.breakLightTime = Convert.ToSingle(description["portalBreakLightTime"], World.sysCulture);
-          portal.spawnMonsterTimeMin = Convert.ToSingle(description["portalSpawnMonsterTimeMin"], World.sysCulture);
-          portal.spawnMonsterTimeMax = Convert.ToSingle(description["portalSpawnMonsterTimeMax"], World.sysCulture);
-          portal.restoreTimeMin = Convert.ToSingle(description["portalRestoreTimeMin"], World.sysCulture);
-          portal.restoreTimeMax = Convert.ToSingle(description["portalRestoreTimeMax"], World.sysCulture);
-          portal.smoke = Convert.ToBoolean(description["portalSmoke"], World.sysCulture);
+          portal.breakLightTime = Convert.ToSingle(description["portalBreakLightTime"], World.invariantCultureInfo);
+          portal.spawnMonsterTimeMin = Convert.ToSingle(description["portalSpawnMonsterTimeMin"], World.invariantCultureInfo);
+          portal.spawnMonsterTimeMax = Convert.ToSingle(description["portalSpawnMonsterTimeMax"], World.invariantCultureInfo);
+          portal.restoreTimeMin = Convert.ToSingle(description["portalRestoreTimeMin"], World.invariantCultureInfo);
+          portal.restoreTimeMax = Convert.ToSingle(description["portalRestoreTimeMax"], World.invariantCultureInfo);
+          portal.smoke = Convert.ToBoolean(description["portalSmoke"], World.invariantCultureInfo);
           
           if(enemyName == "invalid") House.AddModel(enemyName, "Personage/Invalid/InvalidPrefab");
           else if(enemyName == "ghost") House.AddModel(enemyName, "Personage/Ghost/GhostPrefab");
@@ -98,12 +98,12 @@ public class PortalCommon
           }
           portal.enemyDesc = enemyDesc;
           portalsArray.Add(portal);
-          if(World.debug) World.logger.WriteLine(portalFiles[i] + " -- " + enemyName, false);
+          if(World.debugMode) World.logger.WriteLine(portalFiles[i] + " -- " + enemyName, false);
         }
         else World.logger.WriteLine("Portal '" + portalFiles[i] + "' will NOT open because there are no enemies for it to spawn.", false);
       }
     }
-    if(World.debug) World.logger.WriteLine("Portals count is " + portalsArray.Count  + ".", false);
+    if(World.debugMode) World.logger.WriteLine("Portals count is " + portalsArray.Count  + ".", false);
   }
   
   public static void ClosePortal(int roomIndex)
@@ -130,7 +130,7 @@ public class PortalCommon
           {
             House.DreamTime(House.portalClosedHeroEffect, true, true);
             Achievements.UnlockAchievement("PORTAL_LIGHTED");
-            if(World.state == World.States.HOUSE) World.gameCamera.SwitchOnShake(0.7f, 0.05f, 0.4f, 0.1f, 0.15f);
+            if(World.gameState == World.States.HOUSE) World.gameCamera.SwitchOnShake(0.7f, 0.05f, 0.4f, 0.1f, 0.15f);
           }
         }
       }

@@ -264,39 +264,39 @@ public class Room
 		string text = array[0];
 		string text2 = array[1];
 		string[] array2 = text.Split(',');
-		WorldPositionX = Convert.ToSingle(array2[0], World.ࢰ);
-		ࣆ = Convert.ToInt32(array2[1], World.ࢰ);
-		size = Convert.ToInt32(array2[2], World.ࢰ);
-		attic = Convert.ToBoolean(array2[3], World.ࢰ);
-		state = Convert.ToInt32(array2[4], World.ࢰ);
-		LeftChildID = Convert.ToInt32(array2[5], World.ࢰ);
-		RightChildID = Convert.ToInt32(array2[6], World.ࢰ);
+		WorldPositionX = Convert.ToSingle(array2[0], World.invariantCultureInfo);
+		ࣆ = Convert.ToInt32(array2[1], World.invariantCultureInfo);
+		size = Convert.ToInt32(array2[2], World.invariantCultureInfo);
+		attic = Convert.ToBoolean(array2[3], World.invariantCultureInfo);
+		state = Convert.ToInt32(array2[4], World.invariantCultureInfo);
+		LeftChildID = Convert.ToInt32(array2[5], World.invariantCultureInfo);
+		RightChildID = Convert.ToInt32(array2[6], World.invariantCultureInfo);
 		if (size == 0)
 		{
 			upper_rooms = new int[2]
 			{
-				Convert.ToInt32(array2[7], World.ࢰ),
-				Convert.ToInt32(array2[9], World.ࢰ)
+				Convert.ToInt32(array2[7], World.invariantCultureInfo),
+				Convert.ToInt32(array2[9], World.invariantCultureInfo)
 			};
 			lower_rooms = new int[2]
 			{
-				Convert.ToInt32(array2[8], World.ࢰ),
-				Convert.ToInt32(array2[10], World.ࢰ)
+				Convert.ToInt32(array2[8], World.invariantCultureInfo),
+				Convert.ToInt32(array2[10], World.invariantCultureInfo)
 			};
 		}
 		else
 		{
 			upper_rooms = new int[3]
 			{
-				Convert.ToInt32(array2[7], World.ࢰ),
-				Convert.ToInt32(array2[9], World.ࢰ),
-				Convert.ToInt32(array2[11], World.ࢰ)
+				Convert.ToInt32(array2[7], World.invariantCultureInfo),
+				Convert.ToInt32(array2[9], World.invariantCultureInfo),
+				Convert.ToInt32(array2[11], World.invariantCultureInfo)
 			};
 			lower_rooms = new int[3]
 			{
-				Convert.ToInt32(array2[8], World.ࢰ),
-				Convert.ToInt32(array2[10], World.ࢰ),
-				Convert.ToInt32(array2[12], World.ࢰ)
+				Convert.ToInt32(array2[8], World.invariantCultureInfo),
+				Convert.ToInt32(array2[10], World.invariantCultureInfo),
+				Convert.ToInt32(array2[12], World.invariantCultureInfo)
 			};
 		}
 		if (ࣆ >= 0)
@@ -319,12 +319,12 @@ public class Room
 			{
 				// The saved interior_type is stored one lower than the value used here, so a saved
 				// 2 becomes type 3.
-				interior_type = Convert.ToInt32(array3[i + 1], World.ࢰ) + 1;
+				interior_type = Convert.ToInt32(array3[i + 1], World.invariantCultureInfo) + 1;
 			}
 			if (array3[i] == "light_probability")
 			{
 				// The saved light probability is a whole-number percent: 35 becomes 0.35.
-				light_probability = (float)Convert.ToInt32(array3[i + 1], World.ࢰ) * 0.01f;
+				light_probability = (float)Convert.ToInt32(array3[i + 1], World.invariantCultureInfo) * 0.01f;
 			}
 		}
 		// If there is no interior_type property, the room picks a fresh interior as a new room
@@ -414,7 +414,7 @@ public class Room
 		text = ((size == 0) ? (text + "s") : (text + "b"));
 		if (with_type)
 		{
-			text += interior_type.ToString(World.ࢰ);
+			text += interior_type.ToString(World.invariantCultureInfo);
 		}
 		return text;
 	}
@@ -692,7 +692,7 @@ public class Room
 		text += "_";
 		text = ((LeftChildID == -1) ? (text + "0") : (text + "1"));
 		text = ((RightChildID == -1) ? (text + "0") : (text + "1"));
-		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.ࢰ)) : (text + "_1"));
+		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.invariantCultureInfo)) : (text + "_1"));
 		return text;
 	}
 
@@ -710,7 +710,7 @@ public class Room
 		{
 			text = ((lower_rooms[i] == -1) ? (text + "0") : (text + "1"));
 		}
-		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.ࢰ)) : (text + "_1"));
+		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.invariantCultureInfo)) : (text + "_1"));
 		return text;
 	}
 
@@ -728,7 +728,7 @@ public class Room
 		{
 			text = ((upper_rooms[i] == -1) ? (text + "0") : (text + "1"));
 		}
-		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.ࢰ)) : (text + "_1"));
+		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.invariantCultureInfo)) : (text + "_1"));
 		return text;
 	}
 
@@ -764,7 +764,7 @@ public class Room
 				text += "u";
 			}
 			text = ((size == 0) ? (text + "sfurniture") : (text + "bfurniture"));
-			text += interior_type.ToString(World.ࢰ);
+			text += interior_type.ToString(World.invariantCultureInfo);
 		}
 		else if (size == 0)
 		{
@@ -835,13 +835,13 @@ public class Room
 		stage_objects = default(InteriorStageObjects);
 		stage_objects.object_variations = new Dictionary<RoomCommon.Stages, GameObject>();
 		// The furniture is placed at the floor height, with z 0.
-		stage_objects.object_variations[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.MEDIUM)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.so) as GameObject;
-		stage_objects.object_variations[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.HIGH)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.so) as GameObject;
-		stage_objects.object_variations[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.LOW)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.so) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.MEDIUM)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.identity) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.HIGH)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.identity) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.LOW)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.identity) as GameObject;
 		stage_objects.object_variations[RoomCommon.Stages.FULL].layer = (stage_objects.object_variations[RoomCommon.Stages.HIGH].layer = (stage_objects.object_variations[RoomCommon.Stages.MEDIUM].layer = ࢱ));
-		stage_objects.object_variations[RoomCommon.Stages.MEDIUM].name = "interior_medium_" + index.ToString(World.ࢰ);
-		stage_objects.object_variations[RoomCommon.Stages.HIGH].name = "interior_high_" + index.ToString(World.ࢰ);
-		stage_objects.object_variations[RoomCommon.Stages.FULL].name = "interior_full_" + index.ToString(World.ࢰ);
+		stage_objects.object_variations[RoomCommon.Stages.MEDIUM].name = "interior_medium_" + index.ToString(World.invariantCultureInfo);
+		stage_objects.object_variations[RoomCommon.Stages.HIGH].name = "interior_high_" + index.ToString(World.invariantCultureInfo);
+		stage_objects.object_variations[RoomCommon.Stages.FULL].name = "interior_full_" + index.ToString(World.invariantCultureInfo);
 		stage_objects.object_variations[RoomCommon.Stages.FULL].transform.parent = (stage_objects.object_variations[RoomCommon.Stages.MEDIUM].transform.parent = parent);
 		stage_objects.object_variations[RoomCommon.Stages.HIGH].transform.parent = parent;
 		// The base set is only active when the room already starts at HIGH or above.
@@ -858,13 +858,13 @@ public class Room
 		AddStageVisibility(index, RoomCommon.Stages.HIGH);
 		if (interior_name == "b1")
 		{
-			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.so) as GameObject;
-			stage_objects.interior_dynamic.name = "bird_" + index.ToString(World.ࢰ);
+			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.identity) as GameObject;
+			stage_objects.interior_dynamic.name = "bird_" + index.ToString(World.invariantCultureInfo);
 		}
 		else if (interior_name == "s3")
 		{
-			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.so) as GameObject;
-			stage_objects.interior_dynamic.name = "radio_" + index.ToString(World.ࢰ);
+			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.identity) as GameObject;
+			stage_objects.interior_dynamic.name = "radio_" + index.ToString(World.invariantCultureInfo);
 		}
 		else if (interior_name == "us2")
 		{
@@ -872,7 +872,7 @@ public class Room
 			// furniture, so that asset must contain a child named "fan".
 			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/usfurniture2_fan"), new Vector3(0f, 0f, 0f), Quaternion.AngleAxis(180f, new Vector3(0f, 1f, 0f))) as GameObject;
 			stage_objects.interior_dynamic.transform.position = stage_objects.object_variations[RoomCommon.Stages.MEDIUM].transform.FindChild("fan").transform.position;
-			stage_objects.interior_dynamic.name = "ventilator_" + index.ToString(World.ࢰ);
+			stage_objects.interior_dynamic.name = "ventilator_" + index.ToString(World.invariantCultureInfo);
 			SelfAxisRotate selfAxisRotate = stage_objects.interior_dynamic.AddComponent<SelfAxisRotate>();
 			selfAxisRotate.uc = Vector3.forward;
 			selfAxisRotate.ࠇ = 120f;
@@ -948,7 +948,7 @@ public class Room
 			poltergeist.static_object.SetActive(value: true);
 			poltergeist.static_visibility.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
 		}
-		// The delayed-appear sound is replayed through World.sn and replaced with a new instance;
+		// The delayed-appear sound is replayed through World.hero and replaced with a new instance;
 		// other sounds are played once.
 		if (sound == "interior_delayed_appear")
 		{
@@ -972,8 +972,8 @@ public class Room
 		Vector3 position = new Vector3(WorldPositionX + RoomCommon.arl[interior_name].ࠋ, (float)ࣆ * 2.5f, RoomCommon.arl[interior_name].ࡠ);
 		clock.clock_instance = UnityEngine.Object.Instantiate(House.poltergeistObjects["clock"], position, World.identity) as GameObject;
 		clock.clock_selected = UnityEngine.Object.Instantiate(House.poltergeistObjects["clock_selection"], position, World.identity) as GameObject;
-		clock.clock_instance.name = "clock_" + index.ToString(World.ࢰ);
-		clock.clock_selected.name = "clock_selection_" + index.ToString(World.ࢰ);
+		clock.clock_instance.name = "clock_" + index.ToString(World.invariantCultureInfo);
+		clock.clock_selected.name = "clock_selection_" + index.ToString(World.invariantCultureInfo);
 		clock.clock_selected.SetActive(value: false);
 		Transform transform = clock.clock_instance.transform;
 		Transform transform2 = clock.clock_selected.transform;

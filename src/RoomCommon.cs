@@ -81,7 +81,7 @@ public class RoomCommon
 	public static void Init()
 	{
 		Dictionary<string, string> data = new Dictionary<string, string>();
-		World.CommonLoader("rooms", data);
+		World.ReadFile("rooms", data);
 
 		arl = new Dictionary<string, Properties>();
 		foreach (string key in data["interiors"].Split(','))
@@ -90,21 +90,21 @@ public class RoomCommon
 			properties.aru = Convert.ToBoolean(data[key + "_reusable"]);
 			properties.IsMurmur = Convert.ToBoolean(data[key + "_murmur"]);
 			properties.canDashenkaAppear = Convert.ToBoolean(data[key + "_dashenka"]);
-			properties.ClockObjectXPos = Convert.ToSingle(data[key + "_clock_x"], World.CULTURE);
-			properties.ࡠ = Convert.ToSingle(data[key + "_clock_z"], World.CULTURE);
+			properties.ClockObjectXPos = Convert.ToSingle(data[key + "_clock_x"], World.invariantCultureInfo);
+			properties.ࡠ = Convert.ToSingle(data[key + "_clock_z"], World.invariantCultureInfo);
 
 			properties.DelayedLightTimes = new Dictionary<Stages, float>();
-			properties.DelayedLightTimes[Stages.LOW] = Convert.ToSingle(data[key + "_delay_low"], World.CULTURE);
-			properties.DelayedLightTimes[Stages.MEDIUM] = Convert.ToSingle(data[key + "_delay_medium"], World.CULTURE);
+			properties.DelayedLightTimes[Stages.LOW] = Convert.ToSingle(data[key + "_delay_low"], World.invariantCultureInfo);
+			properties.DelayedLightTimes[Stages.MEDIUM] = Convert.ToSingle(data[key + "_delay_medium"], World.invariantCultureInfo);
 
-			properties.ࡵ = new LightSource[Convert.ToInt32(data[key + "_lights"], World.CULTURE)];
+			properties.ࡵ = new LightSource[Convert.ToInt32(data[key + "_lights"], World.invariantCultureInfo)];
 			for (int i = 0; i < properties.ࡵ.Length; i++)
 			{
-				string light = key + "_light" + i.ToString(World.CULTURE);
+				string light = key + "_light" + i.ToString(World.invariantCultureInfo);
 				properties.ࡵ[i] = new LightSource();
-				properties.ࡵ[i].arv = Convert.ToSingle(data[light + "_range"], World.CULTURE);
+				properties.ࡵ[i].arv = Convert.ToSingle(data[light + "_range"], World.invariantCultureInfo);
 				properties.ࡵ[i].ࠎ = Parsing.ParseStringToColor(data[light + "_color"]);
-				properties.ࡵ[i].arw = Convert.ToSingle(data[light + "_intensity"], World.CULTURE);
+				properties.ࡵ[i].arw = Convert.ToSingle(data[light + "_intensity"], World.invariantCultureInfo);
 				properties.ࡵ[i].ࡓ = data[light + "_shadows"];
 			}
 
@@ -117,8 +117,8 @@ public class RoomCommon
 					string prefix = key + "_" + name;
 					InteriorObject interiorObject = new InteriorObject();
 					interiorObject.RequiredStage = (Stages)Enum.Parse(typeof(Stages), data[prefix + "_stage"]);
-					interiorObject.MinPosX = Convert.ToSingle(data[prefix + "_min"], World.CULTURE);
-					interiorObject.MaxPosX = Convert.ToSingle(data[prefix + "_max"], World.CULTURE);
+					interiorObject.MinPosX = Convert.ToSingle(data[prefix + "_min"], World.invariantCultureInfo);
+					interiorObject.MaxPosX = Convert.ToSingle(data[prefix + "_max"], World.invariantCultureInfo);
 					interiorObject.PoseType = data[prefix + "_pose"];
 					interiorObject.ࢇ = data[prefix + "_selection"];
 					properties.InteriorObjects[name] = interiorObject;
@@ -131,14 +131,14 @@ public class RoomCommon
 			{
 				properties.Poltergeist.TypeID = type;
 				properties.Poltergeist.MinStageToOpen = (Stages)Enum.Parse(typeof(Stages), data[key + "_poltergeist_stage"]);
-				properties.Poltergeist.MinPosX = Convert.ToSingle(data[key + "_poltergeist_min"], World.CULTURE);
-				properties.Poltergeist.MaxPosX = Convert.ToSingle(data[key + "_poltergeist_max"], World.CULTURE);
+				properties.Poltergeist.MinPosX = Convert.ToSingle(data[key + "_poltergeist_min"], World.invariantCultureInfo);
+				properties.Poltergeist.MaxPosX = Convert.ToSingle(data[key + "_poltergeist_max"], World.invariantCultureInfo);
 			}
 
 			arl[key] = properties;
 		}
 
-		World.logger.WriteLine("Read ROOMS settings: " + arl.Count.ToString(World.CULTURE) + " interiors.");
+		World.logger.WriteLine("Read ROOMS settings: " + arl.Count.ToString(World.invariantCultureInfo) + " interiors.");
 	}
 
 	/// <summary>
@@ -148,16 +148,16 @@ public class RoomCommon
 	public static void SetRoomLightStates(string file)
 	{
 		Dictionary<string, string> data = new Dictionary<string, string>();
-		if (!World.CommonLoader(file, data))
+		if (!World.ReadFile(file, data))
 		{
 			World.logger.WriteLine("There is no room light states file '" + file + "'.");
 			return;
 		}
 
 		lightStates = new Dictionary<string, float>();
-		lightStates[Room.LightStates.ON.ToString()] = Convert.ToSingle(data["light_on"], World.CULTURE);
-		lightStates[Room.LightStates.OFF.ToString()] = Convert.ToSingle(data["light_off"], World.CULTURE);
-		lightStates[Room.LightStates.BROKEN.ToString()] = Convert.ToSingle(data["light_broken"], World.CULTURE);
+		lightStates[Room.LightStates.ON.ToString()] = Convert.ToSingle(data["light_on"], World.invariantCultureInfo);
+		lightStates[Room.LightStates.OFF.ToString()] = Convert.ToSingle(data["light_off"], World.invariantCultureInfo);
+		lightStates[Room.LightStates.BROKEN.ToString()] = Convert.ToSingle(data["light_broken"], World.invariantCultureInfo);
 		lightStatesPending = true;
 	}
 

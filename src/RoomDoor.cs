@@ -48,7 +48,7 @@ public class RoomDoor
 
 		hero.Audio.clip = null;
 		hero.Audio.loop = false;
-		World.logger.WriteLine("Hero opened the door of room " + roomIndex.ToString(World.CULTURE) + ".");
+		World.logger.WriteLine("Hero opened the door of room " + roomIndex.ToString(World.invariantCultureInfo) + ".");
 		SetDoorOpen(roomIndex, true);
 
 		if (House.playerAtHome && Random.value < transferDoorProbability)
@@ -76,7 +76,7 @@ public class RoomDoor
 		room.IsLeftDoorOpen = open;
 		room.power_level = open ? 100f : 0f;
 
-		string index = roomIndex.ToString(World.CULTURE);
+		string index = roomIndex.ToString(World.invariantCultureInfo);
 		if (open)
 		{
 			UnityEngine.Object.Destroy(HouseBuilder.ࡳ.Find("door_right_" + index).gameObject);
@@ -163,7 +163,7 @@ public class RoomDoor
 		if (candidates.Count > 0)
 		{
 			int target = candidates[Random.Range(0, candidates.Count)];
-			World.logger.WriteLine("Door of room " + transferDoor.ToString(World.CULTURE) + " was transferred to room " + target.ToString(World.CULTURE) + ".");
+			World.logger.WriteLine("Door of room " + transferDoor.ToString(World.invariantCultureInfo) + " was transferred to room " + target.ToString(World.invariantCultureInfo) + ".");
 			SetDoorOpen(target, false);
 		}
 		transferDoor = -1;

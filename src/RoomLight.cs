@@ -79,7 +79,7 @@ public class RoomLight
 		room.light_level = 100f;
 		ShowLight(roomIndex, lightState == Room.LightStates.ON);
 
-		World.logger.WriteLine("Light in room " + roomIndex.ToString(World.CULTURE) + " is " + lightState.ToString() + ".");
+		World.logger.WriteLine("Light in room " + roomIndex.ToString(World.invariantCultureInfo) + " is " + lightState.ToString() + ".");
 
 		if (!silent)
 		{
@@ -135,7 +135,7 @@ public class RoomLight
 			sparks.transform.parent = point;
 		}
 
-		World.logger.WriteLine("Light in room " + roomIndex.ToString(World.CULTURE) + " is BROKEN.");
+		World.logger.WriteLine("Light in room " + roomIndex.ToString(World.invariantCultureInfo) + " is BROKEN.");
 		Sounds.play(source, Sounds.getRandomSound("light_break", null, null), -1f, true);
 
 		if (World.hero != null && World.hero.CurrentLocationID == roomIndex)
@@ -173,7 +173,7 @@ public class RoomLight
 		}
 
 		hero.Audio.clip = null;
-		World.logger.WriteLine("Hero repaired the light in room " + roomIndex.ToString(World.CULTURE) + ".");
+		World.logger.WriteLine("Hero repaired the light in room " + roomIndex.ToString(World.invariantCultureInfo) + ".");
 		SetLightToRoom(roomIndex, Room.LightStates.ON, false, true);
 
 		// A repaired light may show a clock to wind up.
@@ -268,7 +268,7 @@ public class RoomLight
 
 	private static void ShowLight(int roomIndex, bool on)
 	{
-		string index = roomIndex.ToString(World.CULTURE);
+		string index = roomIndex.ToString(World.invariantCultureInfo);
 
 		foreach (Transform light in HouseBuilder.adr.Find("light_" + index))
 		{
@@ -281,7 +281,7 @@ public class RoomLight
 	private static void SetIntensity(int roomIndex, float part)
 	{
 		RoomCommon.Properties properties = RoomCommon.GetPropertiesByID(roomIndex);
-		Transform group = HouseBuilder.adr.Find("light_" + roomIndex.ToString(World.CULTURE));
+		Transform group = HouseBuilder.adr.Find("light_" + roomIndex.ToString(World.invariantCultureInfo));
 
 		for (int i = 0; i < properties.ࡵ.Length; i++)
 		{
@@ -291,12 +291,12 @@ public class RoomLight
 
 	private static List<Transform> GetSparksPoints(int roomIndex)
 	{
-		Transform lightOn = HouseBuilder.ads.Find("light_on_" + roomIndex.ToString(World.CULTURE));
+		Transform lightOn = HouseBuilder.ads.Find("light_on_" + roomIndex.ToString(World.invariantCultureInfo));
 		List<Transform> points = new List<Transform>();
 
 		for (int i = 0; i < RoomCommon.GetPropertiesByID(roomIndex).ࡵ.Length; i++)
 		{
-			points.Add(lightOn.Find("sparks" + (i + 1).ToString(World.CULTURE)));
+			points.Add(lightOn.Find("sparks" + (i + 1).ToString(World.invariantCultureInfo)));
 		}
 		return points;
 	}

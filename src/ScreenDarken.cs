@@ -158,7 +158,7 @@ public class ScreenDarken : MonoBehaviour
               Action != Actions.NEXT_LEVEL_DIARY && Action != Actions.NEXT_LEVEL_TIMELINE && Action != Actions.NEXT_LEVEL &&
               Action != Actions.GO_TO_HOUSE_TIMELINE && Action != Actions.GO_TO_HOUSE && Action != Actions.BEGIN_DREAM)
             {
-              World.ToggleMouse(-1.0f);
+              World.Resume(-1.0f);
             }
             
             UnityEngine.Object.Destroy(this.gameObject);
@@ -193,8 +193,8 @@ public class ScreenDarken : MonoBehaviour
   {
     World.logger.WriteLine("Darken the screen before " + ActionToDo + ".", false);
     // Saved so Update knows which screen to destroy once the screen is fully black.
-    CurrentStateBackup = World.State;
-    World.State = World.States.SCREEN_DARKEN;
+    CurrentStateBackup = World.gameState;
+    World.gameState = World.States.SCREEN_DARKEN;
 
     Action = ActionToDo;
     // BEGIN_DREAM resets the dream number. SetDreamNumber must be called after DarkenScreen, and before
@@ -220,7 +220,7 @@ public class ScreenDarken : MonoBehaviour
     // END_DREAM leaves the parent object and the isMovementForTutorialLocked flag untouched.
     if (Action != Actions.END_DREAM)
     {
-      World.SetParentObject(false);
+      World.Pause(false);
       World.gameCamera.isMovementForTutorialLocked = true;
     }
   }

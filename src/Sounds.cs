@@ -89,7 +89,7 @@ public class Sounds
 		Sounds.globalAmbientPrevAudioClip = null;
 		Sounds.clear();
 		Sounds.soundProperties = new Dictionary<string, string>();
-		World.loadProperties("sounds", Sounds.soundProperties, string.Empty, false);
+		World.ReadFile("sounds", Sounds.soundProperties, string.Empty, false);
 		Sounds.sounds = new Dictionary<string, Sounds.Audio>();
 		Sounds.audioSets = new Dictionary<string, List<Sounds.Audio>>();
 		Sounds.continuousSounds = new Dictionary<string, Sounds.Audio>();

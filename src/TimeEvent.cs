@@ -162,7 +162,7 @@ public class TimeEvent {
 
     public static void LoadPhrases() {
         System.Collections.Generic.Dictionary<string, string> properties = new System.Collections.Generic.Dictionary<string, string>();
-        World.ࡿ("phrases", properties, string.Empty, true, true);
+        World.ReadFile("phrases", properties, string.Empty, true, true);
         phrases = new System.Collections.Generic.Dictionary<string, Phrase>();
         resettableCounters = new System.Collections.Generic.List<string>();
         foreach (KeyValuePair<string, string> pair in properties) {
@@ -238,7 +238,7 @@ public class TimeEvent {
                     phrase.playcount.type = PlaycountTypes.REDUCE_PER_LEVEL;
                 }
 
-                phrase.playcount.value = Convert.ToSingle(pair.Value, World.ࢰ);
+                phrase.playcount.value = Convert.ToSingle(pair.Value, World.invariantCultureInfo);
                 phrase.currentPlaycount = phrase.playcount;
             }
             else if (key2 == "house") {
@@ -265,7 +265,7 @@ public class TimeEvent {
                 }
             }
             else if (key2 == "visit_home") {
-                phrase.visitHome = Convert.ToInt32(pair.Value, World.ࢰ);
+                phrase.visitHome = Convert.ToInt32(pair.Value, World.invariantCultureInfo);
             }
             else if (key2 == "counter") {
                 string val5 = string.Empty;
@@ -276,14 +276,14 @@ public class TimeEvent {
                 }
                 else {
                     phrase.counter.name = val5;
-                    phrase.counter.value = Convert.ToInt32(pair.Value, World.ࢰ);
+                    phrase.counter.value = Convert.ToInt32(pair.Value, World.invariantCultureInfo);
                     string text = string.Empty;
                     if (properties.TryGetValue(key + "_counter_init", out text)) {
                         // counter_init is read as "name:value"; a value with no colon throws on
                         // array[1].
                         string[] array = text.Split(':');
                         phrase.counterInit.name = array[0];
-                        phrase.counterInit.value = Convert.ToInt32(array[1], World.ࢰ);
+                        phrase.counterInit.value = Convert.ToInt32(array[1], World.invariantCultureInfo);
                     }
 
                     string val6;
@@ -370,13 +370,13 @@ public class TimeEvent {
         // Resetting the time base to the current scene clock restarts the delay of every event in
         // the queue, not only the new one.
         if (resetTime) {
-            if (World.rx == World.States.CORRIDOR) {
+            if (World.gameState == World.States.CORRIDOR) {
                 lastEventTime = Corridor.ࡽ;
             }
-            else if (World.rx == World.States.FOREST) {
+            else if (World.gameState == World.States.FOREST) {
                 lastEventTime = Forest.PLAY_TIME;
             }
-            else if (World.rx == World.States.HOUSE) {
+            else if (World.gameState == World.States.HOUSE) {
                 lastEventTime = House.ࡑ;
             }
         }
@@ -405,13 +405,13 @@ public class TimeEvent {
 
     public static bool Start(EventTypes type, string name, float delay, Vector3 position, bool resetTime = false) {
         if (resetTime) {
-            if (World.rx == World.States.CORRIDOR) {
+            if (World.gameState == World.States.CORRIDOR) {
                 lastEventTime = Corridor.ࡽ;
             }
-            else if (World.rx == World.States.FOREST) {
+            else if (World.gameState == World.States.FOREST) {
                 lastEventTime = Forest.PLAY_TIME;
             }
-            else if (World.rx == World.States.HOUSE) {
+            else if (World.gameState == World.States.HOUSE) {
                 lastEventTime = House.ࡑ;
             }
         }
@@ -459,10 +459,10 @@ public class TimeEvent {
                 PlayPhrase(delayedEvents[i].name);
             }
             else if (delayedEvents[i].type == EventTypes.TUTORIAL) {
-                if (World.rx == World.States.HOUSE) {
+                if (World.gameState == World.States.HOUSE) {
                     House.BackgroundObject.SetTutorialType(delayedEvents[i].name);
                 }
-                else if (World.rx == World.States.FOREST) {
+                else if (World.gameState == World.States.FOREST) {
                     Forest.HUD_CONTROLLER.SetTutorialType(delayedEvents[i].name);
                 }
             }
@@ -473,7 +473,7 @@ public class TimeEvent {
                     num = 3f;
                 }
 
-                if (World.rx == World.States.HOUSE) {
+                if (World.gameState == World.States.HOUSE) {
                     House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
                 }
 
@@ -609,11 +609,11 @@ public class TimeEvent {
                 }
             }
             else if (phrase3.type == PhraseTypes.DIARY) {
-                if (World.rx == World.States.SCREEN_DARKEN) {
-                    Diary.ࡎ(dictionary[key3] + "_" + World.ࣈ, ScreenDarken.Actions.NEXT_LEVEL_TIMELINE);
+                if (World.gameState == World.States.SCREEN_DARKEN) {
+                    Diary.ࡎ(dictionary[key3] + "_" + World.LanguageToUse, ScreenDarken.Actions.NEXT_LEVEL_TIMELINE);
                 }
                 else {
-                    Diary.ࡎ(dictionary[key3] + "_" + World.ࣈ, ScreenDarken.Actions.NONE);
+                    Diary.ࡎ(dictionary[key3] + "_" + World.LanguageToUse, ScreenDarken.Actions.NONE);
                 }
             }
             else if (phrase3.type == PhraseTypes.NONE) {

@@ -326,12 +326,12 @@ public class Timeline : GUIBase
         for (int i = 0; i < HouseTextureCount; i++)
         {
             int number = i + 1;
-            houseTextures[i] = Resources.Load("Map/headmap_house" + number.ToString(World.ࢰ)) as Texture2D;
+            houseTextures[i] = Resources.Load("Map/headmap_house" + number.ToString(World.invariantCultureInfo)) as Texture2D;
         }
         for (int i = 0; i < DreamTextureCount; i++)
         {
             int number = i + 1;
-            dreamTextures[i] = Resources.Load("Map/headmap_dream" + number.ToString(World.ࢰ)) as Texture2D;
+            dreamTextures[i] = Resources.Load("Map/headmap_dream" + number.ToString(World.invariantCultureInfo)) as Texture2D;
         }
 
         // Points past the generated levels are added or moved only on the forward walk. A restart
@@ -655,7 +655,7 @@ public class Timeline : GUIBase
                 Hide();
             }
         }
-        if (!World.logger.enabled && World.rx == World.States.TIMELINE)
+        if (!World.logger.enabled && World.gameState == World.States.TIMELINE)
         {
             if (waitKeyRelease)
             {
@@ -698,7 +698,7 @@ public class Timeline : GUIBase
     public static void DisplayNextImage(ScreenDarken.Actions nextAction)
     {
         World.logger.WriteLine("Show TIMELINE.", false);
-        World.rx = World.States.TIMELINE;
+        World.gameState = World.States.TIMELINE;
         action = nextAction;
         // Restart always spins in place. Going to a house spins unless it is left from home (House.level 1):
         // that and every other action walks along the path.
@@ -717,7 +717,7 @@ public class Timeline : GUIBase
                 spinMode = true;
             }
         }
-        World.ࣃ(restart);
+        World.UnloadLocation(restart);
         World.gameCamera.AssignForBlackBackground(false);
         // The screen is a new GameObject. Awake reads the static action and spinMode, so those
         // must be set first.

@@ -31,7 +31,7 @@ public class Tutorial {
             // NONE uses an empty name, so it needs no localized text lookup.
             if (n != string.Empty) {
                 name = "tutorial_" + n;
-                text = World.texts[name + "_" + World.language];
+                text = World.texts[name + "_" + World.LanguageToUse];
             } else
                 text = name = string.Empty;
             steps = s;
@@ -115,9 +115,9 @@ public class Tutorial {
             lastTut = tut;
             if (lastTut != TutorialTypes.NONE)
                 TimeEvent.Start(TimeEvent.EventTypes.TUTORIAL, tutStruct[lastTut].name, 0, tutStruct[lastTut].animation);
-            else if (World.state == World.States.HOUSE)
+            else if (World.gameState == World.States.HOUSE)
                 House.BackgroundObject.DeleteHints();
-            else if (World.state == World.States.FOREST)
+            else if (World.gameState == World.States.FOREST)
                 Forest.HUD_CONTROLLER.DeleteHints();
         }
     }

@@ -6,8 +6,7 @@ using System.Xml;
 
 /// <summary>
 /// Starts the game and drives it: loads the data, creates the console, achievements and camera,
-/// runs the licence gate, holds the state and calls each state's per-frame code. Callers reach
-/// every shared object under several names; each group below shares one field.
+/// runs the licence gate, holds the state and calls each state's per-frame code.
 /// </summary>
 public class World : MonoBehaviour {
 
@@ -28,132 +27,67 @@ public class World : MonoBehaviour {
 	public struct StyleStruct {
 		public GUIStyle style, shaded;
 		public int size;
-		// The text style; the fullest name is style.
-		public GUIStyle label { get { return style; } }
-		public GUIStyle GUIStyle { get { return style; } }
-		public GUIStyle black { get { return style; } }
-		public float ResolutionY { get { return size; } }
 
-		// Fits the font to the current screen height; the fullest name is SetStyleStates.
+		// Fits the font to the current screen height.
 		public void SetStyleStates () {
 			style.fontSize = shaded.fontSize = Mathf.RoundToInt(size * Screen.height / 900f);
 		}
-		public void AdjustTextSize () { SetStyleStates(); }
-		public void ApplyFontSizeByStep () { SetStyleStates(); }
-		public void SHOW () { SetStyleStates(); }
 	}
 
-	// Number culture; the fullest name is invariantCultureInfo.
+	// Number culture.
 	public static CultureInfo invariantCultureInfo = CultureInfo.InvariantCulture;
-	public static CultureInfo ࢰ { get { return invariantCultureInfo; } }
-	public static CultureInfo CULTURE { get { return invariantCultureInfo; } }
-	public static CultureInfo NUM { get { return invariantCultureInfo; } }
-	public static CultureInfo Culture { get { return invariantCultureInfo; } }
-	public static CultureInfo numberFormat { get { return invariantCultureInfo; } }
-	public static CultureInfo sysCulture { get { return invariantCultureInfo; } }
-	public static CultureInfo cc { get { return invariantCultureInfo; } }
-	public static CultureInfo Format { get { return invariantCultureInfo; } }
-	public static CultureInfo culture { get { return invariantCultureInfo; } }
-	public static CultureInfo numberInvariantCulture { get { return invariantCultureInfo; } }
-	public static CultureInfo cInfo { get { return invariantCultureInfo; } }
 
-	// Settings (Settings/settings); the fullest name is settings.
+	// Settings (Settings/settings).
 	public static Dictionary<string, string> settings;
-	public static Dictionary<string, string> SETTINGS { get { return settings; } }
-	public static Dictionary<string, string> rv { get { return settings; } }
-	public static Dictionary<string, string> config { get { return settings; } }
-	public static Dictionary<string, string> properties { get { return settings; } }
-	public static Dictionary<string, string> DifficultySettings { get { return settings; } }
 
-	// Strings of the chosen language (Settings/strings); the fullest name is texts.
+	// Strings of the chosen language (Settings/strings).
 	public static Dictionary<string, string> texts;
-	public static Dictionary<string, string> stringMenuList { get { return texts; } }
-	public static Dictionary<string, string> paper { get { return texts; } }
-	public static Dictionary<string, string> HeroSpeeches { get { return texts; } }
 
-	// Visit count from which a feature is on (Settings/unlocks); the fullest name is gameVariables.
+	// Visit count from which a feature is on (Settings/unlocks).
 	public static Dictionary<string, int> gameVariables;
 
 	// Level from which an enemy may be chosen (Settings/districts).
 	public static Dictionary<string, int> enemyDistricts;
 
-	// Text language (EN, GE, PL, RU); the fullest name is LanguageToUse.
+	// Text language (EN, GE, PL, RU).
 	public static string LanguageToUse;
-	public static string language { get { return LanguageToUse; } }
-	public static string ࣈ { get { return LanguageToUse; } }
 
-	// Voice language (EN or RU); the fullest name is buildVersion.
+	// Voice language (EN or RU).
 	public static string buildVersion;
-	public static string version { get { return buildVersion; } }
 
-	// Styles (Settings/styles); the fullest name is styles.
+	// Styles (Settings/styles).
 	public static Dictionary<Styles, StyleStruct> styles;
-	public static Dictionary<Styles, StyleStruct> stylesList { get { return styles; } }
-	public static Dictionary<Styles, StyleStruct> stylesPrestored { get { return styles; } }
-	public static Dictionary<Styles, StyleStruct> STYLES { get { return styles; } }
 
-	// The logger is the Console; the fullest name is logger.
+	// The logger is the Console.
 	public static Console logger;
-	public static Console Main { get { return logger; } }
 
-	// The hero; the fullest name is hero.
+	// The hero.
 	public static Hero hero;
-	public static Hero sn { get { return hero; } }
-	public static Hero map { get { return hero; } }
-	public static Hero character { get { return hero; } }
-	public static Hero _Hero { get { return hero; } }
-	public static Hero houseDataObject { get { return hero; } }
 
-	// The hero's object; the fullest name is HERO_OBJECT.
+	// The hero's object.
 	public static GameObject HERO_OBJECT;
-	public static GameObject mapGo { get { return HERO_OBJECT; } }
 
-	// The camera; the fullest name is gameCamera.
+	// The camera.
 	public static GameCamera gameCamera;
-	public static GameCamera ࠔ { get { return gameCamera; } }
-	public static GameCamera firstPersonGuide { get { return gameCamera; } }
-	public static GameCamera mainCamera { get { return gameCamera; } }
-	public static GameCamera midera { get { return gameCamera; } }
 
-	// The state; the fullest name is gameState.
+	// The state.
 	public static States gameState;
-	public static States state { get { return gameState; } set { gameState = value; } }
-	public static States State { get { return gameState; } set { gameState = value; } }
-	public static States STATE { get { return gameState; } set { gameState = value; } }
-	public static States curState { get { return gameState; } set { gameState = value; } }
-	public static States CurrentState { get { return gameState; } set { gameState = value; } }
-	public static States Place { get { return gameState; } set { gameState = value; } }
-	public static States rx { get { return gameState; } set { gameState = value; } }
 
-	// Rotation of created pieces; the fullest name is identity.
+	// Rotation of created pieces.
 	public static Quaternion identity = Quaternion.identity;
-	public static Quaternion so { get { return identity; } }
-	public static Quaternion ROTATION { get { return identity; } }
-	public static Quaternion rotation { get { return identity; } }
-	public static Quaternion noRotation { get { return identity; } }
-	public static Quaternion NormalXRotation { get { return identity; } }
 
-	// Debug messages on; the fullest name is debugMode.
+	// Debug messages on.
 	public static bool debugMode;
-	public static bool debug { get { return debugMode; } }
-	public static bool ࢿ { get { return debugMode; } }
-	public static bool IsDebugEnabled { get { return debugMode; } }
-	public static bool DEBUGGING { get { return debugMode; } }
-	public static bool DebugMode { get { return debugMode; } }
 
-	// Pause: player input off (Pause) until Resume; the fullest name is musicMode.
-	private static bool paused;
-	public static bool musicMode { get { return paused; } }
+	// Pause: player input off (Pause) until Resume.
+	public static bool paused;
 	public static bool IsInputEnabled { get { return !paused; } }
 
-	// A house level is being loaded; the fullest name is housePreload.
+	// A house level is being loaded.
 	public static bool housePreload;
-	public static bool IsHouseLoading { get { return housePreload; } }
-	public static bool LOAD_GAME_NOW { get { return housePreload; } set { housePreload = value; } }
 
-	// Scene ambient colour, restored after the forest; the fullest name is ambientLight.
+	// Scene ambient colour, restored after the forest.
 	public static Color ambientLight;
-	public static Color ambientLightColor { get { return ambientLight; } }
 
 	// Developer and test modes, all off.
 	public static bool vacationMode, timeJump, allowShortcuts, DEV_MODE, ࡨ, ForFootage, isTestTetris, sandboxMode;
@@ -166,9 +100,6 @@ public class World : MonoBehaviour {
 	public static bool FEAR_ENABLED;
 	public static bool IsTutorial, IN_CENTER, IS_SCENERY_AUDIO, globalOption, house_is_open, isFromCorridorFast;
 	public static bool isMideraAlive, isMovingToAnotherMode;
-	// The hero speaks (Hero.Talk until StopTalking): while the camera holds the stopped hero, it
-	// advances the speech each frame (GameCamera calls Hero.UpdateScreenBubbleSpeech).
-	public static bool isSlendermanTime { get { return Hero.IsTalking; } }
 	public static bool GlobalStartWithCollider, startWithCollider, prologueMode, preDreamMode;
 
 	public static float GamePercent = 1f;
@@ -182,7 +113,7 @@ public class World : MonoBehaviour {
 
 	// Last location played (house, corridor or forest), unloaded behind the timeline.
 	private static States location = States.HOUSE;
-	// The time scale and pause in force when the in-game menu opened: its Continue (calculateBrightness) puts them
+	// The time scale and pause in force when the in-game menu opened: its Continue (ResumeGame) puts them
 	// back, so a speech or the wake-up goes on, and the real-time camera flights and wake-up wait while it is up.
 	private static float menuTimeScale = 1f;
 	private static bool menuPaused;
@@ -331,7 +262,7 @@ public class World : MonoBehaviour {
 	public static void LoadLevel () {
 		// New Game from the in-game overlay leaves the location and the hero behind.
 		if (OverrideMenu) {
-			ࣃ(false);
+			UnloadLocation(false);
 			Destroy(HERO_OBJECT);
 			RestartLevel(false);
 		}
@@ -381,7 +312,7 @@ public class World : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Creates the hero; the fullest name is LOAD_HERO. The state must already be the location's.
+	/// Creates the hero. The state must already be the location's.
 	/// </summary>
 	public static void LOAD_HERO () {
 		HERO_OBJECT = Instantiate(Resources.Load("Personage/Hero/HeroPrefab")) as GameObject;
@@ -390,7 +321,6 @@ public class World : MonoBehaviour {
 		if (HERO_OBJECT != null)
 			hero = created;
 	}
-	public static void RemoveWorldObjects () { LOAD_HERO(); }
 
 	// Forgets the hero, so the next level creates it; with create, at once.
 	public static void RestartLevel (bool create) {
@@ -403,7 +333,7 @@ public class World : MonoBehaviour {
 	/// <summary>
 	/// Unloads the location left behind the timeline. A restart keeps the house but its rooms.
 	/// </summary>
-	public static void ࣃ (bool restart) {
+	public static void UnloadLocation (bool restart) {
 		if (location == States.CORRIDOR)
 			Destroy(Corridor.asx);
 		else if (location == States.FOREST)
@@ -413,21 +343,16 @@ public class World : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Stops player input; stopTime also stops game time. The fullest name is Pause.
+	/// Stops player input; stopTime also stops game time.
 	/// </summary>
 	public static void Pause (bool stopTime) {
 		paused = true;
 		if (stopTime)
 			Time.timeScale = 0f;
 	}
-	public static void switchHeroToStop (bool stopTime) { Pause(stopTime); }
-	public static void DisableFlashlight (bool stopTime) { Pause(stopTime); }
-	public static void SetParentObject (bool stopTime) { Pause(stopTime); }
-	public static void ShowSaveinScreen (bool stopTime) { Pause(stopTime); }
-	public static void firstPersonGuidePause (bool stopTime) { Pause(stopTime); }
 
 	/// <summary>
-	/// Ends a pause at the given time scale (-1: normal speed). The fullest name is Resume.
+	/// Ends a pause at the given time scale (-1: normal speed).
 	/// </summary>
 	public static void Resume (float timeScale = -1f) {
 		Time.timeScale = timeScale < 0f ? 1f : timeScale;
@@ -435,17 +360,10 @@ public class World : MonoBehaviour {
 		// Play goes on, so the house has finished loading.
 		housePreload = false;
 	}
-	public static void calculateBrightness (float timeScale = -1f) {
+	public static void ResumeGame (float timeScale = -1f) {
 		Resume(OverlayUp ? menuTimeScale : timeScale);
 		paused |= OverlayUp && menuPaused;
 	}
-	public static void ToggleMouse (float timeScale = -1f) { Resume(timeScale); }
-	public static void SetTransparent (float timeScale = -1f) { Resume(timeScale); }
-	public static void WeaponUnsholdLong (float timeScale = -1f) { Resume(timeScale); }
-	public static void hideSaveinScreen (float timeScale = -1f) { Resume(timeScale); }
-	public static void SetMusic (float timeScale = -1f) { Resume(timeScale); }
-	public static void showMouse () { Resume(); }
-	public static void SetCompSleepSecondsForOK () { Resume(); }
 
 	/// <summary>
 	/// The value of key, else of defaultKey, else fallback; without a fallback a missing default
@@ -461,7 +379,7 @@ public class World : MonoBehaviour {
 
 	/// <summary>
 	/// Reads the plain XML file Resources/Settings/name into dict (see Parsing); false when the
-	/// file does not exist. The fullest name is ReadFile.
+	/// file does not exist.
 	/// </summary>
 	public static bool ReadFile (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false, bool iter = false) {
 		TextAsset file = Resources.Load("Settings/" + name) as TextAsset;
@@ -478,13 +396,6 @@ public class World : MonoBehaviour {
 			Parsing.AssignNodesToList(dict, document.ChildNodes, suffix, additional);
 		return true;
 	}
-	public static bool CopyStringsFromFile (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
-	public static bool ParseStingStorage (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
-	public static bool loadProperties (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
-	public static bool readValue (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
-	public static bool CommonLoader (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
-	public static bool LOAD_STRINGS (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false) { return ReadFile(name, dict, suffix, additional); }
-	public static bool ࡿ (string name, Dictionary<string, string> dict, string suffix = "", bool additional = false, bool iter = false) { return ReadFile(name, dict, suffix, additional, iter); }
 
 	// A table of whole numbers.
 	private static Dictionary<string, int> ReadTable (string name) {

@@ -483,7 +483,7 @@ public class HouseTests : LoggedTests
 			int count = House.Rooms.Count;
 			atMin = count <= min;
 			// What the timeline does after the hero fell asleep.
-			World.ࣃ(true);
+			World.UnloadLocation(true);
 			House.Restart(true);
 			Assert.True(Play.Until(() => World.gameState == World.States.HOUSE, 5));
 			int asked = Math.Max(count - 1, min);

@@ -275,7 +275,7 @@ public class KeeperTests : LoggedTests
 			ScreenDarken.DarkenScreen(ScreenDarken.Actions.LOAD_LEVEL);
 		Assert.True(Play.Until(() => Logged(report) && World.gameState == World.States.MAIN_MENU && !ScreenDarken.IsStarted, 10), report);
 		Assert.True(Logged("Break the loading and return to the menu."));
-		Assert.False(World.LOAD_GAME_NOW);
+		Assert.False(World.housePreload);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Contains("New game", Host.Buttons);
 	}

@@ -248,7 +248,7 @@ public class GameCamera : MonoBehaviour
     {
         // The array is read as [left, bottom, right, top]. The center is computed from indices 1
         // and 3, which are the vertical pair.
-        float[] rises_width_height = HouseBuilder.GetRoomRiseWidthHeight(House.Rooms);
+        float[] rises_width_height = HouseBuilder.GetHouseBounds(House.Rooms);
 
         centerX_of_all_building = (rises_width_height[1] + rises_width_height[3]) / 2;
 
@@ -581,8 +581,8 @@ public class GameCamera : MonoBehaviour
             }
             else if (eventAfterCameraMove == "main_door_opened")
             {
-                HouseBuilder.SetRoomListViaIndex(House.Rooms);
-                RoomLight.SetLightToRoom(HouseBuilder.adw, Room.LightStates.ON, false, false);
+                HouseBuilder.OpenFinalDoor(House.Rooms);
+                RoomLight.SetLightToRoom(HouseBuilder.finalDoorRoom, Room.LightStates.ON, false, false);
                 Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("door_open"), -1, true);
             }
         }

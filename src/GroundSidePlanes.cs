@@ -26,38 +26,36 @@ public class GroundSidePlanes : GroundSpacesBase
 			List<HouseBuilder.RoomSegment> combinedSegments = new List<HouseBuilder.RoomSegment>();
 			if (!hideSpaces) {
 				List<HouseBuilder.RoomSegment> newSegementsA = HouseBuilder.CreateFromRooms(rooms, -mult);
-				combinedSegments = HouseBuilder.ࡰ(segments, newSegementsA, true);
+				combinedSegments = HouseBuilder.SubstractFromAInSegments(segments, newSegementsA, true);
 			} else {
 				combinedSegments.Add(segments[0]);
 			}
 			for (int j = 0; j < combinedSegments.Count; j++) {
 				float x, y;
-				HouseBuilder.RoomSegment combinedSegment = combinedSegments[j];
-
 				// left bottom
-				x = combinedSegment.ࠤ;
+				x = combinedSegments[j].posX;
 				// Vertices go bottom-left, top-left, top-right, bottom-right, the order
 				// DrawGroundSegments triangulates as a quad.
-				y = -mult * 2.5f;
+				y = -mult * HouseBuilder.FloorHeight;
 				vertices.Add(new Vector3(x, y, 0));
 				// U is measured from the left edge at -15 and tiled every 6 units, V every 10
 				// units of depth.
-				uvs.Add(new Vector2((x - segments[0].ࠤ) / sideMuliplier, y / deepMuliplier));
+				uvs.Add(new Vector2((x - segments[0].posX) / sideMuliplier, y / deepMuliplier));
 
 				// left top
-				y += 2.5f;
+				y += HouseBuilder.FloorHeight;
 				vertices.Add(new Vector3(x, y, 0));
-				uvs.Add(new Vector2((x - segments[0].ࠤ) / sideMuliplier, y / deepMuliplier));
+				uvs.Add(new Vector2((x - segments[0].posX) / sideMuliplier, y / deepMuliplier));
 
 				// rigth top
-				x = combinedSegments[j].ࢵ;
+				x = combinedSegments[j].endPosX;
 				vertices.Add(new Vector3(x, y, 0));
-				uvs.Add(new Vector2((x - segments[0].ࠤ) / sideMuliplier, y / deepMuliplier));
+				uvs.Add(new Vector2((x - segments[0].posX) / sideMuliplier, y / deepMuliplier));
 
 				// rigth bottom
-				y = -mult * 2.5f;
+				y = -mult * HouseBuilder.FloorHeight;
 				vertices.Add(new Vector3(x, y, 0));
-				uvs.Add(new Vector2((x - segments[0].ࠤ) / sideMuliplier, y / deepMuliplier));
+				uvs.Add(new Vector2((x - segments[0].posX) / sideMuliplier, y / deepMuliplier));
 			}
 		}
 	}

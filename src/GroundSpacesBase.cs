@@ -19,9 +19,9 @@ public abstract class GroundSpacesBase : MonoBehaviour
 		HouseBuilder.RoomSegment segment = new HouseBuilder.RoomSegment();
 		// The base segment spans x -15 to 15, with no side walls; room openings are later cut out
 		// of it.
-		segment.ࠤ = -15;
-		segment.ࢵ = -segment.ࠤ;
-		segment.ࠎ = segment.ࠨ = false;
+		segment.posX = -15;
+		segment.endPosX = -segment.posX;
+		segment.hasLeftSide = segment.hasRightSide = false;
 		segments.Add(segment);
 		
 		vertices = new List<Vector3>();

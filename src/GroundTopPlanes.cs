@@ -22,16 +22,15 @@ public class GroundTopPlanes : GroundSpacesBase
 			List<HouseBuilder.RoomSegment> newSegementsA = HouseBuilder.CreateFromRooms(rooms, 0);
 			// Openings cut by rooms at depth 0 are removed; with hideSpaces the whole -15 to 15
 			// strip is used.
-			combinedSegments = HouseBuilder.ࡰ(segments, newSegementsA, true);
+			combinedSegments = HouseBuilder.SubstractFromAInSegments(segments, newSegementsA, true);
 		} else {
 			combinedSegments.Add(segments[0]);
 		}
 
 		for (int j = 0; j < combinedSegments.Count; j++) {
 			float x, y;
-			HouseBuilder.RoomSegment combinedSegment = combinedSegments[j];
 			// left bottom
-			x = combinedSegment.ࠤ;
+			x = combinedSegments[j].posX;
 			// The strip lies flat at height 0 and runs 3 units deep in z; UVs equal world x and z,
 			// so the texture tiles once per unit.
 			y = 0;
@@ -44,7 +43,7 @@ public class GroundTopPlanes : GroundSpacesBase
 			uvs.Add(new Vector2(x, y));
 			
 			// rigth top
-			x = combinedSegments[j].ࢵ;
+			x = combinedSegments[j].endPosX;
 			vertices.Add(new Vector3(x, 0, y));
 			uvs.Add(new Vector2(x, y));
 			

@@ -582,7 +582,7 @@ public class Hero : Personage
 		IsMurmurAnglePlaying = false;
 		// The cricket ambience plays in murmur rooms only while the start room has no keys, and
 		// then only on about 5% of entries.
-		if (RoomCommon.GetPropertiesByID(CurrentLocationID).IsMurmur && House.Rooms[HouseBuilder.adw].Keys == 0 && Random.value <= 0.05f)
+		if (RoomCommon.GetPropertiesByID(CurrentLocationID).IsMurmur && House.Rooms[HouseBuilder.finalDoorRoom].Keys == 0 && Random.value <= 0.05f)
 		{
 			IsMurmurAnglePlaying = true;
 		}
@@ -910,7 +910,7 @@ public class Hero : Personage
 			
 			// The entry phrase plays only once per room, when the hero first crosses within 0.1 of
 			// the room centre. It is skipped in the start room and in rooms that have a clock.
-			if (JustEnteredRoom == true && HouseBuilder.adw != CurrentLocationID && House.Rooms[CurrentLocationID].clock.clock_instance == null && ClockWindUp == null)
+			if (JustEnteredRoom == true && HouseBuilder.finalDoorRoom != CurrentLocationID && House.Rooms[CurrentLocationID].clock.clock_instance == null && ClockWindUp == null)
 			{
 				float roomCentre = House.Rooms[CurrentLocationID].GetRoomLength() * 0.5f;
 				

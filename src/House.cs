@@ -522,7 +522,7 @@ public class House
 		}
 
 		// This runs for built and loaded houses alike, so it must stay outside the branch above.
-		HouseBuilder.levelMoveCoefficient = HouseBuilder.aek(Rooms);
+		HouseBuilder.randomReachableRoom = HouseBuilder.GetRandomReachableRoom(Rooms);
 	}
 	
 	private static void SetSettingsForLevel(string source)
@@ -820,7 +820,7 @@ public class House
 				ChangeEnvironment(levelSeason);
 			}
 
-			levelSegments = HouseBuilder.GetRoomSegments(Rooms);
+			levelSegments = HouseBuilder.GetRoofSegments(Rooms);
 			HOUSE_OBJECT = HouseBuilder.GetHouse(Rooms, levelSegments);
 			tEnvironment = HOUSE_OBJECT.transform;
 
@@ -995,7 +995,7 @@ public class House
 
 			// Then the camera flies to the front door, which opens for the night (GameCamera.MoveTo): the way out of home.
 			if(level == 1)
-				TimeEvent.Start(TimeEvent.EventTypes.PHRASE_ZOOM, "main_door_opened", sideTimerEvent, new Vector3(Rooms[HouseBuilder.adw].WorldPositionX, Rooms[HouseBuilder.adw].ࣆ*2.5f+GameCamera.FocusOffsetY, GameCamera.StartPosZ), false);
+				TimeEvent.Start(TimeEvent.EventTypes.PHRASE_ZOOM, "main_door_opened", sideTimerEvent, new Vector3(Rooms[HouseBuilder.finalDoorRoom].WorldPositionX, Rooms[HouseBuilder.finalDoorRoom].ࣆ*2.5f+GameCamera.FocusOffsetY, GameCamera.StartPosZ), false);
 
 			if(!World.vacationMode)
 			{
@@ -1115,7 +1115,7 @@ public class House
 			Sounds.writeKnockKnockLog();
 
 		// clock sound in the first level room
-		if(level == 1 && Rooms[HouseBuilder.adw].Keys == 0)
+		if(level == 1 && Rooms[HouseBuilder.finalDoorRoom].Keys == 0)
 			Sounds.PlayClock();
 	}
 

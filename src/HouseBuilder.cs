@@ -26,27 +26,27 @@ public class HouseBuilder
         /// <summary>
         /// Index of the room this segment is from (if it is a wall).
         /// </summary>
-        public int aev;
+        public int roomID;
         /// <summary>
         /// Floor or level (y) coordinate of the room the segment is from (if it is a wall).
         /// </summary>
-        public int aew;
+        public int floor;
         /// <summary>
         /// Start of segment (2D, x coordinate).
         /// </summary>
-        public float ࠤ;
+        public float posX;
         /// <summary>
         /// End of segment (2D, x coordinate).
         /// </summary>
-        public float ࢵ;
+        public float endPosX;
         /// <summary>
         /// Whether the top part of the segment's ends is to be cleared (eg. for attic windows).
         /// </summary>
-        public bool ࠎ;
+        public bool hasLeftSide;
         /// <summary>
         /// Whether the bottom part of the segment's ends is to be cleared (eg. for attic windows).
         /// </summary>
-        public bool ࠨ;
+        public bool hasRightSide;
 
     }
 
@@ -59,20 +59,20 @@ public class HouseBuilder
 
     public struct RoomLadder
     {
-        public int ࡪ;
-        public int aez;
+        public int parent;
+        public int parentLadder;
         public int afa;
         public int afb;
 
         public RoomLadder(int a_Parent)
         {
-            ࡪ = a_Parent;
-            aez = afa = afb = -1;
+            parent = a_Parent;
+            parentLadder = afa = afb = -1;
         }
 
-        public float ࡁ(List<Room> a_rooms)
+        public float GetStairsXPos(List<Room> a_rooms)
         {
-            return a_rooms[ࡪ].GetStairsXPosByArrayID(aez);
+            return a_rooms[parent].GetStairsXPosByArrayID(parentLadder);
         }
     }
 
@@ -109,10 +109,10 @@ public class HouseBuilder
     public const int adk = 2;
     public const int adl = 9;
     public const float adm = 3.0f;
-    public const float ࠨ = 6.0f;
-    public const float ࢽ = 2.5f;
+    public const float LargeRoomWidth = 6.0f;
+    public const float FloorHeight = 2.5f;
     public const float ࡔ = 0.0f;
-    public const float ࡍ = 3.0f;
+    public const float SmallRoomWidth = 3.0f;
     private const float SmallPieceQuarters = 4.0f;
     private const float LargePieceQuarters = 8.0f;
     private const float QuartersPerUnit = 4.0f;
@@ -120,12 +120,12 @@ public class HouseBuilder
     public const float ࢵ = 1.0f;
     public const float adq = 0.5f;
 
-    public static Transform adr;
-    public static Transform ads;
-    public static Transform ࡱ;
-    public static Transform ࡳ;
-    public static Transform ࢉ;
-    public static Transform ࡀ;
+    public static Transform lightsRoot;
+    public static Transform lightDevicesOnRoot;
+    public static Transform lightDevicesOffRoot;
+    public static Transform doorsRoot;
+    public static Transform interiorsRoot;
+    public static Transform clocksRoot;
     public static Transform adt;
     public static Transform adu;
     public static Transform ࡎ;
@@ -134,16 +134,16 @@ public class HouseBuilder
     private static GameObject finalDoor;
 
     public static int FloorsCount;
-    public static int adw;
+    public static int finalDoorRoom;
     /// <summary>
-    /// A room reachable from room 0 in the house last set up (aek).
+    /// A room reachable from room 0 in the house last set up (GetRandomReachableRoom).
     /// </summary>
-    public static int levelMoveCoefficient;
+    public static int randomReachableRoom;
 
-    public static System.Random adx;
+    public static System.Random systemRandom;
 
-    public static float[] ࠒ = new float[] { 0.75f, 2.25f };
-    public static float[] ࡦ = new float[] { 0.75f, 3.0f, 5.25f };
+    public static float[] smallRoomStairsX = new float[] { 0.75f, 2.25f };
+    public static float[] largeRoomStairsX = new float[] { 0.75f, 3.0f, 5.25f };
 
     /// <summary>
     /// Builds a random room graph: room 0 is placed at x 0 on floor 0, then up to roomCount - 1
@@ -168,7 +168,7 @@ public class HouseBuilder
         int maxAttempts = roomCount * 10;
         // The generator is seeded with seed + 1, so the same seed and arguments always give the
         // same layout, as long as the House settings read in CreateBuildRoom are the same.
-        adx = new System.Random(seed + attempt);
+        systemRandom = new System.Random(seed + attempt);
 
         while (rooms.Count < roomCount && attempt <= maxAttempts)
         {
@@ -179,12 +179,12 @@ public class HouseBuilder
             int parent; // parent to connect new room to
             if (isolated.Count > 0)
             {
-                int pick = adx.Next(0, isolated.Count);
+                int pick = systemRandom.Next(0, isolated.Count);
                 parent = isolated[pick];
                 isolated.RemoveAt(pick);
             } else
             {
-                parent = adx.Next(0, rooms.Count);
+                parent = systemRandom.Next(0, rooms.Count);
             }
 
             HouseBuilder.BuildRoom candidate = CreateBuildRoom(rooms, parent);
@@ -193,23 +193,23 @@ public class HouseBuilder
             // When the first candidate overlaps, there is one retry: from another isolated room if
             // one is left, otherwise from a random room. The retry picks from index 1 up, so room
             // 0 is never used for it.
-            if (aec(rooms, candidate.X, candidate.Floor, candidate.Size))
+            if (CanPlaceRoom(rooms, candidate.X, candidate.Floor, candidate.Size))
             {
                 fits = true;
             } else if (isolated.Count > 0) {
-                int retryPick = adx.Next(0, isolated.Count);
+                int retryPick = systemRandom.Next(0, isolated.Count);
                 parent = isolated[retryPick];
                 isolated.RemoveAt(retryPick);
                 candidate = CreateBuildRoom(rooms, parent);
-                if (aec(rooms, candidate.X, candidate.Floor, candidate.Size))
+                if (CanPlaceRoom(rooms, candidate.X, candidate.Floor, candidate.Size))
                 {
                     fits = true;
                 }
             } else if (rooms.Count >= 2)
             {
-                parent = adx.Next(1, rooms.Count);
+                parent = systemRandom.Next(1, rooms.Count);
                 candidate = CreateBuildRoom(rooms, parent);
-                if (aec(rooms, candidate.X, candidate.Floor, candidate.Size))
+                if (CanPlaceRoom(rooms, candidate.X, candidate.Floor, candidate.Size))
                 {
                     fits = true;
                 }
@@ -221,10 +221,10 @@ public class HouseBuilder
                 float width;
                 if (candidate.Size == 0)
                 {
-                    width = HouseBuilder.ࡍ;
+                    width = HouseBuilder.SmallRoomWidth;
                 } else
                 {
-                    width = HouseBuilder.ࠨ;
+                    width = HouseBuilder.LargeRoomWidth;
                 }
 
                 // The room must lie inside x from -15 to 15 and on floors -2 to 7. For example, a
@@ -284,7 +284,7 @@ public class HouseBuilder
         }
         for (int j = 0; j < closedDoors; j++)
         {
-            int doorPick = adx.Next(0, doorRooms.Count);
+            int doorPick = systemRandom.Next(0, doorRooms.Count);
             int roomIndex = doorRooms[doorPick];
             rooms[roomIndex].IsLeftDoorOpen = false;
             rooms[roomIndex].power_level = 0.0f;
@@ -316,7 +316,7 @@ public class HouseBuilder
         {
             smallChance = 0.3f;
         }
-        if (adx.NextDouble() <= smallChance)
+        if (systemRandom.NextDouble() <= smallChance)
         {
             size = 0;
         } else {
@@ -324,7 +324,7 @@ public class HouseBuilder
         }
 
         int type; // 0: above, 1: right, 2: below, 3: left
-        double roll = adx.NextDouble();
+        double roll = systemRandom.NextDouble();
         // Room 0 only grows sideways, so no ladder ever leads out of the first room. For other
         // rooms the chances are 10% above, 10% below, 40% right and 40% left.
         if (parent == 0)
@@ -355,20 +355,20 @@ public class HouseBuilder
         {
             if (rooms[parent].size == 0)
             {
-                parentLadder = adx.Next(0, 2);
-                position = ࠒ[parentLadder];
+                parentLadder = systemRandom.Next(0, 2);
+                position = smallRoomStairsX[parentLadder];
             } else { 
-                parentLadder = adx.Next(0, 3);
-                position = ࡦ[parentLadder];
+                parentLadder = systemRandom.Next(0, 3);
+                position = largeRoomStairsX[parentLadder];
             }
             
             if (size == 0)
             {
-                newLadder = adx.Next(0, 2);
-                position -= ࠒ[newLadder];
+                newLadder = systemRandom.Next(0, 2);
+                position -= smallRoomStairsX[newLadder];
             } else {
-                newLadder = adx.Next(0, 3);
-                position -= ࡦ[newLadder];
+                newLadder = systemRandom.Next(0, 3);
+                position -= largeRoomStairsX[newLadder];
             }
             
             position += rooms[parent].WorldPositionX;
@@ -387,15 +387,14 @@ public class HouseBuilder
         } else if (type == 3) {
             if (size == 0)
             {
-                position = rooms[parent].WorldPositionX - ࡍ;
+                position = rooms[parent].WorldPositionX - SmallRoomWidth;
             } else { 
-                position = rooms[parent].WorldPositionX - ࠨ;
+                position = rooms[parent].WorldPositionX - LargeRoomWidth;
             }
             floor = rooms[parent].ࣆ;
         }
 
-        HouseBuilder.BuildRoom result = new BuildRoom(type, size, floor, position, parentLadder, newLadder);
-        return result;
+        return new BuildRoom(type, size, floor, position, parentLadder, newLadder);
     }
 
     /// <summary>
@@ -407,8 +406,7 @@ public class HouseBuilder
         List<int> result = new List<int>();
         for (int i = 1; i < rooms.Count; i++)
         {
-            int count = (rooms[i].GetConnectedRooms(false, true)).Count;
-            if (count == 0)
+            if (rooms[i].GetConnectedRooms(false, true).Count == 0)
             {
                 result.Add(i);
             }
@@ -418,40 +416,39 @@ public class HouseBuilder
 
     /// <summary>
     /// Puts the exit door in the first room returned by PathFinding.GetDynamicTracePoints for floor 0, and stores its
-    /// index in adw. The rest of the builder relies on adw being set.
+    /// index in finalDoorRoom. The rest of the builder relies on finalDoorRoom being set.
     /// </summary>
     private static void SetFinalDoorRoom(List<Room> rooms)
     {
         List<RoomPoint> path = PathFinding.GetDynamicTracePoints(rooms, 0);
-        adw = path[0].roomID;
-        rooms[adw].Keys = 0;
+        finalDoorRoom = path[0].roomID;
+        rooms[finalDoorRoom].Keys = 0;
     }
 
     /// <summary>
     /// Swaps the closed exit door for the open one, with a looping ambient sound. It needs
-    /// finalDoor and adw from an earlier build.
+    /// finalDoor and finalDoorRoom from an earlier build.
     /// </summary>
-    public static void SetRoomListViaIndex(List<Room> rooms)
+    public static void OpenFinalDoor(List<Room> rooms)
     {
         GameObject.Destroy(finalDoor);
-        finalDoor = GameObject.Instantiate(Resources.Load("House/Entrance/out_door_open"), new UnityEngine.Vector3(rooms[adw].WorldPositionX, rooms[adw].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+        finalDoor = GameObject.Instantiate(Resources.Load("House/Entrance/out_door_open"), new UnityEngine.Vector3(rooms[finalDoorRoom].WorldPositionX, rooms[finalDoorRoom].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
         finalDoor.name = "final_door";
-        finalDoor.transform.parent = rooms[adw].apy;
-        finalDoor.layer = rooms[adw].ࢱ;
+        finalDoor.transform.parent = rooms[finalDoorRoom].apy;
+        finalDoor.layer = rooms[finalDoorRoom].ࢱ;
 
         AudioSource asComponent = finalDoor.AddComponent<AudioSource>();
         asComponent.clip = Sounds.continuousSounds["forest_crickets_hum"].audioClip;
         asComponent.volume = Sounds.continuousSounds["forest_crickets_hum"].volume;
         asComponent.loop = true;
 
-        rooms[adw].Keys = 1;
+        rooms[finalDoorRoom].Keys = 1;
     }
 
-    public static List<Room> aea()
+    public static List<Room> CreateSingleRoomHouse()
     {
         List<Room> rooms = new List<Room>();
-        Room room = new Room(1, 0.0f, 0, string.Empty);
-        rooms.Add(room);
+        rooms.Add(new Room(1, 0.0f, 0, string.Empty));
         return rooms;
     }
 
@@ -480,12 +477,12 @@ public class HouseBuilder
         GameObject bottomFloors = new GameObject("BottomFloors");
         GameObject clocks = new GameObject("Clocks");
 
-        adr = lights.transform;
-        ads = lightDevicesOn.transform;
-        ࡱ = lightDevicesOff.transform;
-        ࡳ = doors.transform;
-        ࢉ = interiors.transform;
-        ࡀ = clocks.transform;
+        lightsRoot = lights.transform;
+        lightDevicesOnRoot = lightDevicesOn.transform;
+        lightDevicesOffRoot = lightDevicesOff.transform;
+        doorsRoot = doors.transform;
+        interiorsRoot = interiors.transform;
+        clocksRoot = clocks.transform;
 
         indoorWalls.transform.parent = house.transform;
         atticsRoofs.transform.parent = house.transform;
@@ -497,18 +494,18 @@ public class HouseBuilder
         roofs.transform.parent = house.transform;
         outdoorWalls.transform.parent = house.transform;
         bottomFloors.transform.parent = house.transform;
-        ࢉ.parent = house.transform;
-        ࡳ.parent = house.transform;
-        adr.parent = house.transform;
-        ads.parent = house.transform;
-        ࡱ.parent = house.transform;
-        ࡀ.parent = house.transform;
+        interiorsRoot.parent = house.transform;
+        doorsRoot.parent = house.transform;
+        lightsRoot.parent = house.transform;
+        lightDevicesOnRoot.parent = house.transform;
+        lightDevicesOffRoot.parent = house.transform;
+        clocksRoot.parent = house.transform;
 
         // Must come before the loop: walls, doors and lights read ࢱ, and a ladder top or left
         // doorway reads the layer of the neighbouring room.
         AssignRoomLayers(rooms);
         // The floors of this house, 0 to the top (the hero's roof hum on the two top floors).
-        FloorsCount = ࡐ(rooms);
+        FloorsCount = GetFloorCount(rooms);
 
         GameObject obj;
 
@@ -519,19 +516,19 @@ public class HouseBuilder
             RoomCommon.Properties properties = RoomCommon.arn(roomIndex);
 
             #region rooms
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetWallName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetWallName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
             obj.transform.parent = indoorWalls.transform;
             obj.layer = rooms[roomIndex].ࢱ;
             obj.name = "walls_" + roomIndex.ToString(World.invariantCultureInfo);
             obj.renderer.castShadows = false;
 
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetFloorName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetFloorName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
             obj.transform.parent = floors.transform;
             obj.layer = rooms[roomIndex].ࢱ;
             obj.name = "floor_" + roomIndex.ToString(World.invariantCultureInfo);
             obj.renderer.castShadows = false;
 
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetCeilingName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetCeilingName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
             obj.transform.parent = ceilings.transform;
             obj.layer = rooms[roomIndex].ࢱ;
             obj.name = "ceiling_" + roomIndex.ToString(World.invariantCultureInfo);
@@ -541,7 +538,7 @@ public class HouseBuilder
             #region interiors
             GameObject interior = new GameObject("interior_" + roomIndex.ToString(World.invariantCultureInfo));
             rooms[roomIndex].apy = interior.transform;
-            rooms[roomIndex].apy.parent = ࢉ;
+            rooms[roomIndex].apy.parent = interiorsRoot;
 
             if (rooms[roomIndex].interior_name == "s1")
             {
@@ -591,7 +588,7 @@ public class HouseBuilder
                 // into interior_objects at the end.
                 if (activeObject.instance == null)
                 {
-                    GameObject selection = GameObject.Instantiate(Resources.Load(root + "Selection/" + pair.Value.ࢇ), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+                    GameObject selection = GameObject.Instantiate(Resources.Load(root + "Selection/" + pair.Value.ࢇ), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
                     selection.transform.parent = rooms[roomIndex].apy;
                     selection.name = pair.Key + "_selection_" + roomIndex.ToString(World.invariantCultureInfo);
                     Renderer selectionRenderer = selection.renderer;
@@ -623,12 +620,12 @@ public class HouseBuilder
                 {
                     // The bottom of the stairs takes this room's layer and the top takes the layer
                     // of the room above, so each half is shown with the room it belongs to.
-                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_bottom"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_bottom"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
                     obj.transform.parent = ladders.transform;
                     obj.layer = rooms[roomIndex].ࢱ;
                     obj.renderer.receiveShadows = false;
 
-                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_top"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_top"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
                     obj.transform.parent = ladders.transform;
                     obj.layer = rooms[rooms[roomIndex].upper_rooms[ladder]].ࢱ;
                     obj.renderer.receiveShadows = false;
@@ -641,13 +638,13 @@ public class HouseBuilder
             // opening is never built twice. The left half takes the layer of the left neighbour.
             if (rooms[roomIndex].LeftChildID != -1)
             {
-                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName() + "_right"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName() + "_right"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.name = "right_doorway_" + roomIndex.ToString(World.invariantCultureInfo);
                 obj.transform.parent = doorways.transform;
                 obj.layer = rooms[roomIndex].ࢱ;
                 obj.renderer.castShadows = false;
 
-                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName()+ "_left"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName()+ "_left"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.name = "left_doorway_" + roomIndex.ToString(World.invariantCultureInfo);
                 obj.transform.parent = doorways.transform;
                 obj.layer = rooms[rooms[roomIndex].LeftChildID].ࢱ;
@@ -655,21 +652,21 @@ public class HouseBuilder
 
                 if (!rooms[roomIndex].IsLeftDoorOpen)
                 {
-                    aeb(rooms, roomIndex);
+                    CreateClosedDoor(rooms, roomIndex);
                 }
             }
             #endregion
 
             #region lights
-            // Uses Unity's global random, not adx, so the lights turned on differ between builds
+            // Uses Unity's global random, not systemRandom, so the lights turned on differ between builds
             // of the same seed.
             if (UnityEngine.Random.value < rooms[roomIndex].light_probability)
             {
                 rooms[roomIndex].LightState = Room.LightStates.ON;
             }
 
-            rooms[roomIndex]._BrokenLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("off")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
-            rooms[roomIndex]._BrokenLightPart.transform.parent = ࡱ;
+            rooms[roomIndex]._BrokenLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("off")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+            rooms[roomIndex]._BrokenLightPart.transform.parent = lightDevicesOffRoot;
             rooms[roomIndex]._BrokenLightPart.name = "light_off_" + roomIndex.ToString(World.invariantCultureInfo);
             rooms[roomIndex]._BrokenLightPart.layer = rooms[roomIndex].ࢱ;
             rooms[roomIndex]._BrokenLightPart.renderer.receiveShadows = false;
@@ -679,8 +676,8 @@ public class HouseBuilder
                 rooms[roomIndex]._BrokenLightPart.renderer.enabled = false;
             }
 
-            rooms[roomIndex]._WindowLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("on")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
-            rooms[roomIndex]._WindowLightPart.transform.parent = ads;
+            rooms[roomIndex]._WindowLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("on")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+            rooms[roomIndex]._WindowLightPart.transform.parent = lightDevicesOnRoot;
             rooms[roomIndex]._WindowLightPart.name = "light_on_" + roomIndex.ToString(World.invariantCultureInfo);
             rooms[roomIndex]._WindowLightPart.renderer.receiveShadows = rooms[roomIndex]._WindowLightPart.renderer.castShadows = false;
             if (rooms[roomIndex].LightState == Room.LightStates.OFF || rooms[roomIndex].LightState == Room.LightStates.BROKEN)
@@ -690,7 +687,7 @@ public class HouseBuilder
 
             GameObject lightGroup = new GameObject("light_" + roomIndex.ToString(World.invariantCultureInfo));
             Transform lightGroupTransform = lightGroup.transform;
-            lightGroupTransform.parent = adr;
+            lightGroupTransform.parent = lightsRoot;
             
             // One Light and one sparks transform per light slot. The "on" prefab must contain
             // children named light1..lightN and sparks1..sparksN for N = properties.ࢢ.
@@ -751,28 +748,26 @@ public class HouseBuilder
         #endregion
 
         #region doors
-        // This is the closed exit door. SetRoomListViaIndex replaces it with the open version.
-        finalDoor = GameObject.Instantiate(Resources.Load(root + "Entrance/out_door"), new Vector3(rooms[adw].WorldPositionX, rooms[adw].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+        // This is the closed exit door. OpenFinalDoor replaces it with the open version.
+        finalDoor = GameObject.Instantiate(Resources.Load(root + "Entrance/out_door"), new Vector3(rooms[finalDoorRoom].WorldPositionX, rooms[finalDoorRoom].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
         finalDoor.name = "final_door";
-        finalDoor.transform.parent = rooms[adw].apy;
-        finalDoor.layer = rooms[adw].ࢱ;
+        finalDoor.transform.parent = rooms[finalDoorRoom].apy;
+        finalDoor.layer = rooms[finalDoorRoom].ࢱ;
         finalDoor.renderer.castShadows = false;
         #endregion
 
         #region rooftops
         for (int s = 0; s < roofSegments.Count; s++)
         {
-            RoomSegment segment = roofSegments[s];
-
             // Counts the segment's length in quarters of a small room's width, rounded to the
             // nearest whole quarter. For example, a width of 6 gives 6 / 3 * 4 = 8.
-            int quarters = (int)(((segment.ࢵ - roofSegments[s].ࠤ) / ࡍ) * 4.0f + 0.5f); // round
+            int quarters = (int)(((roofSegments[s].endPosX - roofSegments[s].posX) / SmallRoomWidth) * 4.0f + 0.5f); // round
             // Up to 8 quarters (one large room width) fits in a single prefab. A longer segment is
             // split into a first 8-quarter piece, full middle pieces of 6 units each, and a last
             // piece.
-            if (quarters <= 8.0f)
+            if (quarters <= MaxPieceQuarters)
             {
-                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(roofSegments[s], quarters)), new Vector3(roofSegments[s].ࠤ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.identity) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(roofSegments[s], quarters)), new Vector3(roofSegments[s].posX, (roofSegments[s].floor + 1) * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = roofs.transform;
                 obj.layer = LayerMask.NameToLayer("Roof");
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
@@ -780,19 +775,18 @@ public class HouseBuilder
                 // wide segment, gotta make it from multiple roofs
                 RoomSegment firstPart = default(RoomSegment);
 
-                RoomSegment firstSource = roofSegments[s];
-                firstPart.ࠎ = firstSource.ࠎ;
+                firstPart.hasLeftSide = roofSegments[s].hasLeftSide;
                 // An inner joint has the end flag set so that the pieces join without end caps.
                 // Only the outer ends keep the segment's own flags.
-                firstPart.ࠨ = true;
-                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(firstPart, MaxPieceQuarters)), new Vector3(roofSegments[s].ࠤ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.identity) as GameObject;
+                firstPart.hasRightSide = true;
+                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(firstPart, MaxPieceQuarters)), new Vector3(roofSegments[s].posX, (roofSegments[s].floor + 1) * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = roofs.transform;
                 obj.layer = LayerMask.NameToLayer("Roof");
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
 
                 // Example: 20 quarters gives 1 middle piece and a last piece of 4. For 24 quarters
                 // the remainder is 0, so there is 1 middle piece and a full last piece of 8.
-                int middleCount = Mathf.FloorToInt(quarters / 8.0f) - 1;
+                int middleCount = Mathf.FloorToInt(quarters / MaxPieceQuarters) - 1;
                 int lastQuarters = quarters % 8;
                 if (lastQuarters == 0)
                 {
@@ -803,7 +797,7 @@ public class HouseBuilder
                 int piece;
                 for (piece = 1; piece <= middleCount; piece++)
                 {
-                    obj = GameObject.Instantiate(Resources.Load(root + "Roof/roof8_00"), new Vector3(roofSegments[s].ࠤ + piece * ࠨ, (roofSegments[s].aew + 1) * ࢽ, 0.0f), World.identity) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Roof/roof8_00"), new Vector3(roofSegments[s].posX + piece * LargeRoomWidth, (roofSegments[s].floor + 1) * FloorHeight, 0.0f), World.identity) as GameObject;
                     obj.transform.parent = roofs.transform;
                     obj.layer = LayerMask.NameToLayer("Roof");
                     obj.renderer.receiveShadows = obj.renderer.castShadows = false;
@@ -811,16 +805,14 @@ public class HouseBuilder
 
                 RoomSegment lastPart = default(RoomSegment);
 
-                RoomSegment levelSource = roofSegments[s];
-                lastPart.aew = levelSource.aew;
-                lastPart.ࠎ = true;
+                lastPart.floor = roofSegments[s].floor;
+                lastPart.hasLeftSide = true;
 
-                RoomSegment endSource = roofSegments[s];
-                lastPart.ࠨ = endSource.ࠨ;
+                lastPart.hasRightSide = roofSegments[s].hasRightSide;
 
                 // piece has gone one past the last middle piece here, so this places the last part
                 // directly after them.
-                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(lastPart, lastQuarters)), new Vector3(roofSegments[s].ࠤ + piece * ࠨ, (lastPart.aew + 1) * ࢽ, 0.0f), World.identity) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Roof/" + GetRoofName(lastPart, lastQuarters)), new Vector3(roofSegments[s].posX + piece * LargeRoomWidth, (lastPart.floor + 1) * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = roofs.transform;
                 obj.layer = LayerMask.NameToLayer("Roof");
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
@@ -831,23 +823,21 @@ public class HouseBuilder
         #region outdoor_walls
         // One outdoor wall is placed at each end of every merged segment on each floor. The
         // right-hand wall is mirrored by scaling x by -1.
-        List<List<RoomSegment>> wallSegments = ࡌ(rooms);
+        List<List<RoomSegment>> wallSegments = GetOutdoorWallSegments(rooms);
         for (int floor = 0; floor < wallSegments.Count; floor++)
         {
             List<RoomSegment> floorSegments = wallSegments[floor];
             for (int s = 0; s < floorSegments.Count; s++)
             {
-                RoomSegment wallSegment = floorSegments[s];
-                
                 string wallName;
-                if (!wallSegment.ࠎ)
+                if (!floorSegments[s].hasLeftSide)
                 {
                     wallName = "wall_outdoor";
                 } else {
                     wallName = "wall_attic_outdoor";
                 }
 
-                obj = GameObject.Instantiate(Resources.Load(root + "WallOutdoor/" + wallName), new Vector3(floorSegments[s].ࠤ, floorSegments[s].aew * ࢽ, 0.0f), World.identity) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "WallOutdoor/" + wallName), new Vector3(floorSegments[s].posX, floorSegments[s].floor * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = outdoorWalls.transform;
                 obj.layer = LayerMask.NameToLayer("Roof");
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
@@ -856,16 +846,14 @@ public class HouseBuilder
                     obj.transform.FindChild(wallName).gameObject.layer = LayerMask.NameToLayer("Roof");
                 }
 
-                RoomSegment endSegment = floorSegments[s];
-
-                if (!endSegment.ࠨ)
+                if (!floorSegments[s].hasRightSide)
                 {
                     wallName = "wall_outdoor";
                 } else { 
                     wallName = "wall_attic_outdoor";
                 }
 
-                obj = GameObject.Instantiate(Resources.Load(root + "WallOutdoor/" + wallName), new Vector3(floorSegments[s].ࢵ, floorSegments[s].aew * ࢽ, 0.0f), World.identity) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "WallOutdoor/" + wallName), new Vector3(floorSegments[s].endPosX, floorSegments[s].floor * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.transform.localScale = new Vector3(-1.0f, 1.0f, 1.0f);
                 obj.transform.parent = outdoorWalls.transform;
                 obj.layer = LayerMask.NameToLayer("Roof");
@@ -880,29 +868,26 @@ public class HouseBuilder
 
         #region bottom_floors
         // Underside pieces are split the same way as roofs. Only floors above 0 can have any,
-        // because ࠍ skips floor 0.
-        List<RoomSegment> bottomSegments = ࠍ(rooms);
+        // because GetBottomSegments skips floor 0.
+        List<RoomSegment> bottomSegments = GetBottomSegments(rooms);
         for (int s = 0; s < bottomSegments.Count; s++)
         {
-            RoomSegment segment = bottomSegments[s];
-
-            int quarters = (int)(((segment.ࢵ - bottomSegments[s].ࠤ) / ࡍ) * 4.0f + 0.5f); // round
-            if (quarters <= 8.0f)
+            int quarters = (int)(((bottomSegments[s].endPosX - bottomSegments[s].posX) / SmallRoomWidth) * 4.0f + 0.5f); // round
+            if (quarters <= MaxPieceQuarters)
             {
-                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(bottomSegments[s], quarters)), new Vector3(bottomSegments[s].ࠤ, bottomSegments[s].aew * ࢽ, 0.0f), World.identity) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(bottomSegments[s], quarters)), new Vector3(bottomSegments[s].posX, bottomSegments[s].floor * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = bottomFloors.transform;
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
             } else {
                 RoomSegment firstPart = default(RoomSegment);
 
-                RoomSegment firstSource = bottomSegments[s];
-                firstPart.ࠎ = firstSource.ࠎ;
-                firstPart.ࠨ = true;
-                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(firstPart, MaxPieceQuarters)), new Vector3(bottomSegments[s].ࠤ, bottomSegments[s].aew * ࢽ, 0.0f), World.identity) as GameObject;
+                firstPart.hasLeftSide = bottomSegments[s].hasLeftSide;
+                firstPart.hasRightSide = true;
+                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(firstPart, MaxPieceQuarters)), new Vector3(bottomSegments[s].posX, bottomSegments[s].floor * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = bottomFloors.transform;
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
 
-                int middleCount = Mathf.FloorToInt(quarters / 8.0f) - 1;
+                int middleCount = Mathf.FloorToInt(quarters / MaxPieceQuarters) - 1;
                 int lastQuarters = quarters % 8;
                 if (lastQuarters == 0)
                 {
@@ -913,21 +898,19 @@ public class HouseBuilder
                 int piece;
                 for (piece = 1; piece <= middleCount; piece++)
                 {
-                    obj = GameObject.Instantiate(Resources.Load(root + "Bottom/bottom8_00"), new Vector3(bottomSegments[s].ࠤ + piece * ࠨ, bottomSegments[s].aew * ࢽ, 0.0f), World.identity) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Bottom/bottom8_00"), new Vector3(bottomSegments[s].posX + piece * LargeRoomWidth, bottomSegments[s].floor * FloorHeight, 0.0f), World.identity) as GameObject;
                     obj.transform.parent = bottomFloors.transform;
                     obj.renderer.receiveShadows = obj.renderer.castShadows = false;
                 }
 
                 RoomSegment lastPart = default(RoomSegment);
 
-                RoomSegment levelSource = bottomSegments[s];
-                lastPart.aew = levelSource.aew;
-                lastPart.ࠎ = true;
+                lastPart.floor = bottomSegments[s].floor;
+                lastPart.hasLeftSide = true;
 
-                RoomSegment endSource = bottomSegments[s];
-                lastPart.ࠨ = endSource.ࠨ;
+                lastPart.hasRightSide = bottomSegments[s].hasRightSide;
 
-                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(lastPart, lastQuarters)), new Vector3(bottomSegments[s].ࠤ + piece * ࠨ, lastPart.aew * ࢽ, 0.0f), World.identity) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Bottom/" + GetBottomName(lastPart, lastQuarters)), new Vector3(bottomSegments[s].posX + piece * LargeRoomWidth, lastPart.floor * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.transform.parent = bottomFloors.transform;
                 obj.renderer.receiveShadows = obj.renderer.castShadows = false;
             }
@@ -941,16 +924,16 @@ public class HouseBuilder
     /// Places both halves of a closed door, offset in z to 1.87. The left half takes the left
     /// neighbour's layer, so LeftChildID must not be -1. Returns the left half.
     /// </summary>
-    public static GameObject aeb(List<Room> rooms, int index)
+    public static GameObject CreateClosedDoor(List<Room> rooms, int index)
     {
-        GameObject door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName() + "_right"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * ࢽ, 1.87f), World.identity) as GameObject;
+        GameObject door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName() + "_right"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * FloorHeight, 1.87f), World.identity) as GameObject;
         door.name = "door_right_" + index.ToString(World.invariantCultureInfo);
-        door.transform.parent = ࡳ;
+        door.transform.parent = doorsRoot;
         door.layer = rooms[index].ࢱ;
         door.renderer.castShadows = false;
-        door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName()+ "_left"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * ࢽ, 1.87f), World.identity) as GameObject;
+        door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName()+ "_left"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * FloorHeight, 1.87f), World.identity) as GameObject;
         door.name = "door_left_" + index.ToString(World.invariantCultureInfo);
-        door.transform.parent = ࡳ;
+        door.transform.parent = doorsRoot;
         door.layer = rooms[rooms[index].LeftChildID].ࢱ;
         door.renderer.castShadows = false;
         return door;
@@ -958,11 +941,11 @@ public class HouseBuilder
 
     /// <summary>
     /// Creates a hidden furniture variant in the room. The active variant is stored as the scare
-    /// object and the inactive one as its resting version. flag is stored in poltergeist.animated.
+    /// object and the inactive one as its resting version. animated is stored in poltergeist.animated.
     /// </summary>
-    private static void SpawnPoltergeistObject(List<Room> rooms, int index, string resource, bool active, bool flag = false, float offset = 0.0f)
+    private static void SpawnPoltergeistObject(List<Room> rooms, int index, string resource, bool active, bool animated = false, float offset = 0.0f)
     {
-        GameObject obj = GameObject.Instantiate(Resources.Load(resource), new Vector3(rooms[index].WorldPositionX + offset, rooms[index].ࣆ * ࢽ, 0.0f), World.identity) as GameObject;
+        GameObject obj = GameObject.Instantiate(Resources.Load(resource), new Vector3(rooms[index].WorldPositionX + offset, rooms[index].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
         Transform objTransform = obj.transform;
         objTransform.parent = rooms[index].apy;
         obj.layer = rooms[index].ࢱ;
@@ -997,23 +980,23 @@ public class HouseBuilder
         }
         // Both variants start hidden, and the caller decides when to show them.
         obj.SetActive(false);
-        rooms[index].poltergeist.animated = flag;
+        rooms[index].poltergeist.animated = animated;
     }
 
     /// <summary>
     /// Returns true when a room of this size at x would not overlap any room on the floor other
     /// than ignoredRoom. The 0.001 inset lets rooms that only share an edge sit side by side.
     /// </summary>
-    public static bool aec(List<Room> rooms, float x, int floor, int size, int ignoredRoom = -1)
+    public static bool CanPlaceRoom(List<Room> rooms, float x, int floor, int size, int ignoredRoom = -1)
     {
         float start = x + 0.001f;
         float end;
         
         if (size == 0)
         {
-            end = x + ࡍ - 0.001f;
+            end = x + SmallRoomWidth - 0.001f;
         } else {
-            end = x + ࠨ - 0.001f;
+            end = x + LargeRoomWidth - 0.001f;
         }
 
         for (int i = 0; i < rooms.Count; i++)
@@ -1036,30 +1019,30 @@ public class HouseBuilder
     /// Returns the bounding box of the house as {minX, minY, maxX, maxY} in world units. The list
     /// must not be empty.
     /// </summary>
-    public static float[] GetRoomRiseWidthHeight(List<Room> rooms)
+    public static float[] GetHouseBounds(List<Room> rooms)
     {
         float[] bounds = new float[4];
         bounds[0] = rooms[0].WorldPositionX;
-        bounds[1] = rooms[0].ࣆ * ࢽ;
+        bounds[1] = rooms[0].ࣆ * FloorHeight;
         bounds[2] = rooms[0].WorldPositionX + rooms[0].GetRoomLength();
-        bounds[3] = rooms[0].ࣆ * ࢽ + ࢽ;
+        bounds[3] = rooms[0].ࣆ * FloorHeight + FloorHeight;
         for (int i = 1; i < rooms.Count; i++)
         {
             if (rooms[i].WorldPositionX < bounds[0])
             {
                 bounds[0] = rooms[i].WorldPositionX;
             }
-            if (rooms[i].ࣆ * ࢽ < bounds[1])
+            if (rooms[i].ࣆ * FloorHeight < bounds[1])
             {
-                bounds[1] = rooms[i].ࣆ * ࢽ;
+                bounds[1] = rooms[i].ࣆ * FloorHeight;
             }
             if (rooms[i].WorldPositionX + rooms[i].GetRoomLength() > bounds[2])
             {
                 bounds[2] = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
             }
-            if (rooms[i].ࣆ * ࢽ + ࢽ > bounds[3])
+            if (rooms[i].ࣆ * FloorHeight + FloorHeight > bounds[3])
             {
-                bounds[3] = rooms[i].ࣆ * ࢽ + ࢽ;
+                bounds[3] = rooms[i].ࣆ * FloorHeight + FloorHeight;
             }
         }
         return bounds;
@@ -1069,7 +1052,7 @@ public class HouseBuilder
     /// Removes every cutter from every segment. After a split, the same index is checked again so
     /// the new parts are cut too. clearEnds marks the newly cut ends.
     /// </summary>
-    public static List<RoomSegment> ࡰ(List<RoomSegment> segments, List<RoomSegment> cutters, bool clearEnds = true)
+    public static List<RoomSegment> SubstractFromAInSegments(List<RoomSegment> segments, List<RoomSegment> cutters, bool clearEnds = true)
     {
         List<RoomSegment> result = new List<RoomSegment>(segments);
         for (int i = 0; i < result.Count; i++) 
@@ -1082,7 +1065,7 @@ public class HouseBuilder
                 {
                     // A single part that matches the original exactly means this cutter did not
                     // touch the segment.
-                    if (parts[0].ࠤ == result[i].ࠤ && parts[0].ࢵ == result[i].ࢵ && parts[0].ࠎ == result[i].ࠎ && parts[0].ࠨ == result[i].ࠨ)
+                    if (parts[0].posX == result[i].posX && parts[0].endPosX == result[i].endPosX && parts[0].hasLeftSide == result[i].hasLeftSide && parts[0].hasRightSide == result[i].hasRightSide)
                     {
                         continue;
                     }
@@ -1108,44 +1091,44 @@ public class HouseBuilder
         if (SegmentsTouch(segment, cutter))
         {
             //b:full
-            if (segment.ࠤ < cutter.ࠤ && cutter.ࢵ < segment.ࢵ)
+            if (segment.posX < cutter.posX && cutter.endPosX < segment.endPosX)
             {
                 RoomSegment left;
                 left = default(RoomSegment);
-                left.ࠤ = segment.ࠤ;
-                left.ࢵ = cutter.ࠤ;
-                left.ࠎ = segment.ࠎ;
-                left.ࠨ = clearEnds;
-                left.aew = segment.aew;
+                left.posX = segment.posX;
+                left.endPosX = cutter.posX;
+                left.hasLeftSide = segment.hasLeftSide;
+                left.hasRightSide = clearEnds;
+                left.floor = segment.floor;
                 result.Add(left);
 
                 RoomSegment right;
                 right = default(RoomSegment);
-                right.ࠤ = cutter.ࢵ;
-                right.ࢵ = segment.ࢵ;
-                right.ࠎ = clearEnds;
-                right.ࠨ = segment.ࠨ;
-                right.aew = segment.aew;
+                right.posX = cutter.endPosX;
+                right.endPosX = segment.endPosX;
+                right.hasLeftSide = clearEnds;
+                right.hasRightSide = segment.hasRightSide;
+                right.floor = segment.floor;
                 result.Add(right);
-            } else if(cutter.ࠤ <= segment.ࠤ && cutter.ࢵ < segment.ࢵ) {
+            } else if(cutter.posX <= segment.posX && cutter.endPosX < segment.endPosX) {
             //b:top only
                 RoomSegment rightOnly;
                 rightOnly = default(RoomSegment);
-                rightOnly.ࠤ = cutter.ࢵ;
-                rightOnly.ࢵ = segment.ࢵ;
-                rightOnly.ࠎ = clearEnds;
-                rightOnly.ࠨ = segment.ࠨ;
-                rightOnly.aew = segment.aew;
+                rightOnly.posX = cutter.endPosX;
+                rightOnly.endPosX = segment.endPosX;
+                rightOnly.hasLeftSide = clearEnds;
+                rightOnly.hasRightSide = segment.hasRightSide;
+                rightOnly.floor = segment.floor;
                 result.Add(rightOnly);
-            } else if(segment.ࠤ < cutter.ࠤ && segment.ࢵ <= cutter.ࢵ) {
+            } else if(segment.posX < cutter.posX && segment.endPosX <= cutter.endPosX) {
             //b:bot only
                 RoomSegment leftOnly;
                 leftOnly = default(RoomSegment);
-                leftOnly.ࠤ = segment.ࠤ;
-                leftOnly.ࢵ = cutter.ࠤ;
-                leftOnly.ࠎ = segment.ࠎ;
-                leftOnly.ࠨ = clearEnds;
-                leftOnly.aew = segment.aew;
+                leftOnly.posX = segment.posX;
+                leftOnly.endPosX = cutter.posX;
+                leftOnly.hasLeftSide = segment.hasLeftSide;
+                leftOnly.hasRightSide = clearEnds;
+                leftOnly.floor = segment.floor;
                 result.Add(leftOnly);
             }
         } else { 
@@ -1172,21 +1155,21 @@ public class HouseBuilder
                 {
                     RoomSegment merged;
                     merged = default(RoomSegment);
-                    merged.aew = segments[i].aew;
-                    if (segments[i].ࠤ < segments[j].ࠤ)
+                    merged.floor = segments[i].floor;
+                    if (segments[i].posX < segments[j].posX)
                     {
-                        merged.ࠤ = segments[i].ࠤ;
+                        merged.posX = segments[i].posX;
                     } else {
-                        merged.ࠤ = segments[j].ࠤ;
+                        merged.posX = segments[j].posX;
                     }
-                    if (segments[i].ࢵ < segments[j].ࢵ)
+                    if (segments[i].endPosX < segments[j].endPosX)
                     {
-                        merged.ࢵ = segments[j].ࢵ;
+                        merged.endPosX = segments[j].endPosX;
                     } else {
-                        merged.ࢵ = segments[i].ࢵ;
+                        merged.endPosX = segments[i].endPosX;
                     }
-                    merged.ࠎ = false;
-                    merged.ࠨ = false;
+                    merged.hasLeftSide = false;
+                    merged.hasRightSide = false;
                     segments[i] = merged;
                     segments.RemoveAt(j);
                     i--;
@@ -1199,12 +1182,12 @@ public class HouseBuilder
 
     private static bool SegmentsTouch(RoomSegment first, RoomSegment second)
     {
-        return first.ࢵ >= second.ࠤ && second.ࢵ >= first.ࠤ;
+        return first.endPosX >= second.posX && second.endPosX >= first.posX;
     }
 
     private static bool SegmentsOverlap(RoomSegment first, RoomSegment second)
     {
-        return first.ࢵ > second.ࠤ && second.ࢵ > first.ࠤ;
+        return first.endPosX > second.posX && second.endPosX > first.posX;
     }
 
     private static List<RoomSegment> GetFloorSegments(List<Room> rooms, int floor)
@@ -1216,10 +1199,10 @@ public class HouseBuilder
             {
                 RoomSegment segment;
                 segment = default(RoomSegment);
-                segment.aev = i;
-                segment.ࠤ = rooms[i].WorldPositionX;
-                segment.ࢵ = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
-                segment.ࠎ = segment.ࠨ = false;
+                segment.roomID = i;
+                segment.posX = rooms[i].WorldPositionX;
+                segment.endPosX = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
+                segment.hasLeftSide = segment.hasRightSide = false;
                 result.Add(segment);
             }
         }
@@ -1233,7 +1216,7 @@ public class HouseBuilder
         return segments;
     }
 
-    public static List<int> GetAllSubRoomsOfBrickRoom(List<Room> rooms, int floor)
+    public static List<int> GetRoomsOnFloor(List<Room> rooms, int floor)
     {
         List<int> result = new List<int>();
         for (int i = 0; i < rooms.Count; i++)
@@ -1253,7 +1236,7 @@ public class HouseBuilder
     private static List<List<RoomSegment>> GetSegmentsByFloor(List<Room> rooms)
     {
         List<List<RoomSegment>> result = new List<List<RoomSegment>>();
-        int floorCount = ࡐ(rooms);
+        int floorCount = GetFloorCount(rooms);
 
         for (int i = 0; i < floorCount; i++)
         {
@@ -1268,17 +1251,17 @@ public class HouseBuilder
 
             RoomSegment segment;
             segment = default(RoomSegment);
-            segment.aev = i;
-            segment.ࠤ = rooms[i].WorldPositionX;
-            segment.ࢵ = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
-            segment.ࠎ = segment.ࠨ = false;
-            segment.aew = rooms[i].ࣆ;
+            segment.roomID = i;
+            segment.posX = rooms[i].WorldPositionX;
+            segment.endPosX = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
+            segment.hasLeftSide = segment.hasRightSide = false;
+            segment.floor = rooms[i].ࣆ;
             result[rooms[i].ࣆ].Add(segment);
         }
         return result;
     }
 
-    public static List<List<RoomSegment>> aeh(List<Room> rooms)
+    public static List<List<RoomSegment>> GetMergedSegmentsByFloor(List<Room> rooms)
     {
         List<List<RoomSegment>> result = GetSegmentsByFloor(rooms);
         for (int i = 0; i < result.Count; i++)
@@ -1291,14 +1274,14 @@ public class HouseBuilder
     /// <summary>
     /// Outdoor wall segments for each floor: the merged floor outline with the attic rooms cut out.
     /// </summary>
-    public static List<List<RoomSegment>> ࡌ(List<Room> rooms)
+    public static List<List<RoomSegment>> GetOutdoorWallSegments(List<Room> rooms)
     {
-        List<List<RoomSegment>> floors = aeh(rooms);
+        List<List<RoomSegment>> floors = GetMergedSegmentsByFloor(rooms);
         List<List<RoomSegment>> attics = GetAtticSegments(rooms);
 
         for (int i = 0; i < attics.Count; i++)
         {
-            floors[i] = ࡰ(floors[i], attics[i]);
+            floors[i] = SubstractFromAInSegments(floors[i], attics[i]);
         }
         return floors;
     }
@@ -1307,19 +1290,19 @@ public class HouseBuilder
     /// Segments that need a roof: the parts of each floor not covered by the floor above or by an
     /// attic. Attic cuts keep their ends uncleared.
     /// </summary>
-    public static List<RoomSegment> GetRoomSegments(List<Room> rooms)
+    public static List<RoomSegment> GetRoofSegments(List<Room> rooms)
     {
-        List<List<RoomSegment>> floors = aeh(rooms);
+        List<List<RoomSegment>> floors = GetMergedSegmentsByFloor(rooms);
         
         for (int i = 0; i < floors.Count - 1; i++)
         {
-            floors[i] = ࡰ(floors[i], floors[i + 1]);
+            floors[i] = SubstractFromAInSegments(floors[i], floors[i + 1]);
         }
         List<List<RoomSegment>> attics = GetAtticSegments(rooms);
 
         for (int j = 0; j < attics.Count; j++)
         {
-            floors[j] = ࡰ(floors[j], attics[j], false);
+            floors[j] = SubstractFromAInSegments(floors[j], attics[j], false);
         }
 
         List<RoomSegment> result = new List<RoomSegment>();
@@ -1337,7 +1320,7 @@ public class HouseBuilder
     private static List<List<RoomSegment>> GetAtticSegments(List<Room> rooms)
     {
         List<List<RoomSegment>> result = new List<List<RoomSegment>>();
-        int floorCount = HouseBuilder.ࡐ(rooms);
+        int floorCount = HouseBuilder.GetFloorCount(rooms);
 
         for (int i = 0; i < floorCount; i++)
         {
@@ -1349,20 +1332,20 @@ public class HouseBuilder
             {
                 RoomSegment segment;
                 segment = default(RoomSegment);
-                segment.ࠤ = rooms[i].WorldPositionX;
-                segment.ࢵ = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
-                segment.aew = rooms[i].ࣆ;
-                if (HouseBuilder.ࢶ(rooms, i) != -1)
+                segment.posX = rooms[i].WorldPositionX;
+                segment.endPosX = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
+                segment.floor = rooms[i].ࣆ;
+                if (HouseBuilder.GetLeftAdjacentRoom(rooms, i) != -1)
                 {
-                    segment.ࠎ = true;
+                    segment.hasLeftSide = true;
                 } else {
-                    segment.ࠎ = false;
+                    segment.hasLeftSide = false;
                 }
-                if (HouseBuilder.ael(rooms, i) != -1)
+                if (HouseBuilder.GetRightAdjacentRoom(rooms, i) != -1)
                 {
-                    segment.ࠨ = true;
+                    segment.hasRightSide = true;
                 } else { 
-                    segment.ࠨ = false;
+                    segment.hasRightSide = false;
                 }
                 result[rooms[i].ࣆ].Add(segment);
             }
@@ -1375,14 +1358,14 @@ public class HouseBuilder
     /// Floor outlines from floor 1 up, minus the outdoor walls of the floor below, leave the parts
     /// that hang over open space.
     /// </summary>
-    public static List<RoomSegment> ࠍ(List<Room> rooms)
+    public static List<RoomSegment> GetBottomSegments(List<Room> rooms)
     {
-        List<List<RoomSegment>> floors = aeh(rooms);
-        List<List<RoomSegment>> walls = ࡌ(rooms);
+        List<List<RoomSegment>> floors = GetMergedSegmentsByFloor(rooms);
+        List<List<RoomSegment>> walls = GetOutdoorWallSegments(rooms);
 
         for (int i = floors.Count - 1; i > 0; i--)
         {
-            floors[i] = ࡰ(floors[i], walls[i - 1]);
+            floors[i] = SubstractFromAInSegments(floors[i], walls[i - 1]);
         }
 
         List<RoomSegment> result = new List<RoomSegment>();
@@ -1401,13 +1384,13 @@ public class HouseBuilder
     {
         string name = "roof";
         name = name + quarters.ToString(World.invariantCultureInfo) + "_";
-        if (segment.ࠎ)
+        if (segment.hasLeftSide)
         {
             name += "0";
         } else {
             name += "1";
         }
-        if (segment.ࠨ)
+        if (segment.hasRightSide)
         {
             name += "0";
         } else { 
@@ -1420,13 +1403,13 @@ public class HouseBuilder
     {
         string name = "bottom";
         name = name + quarters.ToString(World.invariantCultureInfo) + "_";
-        if (segment.ࠎ)
+        if (segment.hasLeftSide)
         {
             name += "0";
         } else {
             name += "1";
         }
-        if (segment.ࠨ)
+        if (segment.hasRightSide)
         {
             name += "0";
         } else {
@@ -1438,7 +1421,7 @@ public class HouseBuilder
     /// <summary>
     /// Returns the highest floor + 1, and never less than 1.
     /// </summary>
-    public static int ࡐ(List<Room> rooms)
+    public static int GetFloorCount(List<Room> rooms)
     {
         int top = 0;
         for (int i = 0; i < rooms.Count; i++)
@@ -1455,7 +1438,7 @@ public class HouseBuilder
     /// <summary>
     /// Returns how many floors lie below 0 as a positive number, or 0 if none do.
     /// </summary>
-    public static int ࢭ(List<Room> rooms)
+    public static int GetUndergroundFloorCount(List<Room> rooms)
     {
         int lowest = 0;
         for (int i = 0; i < rooms.Count; i++)
@@ -1472,7 +1455,7 @@ public class HouseBuilder
     /// Breadth-first search over doors and ladders. Afterwards marked is false for every room that can
     /// be reached from start and true for all others.
     /// </summary>
-    public static void ࡥ(List<Room> rooms, int start)
+    public static void FindReachableRooms(List<Room> rooms, int start)
     {
         int i;
         for (i = 0; i < rooms.Count; i++)
@@ -1533,9 +1516,9 @@ public class HouseBuilder
     /// Returns a room reachable from room 0, starting from a random offset and wrapping around, or
     /// -1.
     /// </summary>
-    public static int aek(List<Room> rooms)
+    public static int GetRandomReachableRoom(List<Room> rooms)
     {
-        HouseBuilder.ࡥ(rooms, 0);
+        HouseBuilder.FindReachableRooms(rooms, 0);
         int offset = UnityEngine.Random.Range(0, rooms.Count);
 
         for (int i = 0; i < rooms.Count; i++)
@@ -1552,7 +1535,7 @@ public class HouseBuilder
     /// Finds a room on the same floor whose right edge exactly equals this room's left edge. Uses
     /// exact float equality.
     /// </summary>
-    public static int ࢶ(List<Room> rooms, int index)
+    public static int GetLeftAdjacentRoom(List<Room> rooms, int index)
     {
         for (int i = 0; i < rooms.Count; i++)
         {
@@ -1564,7 +1547,7 @@ public class HouseBuilder
         return -1;
     }
 
-    public static int ael(List<Room> rooms, int index)
+    public static int GetRightAdjacentRoom(List<Room> rooms, int index)
     {
         for (int i = 0; i < rooms.Count; i++)
         {
@@ -1610,7 +1593,7 @@ public class HouseBuilder
     /// Follows only the left links, then the right links from where that chain ended, to find to on
     /// the same row of doors.
     /// </summary>
-    public static bool aem(List<Room> rooms, int from, int to)
+    public static bool AreConnectedByDoors(List<Room> rooms, int from, int to)
     {
         if (from == to)
         {
@@ -1641,7 +1624,7 @@ public class HouseBuilder
     /// Reports UP or DOWN only when toRoom is the first ladder in that direction and x lies within
     /// tolerance of it.
     /// </summary>
-    public static HouseBuilder.Direction aen(List<Room> rooms, int fromRoom, float x, int toRoom, float tolerance)
+    public static HouseBuilder.Direction GetLadderDirection(List<Room> rooms, int fromRoom, float x, int toRoom, float tolerance)
     {
         if (fromRoom == toRoom)
         {
@@ -1687,22 +1670,22 @@ public class HouseBuilder
         {
             if (on)
             {
-                Transform group = adr.Find("light_" + i.ToString(World.invariantCultureInfo));
+                Transform group = lightsRoot.Find("light_" + i.ToString(World.invariantCultureInfo));
                 foreach (Transform child in group)
                 {
                     child.light.enabled = true;
                 }
-                ads.Find("light_on_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = true;
-                ࡱ.Find("light_off_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = false;
+                lightDevicesOnRoot.Find("light_on_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = true;
+                lightDevicesOffRoot.Find("light_off_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = false;
                 rooms[i].LightState = Room.LightStates.ON;
             } else {
-                Transform group = adr.Find("light_" + i.ToString(World.invariantCultureInfo));
+                Transform group = lightsRoot.Find("light_" + i.ToString(World.invariantCultureInfo));
                 foreach (Transform child in group)
                 {
                     child.light.enabled = false;
                 }
-                ads.Find("light_on_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = false;
-                ࡱ.Find("light_off_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = true;
+                lightDevicesOnRoot.Find("light_on_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = false;
+                lightDevicesOffRoot.Find("light_off_" + i.ToString(World.invariantCultureInfo)).renderer.enabled = true;
                 rooms[i].LightState = Room.LightStates.OFF;
             }
         }
@@ -1826,8 +1809,7 @@ public class HouseBuilder
                 string roomLine;
                 while ((roomLine = stringReader.ReadLine()) != null)
                 {
-                    Room room = new Room(roomLine);
-                    rooms.Add(room);
+                    rooms.Add(new Room(roomLine));
                 }
             }
             // A loaded house needs its exit door room as a built one does.
@@ -1848,8 +1830,8 @@ public class HouseBuilder
     /// </summary>
     private static void AssignRoomLayers(List<Room> rooms)
     {
-        int lowest = ࢭ(rooms);
-        int floorCount = ࡐ(rooms);
+        int lowest = GetUndergroundFloorCount(rooms);
+        int floorCount = GetFloorCount(rooms);
         int floorLayerCount = 2;
         int roomLayerCount = 2;
 

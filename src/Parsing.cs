@@ -115,7 +115,7 @@ public class Parsing {
 		// random value for segment
 		float resultValue;
 		if(prefix == "s" || prefix == "b" || prefix == "us" || prefix == "ub") {	// system
-			resultValue = HouseBuilder.adx.Next(0, (int)total);
+			resultValue = HouseBuilder.systemRandom.Next(0, (int)total);
 		} else {	// for all
 			resultValue = UnityEngine.Random.Range(0f, total);
 		}

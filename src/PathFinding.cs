@@ -251,7 +251,7 @@ public class PathFinding
     /// </summary>
     public static List<List<int>> GetDynamicTraceofBrokenRoom(List<Room> list, int roomIDOnBrick)
     {
-        List<int> roomList = HouseBuilder.GetAllSubRoomsOfBrickRoom(list, roomIDOnBrick);
+        List<int> roomList = HouseBuilder.GetRoomsOnFloor(list, roomIDOnBrick);
         List<List<int>> listOfRooms = new List<List<int>>();
 
         while (roomList.Count > 0)

@@ -480,9 +480,9 @@ public class Room
 	{
 		if (size == 0)
 		{
-			return HouseBuilder.ࠒ[index];
+			return HouseBuilder.smallRoomStairsX[index];
 		}
-		return HouseBuilder.ࡦ[index];
+		return HouseBuilder.largeRoomStairsX[index];
 	}
 
 	public bool HasUpperRooms()

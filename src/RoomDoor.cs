@@ -79,14 +79,14 @@ public class RoomDoor
 		string index = roomIndex.ToString(World.invariantCultureInfo);
 		if (open)
 		{
-			UnityEngine.Object.Destroy(HouseBuilder.ࡳ.Find("door_right_" + index).gameObject);
-			UnityEngine.Object.Destroy(HouseBuilder.ࡳ.Find("door_left_" + index).gameObject);
+			UnityEngine.Object.Destroy(HouseBuilder.doorsRoot.Find("door_right_" + index).gameObject);
+			UnityEngine.Object.Destroy(HouseBuilder.doorsRoot.Find("door_left_" + index).gameObject);
 			Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("door_open", null, null), -1f, true);
 			World.logger.WriteLine("Door of room " + index + " was opened.");
 		}
 		else
 		{
-			HouseBuilder.aeb(House.Rooms, roomIndex);
+			HouseBuilder.CreateClosedDoor(House.Rooms, roomIndex);
 			Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("door_close", null, null), -1f, true);
 			World.logger.WriteLine("Door of room " + index + " was closed.");
 		}

@@ -209,7 +209,7 @@ public class RoomLight
 	/// </summary>
 	public static void ToggleDarkness()
 	{
-		if (HouseBuilder.adr == null)
+		if (HouseBuilder.lightsRoot == null)
 		{
 			return;
 		}
@@ -270,18 +270,18 @@ public class RoomLight
 	{
 		string index = roomIndex.ToString(World.invariantCultureInfo);
 
-		foreach (Transform light in HouseBuilder.adr.Find("light_" + index))
+		foreach (Transform light in HouseBuilder.lightsRoot.Find("light_" + index))
 		{
 			light.light.enabled = on;
 		}
-		HouseBuilder.ads.Find("light_on_" + index).renderer.enabled = on;
-		HouseBuilder.ࡱ.Find("light_off_" + index).renderer.enabled = !on;
+		HouseBuilder.lightDevicesOnRoot.Find("light_on_" + index).renderer.enabled = on;
+		HouseBuilder.lightDevicesOffRoot.Find("light_off_" + index).renderer.enabled = !on;
 	}
 
 	private static void SetIntensity(int roomIndex, float part)
 	{
 		RoomCommon.Properties properties = RoomCommon.GetPropertiesByID(roomIndex);
-		Transform group = HouseBuilder.adr.Find("light_" + roomIndex.ToString(World.invariantCultureInfo));
+		Transform group = HouseBuilder.lightsRoot.Find("light_" + roomIndex.ToString(World.invariantCultureInfo));
 
 		for (int i = 0; i < properties.ࡵ.Length; i++)
 		{
@@ -291,7 +291,7 @@ public class RoomLight
 
 	private static List<Transform> GetSparksPoints(int roomIndex)
 	{
-		Transform lightOn = HouseBuilder.ads.Find("light_on_" + roomIndex.ToString(World.invariantCultureInfo));
+		Transform lightOn = HouseBuilder.lightDevicesOnRoot.Find("light_on_" + roomIndex.ToString(World.invariantCultureInfo));
 		List<Transform> points = new List<Transform>();
 
 		for (int i = 0; i < RoomCommon.GetPropertiesByID(roomIndex).ࡵ.Length; i++)

@@ -252,8 +252,8 @@ public class HouseTests : LoggedTests
 			if (Play.StartAt(1, 3, seed) && Midera.ENTER_ROOM_AFTER_COUNT == 3)
 				break;
 		Assert.Equal(3, Midera.ENTER_ROOM_AFTER_COUNT);
-		Assert.True(Play.Until(() => House.Rooms[HouseBuilder.adw].Keys == 1, 60));
-		Assert.True(Play.WalkTo(HouseBuilder.adw, 1f));
+		Assert.True(Play.Until(() => House.Rooms[HouseBuilder.finalDoorRoom].Keys == 1, 60));
+		Assert.True(Play.WalkTo(HouseBuilder.finalDoorRoom, 1f));
 		// Pushing on at the door: the hero speaks of it (once each time the hero comes to it), then goes out.
 		Assert.True(Play.Until(() => {
 			if (Play.Ready())
@@ -373,9 +373,9 @@ public class HouseTests : LoggedTests
 				Assert.Equal(Math.Min(2, rooms.Count(r => r.LeftChildID != -1)), rooms.Count(r => !r.IsLeftDoorOpen));
 				Assert.DoesNotContain(rooms, r => !r.IsLeftDoorOpen && r.LeftChildID == -1);
 				// The exit door is at the left end of the first room's floor.
-				Assert.Equal(0, rooms[HouseBuilder.adw].Keys);
-				Assert.Equal(-1, rooms[HouseBuilder.adw].LeftChildID);
-				Assert.Equal(0, rooms[HouseBuilder.adw].ࣆ);
+				Assert.Equal(0, rooms[HouseBuilder.finalDoorRoom].Keys);
+				Assert.Equal(-1, rooms[HouseBuilder.finalDoorRoom].LeftChildID);
+				Assert.Equal(0, rooms[HouseBuilder.finalDoorRoom].ࣆ);
 				// The same seed builds the same house.
 				List<Room> again = HouseBuilder.BuildHouse(firstRoomType, 14, 2, seed);
 				Assert.Equal(rooms.Select(r => r.WorldPositionX + "/" + r.ࣆ + "/" + r.size), again.Select(r => r.WorldPositionX + "/" + r.ࣆ + "/" + r.size));

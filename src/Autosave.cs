@@ -71,7 +71,7 @@ public class Autosave
             game_data["first_phrase_on_home_wake_played"] = TimeEvent.wakePhrasePlayed.ToString(World.invariantCultureInfo);
             game_data["first_phrase_on_home_room_played"] = TimeEvent.enterPhrasePlayed.ToString(World.invariantCultureInfo);
             game_data["first_phrase_on_midera_wake_played"] = TimeEvent.first_phrase_on_midera_wake_played.ToString(World.invariantCultureInfo);
-            game_data["winter_poem_played"] = TimeEvent.progressFlag2.ToString(World.invariantCultureInfo);
+            game_data["winter_poem_played"] = TimeEvent.winterPoemPlayed.ToString(World.invariantCultureInfo);
             game_data["corridor_midera_came_music_played"] = TimeEvent.corridor_midera_came_music_played.ToString(World.invariantCultureInfo);
             game_data["manual_zoom_out"] = TimeEvent.zoomOutTutorialShown.ToString(World.invariantCultureInfo);
             game_data["manual_zoom_out_on_midera"] = TimeEvent.mideraRoarPlayed.ToString(World.invariantCultureInfo);
@@ -79,7 +79,7 @@ public class Autosave
             game_data["diary_child_pages_count"] = Diary.totalPaperNum.ToString(World.invariantCultureInfo);
 
             game_data["evil_twin_probability"] = EnemyCommon.evilProbabilityCurrent.ToString(World.invariantCultureInfo);
-            game_data["midera_appears_after_return_home_count"] = Midera.ENTER_ROOM_AFTER_COUNT.ToString(World.invariantCultureInfo);
+            game_data["midera_appears_after_return_home_count"] = Midera.appearsAfterVisitHomeCount.ToString(World.invariantCultureInfo);
             game_data["midera_movement_rate"] = Midera.movementRate.ToString(World.invariantCultureInfo);
 
             // timeline
@@ -110,8 +110,8 @@ public class Autosave
                 game_data["hero_house_number"] = Timeline.CurrentIndex.ToString(World.invariantCultureInfo);
                 
                 // corridor params
-                game_data["portal_to_corridor_probability"] = Corridor.chance_to_return.ToString(World.invariantCultureInfo);
-                game_data["corridor_sanity_damage_speed"] = Corridor.ࡾ.ToString(World.invariantCultureInfo);
+                game_data["portal_to_corridor_probability"] = Corridor.portalToCorridorProbability.ToString(World.invariantCultureInfo);
+                game_data["corridor_sanity_damage_speed"] = Corridor.sanityDamageSpeed.ToString(World.invariantCultureInfo);
 
                 // forest params
                 game_data["forest_sanity_damage_speed"] = Forest.environment_damage_speed.ToString(World.invariantCultureInfo);
@@ -257,7 +257,7 @@ public class Autosave
             TimeEvent.wakePhrasePlayed = Convert.ToBoolean(game_data["first_phrase_on_home_wake_played"], World.invariantCultureInfo);
             TimeEvent.enterPhrasePlayed = Convert.ToBoolean(game_data["first_phrase_on_home_room_played"], World.invariantCultureInfo);
             TimeEvent.first_phrase_on_midera_wake_played = Convert.ToBoolean(game_data["first_phrase_on_midera_wake_played"], World.invariantCultureInfo);
-            TimeEvent.progressFlag2 = Convert.ToBoolean(game_data["winter_poem_played"], World.invariantCultureInfo);
+            TimeEvent.winterPoemPlayed = Convert.ToBoolean(game_data["winter_poem_played"], World.invariantCultureInfo);
             TimeEvent.corridor_midera_came_music_played = Convert.ToBoolean(game_data["corridor_midera_came_music_played"], World.invariantCultureInfo);
             TimeEvent.zoomOutTutorialShown = Convert.ToBoolean(game_data["manual_zoom_out"], World.invariantCultureInfo);
             TimeEvent.mideraRoarPlayed = Convert.ToBoolean(game_data["manual_zoom_out_on_midera"], World.invariantCultureInfo);
@@ -265,7 +265,7 @@ public class Autosave
             Diary.totalPaperNum = System.Convert.ToInt32(game_data["diary_child_pages_count"], World.invariantCultureInfo);
 
             EnemyCommon.evilProbabilityCurrent = Convert.ToSingle(game_data["evil_twin_probability"], World.invariantCultureInfo);
-            Midera.ENTER_ROOM_AFTER_COUNT = System.Convert.ToInt32(game_data["midera_appears_after_return_home_count"], World.invariantCultureInfo);
+            Midera.appearsAfterVisitHomeCount = System.Convert.ToInt32(game_data["midera_appears_after_return_home_count"], World.invariantCultureInfo);
             Midera.movementRate = System.Convert.ToSingle(game_data["midera_movement_rate"], World.invariantCultureInfo);
 
             // timeline
@@ -302,8 +302,8 @@ public class Autosave
             Timeline.CurrentIndex = Convert.ToInt32(game_data["hero_house_number"], World.invariantCultureInfo);
 
             // corridor params
-            Corridor.chance_to_return = Convert.ToSingle(game_data["portal_to_corridor_probability"], World.invariantCultureInfo);
-            Corridor.ࡾ = Convert.ToSingle(game_data["corridor_sanity_damage_speed"], World.invariantCultureInfo);
+            Corridor.portalToCorridorProbability = Convert.ToSingle(game_data["portal_to_corridor_probability"], World.invariantCultureInfo);
+            Corridor.sanityDamageSpeed = Convert.ToSingle(game_data["corridor_sanity_damage_speed"], World.invariantCultureInfo);
 
             // forest params
             Forest.environment_damage_speed = Convert.ToSingle(game_data["forest_sanity_damage_speed"], World.invariantCultureInfo);

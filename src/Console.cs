@@ -486,7 +486,7 @@ public class Console : MonoBehaviour
 
 					if(World.gameState == World.States.HOUSE)
 					{
-						House.BackgroundObject.ChangeViewState(viewMode);
+						House.hud.ChangeViewState(viewMode);
 					}
 					else if(World.gameState == World.States.MAIN_MENU)
 					{
@@ -868,7 +868,7 @@ public class Console : MonoBehaviour
 
 				if(arguments.Count == 0)
 				{
-					if(House.poltergeistObjects.ContainsKey("leaves_branches_ball_big"))
+					if(House.Models.ContainsKey("leaves_branches_ball_big"))
 					{
 						PoltergeistCommon.PoltergeistTask("leaves_branches_ball_big");
 					}
@@ -889,7 +889,7 @@ public class Console : MonoBehaviour
 
 					if(count == 1)
 					{
-							if(House.poltergeistObjects.ContainsKey("leaves_branches_ball_big"))
+							if(House.Models.ContainsKey("leaves_branches_ball_big"))
 							{
 								PoltergeistCommon.PoltergeistTask("leaves_branches_ball_big");
 							}
@@ -900,7 +900,7 @@ public class Console : MonoBehaviour
  					}
 					else if(count == 2)
 					{
-							if(House.poltergeistObjects.ContainsKey("leaves_branches_ball_small"))
+							if(House.Models.ContainsKey("leaves_branches_ball_small"))
 							{
 								PoltergeistCommon.PoltergeistTask("leaves_branches_ball_small");
 							}
@@ -911,7 +911,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 3)
 					{
-							if(House.poltergeistObjects.ContainsKey("box_man"))
+							if(House.Models.ContainsKey("box_man"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("box_man");
 							}
@@ -922,7 +922,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 4)
 					{
-							if(House.poltergeistObjects.ContainsKey("hive"))
+							if(House.Models.ContainsKey("hive"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("hive");
 							}
@@ -933,7 +933,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 5)
 					{
-							if(House.poltergeistObjects.ContainsKey("leaves_face"))
+							if(House.Models.ContainsKey("leaves_face"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("leaves_face");
 							}
@@ -944,7 +944,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 6)
 					{
-							if(House.poltergeistObjects.ContainsKey("leaves_man_1"))
+							if(House.Models.ContainsKey("leaves_man_1"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("leaves_man_1");
 							}
@@ -955,7 +955,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 7)
 					{
-							if(House.poltergeistObjects.ContainsKey("leaves_man_2"))
+							if(House.Models.ContainsKey("leaves_man_2"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("leaves_man_2");
 							}
@@ -966,7 +966,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 8)
 					{
-							if(House.poltergeistObjects.ContainsKey("leaves_man_3"))
+							if(House.Models.ContainsKey("leaves_man_3"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("leaves_man_3");
 							}
@@ -977,7 +977,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 9)
 					{
-							if(House.poltergeistObjects.ContainsKey("leaves_man_4"))
+							if(House.Models.ContainsKey("leaves_man_4"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("leaves_man_4");
 							}
@@ -988,7 +988,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 10)
 					{
-							if(House.poltergeistObjects.ContainsKey("leaves_man_5"))
+							if(House.Models.ContainsKey("leaves_man_5"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("leaves_man_5");
 							}
@@ -999,7 +999,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 11)
 					{
-							if(House.poltergeistObjects.ContainsKey("masks"))
+							if(House.Models.ContainsKey("masks"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("masks");
 							}
@@ -1010,7 +1010,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 12)
 					{
-							if(House.poltergeistObjects.ContainsKey("sack_man"))
+							if(House.Models.ContainsKey("sack_man"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("sack_man");
 							}
@@ -1021,7 +1021,7 @@ public class Console : MonoBehaviour
 					}
 					else if(count == 13)
 					{
-							if(House.poltergeistObjects.ContainsKey("spider_ptg"))
+							if(House.Models.ContainsKey("spider_ptg"))
 							{
 								PoltergeistCommon.DynamicPoltergeist("spider_ptg");
 							}
@@ -1080,7 +1080,7 @@ public class Console : MonoBehaviour
 					diaryKey = arguments[0];
 
 				// The console closes only if the diary page was opened.
-				if(Diary.ࡎ(diaryKey, ScreenDarken.Actions.NONE))
+				if(Diary.New(diaryKey, ScreenDarken.Actions.NONE))
 					if(enabled)
 						Switch();
 			}

@@ -5,7 +5,7 @@ using Random = UnityEngine.Random;
 
 public class Corridor
 {
-    public const float ass = 12f;
+    public const float SegmentLength = 12f;
     private const int CorridorLevels = 3;
     private const int DefaultDoorsFrequency = 100;
     private const float DoorPadding = 0.45f;
@@ -15,21 +15,21 @@ public class Corridor
     private const float EdgeMargin = 20f;
     private const float HeroClearance = 3f;
 
-    public static GameObject asx;
+    public static GameObject corridorObject;
     private static GameObject hudObject;
     private static Transform root;
     private static Transform originals;
     private static Dictionary<int, CorridorLevel> levels;
     private static List<CorridorPoint> doors;
     private static List<CorridorPoint> poltergeistPoints;
-    public static HUD atb;
+    public static HUD hud;
     private static float leftEdge;
     private static float depth;
     private static Transform movingSegment;
     private static bool segmentMoved;
-    public static bool ࠃ;
+    public static bool isEvil;
     private static bool dreamEnabled;
-    public static float ࡽ;
+    public static float corridorTime;
     private static float poemTimer;
     private static float poemDelay;
     private static bool poemPending;
@@ -43,10 +43,10 @@ public class Corridor
     private static float doorsLeft;
     private static float doorsRight;
     private static DoorPaths currentDoorPath;
-    public static float atn;
-    public static float ato;
-    public static float chance_to_return;
-    public static int atp;
+    public static float portalToCorridorProbabilityBegin;
+    public static float portalToCorridorProbabilityEnd;
+    public static float portalToCorridorProbability;
+    public static int portalToCorridorProbabilityCount;
     private static float houseProbability;
     private static float corridorDreamProbability;
     private static float doorDreamProbability;
@@ -65,14 +65,14 @@ public class Corridor
     private static float poltergeistsCenter;
     private static float poltergeistsLeft;
     private static float poltergeistsRight;
-    public static float ࡾ;
+    public static float sanityDamageSpeed;
     private static float sanityDamageSpeedBegin;
     private static float sanityDamageSpeedEnd;
     private static int sanityDamageSpeedCount;
     private static float rightEdge = 12f;
     private static int lastDirection = 1;
 
-    public static void ࠕ()
+    public static void Init()
     {
       doorsFrequency = Convert.ToInt32(World.settings["doorsFrequenty"], World.invariantCultureInfo);
       doorsDistance = Convert.ToSingle(World.settings["doorsDistance"], World.invariantCultureInfo);
@@ -80,9 +80,9 @@ public class Corridor
       halfDoorsDistance = doorsDistance / 2f;
       // Config values are percentages, and dividing by 100 maps them to 0..1. Example: 25 becomes
       // 0.25.
-      atn = Convert.ToSingle(World.settings["portalToCorridorProbabilityBegin"], World.invariantCultureInfo) / 100f;
-      ato = Convert.ToSingle(World.settings["portalToCorridorProbabilityEnd"], World.invariantCultureInfo) / 100f;
-      atp = Convert.ToInt32(World.settings["portalToCorridorProbabilityCount"], World.invariantCultureInfo);
+      portalToCorridorProbabilityBegin = Convert.ToSingle(World.settings["portalToCorridorProbabilityBegin"], World.invariantCultureInfo) / 100f;
+      portalToCorridorProbabilityEnd = Convert.ToSingle(World.settings["portalToCorridorProbabilityEnd"], World.invariantCultureInfo) / 100f;
+      portalToCorridorProbabilityCount = Convert.ToInt32(World.settings["portalToCorridorProbabilityCount"], World.invariantCultureInfo);
       houseProbability = Convert.ToSingle(World.settings["corridorToHouseProbability"], World.invariantCultureInfo) / 100f;
       corridorDreamProbability = Convert.ToSingle(World.settings["corridorDreamProbability"], World.invariantCultureInfo) / 100f;
       doorDreamProbability = Convert.ToSingle(World.settings["doorDreamProbability"], World.invariantCultureInfo) / 100f;
@@ -110,37 +110,37 @@ public class Corridor
       }
     }
 
-    public static void ࣀ()
+    public static void ResetProgress()
     {
-      chance_to_return = atn;
-      ࡾ = sanityDamageSpeedBegin;
+      portalToCorridorProbability = portalToCorridorProbabilityBegin;
+      sanityDamageSpeed = sanityDamageSpeedBegin;
     }
 
-    public static void aub()
+    public static void LoadCorridor()
     {
       World.gameState = World.States.CORRIDOR;
       House.PreClean(false);
-      if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
+      if (House.dreamNumber < Midera.appearsAfterVisitHomeCount)
       {
-        Corridor.ࠃ = false;
+        Corridor.isEvil = false;
         World.logger.WriteLine("GOOD_CORRIDOR started.", false);
       }
       else
       {
-        Corridor.ࠃ = true;
+        Corridor.isEvil = true;
         World.logger.WriteLine("EVIL_CORRIDOR started.", false);
       }
       Sounds.createCorridorContent();
       World.hero.ResetParams(Hero.Locations.CORRIDOR);
       World.gameCamera.AssignForCorridor();
       TimeEvent.Clear();
-      if (Corridor.ࠃ)
+      if (Corridor.isEvil)
         TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_evil_corridor", 5f, false, false, false);
       else
         TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "enter_corridor", 5f, false, false, false);
       // This one-time sound is guarded by TimeEvent.corridor_midera_came_music_played, so it plays only on the first qualifying
       // entry.
-      if (!TimeEvent.corridor_midera_came_music_played && House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
+      if (!TimeEvent.corridor_midera_came_music_played && House.dreamNumber >= Midera.appearsAfterVisitHomeCount)
       {
         SoundPlayDestroy soundPlayDestroy = World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
         soundPlayDestroy.ࢋ = Sounds.sounds["corridor_midera_came"];
@@ -148,12 +148,12 @@ public class Corridor
         Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
         TimeEvent.corridor_midera_came_music_played = true;
       }
-      Corridor.asx = new GameObject("Corridor");
-      Corridor.root = Corridor.asx.transform;
+      Corridor.corridorObject = new GameObject("Corridor");
+      Corridor.root = Corridor.corridorObject.transform;
       Corridor.hudObject = new GameObject("HUD");
       Corridor.hudObject.transform.parent = Corridor.root;
-      Corridor.atb = Corridor.hudObject.AddComponent<HUD>();
-      Corridor.atb.TransitionToCorridor();
+      Corridor.hud = Corridor.hudObject.AddComponent<HUD>();
+      Corridor.hud.TransitionToCorridor();
       // Range(1, 4) yields 1 to 3. This must be set before the CorridorLevel constructors run,
       // because they activate only the level equal to currentLevel.
       Corridor.currentLevel = Random.Range(1, 4);
@@ -161,10 +161,9 @@ public class Corridor
       Corridor.levels[1] = new CorridorLevel(1);
       Corridor.levels[2] = new CorridorLevel(2);
       Corridor.levels[3] = new CorridorLevel(3);
-      GameObject gameObject = new GameObject("Originals");
       // The Originals parent must exist before the CorridorPoltergeist constructors, which parent
       // their templates to it.
-      Corridor.originals = gameObject.transform;
+      Corridor.originals = new GameObject("Originals").transform;
       Corridor.originals.parent = Corridor.root;
       Corridor.leftEdge = 0f;
       Corridor.rightEdge = 24f;
@@ -172,7 +171,7 @@ public class Corridor
       Corridor.movingSegment = Corridor.levels[Corridor.currentLevel].secondTransform;
       Corridor.segmentMoved = false;
       Corridor.lastDirection = 1;
-      Corridor.ࡽ = 0.0f;
+      Corridor.corridorTime = 0.0f;
       Corridor.poemTimer = 0.0f;
       // The poem fires between 20 and 30 seconds after the corridor starts. EdgeMargin doubles as
       // the minimum delay.
@@ -198,9 +197,9 @@ public class Corridor
           World.logger.WriteLine("Dream is disabled.", false);
       }
       GenerateDoors(Corridor.corridorNumber);
-      // The list is created even in the good corridor, because aud iterates it.
+      // The list is created even in the good corridor, because ChangeCorridor iterates it.
       Corridor.poltergeistPoints = new List<CorridorPoint>();
-      if (Corridor.ࠃ)
+      if (Corridor.isEvil)
       {
         PoltergeistBase.checkTime = poltergeistHeroMovementCheckTime;
         PoltergeistBase.disappearTimeMax = poltergeistHeroFadeTime;
@@ -237,17 +236,17 @@ public class Corridor
         // Sanity drain speed is interpolated by House.dreamNumber. The 1f keeps the division in floating
         // point. Example: begin 0.1, end 0.5, count 10, House.dreamNumber 6 gives 0.5 of the way, which is
         // 0.3. Values past count are not clamped and go beyond end.
-        float num = (House.dreamNumber - 1) * 1f / sanityDamageSpeedCount;
-        ࡾ = sanityDamageSpeedBegin + (sanityDamageSpeedEnd - sanityDamageSpeedBegin) * num;
+        float progress = (House.dreamNumber - 1) * 1f / sanityDamageSpeedCount;
+        sanityDamageSpeed = sanityDamageSpeedBegin + (sanityDamageSpeedEnd - sanityDamageSpeedBegin) * progress;
       }
     }
 
     public static void Update()
     {
-      Corridor.ࡽ += Time.deltaTime;
+      Corridor.corridorTime += Time.deltaTime;
       Corridor.poemTimer += Time.deltaTime;
       Midera.MoveMidera(Midera.movementRateInCorridor);
-      TimeEvent.Update(Corridor.ࡽ);
+      TimeEvent.Update(Corridor.corridorTime);
       if (Corridor.poemPending && Corridor.poemTimer >= Corridor.poemDelay)
       {
         // The poem has a 30% chance. poemPending is cleared either way, so there is one attempt
@@ -257,28 +256,28 @@ public class Corridor
           World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0.875f, 0.0f);
           // Poem audio is skipped if it already played or another voice line is still set in
           // Sounds.musicAudioSource.
-          if (!TimeEvent.progressFlag2 && Sounds.musicAudioSource == null)
+          if (!TimeEvent.winterPoemPlayed && Sounds.musicAudioSource == null)
           {
             SoundPlayDestroy soundPlayDestroy = World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
             soundPlayDestroy.ࢋ = Sounds.getRandomSound("winter_poem_" + World.buildVersion, null, null);
             Sounds.musicAudioSource = soundPlayDestroy.ࢆ;
             Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
-            TimeEvent.progressFlag2 = true;
+            TimeEvent.winterPoemPlayed = true;
           }
         }
         Corridor.poemPending = false;
       }
-      Vector3 position = new Vector3(Corridor.leftEdge, 0.0f, Corridor.depth);
-      Vector3 vector3_1 = World.gameCamera.thisCamera.WorldToScreenPoint(position);
-      Vector3 position1 = new Vector3(Corridor.rightEdge, 0.0f, Corridor.depth);
-      Vector3 vector3_2 = World.gameCamera.thisCamera.WorldToScreenPoint(position1);
-      float num1 = Mathf.Abs(vector3_1.x);
-      float num2 = Mathf.Abs(Screen.width - vector3_2.x);
+      Vector3 leftEndPosition = new Vector3(Corridor.leftEdge, 0.0f, Corridor.depth);
+      Vector3 leftEndScreen = World.gameCamera.thisCamera.WorldToScreenPoint(leftEndPosition);
+      Vector3 rightEndPosition = new Vector3(Corridor.rightEdge, 0.0f, Corridor.depth);
+      Vector3 rightEndScreen = World.gameCamera.thisCamera.WorldToScreenPoint(rightEndPosition);
+      float leftGap = Mathf.Abs(leftEndScreen.x);
+      float rightGap = Mathf.Abs(Screen.width - rightEndScreen.x);
       if (!Corridor.segmentMoved)
       {
         // A segment is moved once the visible corridor end comes within 100 pixels of the screen
         // edge on the side the hero walks towards.
-        if (World.hero.Direction == -1 && num1 < 100f || World.hero.Direction == 1 && num2 < 100f)
+        if (World.hero.Direction == -1 && leftGap < 100f || World.hero.Direction == 1 && rightGap < 100f)
         {
           // movingSegment always holds the segment moved most recently, which is the front one in
           // lastDirection. Walking on in the same direction needs the other segment moved ahead.
@@ -295,23 +294,23 @@ public class Corridor
           {
             // The segment goes one segment length (12) past the left edge, and the covered span
             // shifts with it. Example: edges 0..24 become -12..12.
-            Corridor.movingSegment.position = new Vector3(Corridor.leftEdge - 12f, 0.0f, 0.0f);
-            Corridor.leftEdge -= 12f;
-            Corridor.rightEdge -= 12f;
+            Corridor.movingSegment.position = new Vector3(Corridor.leftEdge - SegmentLength, 0.0f, 0.0f);
+            Corridor.leftEdge -= SegmentLength;
+            Corridor.rightEdge -= SegmentLength;
           }
           else if (World.hero.Direction == 1)
           {
             // When walking right, the segment is placed at the old right edge, which becomes the
             // new far end. Example: edges 0..24 become 12..36.
             Corridor.movingSegment.position = new Vector3(Corridor.rightEdge, 0.0f, 0.0f);
-            Corridor.leftEdge += 12f;
-            Corridor.rightEdge += 12f;
+            Corridor.leftEdge += SegmentLength;
+            Corridor.rightEdge += SegmentLength;
           }
           Corridor.lastDirection = World.hero.Direction;
           Corridor.segmentMoved = true;
         }
       }
-      else if (World.hero.Direction == -1 && num1 > 100f || World.hero.Direction == 1 && num2 > 100f)
+      else if (World.hero.Direction == -1 && leftGap > 100f || World.hero.Direction == 1 && rightGap > 100f)
         Corridor.segmentMoved = false;
       Corridor.UpdateDoorObjects();
       // When the hero leaves the door window, the window is recentred one full window length
@@ -328,9 +327,9 @@ public class Corridor
         Corridor.ShiftDoors();
       }
       Corridor.currentDoorPath = Corridor.GetDoorPath();
-      if (Corridor.ࠃ)
+      if (Corridor.isEvil)
       {
-        World.hero.zl(Corridor.ࡾ * Time.deltaTime, Corridor.atb, false);
+        World.hero.zl(Corridor.sanityDamageSpeed * Time.deltaTime, Corridor.hud, false);
         if (Corridor.poltergeists.Count > 0)
         {
           Corridor.UpdatePoltergeistObjects();
@@ -361,7 +360,7 @@ public class Corridor
       Sounds.play(Sounds.audioSource1, Sounds.getRandomSound("corridor_solo"), false, false, -1f, true);
     }
 
-    public static void auc()
+    public static void UseDoor()
     {
       if (Corridor.currentDoorPath == Corridor.DoorPaths.CORRIDOR)
       {
@@ -387,7 +386,7 @@ public class Corridor
       }
     }
 
-    public static void aud()
+    public static void ChangeCorridor()
     {
       int previousLevel = Corridor.currentLevel;
       Corridor.levels[Corridor.currentLevel].Hide();
@@ -423,7 +422,7 @@ public class Corridor
         World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0.0f, 0.0f);
       World.hero.IsActiveMouseDown = false;
       GenerateDoors(Corridor.corridorNumber);
-      if (Corridor.ࠃ && Corridor.poltergeists.Count > 0)
+      if (Corridor.isEvil && Corridor.poltergeists.Count > 0)
         GeneratePoltergeists(Corridor.corridorNumber);
       Corridor.levels[Corridor.currentLevel].Show();
       World.gameCamera.isMovementForTutorialLocked = false;
@@ -433,23 +432,23 @@ public class Corridor
     private static void GenerateDoors(int number)
     {
       Corridor.doors = new List<CorridorPoint>();
-      List<CorridorPoint> corridorPointList = new List<CorridorPoint>();
+      List<CorridorPoint> heroPoints = new List<CorridorPoint>();
       // Only the position of this hero point is used here. The check below measures against
       // HeroClearance, not against its 0.65 range.
-      corridorPointList.Add(new CorridorPoint(World.hero.XPos, 0.65f));
+      heroPoints.Add(new CorridorPoint(World.hero.XPos, 0.65f));
       for (int index = 0; index < Corridor.doorsFrequency; ++index)
       {
         // Doors stay EdgeMargin (20) inside the window, so the window length must exceed 40.
-        float num1 = Corridor.doorsLeft + EdgeMargin;
-        float num2 = Corridor.doorsRight - EdgeMargin;
-        float num3 = Random.Range(num1, num2);
+        float minPosition = Corridor.doorsLeft + EdgeMargin;
+        float maxPosition = Corridor.doorsRight - EdgeMargin;
+        float position = Random.Range(minPosition, maxPosition);
         // This is rejection sampling. It redraws until the position is at least doorsInterval from
         // every placed door and at least HeroClearance from the hero. It only terminates if the
         // count fits in the span. Example: distance 100 leaves 100 - 2*20 = 60 usable, so with
         // interval 3 about 20 doors at most fit.
-        while (!Corridor.IsFarEnough(Corridor.doors, num3, Corridor.doorsInterval) || !Corridor.IsFarEnough(corridorPointList, num3, HeroClearance))
-          num3 = Random.Range(num1, num2);
-        Corridor.doors.Add(new CorridorPoint(ObjectTypes.DOOR, num3));
+        while (!Corridor.IsFarEnough(Corridor.doors, position, Corridor.doorsInterval) || !Corridor.IsFarEnough(heroPoints, position, HeroClearance))
+          position = Random.Range(minPosition, maxPosition);
+        Corridor.doors.Add(new CorridorPoint(ObjectTypes.DOOR, position));
       }
       Corridor.UpdateDoorObjects();
     }
@@ -457,18 +456,18 @@ public class Corridor
     private static void GeneratePoltergeists(int number)
     {
       Corridor.poltergeistPoints = new List<CorridorPoint>();
-      List<CorridorPoint> corridorPointList = new List<CorridorPoint>();
-      corridorPointList.Add(new CorridorPoint(World.hero.XPos, 0.65f));
+      List<CorridorPoint> heroPoints = new List<CorridorPoint>();
+      heroPoints.Add(new CorridorPoint(World.hero.XPos, 0.65f));
       for (int index = 0; index < Corridor.poltergeistsFrequency; ++index)
       {
         // Poltergeists keep half an interval from each window edge, so points in adjacent windows
         // stay at least roughly one interval apart.
-        float num1 = Corridor.poltergeistsLeft + Corridor.halfPoltergeistsInterval;
-        float num2 = Corridor.poltergeistsRight - Corridor.halfPoltergeistsInterval;
-        float num3 = Random.Range(num1, num2);
-        while (!Corridor.IsFarEnough(Corridor.poltergeistPoints, num3, Corridor.poltergeistsInterval) || !Corridor.IsFarEnough(corridorPointList, num3, HeroClearance))
-          num3 = Random.Range(num1, num2);
-        Corridor.poltergeistPoints.Add(new CorridorPoint(ObjectTypes.POLTERGEIST, num3));
+        float minPosition = Corridor.poltergeistsLeft + Corridor.halfPoltergeistsInterval;
+        float maxPosition = Corridor.poltergeistsRight - Corridor.halfPoltergeistsInterval;
+        float position = Random.Range(minPosition, maxPosition);
+        while (!Corridor.IsFarEnough(Corridor.poltergeistPoints, position, Corridor.poltergeistsInterval) || !Corridor.IsFarEnough(heroPoints, position, HeroClearance))
+          position = Random.Range(minPosition, maxPosition);
+        Corridor.poltergeistPoints.Add(new CorridorPoint(ObjectTypes.POLTERGEIST, position));
       }
       Corridor.UpdatePoltergeistObjects();
     }
@@ -504,13 +503,13 @@ public class Corridor
       {
         CorridorPoint corridorPoint = Corridor.doors[index];
         Vector3 position = new Vector3(corridorPoint.position, 0.0f, Corridor.depth);
-        Vector3 vector3 = World.gameCamera.thisCamera.WorldToScreenPoint(position);
-        float num1 = vector3.x;
-        float num2 = Screen.width - vector3.x;
+        Vector3 screenPoint = World.gameCamera.thisCamera.WorldToScreenPoint(position);
+        float fromLeft = screenPoint.x;
+        float fromRight = Screen.width - screenPoint.x;
         // An object is kept spawned while it lies behind the hero on screen, or up to 100 pixels
         // beyond the screen edge ahead of the hero. Otherwise its instance is destroyed, and it is
         // respawned when it comes back into range.
-        if (World.hero.XPos > Corridor.doors[index].position && num1 > -100f || World.hero.XPos < Corridor.doors[index].position && num2 > -100f)
+        if (World.hero.XPos > Corridor.doors[index].position && fromLeft > -100f || World.hero.XPos < Corridor.doors[index].position && fromRight > -100f)
         {
           if (Corridor.doors[index].item.instance == null)
           {
@@ -535,10 +534,10 @@ public class Corridor
       {
         CorridorPoint corridorPoint = Corridor.poltergeistPoints[index];
         Vector3 position = new Vector3(corridorPoint.position, 0.0f, Corridor.depth);
-        Vector3 vector3 = World.gameCamera.thisCamera.WorldToScreenPoint(position);
-        float num1 = vector3.x;
-        float num2 = Screen.width - vector3.x;
-        if (World.hero.XPos > Corridor.poltergeistPoints[index].position && num1 > -100f || World.hero.XPos < Corridor.poltergeistPoints[index].position && num2 > -100f)
+        Vector3 screenPoint = World.gameCamera.thisCamera.WorldToScreenPoint(position);
+        float fromLeft = screenPoint.x;
+        float fromRight = Screen.width - screenPoint.x;
+        if (World.hero.XPos > Corridor.poltergeistPoints[index].position && fromLeft > -100f || World.hero.XPos < Corridor.poltergeistPoints[index].position && fromRight > -100f)
         {
           if (Corridor.poltergeistPoints[index].item.instance == null)
           {
@@ -590,7 +589,7 @@ public class Corridor
       public CorridorLevel(int level)
       {
         this.firstSegment = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + level.ToString(World.invariantCultureInfo)), new Vector3(0.0f, 0.0f, 0.0f), World.identity) as GameObject;
-        this.secondSegment = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + level.ToString(World.invariantCultureInfo)), new Vector3(12f, 0.0f, 0.0f), World.identity) as GameObject;
+        this.secondSegment = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + level.ToString(World.invariantCultureInfo)), new Vector3(SegmentLength, 0.0f, 0.0f), World.identity) as GameObject;
         this.firstSegment.renderer.castShadows = false;
         this.secondSegment.renderer.castShadows = false;
         this.firstSegment.name = "corridor_" + level.ToString(World.invariantCultureInfo) + "_1";
@@ -603,7 +602,7 @@ public class Corridor
         this.firstTransform.parent = transform;
         this.secondTransform.parent = transform;
         // Only the starting level's segments are visible. The other levels stay built but hidden
-        // until aud shows them.
+        // until ChangeCorridor shows them.
         bool active = false;
         if (level == Corridor.currentLevel)
           active = true;
@@ -647,10 +646,10 @@ public class Corridor
         this.position = position;
         this.item = new Corridor.CorridorObject(type);
         this.path = Corridor.DoorPaths.NONE;
-        float num = 0.0f;
+        float halfWidth = 0.0f;
         if (type == Corridor.ObjectTypes.DOOR)
         {
-          num = DoorPadding;
+          halfWidth = DoorPadding;
           float roll = Random.value;
           // Dream is tried only when enabled, then house, otherwise corridor. Example: dream 0.1,
           // house 0.2 with dreams enabled gives dream 0.1, house 0.9*0.2 = 0.18, corridor 0.72.
@@ -662,10 +661,10 @@ public class Corridor
             this.path = Corridor.DoorPaths.CORRIDOR;
         }
         else if (type == Corridor.ObjectTypes.POLTERGEIST)
-          num = Corridor.poltergeists[this.item.poltergeistIndex].radius;
+          halfWidth = Corridor.poltergeists[this.item.poltergeistIndex].radius;
         // Range is the span in which the hero counts as at this point. Doors use ±0.45,
         // poltergeists their radius.
-        this.range = new Vector2(this.position - num, this.position + num);
+        this.range = new Vector2(this.position - halfWidth, this.position + halfWidth);
       }
 
       /// <summary>
@@ -721,10 +720,10 @@ public class Corridor
         if (!(this.item.instance == null))
           return;
         CorridorPoltergeist poltergeist = Corridor.poltergeists[this.item.poltergeistIndex];
-        GameObject gameObject = UnityEngine.Object.Instantiate(poltergeist.original, new Vector3(this.position, 0.0f, PoltergeistBase.rareLightningDistance), World.identity) as GameObject;
-        gameObject.SetActive(true);
-        gameObject.name = level.ToString(World.invariantCultureInfo) + "_" + Corridor.poltergeists[this.item.poltergeistIndex].key;
-        this.item = new Corridor.CorridorObject(gameObject, this.item.poltergeistIndex, level);
+        GameObject instance = UnityEngine.Object.Instantiate(poltergeist.original, new Vector3(this.position, 0.0f, PoltergeistBase.rareLightningDistance), World.identity) as GameObject;
+        instance.SetActive(true);
+        instance.name = level.ToString(World.invariantCultureInfo) + "_" + Corridor.poltergeists[this.item.poltergeistIndex].key;
+        this.item = new Corridor.CorridorObject(instance, this.item.poltergeistIndex, level);
         // The range is recomputed from the same radius. The index is unchanged by the rebuild
         // above.
         this.range = new Vector2(this.position - Corridor.poltergeists[this.item.poltergeistIndex].radius, this.position + Corridor.poltergeists[this.item.poltergeistIndex].radius);

@@ -96,7 +96,7 @@ public class Dashenka : Personage
   {    
     World.logger.WriteLine("Create DASHENKA object.", false);
     //Instantiate prefab >> put on scene >> get script
-    GameObject dashenkaObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["dashenka"],
+    GameObject dashenkaObject = UnityEngine.Object.Instantiate(House.Models["dashenka"],
                                                                Vector3.zero,
                                                                World.identity)
                                                                as GameObject;
@@ -119,13 +119,13 @@ public class Dashenka : Personage
         {
           // Light on in her room: she fades out and returns to ABSENT without sleeping or
           // triggering the diary.
-          House.Dashenka.LightChanged(false, false);
+          House.Dashenka.DisappearModeOn(false, false);
         }
         
         else
         {
           // Dark room: she fades in and plays the cry, whatever state she was in.
-          House.Dashenka.ErrorHandler();
+          House.Dashenka.AppearModeOn();
         }
       }
     }
@@ -246,7 +246,7 @@ public class Dashenka : Personage
     else
     {
       // In a dark room she starts fading in at once.
-      ErrorHandler();
+      AppearModeOn();
     }
   }
 
@@ -287,7 +287,7 @@ public class Dashenka : Personage
     }
   }
   
-  private void ErrorHandler()
+  private void AppearModeOn()
   {
     // Fade in to full visibility over one second.
     FadeTo(Visibility.Layers.LAYER_AI, 1f, 1f);
@@ -338,7 +338,7 @@ public class Dashenka : Personage
           
           else
           {
-            LightChanged(true, false); //Show hitting of the diary
+            DisappearModeOn(true, false); //Show hitting of the diary
           }
         }
       }
@@ -379,11 +379,11 @@ public class Dashenka : Personage
     {
       // Only this path sets nextHideTrusik, so only a shown face leads to the achievement and to
       // SLEEP.
-      LightChanged(false, true); //Show happened
+      DisappearModeOn(false, true); //Show happened
     }
   }
   
-  private void LightChanged(bool hitDiaryMode = false, bool triggerAchievement = false)
+  private void DisappearModeOn(bool hitDiaryMode = false, bool triggerAchievement = false)
   {
     hitDiary = hitDiaryMode;
     nextHideTrusik = triggerAchievement;

@@ -80,7 +80,7 @@ public class Diary : MonoBehaviour
     /// Opens the diary page for key. Returns false without any state change if World.texts has no
     /// such key.
     /// </summary>
-    public static bool ࡎ(string key, ScreenDarken.Actions nextAction = ScreenDarken.Actions.NONE)
+    public static bool New(string key, ScreenDarken.Actions nextAction = ScreenDarken.Actions.NONE)
     {
         if (World.texts.ContainsKey(key))
         {
@@ -122,7 +122,7 @@ public class Diary : MonoBehaviour
             gameObject = new GameObject("Diary");
             diaryInst = gameObject.AddComponent<Diary>();
             diaryInst.ShowPaper(key);
-            House.BackgroundObject.SetViewModeForDiary();
+            House.hud.SetViewModeForDiary();
 
             Sounds.play(Sounds.radioEffectsAudioSource, Sounds.sounds["diary_read"], false, true);
 
@@ -160,7 +160,7 @@ public class Diary : MonoBehaviour
         else
         {
             GameObject.Destroy(gameObject);
-            House.BackgroundObject.TransitionToHouse(false);
+            House.hud.TransitionToHouse(false);
             // Clears held input so the closing press is not also read as gameplay input.
             Input.ResetInputAxes();
             World.Resume(-1);

@@ -225,7 +225,7 @@ public class Dream : BehaviourBase{
 			_animals_ravHead = _dreamImageTransform.FindChild("animals_back2/animals_raven/animals_raven_head");
 			_cutoutDuration = 5;
 			SetupCutoutAnimation();
-			_animals_ball_Wtime = UnityEngine.Random.Range(ANIMALS_SIZE_MIN, 1);
+			_animals_ball_Wtime = UnityEngine.Random.Range(ANIMALS_BALL_TIME_MIN, ANIMALS_BALL_TIME_MAX);
 		}
 
 		//set up timer
@@ -316,7 +316,7 @@ public class Dream : BehaviourBase{
 			GameObject temp_obj = UnityEngine.Object.Instantiate(Resources.Load("Dreams/Court/dvorik_fish")) as GameObject;
 			_court_fish = temp_obj.transform;
 			_court_fish.parent = _dreamImageTransform;
-			_court_fish.position = new Vector3(10, -500, -0.05f);
+			_court_fish.position = new Vector3(COURT_FISH_X, -500, COURT_FISH_Z);
 			StartFish();
 		}else if(curDream == DreamTypes.HOUSE){
 			SpawnCloud();
@@ -337,15 +337,15 @@ public class Dream : BehaviourBase{
 		// The direction is a coin flip; a negative x scale mirrors the sprite so the fish faces
 		// the way it swims.
 		if(UnityEngine.Random.value >= .5f){
-			_court_startX = -10;
-			_court_targetX = 10;
+			_court_startX = -COURT_FISH_X;
+			_court_targetX = COURT_FISH_X;
 			_court_fish.localScale = new Vector3 (temp_scale, temp_scale, temp_scale);
 		}else{
-			_court_startX = 10;
-			_court_targetX = -10;
+			_court_startX = COURT_FISH_X;
+			_court_targetX = -COURT_FISH_X;
 			_court_fish.localScale = new Vector3 (-temp_scale, temp_scale, temp_scale);
 		}
-		_court_fish.position = new Vector3 (_court_startX, _court_fishY, -0.05f);
+		_court_fish.position = new Vector3 (_court_startX, _court_fishY, COURT_FISH_Z);
 		_court_single_dist = 0;
 	}
 
@@ -370,12 +370,12 @@ public class Dream : BehaviourBase{
 			temp_z = -.5f;
 		}
 
-        GameObject temp_obj = UnityEngine.Object.Instantiate(Resources.Load("Dreams/House/dom_cloud" + _house_prevSingle.ToString(World.invariantCultureInfo)), new Vector3(10, temp_y, temp_z), World.identity) as GameObject;
+        GameObject temp_obj = UnityEngine.Object.Instantiate(Resources.Load("Dreams/House/dom_cloud" + _house_prevSingle.ToString(World.invariantCultureInfo)), new Vector3(HOUSE_CLOUD_X, temp_y, temp_z), World.identity) as GameObject;
 
 		temp_obj.transform.parent = _dreamImageTransform;
 		InterpolatedMove temp_script = temp_obj.AddComponent<InterpolatedMove>();
-		temp_script.f_targetX = 10;
-		temp_script.b_targetX = -10;
+		temp_script.f_targetX = HOUSE_CLOUD_X;
+		temp_script.b_targetX = -HOUSE_CLOUD_X;
 		temp_script.f_posY = temp_script.b_posY = temp_y;
 		temp_script.f_posZ = temp_script.b_posZ = temp_z;
 		temp_script.speed = HOUSE_CLOUD_SPEED;
@@ -394,7 +394,7 @@ public class Dream : BehaviourBase{
 		
 		float temp_x = UnityEngine.Random.Range(_house_projMin, _house_projMax);
 		float shift_y = -495.5f;
-		float temp_scale = UnityEngine.Random.Range(ANIMALS_SIZE_MIN, 1);
+		float temp_scale = UnityEngine.Random.Range(HOUSE_LEAF_SCALE_MIN, HOUSE_LEAF_SCALE_MAX);
 
         GameObject temp_obj = UnityEngine.Object.Instantiate(Resources.Load("Dreams/House/dom_leaf" + _house_prevPlace.ToString(World.invariantCultureInfo)), new Vector3(temp_x, shift_y, HOUSE_LEAF_Z), World.identity) as GameObject;
 		
@@ -407,7 +407,7 @@ public class Dream : BehaviourBase{
 		temp_script.f_posY = shift_y;
 		temp_script.b_posY = shift_y - 9;
 		temp_script.f_posZ = temp_script.b_posZ = HOUSE_LEAF_Z;
-		temp_script.speed = HOUSE_LEAF_SIZE_MIN * 10;
+		temp_script.speed = HOUSE_LEAF_SPEED;
 		SelfAxisRotate temp_script2 = temp_obj.AddComponent<SelfAxisRotate>();
 		// Random.Range(1, 3) gives 1 or 2, so the spin is down or up with even odds.
 		temp_int = UnityEngine.Random.Range(1, 3);
@@ -421,10 +421,10 @@ public class Dream : BehaviourBase{
 
 	private void SpawnLights(){
 		// The next light ball comes 0.8 to 1 second after this one.
-		_animals_ball_Wtime = UnityEngine.Random.Range(ANIMALS_SIZE_MIN, 1);
+		_animals_ball_Wtime = UnityEngine.Random.Range(ANIMALS_BALL_TIME_MIN, ANIMALS_BALL_TIME_MAX);
 		float temp_x = UnityEngine.Random.Range(-ANIMALS_BALL_RANGE, ANIMALS_BALL_RANGE);
 		float shift_y = -495.5f;
-		float temp_scale = UnityEngine.Random.Range(.6f, ANIMALS_SIZE_MIN);
+		float temp_scale = UnityEngine.Random.Range(ANIMALS_BALL_SIZE_MIN, ANIMALS_SIZE_MIN);
 		
 		GameObject temp_obj = UnityEngine.Object.Instantiate(Resources.Load("Dreams/Animals/a_lights"), new Vector3(temp_x, shift_y, ANIMALS_BALL_Z), Quaternion.identity) as GameObject;
 		Transform temp_tr = temp_obj.transform;
@@ -487,11 +487,11 @@ public class Dream : BehaviourBase{
 					// crossing starts after a 5 to 7 second wait.
 					float t = (_court_single_dist / COURT_SWAP_TIME);
 					if(t >= 1){
-						_court_fish.position = new Vector3(_court_targetX, _court_fishY, -0.05f);
+						_court_fish.position = new Vector3(_court_targetX, _court_fishY, COURT_FISH_Z);
 						StartFish();
 					}else{
 						float temp_x = _court_startX + (_court_targetX - _court_startX) * t;
-						_court_fish.position = new Vector3(temp_x, _court_fishY, -0.05f);
+						_court_fish.position = new Vector3(temp_x, _court_fishY, COURT_FISH_Z);
 					}
 				}
 			}
@@ -559,9 +559,9 @@ public class Dream : BehaviourBase{
 		if(prevState == World.States.HOUSE){
 			// The HUD text of the scene being left is hidden here and shown again in StopDream;
 			// only HOUSE, CORRIDOR and FOREST are handled.
-			House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
+			House.hud.viewState = HUD.ViewTypes.NOTHING;
 		}else if(prevState == World.States.CORRIDOR){
-			Corridor.atb.viewState = HUD.ViewTypes.NOTHING;
+			Corridor.hud.viewState = HUD.ViewTypes.NOTHING;
 		}else if(prevState == World.States.FOREST){
 			Forest.HUD_CONTROLLER.viewState = HUD.ViewTypes.NOTHING;
 		}
@@ -605,7 +605,7 @@ public class Dream : BehaviourBase{
 		// Each previous scene gets its own map filter back; the corridor also gets its music
 		// theme, since Start replaced the background music with the music box.
 		if(World.gameState == World.States.CORRIDOR){
-			Corridor.atb.viewState = HUD.ViewTypes.ALL;
+			Corridor.hud.viewState = HUD.ViewTypes.ALL;
 			World.hero.IsActiveMouseDown = false;
 			World.gameCamera.AssignForCorridor();
 			Corridor.PlayMusicTheme();
@@ -613,7 +613,7 @@ public class Dream : BehaviourBase{
 			Forest.HUD_CONTROLLER.viewState = HUD.ViewTypes.ALL;
 			World.gameCamera.AssignForForest();
 		}else if(World.gameState == World.States.HOUSE){
-			House.BackgroundObject.viewState = HUD.ViewTypes.ALL;
+			House.hud.viewState = HUD.ViewTypes.ALL;
 			World.gameCamera.AssignForHouse();
 		}
 		TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "after_dream", 1, false, true, false);

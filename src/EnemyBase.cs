@@ -831,7 +831,7 @@ public class EnemyBase : Personage
 		Room room = House.Rooms[CurrentLocationID];
 		string key = "footprints_" + (onCeiling ? "ceiling" : "floor") + "_" + (bigPrints ? "big" : "small");
 		float y = onCeiling ? (room.ࣆ + 1) * 2.5f : room.ࣆ * 2.5f;
-		GameObject print = UnityEngine.Object.Instantiate(House.poltergeistObjects[key], new Vector3(XPos, y, ZPos), transform.rotation) as GameObject;
+		GameObject print = UnityEngine.Object.Instantiate(House.Models[key], new Vector3(XPos, y, ZPos), transform.rotation) as GameObject;
 		print.transform.parent = transform.parent;
 		print.transform.localScale = new Vector3(Direction, 1f, leftFoot ? 1f : -1f);
 		print.layer = room.ࢱ;

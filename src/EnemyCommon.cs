@@ -28,7 +28,7 @@ public class EnemyCommon
         {
             // Every spawned enemy sits at the room's height times 2.5 on the vertical axis.
             // Enemies turned 180 degrees about Y face the camera side.
-            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["invalid"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["invalid"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             // The suffix is the list count before the Add, so names stay unique only while no
             // entry is removed from enemies.
             gameObject.name = "invalid_" + enemies.Count;
@@ -42,7 +42,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.GHOST)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["ghost"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["ghost"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             gameObject.name = "ghost_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -56,7 +56,7 @@ public class EnemyCommon
         {
             // The spider is created unrotated and then given the 180-degree turn as a local
             // rotation. Parenting under root afterwards keeps its world pose.
-            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["spider"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), World.identity) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["spider"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), World.identity) as GameObject;
             gameObject.transform.localRotation = Quaternion.AngleAxis(180, new Vector3(0, 1, 0));
             gameObject.name = "spider_" + enemies.Count;
             gameObject.transform.parent = root;
@@ -69,7 +69,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.CANDLES)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["candles"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["candles"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             gameObject.name = "candles_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -81,7 +81,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.TWIN)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["twin"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["twin"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             // The twin's name is finished after SetParams, because isEvil is only known once the
             // parameters have been applied.
             gameObject.name = "twin_";
@@ -98,7 +98,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.BED)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.poltergeistObjects["bed"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), World.identity) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["bed"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), World.identity) as GameObject;
             gameObject.name = "bed_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -289,7 +289,7 @@ public class EnemyCommon
             // StopFearEye restores it.
             chaseObj.aij(Visibility.Layers.LAYER_AI, 0.0f);
 
-            fearEyeGO = UnityEngine.Object.Instantiate(House.poltergeistObjects["fear_eye"], new Vector3(0f, 0f, cameraEnemyZ), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            fearEyeGO = UnityEngine.Object.Instantiate(House.Models["fear_eye"], new Vector3(0f, 0f, cameraEnemyZ), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             cameraEnemy = fearEyeGO.transform;
             cameraEnemy.parent = root;
 

@@ -435,7 +435,7 @@ public class Forest
 		RenderSettings.ambientLight = new Color(0.32941177f, 0.32941177f, 0.32941177f);
 		
 		//Calculate environment damage speed
-		if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT || IS_CREDITS)
+		if (House.dreamNumber < Midera.appearsAfterVisitHomeCount || IS_CREDITS)
 		{
 			IS_EVIL = false;
 			if (!IS_CREDITS)

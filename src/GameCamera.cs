@@ -398,7 +398,7 @@ public class GameCamera : MonoBehaviour
         if (!TimeEvent.zoomOutTutorialShown && zoomValue >= 0.1f)
             TimeEvent.zoomOutTutorialShown = true;
 
-        if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
+        if (House.dreamNumber < Midera.appearsAfterVisitHomeCount)
         {
             // MIDERA ROAR
             if (shiftToMideraIsDownside == true)
@@ -576,7 +576,7 @@ public class GameCamera : MonoBehaviour
             eventAfterCameraMove = teId;
             if (eventAfterCameraMove == "room_added")
             {
-                if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
+                if (House.dreamNumber < Midera.appearsAfterVisitHomeCount)
                     movementLockOnPosZ = 10f;
             }
             else if (eventAfterCameraMove == "main_door_opened")
@@ -720,7 +720,7 @@ public class GameCamera : MonoBehaviour
             if (World.gameState == World.States.HOUSE) // house
             {
                 cameraState = GameCamera.States.HOUSE;
-                House.BackgroundObject.viewState = HUD.ViewTypes.ALL;
+                House.hud.viewState = HUD.ViewTypes.ALL;
             }
             else if (World.gameState == World.States.CORRIDOR)
                 cameraState = GameCamera.States.CORRIDOR;
@@ -849,7 +849,7 @@ public class GameCamera : MonoBehaviour
             flashPosX = House.Rooms[wantedRoom].WorldPositionX + House.Rooms[wantedRoom].GetRoomLength() / 2;
             // Floors are 2.5 units tall. The flash flight aims at the room centre at head height.
             flashPosY = House.Rooms[wantedRoom].ࣆ * 2.5f + FocusOffsetY;
-            House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
+            House.hud.viewState = HUD.ViewTypes.NOTHING;
             House.Rooms[World.hero.CurrentLocationID].HighlightInteriorObject(World.hero.ClockObjectName, false, false); // unlighting all and setting new light
             MoveTo(flashPosX, flashPosY, StartPosZ, 1.5f, true, 0, string.Empty);
             Sounds.audioSource1.Pause(); // pausing all

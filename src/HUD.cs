@@ -175,7 +175,7 @@ public class HUD : GUIBase {
 	}
 
 	void SetParametersRain () {
-		if (House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT) {
+		if (House.dreamNumber >= Midera.appearsAfterVisitHomeCount) {
 			headacheTexture = Resources.Load ("Interface/Bars/headache_tex") as Texture2D;
 			// Unlike Initialize, this width scales by Screen.width over the base width rather
 			// than coef.
@@ -282,7 +282,7 @@ public class HUD : GUIBase {
 
 		DeleteHints ();
 
-		if (House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT && headacheTexture == null) {
+		if (House.dreamNumber >= Midera.appearsAfterVisitHomeCount && headacheTexture == null) {
 			SetParametersRain ();
 		}
 	}
@@ -374,7 +374,7 @@ public class HUD : GUIBase {
 			if (World.HPFViewMode) {
 				GUI.Label (new Rect (Screen.width - labelRightShift, labelTop, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Level: " + House.level.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].style);
 				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Visit home: " + House.dreamNumber.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].style);
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos2, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (House.ࡑ) + " s", World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos2, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (House.levelTime) + " s", World.styles [World.Styles.LABELS].style);
 				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos3, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
 			}
 
@@ -466,7 +466,7 @@ public class HUD : GUIBase {
 	private void DrawCorridor () {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Corridor.ࡽ) + " s", World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Corridor.corridorTime) + " s", World.styles [World.Styles.LABELS].style);
 				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
 			}
 			DrawHydroVignette ();
@@ -500,7 +500,7 @@ public class HUD : GUIBase {
 	}
 
 	private void UpdateParametersRain () {
-		if (House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT) {
+		if (House.dreamNumber >= Midera.appearsAfterVisitHomeCount) {
 			if ((state == States.HOUSE) && House.level == 1 && World.gameCamera.zoomValue >= darknessThreshold) {
 				headacheMaterial.SetFloat ("_Opacity", World.gameCamera.zoomValue);
 			}
@@ -553,7 +553,7 @@ public class HUD : GUIBase {
 	private void DrawBlood () {
 		// headacheTexture is loaded only when visits reach the same minimum, so this guard also
 		// avoids drawing a null texture.
-		if (House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT && Event.current.type.Equals (EventType.Repaint)) {
+		if (House.dreamNumber >= Midera.appearsAfterVisitHomeCount && Event.current.type.Equals (EventType.Repaint)) {
 			Graphics.DrawTexture (new Rect (headacheLeft, labelTop, headacheWidth, headacheHeight), headacheTexture, headacheMaterial);
 		}
 	}

@@ -552,7 +552,7 @@ public class Hero : Personage
 		WasInteriorWaitSpoken = false;
 		WasRepairing = false;
 		
-		House.BackgroundObject.ResetOffsetPos();
+		House.hud.ResetOffsetPos();
 		
 		TempX = 0f;
 		Graphics.layer = House.Rooms[CurrentLocationID].ࢱ;
@@ -991,7 +991,7 @@ public class Hero : Personage
 			{
 				Tutorial.ProcessAll();
 				
-				if (TimeEvent.zoomOutTutorialShown == false && House.level == 1 && House.startRoomsCount >= 2 && House.ࡑ >= 10f && House.ࡑ <= 20f)
+				if (TimeEvent.zoomOutTutorialShown == false && House.level == 1 && House.startRoomsCount >= 2 && House.levelTime >= 10f && House.levelTime <= 20f)
 				{
 					// The zoom tutorial fires only in the first room-opening window, between 10
 					// and 20 seconds in the house, on easy difficulty (1). It has a variant per
@@ -1164,7 +1164,7 @@ public class Hero : Personage
 			{
 				IsActiveMouseDown = true;
 				
-				Corridor.auc();
+				Corridor.UseDoor();
 			}
 		}
 	}
@@ -1381,7 +1381,7 @@ public class Hero : Personage
 		ClockWindUp.ClockRoomID = CurrentLocationID;
 		ClockWindUp.ClockPlacementDirection = House.Rooms[CurrentLocationID].clock._Placement;
 		
-		TimeEvent.lastEventTime = House.ࡑ;
+		TimeEvent.lastEventTime = House.levelTime;
 		Sounds.play(Sounds.audioSource2, Sounds.sounds["clock_wind_up"], -1f, true);
 		Sounds.play(Sounds.ClockSound, Sounds.sounds["ticking_clock"], false, true, -1f, true);
 		
@@ -1411,7 +1411,7 @@ public class Hero : Personage
 					{
 						// The cooldown is skipped when no poltergeist is active, so the first one
 						// needs no waiting.
-						if (House.ࡑ - PoltergeistCommon.animatedPoltergeistStartTime > PoltergeistCommon.animatedPoltergeistCooldown || PoltergeistCommon.animatedPoltergeistCount == 0)
+						if (House.levelTime - PoltergeistCommon.animatedPoltergeistStartTime > PoltergeistCommon.animatedPoltergeistCooldown || PoltergeistCommon.animatedPoltergeistCount == 0)
 						{
 							float f = XPos - House.Rooms[CurrentLocationID].WorldPositionX;
 							
@@ -1469,7 +1469,7 @@ public class Hero : Personage
 		{
 			PoltergeistActivationTimer = -1f;
 			
-			PoltergeistCommon.animatedPoltergeistEndTime = PoltergeistCommon.animatedPoltergeistStartTime = House.ࡑ;
+			PoltergeistCommon.animatedPoltergeistEndTime = PoltergeistCommon.animatedPoltergeistStartTime = House.levelTime;
 			PoltergeistCommon.animatedPoltergeistCount++;
 			
 			House.Rooms[CurrentLocationID].ActivatePoltergeist();
@@ -1517,8 +1517,8 @@ public class Hero : Personage
 			
 		if (IsRepairing == true && WakeUpObject == null)
 		{
-			House.BackgroundObject.ResetOffsetPos();
-			House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", 0f);
+			House.hud.ResetOffsetPos();
+			House.hud.sandClockMaterial.SetFloat("_Threshold", 0f);
 			
 			CreatePrimaryLight("hero_repair", "hero_light", Graphics, 1f);
 			
@@ -1552,8 +1552,8 @@ public class Hero : Personage
 		
 		if (CurrentDoorID != -1 && WakeUpObject == null)
 		{
-			House.BackgroundObject.ResetOffsetPos();
-			House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", 0f);
+			House.hud.ResetOffsetPos();
+			House.hud.sandClockMaterial.SetFloat("_Threshold", 0f);
 
 			CreatePrimaryLight("hero_open_door", "hero_door", Graphics, 1f);
 			
@@ -1590,7 +1590,7 @@ public class Hero : Personage
 			TimeEvent.eventCounts[Tutorial.tutStruct[Tutorial.lastTut].name] = count;
 		}
 		
-		House.BackgroundObject.ResetOffsetPos();
+		House.hud.ResetOffsetPos();
 		
 		Audio.clip = null;
 	}
@@ -1620,7 +1620,7 @@ public class Hero : Personage
 			House.Rooms[CurrentLocationID].power_level = 0f;
 		}
 		
-		House.BackgroundObject.ResetOffsetPos();
+		House.hud.ResetOffsetPos();
 		
 		Audio.clip = null;
 		Audio.loop = false;
@@ -1635,7 +1635,7 @@ public class Hero : Personage
 		{
 			Achievements.UnlockAchievement("PORTAL_ENTER");
 			
-			if (Random.value <= Corridor.chance_to_return)
+			if (Random.value <= Corridor.portalToCorridorProbability)
 			{
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.GO_TO_CORRIDOR);
 			}
@@ -1692,7 +1692,7 @@ public class Hero : Personage
 		
 		Sounds.play(Audio, Sounds.sounds["ladder_approach"], -1f, false);
 		
-		House.BackgroundObject.ResetOffsetPos();
+		House.hud.ResetOffsetPos();
 		
 		State = States.MOVE_TO_LADDER;
 	}
@@ -2144,7 +2144,7 @@ public class Hero : Personage
 		
 		MoveToReceiverRoom(roomID);
 
-		TimeEvent.Start(House.ࡑ);
+		TimeEvent.Start(House.levelTime);
 		TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "kicked_by_ghost", 1f, false, false, false);
 		
 		// Cleared after MoveToReceiverRoom, so the entry phrase does not overlap the kicked
@@ -2193,7 +2193,7 @@ public class Hero : Personage
 			pose = HeroHide.PoseTypes.SIT;
 		}
 		
-		WakeUpObject = Instantiate(House.poltergeistObjects[hideEffectName], new Vector3(XPos, YPos + 0.15f, HideEffectZPos), quat) as GameObject;
+		WakeUpObject = Instantiate(House.Models[hideEffectName], new Vector3(XPos, YPos + 0.15f, HideEffectZPos), quat) as GameObject;
 		WakeUpObject.transform.localScale = Heroes_Body.localScale;
 		WakeUpObject.name = "HeroHide";
 		
@@ -2205,7 +2205,7 @@ public class Hero : Personage
 
 		Sounds.play(Audio, Sounds.getPairSound("hide"), -1f, true);
 		
-		House.BackgroundObject.ResetOffsetPos();
+		House.hud.ResetOffsetPos();
 		
 		State = States.BEGIN_HIDE;
 	}
@@ -2409,11 +2409,11 @@ public class Hero : Personage
 			if (Location == Locations.HOUSE)
 			{
 				House.Rooms[CurrentLocationID].HighlightInteriorObject(ClockObjectName, false, false);
-				House.BackgroundObject.viewState = HUD.ViewTypes.BOTTOM;
+				House.hud.viewState = HUD.ViewTypes.BOTTOM;
 			}
 			else if (Location == Locations.CORRIDOR)
 			{
-				Corridor.atb.viewState = HUD.ViewTypes.BOTTOM;
+				Corridor.hud.viewState = HUD.ViewTypes.BOTTOM;
 			}
 			else if (Location == Locations.FOREST)
 			{
@@ -2551,11 +2551,11 @@ public class Hero : Personage
 	{
 		if (Location == Locations.HOUSE)
 		{
-			House.BackgroundObject.viewState = HUD.ViewTypes.ALL;
+			House.hud.viewState = HUD.ViewTypes.ALL;
 		}
 		else if (Location == Locations.CORRIDOR)
 		{
-			Corridor.atb.viewState = HUD.ViewTypes.ALL;
+			Corridor.hud.viewState = HUD.ViewTypes.ALL;
 		}
 		else if (Location == Locations.FOREST)
 		{
@@ -2583,7 +2583,7 @@ public class Hero : Personage
 		Twin = twin;
 
 		House.Rooms[CurrentLocationID].HighlightInteriorObject(ClockObjectName, false, false);
-		House.BackgroundObject.ResetOffsetPos();
+		House.hud.ResetOffsetPos();
 		
 		if (IsRepairing == true)
 		{
@@ -2648,7 +2648,7 @@ public class Hero : Personage
 			Renderer.materials[1].mainTextureOffset = new Vector2(0f, 0f);
 		}
 		
-		House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", 0f);
+		House.hud.sandClockMaterial.SetFloat("_Threshold", 0f);
 		
 		if (Tutorial.lastTut == Tutorial.TutorialTypes.INTERIOR)
 		{
@@ -2687,7 +2687,7 @@ public class Hero : Personage
 								delayedLightPercent = 1f;
 							}
 							
-							House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", delayedLightPercent);
+							House.hud.sandClockMaterial.SetFloat("_Threshold", delayedLightPercent);
 
 							if (DelayedLightTimer >= delayedLightMaxTime)
 							{
@@ -2701,10 +2701,10 @@ public class Hero : Personage
 									Renderer.materials[1].mainTextureOffset = new Vector2(0f, 0f);
 								}
 								
-								House.BackgroundObject.ResetOffsetPos();
-								House.BackgroundObject.sandClockMaterial.SetFloat("_Threshold", 0f);
+								House.hud.ResetOffsetPos();
+								House.hud.sandClockMaterial.SetFloat("_Threshold", 0f);
 								
-								TimeEvent.lastEventTime = House.ࡑ;
+								TimeEvent.lastEventTime = House.levelTime;
 							}
 						}
 					}

@@ -44,9 +44,9 @@ public class HeroWakeUp : MonoBehaviour
 	
 	void Start()
 	{
-		preLay = Instantiate(House.poltergeistObjects["hero_wake_up_lay"], position, World.identity) as GameObject;
-		preSit = Instantiate(House.poltergeistObjects["hero_wake_up_sit"], position, World.identity) as GameObject;
-		preSneakers = Instantiate(House.poltergeistObjects["hero_wake_up_sneakers"], position, World.identity) as GameObject;
+		preLay = Instantiate(House.Models["hero_wake_up_lay"], position, World.identity) as GameObject;
+		preSit = Instantiate(House.Models["hero_wake_up_sit"], position, World.identity) as GameObject;
+		preSneakers = Instantiate(House.Models["hero_wake_up_sneakers"], position, World.identity) as GameObject;
 		
 		// Parenting all three poses to this object means destroying it at END also removes them.
 		preLay.transform.parent = preSit.transform.parent = preSneakers.transform.parent = myTransform;
@@ -104,9 +104,9 @@ public class HeroWakeUp : MonoBehaviour
 				hero.State = Hero.States.NORMAL;
 				Destroy(gameObject);
 				World.Resume(-1);
-				// The wake sound plays only when the house state equals the Midera stop time and
+				// The wake sound plays only when the visit count equals Midera's appear count and
 				// Midera is not stopped; level 1 uses the home clip.
-				if (!House.isMideraStoped && House.dreamNumber == Midera.ENTER_ROOM_AFTER_COUNT) {
+				if (!House.isMideraStoped && House.dreamNumber == Midera.appearsAfterVisitHomeCount) {
 					SoundPlayDestroy component = World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
 					if (House.level == 1) {
 						component.clip = Sounds.sounds["wake_midera_home"];

@@ -9,11 +9,11 @@ public class House
 	public const int LEVELS_MAX_COUNT = 13;
 	public const float GROUND_HEIGHT = 100f;
 
-	private const float DAWN_PAPER_FADEIN = (float)6f;
-	private const float DAWN_PAPER_FADEOUT = (float)6f;
-	private const float DAWN_LINE_TIME = (float)2f;
+	private const float DAWN_PAPER_FADEIN = 6f;
+	private const float DAWN_PAPER_FADEOUT = 6f;
+	private const float DAWN_LINE_TIME = 2f;
 
-	private const float DAY_NIGHT_SHADER_INTENSITY = (float)2f;
+	private const float DAY_NIGHT_SHADER_INTENSITY = 2f;
 
 	public static Dictionary<string, string> levelVariables;
 
@@ -25,7 +25,7 @@ public class House
 	public static int randomSeed = 0;
 	public static int createdSeed = 0;
 
-	public static float ࡑ;
+	public static float levelTime;
 	public static float levelTimeSpeed;
 	public static float levelTimeSpeedUsual;
 	public static float levelTimeSpeedHide;
@@ -48,7 +48,7 @@ public class House
 	public static Transform tEnvironment;
 	private static GameObject Originals;
 	private static Transform tOriginals;
-	public static Dictionary<string, GameObject> poltergeistObjects;
+	public static Dictionary<string, GameObject> Models;
 	public static Dictionary<int, string> Seasons;
 	public static Dictionary<int, HouseLevel> Levels;
 	public static Dictionary<int, int> houseSeed;
@@ -69,7 +69,7 @@ public class House
 	private static Transform curtainTransform;
 	private static Renderer dawnPaperRenderer;
 
-	public static HUD BackgroundObject;
+	public static HUD hud;
 	public static Dashenka Dashenka;
 
 	public static float invisibilityZoomRate;
@@ -123,7 +123,7 @@ public class House
 	public static bool backAfterDream = false;
 	private static float dawnPaperDepth = 60f;
 	private static float dawnPaperFadeRate = 1f / DAWN_PAPER_FADEIN;
-	private static float dawnPaperSpeed = dawnPaperDepth / 6f;
+	private static float dawnPaperSpeed = dawnPaperDepth / DAWN_PAPER_FADEOUT;
 	private static bool switching = false;
 
 	public struct HouseLevel
@@ -164,12 +164,12 @@ public class House
 	{
 		// Each name is loaded only once; asking for the same name again keeps the first model,
 		// even if the path is different.
-		if(!poltergeistObjects.ContainsKey(name))
+		if(!Models.ContainsKey(name))
 		{
 			GameObject tempModel = UnityEngine.Object.Instantiate(Resources.Load(path)) as GameObject;
 			tempModel.transform.parent = tOriginals;
 			tempModel.name = name;
-			poltergeistObjects[name] = tempModel;
+			Models[name] = tempModel;
 		}
 	}
 
@@ -667,8 +667,8 @@ public class House
 			RenderSettings.ambientLight = World.ambientLight;
 
 			HouseParent = new GameObject("HUD");
-			BackgroundObject = HouseParent.AddComponent<HUD>();
-			BackgroundObject.TransitionToHouse(true);
+			hud = HouseParent.AddComponent<HUD>();
+			hud.TransitionToHouse(true);
 
 			// find originals
 			Originals = new GameObject ("Originals");
@@ -677,7 +677,7 @@ public class House
 			// scene and only their instances are visible.
 			Originals.SetActive (false);
 
-			poltergeistObjects = new Dictionary<string, GameObject>();
+			Models = new Dictionary<string, GameObject>();
 
 			if(level == 1)
 			{
@@ -896,8 +896,8 @@ public class House
 			PoltergeistCommon.akq = 0f;
 
 			// corridor and enemies move settings
-			float levelProcess = (dreamNumber-1) * 1f / Corridor.atp;
-			Corridor.chance_to_return = Corridor.atn + (Corridor.ato - Corridor.atn) * levelProcess;
+			float levelProcess = (dreamNumber-1) * 1f / Corridor.portalToCorridorProbabilityCount;
+			Corridor.portalToCorridorProbability = Corridor.portalToCorridorProbabilityBegin + (Corridor.portalToCorridorProbabilityEnd - Corridor.portalToCorridorProbabilityBegin) * levelProcess;
 			EnemyCommon.enemyMoveSpeed = EnemyCommon.enemyMinMoveSpeed + (EnemyCommon.enemyMaxMoveSpeed - EnemyCommon.enemyMinMoveSpeed) * levelProcess;
 
 			PortalCommon.SetPortals();
@@ -911,10 +911,10 @@ public class House
 				World.hero.ResetParams(Hero.Locations.HOUSE);
 			}
 
-			BackgroundObject.SetViewModeForMainMenu();
+			hud.SetViewModeForMainMenu();
 			RoomLight.Action(0, Room.LightStates.ON);
 
-			float sideTimerEvent = (float)3f;
+			float sideTimerEvent = 3f;
 			if(level == 1)
 			{
 				// The last room is made the secret room when new rooms were added or on the very
@@ -957,7 +957,7 @@ public class House
 					TimeEvent.Start(TimeEvent.EventTypes.MOVIE, "hard_work", 0f, false, false);
 				}
 
-				if(dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
+				if(dreamNumber >= Midera.appearsAfterVisitHomeCount)
 				{
 					Midera.Create(0);
 				}
@@ -980,7 +980,7 @@ public class House
 					int secretRoomIndex = Rooms.Count - 1;
 
 					Vector3 pos;
-					if(dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
+					if(dreamNumber < Midera.appearsAfterVisitHomeCount)
 					{
 						pos = new Vector3(Rooms[secretRoomIndex].WorldPositionX + Rooms[secretRoomIndex].GetRoomLength()/2f, Rooms[secretRoomIndex].ࣆ*2.5f+GameCamera.FocusOffsetY, GameCamera.StartPosZ);
 					}
@@ -999,7 +999,7 @@ public class House
 
 			if(!World.vacationMode)
 			{
-				if(!TimeEvent.first_phrase_on_midera_wake_played && level != 1 && dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT)
+				if(!TimeEvent.first_phrase_on_midera_wake_played && level != 1 && dreamNumber >= Midera.appearsAfterVisitHomeCount)
 				{
 					TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "wake_midera", 3f, false, false);
 					TimeEvent.first_phrase_on_midera_wake_played = true;
@@ -1019,7 +1019,7 @@ public class House
 
 			// Level time is reset after all events have been queued; they use times relative to
 			// this zero.
-			ࡑ = 0f;
+			levelTime = 0f;
 
 			// The game is not autosaved when coming back from a dream.
 			if(!backAfterDream)
@@ -1043,12 +1043,12 @@ public class House
 
 	public static void Update()
 	{
-		ࡑ += Time.deltaTime;
+		levelTime += Time.deltaTime;
 
 		if(level != 1)
 			Midera.MoveMidera(Midera.movementRateInOtherHouse);
 
-		TimeEvent.Update(ࡑ);
+		TimeEvent.Update(levelTime);
 
 		// Time only advances while the night is in progress; after dawn (1) or sleep (0) the end
 		// handling in DreamTime is not run again every frame.
@@ -1097,7 +1097,7 @@ public class House
 
 		if(level != 1 && EnemyCommon.enemies.Count > 0)
 		{
-			if(dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
+			if(dreamNumber < Midera.appearsAfterVisitHomeCount)
 			{
 				// default midera ambient sound is on its place
 				Sounds.PlayAmbient("before_midera_"+World.buildVersion, true);
@@ -1186,7 +1186,7 @@ public class House
 
 			World.hero.HandleGhostCatch();
 
-			BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
+			hud.viewState = HUD.ViewTypes.NOTHING;
 
 			ScreenDarken.DarkenScreen(ScreenDarken.Actions.RESTART_LEVEL_TIMELINE);
 		}
@@ -1203,7 +1203,7 @@ public class House
 				else
 					lColor = 0.3f;
 
-				BackgroundObject.StartHydroVignetteChange(lColor);
+				hud.StartHydroVignetteChange(lColor);
 			}
 		}
 
@@ -1230,7 +1230,7 @@ public class House
 
 		Sounds.pauseAllSources ();
 		World.hero.InitializeDawn ();
-		BackgroundObject.DeleteHints ();
+		hud.DeleteHints ();
 
 		// The dawn sequence lasts the longest of the three phase durations plus one more line
 		// time, so with 6, 6 and 2 it runs for 8 seconds of real time before the next level screen
@@ -1240,7 +1240,7 @@ public class House
 
 		realTimeCoefficient = Time.realtimeSinceStartup;
 
-		GameObject go = UnityEngine.Object.Instantiate(poltergeistObjects["dawn"], new Vector3(0f, -dawnPaperDepth, 450f), World.identity) as GameObject;
+		GameObject go = UnityEngine.Object.Instantiate(Models["dawn"], new Vector3(0f, -dawnPaperDepth, 450f), World.identity) as GameObject;
 		curtainTransform = go.transform;
 		curtainTransform.parent = tEnvironment;
 

@@ -17,9 +17,9 @@ public class Lightning
     {
       frames = new List<List<float>>();
       // One curve per data entry, in dictionary enumeration order.
-      foreach (KeyValuePair<string, string> text in tempFrames)
+      foreach (KeyValuePair<string, string> entry in tempFrames)
       {
-        int[] splittedLightning = Parsing.ConvertStringToArrayInt(text.Value);
+        int[] splittedLightning = Parsing.ConvertStringToArrayInt(entry.Value);
         
         List<float> oneHitFrames = new List<float>();
         for (int fId = 0; fId < splittedLightning.Length; fId++)

@@ -13,9 +13,9 @@ public class Midera : MonoBehaviour
 	
 	private static GameObject _midera;
 	private static float movementRateRandomIntervaleMin;
-	private static int movementRateMin;
-	private static int movementRateMax;
-	public static int ENTER_ROOM_AFTER_COUNT;
+	private static int appearsAfterVisitHomeCountMin;
+	private static int appearsAfterVisitHomeCountMax;
+	public static int appearsAfterVisitHomeCount;
 	
 	public static float movementRateInForest;
 	public static float movementRateInCorridor;
@@ -30,8 +30,8 @@ public class Midera : MonoBehaviour
 	/// </summary>
 	public static void Init()
 	{
-		movementRateMin = System.Convert.ToInt32(World.settings["mideraAppearsAfterVisitHomeCountMin"], World.invariantCultureInfo);
-		movementRateMax = System.Convert.ToInt32(World.settings["mideraAppearsAfterVisitHomeCountMax"], World.invariantCultureInfo);
+		appearsAfterVisitHomeCountMin = System.Convert.ToInt32(World.settings["mideraAppearsAfterVisitHomeCountMin"], World.invariantCultureInfo);
+		appearsAfterVisitHomeCountMax = System.Convert.ToInt32(World.settings["mideraAppearsAfterVisitHomeCountMax"], World.invariantCultureInfo);
 		
 		movementRateInForest = System.Convert.ToSingle(World.settings["mideraMovementForestTime"], World.invariantCultureInfo);
 		movementRateInCorridor = System.Convert.ToSingle(World.settings["mideraMovementCorridorTime"], World.invariantCultureInfo);
@@ -51,17 +51,17 @@ public class Midera : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Init stop time and movement rate
+	/// Init the appear count and movement rate
 	/// </summary>
 	public static void InitMideraValueForAllLevels()
 	{
 		// Random.Range with ints excludes the upper bound, so the +1 makes the configured max
 		// reachable.
-		ENTER_ROOM_AFTER_COUNT = Random.Range(movementRateMin, movementRateMax + 1);
+		appearsAfterVisitHomeCount = Random.Range(appearsAfterVisitHomeCountMin, appearsAfterVisitHomeCountMax + 1);
 		movementRate = 0f;
 		
 		if (World.isTestTetris) {
-			ENTER_ROOM_AFTER_COUNT = 5;
+			appearsAfterVisitHomeCount = 5;
 		}
 	}
 	
@@ -88,16 +88,16 @@ public class Midera : MonoBehaviour
 		
 		// Rates above 0.9 snap to 1 so the final, closest stage is always drawn.
 		if (movementRate > movementRateRandomIntervaleMax) {
-			movementRate = 1;
+			movementRate = maxMovementRate;
 		}
 		
-		// The view is refreshed at the stop time or when the rate crosses 0.45 or first reaches 1.
-		if (House.dreamNumber == ENTER_ROOM_AFTER_COUNT || lastMovementRate < movementRateRandomIntervaleMin && movementRate >= movementRateRandomIntervaleMin || lastMovementRate < 1 && movementRate == 1) {
+		// The view is refreshed at the appear count or when the rate crosses 0.45 or first reaches 1.
+		if (House.dreamNumber == appearsAfterVisitHomeCount || lastMovementRate < movementRateRandomIntervaleMin && movementRate >= movementRateRandomIntervaleMin || lastMovementRate < maxMovementRate && movementRate == maxMovementRate) {
 			World.gameCamera.playRoarOnRoomAdded = true;
 		}
 		
-		if (House.dreamNumber > ENTER_ROOM_AFTER_COUNT && World.isMideraAlive) {
-			World.logger.WriteLine("House time is " + Mathf.Round(House.ࡑ).ToString(World.invariantCultureInfo) + " sec, corridor time is " + Mathf.Round(Corridor.ࡽ).ToString(World.invariantCultureInfo) + " sec, forest time is " + Mathf.Round(Forest.PLAY_TIME).ToString(World.invariantCultureInfo) + " sec.", false);
+		if (House.dreamNumber > appearsAfterVisitHomeCount && World.isMideraAlive) {
+			World.logger.WriteLine("House time is " + Mathf.Round(House.levelTime).ToString(World.invariantCultureInfo) + " sec, corridor time is " + Mathf.Round(Corridor.corridorTime).ToString(World.invariantCultureInfo) + " sec, forest time is " + Mathf.Round(Forest.PLAY_TIME).ToString(World.invariantCultureInfo) + " sec.", false);
 		}
 		World.logger.WriteLine("Midera movement rate is " + movementRate.ToString(World.invariantCultureInfo) + ".", false);
 		lastMovementRate = movementRate;
@@ -112,7 +112,7 @@ public class Midera : MonoBehaviour
 			
 			zPos = beapprochingFinalZ - maxZposChangeBy;
 			k = beapprochingScaleXZ - maxKchangeBy;
-		} else if (movementRate > movementRateRandomIntervaleMin && movementRate <= 1) {
+		} else if (movementRate > movementRateRandomIntervaleMin && movementRate <= maxMovementRate) {
 			// Second phase scales from the corridor values by the full rate; at rate 1, z = 10 and
 			// k = 1.
 			float maxZposChangeBy = movementRate * (corridorFinalZ - finalZ);
@@ -154,12 +154,12 @@ public class Midera : MonoBehaviour
 	/// </param>
 	public static void MoveMidera(float movementTime)
 	{
-		if (House.dreamNumber >= ENTER_ROOM_AFTER_COUNT) {
+		if (House.dreamNumber >= appearsAfterVisitHomeCount) {
 			// The rate rises by a fraction of movementTime per frame and is capped at 1; with 66
 			// s, it takes 66 s to reach 1.
 			movementRate += Time.deltaTime / movementTime;
-			if (movementRate > 1) {
-				movementRate = 1;
+			if (movementRate > maxMovementRate) {
+				movementRate = maxMovementRate;
 			}
 		}
 	}

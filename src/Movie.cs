@@ -129,7 +129,7 @@ public class Movie : GUIBase {
 			} else if (World.gameState == World.States.HOUSE) {
 				House.PreClean(false);
 			} else if (World.gameState == World.States.CORRIDOR) {
-				Destroy(Corridor.asx);
+				Destroy(Corridor.corridorObject);
 			} else if (World.gameState == World.States.FOREST) {
 				Destroy(Forest.FOREST_GAME_OBJECT);
 			} else if (World.gameState == World.States.MOVIE) {
@@ -139,9 +139,9 @@ public class Movie : GUIBase {
 			Destroy(World.HERO_OBJECT);
 		} else {
 			if (World.gameState == World.States.HOUSE) {
-				House.BackgroundObject.viewState			= HUD.ViewTypes.NOTHING;
+				House.hud.viewState			= HUD.ViewTypes.NOTHING;
 			} else if (World.gameState == World.States.CORRIDOR) {
-				Corridor.atb.viewState		= HUD.ViewTypes.NOTHING;
+				Corridor.hud.viewState		= HUD.ViewTypes.NOTHING;
 			} else if (World.gameState == World.States.FOREST) {
 				Forest.HUD_CONTROLLER.viewState			= HUD.ViewTypes.NOTHING;
 			}
@@ -298,7 +298,7 @@ public class Movie : GUIBase {
 		} else if (currentScene.sceneType == SceneTypes.INTRO) {
 			World.gameState 						= World.States.HOUSE;
 			World.gameCamera.AssignForHouse();
-			House.BackgroundObject.viewState			= HUD.ViewTypes.ALL;
+			House.hud.viewState			= HUD.ViewTypes.ALL;
 
 			if (currentScene.sceneName == SceneNames.LOST_DIARY) {
 				// After the lost-diary intro, a one-shot sound component is attached to the

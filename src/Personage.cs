@@ -19,12 +19,12 @@ public class Personage : Visibility
         if (mode == "hero_open_door")
         {
             // The door-opening figure is nudged 0.05 toward Direction.
-            WakeUpObject = Instantiate(House.poltergeistObjects["hero_open_door"], new Vector3(XPos - 0.05f * Direction, YPos, ZPos), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            WakeUpObject = Instantiate(House.Models["hero_open_door"], new Vector3(XPos - 0.05f * Direction, YPos, ZPos), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             heroVis = WakeUpObject.transform.Find("hero_open_door").gameObject;
         }
         else
         {
-            WakeUpObject = Instantiate(House.poltergeistObjects["hero_repair_light"], new Vector3(XPos, YPos, ZPos), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            WakeUpObject = Instantiate(House.Models["hero_repair_light"], new Vector3(XPos, YPos, ZPos), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             heroVis = WakeUpObject.transform.Find("hero_repair").gameObject;
         }
         Transform t = WakeUpObject.transform;

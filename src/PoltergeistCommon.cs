@@ -104,7 +104,7 @@ public class PoltergeistCommon {
 					// visibility equal to 1 is the fully visible state; only then is a full fade-out with map
 					// and dialog refresh done, otherwise just a partial fade-out.
 					if (akk[i].visibility == 1f) {
-						TimeEvent.Start(House.ࡑ);																	// Update next time event
+						TimeEvent.Start(House.levelTime);																	// Update next time event
 						akk[i].DisappearModeOn(PoltergeistBase.disappearTimeMax, false, true);											// Fade out
 						House.DreamTime(House.poltergeistsEffectOnLightTurnOn, true, true);														// Draw map ceiling
 						if (World.gameState == World.States.HOUSE && House.throwOutOfPoltergeistRoom) {
@@ -130,16 +130,16 @@ public class PoltergeistCommon {
 
 		for (int i = 0; i < PortalCommon.portalsArray.Count; i++) {
 			if (PortalCommon.portalsArray[i].states == Portal.States.GROW) {
-				if (House.ࡑ + PortalCommon.portalsArray[i].timeToGrow < ࢮ)
-					ࢮ = House.ࡑ + PortalCommon.portalsArray[i].timeToGrow;
+				if (House.levelTime + PortalCommon.portalsArray[i].timeToGrow < ࢮ)
+					ࢮ = House.levelTime + PortalCommon.portalsArray[i].timeToGrow;
 			}
 			if (PortalCommon.portalsArray[i].states == Portal.States.BEFORE_OPEN) {
-				if (House.ࡑ + PortalCommon.portalsArray[i].timeToOpen < ࢮ)
-					ࢮ = House.ࡑ + PortalCommon.portalsArray[i].timeToOpen;
+				if (House.levelTime + PortalCommon.portalsArray[i].timeToOpen < ࢮ)
+					ࢮ = House.levelTime + PortalCommon.portalsArray[i].timeToOpen;
 			}
 			if (PortalCommon.portalsArray[i].states == Portal.States.RESTORE) {
-				if (House.ࡑ + PortalCommon.portalsArray[i].timeToClose < ࢮ)
-					ࢮ = House.ࡑ + PortalCommon.portalsArray[i].timeToClose;
+				if (House.levelTime + PortalCommon.portalsArray[i].timeToClose < ࢮ)
+					ࢮ = House.levelTime + PortalCommon.portalsArray[i].timeToClose;
 			}
 		}
 	}
@@ -147,7 +147,7 @@ public class PoltergeistCommon {
 	// Update poltergeist probabilities
 	public static void Update () {
 		// Check if possible to create poltergeist
-		if (House.ࡑ > akn && (House.ࡑ - akq > ako) && (ࢮ < House.ࡑ || ࢮ - House.ࡑ > ako) )
+		if (House.levelTime > akn && (House.levelTime - akq > ako) && (ࢮ < House.levelTime || ࢮ - House.levelTime > ako) )
 			ࡖ = true;
 		else
 			ࡖ = false;
@@ -156,7 +156,7 @@ public class PoltergeistCommon {
 		// value below does not add or remove keys, so the count stays fixed during the loop.
 		for (int i = 0; i < ࡦ.Count; i++) {
 			// Countdown each poltergeist occurence time
-			if (ࡦ.ElementAt(i).Value.ࢉ <= House.ࡑ) {
+			if (ࡦ.ElementAt(i).Value.ࢉ <= House.levelTime) {
 				// A due entry is rescheduled even when events are blocked or the event fails, so a
 				// blocked poltergeist waits a whole new interval instead of firing as soon as it
 				// is allowed.
@@ -185,7 +185,7 @@ public class PoltergeistCommon {
 					
 					// Save time
 					if (poltergeistIsOccured)
-						akq = House.ࡑ;
+						akq = House.levelTime;
 				}
 				
 				// Calculate new poltergeist occurence time and save
@@ -193,7 +193,7 @@ public class PoltergeistCommon {
 				// Poltergeist is a struct, so the modified copy must be written back into the
 				// dictionary or the new time is lost.
 				float nextInterval = ptg.alc();
-				ptg.ࢉ = House.ࡑ + nextInterval;
+				ptg.ࢉ = House.levelTime + nextInterval;
 				ࡦ[ࡦ.ElementAt(i).Key] = ptg;
 
 				// Debug time to occur
@@ -317,7 +317,7 @@ public class PoltergeistCommon {
 				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.roomID.ToString(World.invariantCultureInfo) + ").");				
 				// The floor height is taken as level index ࣆ times 2.5.
 				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.roomID].WorldPositionX + ballGhostPoint.localX, House.Rooms[ballGhostPoint.roomID].ࣆ * 2.5f + ball_distance, PoltergeistBase.rareLightningDistance);																																			// Ball is situated at predefined distance from floor
-				GameObject g = (GameObject)GameObject.Instantiate(House.poltergeistObjects[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
+				GameObject g = (GameObject)GameObject.Instantiate(House.Models[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
 				g.transform.parent = akm;
 				g.name = "ptg_ball";
 				PoltergeistBall script = g.AddComponent<PoltergeistBall>();
@@ -398,7 +398,7 @@ public class PoltergeistCommon {
 			if (staticGhostPoint.roomID != -1 && !ࢴ(staticGhostPoint.roomID, true)) {
 				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.roomID.ToString(World.invariantCultureInfo) + ").");
 				Vector3 pos = new Vector3(House.Rooms[staticGhostPoint.roomID].WorldPositionX + staticGhostPoint.localX, House.Rooms[staticGhostPoint.roomID].ࣆ * 2.5f + PoltergeistStatic.ald, PoltergeistBase.rareLightningDistance);	// Static poltergeist is situated at predefined distance from floor
-				GameObject g = (GameObject)GameObject.Instantiate(House.poltergeistObjects[ptgName], pos, World.identity);
+				GameObject g = (GameObject)GameObject.Instantiate(House.Models[ptgName], pos, World.identity);
 				g.transform.parent = akm;
 				g.name = ptgName;
 				PoltergeistStatic script = g.AddComponent<PoltergeistStatic>();

@@ -96,7 +96,7 @@ public class PoltergeistStatic : PoltergeistBase {
                     World.hero.zl(watchTime, Forest.HUD_CONTROLLER, true);
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " on level " + ࡓ.ToString(World.invariantCultureInfo) + ".");
                 } else if (World.gameState == World.States.CORRIDOR) {
-                    World.hero.zl(watchTime, Corridor.atb, true);
+                    World.hero.zl(watchTime, Corridor.hud, true);
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + ".");
                 }
                     

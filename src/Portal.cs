@@ -215,7 +215,7 @@ public class Portal : Personage
       if(House.Rooms[CurrentLocationID].LightState != Room.LightStates.BROKEN)
       {
         RoomLight.BreakLight(CurrentLocationID, Sounds.audioSource2);
-        PoltergeistCommon.akq = House.ࡑ;
+        PoltergeistCommon.akq = House.levelTime;
 		if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToOpen) + " seconds. Light was broken in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
       }
       else
@@ -317,7 +317,7 @@ public class Portal : Personage
     
     if(smoke)
     {
-      smokeRef = (GameObject)GameObject.Instantiate(House.poltergeistObjects["portal_smoke"], Vector3.zero, Quaternion.identity);
+      smokeRef = (GameObject)GameObject.Instantiate(House.Models["portal_smoke"], Vector3.zero, Quaternion.identity);
       smokeRef.transform.parent = Heroes_Body.Find("particle1");
       smokeRef.transform.localPosition = Vector3.zero;
       smokeRef.transform.localRotation = Quaternion.identity;
@@ -332,7 +332,7 @@ public class Portal : Personage
       RoomDoor.UpdateVariables();
     }
     timeToBlink = UnityEngine.Random.Range(5, 10);
-    PoltergeistCommon.akq = House.ࡑ;
+    PoltergeistCommon.akq = House.levelTime;
 	
 	Sounds.play(Sounds.audioSource2, Sounds.sounds["portal_open"], -1, true);
   }

@@ -53,7 +53,7 @@ public class PortalCommon
         // no monster.
         if(enemyName != "none_strict")
         {
-          GameObject portalObj = (GameObject)GameObject.Instantiate(House.poltergeistObjects["portal"], new Vector3(0, 0, 0), Quaternion.AngleAxis(180, new Vector3(0, 1, 0)));
+          GameObject portalObj = (GameObject)GameObject.Instantiate(House.Models["portal"], new Vector3(0, 0, 0), Quaternion.AngleAxis(180, new Vector3(0, 1, 0)));
           portalObj.transform.parent = portals;
           portalObj.transform.position = new Vector3(0, -1000, 0);
           portalObj.name = "portal_" + (i + 1).ToString(World.invariantCultureInfo);
@@ -117,7 +117,7 @@ public class PortalCommon
         || portalsArray[portalIndex].states == Portal.States.SPAWN_MONSTER
         || portalsArray[portalIndex].states == Portal.States.IDLE)
       {
-        TimeEvent.Start(House.ࡑ);
+        TimeEvent.Start(House.levelTime);
         // Close calls Restore, which sets the state to RESTORE, so the state is read before.
         Portal.States state = portalsArray[portalIndex].states;
         portalsArray[portalIndex].Close(House.enemyDiesAfterPortalWasClosed);

@@ -970,8 +970,8 @@ public class Room
 	{
 		clock = default(Clock);
 		Vector3 position = new Vector3(WorldPositionX + RoomCommon.arl[interior_name].ࠋ, (float)ࣆ * 2.5f, RoomCommon.arl[interior_name].ࡠ);
-		clock.clock_instance = UnityEngine.Object.Instantiate(House.poltergeistObjects["clock"], position, World.identity) as GameObject;
-		clock.clock_selected = UnityEngine.Object.Instantiate(House.poltergeistObjects["clock_selection"], position, World.identity) as GameObject;
+		clock.clock_instance = UnityEngine.Object.Instantiate(House.Models["clock"], position, World.identity) as GameObject;
+		clock.clock_selected = UnityEngine.Object.Instantiate(House.Models["clock_selection"], position, World.identity) as GameObject;
 		clock.clock_instance.name = "clock_" + index.ToString(World.invariantCultureInfo);
 		clock.clock_selected.name = "clock_selection_" + index.ToString(World.invariantCultureInfo);
 		clock.clock_selected.SetActive(value: false);

@@ -131,7 +131,7 @@ public class RoomLight
 		SetIntensity(roomIndex, 0.5f);
 		foreach (Transform point in GetSparksPoints(roomIndex))
 		{
-			GameObject sparks = UnityEngine.Object.Instantiate(House.poltergeistObjects["light_sparks"], point.position, Quaternion.identity) as GameObject;
+			GameObject sparks = UnityEngine.Object.Instantiate(House.Models["light_sparks"], point.position, Quaternion.identity) as GameObject;
 			sparks.transform.parent = point;
 		}
 

@@ -122,23 +122,23 @@ public class ScreenDarken : MonoBehaviour
             else if (Action == Actions.CREDITS)
               Forest.LoadForest(true);
             else if (Action == Actions.RESTART_LEVEL_TIMELINE)
-              Timeline.DisplayNextImage(Actions.RESTART_LEVEL);
+              Timeline.Show(Actions.RESTART_LEVEL);
             else if (Action == Actions.RESTART_LEVEL)
               House.Restart(true, false);
             else if (Action == Actions.NEXT_LEVEL_DIARY)
               TimeEvent.PlayPhrase("sunrise_diary");
             else if (Action == Actions.NEXT_LEVEL_TIMELINE)
-              Timeline.DisplayNextImage(Actions.NEXT_LEVEL);
+              Timeline.Show(Actions.NEXT_LEVEL);
             else if (Action == Actions.NEXT_LEVEL)
               House.Restart(false, false);
             else if (Action == Actions.GO_TO_HOUSE_TIMELINE)
-              Timeline.DisplayNextImage(Actions.GO_TO_HOUSE);
+              Timeline.Show(Actions.GO_TO_HOUSE);
             else if (Action == Actions.GO_TO_HOUSE)
               House.Restart(false, false);
             else if (Action == Actions.CHANGE_CORRIDOR)
-              Corridor.aud();
+              Corridor.ChangeCorridor();
             else if (Action == Actions.GO_TO_CORRIDOR)
-              Corridor.aub();
+              Corridor.LoadCorridor();
             else if (Action == Actions.GO_TO_FOREST)
               Forest.LoadForest(false);
             else if (Action == Actions.BEGIN_DREAM)

@@ -413,7 +413,7 @@ public class Sounds
 				{
 					Sounds.addSound("diary_lost", 0f, true);
 				}
-				if (House.dreamNumber == Midera.ENTER_ROOM_AFTER_COUNT)
+				if (House.dreamNumber == Midera.appearsAfterVisitHomeCount)
 				{
 					Sounds.addSound("wake_midera_home", 0f, true);
 				}
@@ -442,7 +442,7 @@ public class Sounds
 				Sounds.addSoundSet("teleport", 2, 0, 0f, true);
 				Sounds.addSoundSet("twin_appeared_" + World.buildVersion, 4, 0, 10f, true);
 				Sounds.addSoundSet("violin", 8, 0, 0f, true);
-				if (House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT)
+				if (House.dreamNumber < Midera.appearsAfterVisitHomeCount)
 				{
 					string text = "before_midera_" + World.buildVersion;
 					Sounds.addSoundSet(text, Sounds.maxSoundPack1RU[text], Sounds.maxSoundPack1EN[text], 0f, true);
@@ -607,7 +607,7 @@ public class Sounds
 			list5.AddRange(Sounds.addSoundSet("midera_roar_corridor", 2, 0, 0f, false));
 			Sounds.audioSets["scary_corridor"] = list5;
 			Sounds.audioSets["corridor_solo"] = new List<Sounds.Audio>();
-			if (Corridor.ࠃ)
+			if (Corridor.isEvil)
 			{
 				Sounds.audioSets["corridor_solo"].Add(Sounds.addSound("piano_play", 0f, false));
 				Sounds.audioSets["corridor_solo"].AddRange(Sounds.addSoundSet("spring_song", 2, 0, 0f, false));
@@ -1214,7 +1214,7 @@ public class Sounds
 				Sounds.lastFrequentRandomSoundPlay = Time.realtimeSinceStartup;
 				if (writeToCustomLog && !World.debugMode)
 				{
-					TimeEvent.Start(House.ࡑ);
+					TimeEvent.Start(House.levelTime);
 					// The log event lasts 0.5 s longer than the phrase clip.
 					TimeEvent.Start(TimeEvent.EventTypes.PHRASE, "mob_phrase", randomSound.audioClip.length + 0.5f, false, false, false);
 				}

@@ -134,7 +134,7 @@ public class TimeEvent {
 
     public static bool zoomOutTutorialShown;
 
-    public static bool progressFlag2;
+    public static bool winterPoemPlayed;
 
     public static bool corridor_midera_came_music_played;
 
@@ -173,7 +173,7 @@ public class TimeEvent {
                 '_'
             }, 2);
             string key = splits[0];
-            string key2 = splits[1];
+            string attribute = splits[1];
             Phrase phrase;
             if (phrases.ContainsKey(key)) {
                 phrase = phrases[key];
@@ -197,64 +197,64 @@ public class TimeEvent {
                 phrase.played = false;
             }
 
-            if (key2 == "strings") {
+            if (attribute == "strings") {
                 if (pair.Value == "none") {
                     phrase.type = PhraseTypes.NONE;
                 }
                 else {
                     phrase.strings = Parsing.ConvertToList(pair.Value, 100f);
-                    string val = string.Empty;
-                    if (!properties.TryGetValue(key + "_strings_type", out val)) {
-                        val = "hero";
+                    string stringsType = string.Empty;
+                    if (!properties.TryGetValue(key + "_strings_type", out stringsType)) {
+                        stringsType = "hero";
                     }
 
-                    if (val == "hero") {
+                    if (stringsType == "hero") {
                         phrase.type = PhraseTypes.HERO;
                     }
-                    else if (val == "diary") {
+                    else if (stringsType == "diary") {
                         phrase.type = PhraseTypes.DIARY;
                     }
                 }
             }
-            else if (key2 == "events") {
+            else if (attribute == "events") {
                 phrase.events = Parsing.ConvertToList(pair.Value, 100f);
             }
-            else if (key2 == "playcount") {
-                string val2 = string.Empty;
-                if (!properties.TryGetValue(key + "_playcount_type", out val2)) {
-                    val2 = "once";
+            else if (attribute == "playcount") {
+                string playcountType = string.Empty;
+                if (!properties.TryGetValue(key + "_playcount_type", out playcountType)) {
+                    playcountType = "once";
                 }
 
-                if (val2 == "once") {
+                if (playcountType == "once") {
                     phrase.playcount.type = PlaycountTypes.ONCE;
                 }
-                else if (val2 == "reduce") {
+                else if (playcountType == "reduce") {
                     phrase.playcount.type = PlaycountTypes.REDUCE;
                 }
-                else if (val2 == "once_per_level") {
+                else if (playcountType == "once_per_level") {
                     phrase.playcount.type = PlaycountTypes.ONCE_PER_LEVEL;
                 }
-                else if (val2 == "reduce_per_level") {
+                else if (playcountType == "reduce_per_level") {
                     phrase.playcount.type = PlaycountTypes.REDUCE_PER_LEVEL;
                 }
 
                 phrase.playcount.value = Convert.ToSingle(pair.Value, World.invariantCultureInfo);
                 phrase.currentPlaycount = phrase.playcount;
             }
-            else if (key2 == "house") {
+            else if (attribute == "house") {
                 phrase.house.houses = Parsing.ConvertStringToArrayInt(pair.Value);
-                string val3 = string.Empty;
-                if (!properties.TryGetValue(key + "_house_type", out val3)) {
-                    val3 = "any";
+                string houseType = string.Empty;
+                if (!properties.TryGetValue(key + "_house_type", out houseType)) {
+                    houseType = "any";
                 }
 
-                if (val3 == "any") {
+                if (houseType == "any") {
                     phrase.house.type = HouseTypes.ANY;
                 }
-                else if (val3 == "my") {
+                else if (houseType == "my") {
                     phrase.house.type = HouseTypes.OWN;
                 }
-                else if (val3 == "other") {
+                else if (houseType == "other") {
                     // An "other" house list of just 0 means any house except the own one.
                     if (phrase.house.houses.Length == 1 && phrase.house.houses[0] == 0) {
                         phrase.house.type = HouseTypes.OTHER_ANY;
@@ -264,47 +264,47 @@ public class TimeEvent {
                     }
                 }
             }
-            else if (key2 == "visit_home") {
+            else if (attribute == "visit_home") {
                 phrase.visitHome = Convert.ToInt32(pair.Value, World.invariantCultureInfo);
             }
-            else if (key2 == "counter") {
-                string val5 = string.Empty;
-                if (!properties.TryGetValue(key + "_counter_name", out val5)) {
+            else if (attribute == "counter") {
+                string counterName = string.Empty;
+                if (!properties.TryGetValue(key + "_counter_name", out counterName)) {
                     // A counter with no name is left unset, so the phrase acts as if it had no
                     // counter.
                     Debug.Log("EXCEPTION: property '" + key + "_counter' doesn't have attribute 'name' (phrases.xml).");
                 }
                 else {
-                    phrase.counter.name = val5;
+                    phrase.counter.name = counterName;
                     phrase.counter.value = Convert.ToInt32(pair.Value, World.invariantCultureInfo);
-                    string text = string.Empty;
-                    if (properties.TryGetValue(key + "_counter_init", out text)) {
+                    string counterInitText = string.Empty;
+                    if (properties.TryGetValue(key + "_counter_init", out counterInitText)) {
                         // counter_init is read as "name:value"; a value with no colon throws on
                         // array[1].
-                        string[] array = text.Split(':');
+                        string[] array = counterInitText.Split(':');
                         phrase.counterInit.name = array[0];
                         phrase.counterInit.value = Convert.ToInt32(array[1], World.invariantCultureInfo);
                     }
 
-                    string val6;
-                    if (properties.TryGetValue(key + "_counter_type", out val6) && val6 == "reset") {
+                    string counterType;
+                    if (properties.TryGetValue(key + "_counter_type", out counterType) && counterType == "reset") {
                         resettableCounters.Add(phrase.counter.name);
                     }
                 }
             }
-            else if (key2 == "portal") {
-                string val7 = string.Empty;
-                if (!properties.TryGetValue(key + "_portal_type", out val7)) {
-                    val7 = "any";
+            else if (attribute == "portal") {
+                string portalType = string.Empty;
+                if (!properties.TryGetValue(key + "_portal_type", out portalType)) {
+                    portalType = "any";
                 }
 
-                if (val7 == "any") {
+                if (portalType == "any") {
                     phrase.portal = PortalTypes.ANY;
                 }
-                else if (val7 == "noportal") {
+                else if (portalType == "noportal") {
                     phrase.portal = PortalTypes.NO_PORTAL;
                 }
-                else if (val7 == "portal") {
+                else if (portalType == "portal") {
                     phrase.portal = PortalTypes.PORTAL;
                 }
             }
@@ -342,8 +342,7 @@ public class TimeEvent {
     private static void BuildCounters() {
         counterValues = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<int>>();
         foreach (KeyValuePair<string, Phrase> keyValuePair in phrases) {
-            Phrase value = keyValuePair.Value;
-            if (value.counter.value != -1) {
+            if (keyValuePair.Value.counter.value != -1) {
                 if (!counterValues.ContainsKey(keyValuePair.Value.counter.name)) {
                     counterValues[keyValuePair.Value.counter.name] = new System.Collections.Generic.List<int>();
                 }
@@ -371,13 +370,13 @@ public class TimeEvent {
         // the queue, not only the new one.
         if (resetTime) {
             if (World.gameState == World.States.CORRIDOR) {
-                lastEventTime = Corridor.ࡽ;
+                lastEventTime = Corridor.corridorTime;
             }
             else if (World.gameState == World.States.FOREST) {
                 lastEventTime = Forest.PLAY_TIME;
             }
             else if (World.gameState == World.States.HOUSE) {
-                lastEventTime = House.ࡑ;
+                lastEventTime = House.levelTime;
             }
         }
 
@@ -406,13 +405,13 @@ public class TimeEvent {
     public static bool Start(EventTypes type, string name, float delay, Vector3 position, bool resetTime = false) {
         if (resetTime) {
             if (World.gameState == World.States.CORRIDOR) {
-                lastEventTime = Corridor.ࡽ;
+                lastEventTime = Corridor.corridorTime;
             }
             else if (World.gameState == World.States.FOREST) {
                 lastEventTime = Forest.PLAY_TIME;
             }
             else if (World.gameState == World.States.HOUSE) {
-                lastEventTime = House.ࡑ;
+                lastEventTime = House.levelTime;
             }
         }
 
@@ -439,8 +438,7 @@ public class TimeEvent {
 
             // While the hero's WakeUpObject is set, only forced events may fire.
             if (World.hero.WakeUpObject != null) {
-                DelayedEvent delayedEvent = delayedEvents[i];
-                if (!delayedEvent.force) {
+                if (!delayedEvents[i].force) {
                     continue;
                 }
             }
@@ -460,25 +458,25 @@ public class TimeEvent {
             }
             else if (delayedEvents[i].type == EventTypes.TUTORIAL) {
                 if (World.gameState == World.States.HOUSE) {
-                    House.BackgroundObject.SetTutorialType(delayedEvents[i].name);
+                    House.hud.SetTutorialType(delayedEvents[i].name);
                 }
                 else if (World.gameState == World.States.FOREST) {
                     Forest.HUD_CONTROLLER.SetTutorialType(delayedEvents[i].name);
                 }
             }
             else if (delayedEvents[i].type == EventTypes.PHRASE_ZOOM) {
-                float num = 0.5f;
-                // The room_added zoom uses 3 instead of 0.5 while House.dreamNumber is below Midera.ENTER_ROOM_AFTER_COUNT.
-                if (delayedEvents[i].name == "room_added" && House.dreamNumber < Midera.ENTER_ROOM_AFTER_COUNT) {
-                    num = 3f;
+                float spentTime = 0.5f;
+                // The room_added zoom uses 3 instead of 0.5 while House.dreamNumber is below Midera.appearsAfterVisitHomeCount.
+                if (delayedEvents[i].name == "room_added" && House.dreamNumber < Midera.appearsAfterVisitHomeCount) {
+                    spentTime = 3f;
                 }
 
                 if (World.gameState == World.States.HOUSE) {
-                    House.BackgroundObject.viewState = HUD.ViewTypes.NOTHING;
+                    House.hud.viewState = HUD.ViewTypes.NOTHING;
                 }
 
                 House.Rooms[World.hero.CurrentLocationID].HighlightInteriorObject(World.hero.ClockObjectName, false, false);
-                World.gameCamera.MoveTo(delayedEvents[i].position.x, delayedEvents[i].position.y, delayedEvents[i].position.z, num, true, 2f, delayedEvents[i].name);
+                World.gameCamera.MoveTo(delayedEvents[i].position.x, delayedEvents[i].position.y, delayedEvents[i].position.z, spentTime, true, 2f, delayedEvents[i].name);
                 Sounds.play(Sounds.audioSource2, Sounds.sounds["camera_fly"], -1f, true);
             }
 
@@ -497,21 +495,21 @@ public class TimeEvent {
     }
 
     public static bool PlayPhrase(string eventName) {
-        System.Collections.Generic.Dictionary<string, string> dictionary = new System.Collections.Generic.Dictionary<string, string>();
-        float value = UnityEngine.Random.value * 100f;
+        System.Collections.Generic.Dictionary<string, string> candidates = new System.Collections.Generic.Dictionary<string, string>();
+        float roll = UnityEngine.Random.value * 100f;
         foreach (KeyValuePair<string, Phrase> keyValuePair in phrases) {
             Phrase phrase = keyValuePair.Value;
             // The roll is made once per call and shared by every phrase, so a phrase qualifies
             // when its chance for this event is at least the roll; a chance of 100 or more always
             // qualifies, and a chance of 0 qualifies only on a roll of exactly 0.
-            if (!phrase.events.ContainsKey(eventName) || !(value <= phrase.events[eventName])) {
+            if (!phrase.events.ContainsKey(eventName) || !(roll <= phrase.events[eventName])) {
                 continue;
             }
 
             // NONE phrases still take part in the random pick; if one is chosen, nothing is said,
             // but the phrase is still marked played.
             if (phrase.type == PhraseTypes.NONE) {
-                dictionary[keyValuePair.Key] = "none";
+                candidates[keyValuePair.Key] = "none";
                 continue;
             }
 
@@ -535,9 +533,9 @@ public class TimeEvent {
                 continue;
             }
 
-            int num = PortalCommon.CountPortals();
+            int portalCount = PortalCommon.CountPortals();
             // NO_PORTAL needs a result of 0 from PortalCommon.CountPortals and PORTAL needs a non-zero one.
-            if (phrase.portal != PortalTypes.ANY && (phrase.portal != PortalTypes.NO_PORTAL || num != 0) && (phrase.portal != PortalTypes.PORTAL || num == 0)) {
+            if (phrase.portal != PortalTypes.ANY && (phrase.portal != PortalTypes.NO_PORTAL || portalCount != 0) && (phrase.portal != PortalTypes.PORTAL || portalCount == 0)) {
                 continue;
             }
 
@@ -549,7 +547,7 @@ public class TimeEvent {
                     // A counter phrase with no counter_init is added here; one that has
                     // counter_init is added or held back by the check below instead.
                     if (phrase.counterInit.value == -1) {
-                        dictionary[keyValuePair.Key] = Parsing.agp(phrase.strings, string.Empty);
+                        candidates[keyValuePair.Key] = Parsing.agp(phrase.strings, string.Empty);
                     }
                 }
                 else {
@@ -565,58 +563,57 @@ public class TimeEvent {
                 // A counterInit naming a counter that no phrase defines has no entry in
                 // counterValues, so the phrase never qualifies.
                 if (counterValues.ContainsKey(phrase.counterInit.name) && (counterValues[phrase.counterInit.name].Count == 0 || phrase.counterInit.value < counterValues[phrase.counterInit.name][0])) {
-                    dictionary[keyValuePair.Key] = Parsing.agp(phrase.strings, string.Empty);
+                    candidates[keyValuePair.Key] = Parsing.agp(phrase.strings, string.Empty);
                 }
             }
             else {
-                dictionary[keyValuePair.Key] = Parsing.agp(phrase.strings, string.Empty);
+                candidates[keyValuePair.Key] = Parsing.agp(phrase.strings, string.Empty);
             }
         }
 
-        if (dictionary.Count != 0) {
+        if (candidates.Count != 0) {
             // The choice among candidates is uniform; the per-event chances only decide who joins
             // the pool.
-            string key3 = dictionary.Keys.ElementAt(UnityEngine.Random.Range(0, dictionary.Count));
-            Phrase phrase3 = phrases[key3];
+            string chosenKey = candidates.Keys.ElementAt(UnityEngine.Random.Range(0, candidates.Count));
+            Phrase chosenPhrase = phrases[chosenKey];
             // REDUCE phrases stay playable but grow rarer: each play divides the chance for every
             // event by the playcount value. For example, 60 with value 2 becomes 30 and then 15.
-            if (phrase3.currentPlaycount.type == PlaycountTypes.REDUCE || phrase3.currentPlaycount.type == PlaycountTypes.REDUCE_PER_LEVEL) {
-                for (int j = 0; j < phrase3.events.Count; j++) {
+            if (chosenPhrase.currentPlaycount.type == PlaycountTypes.REDUCE || chosenPhrase.currentPlaycount.type == PlaycountTypes.REDUCE_PER_LEVEL) {
+                for (int j = 0; j < chosenPhrase.events.Count; j++) {
                     // events is a reference type shared with the stored Phrase, so these writes
-                    // change the stored chances even though phrase3 is a struct copy.
-                    Dictionary<string, float> dictionary2 = phrase3.events;
-                    string key = phrase3.events.Keys.ElementAt(j);
-                    float num2 = dictionary2[key];
-                    dictionary2[key] = num2 / phrase3.currentPlaycount.value;
+                    // change the stored chances even though chosenPhrase is a struct copy.
+                    Dictionary<string, float> dictionary2 = chosenPhrase.events;
+                    string key = chosenPhrase.events.Keys.ElementAt(j);
+                    dictionary2[key] = dictionary2[key] / chosenPhrase.currentPlaycount.value;
                 }
             }
 
-            phrase3.played = true;
-            phrases[key3] = phrase3;
+            chosenPhrase.played = true;
+            phrases[chosenKey] = chosenPhrase;
             // Playing a counter phrase consumes the smallest value, which lets the next phrase in
             // that counter's order qualify.
-            if (phrases[key3].counter.value != -1) {
-                counterValues[phrases[key3].counter.name].RemoveAt(0);
+            if (phrases[chosenKey].counter.value != -1) {
+                counterValues[phrases[chosenKey].counter.name].RemoveAt(0);
             }
 
-            if (phrase3.type == PhraseTypes.HERO) {
-                World.hero.Talk(dictionary[key3] + "_" + World.LanguageToUse);
-                if (dictionary[key3] == "replic_wake_1") {
+            if (chosenPhrase.type == PhraseTypes.HERO) {
+                World.hero.Talk(candidates[chosenKey] + "_" + World.LanguageToUse);
+                if (candidates[chosenKey] == "replic_wake_1") {
                     wakePhrasePlayed = true;
                 }
-                else if (dictionary[key3] == "replic_enter_13") {
+                else if (candidates[chosenKey] == "replic_enter_13") {
                     enterPhrasePlayed = true;
                 }
             }
-            else if (phrase3.type == PhraseTypes.DIARY) {
+            else if (chosenPhrase.type == PhraseTypes.DIARY) {
                 if (World.gameState == World.States.SCREEN_DARKEN) {
-                    Diary.ࡎ(dictionary[key3] + "_" + World.LanguageToUse, ScreenDarken.Actions.NEXT_LEVEL_TIMELINE);
+                    Diary.New(candidates[chosenKey] + "_" + World.LanguageToUse, ScreenDarken.Actions.NEXT_LEVEL_TIMELINE);
                 }
                 else {
-                    Diary.ࡎ(dictionary[key3] + "_" + World.LanguageToUse, ScreenDarken.Actions.NONE);
+                    Diary.New(candidates[chosenKey] + "_" + World.LanguageToUse, ScreenDarken.Actions.NONE);
                 }
             }
-            else if (phrase3.type == PhraseTypes.NONE) {
+            else if (chosenPhrase.type == PhraseTypes.NONE) {
                 World.logger.WriteLine("Phrase was skipped over.", false);
             }
 
@@ -626,7 +623,7 @@ public class TimeEvent {
         // When no phrase is found during a screen darken that waits on a diary entry, the level
         // advance is started here so it does not stall.
         if (World.gameState == World.States.SCREEN_DARKEN && ScreenDarken.Action == ScreenDarken.Actions.NEXT_LEVEL_DIARY) {
-            Timeline.DisplayNextImage(ScreenDarken.Actions.NEXT_LEVEL);
+            Timeline.Show(ScreenDarken.Actions.NEXT_LEVEL);
         }
         else {
             World.logger.WriteLine("There are no phrases to play.", false);
@@ -644,8 +641,7 @@ public class TimeEvent {
         Clear();
         int num = 0;
         while (num < phrases.Count) {
-            Phrase value = phrases[phrases.Keys.ElementAt(num)];
-            if (value.currentPlaycount.type == PlaycountTypes.REDUCE_PER_LEVEL) {
+            if (phrases[phrases.Keys.ElementAt(num)].currentPlaycount.type == PlaycountTypes.REDUCE_PER_LEVEL) {
                 Phrase phrase = phrases[phrases.Keys.ElementAt(num)];
                 Playcount playcount = phrase.currentPlaycount;
                 playcount.value = phrases[phrases.Keys.ElementAt(num)].playcount.value;
@@ -694,11 +690,10 @@ public class TimeEvent {
         }
 
         BuildCounters();
-        bool reset = false;
-        enterPhrasePlayed = reset;
-        wakePhrasePlayed = reset;
-        first_phrase_on_midera_wake_played = reset;
-        progressFlag2 = zoomOutTutorialShown = false;
+        enterPhrasePlayed = false;
+        wakePhrasePlayed = false;
+        first_phrase_on_midera_wake_played = false;
+        winterPoemPlayed = zoomOutTutorialShown = false;
         mideraRoarPlayed = corridor_midera_came_music_played = false;
     }
 

@@ -200,16 +200,16 @@ public class Timeline : GUIBase
     {
         // Houses and eyes alternate along the first EyeScale (0.4) of the path. With 3 levels the
         // step is 0.4/5 = 0.08, giving houses at 0.08, 0.24, 0.40 and eyes at 0.16, 0.32.
-        float step = EyeScale / (Midera.ENTER_ROOM_AFTER_COUNT * 2 - 1);
+        float step = EyeScale / (Midera.appearsAfterVisitHomeCount * 2 - 1);
         Houses = new List<LinePoint>();
         Eyes = new List<LinePoint>();
-        for (int i = 0; i < Midera.ENTER_ROOM_AFTER_COUNT * 2; i += 2)
+        for (int i = 0; i < Midera.appearsAfterVisitHomeCount * 2; i += 2)
         {
             int level = Mathf.RoundToInt(i / 2f);
             float angle;
             // The last house always faces forward (angle 0). The others are flipped 180 degrees at
             // random, about half the time.
-            if (level == Midera.ENTER_ROOM_AFTER_COUNT - 1 || 0.5f <= Random.value)
+            if (level == Midera.appearsAfterVisitHomeCount - 1 || 0.5f <= Random.value)
             {
                 angle = 0f;
             }
@@ -220,7 +220,7 @@ public class Timeline : GUIBase
             Houses.Add(new LinePoint(step * (i + 1), LinePointTypes.HOUSE, angle, -1));
             // Each level has one eye after it except the last, so Eyes.Count is always
             // Houses.Count - 1 here.
-            if (level < Midera.ENTER_ROOM_AFTER_COUNT - 1)
+            if (level < Midera.appearsAfterVisitHomeCount - 1)
             {
                 Eyes.Add(new LinePoint(step * (i + 2), LinePointTypes.EYE, 0f, -1));
             }
@@ -269,7 +269,7 @@ public class Timeline : GUIBase
     private static float GetAngle(float position)
     {
         Vector2 normal = GetNormal(position);
-        return Mathf.Atan2(normal.y, normal.x) / 3.1415927f * 360f;
+        return Mathf.Atan2(normal.y, normal.x) / Mathf.PI * 360f;
     }
 
     /// <summary>
@@ -340,12 +340,12 @@ public class Timeline : GUIBase
         {
             // Reaching the house one past the last generated level adds one more house and eye
             // just beyond ExtraLevelsStart.
-            if (House.dreamNumber == Midera.ENTER_ROOM_AFTER_COUNT && action == ScreenDarken.Actions.GO_TO_HOUSE)
+            if (House.dreamNumber == Midera.appearsAfterVisitHomeCount && action == ScreenDarken.Actions.GO_TO_HOUSE)
             {
                 Houses.Add(new LinePoint(ExtraLevelsStart + 2f * ExtraPointStep, LinePointTypes.HOUSE, 0f, -1));
                 Eyes.Add(new LinePoint(ExtraLevelsStart + ExtraPointStep, LinePointTypes.EYE, 0f, -1));
             }
-            else if (House.dreamNumber > Midera.ENTER_ROOM_AFTER_COUNT)
+            else if (House.dreamNumber > Midera.appearsAfterVisitHomeCount)
             {
                 float position = ExtraLevelsStart + Midera.movementRate * extraLevelStep;
                 if (action == ScreenDarken.Actions.GO_TO_HOUSE)
@@ -520,8 +520,8 @@ public class Timeline : GUIBase
             spinCenterScreen = new Vector2(spinCenter.x * scale + GUIBase.halfScreenWidth, spinCenter.y * scale + GUIBase.halfScreenHeight);
             // In spin mode the hero circles spinCenter at radius HeroOffset in GUI scale. Degrees
             // are turned to radians for Cos and Sin.
-            heroPivot.x = spinCenterScreen.x + HeroOffset * GUIBase.coef * Mathf.Cos(spinAngle * 0.017453292f);
-            heroPivot.y = spinCenterScreen.y + HeroOffset * GUIBase.coef * Mathf.Sin(spinAngle * 0.017453292f);
+            heroPivot.x = spinCenterScreen.x + HeroOffset * GUIBase.coef * Mathf.Cos(spinAngle * Mathf.Deg2Rad);
+            heroPivot.y = spinCenterScreen.y + HeroOffset * GUIBase.coef * Mathf.Sin(spinAngle * Mathf.Deg2Rad);
         }
         heroDrawPosition = new Vector2(heroPivot.x - heroPivotX, heroPivot.y - heroPivotY);
     }
@@ -695,7 +695,7 @@ public class Timeline : GUIBase
         GUIUtility.RotateAroundPivot(-heroAngle, heroPivot);
     }
 
-    public static void DisplayNextImage(ScreenDarken.Actions nextAction)
+    public static void Show(ScreenDarken.Actions nextAction)
     {
         World.logger.WriteLine("Show TIMELINE.", false);
         World.gameState = World.States.TIMELINE;

@@ -116,7 +116,7 @@ public class Tutorial {
             if (lastTut != TutorialTypes.NONE)
                 TimeEvent.Start(TimeEvent.EventTypes.TUTORIAL, tutStruct[lastTut].name, 0, tutStruct[lastTut].animation);
             else if (World.gameState == World.States.HOUSE)
-                House.BackgroundObject.DeleteHints();
+                House.hud.DeleteHints();
             else if (World.gameState == World.States.FOREST)
                 Forest.HUD_CONTROLLER.DeleteHints();
         }

@@ -172,7 +172,7 @@ public class World : MonoBehaviour {
 		Sounds.Initialize();
 		House.SetSpecValues();
 		RoomCommon.Init();
-		Corridor.ࠕ();
+		Corridor.Init();
 		Forest.INITIALIZE();
 		EnemyCommon.Init();
 		Midera.Init();
@@ -276,7 +276,7 @@ public class World : MonoBehaviour {
 		EnemyCommon.InitCurrentTwin();
 		TimeEvent.ResetAll();
 		Forest.RESET_DAMAGE_SPEED();
-		Corridor.ࣀ();
+		Corridor.ResetProgress();
 		Dream.Initialize();
 		Diary.InitStatic();
 		// The diary pages read count toward the page achievements of this game only.
@@ -335,7 +335,7 @@ public class World : MonoBehaviour {
 	/// </summary>
 	public static void UnloadLocation (bool restart) {
 		if (location == States.CORRIDOR)
-			Destroy(Corridor.asx);
+			Destroy(Corridor.corridorObject);
 		else if (location == States.FOREST)
 			Destroy(Forest.FOREST_GAME_OBJECT);
 		else

@@ -45,7 +45,7 @@ public class HauntTests : LoggedTests
 	static void Enter(Portal portal, float toCorridor)
 	{
 		Assert.True(Play.WalkTo(portal.CurrentLocationID, House.Rooms[portal.CurrentLocationID].GetRoomLength() / 2f));
-		Corridor.chance_to_return = toCorridor;
+		Corridor.portalToCorridorProbability = toCorridor;
 		// A press the hero's latch takes (a button let go while the hero was held) is pressed again.
 		for (int i = 0; i < 3 && World.gameState == World.States.HOUSE; i++) {
 			Assert.True(Play.Until(() => Play.Ready() && portal.noMonsters, 10));
@@ -69,7 +69,7 @@ public class HauntTests : LoggedTests
 	{
 		Enter(StartWithPortal(8, false), 1f);
 		Assert.True(Play.Until(() => World.gameState == World.States.CORRIDOR && World.IsInputEnabled, 10));
-		Assert.True(House.dreamNumber >= Midera.ENTER_ROOM_AFTER_COUNT);
+		Assert.True(House.dreamNumber >= Midera.appearsAfterVisitHomeCount);
 		Assert.True(Logged("EVIL_CORRIDOR started."));
 		float sanity = World.hero.Insanity;
 		Host.Axis("Horizontal", 1, 10);
@@ -292,7 +292,7 @@ public class HauntTests : LoggedTests
 		// Every door of the corridor a dream door.
 		Portal portal = StartWithPortal(1, false);
 		World.settings["corridorDreamProbability"] = World.settings["doorDreamProbability"] = "100";
-		Corridor.ࠕ();
+		Corridor.Init();
 		Enter(portal, 1f);
 		Assert.True(Play.Until(() => World.gameState == World.States.CORRIDOR && World.IsInputEnabled && !ScreenDarken.IsStarted, 10));
 		// Right to a door, pressing Use on the way.
@@ -488,7 +488,7 @@ public class HauntTests : LoggedTests
 	{
 		Assert.True(Play.StartAt(2, visits));
 		Assert.Equal(World.gameVariables["dashenka"] <= visits, House.girlDashenkaAvailable);
-		Assert.Equal(World.gameVariables["box_man"] <= visits, House.poltergeistObjects.ContainsKey("box_man"));
+		Assert.Equal(World.gameVariables["box_man"] <= visits, House.Models.ContainsKey("box_man"));
 		Assert.Equal(World.gameVariables["leaves_branches_ball_big"] <= visits, PoltergeistCommon.ࡦ.ContainsKey("leaves_branches_ball_big"));
 		// A portal brings an unlocked enemy, or none.
 		foreach (Portal portal in PortalCommon.portalsArray)
@@ -511,7 +511,7 @@ public class HauntTests : LoggedTests
 			Play.Until(() => {
 				int count = Regex.Matches(log.ToString(), "Poltergeist [A-Z_0-9]+ has occured").Count;
 				if (count > seen)
-					times.Add(House.ࡑ);
+					times.Add(House.levelTime);
 				seen = count;
 				return times.Count >= 3 || World.gameState != World.States.HOUSE;
 			}, 200);

@@ -15,7 +15,7 @@ public class HouseTests : LoggedTests
 	// The level has started and its first timed events (the wake-up, its movie and phrase) are over.
 	static void Settle()
 	{
-		Assert.True(Play.Until(() => Play.Ready() && House.ࡑ > 8f, 60));
+		Assert.True(Play.Until(() => Play.Ready() && House.levelTime > 8f, 60));
 	}
 
 	// One press of a button once the hero takes input, repeated until done holds.
@@ -249,9 +249,9 @@ public class HouseTests : LoggedTests
 		// On the visit home that Midera comes at, the last one the timeline has a house drawn for (a new game
 		// draws it: begun again until it is the third).
 		for (int seed = 0; seed < 20; seed++)
-			if (Play.StartAt(1, 3, seed) && Midera.ENTER_ROOM_AFTER_COUNT == 3)
+			if (Play.StartAt(1, 3, seed) && Midera.appearsAfterVisitHomeCount == 3)
 				break;
-		Assert.Equal(3, Midera.ENTER_ROOM_AFTER_COUNT);
+		Assert.Equal(3, Midera.appearsAfterVisitHomeCount);
 		Assert.True(Play.Until(() => House.Rooms[HouseBuilder.finalDoorRoom].Keys == 1, 60));
 		Assert.True(Play.WalkTo(HouseBuilder.finalDoorRoom, 1f));
 		// Pushing on at the door: the hero speaks of it (once each time the hero comes to it), then goes out.
@@ -320,7 +320,7 @@ public class HouseTests : LoggedTests
 		// What an enemy's catch costs the night; at the start of a dream house it is all of it.
 		House.DreamTime(House.enemyCaughtHeroEffect);
 		Assert.True(Logged("Hero has fallen asleep again."));
-		Assert.Equal(HUD.ViewTypes.NOTHING, House.BackgroundObject.viewState);
+		Assert.Equal(HUD.ViewTypes.NOTHING, House.hud.viewState);
 		Assert.True(Play.Until(() => World.gameState == World.States.TIMELINE, 5));
 		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && Play.Ready(), 30));
 		Assert.True(Logged("Restart level 2."));

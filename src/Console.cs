@@ -568,11 +568,11 @@ public class Console : MonoBehaviour
 					{
 						if(arguments[0] == "on" || arguments[0] == "1")
 						{
-							World.hero.flyMode = true;
+							World.hero.ghostMode = true;
 						}
 						else if(arguments[0] == "off" || arguments[0] == "0")
 						{
-							World.hero.flyMode = false;
+							World.hero.ghostMode = false;
 						}
 						else
 						{
@@ -581,10 +581,10 @@ public class Console : MonoBehaviour
 					}
 					else if(arguments.Count == 0)
 					{
-						World.hero.flyMode = !World.hero.flyMode;
+						World.hero.ghostMode = !World.hero.ghostMode;
 					}
 
-					if(World.hero.flyMode)
+					if(World.hero.ghostMode)
 						WriteLine("Hero became invisible.");
 					else
 						WriteLine("Hero became visible.");

@@ -329,7 +329,7 @@ public class Corridor
       Corridor.currentDoorPath = Corridor.GetDoorPath();
       if (Corridor.isEvil)
       {
-        World.hero.zl(Corridor.sanityDamageSpeed * Time.deltaTime, Corridor.hud, false);
+        World.hero.UpdateSanity(Corridor.sanityDamageSpeed * Time.deltaTime, Corridor.hud, false);
         if (Corridor.poltergeists.Count > 0)
         {
           Corridor.UpdatePoltergeistObjects();
@@ -435,7 +435,7 @@ public class Corridor
       List<CorridorPoint> heroPoints = new List<CorridorPoint>();
       // Only the position of this hero point is used here. The check below measures against
       // HeroClearance, not against its 0.65 range.
-      heroPoints.Add(new CorridorPoint(World.hero.XPos, 0.65f));
+      heroPoints.Add(new CorridorPoint(World.hero.XPos, Hero.Size));
       for (int index = 0; index < Corridor.doorsFrequency; ++index)
       {
         // Doors stay EdgeMargin (20) inside the window, so the window length must exceed 40.
@@ -457,7 +457,7 @@ public class Corridor
     {
       Corridor.poltergeistPoints = new List<CorridorPoint>();
       List<CorridorPoint> heroPoints = new List<CorridorPoint>();
-      heroPoints.Add(new CorridorPoint(World.hero.XPos, 0.65f));
+      heroPoints.Add(new CorridorPoint(World.hero.XPos, Hero.Size));
       for (int index = 0; index < Corridor.poltergeistsFrequency; ++index)
       {
         // Poltergeists keep half an interval from each window edge, so points in adjacent windows

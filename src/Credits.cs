@@ -165,7 +165,7 @@ public class Credits : GUIBase
         int l;
         CreditsItem item;
 
-        if (Forest.treeNum == null)
+        if (Forest.pledgers_last_text_id == null)
         {
             this.tcur += Time.deltaTime;
         }
@@ -217,7 +217,7 @@ public class Credits : GUIBase
 
     void OnGUI()
     {
-        if (Forest.treeNum == null)
+        if (Forest.pledgers_last_text_id == null)
         {
             var alpha = 0.0f;
             // The credits fade in over half a second after three seconds of standing still. At plr
@@ -250,7 +250,7 @@ public class Credits : GUIBase
             }
         }
 
-        if (Forest.treeNum == null) return;
+        if (Forest.pledgers_last_text_id == null) return;
 
         var alpha2 = 0.0f;
         if (plr > 2.0f)
@@ -262,7 +262,7 @@ public class Credits : GUIBase
 
         GUI.color = new Color(1.0f, 1.0f, 1.0f, alpha2);
 
-        var num = Forest.treeNum.Value;
+        var num = Forest.pledgers_last_text_id.Value;
         // The tree text must hold at least three parts separated by ###, or indexing props throws.
         var props = Forest.PLEDGERS_TREES[num].Split(new string[] { "###" }, StringSplitOptions.None);
         var prop1 = props[0];

@@ -528,7 +528,7 @@ public class EnemyBase : Personage
 		{
 			return;
 		}
-		bool hidden = hero.IsHiding || hero.flyMode;
+		bool hidden = hero.IsHiding || hero.ghostMode;
 		EndCheck();
 		if (hidden)
 		{
@@ -566,7 +566,7 @@ public class EnemyBase : Personage
 	/// </summary>
 	private void UpdateDirectFollow(Hero hero, float dt)
 	{
-		if (hero.IsHiding || hero.flyMode)
+		if (hero.IsHiding || hero.ghostMode)
 		{
 			hero.HidAfterSearch = true;
 			Leave(hero);

@@ -138,13 +138,13 @@ public class Forest
 	public static float PLAY_TIME = 0f;
 	private static bool USE_PRESSED = false; //Prevents repeated entering
 	private static Vector2 PLEDGERS_ATLAS_SIZE = new Vector2(512f, 1024f);
-	public static Nullable<int> treeNum = default(Nullable<int>);
+	public static Nullable<int> pledgers_last_text_id = default(Nullable<int>);
 	// Time since the hero last changed layer in this forest (the vertical-move hint waits for it).
 	public static float WalkingTimeAccumulator = 0f;
 	// Set once the hero has walked to another layer in this forest.
 	public static bool MultiStepsPlayedSound = false;
 	// The forest scene stands, so leaving it tears it down; a dream comes back to it.
-	public static bool HasScreenshot { get { return FOREST_GAME_OBJECT != null && ScreenDarken.Action != ScreenDarken.Actions.BEGIN_DREAM; } }
+	public static bool ShouldTearDown { get { return FOREST_GAME_OBJECT != null && ScreenDarken.Action != ScreenDarken.Actions.BEGIN_DREAM; } }
 	
 	#region INITIALIZING
 
@@ -1148,7 +1148,7 @@ public class Forest
 		#region ENVIRONMENT DAMAGE
 		if (IS_EVIL)
 		{
-			World.hero.zl(environment_damage_speed * Time.deltaTime, HUD_CONTROLLER, false);
+			World.hero.UpdateSanity(environment_damage_speed * Time.deltaTime, HUD_CONTROLLER, false);
 
 			//Poltergeists
 			if (POLTERGEISTS_SET.Count > 0)
@@ -1290,11 +1290,11 @@ public class Forest
 		Nullable<ForestTree> hero_tree = GetHeroTree();
 		if (!hero_tree.HasValue)
 		{
-			treeNum = null;
+			pledgers_last_text_id = null;
 		}
 		else
 		{
-			treeNum = GetTooltip(ACTIVE_LAYER, hero_tree.Value.ID);
+			pledgers_last_text_id = GetTooltip(ACTIVE_LAYER, hero_tree.Value.ID);
 		}
 
 		World.styles[World.Styles.TREE_PLEDGERS].SetStyleStates();
@@ -1303,7 +1303,7 @@ public class Forest
 		PLEDGERS_HOR_TEXTURE_SIZE = PLEDGERS_TEXTURE_SIZE * Screen.height / STANDARD_SCREEN_HEIGHT;
 		PLEDGERS_HOR_TEXTURE_SIZE_DIV_2 = PLEDGERS_HOR_TEXTURE_SIZE / 2f;
 
-		for (int i = 1; i <= 6; i++)
+		for (int i = 1; i <= POSITIONS_NUMBER; i++)
 		{
 			//Visible trees
 			List<ForestTree> temp = new List<ForestTree>();
@@ -1745,7 +1745,7 @@ public class Forest
 			//Step back into a passage
 			if (this_delta == -1 && !HeroInPassage(ACTIVE_LAYER))
 			{
-				World.hero.EnterForestHouse(NearestPassagePoint(ACTIVE_LAYER), 1f);
+				World.hero.StartForestMove(NearestPassagePoint(ACTIVE_LAYER), 1f);
 			}
 			
 			//Set visible layers in right order
@@ -1788,7 +1788,7 @@ public class Forest
 			PrepareSegments(segment, a_left, a_alt_left, a_right, a_alt_right);
 			
 			List<ForestPoint> hero_point = new List<ForestPoint>();
-			hero_point.Add(new ForestPoint(World.hero.XPos, 0.65f));
+			hero_point.Add(new ForestPoint(World.hero.XPos, Hero.Size));
 			
 			// The random range is narrowed by GENERATION_MARGIN on both sides. The window must be
 			// wider than 40, or Range gets reversed bounds.
@@ -1849,7 +1849,7 @@ public class Forest
 			PrepareSegments(segment, a_left, a_alt_left, a_right, a_alt_right);
 			
 			List<ForestPoint> hero_point = new List<ForestPoint>();
-			hero_point.Add(new ForestPoint(World.hero.XPos, 0.65f));
+			hero_point.Add(new ForestPoint(World.hero.XPos, Hero.Size));
 			
 			for (int i = 0; i < GIRLS_FREQUENTY; i++)
 			{
@@ -1915,7 +1915,7 @@ public class Forest
 			PrepareSegments(segment, P_LEFT, P_ALT_LEFT, P_RIGHT, P_ALT_RIGHT);
 			
 			List<ForestPoint> hero_point = new List<ForestPoint>();
-			hero_point.Add(new ForestPoint(World.hero.XPos, 0.65f));
+			hero_point.Add(new ForestPoint(World.hero.XPos, Hero.Size));
 			
 			for (int i = 0; i < POLTERGEISTS_FREQUENTY; i++)
 			{
@@ -2203,7 +2203,7 @@ public class Forest
 	{
 		// A result of -1 means no passage was found outside the house borders.
 		float returned_x = -1f;
-		float last_shortest = (float)int.MaxValue;
+		float last_shortest = int.MaxValue;
 		float border_left, border_right;
 
 		if (!IS_CREDITS)
@@ -2303,7 +2303,7 @@ public class Forest
 	private static float NearestBorder(float mark, List<Vector2> interval, string way)
 	{
 		float returned = mark;
-		float last_shortest = (float)int.MaxValue;
+		float last_shortest = int.MaxValue;
 		foreach (Vector2 piece in interval)
 		{
 			if (way == "left" && piece.x >= mark)
@@ -2334,7 +2334,7 @@ public class Forest
 	{
 		// With no points, this returns a point at the given position.
 		ForestPoint nearest = new ForestPoint(position, 0f);
-		float difference = (float)int.MaxValue;
+		float difference = int.MaxValue;
 		float temp;
 		
 		foreach (ForestPoint point in points)

@@ -68,7 +68,7 @@ public class Hero : Personage
 	
 	private bool IsDoorButtonHeld;
 	public bool IsActiveMouseDown;
-	private bool WasInterior;
+	private bool IsVerticalHeld;
 	
 	private float AdjustedXAccumulator;
 	private float AdjustedYAccumulator;
@@ -87,7 +87,7 @@ public class Hero : Personage
 	private float DelayedLightTimer;
 	private float PlayerInactiveTimeAccumulator;
 	
-	public Sounds.Audio ࠔ;
+	public Sounds.Audio DelayedAppearSound;
 	
 	public ClockWindUp ClockWindUp;
 	private bool WasInteriorWaitSpoken;
@@ -189,7 +189,7 @@ public class Hero : Personage
 	/// <summary>
 	/// Console "ghost": enemies that search or chase the hero do not find it, as if it were hiding.
 	/// </summary>
-	public bool flyMode;
+	public bool ghostMode;
 	/// <summary>
 	/// Set by HandleGhostCatch (an enemy caught the hero, or it fell asleep); the next house level
 	/// then wakes with the "dead_wake" phrase and clears it.
@@ -364,7 +364,7 @@ public class Hero : Personage
 				HandLightSpeedMultiplier = CandleBaseSpeedMultiplier / NoLightSpeedMultiplier;
 				Light.intensity = 1f;
 				doors[0].SetActive(true);
-				ࠔ = Sounds.getRandomSound("interior_delayed_appear");
+				DelayedAppearSound = Sounds.getRandomSound("interior_delayed_appear");
 			}
 
 			StepsSounds = Sounds.sounds["hero_house_step_1a"];
@@ -459,7 +459,7 @@ public class Hero : Personage
 		}
 		
 		Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
-		Heroes_Body.localScale = new Vector3((float)Direction, 1f, 1f);
+		Heroes_Body.localScale = new Vector3(Direction, 1f, 1f);
 		
 		// Offset x on material 1 selects the face frame: 0 is neutral, 0.125 talking, 0.25
 		// stressed talking and 0.75 waiting. It is only written when it differs, so the material
@@ -785,7 +785,7 @@ public class Hero : Personage
 				
 				// In the house the move is only applied when CheckIfMovedOutsideRoom allows it.
 				// That call may also switch rooms.
-				if (Location == Locations.FOREST || Location == Locations.CORRIDOR || Location == Locations.CREDITS || CheckIfMovedOutsideRoom(TempX, 0.65f))
+				if (Location == Locations.FOREST || Location == Locations.CORRIDOR || Location == Locations.CREDITS || CheckIfMovedOutsideRoom(TempX, Size))
 				{
 					if (Location == Locations.HOUSE)
 					{
@@ -894,7 +894,7 @@ public class Hero : Personage
 			AdjustedYPrevious = TweenLightObject.position.y;
 			AdjustedZPrevious = TweenLightObject.position.z;
 			
-			Heroes_Body.localScale = new Vector3((float)Direction, 1f, 1f);
+			Heroes_Body.localScale = new Vector3(Direction, 1f, 1f);
 			
 			IsRepositionNeeded = true;
 		}
@@ -1293,7 +1293,7 @@ public class Hero : Personage
 			
 			foreach (KeyValuePair<string, RoomCommon.InteriorObject> io in RoomCommon.GetPropertiesByID(CurrentLocationID).InteriorObjects)
 			{
-				if ((int)io.Value.RequiredStage <= (int)House.Rooms[CurrentLocationID].stage)
+				if (io.Value.RequiredStage <= House.Rooms[CurrentLocationID].stage)
 				{
 					if (f >= io.Value.MinPosX)
 					{
@@ -1403,7 +1403,7 @@ public class Hero : Personage
 		{
 			RoomCommon.Poltergeist pol = RoomCommon.GetPropertiesByID(CurrentLocationID).Poltergeist;
 			
-			if ((int)House.Rooms[CurrentLocationID].stage >= (int)pol.MinStageToOpen)
+			if (House.Rooms[CurrentLocationID].stage >= pol.MinStageToOpen)
 			{
 				if (House.Rooms[CurrentLocationID].IsInteraction == true || IsPoltergeistCanDoOpening == true)
 				{
@@ -1798,18 +1798,18 @@ public class Hero : Personage
 		
 		Vector2 dpad = GetHorizontalVerticalMovementVectors();
 		
-		// WasInterior latches the stick, so holding Vertical triggers only one reversal until it
+		// IsVerticalHeld latches the stick, so holding Vertical triggers only one reversal until it
 		// returns to zero.
-		if (WasInterior == true)
+		if (IsVerticalHeld == true)
 		{
 			if (dpad.y == 0f)
 			{
-				WasInterior = false;
+				IsVerticalHeld = false;
 			}
 		}
 		else if (dpad.y != 0f)
 		{
-			WasInterior = true;
+			IsVerticalHeld = true;
 			
 			int scale;
 			if (dpad.y > 0f) // Moving up
@@ -2140,7 +2140,7 @@ public class Hero : Personage
 		ZPos = Z_Pos_Back;
 		
 		Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
-		Heroes_Body.localScale = new Vector3((float)Direction, 1f, 1f);
+		Heroes_Body.localScale = new Vector3(Direction, 1f, 1f);
 		
 		MoveToReceiverRoom(roomID);
 
@@ -2235,11 +2235,11 @@ public class Hero : Personage
 		}
 		else
 		{
-			SpawnInNextRoom();
+			EnterHideState();
 		}
 	}
 	
-	private void SpawnInNextRoom()
+	private void EnterHideState()
 	{
 		Sounds.BackgroundFadeSound = Sounds.getRandomSound("hide_hum");
 		
@@ -2404,7 +2404,7 @@ public class Hero : Personage
 			
 			IsTalking = true;
 
-			World.gameCamera.MoveTo(XPos, YPos + 1.18f, TalkTime, 0.5f, true, 0f, string.Empty);
+			World.gameCamera.MoveTo(XPos, YPos + GameCamera.CAMERA_Z_COEF, TalkTime, 0.5f, true, 0f, string.Empty);
 			
 			if (Location == Locations.HOUSE)
 			{
@@ -2618,7 +2618,7 @@ public class Hero : Personage
 			
 			Direction = Twin.Direction; // Change the direction.
 			
-			Heroes_Body.localScale = new Vector3((float)Direction, 1f, 1f);
+			Heroes_Body.localScale = new Vector3(Direction, 1f, 1f);
 			
 			MoveToReceiverRoom(Twin.CurrentLocationID);
 			
@@ -2825,11 +2825,11 @@ public class Hero : Personage
 				{
 					audio = Sounds.continuousSounds["forest_crickets_hum"];
 				}
-				else if (House.Rooms[CurrentLocationID].interior_name == "ub2" && (int)House.Rooms[CurrentLocationID].stage >= 2)
+				else if (House.Rooms[CurrentLocationID].interior_name == "ub2" && House.Rooms[CurrentLocationID].stage >= RoomCommon.Stages.HIGH)
 				{
 					audio = Sounds.sounds["bathroom_hum"];
 				}
-				else if (House.Rooms[CurrentLocationID].interior_name == "us2" && (int)House.Rooms[CurrentLocationID].stage >= 2)
+				else if (House.Rooms[CurrentLocationID].interior_name == "us2" && House.Rooms[CurrentLocationID].stage >= RoomCommon.Stages.HIGH)
 				{
 					audio = Sounds.sounds["ventilator_hum"];
 				}
@@ -2874,7 +2874,7 @@ public class Hero : Personage
 	/// below is reliable. From 0.9 upward the colour goes from 0.2 to 0, for example 0.95 gives
 	/// 0.1.
 	/// </summary>
-	public void zl(float value, HUD hud, bool playSound = true)
+	public void UpdateSanity(float value, HUD hud, bool playSound = true)
 	{
 		value /= 100f;
 		
@@ -2964,7 +2964,7 @@ public class Hero : Personage
 	/// Moves the hero linearly to destX over duration. A zero duration gives t = infinity, so the
 	/// move finishes on the first frame.
 	/// </summary>
-	public void EnterForestHouse(float destX, float duration)
+	public void StartForestMove(float destX, float duration)
 	{
 		LastX = XPos;
 		ExitDestX = destX;

@@ -66,7 +66,7 @@ public class HeroWakeUp : MonoBehaviour
 		// The sit pose starts hidden so only the lying pose shows at first.
 		presitVisibility.aij(Visibility.Layers.LAYER_AI, 0);
 		
-		showSneakersTimer = 3f;
+		showSneakersTimer = STAGE_TIMEOUT;
 		
 		lastTime = Time.realtimeSinceStartup;
 	}
@@ -89,7 +89,7 @@ public class HeroWakeUp : MonoBehaviour
 			stage++;
 			
 			if (stage == Stages.SIT) {
-				showSneakersTimer = 3f;
+				showSneakersTimer = STAGE_TIMEOUT;
 				prelayVisibility.FadeTo(Visibility.Layers.LAYER_AI, 0, SNEAKERS_TIMEOUT);
 				presitVisibility.FadeTo(Visibility.Layers.LAYER_AI, 1.0f, SNEAKERS_TIMEOUT);
 			} else if (stage == Stages.STAND) {

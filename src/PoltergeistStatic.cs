@@ -93,10 +93,10 @@ public class PoltergeistStatic : PoltergeistBase {
                     DisappearStaticByFlashLight();                                              // Interact with poltergeist by hero
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".");
                 } else if (World.gameState == World.States.FOREST) {		    // Timeout with side loss message and far teleport
-                    World.hero.zl(watchTime, Forest.HUD_CONTROLLER, true);
+                    World.hero.UpdateSanity(watchTime, Forest.HUD_CONTROLLER, true);
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " on level " + ࡓ.ToString(World.invariantCultureInfo) + ".");
                 } else if (World.gameState == World.States.CORRIDOR) {
-                    World.hero.zl(watchTime, Corridor.hud, true);
+                    World.hero.UpdateSanity(watchTime, Corridor.hud, true);
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + ".");
                 }
                     

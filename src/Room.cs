@@ -952,8 +952,8 @@ public class Room
 		// other sounds are played once.
 		if (sound == "interior_delayed_appear")
 		{
-			Sounds.play(Sounds.audioSource2, World.hero.ࠔ, -1f, true);
-			World.hero.ࠔ = Sounds.getRandomSound(sound, World.hero.ࠔ.audioClip);
+			Sounds.play(Sounds.audioSource2, World.hero.DelayedAppearSound, -1f, true);
+			World.hero.DelayedAppearSound = Sounds.getRandomSound(sound, World.hero.DelayedAppearSound.audioClip);
 		}
 		else
 		{
@@ -1012,8 +1012,8 @@ public class Room
 		clock.clock_arrow_move_start_value = UnityEngine.Random.Range(House.clockTimeBonusMin, House.clockTimeBonusMax);
 		if (play_sound)
 		{
-			Sounds.play(Sounds.audioSource2, World.hero.ࠔ, -1f, true);
-			World.hero.ࠔ = Sounds.getRandomSound("interior_delayed_appear", World.hero.ࠔ.audioClip);
+			Sounds.play(Sounds.audioSource2, World.hero.DelayedAppearSound, -1f, true);
+			World.hero.DelayedAppearSound = Sounds.getRandomSound("interior_delayed_appear", World.hero.DelayedAppearSound.audioClip);
 		}
 	}
 

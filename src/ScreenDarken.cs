@@ -99,7 +99,7 @@ public class ScreenDarken : MonoBehaviour
               UnityEngine.Object.Destroy(Timeline.TimelineObject);
             else if (CurrentStateBackup == World.States.DIARY)
               UnityEngine.Object.Destroy(Diary.gameObject);
-            else if (CurrentStateBackup == World.States.FOREST && Forest.HasScreenshot)
+            else if (CurrentStateBackup == World.States.FOREST && Forest.ShouldTearDown)
             {
               RenderSettings.fog = false;
               RenderSettings.ambientLight = World.ambientLight;

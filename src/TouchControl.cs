@@ -22,7 +22,7 @@ public class TouchControl : MonoBehaviour
     /// Jump is held while a finger is tied to the left-side gesture. The tie is cleared when that
     /// finger begins again, is cancelled or ends.
     /// </summary>
-    public bool isJump { get { return (idButtonAttack != -1); } }
+    public bool isJump { get { return (idButtonJump != -1); } }
 
     public bool isShoot { get { return (idButtonShoot != -1); } }
 
@@ -39,7 +39,7 @@ public class TouchControl : MonoBehaviour
     private int idButtonShoot = -1;
     public bool isButtonShoot { get { return _isButtonShoot; } }
 
-    private int idButtonAttack = -1;
+    private int idButtonJump = -1;
 
     private float diagonal;
     /// <summary>
@@ -84,7 +84,7 @@ public class TouchControl : MonoBehaviour
             // Ten percent of the screen width in inches, clamped to the limits, then turned back
             // into pixels. At 1920 px and 320 dpi this is 0.6 in, which the 2 cm limit cuts to
             // about 0.787 in, or about 252 px.
-            yPosJumpY = ((float)Screen.width / Screen.dpi) * 0.1f;
+            yPosJumpY = (Screen.width / Screen.dpi) * 0.1f;
             if (yPosJumpY < minJumpY) {
                 yPosJumpY = minJumpY;
             }
@@ -136,9 +136,9 @@ public class TouchControl : MonoBehaviour
                 {
                     idButtonShoot = -1;
                 }
-                if (touch.fingerId == idButtonAttack)
+                if (touch.fingerId == idButtonJump)
                 {
-                    idButtonAttack = -1;
+                    idButtonJump = -1;
                 }
 
 				fillInput[touch.fingerId] = touch.position;
@@ -149,9 +149,9 @@ public class TouchControl : MonoBehaviour
                 {
                     idButtonShoot = -1;
                 }
-                if (touch.fingerId == idButtonAttack)
+                if (touch.fingerId == idButtonJump)
                 {
-                    idButtonAttack = -1;
+                    idButtonJump = -1;
                 }
 
                 fillInput.Remove(touch.fingerId);
@@ -163,9 +163,9 @@ public class TouchControl : MonoBehaviour
                 {
                     idButtonShoot = -1;
                 }
-                if (touch.fingerId == idButtonAttack)
+                if (touch.fingerId == idButtonJump)
                 {
-                    idButtonAttack = -1;
+                    idButtonJump = -1;
                 }
 
                 if (fillInput.ContainsKey(touch.fingerId))
@@ -227,12 +227,12 @@ public class TouchControl : MonoBehaviour
                     }
                     else if (beginpointer.x < (Screen.width / 2 - xLineWidth))
                     {
-                        if (idButtonAttack != touch.fingerId)
+                        if (idButtonJump != touch.fingerId)
                         {
                             if (Mathf.Abs(deltaY) > offset)
                             {
                                 _isButtonJump = true;
-                                idButtonAttack = touch.fingerId;
+                                idButtonJump = touch.fingerId;
                                 // The dead zone is taken off so the value grows from zero. A drag
                                 // of 150 with offset 102 gives 48, and a drag of -150 gives -48.
                                 yButtonLineWidth = deltaY;
@@ -266,7 +266,7 @@ public class TouchControl : MonoBehaviour
 			else if (touch.phase == TouchPhase.Stationary)
             {
                 // A finger held still on a button stops all movement.
-                if (touch.fingerId == idButtonShoot || touch.fingerId == idButtonAttack)
+                if (touch.fingerId == idButtonShoot || touch.fingerId == idButtonJump)
                 {
                     move = Vector2.zero;
                 }

@@ -46,8 +46,8 @@ public class AuthForm : GUIBase
     }
 
     /// <summary>
-    /// Re-centres the panel on cx, cy whenever the layout is refitted. With cx 640, TL.x is 640 -
-    /// 180 = 460.
+    /// Re-centres the panel on halfScreenWidth, halfScreenHeight whenever the layout is refitted.
+    /// With halfScreenWidth 640, TL.x is 640 - 180 = 460.
     /// </summary>
     override protected void Initialize()
     {

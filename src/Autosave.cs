@@ -218,7 +218,7 @@ public class Autosave
             House.dawnTime = System.Convert.ToSingle(game_data["home_level_time"], World.invariantCultureInfo);
 
             // random seed snapshots
-            for (int cur_lvl = 1; cur_lvl <= 13; ++cur_lvl)
+            for (int cur_lvl = 1; cur_lvl <= House.LEVELS_MAX_COUNT; ++cur_lvl)
             {
                 // Any of the 13 seed keys missing throws, and the catch sends the player back to
                 // the menu.

@@ -24,7 +24,7 @@ public class Console : MonoBehaviour
 
 	private bool visible = false;
 
-	public static System.IO.StreamWriter sw;
+	public static System.IO.StreamWriter logFileWriter;
 
 	private float zoomTime, followTime;
 
@@ -48,7 +48,7 @@ public class Console : MonoBehaviour
 
 	/// <summary>
 	/// Only the Windows player writes a log file; it is recreated empty at every call. On any
-	/// failure sw stays null and WriteLine falls back to Debug.Log.
+	/// failure logFileWriter stays null and WriteLine falls back to Debug.Log.
 	/// </summary>
 	public static void CreateLogFile()
 	{
@@ -68,14 +68,14 @@ public class Console : MonoBehaviour
 				if(System.IO.File.Exists(path))
 					System.IO.File.Delete(path);
 
-				Console.sw = System.IO.File.CreateText(path);
+				Console.logFileWriter = System.IO.File.CreateText(path);
 			}
 			catch(System.Exception exception)
 			{
 				Debug.Log("EXCEPTION: an error occured while trying to open text file for writing log messages.");
 				Debug.Log(exception.Message);
 
-				Console.sw = null;
+				Console.logFileWriter = null;
 			}
 		}
 	}
@@ -310,9 +310,9 @@ public class Console : MonoBehaviour
 			}
 			else
 			{
-				if(Application.platform == RuntimePlatform.WindowsPlayer && Console.sw != null)
+				if(Application.platform == RuntimePlatform.WindowsPlayer && Console.logFileWriter != null)
 				{
-					Console.sw.WriteLine(logMessage + "\r\n");
+					Console.logFileWriter.WriteLine(logMessage + "\r\n");
 				}
 				else
 					Debug.Log(logMessage);

@@ -5,17 +5,17 @@ using System.Collections.Generic;
 public class Credits : GUIBase
 {
     private const float Width = 600f;
-    private float TL;
+    private float columnWidth;
     /// <summary>
-    /// TL holds the scaled column width and BR a centred left edge, despite their names.
+    /// The scaled column width and its centred left edge.
     /// </summary>
-    private float BR;
+    private float columnLeft;
     private static float speed = 20.0f * 3f;
     private static float speedDbl = 20.0f * 18f;
     private int current = -1;
-    private float tcur;
-    private float cur;
-    private float plr;
+    private float listTime;
+    private float lastHeroX;
+    private float standStillTime;
     private struct CreditsItem
     {
         public string name;
@@ -26,8 +26,8 @@ public class Credits : GUIBase
         public float width;
         public float height;
 
-        private float prev;
-        private float tplr;
+        private float prevScreenHeight;
+        private float prevPos;
 
         /// <summary>
         /// For an image line, tag is in the form [[name]]. The two brackets on each side are
@@ -37,8 +37,8 @@ public class Credits : GUIBase
         public CreditsItem(string _name, float _pos, string tag = "")
         {
             name = _name;
-            tplr = pos = _pos;
-            prev = Screen.height;
+            prevPos = pos = _pos;
+            prevScreenHeight = Screen.height;
 
             if (tag == string.Empty)
             {
@@ -54,16 +54,16 @@ public class Credits : GUIBase
                 tex = Resources.Load("Credits/" + tag) as Texture2D;
                 if (tex != null)
                 {
-                    width = tex.width * GUIBase.coef;
+                    width = tex.width * GUIBase.screenScaleH;
                     x = GUIBase.halfScreenWidth - width / 2.0f;
-                    height = tex.height * GUIBase.coef;
+                    height = tex.height * GUIBase.screenScaleH;
                 }
                 else
                 {
                     x = height = width = 0;
                 }
 
-                height += 10 * GUIBase.coef;
+                height += 10 * GUIBase.screenScaleH;
             }
 
             // top is the item's bottom edge, and Awake places the next item there, so items stack
@@ -76,7 +76,7 @@ public class Credits : GUIBase
             // Position is rescaled by the height ratio since the last frame, so resizing the
             // window keeps items at the same relative place. At 450 of 900 pixels, resizing to 600
             // gives 300.
-            pos = Screen.height * tplr / prev;
+            pos = Screen.height * prevPos / prevScreenHeight;
             if (Input.GetKey(KeyCode.Space))
             {
                 // Holding Space scrolls six times faster: 360 against 60 units per second before
@@ -94,15 +94,15 @@ public class Credits : GUIBase
             }
             else
             {
-                width = tex.width * GUIBase.coef;
+                width = tex.width * GUIBase.screenScaleH;
                 x = GUIBase.halfScreenWidth - width / 2.0f;
-                height = tex.height * GUIBase.coef;
+                height = tex.height * GUIBase.screenScaleH;
             }
 
             top = pos + height;
 
-            tplr = pos;
-            prev = Screen.height;
+            prevPos = pos;
+            prevScreenHeight = Screen.height;
         }
     }
 
@@ -123,8 +123,8 @@ public class Credits : GUIBase
 
         // The speeds are static and set here on every Awake from their values at a 900-pixel
         // reference height.
-        speed = 20.0f * 3f * Screen.height / 900; // relative h
-        speedDbl = 20.0f * 18f * Screen.height / 900;
+        speed = 20.0f * 3f * Screen.height / baseScreenHeight; // relative height
+        speedDbl = 20.0f * 18f * Screen.height / baseScreenHeight;
 
         paper_texture = Resources.Load("Credits/paper_texture") as Texture2D;
 
@@ -167,7 +167,7 @@ public class Credits : GUIBase
 
         if (Forest.pledgers_last_text_id == null)
         {
-            this.tcur += Time.deltaTime;
+            this.listTime += Time.deltaTime;
         }
 
         if (items.Count != 0)
@@ -184,18 +184,18 @@ public class Credits : GUIBase
             }
         }
 
-        // plr counts how long the player has stood still. The fades and the sprite frame change
+        // standStillTime counts how long the player has stood still. The fades and the sprite frame change
         // depend on it.
-        if (World.hero.XPos == cur)
+        if (World.hero.XPos == lastHeroX)
         {
-            this.plr += Time.deltaTime;
+            this.standStillTime += Time.deltaTime;
         }
         else
         {
-            this.plr = 0.0f;
+            this.standStillTime = 0.0f;
         }
 
-        if (this.plr > 1)
+        if (this.standStillTime > 1)
         {
             World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0.75f, 0);
         }
@@ -204,15 +204,15 @@ public class Credits : GUIBase
             World.hero.Renderer.materials[1].mainTextureOffset = new Vector2(0, 0);
         }
 
-        this.cur = World.hero.XPos;
+        this.lastHeroX = World.hero.XPos;
     }
 
     override protected void Initialize()
     {
         World.styles[World.Styles.CREDITS].SetStyleStates();
 
-        this.TL = GUIBase.coef * Credits.Width;
-        this.BR = GUIBase.halfScreenWidth - TL / 2.0f;
+        this.columnWidth = GUIBase.screenScaleH * Credits.Width;
+        this.columnLeft = GUIBase.halfScreenWidth - columnWidth / 2.0f;
     }
 
     void OnGUI()
@@ -220,11 +220,11 @@ public class Credits : GUIBase
         if (Forest.pledgers_last_text_id == null)
         {
             var alpha = 0.0f;
-            // The credits fade in over half a second after three seconds of standing still. At plr
+            // The credits fade in over half a second after three seconds of standing still. At standStillTime
             // 3.25 the alpha is 0.5.
-            if (plr > 3.0f)
+            if (standStillTime > 3.0f)
             {
-                alpha = (plr - 3.0f) / 0.5f;
+                alpha = (standStillTime - 3.0f) / 0.5f;
                 if (alpha > 1.0f) alpha = 1.0f;
             }
             else return;
@@ -236,7 +236,7 @@ public class Credits : GUIBase
                 var item = this.items[i];
                 if (item.tex == null)
                 {
-                    GUI.Label(new Rect(Screen.width / 40, this.items[i].pos, this.TL, Screen.height), this.items[i].name, World.styles[World.Styles.CREDITS].style);
+                    GUI.Label(new Rect(Screen.width / 40, this.items[i].pos, this.columnWidth, Screen.height), this.items[i].name, World.styles[World.Styles.CREDITS].style);
                 }
                 else
                 {
@@ -244,7 +244,7 @@ public class Credits : GUIBase
                 }
             }
 
-            if (this.tcur > 20.0f && this.tcur < 35.0f)
+            if (this.listTime > 20.0f && this.listTime < 35.0f)
             {
                 DrawLabel(new Rect(0, Screen.height - World.styles[World.Styles.TUTORIAL].style.fontSize * 2, Screen.width, Screen.height), "[press space]", World.Styles.TUTORIAL);
             }
@@ -253,9 +253,9 @@ public class Credits : GUIBase
         if (Forest.pledgers_last_text_id == null) return;
 
         var alpha2 = 0.0f;
-        if (plr > 2.0f)
+        if (standStillTime > 2.0f)
         {
-            alpha2 = (plr - 2.0f) / 0.5f;
+            alpha2 = (standStillTime - 2.0f) / 0.5f;
             if (alpha2 > 1.0f) alpha2 = 1.0f;
         }
         else return;
@@ -282,7 +282,7 @@ public class Credits : GUIBase
 
         // The page layout is designed in 900-pixel-high units and scaled by k to the screen
         // height.
-        var k = Screen.height / 900f;
+        var k = Screen.height / baseScreenHeight;
 
         var left = Screen.width / 2 - 319 * k;
         var top = 0 * k;

@@ -46,7 +46,7 @@ public class Disclaimer : GUIBase {
 		World.StyleStruct labelStyle = World.styles [World.Styles.DISCLAIMER];
 		labelStyle.SetStyleStates ();
 
-		textWidth = ConstScreenWidth * labelWidth;
+		textWidth = screenScaleW * labelWidth;
 		textHeight = World.styles [World.Styles.DISCLAIMER].style.CalcHeight (new GUIContent (text), textWidth);
 
 		posX = halfScreenWidth - textWidth / 2f;

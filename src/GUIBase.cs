@@ -5,12 +5,12 @@ public abstract class GUIBase : MonoBehaviour
     /// <summary>
     /// Reference resolution 1600x900; scale factors are screen size divided by these.
     /// </summary>
-    protected const float w = 1600.0f;
-    protected const float h = 900.0f;
+    protected const float baseScreenWidth = 1600.0f;
+    protected const float baseScreenHeight = 900.0f;
     protected static float halfScreenWidth;
     protected static float halfScreenHeight;
-    protected static float ConstScreenWidth;
-    protected static float coef;
+    protected static float screenScaleW;
+    protected static float screenScaleH;
 
     protected abstract void Initialize();
 
@@ -22,8 +22,8 @@ public abstract class GUIBase : MonoBehaviour
     {
         halfScreenWidth = Screen.width / 2.0f;
         halfScreenHeight = Screen.height / 2.0f;
-        ConstScreenWidth = Screen.width / w;
-        coef = Screen.height / h;
+        screenScaleW = Screen.width / baseScreenWidth;
+        screenScaleH = Screen.height / baseScreenHeight;
         Initialize();
     }
 

@@ -60,7 +60,7 @@ public class GameCamera : MonoBehaviour
     private float wasZoomed;
     private bool shiftToMideraIsDownside;
 
-    private static float centerX_of_all_building;
+    private static float centerY_of_all_building;
     private static float width_of_all_building;
     private static float height_of_all_building;
     private static float wallWidth;
@@ -250,7 +250,7 @@ public class GameCamera : MonoBehaviour
         // and 3, which are the vertical pair.
         float[] rises_width_height = HouseBuilder.GetHouseBounds(House.Rooms);
 
-        centerX_of_all_building = (rises_width_height[1] + rises_width_height[3]) / 2;
+        centerY_of_all_building = (rises_width_height[1] + rises_width_height[3]) / 2;
 
         width_of_all_building = rises_width_height[2] - rises_width_height[0];
         height_of_all_building = rises_width_height[3] - rises_width_height[1];
@@ -288,7 +288,7 @@ public class GameCamera : MonoBehaviour
         // the zoomed-out Y.
         float halfHeight = -ZoomedOutPosZ * Mathf.Tan(thisCamera.fieldOfView * 0.50f * Mathf.Deg2Rad) - height_of_all_building * 0.5f - 1;
 
-        ZoomedOutPosY = centerX_of_all_building + halfHeight;
+        ZoomedOutPosY = centerY_of_all_building + halfHeight;
 
         zoomCoef = wasZoomed = 0f;
 
@@ -848,7 +848,7 @@ public class GameCamera : MonoBehaviour
         {
             flashPosX = House.Rooms[wantedRoom].WorldPositionX + House.Rooms[wantedRoom].GetRoomLength() / 2;
             // Floors are 2.5 units tall. The flash flight aims at the room centre at head height.
-            flashPosY = House.Rooms[wantedRoom].ࣆ * 2.5f + FocusOffsetY;
+            flashPosY = House.Rooms[wantedRoom].ࣆ * HouseBuilder.FloorHeight + FocusOffsetY;
             House.hud.viewState = HUD.ViewTypes.NOTHING;
             House.Rooms[World.hero.CurrentLocationID].HighlightInteriorObject(World.hero.ClockObjectName, false, false); // unlighting all and setting new light
             MoveTo(flashPosX, flashPosY, StartPosZ, 1.5f, true, 0, string.Empty);
@@ -967,8 +967,8 @@ public class GameCamera : MonoBehaviour
         float maxX = House.Rooms[sector].WorldPositionX + House.Rooms[sector].GetRoomLength();
         // The target point stays 0.5 units inside the room's walls and its floor band.
         random_x = UnityEngine.Random.Range(minX + 0.5f, maxX - 0.5f);
-        float minY = House.Rooms[sector].ࣆ * 2.5f;
-        float maxY = (House.Rooms[sector].ࣆ + 1) * 2.5f;
+        float minY = House.Rooms[sector].ࣆ * HouseBuilder.FloorHeight;
+        float maxY = (House.Rooms[sector].ࣆ + 1) * HouseBuilder.FloorHeight;
         random_y = UnityEngine.Random.Range(minY + 0.5f, maxY - 0.5f);
         MoveTo(random_x, random_y, closeUpPosZ, 3, false, 0, string.Empty);
     }

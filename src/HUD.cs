@@ -126,19 +126,19 @@ public class HUD : GUIBase {
 	override protected void Initialize () {
 		World.styles [World.Styles.LABELS].SetStyleStates ();
 
-		labelLeft = debugLeft * ConstScreenWidth;
-		labelRightShift = debugRightShift * ConstScreenWidth;
-		labelTop = debugLeft * ConstScreenWidth;
-		debugTopPos1 = debugTop1 * ConstScreenWidth;
-		debugTopPos2 = debugTop2 * ConstScreenWidth;
-		debugTopPos3 = debugTop3 * ConstScreenWidth;
-		subtitlesTop = Screen.height - subtitlesBottom * ConstScreenWidth;
+		labelLeft = debugLeft * screenScaleW;
+		labelRightShift = debugRightShift * screenScaleW;
+		labelTop = debugLeft * screenScaleW;
+		debugTopPos1 = debugTop1 * screenScaleW;
+		debugTopPos2 = debugTop2 * screenScaleW;
+		debugTopPos3 = debugTop3 * screenScaleW;
+		subtitlesTop = Screen.height - subtitlesBottom * screenScaleW;
 
-		subtitlesWidth = subtitlesBaseWidth * ConstScreenWidth;
+		subtitlesWidth = subtitlesBaseWidth * screenScaleW;
 		subtitlesLeft = halfScreenWidth - subtitlesWidth / 2f;
 
 		if (headacheTexture != null) {
-			headacheWidth = headacheTexture.width * coef;
+			headacheWidth = headacheTexture.width * screenScaleH;
 			// Height keeps the texture aspect ratio, e.g. a 512x128 texture drawn 640 wide is 160
 			// high.
 			headacheHeight = headacheWidth * headacheTexture.height / headacheTexture.width;
@@ -178,8 +178,8 @@ public class HUD : GUIBase {
 		if (House.dreamNumber >= Midera.appearsAfterVisitHomeCount) {
 			headacheTexture = Resources.Load ("Interface/Bars/headache_tex") as Texture2D;
 			// Unlike Initialize, this width scales by Screen.width over the base width rather
-			// than coef.
-			headacheWidth = headacheTexture.width * Screen.width / w;
+			// than screenScaleH.
+			headacheWidth = headacheTexture.width * Screen.width / baseScreenWidth;
 			headacheHeight = headacheWidth * headacheTexture.height / headacheTexture.width;
 			headacheLeft = halfScreenWidth - headacheWidth / 2f;
 			Shader shader = Shader.Find ("Custom/Bars/BarGradientAlpha");
@@ -332,7 +332,7 @@ public class HUD : GUIBase {
 		if (tutorialDict.ContainsKey (tutorialCurrentType) && World.gameCamera.cameraMoveState == GameCamera.CameraMoveStates.STILL && !World.isMovingToAnotherMode) {
 			ResetOffsetPos ();
 		}
-		Tutorial.ProcessAll ();
+		Tutorial.setHiden ();
 	}
 
 	private void UpdateClockValues () {
@@ -372,10 +372,10 @@ public class HUD : GUIBase {
 	private void DrawHouse () {
 		if (viewState == ViewTypes.ALL) {
 			if (World.HPFViewMode) {
-				GUI.Label (new Rect (Screen.width - labelRightShift, labelTop, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Level: " + House.level.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].style);
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Visit home: " + House.dreamNumber.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].style);
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos2, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (House.levelTime) + " s", World.styles [World.Styles.LABELS].style);
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos3, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, labelTop, 100f, World.styles [World.Styles.LABELS].style.fontSize), "Level: " + House.level.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, World.styles [World.Styles.LABELS].style.fontSize), "Visit home: " + House.dreamNumber.ToString (World.invariantCultureInfo), World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos2, 100f, World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (House.levelTime) + " s", World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos3, 100f, World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
 			}
 
 			// Graphics.DrawTexture with a material is only issued during Repaint events.
@@ -426,11 +426,11 @@ public class HUD : GUIBase {
 	private void SetParametersDiary () {
 		World.styles [World.Styles.DIARY].SetStyleStates ();
 
-		diaryWidth = ConstScreenWidth * doublePageWidth;
-		diaryHeight = ConstScreenWidth * doublePageHeight;
+		diaryWidth = screenScaleW * doublePageWidth;
+		diaryHeight = screenScaleW * doublePageHeight;
 
-		diaryTextWidth = ConstScreenWidth * diaryTextBaseWidth;
-		diaryTextHeight = ConstScreenWidth * diaryTextBaseHeight;
+		diaryTextWidth = screenScaleW * diaryTextBaseWidth;
+		diaryTextHeight = screenScaleW * diaryTextBaseHeight;
 
 		diaryLeft = halfScreenWidth - diaryWidth / 2f;
 		diaryTop = halfScreenHeight - diaryHeight / 2f;
@@ -466,8 +466,8 @@ public class HUD : GUIBase {
 	private void DrawCorridor () {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Corridor.corridorTime) + " s", World.styles [World.Styles.LABELS].style);
-				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Corridor.corridorTime) + " s", World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
 			}
 			DrawHydroVignette ();
 			DrawBlood ();
@@ -488,8 +488,8 @@ public class HUD : GUIBase {
 	private void DrawForest () {
 		if (viewState == ViewTypes.ALL) {
 			if (World.corridorViewMode) {
-				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Forest.PLAY_TIME) + " s", World.styles [World.Styles.LABELS].style);
-				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, (float)World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (Screen.width - labelRightShift, debugTopPos1, 100f, World.styles [World.Styles.LABELS].style.fontSize), "Time: " + Mathf.Floor (Forest.PLAY_TIME) + " s", World.styles [World.Styles.LABELS].style);
+				GUI.Label (new Rect (labelLeft, debugTopPos1, 100f, World.styles [World.Styles.LABELS].style.fontSize), "Insanity: " + Mathf.RoundToInt (World.hero.Insanity * 100f), World.styles [World.Styles.LABELS].style);
 			}
 			DrawHydroVignette ();
 			DrawBlood ();
@@ -563,9 +563,9 @@ public class HUD : GUIBase {
 			// In the house, hints show only while the camera is still; other areas always allow them.
 			if (state != States.HOUSE || (state == States.HOUSE && World.gameCamera.cameraMoveState == GameCamera.CameraMoveStates.STILL)) {
 				if (!World.isMovingToAnotherMode && !Hero.IsTalking) {
-					Tutorial.TutorialStruct ts = Tutorial.tutStruct [tutorialCurrentType];
+					Tutorial.TutorialStruct hint = Tutorial.tutStruct [tutorialCurrentType];
 					// Types with an empty message, such as after DeleteHints, draw no hint label.
-					if (ts.text != string.Empty) {
+					if (hint.text != string.Empty) {
 						DrawLabel (new Rect (subtitlesLeft, subtitlesTop, subtitlesWidth, Screen.height), Tutorial.tutStruct [tutorialCurrentType].text, World.Styles.TUTORIAL);
 					}
 				}

@@ -989,7 +989,7 @@ public class Hero : Personage
 			
 			if (World.IsTutorial || (TimeEvent.IsInitialized && TimeEvent.AreTutorialsEnabled))
 			{
-				Tutorial.ProcessAll();
+				Tutorial.setHiden();
 				
 				if (TimeEvent.zoomOutTutorialShown == false && House.level == 1 && House.startRoomsCount >= 2 && House.levelTime >= 10f && House.levelTime <= 20f)
 				{
@@ -1058,7 +1058,7 @@ public class Hero : Personage
 					Tutorial.StartTutorial(Tutorial.TutorialTypes.HIDE);
 				}
 				
-				Tutorial.CheckIfLastSceneFinished();
+				Tutorial.setTutorial();
 			}
 			
 			if (World.IsInputEnabled)
@@ -1134,7 +1134,7 @@ public class Hero : Personage
 		}
 		else if (Location == Locations.FOREST)
 		{
-			Tutorial.ProcessAll();
+			Tutorial.setHiden();
 			
 			if (IsIgnoreInput == false)
 			{
@@ -1149,7 +1149,7 @@ public class Hero : Personage
 				}
 			}
 			
-			Tutorial.CheckIfLastSceneFinished();
+			Tutorial.setTutorial();
 		}
 		else if (Location == Locations.CORRIDOR && World.IsInputEnabled)
 		{
@@ -2299,7 +2299,7 @@ public class Hero : Personage
 		
 		World.gameCamera.HeroMovementEvent = true;
 		
-		Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
+		Sounds.changeAuraVolume(0f, new Sounds.Audio(), 3f);
 		Sounds.play(Audio, UnhideSound, -1f, true);
 		
 		House.levelTimeSpeed = House.levelTimeSpeedUsual;
@@ -2780,7 +2780,7 @@ public class Hero : Personage
 				
 				if (Sounds.endAuraAudioVolume != 0f)
 				{
-					Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
+					Sounds.changeAuraVolume(0f, new Sounds.Audio(), 3f);
 				}
 			}
 			else if (PortalCommon.GetPortalIDByRoomID(CurrentLocationID) != -1)
@@ -2792,7 +2792,7 @@ public class Hero : Personage
 				
 				if (Sounds.endAuraAudioVolume != 0f)
 				{
-					Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
+					Sounds.changeAuraVolume(0f, new Sounds.Audio(), 3f);
 				}
 			}
 			else if (PortalCommon.FindNearbyPortal(CurrentLocationID) != -1 || EnemyCommon.GetGhostEnemyIDByRoomID(CurrentLocationID) != -1 || EnemyCommon.GetIndexById(CurrentLocationID) != -1)
@@ -2804,7 +2804,7 @@ public class Hero : Personage
 
 				if (Sounds.endAuraAudioVolume != 0f)
 				{
-					Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
+					Sounds.changeAuraVolume(0f, new Sounds.Audio(), 3f);
 				}
 			}
 			else if (!World.housePreload)
@@ -2863,7 +2863,7 @@ public class Hero : Personage
 				
 				if (Sounds.endAuraAudioVolume != 0f)
 				{
-					Sounds.TweenMaxSoundVolume(0f, new Sounds.Audio(), 3f);
+					Sounds.changeAuraVolume(0f, new Sounds.Audio(), 3f);
 				}
 			}
 		}

@@ -1312,7 +1312,7 @@ public class House
 		}
 		else
 		{
-			Sounds.StopAllMusic ();
+			Sounds.stopAllSources ();
 			Resources.UnloadUnusedAssets ();
 		}
 
@@ -1520,7 +1520,7 @@ public class House
 			UnityEngine.Object.Destroy (Environment);
 			UnityEngine.Object.Destroy (Originals);
 			UnityEngine.Object.Destroy (World.gameObjects);
-			Sounds.StopAllMusic();
+			Sounds.stopAllSources();
 		}
 
 		Resources.UnloadUnusedAssets();

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Menu shown both at start-up and as an in-game pause overlay (World.OverrideMenu). Layout fields
-/// are computed once in Awake in unscaled units, then multiplied by GUIBase.ConstScreenWidth in
+/// are computed once in Awake in unscaled units, then multiplied by GUIBase.screenScaleW in
 /// Initialize.
 /// </summary>
 public class MainMenu : GUIBase {
@@ -114,7 +114,7 @@ public class MainMenu : GUIBase {
 			totalButtonHeight += buttonHeight + buttonMargin;
 		} else {
 			this.contPosYPreWW2 		= -1;
-			this.optionsPosYPreWW2 		= 00;
+			this.optionsPosYPreWW2 		= 0;
 		}
 		
 		totalButtonHeight += buttonHeight + buttonMargin;
@@ -207,44 +207,44 @@ public class MainMenu : GUIBase {
 	protected override void Initialize() {
 		World.styles[World.Styles.MENU].SetStyleStates();
 		
-		buttonHeightWW2 				= GUIBase.ConstScreenWidth * buttonHeight;
+		buttonHeightWW2 				= GUIBase.screenScaleW * buttonHeight;
 
 		// The language view needs only the button width. It places its group itself in
 		// LanguageView.
 		if (currentState == States.CHANGE_LANGUAGE) {
-			totalButtonWidth 			= GUIBase.ConstScreenWidth * buttonWidth;
+			totalButtonWidth 			= GUIBase.screenScaleW * buttonWidth;
 		} else if (this.currentState == States.MAIN || this.currentState == States.OPTIONS) {
-			totalButtonWidth 			= GUIBase.ConstScreenWidth * buttonWidth;
+			totalButtonWidth 			= GUIBase.screenScaleW * buttonWidth;
 			
 			// Slots marked -1 are skipped, so contPosY and creditsPosY keep their old values.
 			// MainView checks the same -1 flags before drawing them.
 			if (contPosYPreWW2 != -1) {
-				contPosY 				= GUIBase.ConstScreenWidth * this.contPosYPreWW2;
+				contPosY 				= GUIBase.screenScaleW * this.contPosYPreWW2;
 			}
 			
-			newGamePosY 				= GUIBase.ConstScreenWidth * this.optionsPosYPreWW2;
+			newGamePosY 				= GUIBase.screenScaleW * this.optionsPosYPreWW2;
 			
 			if (continueButtonPosY != -1) {
-				creditsPosY 			= GUIBase.ConstScreenWidth * this.continueButtonPosY;
+				creditsPosY 			= GUIBase.screenScaleW * this.continueButtonPosY;
 			}
 			
-			exitPosY 					= GUIBase.ConstScreenWidth * this.exitButtonPosY;
-			float scaledTotalHeight 	= GUIBase.ConstScreenWidth * this.totalButtonHeight;
+			exitPosY 					= GUIBase.screenScaleW * this.exitButtonPosY;
+			float scaledTotalHeight 	= GUIBase.screenScaleW * this.totalButtonHeight;
 			float halfTotalHeight		= scaledTotalHeight / 2f;
 			overlayPosX 				= GUIBase.halfScreenWidth - totalButtonWidth / 2f;
 			overlayPosY 				= GUIBase.halfScreenHeight - halfTotalHeight;
 		} else if (currentState == States.NEW_GAME_CONFIRM || currentState == States.EXIT_CONFIRM) {
 			// The confirm buttons reuse labelHeight (125) as their width.
-			confirmLabelWidth 			= GUIBase.ConstScreenWidth * confirmWidth;
-			confirmButtonWidth 			= GUIBase.ConstScreenWidth * labelHeight;
-			float scaledConfirmHeight 	= GUIBase.ConstScreenWidth * this.confirmHeight;
+			confirmLabelWidth 			= GUIBase.screenScaleW * confirmWidth;
+			confirmButtonWidth 			= GUIBase.screenScaleW * labelHeight;
+			float scaledConfirmHeight 	= GUIBase.screenScaleW * this.confirmHeight;
 			float halfCont				= scaledConfirmHeight / 2f;
 			confirmButtonPosX 			= GUIBase.halfScreenWidth - confirmLabelWidth / 2f;
 			confirmButtonPosY 			= GUIBase.halfScreenHeight - halfCont;
-			confirmLabelPosX 			= GUIBase.ConstScreenWidth * confirmMargin;
-			confirmLabelPosY 			= GUIBase.ConstScreenWidth * this.totalButtonPosY;
-			yesButtonPosX 				= GUIBase.ConstScreenWidth * yesButtonBaseX;
-			noButtonPosX 				= GUIBase.ConstScreenWidth * noButtonBaseX;
+			confirmLabelPosX 			= GUIBase.screenScaleW * confirmMargin;
+			confirmLabelPosY 			= GUIBase.screenScaleW * this.totalButtonPosY;
+			yesButtonPosX 				= GUIBase.screenScaleW * yesButtonBaseX;
+			noButtonPosX 				= GUIBase.screenScaleW * noButtonBaseX;
 		}
 	}
 	
@@ -353,7 +353,7 @@ public class MainMenu : GUIBase {
 		// The group is centred on a fixed 230-unit half height, which fits four buttons spaced 115
 		// units apart.
 		this.overlayPosX				= halfScreenWidth - totalButtonWidth / 2f;
-		overlayPosY 					= halfScreenHeight - 230 * ConstScreenWidth;
+		overlayPosY 					= halfScreenHeight - 230 * screenScaleW;
 		
 		GUI.BeginGroup(new Rect(overlayPosX, overlayPosY, Screen.width, Screen.height));
 		
@@ -380,7 +380,7 @@ public class MainMenu : GUIBase {
 			}
 		}
 		
-		btnPos += 115 * ConstScreenWidth;
+		btnPos += 115 * screenScaleW;
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguageGerman_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
@@ -401,7 +401,7 @@ public class MainMenu : GUIBase {
 			}
 		}
 		
-		btnPos += 115 * ConstScreenWidth;
+		btnPos += 115 * screenScaleW;
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguagePolish_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
@@ -422,7 +422,7 @@ public class MainMenu : GUIBase {
 			}
 		}
 		
-		btnPos += 115 * ConstScreenWidth;
+		btnPos += 115 * screenScaleW;
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguageRussian_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
 			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
@@ -443,7 +443,7 @@ public class MainMenu : GUIBase {
 			}
 		}
 
-		btnPos += 115 * ConstScreenWidth;
+		btnPos += 115 * screenScaleW;
 		
 		GUI.EndGroup();
 	}

@@ -111,7 +111,7 @@ public class Movie : GUIBase {
 	public static void PlayScene(SceneNames sceneName, bool ignoreSaveLoad = false) {
         World.logger.WriteLine("Play the movie " + sceneName.ToString() + ".", false);
 		World.Pause(true);
-		Sounds.StopAllMusic();
+		Sounds.stopAllSources();
 
 		Scene currScene = AllScenesInfo[sceneName];
 		
@@ -253,8 +253,8 @@ public class Movie : GUIBase {
 			World.styles[World.Styles.SUBTITLES].SetStyleStates();
 			
 			// Subtitles sit 80 scaled units above the bottom edge of the movie, not the screen.
-			subContPosY					= halfScreenHeight + movieHeightHalf - subtitlesMargin * GUIBase.ConstScreenWidth;
-			subContWidth				= subtitlesWidth * GUIBase.ConstScreenWidth;
+			subContPosY					= halfScreenHeight + movieHeightHalf - subtitlesMargin * GUIBase.screenScaleW;
+			subContWidth				= subtitlesWidth * GUIBase.screenScaleW;
 			subContPosX					= halfScreenWidth - subContWidth / 2f;
 		}
 	}

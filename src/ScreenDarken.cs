@@ -109,7 +109,7 @@ public class ScreenDarken : MonoBehaviour
 
             // Matches DarkenScreen, which leaves audio playing for CHANGE_CORRIDOR.
             if (Action != Actions.CHANGE_CORRIDOR)
-              Sounds.StopAllMusic();
+              Sounds.stopAllSources();
 
             if (Action == Actions.DISCLAIMER)
               World.LoadDisclaimer();
@@ -211,7 +211,7 @@ public class ScreenDarken : MonoBehaviour
     if (Action != Actions.CHANGE_CORRIDOR)
     {
       Sounds.changeVolume(0.0f, default(Sounds.Audio), 1.0f);
-      Sounds.TweenMaxSoundVolume(0.0f, default(Sounds.Audio), 1.0f);
+      Sounds.changeAuraVolume(0.0f, default(Sounds.Audio), 1.0f);
     }
     // Each call creates a new overlay. Action and Parent are shared statics, so a second call
     // while one is running changes what the first one will load.

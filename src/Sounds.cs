@@ -59,8 +59,7 @@ public class Sounds
 	public static List<Audio> audioList3;
 	public static List<Audio> audioList4;
 	/// <summary>
-	/// These constants match the literal ranges used by the schedulers below: 20 to 40 s, 120 to
-	/// 240 s, and the 10 s phrase gap.
+	/// The schedulers' waits: 20 to 40 s, 120 to 240 s, and the 10 s phrase gap.
 	/// </summary>
 	private const float FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MIN = 20f;
 	private const float FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MAX = 40f;
@@ -558,7 +557,7 @@ public class Sounds
 			}
 			else
 			{
-				Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(20f, 40f);
+				Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MIN, FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MAX);
 			}
 			Sounds.knockKnockSoundIndex = 0;
 		}
@@ -581,7 +580,7 @@ public class Sounds
 			list4.AddRange(Sounds.addSoundSet("owl", 2, 0, 0f, false));
 			list4.AddRange(Sounds.addSoundSet("wood_squeak", 7, 0, 0f, false));
 			Sounds.audioSets["scary_forest"] = list4;
-			Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(20f, 40f);
+			Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MIN, FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MAX);
 			Sounds.addDreamInMusicBox();
 		}
 		else if (category == global::Sounds.Categories.CORRIDOR)
@@ -616,8 +615,8 @@ public class Sounds
 			{
 				Sounds.audioSets["corridor_solo"].Add(Sounds.addSound("wonder_hum", 0f, false));
 			}
-			Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(20f, 40f);
-			Sounds.longGlobalAmbientAudioTime = UnityEngine.Random.Range(120f, 240f);
+			Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MIN, FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MAX);
+			Sounds.longGlobalAmbientAudioTime = UnityEngine.Random.Range(LONG_RANDOM_SOUND_EMIT_PERIOD_MIN, LONG_RANDOM_SOUND_EMIT_PERIOD_MAX);
 			Sounds.addDreamInMusicBox();
 		}
 		else if (category == global::Sounds.Categories.CREDITS)
@@ -697,16 +696,16 @@ public class Sounds
 			hashSet.Add(0);
 			for (int j = 0; j < maxSoundRu; j++)
 			{
-				int num = 0;
-				while (hashSet.Contains(num))
+				int fileNumber = 0;
+				while (hashSet.Contains(fileNumber))
 				{
 					// The int overload of Random.Range excludes its upper bound, so the indices
 					// drawn run from 1 to maxSound. For example, murmur_dreamhouse (50, 20)
 					// loads 20 different clips drawn from _1 to _50.
-					num = UnityEngine.Random.Range(1, maxSound + 1);
+					fileNumber = UnityEngine.Random.Range(1, maxSound + 1);
 				}
-				hashSet.Add(num);
-				list.Add(Sounds.loadSound(audioSetName + "_" + num.ToString(World.invariantCultureInfo), minPlayDelay));
+				hashSet.Add(fileNumber);
+				list.Add(Sounds.loadSound(audioSetName + "_" + fileNumber.ToString(World.invariantCultureInfo), minPlayDelay));
 			}
 		}
 		if (cache)
@@ -861,7 +860,7 @@ public class Sounds
 			}
 			else if (audioSource == Sounds.auraAudioSource)
 			{
-				Sounds.TweenMaxSoundVolume(num, default(global::Sounds.Audio), 3f);
+				Sounds.changeAuraVolume(num, default(global::Sounds.Audio), 3f);
 			}
 		}
 		else
@@ -917,7 +916,7 @@ public class Sounds
 		{
 			Sounds.play(Sounds.audioSource2, Sounds.sounds["wake_up"], -1f, true);
 		}
-		Sounds.lastFrequentRandomSoundPlay = -10f;
+		Sounds.lastFrequentRandomSoundPlay = -RANDOM_SOUND_EMIT_PERIOD;
 	}
 
 	public static void createContent(global::Sounds.Categories category)
@@ -973,7 +972,7 @@ public class Sounds
 	/// Same as changeVolume, but for auraAudioSource. It does not reset globalAmbientLastFrameTime,
 	/// because both fades share the one tick clock in changeVolumeTick.
 	/// </summary>
-	public static void TweenMaxSoundVolume(float endVolume, [Optional] global::Sounds.Audio audio, float changeTime = 3f)
+	public static void changeAuraVolume(float endVolume, [Optional] global::Sounds.Audio audio, float changeTime = 3f)
 	{
 		Sounds.newAuraAudio = audio;
 		if (endVolume != Sounds.auraAudioSource.volume)
@@ -1010,13 +1009,12 @@ public class Sounds
 	/// </summary>
 	public static void changeVolumeTick()
 	{
-		float num = Time.realtimeSinceStartup - Sounds.globalAmbientLastFrameTime;
+		float elapsed = Time.realtimeSinceStartup - Sounds.globalAmbientLastFrameTime;
 		Sounds.globalAmbientLastFrameTime = Time.realtimeSinceStartup;
 		if (Sounds.globalAmbientAudioChangingTime > 0f)
 		{
-			Sounds.globalAmbientAudioChangingTime -= num;
-			float volume = Sounds.audioSource1.volume + (float)Sounds.globalAmbientAudioSign * num * Sounds.globalAmbientAudioSpeed;
-			Sounds.audioSource1.volume = volume;
+			Sounds.globalAmbientAudioChangingTime -= elapsed;
+			Sounds.audioSource1.volume = Sounds.audioSource1.volume + Sounds.globalAmbientAudioSign * elapsed * Sounds.globalAmbientAudioSpeed;
 		}
 		else if (Sounds.globalAmbientAudioSign == 1)
 		{
@@ -1039,9 +1037,8 @@ public class Sounds
 		}
 		if (Sounds.auraAudioChangingTime > 0f)
 		{
-			Sounds.auraAudioChangingTime -= num;
-			float volume2 = Sounds.auraAudioSource.volume + (float)Sounds.auraAudioSign * num * Sounds.auraAudioSpeed;
-			Sounds.auraAudioSource.volume = volume2;
+			Sounds.auraAudioChangingTime -= elapsed;
+			Sounds.auraAudioSource.volume = Sounds.auraAudioSource.volume + Sounds.auraAudioSign * elapsed * Sounds.auraAudioSpeed;
 		}
 		else if (Sounds.auraAudioSign == 1)
 		{
@@ -1106,7 +1103,7 @@ public class Sounds
 		else
 		{
 			Sounds.knockKnockSoundIndex = UnityEngine.Random.Range(0, Sounds.audioSets["knock_knock"].Count);
-			Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(20f, 40f);
+			Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MIN, FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MAX);
 		}
 	}
 
@@ -1116,7 +1113,7 @@ public class Sounds
 	/// </summary>
 	public static void PlayAmbient(string audioSetName, bool onlyOneTime = false)
 	{
-		if (onlyOneTime && Time.realtimeSinceStartup - Sounds.lastFrequentRandomSoundPlay <= 10f)
+		if (onlyOneTime && Time.realtimeSinceStartup - Sounds.lastFrequentRandomSoundPlay <= RANDOM_SOUND_EMIT_PERIOD)
 		{
 			return;
 		}
@@ -1128,7 +1125,7 @@ public class Sounds
 		World.logger.WriteLine("RANDOM_SOUND has occured.", false);
 		global::Sounds.Audio randomSound = Sounds.getRandomSound(audioSetName, Sounds.globalAmbientPrevAudioClip, null);
 		Sounds.play(Sounds.audioSource2, randomSound, -1f, true);
-		Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(20f, 40f);
+		Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MIN, FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MAX);
 		Sounds.globalAmbientPrevAudioClip = randomSound.audioClip;
 		Sounds.lastFrequentRandomSoundPlay = Time.realtimeSinceStartup;
 	}
@@ -1153,7 +1150,7 @@ public class Sounds
 				Sounds.globalAmbientPrevAudioClip = randomSound.audioClip;
 			}
 		}
-		Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(20f, 40f);
+		Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MIN, FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MAX);
 	}
 
 	public static void writeBackGlobalAmbientLog(string audioSetName)
@@ -1169,7 +1166,7 @@ public class Sounds
 		// that source.
 		Sounds.play(Sounds.audioSource1, randomSound, false, false, -1f, true);
 		Sounds.globalAmbientBackPrevAudioClip = randomSound.audioClip;
-		Sounds.longGlobalAmbientAudioTime = UnityEngine.Random.Range(120f, 240f);
+		Sounds.longGlobalAmbientAudioTime = UnityEngine.Random.Range(LONG_RANDOM_SOUND_EMIT_PERIOD_MIN, LONG_RANDOM_SOUND_EMIT_PERIOD_MAX);
 	}
 
 	public static void writeBehindGlobalAmbientLog(string audioSetName)
@@ -1195,7 +1192,7 @@ public class Sounds
 	/// </summary>
 	public static void writeEnemyStateLog(string audioSetName, bool writeToCustomLog = false)
 	{
-		if (Time.realtimeSinceStartup - Sounds.lastFrequentRandomSoundPlay > 10f)
+		if (Time.realtimeSinceStartup - Sounds.lastFrequentRandomSoundPlay > RANDOM_SOUND_EMIT_PERIOD)
 		{
 			global::Sounds.Audio randomSound = Sounds.getRandomSound(string.Concat(new string[]
 			{
@@ -1280,7 +1277,7 @@ public class Sounds
 	/// Clears the clip on every source in the scene, then resets this class's state through
 	/// clear().
 	/// </summary>
-	public static void StopAllMusic()
+	public static void stopAllSources()
 	{
 		World.logger.WriteLine("Stop all audio sources.", false);
 		AudioSource[] array = UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)) as AudioSource[];

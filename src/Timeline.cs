@@ -467,16 +467,16 @@ public class Timeline : GUIBase
     {
         // The GUI scale is multiplied by zoom, so map, markers and hero all grow together during
         // the fly-in.
-        GUIBase.coef *= zoom;
+        GUIBase.screenScaleH *= zoom;
         // Path coordinates are in map pixels around the centre. Scaling by screen height over
         // MapHeight fits the 900 px map to the screen.
         float scale = Screen.height / MapHeight * zoom;
-        mapSize.x = GUIBase.coef * MapWidth;
-        mapSize.y = GUIBase.coef * MapHeight;
+        mapSize.x = GUIBase.screenScaleH * MapWidth;
+        mapSize.y = GUIBase.screenScaleH * MapHeight;
         mapPosition.x = GUIBase.halfScreenWidth - mapSize.x / 2f;
         mapPosition.y = GUIBase.halfScreenHeight - mapSize.y / 2f;
 
-        float houseScale = HouseScale * GUIBase.coef;
+        float houseScale = HouseScale * GUIBase.screenScaleH;
         float housePivotX = PivotX * houseScale;
         float housePivotY = HousePivotY * houseScale;
         for (int i = 0; i < Houses.Count; i++)
@@ -489,7 +489,7 @@ public class Timeline : GUIBase
             Houses[i] = point;
         }
 
-        float eyeScale = EyeScale * GUIBase.coef;
+        float eyeScale = EyeScale * GUIBase.screenScaleH;
         float eyePivotX = PivotX * eyeScale;
         float eyePivotY = EyePivotY * eyeScale;
         for (int i = 0; i < Eyes.Count; i++)
@@ -501,7 +501,7 @@ public class Timeline : GUIBase
             Eyes[i] = point;
         }
 
-        float heroScale = HeroScale * GUIBase.coef;
+        float heroScale = HeroScale * GUIBase.screenScaleH;
         float heroPivotX = PivotX * heroScale;
         float heroPivotY = HeroPivotY * heroScale;
         heroDrawSize.x = heroSize.x * heroScale;
@@ -520,8 +520,8 @@ public class Timeline : GUIBase
             spinCenterScreen = new Vector2(spinCenter.x * scale + GUIBase.halfScreenWidth, spinCenter.y * scale + GUIBase.halfScreenHeight);
             // In spin mode the hero circles spinCenter at radius HeroOffset in GUI scale. Degrees
             // are turned to radians for Cos and Sin.
-            heroPivot.x = spinCenterScreen.x + HeroOffset * GUIBase.coef * Mathf.Cos(spinAngle * Mathf.Deg2Rad);
-            heroPivot.y = spinCenterScreen.y + HeroOffset * GUIBase.coef * Mathf.Sin(spinAngle * Mathf.Deg2Rad);
+            heroPivot.x = spinCenterScreen.x + HeroOffset * GUIBase.screenScaleH * Mathf.Cos(spinAngle * Mathf.Deg2Rad);
+            heroPivot.y = spinCenterScreen.y + HeroOffset * GUIBase.screenScaleH * Mathf.Sin(spinAngle * Mathf.Deg2Rad);
         }
         heroDrawPosition = new Vector2(heroPivot.x - heroPivotX, heroPivot.y - heroPivotY);
     }

@@ -49,7 +49,7 @@ public class Tutorial {
             }
             // Height scales from a 900-pixel reference screen and width keeps the aspect ratio;
             // 128x256 on a 1080-high screen gives 153.6x307.2.
-            float _height = initSize.y * Screen.height / 900f;
+            float _height = initSize.y * Screen.height / _actualHeight;
             float _width = _height * initSize.x / initSize.y;
             size = new Vector2(_width, _height);
         }
@@ -92,7 +92,7 @@ public class Tutorial {
         }
     }
 
-    public static void ProcessAll() {
+    public static void setHiden() {
         tut = TutorialTypes.NONE;
     }
 
@@ -108,7 +108,7 @@ public class Tutorial {
         }
     }
 
-    public static void CheckIfLastSceneFinished() {
+    public static void setTutorial() {
         // Runs only on a change, so the timed event starts once per hint and closing a hint clears
         // the current scene's HUD hint once.
         if (lastTut != tut) {

@@ -870,7 +870,7 @@ public class Console : MonoBehaviour
 				{
 					if(House.Models.ContainsKey("leaves_branches_ball_big"))
 					{
-						PoltergeistCommon.PoltergeistTask("leaves_branches_ball_big");
+						PoltergeistCommon.CreateBallPoltergeist("leaves_branches_ball_big");
 					}
 					else
 					{
@@ -891,7 +891,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("leaves_branches_ball_big"))
 							{
-								PoltergeistCommon.PoltergeistTask("leaves_branches_ball_big");
+								PoltergeistCommon.CreateBallPoltergeist("leaves_branches_ball_big");
 							}
 							else
 							{
@@ -902,7 +902,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("leaves_branches_ball_small"))
 							{
-								PoltergeistCommon.PoltergeistTask("leaves_branches_ball_small");
+								PoltergeistCommon.CreateBallPoltergeist("leaves_branches_ball_small");
 							}
 							else
 							{
@@ -913,7 +913,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("box_man"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("box_man");
+								PoltergeistCommon.CreateStaticPoltergeist("box_man");
 							}
 							else
 							{
@@ -924,7 +924,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("hive"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("hive");
+								PoltergeistCommon.CreateStaticPoltergeist("hive");
 							}
 							else
 							{
@@ -935,7 +935,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("leaves_face"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("leaves_face");
+								PoltergeistCommon.CreateStaticPoltergeist("leaves_face");
 							}
 							else
 							{
@@ -946,7 +946,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("leaves_man_1"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("leaves_man_1");
+								PoltergeistCommon.CreateStaticPoltergeist("leaves_man_1");
 							}
 							else
 							{
@@ -957,7 +957,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("leaves_man_2"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("leaves_man_2");
+								PoltergeistCommon.CreateStaticPoltergeist("leaves_man_2");
 							}
 							else
 							{
@@ -968,7 +968,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("leaves_man_3"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("leaves_man_3");
+								PoltergeistCommon.CreateStaticPoltergeist("leaves_man_3");
 							}
 							else
 							{
@@ -979,7 +979,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("leaves_man_4"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("leaves_man_4");
+								PoltergeistCommon.CreateStaticPoltergeist("leaves_man_4");
 							}
 							else
 							{
@@ -990,7 +990,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("leaves_man_5"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("leaves_man_5");
+								PoltergeistCommon.CreateStaticPoltergeist("leaves_man_5");
 							}
 							else
 							{
@@ -1001,7 +1001,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("masks"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("masks");
+								PoltergeistCommon.CreateStaticPoltergeist("masks");
 							}
 							else
 							{
@@ -1012,7 +1012,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("sack_man"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("sack_man");
+								PoltergeistCommon.CreateStaticPoltergeist("sack_man");
 							}
 							else
 							{
@@ -1023,7 +1023,7 @@ public class Console : MonoBehaviour
 					{
 							if(House.Models.ContainsKey("spider_ptg"))
 							{
-								PoltergeistCommon.DynamicPoltergeist("spider_ptg");
+								PoltergeistCommon.CreateStaticPoltergeist("spider_ptg");
 							}
 							else
 							{

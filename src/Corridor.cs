@@ -204,9 +204,9 @@ public class Corridor
         PoltergeistBase.checkTime = poltergeistHeroMovementCheckTime;
         PoltergeistBase.disappearTimeMax = poltergeistHeroFadeTime;
         PoltergeistBase.sleepTime = poltergeistSleepTime;
-        PoltergeistBase.watchTime = poltergeistSanityDamage;
-        PoltergeistStatic.alf = poltergeistFadeTime;
-        PoltergeistStatic.alg = poltergeistLifeTime;
+        PoltergeistBase.sanityDamage = poltergeistSanityDamage;
+        PoltergeistStatic.defaultFadeTime = poltergeistFadeTime;
+        PoltergeistStatic.lifeTime = poltergeistLifeTime;
         Corridor.poltergeists = new List<CorridorPoltergeist>();
         if (World.gameVariables["box_man"] <= House.dreamNumber)
           Corridor.poltergeists.Add(new CorridorPoltergeist("BoxMan/pugalka_yashik", "box_man", 0.8f));
@@ -720,7 +720,7 @@ public class Corridor
         if (!(this.item.instance == null))
           return;
         CorridorPoltergeist poltergeist = Corridor.poltergeists[this.item.poltergeistIndex];
-        GameObject instance = UnityEngine.Object.Instantiate(poltergeist.original, new Vector3(this.position, 0.0f, PoltergeistBase.rareLightningDistance), World.identity) as GameObject;
+        GameObject instance = UnityEngine.Object.Instantiate(poltergeist.original, new Vector3(this.position, 0.0f, PoltergeistBase.spawnZ), World.identity) as GameObject;
         instance.SetActive(true);
         instance.name = level.ToString(World.invariantCultureInfo) + "_" + Corridor.poltergeists[this.item.poltergeistIndex].key;
         this.item = new Corridor.CorridorObject(instance, this.item.poltergeistIndex, level);
@@ -757,8 +757,8 @@ public class Corridor
         this.poltergeistIndex = poltergeistIndex;
         this.instance.transform.parent = Corridor.levels[level].firstTransform.parent;
         this.poltergeist = this.instance.AddComponent<PoltergeistStatic>();
-        this.poltergeist.ࢲ = Corridor.poltergeists[poltergeistIndex].radius;
-        this.poltergeist.ࡓ = level;
+        this.poltergeist.radius = Corridor.poltergeists[poltergeistIndex].radius;
+        this.poltergeist.level = level;
         this.poltergeist.FadeTo(Visibility.Layers.LAYER_WORLD, 1f, 1f);
         this.selection = null;
         this.selectionVisibility = null;

@@ -134,7 +134,7 @@ public class Dashenka : Personage
   private void Awake()
   {
     //Assign components
-    Heroes_Body = base.transform;
+    transformBase = base.transform;
     Renderer = GetComponent<Renderer>();
     
     Renderer.castShadows = false;
@@ -226,7 +226,7 @@ public class Dashenka : Personage
     YPos = House.Rooms[CurrentLocationID].ࣆ * 2.5f;
     ZPos = Dashenka.DISTANCE;
 
-    Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+    transformBase.position = new Vector3(XPos, YPos, ZPos);
     gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
 
     if (World.debugMode)

@@ -95,7 +95,7 @@ public class EnemyBase : Personage
 
 	private void Awake()
 	{
-		Heroes_Body = transform;
+		transformBase = transform;
 		enemyAudio = gameObject.AddComponent<AudioSource>();
 	}
 
@@ -222,7 +222,7 @@ public class EnemyBase : Personage
 	/// EnemyCommon.OnPause passes true when the game pauses; the enemy stands still until time
 	/// runs again.
 	/// </summary>
-	public void Activate(bool pause)
+	public void Pause(bool pause)
 	{
 		paused = pause;
 	}
@@ -718,7 +718,7 @@ public class EnemyBase : Personage
 			}
 			Room room = House.Rooms[point.roomID];
 			float dx = room.WorldPositionX + point.localX - XPos;
-			float dy = room.ࣆ * 2.5f - YPos;
+			float dy = room.ࣆ * HouseBuilder.FloorHeight - YPos;
 			float length = Mathf.Sqrt(dx * dx + dy * dy);
 			if (dx != 0f)
 			{
@@ -821,7 +821,7 @@ public class EnemyBase : Personage
 			else
 			{
 				EnterRoom(next);
-				YPos = House.Rooms[next].ࣆ * 2.5f;
+				YPos = House.Rooms[next].ࣆ * HouseBuilder.FloorHeight;
 			}
 		}
 	}
@@ -830,7 +830,7 @@ public class EnemyBase : Personage
 	{
 		Room room = House.Rooms[CurrentLocationID];
 		string key = "footprints_" + (onCeiling ? "ceiling" : "floor") + "_" + (bigPrints ? "big" : "small");
-		float y = onCeiling ? (room.ࣆ + 1) * 2.5f : room.ࣆ * 2.5f;
+		float y = onCeiling ? (room.ࣆ + 1) * HouseBuilder.FloorHeight : room.ࣆ * HouseBuilder.FloorHeight;
 		GameObject print = UnityEngine.Object.Instantiate(House.Models[key], new Vector3(XPos, y, ZPos), transform.rotation) as GameObject;
 		print.transform.parent = transform.parent;
 		print.transform.localScale = new Vector3(Direction, 1f, leftFoot ? 1f : -1f);

@@ -28,7 +28,7 @@ public class EnemyCommon
         {
             // Every spawned enemy sits at the room's height times 2.5 on the vertical axis.
             // Enemies turned 180 degrees about Y face the camera side.
-            gameObject = UnityEngine.Object.Instantiate(House.Models["invalid"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["invalid"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             // The suffix is the list count before the Add, so names stay unique only while no
             // entry is removed from enemies.
             gameObject.name = "invalid_" + enemies.Count;
@@ -42,7 +42,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.GHOST)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.Models["ghost"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["ghost"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             gameObject.name = "ghost_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -56,7 +56,7 @@ public class EnemyCommon
         {
             // The spider is created unrotated and then given the 180-degree turn as a local
             // rotation. Parenting under root afterwards keeps its world pose.
-            gameObject = UnityEngine.Object.Instantiate(House.Models["spider"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), World.identity) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["spider"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), World.identity) as GameObject;
             gameObject.transform.localRotation = Quaternion.AngleAxis(180, new Vector3(0, 1, 0));
             gameObject.name = "spider_" + enemies.Count;
             gameObject.transform.parent = root;
@@ -69,7 +69,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.CANDLES)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.Models["candles"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["candles"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             gameObject.name = "candles_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -81,7 +81,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.TWIN)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.Models["twin"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["twin"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             // The twin's name is finished after SetParams, because isEvil is only known once the
             // parameters have been applied.
             gameObject.name = "twin_";
@@ -98,7 +98,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.BED)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.Models["bed"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.55f), World.identity) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["bed"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), World.identity) as GameObject;
             gameObject.name = "bed_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -130,7 +130,7 @@ public class EnemyCommon
             }
 
             var transform = gameObject.transform;
-            transform.position = new Vector3(x, House.Rooms[_houseIndex].ࣆ * 2.5f, 1.5f);
+            transform.position = new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.5f);
             transform.parent = root;
 
             var foot = gameObject.AddComponent<EnemyBase>();
@@ -187,7 +187,7 @@ public class EnemyCommon
     /// Returns the list index of the first enemy found in any room of the same house as houseIndex,
     /// or -1 if there is none.
     /// </summary>
-    public static int GetGhostEnemyIDByRoomID(int houseIndex)
+    public static int GetIndexByHouse(int houseIndex)
     {
         var list = House.Rooms[houseIndex].GetConnectedRooms(true, false);
         foreach (var id in list)
@@ -261,7 +261,7 @@ public class EnemyCommon
     {
         for (int i = 0; i < enemies.Count; i++)
         {
-            enemies[i].Activate(true);
+            enemies[i].Pause(true);
         }
     }
 
@@ -289,9 +289,9 @@ public class EnemyCommon
             // StopFearEye restores it.
             chaseObj.aij(Visibility.Layers.LAYER_AI, 0.0f);
 
-            fearEyeGO = UnityEngine.Object.Instantiate(House.Models["fear_eye"], new Vector3(0f, 0f, cameraEnemyZ), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
-            cameraEnemy = fearEyeGO.transform;
-            cameraEnemy.parent = root;
+            fearEyeGO = UnityEngine.Object.Instantiate(House.Models["fear_eye"], new Vector3(0f, 0f, fearEyeZ), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            fearEyeTransform = fearEyeGO.transform;
+            fearEyeTransform.parent = root;
 
             fearEyeVisibility = fearEyeGO.AddComponent<Visibility>();
             fearEyeVisibility.Renderer = fearEyeGO.renderer;
@@ -313,7 +313,7 @@ public class EnemyCommon
             light.intensity = 0.0f;
             light.shadows = LightShadows.Hard;
             light.shadowStrength = 0.7f;
-            lightGO.transform.parent = cameraEnemy;
+            lightGO.transform.parent = fearEyeTransform;
             lightGO.transform.localPosition = new Vector3(0f, 0.3f, -1.5f);
 
             fearEyeLF = lightGO.AddComponent<LightFade>();
@@ -350,7 +350,7 @@ public class EnemyCommon
     /// <summary>
     /// The hero hides from the enemy that searches the room: its fear eye stops.
     /// </summary>
-    public static void DestroyHUDAttantionSign(EnemyBase enemy)
+    public static void StopFearEyeOf(EnemyBase enemy)
     {
         if (chaseObj == enemy) StopFearEye();
     }
@@ -358,10 +358,10 @@ public class EnemyCommon
     public static GameObject fearEyeGO;
     public static int enemyTypesLen = Enum.GetNames(typeof(EnemyTypes)).Length;
     public static Personage chaseObj;
-    public static Transform cameraEnemy;
+    public static Transform fearEyeTransform;
     private static Visibility fearEyeVisibility;
     private static LightFade fearEyeLF;
-    public static float cameraEnemyZ = -0.05f;
+    public static float fearEyeZ = -0.05f;
     public static Transform root;
     public static Dictionary<string, EnemyTypes> enemyTypes;
     public static Dictionary<int, float> probability;

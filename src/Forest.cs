@@ -619,9 +619,9 @@ public class Forest
 			PoltergeistBase.checkTime = POLTERGEIST_HERO_MOVEMENT_CHECK_TIME;
 			PoltergeistBase.disappearTimeMax = POLTERGEIST_HERO_FADE_TIME;
 			PoltergeistBase.sleepTime = POLTERGEIST_SLEEP_TIME;
-			PoltergeistBase.watchTime = POLTERGEIST_SANITY_DAMAGE;
-			PoltergeistStatic.alf = POLTERGEIST_DEFAULT_FADE_TIME;
-			PoltergeistStatic.alg = POLTERGEIST_LIFE_TIME;
+			PoltergeistBase.sanityDamage = POLTERGEIST_SANITY_DAMAGE;
+			PoltergeistStatic.defaultFadeTime = POLTERGEIST_DEFAULT_FADE_TIME;
+			PoltergeistStatic.lifeTime = POLTERGEIST_LIFE_TIME;
 			
 			//Create list
 			POLTERGEISTS_SET = new List<ForestPoltergeist>();
@@ -2617,8 +2617,8 @@ public class Forest
 			OBJECT_DEPTH = LAYERS_DICTIONARY[port][0].LALTITUDE;
 			VISIBILITY = null;
 			POLTERGEIST_CONTROLLER = OBJECT.AddComponent<PoltergeistStatic>();
-			POLTERGEIST_CONTROLLER.ࢲ = POLTERGEISTS_SET[poltergeist_id].POLTERGEIST_WIDTH;
-			POLTERGEIST_CONTROLLER.ࡓ = port;
+			POLTERGEIST_CONTROLLER.radius = POLTERGEISTS_SET[poltergeist_id].POLTERGEIST_WIDTH;
+			POLTERGEIST_CONTROLLER.level = port;
 			int left_position = ACTIVE_LAYER - 1;
 			int alt_left_position = ACTIVE_LAYER - 2;
 			if (left_position < 1)

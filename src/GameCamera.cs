@@ -647,8 +647,8 @@ public class GameCamera : MonoBehaviour
                     CloseUpFocus(randomMoveTarget, 1, -1);
             }
         }
-        if (EnemyCommon.cameraEnemy != null)
-            EnemyCommon.cameraEnemy.position = new Vector3(posX, posY, EnemyCommon.cameraEnemyZ);
+        if (EnemyCommon.fearEyeTransform != null)
+            EnemyCommon.fearEyeTransform.position = new Vector3(posX, posY, EnemyCommon.fearEyeZ);
     }
 
     private void OnWait()
@@ -808,8 +808,8 @@ public class GameCamera : MonoBehaviour
                     RandomMovement(movementRandomizerIndex);
             }
         }
-        if (EnemyCommon.cameraEnemy != null)
-            EnemyCommon.cameraEnemy.position = new Vector3(posX, posY, EnemyCommon.cameraEnemyZ);
+        if (EnemyCommon.fearEyeTransform != null)
+            EnemyCommon.fearEyeTransform.position = new Vector3(posX, posY, EnemyCommon.fearEyeZ);
     }
 
     private void FollowTarget()
@@ -835,8 +835,8 @@ public class GameCamera : MonoBehaviour
         {
             isCloseUp = false;
         }
-        if (EnemyCommon.cameraEnemy != null)
-            EnemyCommon.cameraEnemy.position = new Vector3(posX, posY, EnemyCommon.cameraEnemyZ);
+        if (EnemyCommon.fearEyeTransform != null)
+            EnemyCommon.fearEyeTransform.position = new Vector3(posX, posY, EnemyCommon.fearEyeZ);
     }
 
     public void SwitchOnFlash(int wantedRoom, int thunderOrder, bool shouldMove)

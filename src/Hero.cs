@@ -212,10 +212,10 @@ public class Hero : Personage
 			Audio = gameObject.AddComponent<AudioSource>();
 			HideZPos = 1.6500001f;
 			
-			Heroes_Body = transform;
-			Graphics = Heroes_Body.FindChild("hero").gameObject;
+			transformBase = transform;
+			Graphics = transformBase.FindChild("hero").gameObject;
 			Renderer = Graphics.renderer;
-			Transform p_stick_point_up = Heroes_Body.Find("hero_bone02/hero_bone03/hero_bone09/hero_bone10/hero_bone11");
+			Transform p_stick_point_up = transformBase.Find("hero_bone02/hero_bone03/hero_bone09/hero_bone10/hero_bone11");
 			HandLightPoint = p_stick_point_up.Find("hero_light_point");
 			GameObject heroLightObject = new GameObject("Hero Light");
 			TweenLightObject = heroLightObject.transform;
@@ -377,13 +377,13 @@ public class Hero : Personage
 			
 			// Any leftover wake-up, hide or repair object from a previous run is removed before a
 			// new one may be created.
-			Destroy(WakeUpObject);
+			Destroy(heroObject);
 			
 			if (!World.IsTutorial)
 			{
-				WakeUpObject = new GameObject("HeroWakeUp");
-				WakeUpObject.name = "HeroWakeUp";
-				HeroWakeUp heroWakeUp = WakeUpObject.AddComponent<HeroWakeUp>();
+				heroObject = new GameObject("HeroWakeUp");
+				heroObject.name = "HeroWakeUp";
+				HeroWakeUp heroWakeUp = heroObject.AddComponent<HeroWakeUp>();
 				heroWakeUp.hero = this;
 				heroWakeUp.LayerId = Graphics.layer;
 				heroWakeUp.position = new Vector3(House.Rooms[CurrentLocationID].WorldPositionX, House.Rooms[CurrentLocationID].ࣆ * 2.5f, 0f);
@@ -458,8 +458,8 @@ public class Hero : Personage
 			State = States.NORMAL;
 		}
 		
-		Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
-		Heroes_Body.localScale = new Vector3(Direction, 1f, 1f);
+		transformBase.position = new Vector3(XPos, YPos, ZPos);
+		transformBase.localScale = new Vector3(Direction, 1f, 1f);
 		
 		// Offset x on material 1 selects the face frame: 0 is neutral, 0.125 talking, 0.25
 		// stressed talking and 0.75 waiting. It is only written when it differs, so the material
@@ -799,7 +799,7 @@ public class Hero : Personage
 
 					XPos = newXPos;
 					
-					Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+					transformBase.position = new Vector3(XPos, YPos, ZPos);
 					
 					// The hero walks at full speed in lit rooms, with the lantern, and outside the
 					// house. Otherwise it crawls, at a rate set by the hand light.
@@ -894,7 +894,7 @@ public class Hero : Personage
 			AdjustedYPrevious = TweenLightObject.position.y;
 			AdjustedZPrevious = TweenLightObject.position.z;
 			
-			Heroes_Body.localScale = new Vector3(Direction, 1f, 1f);
+			transformBase.localScale = new Vector3(Direction, 1f, 1f);
 			
 			IsRepositionNeeded = true;
 		}
@@ -931,9 +931,9 @@ public class Hero : Personage
 				}
 			}
 			
-			// WakeUpObject is also used for the hide, repair and door effects. While any of those
+			// heroObject is also used for the hide, repair and door effects. While any of those
 			// exist, the reach checks are skipped.
-			if (WakeUpObject == null) // Ignore actions until hero wakes up.
+			if (heroObject == null) // Ignore actions until hero wakes up.
 			{
 				if (House.Rooms[CurrentLocationID].clock.clock_instance != null && ClockWindUp == null)
 				{
@@ -1515,18 +1515,18 @@ public class Hero : Personage
 		// while progress remains.
 		IsRepairing = !RoomLight.RepairLightThatIsBroken(CurrentLocationID, dt);
 			
-		if (IsRepairing == true && WakeUpObject == null)
+		if (IsRepairing == true && heroObject == null)
 		{
 			House.hud.ResetOffsetPos();
 			House.hud.sandClockMaterial.SetFloat("_Threshold", 0f);
 			
-			CreatePrimaryLight("hero_repair", "hero_light", Graphics, 1f);
+			CreateHero("hero_repair", "hero_light", Graphics, 1f);
 			
 			House.Rooms[CurrentLocationID].HighlightInteriorObject(ClockObjectName, false, false);
 		}
-		else if (IsRepairing == false && WakeUpObject != null)
+		else if (IsRepairing == false && heroObject != null)
 		{
-			Destroy(WakeUpObject);
+			Destroy(heroObject);
 			aij(Visibility.Layers.LAYER_AI, 1f);
 		}
 	}
@@ -1550,18 +1550,18 @@ public class Hero : Personage
 		
 		IsDoorButtonHeld = true;
 		
-		if (CurrentDoorID != -1 && WakeUpObject == null)
+		if (CurrentDoorID != -1 && heroObject == null)
 		{
 			House.hud.ResetOffsetPos();
 			House.hud.sandClockMaterial.SetFloat("_Threshold", 0f);
 
-			CreatePrimaryLight("hero_open_door", "hero_door", Graphics, 1f);
+			CreateHero("hero_open_door", "hero_door", Graphics, 1f);
 			
 			House.Rooms[CurrentLocationID].HighlightInteriorObject(ClockObjectName, false, false);
 		}
-		else if (CurrentDoorID == -1 && WakeUpObject != null)
+		else if (CurrentDoorID == -1 && heroObject != null)
 		{
-			Destroy(WakeUpObject);
+			Destroy(heroObject);
 			aij(Visibility.Layers.LAYER_AI, 1f);
 		}
 	}
@@ -1573,7 +1573,7 @@ public class Hero : Personage
 	public void RepairedLight() // Executed when player releases the repair light button.
 	{
 		// Remove the game object
-		Destroy(WakeUpObject);
+		Destroy(heroObject);
 		
 		aij(Visibility.Layers.LAYER_AI, 1f);
 
@@ -1602,7 +1602,7 @@ public class Hero : Personage
 	public void CancelOpeningDoor(bool wasClosing)
 	{
 		// Remove the game object
-		Destroy(WakeUpObject);
+		Destroy(heroObject);
 		aij(Visibility.Layers.LAYER_AI, 1f);
 		
 		CurrentDoorID = -1;
@@ -1709,7 +1709,7 @@ public class Hero : Personage
 			
 			ZPos = 0.5f;
 			
-			Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+			transformBase.position = new Vector3(XPos, YPos, ZPos);
 			
 			// Going down, the room switch happens before the climb. Going up, it happens in
 			// YStairsClimbing once the top is reached. CurrentLocationID is therefore always the
@@ -1727,7 +1727,7 @@ public class Hero : Personage
 		{
 			XPos = LadderStartX + (ScaleThreeshold - LadderStartX) * t;
 			ZPos = StartZPos + (0.5f - StartZPos) * t;
-			Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+			transformBase.position = new Vector3(XPos, YPos, ZPos);
 		}
 	}
 	
@@ -1781,7 +1781,7 @@ public class Hero : Personage
 		if (time >= 1f) // Action end.
 		{
 			YPos = YClimbDest;
-			Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+			transformBase.position = new Vector3(XPos, YPos, ZPos);
 			
 			MoveFromLadder();
 			
@@ -1793,7 +1793,7 @@ public class Hero : Personage
 		else
 		{
 			YPos = YClimbStart + (YClimbDest - YClimbStart) * time;
-			Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+			transformBase.position = new Vector3(XPos, YPos, ZPos);
 		}
 		
 		Vector2 dpad = GetHorizontalVerticalMovementVectors();
@@ -1873,7 +1873,7 @@ public class Hero : Personage
 		{
 			ZPos = Z_Pos_Back;
 			
-			Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+			transformBase.position = new Vector3(XPos, YPos, ZPos);
 			
 			AnimatePosition();
 			SetLightSourceCurrentFloorMask(CurrentLocationID);
@@ -1882,7 +1882,7 @@ public class Hero : Personage
 		else
 		{
 			ZPos = StartZPos + (Z_Pos_Back - StartZPos) * t;
-			Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+			transformBase.position = new Vector3(XPos, YPos, ZPos);
 		}
 		
 		Vector2 dpad = GetHorizontalVerticalMovementVectors();
@@ -2139,8 +2139,8 @@ public class Hero : Personage
 		YPos = House.Rooms[roomID].ࣆ * 2.5f + GroundOffset;
 		ZPos = Z_Pos_Back;
 		
-		Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
-		Heroes_Body.localScale = new Vector3(Direction, 1f, 1f);
+		transformBase.position = new Vector3(XPos, YPos, ZPos);
+		transformBase.localScale = new Vector3(Direction, 1f, 1f);
 		
 		MoveToReceiverRoom(roomID);
 
@@ -2193,11 +2193,11 @@ public class Hero : Personage
 			pose = HeroHide.PoseTypes.SIT;
 		}
 		
-		WakeUpObject = Instantiate(House.Models[hideEffectName], new Vector3(XPos, YPos + 0.15f, HideEffectZPos), quat) as GameObject;
-		WakeUpObject.transform.localScale = Heroes_Body.localScale;
-		WakeUpObject.name = "HeroHide";
+		heroObject = Instantiate(House.Models[hideEffectName], new Vector3(XPos, YPos + 0.15f, HideEffectZPos), quat) as GameObject;
+		heroObject.transform.localScale = transformBase.localScale;
+		heroObject.name = "HeroHide";
 		
-		Hide = WakeUpObject.AddComponent<HeroHide>();
+		Hide = heroObject.AddComponent<HeroHide>();
 		Hide.LayerId = Graphics.layer;
 		Hide.PoseType = pose;
 		
@@ -2225,12 +2225,12 @@ public class Hero : Personage
 			if (t >= 1f)
 			{
 				ZPos = HideZPos;
-				Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+				transformBase.position = new Vector3(XPos, YPos, ZPos);
 			}
 			else
 			{
 				ZPos = HideStartZPos + (HideZPos - HideStartZPos) * t;
-				Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+				transformBase.position = new Vector3(XPos, YPos, ZPos);
 			}
 		}
 		else
@@ -2248,12 +2248,12 @@ public class Hero : Personage
 			Sounds.play(Sounds.auraAudioSource, Sounds.BackgroundFadeSound, true, true, -1f, true);
 		}
 		
-		int enemyListID = EnemyCommon.GetGhostEnemyIDByRoomID(CurrentLocationID);
+		int enemyListID = EnemyCommon.GetIndexByHouse(CurrentLocationID);
 		if (enemyListID != -1)
 		{
 			if (EnemyCommon.enemies[enemyListID].WasCheckingAnimCreated == true)
 			{
-				EnemyCommon.DestroyHUDAttantionSign(EnemyCommon.enemies[enemyListID]);
+				EnemyCommon.StopFearEyeOf(EnemyCommon.enemies[enemyListID]);
 			}
 		}
 		else if (PortalCommon.CountPortals() > 0 && Random.value <= 0.08f)
@@ -2319,13 +2319,13 @@ public class Hero : Personage
 			{
 				ZPos = Z_Pos_Back;
 				
-				Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+				transformBase.position = new Vector3(XPos, YPos, ZPos);
 			}
 			else
 			{
 				ZPos = HideStartZPos + (Z_Pos_Back - HideStartZPos) * t;
 				
-				Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+				transformBase.position = new Vector3(XPos, YPos, ZPos);
 			}
 		}
 		else
@@ -2346,7 +2346,7 @@ public class Hero : Personage
 
 			IsHiding = false;
 			
-			int enemyListID = EnemyCommon.GetGhostEnemyIDByRoomID(CurrentLocationID);
+			int enemyListID = EnemyCommon.GetIndexByHouse(CurrentLocationID);
 			if (enemyListID != -1 && EnemyCommon.enemies[enemyListID].WasCheckingAnimCreated == true)
 			{
 				EnemyCommon.enemies[enemyListID].NeedToTriggerCheckWarning = true;
@@ -2614,11 +2614,11 @@ public class Hero : Personage
 			YPos = Twin.YPos;
 			ZPos = Twin.ZPos;
 
-			Heroes_Body.position = Twin.transform.position;
+			transformBase.position = Twin.transform.position;
 			
 			Direction = Twin.Direction; // Change the direction.
 			
-			Heroes_Body.localScale = new Vector3(Direction, 1f, 1f);
+			transformBase.localScale = new Vector3(Direction, 1f, 1f);
 			
 			MoveToReceiverRoom(Twin.CurrentLocationID);
 			
@@ -2665,7 +2665,7 @@ public class Hero : Personage
 	/// </summary>
 	private void CheckIfLightIsStartedToShow()
 	{
-		if (WakeUpObject == null) // Ignore actions until hero wakes up.
+		if (heroObject == null) // Ignore actions until hero wakes up.
 		{
 			if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON)
 			{
@@ -2795,7 +2795,7 @@ public class Hero : Personage
 					Sounds.changeAuraVolume(0f, new Sounds.Audio(), 3f);
 				}
 			}
-			else if (PortalCommon.FindNearbyPortal(CurrentLocationID) != -1 || EnemyCommon.GetGhostEnemyIDByRoomID(CurrentLocationID) != -1 || EnemyCommon.GetIndexById(CurrentLocationID) != -1)
+			else if (PortalCommon.FindNearbyPortal(CurrentLocationID) != -1 || EnemyCommon.GetIndexByHouse(CurrentLocationID) != -1 || EnemyCommon.GetIndexById(CurrentLocationID) != -1)
 			{
 				if (Sounds.endGlobalAmbientAudioVolume != 0f)
 				{
@@ -2982,14 +2982,14 @@ public class Hero : Personage
 		if (time >= 1f)
 		{
 			XPos = ExitDestX;
-			Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+			transformBase.position = new Vector3(XPos, YPos, ZPos);
 			
 			AnimatePosition();
 		}
 		else
 		{
 			XPos = LastX + (ExitDestX - LastX) * time;
-			Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+			transformBase.position = new Vector3(XPos, YPos, ZPos);
 		}
 	}
 	
@@ -2998,6 +2998,6 @@ public class Hero : Personage
 	/// </summary>
 	private void OnDestroy()
 	{
-		Destroy(WakeUpObject);
+		Destroy(heroObject);
 	}
 }

@@ -44,11 +44,11 @@ public class HeroHide : Visibility
 	// Use this for initialization
 	void Start()
 	{
-		Heroes_Body = gameObject.transform;
+		transformBase = gameObject.transform;
 		
-		XPos = Heroes_Body.position.x;
-		YPos = Heroes_Body.position.y;
-		ZPos = Heroes_Body.position.z;
+		XPos = transformBase.position.x;
+		YPos = transformBase.position.y;
+		ZPos = transformBase.position.z;
 		
 		if (PoseType == PoseTypes.STAND) {
 			Renderer = gameObject.renderer;
@@ -99,10 +99,10 @@ public class HeroHide : Visibility
 			float t = (elevatorTimer - disappearTimer) / elevatorTimer;
 			if (t >= 1.0f) {
 				YPos = endHeroY;
-				Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+				transformBase.position = new Vector3(XPos, YPos, ZPos);
 			} else {
 				YPos = startHeroY + (endHeroY - startHeroY) * t;
-				Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+				transformBase.position = new Vector3(XPos, YPos, ZPos);
 			}
 		} else {	
 			state = States.STABLE;

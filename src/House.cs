@@ -276,11 +276,11 @@ public class House
 			}
 			else if(extraSettingsTypes[s] == "poltergeists_start_time")
 			{
-				PoltergeistCommon.akn = System.Convert.ToSingle(extraSettingsTypes[s+1], World.invariantCultureInfo);
+				PoltergeistCommon.poltergeistsStartTime = System.Convert.ToSingle(extraSettingsTypes[s+1], World.invariantCultureInfo);
 			}
 			else if(extraSettingsTypes[s] == "poltergeists_interval")
 			{
-				PoltergeistCommon.ako = System.Convert.ToSingle(extraSettingsTypes[s+1], World.invariantCultureInfo);
+				PoltergeistCommon.poltergeistsInterval = System.Convert.ToSingle(extraSettingsTypes[s+1], World.invariantCultureInfo);
 			}
 			else if(extraSettingsTypes[s] == "animated_poltergeist_probability_after_play")
 			{
@@ -305,7 +305,7 @@ public class House
 			}
 		}
 
-		PoltergeistCommon.SetPoltergeistImages(imagesVariables);
+		PoltergeistCommon.SetProbabilities(imagesVariables);
 	}
 
 	public static void ChangeEnvironment(string name)
@@ -485,8 +485,8 @@ public class House
 			}
 
 			levelVariables = new Dictionary<string, string>();
-			PoltergeistCommon.akj = new Dictionary<string, string>();
-			PoltergeistCommon.ࡦ = new Dictionary<string, PoltergeistCommon.Poltergeist>();
+			PoltergeistCommon.probabilities = new Dictionary<string, string>();
+			PoltergeistCommon.schedule = new Dictionary<string, PoltergeistCommon.Poltergeist>();
 
 			// Defaults are applied first and then overwritten by values for this level, so the
 			// per-level files only need the keys that differ.
@@ -572,7 +572,7 @@ public class House
 				// settings for ball poltergeist
 				if(poltergeists_v.TryGetValue("ball_poltergeist_distance_from_hero", out testVar))
 				{
-					PoltergeistBall.rollSpeedXMin = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
+					PoltergeistBall.distanceFromHero = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				if(poltergeists_v.TryGetValue("ball_poltergeist_default_fade_time", out testVar))
@@ -593,17 +593,17 @@ public class House
 				// settings for static poltergeist
 				if(poltergeists_v.TryGetValue("static_poltergeist_distance_from_hero", out testVar))
 				{
-					PoltergeistStatic.ale = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
+					PoltergeistStatic.distanceFromHero = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				if(poltergeists_v.TryGetValue("static_poltergeist_default_fade_time", out testVar))
 				{
-					PoltergeistStatic.alf = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
+					PoltergeistStatic.defaultFadeTime = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 				
 				if(poltergeists_v.TryGetValue("static_poltergeist_life_time", out testVar))
 				{
-					PoltergeistStatic.alg = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
+					PoltergeistStatic.lifeTime = System.Convert.ToSingle(testVar, World.invariantCultureInfo);
 				}
 			}
 		}
@@ -884,16 +884,16 @@ public class House
 			PoltergeistCommon.animatedPoltergeistWasCreated = false;
 			PoltergeistCommon.animatedPoltergeistCount = 0;
 			PoltergeistCommon.animatedPoltergeistStartTime = PoltergeistCommon.animatedPoltergeistEndTime = -1000f;
-			PoltergeistCommon.ࢮ = float.MaxValue;
+			PoltergeistCommon.nearestPortalTime = float.MaxValue;
 
 			// create poltergeists parent
 			GameObject poltergeistsParent = new GameObject("Poltergeists");
-			PoltergeistCommon.akm = poltergeistsParent.transform;
-			PoltergeistCommon.akm.parent = tEnvironment;
-			PoltergeistCommon.akk = new List<PoltergeistBase>();
+			PoltergeistCommon.poltergeistsParent = poltergeistsParent.transform;
+			PoltergeistCommon.poltergeistsParent.parent = tEnvironment;
+			PoltergeistCommon.poltergeists = new List<PoltergeistBase>();
 			
-			PoltergeistCommon.akp = -1;
-			PoltergeistCommon.akq = 0f;
+			PoltergeistCommon.brokenLightRoom = -1;
+			PoltergeistCommon.lastOccurrenceTime = 0f;
 
 			// corridor and enemies move settings
 			float levelProcess = (dreamNumber-1) * 1f / Corridor.portalToCorridorProbabilityCount;
@@ -1391,19 +1391,19 @@ public class House
 			}
 		}
 
-		for (int i=0; i<PoltergeistCommon.akk.Count; i++)
+		for (int i=0; i<PoltergeistCommon.poltergeists.Count; i++)
 		{
-			if(PoltergeistCommon.akk[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_SMALL || PoltergeistCommon.akk[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_BIG)
+			if(PoltergeistCommon.poltergeists[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_SMALL || PoltergeistCommon.poltergeists[i].type == PoltergeistCommon.Poltergeists.LEAVES_BRANCHES_BALL_BIG)
 			{
-				if(Rooms[PoltergeistCommon.akk[i].CurrentLocationID].LightState == Room.LightStates.ON)
+				if(Rooms[PoltergeistCommon.poltergeists[i].CurrentLocationID].LightState == Room.LightStates.ON)
 				{
-					if(PoltergeistCommon.akk[i].state != Visibility.VisibilityStates.CHANGE && PoltergeistCommon.akk[i].visibility != 0f)	// keep in mind last change!
-						PoltergeistCommon.akk[i].FadeTo(Visibility.Layers.LAYER_WORLD, 0f, PoltergeistBase.disappearTimeMax);
+					if(PoltergeistCommon.poltergeists[i].state != Visibility.VisibilityStates.CHANGE && PoltergeistCommon.poltergeists[i].visibility != 0f)	// keep in mind last change!
+						PoltergeistCommon.poltergeists[i].FadeTo(Visibility.Layers.LAYER_WORLD, 0f, PoltergeistBase.disappearTimeMax);
 				}
 				else
 				{
-					if(PoltergeistCommon.akk[i].state != Visibility.VisibilityStates.CHANGE && PoltergeistCommon.akk[i].visibility != 1f)	// keep in mind last change!
-						PoltergeistCommon.akk[i].FadeTo(Visibility.Layers.LAYER_WORLD, 1f, PoltergeistBase.disappearTimeMax);
+					if(PoltergeistCommon.poltergeists[i].state != Visibility.VisibilityStates.CHANGE && PoltergeistCommon.poltergeists[i].visibility != 1f)	// keep in mind last change!
+						PoltergeistCommon.poltergeists[i].FadeTo(Visibility.Layers.LAYER_WORLD, 1f, PoltergeistBase.disappearTimeMax);
 				}
 			}
 		}

@@ -1727,7 +1727,7 @@ public class HouseBuilder
             writer.WriteLine(line);
             line = string.Empty;
 
-            foreach (KeyValuePair<string, string> pair in PoltergeistCommon.akj)
+            foreach (KeyValuePair<string, string> pair in PoltergeistCommon.probabilities)
             {
                 line += pair.Key + ";" + pair.Value + ";";
             }

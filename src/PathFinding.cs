@@ -101,8 +101,7 @@ public class PathFinding
                         // Among several openings into the same next room, keep the one nearest the
                         // last point's local X.
                         float newPointX = list[rooms[i]].GetStairsXPosByArrayID(j);
-                        HouseBuilder.RoomPoint roomPoint = points[points.Count - 1];
-                        float magnitude = Mathf.Abs(roomPoint.localX - newPointX);
+                        float magnitude = Mathf.Abs(points[points.Count - 1].localX - newPointX);
                         if (magnitude < minMagnitude)
                         {
                             minMagnitude = magnitude;
@@ -120,8 +119,7 @@ public class PathFinding
                 // side the walker comes from.
                 if (tempPointX == list[point.roomID].WorldPositionX + point.localX)
                 {
-                    HouseBuilder.RoomPoint roomPoint = points[points.Count - 1];
-                    point.localX = roomPoint.localX;
+                    point.localX = points[points.Count - 1].localX;
                 }
                 else if (absYpos < neighborPoint)
                 {
@@ -151,8 +149,7 @@ public class PathFinding
                     if (list[rooms[i]].lower_rooms[j] == rooms[i + 1])
                     {
                         float newPointX = list[rooms[i]].GetStairsXPosByArrayID(j);
-                        HouseBuilder.RoomPoint roomPoint = points[points.Count - 1];
-                        float magnitude = Mathf.Abs(roomPoint.localX - newPointX);
+                        float magnitude = Mathf.Abs(points[points.Count - 1].localX - newPointX);
                         if (magnitude < minMagnitude)
                         {
                             minMagnitude = magnitude;
@@ -323,22 +320,19 @@ public class PathFinding
 
             if (backIndex > frontIndex)
             {
-                HouseBuilder.RoomPoint roomPoint = points[0];
-                point.roomID = roomPoint.roomID;
+                point.roomID = points[0].roomID;
                 point.localX = list[point.roomID].WorldPositionX + offset;
             }
             else if (backIndex < frontIndex)
             {
-                HouseBuilder.RoomPoint roomPoint = points[points.Count - 1];
-                point.roomID = roomPoint.roomID;
+                point.roomID = points[points.Count - 1].roomID;
                 point.localX = list[point.roomID].WorldPositionX + list[point.roomID].GetRoomLength() - offset;
             }
             else if (backIndex == frontIndex)
             {
                 if (UnityEngine.Random.value >= 0.5f)
                 {
-                    HouseBuilder.RoomPoint roomPoint = points[0];
-                    point.roomID = roomPoint.roomID;
+                    point.roomID = points[0].roomID;
                     point.localX = list[point.roomID].WorldPositionX + offset;
                 }
                 else

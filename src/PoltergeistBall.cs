@@ -19,12 +19,12 @@ public class PoltergeistBall : PoltergeistBase
   }
   public States state = States.AI_FINISHED;
   
-  private float fadeTime = 0.5f;
+  private float rollSpeed = 0.5f;
   private bool releaseBallSound;
   private float stopTime;
   
   //Lifecycle functions
-  public static float rollSpeedXMin;
+  public static float distanceFromHero;
   public static float disappearTime;
   public static float ballDisappearTime;  
   public static float ballStopTime;
@@ -55,7 +55,7 @@ public class PoltergeistBall : PoltergeistBase
     gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
     
     //Determine speed of motion
-    ball.rotationSpeed = fadeTime / radius * Mathf.Rad2Deg;
+    ball.rotationSpeed = rollSpeed / radius * Mathf.Rad2Deg;
     
     if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON)
     {
@@ -72,7 +72,7 @@ public class PoltergeistBall : PoltergeistBase
     time = PoltergeistBase.checkTime;
     
     //Set/reset speed of poltergeist
-    speedX = 6f * PoltergeistBall.rollSpeedXMin;    
+    minHeroTravel = 6f * PoltergeistBall.distanceFromHero;    
     
     //Set other room for catch behaviour
     ShuffleRooms();
@@ -179,12 +179,12 @@ public class PoltergeistBall : PoltergeistBase
       time -= Time.deltaTime;
       
       // Sums how far the player moved during checkTime. Once the window ends, a total above zero
-      // but below speedX (6 × rollSpeedXMin) stops the ball.
-      rollSpeedX += Mathf.Abs(currentCoordX - World.hero.XPos);
+      // but below minHeroTravel (6 × distanceFromHero) stops the ball.
+      heroTravel += Mathf.Abs(currentCoordX - World.hero.XPos);
       currentCoordX = World.hero.XPos; //Remember for new check list
     } 
     
-    else if (rollSpeedX > 0f && rollSpeedX < speedX)
+    else if (heroTravel > 0f && heroTravel < minHeroTravel)
     {
       StopPoltergeist();
     }
@@ -343,7 +343,7 @@ public class PoltergeistBall : PoltergeistBase
   private void MoveByForcep()
   {
     //Двигаемся.
-    XPos += Direction * Time.deltaTime * fadeTime;
+    XPos += Direction * Time.deltaTime * rollSpeed;
     
     // The ball changes room as soon as its X enters the target room's span.
     if (XPos >= House.Rooms[targetRoom].WorldPositionX &&
@@ -364,6 +364,6 @@ public class PoltergeistBall : PoltergeistBase
     }
     
     
-    Heroes_Body.position = new Vector3(XPos, YPos, ZPos);   
+    transformBase.position = new Vector3(XPos, YPos, ZPos);   
   }
 }

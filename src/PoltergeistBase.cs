@@ -27,30 +27,30 @@ public abstract class PoltergeistBase : Personage
   protected float time;
   protected float timeout;
   
-  protected float sleepTime2;
+  protected float sleepTimeLeft;
       
   protected float currentCoordX;
-  protected float rollSpeedX;
-  protected float speedX;
+  protected float heroTravel;
+  protected float minHeroTravel;
   
-  public static float watchTime;
+  public static float sanityDamage;
   public static int forceCount;
   
   private bool byPlayerForce;
   private bool showDisappearingPhrase;
   
-  public static float rareLightningDistance = 1.4f;
+  public static float spawnZ = 1.4f;
 
   protected void CommonInAwake()
   {
-    Heroes_Body = base.transform;
+    transformBase = base.transform;
     
     Renderer = GetComponent<Renderer>();
     
     //Координаты призрака
-    XPos = Heroes_Body.position.x;
-    YPos = Heroes_Body.position.y;
-    ZPos = Heroes_Body.position.z;
+    XPos = transformBase.position.x;
+    YPos = transformBase.position.y;
+    ZPos = transformBase.position.z;
     
     //Отключить тени
     Renderer.castShadows = false;
@@ -110,12 +110,10 @@ public abstract class PoltergeistBase : Personage
           }
         }
         
-        // Half the time, and only when the voices counter is zero, the player sighs.
+        // Half the time, and only when no portal is open, the player sighs.
         if (UnityEngine.Random.value <= 0.5f)
         {
-          int voiceDybovsky = PortalCommon.CountPortals();
-
-          if (voiceDybovsky == 0)
+          if (PortalCommon.CountPortals() == 0)
           {
             Sounds.play(Sounds.audioSource2, Sounds.sounds["dybovsky_sigh"], -1f, true);
           }
@@ -156,7 +154,7 @@ public abstract class PoltergeistBase : Personage
       if (World.gameState == World.States.HOUSE)
       {
         World.logger.WriteLine("Poltergeist " + gameObject.name.ToUpper() + " disappeared.", false);
-        PoltergeistCommon.akk.Remove(this);
+        PoltergeistCommon.poltergeists.Remove(this);
         Destroy(gameObject);
       }
       
@@ -189,15 +187,15 @@ public abstract class PoltergeistBase : Personage
     }
     
     // Copies the shared static sleep time into a per-instance countdown.
-    sleepTime2 = PoltergeistBase.sleepTime;
+    sleepTimeLeft = PoltergeistBase.sleepTime;
     stateAction = Behaviours.SLEEP;
   }
   
   protected void SleepBehaviour()
   {
-    if (sleepTime2 > 0f)
+    if (sleepTimeLeft > 0f)
     {
-      sleepTime2 -= Time.deltaTime;
+      sleepTimeLeft -= Time.deltaTime;
     }
 
     else
@@ -215,8 +213,8 @@ public abstract class PoltergeistBase : Personage
       else
       {
         // Non-ball types use the static poltergeist timings.
-        timeout = PoltergeistStatic.alg;
-        AppearModeOn(PoltergeistStatic.alf);
+        timeout = PoltergeistStatic.lifeTime;
+        AppearModeOn(PoltergeistStatic.defaultFadeTime);
       }
 
     }

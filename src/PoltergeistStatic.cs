@@ -2,20 +2,20 @@ using UnityEngine;
 
 
 public class PoltergeistStatic : PoltergeistBase {
-    public static float ale;
-    public static float alf;
-    public static float alg;
-    public float ࢲ;
+    public static float distanceFromHero;
+    public static float defaultFadeTime;
+    public static float lifeTime;
+    public float radius;
     private bool isStaySoundPlayed;
-    public static float ald = 0.05f;                            // Static objects position offset from floor
+    public static float floorOffset = 0.05f;                            // Static objects position offset from floor
     
     
     void Awake () {
         CommonInAwake();
 
-        // Total lifetime starts from the shared alg value; the observation countdown time is seeded
+        // Total lifetime starts from the shared lifeTime value; the observation countdown time is seeded
         // in Start.
-        timeout = alg;
+        timeout = lifeTime;
         isStaySoundPlayed = false;
     }
 
@@ -28,7 +28,7 @@ public class PoltergeistStatic : PoltergeistBase {
             WatchModeOn();
         }
         else
-            AppearModeOn(alf);                                               // Light is off - sneak away
+            AppearModeOn(defaultFadeTime);                                               // Light is off - sneak away
             
         time = checkTime;
     }
@@ -63,28 +63,28 @@ public class PoltergeistStatic : PoltergeistBase {
         // zero travel means the hero stood still and the poltergeist fades.
         if (time > 0f) {
             time -= Time.deltaTime;
-            rollSpeedX += Mathf.Abs(currentCoordX - World.hero.XPos);                   // Count distance hero has walked since last update
+            heroTravel += Mathf.Abs(currentCoordX - World.hero.XPos);                   // Count distance hero has walked since last update
             currentCoordX = World.hero.XPos;
         }
-        else if (rollSpeedX == 0f)
-            DisappearModeOn(alf, false, true);                                  // If hero has not moved during observation time
+        else if (heroTravel == 0f)
+            DisappearModeOn(defaultFadeTime, false, true);                                  // If hero has not moved during observation time
 
         if (timeout > 0f) {
             timeout -= Time.deltaTime;
         } else
-            DisappearModeOn(alf, false, true);                                  // Lifetime is over
+            DisappearModeOn(defaultFadeTime, false, true);                                  // Lifetime is over
     }
     
     // Check if hero arrived disappear poltergeist at hidden position (hero could be on level, in corridor, in insane level etc.)
     private void CheckHeroBump () {
         // In the house, bumps count only when the hero is on the same floor (ࣆ) and the hero's
-        // flags we and xk allow it; in the forest only on the poltergeist's own level.
-        if (World.gameState == World.States.CORRIDOR || (World.gameState == World.States.FOREST && Forest.ACTIVE_LAYER == ࡓ || World.gameState == World.States.HOUSE
+        // flags IsOnLocation and IsHiding allow it; in the forest only on the poltergeist's own level.
+        if (World.gameState == World.States.CORRIDOR || (World.gameState == World.States.FOREST && Forest.ACTIVE_LAYER == level || World.gameState == World.States.HOUSE
             && World.hero.IsOnLocation && !World.hero.IsHiding && House.Rooms[World.hero.CurrentLocationID].ࣆ == House.Rooms[CurrentLocationID].ࣆ)) {
             float dist = Mathf.Abs(XPos - World.hero.XPos);
             // A margin of 0.1 below the spawn distance keeps a hero standing at the spawn spacing
             // from triggering a bump.
-            if (dist < ࢲ - 0.1f) {                                   // Hero is close
+            if (dist < radius - 0.1f) {                                   // Hero is close
                 // Play disappear sound (in house only when light is not on)
                 if (World.gameState != World.States.HOUSE || World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON)
                     Sounds.play(Sounds.audioSource2, Sounds.getRandomSound("poltergeist_disappear"), -1f, true);
@@ -93,10 +93,10 @@ public class PoltergeistStatic : PoltergeistBase {
                     DisappearStaticByFlashLight();                                              // Interact with poltergeist by hero
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".");
                 } else if (World.gameState == World.States.FOREST) {		    // Timeout with side loss message and far teleport
-                    World.hero.UpdateSanity(watchTime, Forest.HUD_CONTROLLER, true);
-                    World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " on level " + ࡓ.ToString(World.invariantCultureInfo) + ".");
+                    World.hero.UpdateSanity(sanityDamage, Forest.HUD_CONTROLLER, true);
+                    World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + " on level " + level.ToString(World.invariantCultureInfo) + ".");
                 } else if (World.gameState == World.States.CORRIDOR) {
-                    World.hero.UpdateSanity(watchTime, Corridor.hud, true);
+                    World.hero.UpdateSanity(sanityDamage, Corridor.hud, true);
                     World.logger.WriteLine("Hero bumped into " + gameObject.name.ToUpper() + ".");
                 }
                     

@@ -63,7 +63,7 @@ public class Portal : Personage
   
   private void Awake()
   {
-    Heroes_Body = base.transform;
+    transformBase = base.transform;
     portalRenderer = base.renderer;
     darkMultiplier = 1;
     alpha = 0;
@@ -139,8 +139,7 @@ public class Portal : Personage
 	Vector3 camPos = World.gameCamera.thisTransform.position - new Vector3(X, Y, Z);
 	camPos.Normalize();
 
-	Quaternion qrotation = Quaternion.LookRotation(camPos);
-	base.transform.rotation = Quaternion.Inverse(qrotation);
+	base.transform.rotation = Quaternion.Inverse(Quaternion.LookRotation(camPos));
   }
  
   private void Update()
@@ -198,9 +197,9 @@ public class Portal : Personage
       XPos = House.Rooms[CurrentLocationID].GetCenterX() + roomStartPosX;
       // Rooms are 2.5 units tall; +0.5 puts the portal at mid-height of the floor, e.g. floor 1
       // gives y = 3.75.
-      YPos = 2.5f * (House.Rooms[CurrentLocationID].ࣆ + 0.5f);
+      YPos = HouseBuilder.FloorHeight * (House.Rooms[CurrentLocationID].ࣆ + 0.5f);
       ZPos = distFromWalls;
-      Heroes_Body.position = new Vector3(XPos, YPos, ZPos);
+      transformBase.position = new Vector3(XPos, YPos, ZPos);
       gameObject.SetActive(true);
       House.Rooms[CurrentLocationID].portalIndex = portalIndex;
       // If the grow time is no longer than the light-break lead, the portal opens after growTime
@@ -215,7 +214,7 @@ public class Portal : Personage
       if(House.Rooms[CurrentLocationID].LightState != Room.LightStates.BROKEN)
       {
         RoomLight.BreakLight(CurrentLocationID, Sounds.audioSource2);
-        PoltergeistCommon.akq = House.levelTime;
+        PoltergeistCommon.lastOccurrenceTime = House.levelTime;
 		if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToOpen) + " seconds. Light was broken in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
       }
       else
@@ -318,7 +317,7 @@ public class Portal : Personage
     if(smoke)
     {
       smokeRef = (GameObject)GameObject.Instantiate(House.Models["portal_smoke"], Vector3.zero, Quaternion.identity);
-      smokeRef.transform.parent = Heroes_Body.Find("particle1");
+      smokeRef.transform.parent = transformBase.Find("particle1");
       smokeRef.transform.localPosition = Vector3.zero;
       smokeRef.transform.localRotation = Quaternion.identity;
     }
@@ -332,7 +331,7 @@ public class Portal : Personage
       RoomDoor.UpdateVariables();
     }
     timeToBlink = UnityEngine.Random.Range(5, 10);
-    PoltergeistCommon.akq = House.levelTime;
+    PoltergeistCommon.lastOccurrenceTime = House.levelTime;
 	
 	Sounds.play(Sounds.audioSource2, Sounds.sounds["portal_open"], -1, true);
   }

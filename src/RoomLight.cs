@@ -258,7 +258,7 @@ public class RoomLight
 			return;
 		}
 
-		PoltergeistCommon.ࢴ(roomIndex);
+		PoltergeistCommon.CheckPoltergeistInRoom(roomIndex);
 
 		if (House.Dashenka != null)
 		{

@@ -436,8 +436,8 @@ public class TimeEvent {
                 continue;
             }
 
-            // While the hero's WakeUpObject is set, only forced events may fire.
-            if (World.hero.WakeUpObject != null) {
+            // While the hero's heroObject is shown, only forced events may fire.
+            if (World.hero.heroObject != null) {
                 if (!delayedEvents[i].force) {
                     continue;
                 }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public abstract class TransformBase : BehaviourBase
 {
-    public Transform Heroes_Body;
+    public Transform transformBase;
     public float XPos;
     public float YPos;
     public float ZPos;

@@ -176,7 +176,7 @@ public class World : MonoBehaviour {
 		Forest.INITIALIZE();
 		EnemyCommon.Init();
 		Midera.Init();
-		PoltergeistCommon.aku();
+		PoltergeistCommon.SetProbabilityCoefficients();
 		Lightning.LoadFrames();
 		Diary.InitStatic();
 		Dream.Initialize();

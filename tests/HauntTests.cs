@@ -159,12 +159,12 @@ public class HauntTests : LoggedTests
 		LightOff();
 		// The count of poltergeists the hero has put out (its 1st and 10th are achievements).
 		int bumps = PoltergeistBase.forceCount;
-		Command("ptg 2", () => PoltergeistCommon.akk.Count == 1);
+		Command("ptg 2", () => PoltergeistCommon.poltergeists.Count == 1);
 		Assert.True(Play.Until(() => PoltergeistBase.forceCount == bumps + 1, 20));
-		Assert.True(Play.Until(() => PoltergeistCommon.akk.Count == 0, 10));
+		Assert.True(Play.Until(() => PoltergeistCommon.poltergeists.Count == 0, 10));
 		// A ball that finishes fading out under the in-game menu sleeps, and comes back after it.
-		Command("ptg 2", () => PoltergeistCommon.akk.Count == 1);
-		PoltergeistBase ball = PoltergeistCommon.akk[0];
+		Command("ptg 2", () => PoltergeistCommon.poltergeists.Count == 1);
+		PoltergeistBase ball = PoltergeistCommon.poltergeists[0];
 		Assert.True(Play.Until(() => ball.stateAction == PoltergeistBase.Behaviours.DISAPPEAR, 30));
 		Host.Press("Main Menu");
 		Assert.True(Play.Until(() => World.gameState == World.States.MAIN_MENU && ball.stateAction != PoltergeistBase.Behaviours.DISAPPEAR, 10));
@@ -489,7 +489,7 @@ public class HauntTests : LoggedTests
 		Assert.True(Play.StartAt(2, visits));
 		Assert.Equal(World.gameVariables["dashenka"] <= visits, House.girlDashenkaAvailable);
 		Assert.Equal(World.gameVariables["box_man"] <= visits, House.Models.ContainsKey("box_man"));
-		Assert.Equal(World.gameVariables["leaves_branches_ball_big"] <= visits, PoltergeistCommon.ࡦ.ContainsKey("leaves_branches_ball_big"));
+		Assert.Equal(World.gameVariables["leaves_branches_ball_big"] <= visits, PoltergeistCommon.schedule.ContainsKey("leaves_branches_ball_big"));
 		// A portal brings an unlocked enemy, or none.
 		foreach (Portal portal in PortalCommon.portalsArray)
 			Assert.True(portal.enemyType == EnemyCommon.EnemyTypes.NONE || World.enemyDistricts.Any(d => d.Value <= visits && EnemyCommon.enemyTypes[d.Key] == portal.enemyType));
@@ -518,7 +518,7 @@ public class HauntTests : LoggedTests
 		}
 		Assert.True(times.Count >= 2, string.Join(", ", times));
 		for (int i = 1; i < times.Count; i++)
-			Assert.True(times[i] - times[i - 1] > PoltergeistCommon.ako, string.Join(", ", times));
+			Assert.True(times[i] - times[i - 1] > PoltergeistCommon.poltergeistsInterval, string.Join(", ", times));
 	}
 
 	[Fact]
@@ -533,11 +533,11 @@ public class HauntTests : LoggedTests
 			Host.Axis("Horizontal", -World.hero.Direction, 0.01f);
 			Host.Frames(2);
 		};
-		Command("ptg 3", () => PoltergeistCommon.akk.Count == 1, turn);
+		Command("ptg 3", () => PoltergeistCommon.poltergeists.Count == 1, turn);
 		Assert.True(Play.Until(() => Logged("Poltergeist BOX_MAN disappeared."), 20));
 		Assert.False(Logged("Hero bumped into"));
-		Command("ptg 3", () => PoltergeistCommon.akk.Count == 1, turn);
-		PoltergeistBase box = PoltergeistCommon.akk.Single();
+		Command("ptg 3", () => PoltergeistCommon.poltergeists.Count == 1, turn);
+		PoltergeistBase box = PoltergeistCommon.poltergeists.Single();
 		int changes = Count("Time before the dawn has changed");
 		Play.WalkTo(box.CurrentLocationID, box.XPos - House.Rooms[box.CurrentLocationID].WorldPositionX, 10);
 		Assert.True(Logged("Hero bumped into BOX_MAN in room " + box.CurrentLocationID + "."));

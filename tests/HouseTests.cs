@@ -108,10 +108,10 @@ public class HouseTests : LoggedTests
 		Host.Hold("Action", 1f);
 		Host.Run(0.9f);
 		Assert.InRange(room.light_level, 10f, 99f);
-		Assert.NotNull(Hero.WakeUpObject);
+		Assert.NotNull(Hero.heroObject);
 		Host.Run(0.3f);
 		Assert.Equal(0f, room.light_level);
-		Assert.True(Hero.WakeUpObject == null);
+		Assert.True(Hero.heroObject == null);
 		Assert.Equal(Room.LightStates.BROKEN, room.LightState);
 		Host.Hold("Action", 5f);
 		Assert.True(Play.Until(() => room.LightState == Room.LightStates.ON, 6));

@@ -438,7 +438,7 @@ public class Console : MonoBehaviour
 					if(enabled)
 						Switch();
 
-					RoomLight.RunBreakSequence(World.hero.CurrentLocationID, Sounds.audioSource2);
+					RoomLight.BreakRoomLight(World.hero.CurrentLocationID, Sounds.audioSource2);
 				}
 			}
 			else if(command == "hsave")

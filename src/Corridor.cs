@@ -143,8 +143,8 @@ public class Corridor
       if (!TimeEvent.corridor_midera_came_music_played && House.dreamNumber >= Midera.appearsAfterVisitHomeCount)
       {
         SoundPlayDestroy soundPlayDestroy = World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
-        soundPlayDestroy.ࢋ = Sounds.sounds["corridor_midera_came"];
-        Sounds.musicAudioSource = soundPlayDestroy.ࢆ;
+        soundPlayDestroy.clip = Sounds.sounds["corridor_midera_came"];
+        Sounds.musicAudioSource = soundPlayDestroy.audioSource;
         Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
         TimeEvent.corridor_midera_came_music_played = true;
       }
@@ -259,8 +259,8 @@ public class Corridor
           if (!TimeEvent.winterPoemPlayed && Sounds.musicAudioSource == null)
           {
             SoundPlayDestroy soundPlayDestroy = World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
-            soundPlayDestroy.ࢋ = Sounds.getRandomSound("winter_poem_" + World.buildVersion, null, null);
-            Sounds.musicAudioSource = soundPlayDestroy.ࢆ;
+            soundPlayDestroy.clip = Sounds.getRandomSound("winter_poem_" + World.buildVersion, null, null);
+            Sounds.musicAudioSource = soundPlayDestroy.audioSource;
             Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
             TimeEvent.winterPoemPlayed = true;
           }

@@ -180,7 +180,7 @@ public class Dashenka : Personage
     List<int> appearRooms = new List<int>();
     for (int rId = 0; rId < House.Rooms.Count; rId++)
     {
-      if (RoomCommon.GetRoomByID(rId).canDashenkaAppear)
+      if (RoomCommon.GetPropertiesByID(rId).canDashenkaAppear)
       {
         appearRooms.Add(rId);
       }
@@ -221,13 +221,13 @@ public class Dashenka : Personage
 
     XPos = House.Rooms[CurrentLocationID].WorldPositionX + randomDeltaX;
 
-    // Height comes from the room's floor ࣆ times 2.5, so rooms that share a floor share a ghost
+    // Height comes from the room's floor times 2.5, so rooms that share a floor share a ghost
     // height.
-    YPos = House.Rooms[CurrentLocationID].ࣆ * 2.5f;
+    YPos = House.Rooms[CurrentLocationID].floor * HouseBuilder.FloorHeight;
     ZPos = Dashenka.DISTANCE;
 
     transformBase.position = new Vector3(XPos, YPos, ZPos);
-    gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
+    gameObject.layer = House.Rooms[CurrentLocationID].layer;
 
     if (World.debugMode)
     {

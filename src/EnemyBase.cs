@@ -163,7 +163,7 @@ public class EnemyBase : Personage
 		EnterRoom(CurrentLocationID);
 
 		// The enemy fades in where the portal opened.
-		aij(Layers.LAYER_AI, 0f);
+		SetVisibility(Layers.LAYER_AI, 0f);
 		Show(true);
 		behaviour = Behaviours.BH_APPEAR;
 		timer = FadeTime;
@@ -718,7 +718,7 @@ public class EnemyBase : Personage
 			}
 			Room room = House.Rooms[point.roomID];
 			float dx = room.WorldPositionX + point.localX - XPos;
-			float dy = room.ࣆ * HouseBuilder.FloorHeight - YPos;
+			float dy = room.floor * HouseBuilder.FloorHeight - YPos;
 			float length = Mathf.Sqrt(dx * dx + dy * dy);
 			if (dx != 0f)
 			{
@@ -751,14 +751,14 @@ public class EnemyBase : Personage
 		bool changed = room != CurrentLocationID;
 		CurrentLocationID = room;
 		Room entered = House.Rooms[room];
-		gameObject.layer = entered.ࢱ;
+		gameObject.layer = entered.layer;
 		if (model != null)
 		{
-			model.layer = entered.ࢱ;
+			model.layer = entered.layer;
 		}
 		if (House.enemyBreaksLightOnRoomEnter && entered.LightState == Room.LightStates.ON)
 		{
-			RoomLight.BreakLight(room, enemyAudio);
+			RoomLight.BreakRoomLight(room, enemyAudio);
 		}
 		if (changed && type == EnemyCommon.EnemyTypes.GHOST)
 		{
@@ -813,7 +813,7 @@ public class EnemyBase : Personage
 		Room room = House.Rooms[CurrentLocationID];
 		if ((Direction == 1 && XPos > room.WorldPositionX + room.GetRoomLength()) || (Direction == -1 && XPos < room.WorldPositionX))
 		{
-			int next = Direction == 1 ? room.RightChildID : room.LeftChildID;
+			int next = Direction == 1 ? room.right_room : room.left_room;
 			if (next == -1)
 			{
 				Destroy();
@@ -821,7 +821,7 @@ public class EnemyBase : Personage
 			else
 			{
 				EnterRoom(next);
-				YPos = House.Rooms[next].ࣆ * HouseBuilder.FloorHeight;
+				YPos = House.Rooms[next].floor * HouseBuilder.FloorHeight;
 			}
 		}
 	}
@@ -830,11 +830,11 @@ public class EnemyBase : Personage
 	{
 		Room room = House.Rooms[CurrentLocationID];
 		string key = "footprints_" + (onCeiling ? "ceiling" : "floor") + "_" + (bigPrints ? "big" : "small");
-		float y = onCeiling ? (room.ࣆ + 1) * HouseBuilder.FloorHeight : room.ࣆ * HouseBuilder.FloorHeight;
+		float y = onCeiling ? (room.floor + 1) * HouseBuilder.FloorHeight : room.floor * HouseBuilder.FloorHeight;
 		GameObject print = UnityEngine.Object.Instantiate(House.Models[key], new Vector3(XPos, y, ZPos), transform.rotation) as GameObject;
 		print.transform.parent = transform.parent;
 		print.transform.localScale = new Vector3(Direction, 1f, leftFoot ? 1f : -1f);
-		print.layer = room.ࢱ;
+		print.layer = room.layer;
 		leftFoot = !leftFoot;
 		prints.Add(print);
 		printEnds.Add(Time.time + printLifeTime);

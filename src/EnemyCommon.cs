@@ -28,7 +28,7 @@ public class EnemyCommon
         {
             // Every spawned enemy sits at the room's height times 2.5 on the vertical axis.
             // Enemies turned 180 degrees about Y face the camera side.
-            gameObject = UnityEngine.Object.Instantiate(House.Models["invalid"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["invalid"], new Vector3(x, House.Rooms[_houseIndex].floor * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             // The suffix is the list count before the Add, so names stay unique only while no
             // entry is removed from enemies.
             gameObject.name = "invalid_" + enemies.Count;
@@ -42,7 +42,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.GHOST)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.Models["ghost"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["ghost"], new Vector3(x, House.Rooms[_houseIndex].floor * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             gameObject.name = "ghost_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -56,7 +56,7 @@ public class EnemyCommon
         {
             // The spider is created unrotated and then given the 180-degree turn as a local
             // rotation. Parenting under root afterwards keeps its world pose.
-            gameObject = UnityEngine.Object.Instantiate(House.Models["spider"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), World.identity) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["spider"], new Vector3(x, House.Rooms[_houseIndex].floor * HouseBuilder.FloorHeight, 1.55f), World.identity) as GameObject;
             gameObject.transform.localRotation = Quaternion.AngleAxis(180, new Vector3(0, 1, 0));
             gameObject.name = "spider_" + enemies.Count;
             gameObject.transform.parent = root;
@@ -69,7 +69,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.CANDLES)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.Models["candles"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["candles"], new Vector3(x, House.Rooms[_houseIndex].floor * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             gameObject.name = "candles_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -81,7 +81,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.TWIN)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.Models["twin"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["twin"], new Vector3(x, House.Rooms[_houseIndex].floor * HouseBuilder.FloorHeight, 1.55f), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             // The twin's name is finished after SetParams, because isEvil is only known once the
             // parameters have been applied.
             gameObject.name = "twin_";
@@ -98,7 +98,7 @@ public class EnemyCommon
         }
         else if (_type == EnemyTypes.BED)
         {
-            gameObject = UnityEngine.Object.Instantiate(House.Models["bed"], new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.55f), World.identity) as GameObject;
+            gameObject = UnityEngine.Object.Instantiate(House.Models["bed"], new Vector3(x, House.Rooms[_houseIndex].floor * HouseBuilder.FloorHeight, 1.55f), World.identity) as GameObject;
             gameObject.name = "bed_" + enemies.Count;
             gameObject.transform.parent = root;
 
@@ -130,7 +130,7 @@ public class EnemyCommon
             }
 
             var transform = gameObject.transform;
-            transform.position = new Vector3(x, House.Rooms[_houseIndex].ࣆ * HouseBuilder.FloorHeight, 1.5f);
+            transform.position = new Vector3(x, House.Rooms[_houseIndex].floor * HouseBuilder.FloorHeight, 1.5f);
             transform.parent = root;
 
             var foot = gameObject.AddComponent<EnemyBase>();
@@ -228,8 +228,8 @@ public class EnemyCommon
             {
                 var id = enemies[i].CurrentLocationID;
                 var current = Mathf.Abs(enemies[i].XPos - House.Rooms[id].WorldPositionX);
-                if ((enemies[i].Direction == -1 && House.Rooms[houseIndex].LeftChildID == id && current <= House.Rooms[id].GetRoomLength() * dist)
-                    || (enemies[i].Direction == 1 && House.Rooms[houseIndex].RightChildID == id && current >= House.Rooms[id].GetRoomLength() - House.Rooms[id].GetRoomLength() * dist))
+                if ((enemies[i].Direction == -1 && House.Rooms[houseIndex].left_room == id && current <= House.Rooms[id].GetRoomLength() * dist)
+                    || (enemies[i].Direction == 1 && House.Rooms[houseIndex].right_room == id && current >= House.Rooms[id].GetRoomLength() - House.Rooms[id].GetRoomLength() * dist))
                 {
                     list.Add(enemies[i]);
                 }
@@ -287,7 +287,7 @@ public class EnemyCommon
             chaseObj = player;
             // The chasing personage is hidden on the AI layer for the duration of the chase.
             // StopFearEye restores it.
-            chaseObj.aij(Visibility.Layers.LAYER_AI, 0.0f);
+            chaseObj.SetVisibility(Visibility.Layers.LAYER_AI, 0.0f);
 
             fearEyeGO = UnityEngine.Object.Instantiate(House.Models["fear_eye"], new Vector3(0f, 0f, fearEyeZ), Quaternion.AngleAxis(180, new Vector3(0, 1, 0))) as GameObject;
             fearEyeTransform = fearEyeGO.transform;
@@ -337,9 +337,9 @@ public class EnemyCommon
         {
             // The chaser may have been destroyed meanwhile, so its object is checked before its
             // visibility is restored.
-            if (chaseObj != null && chaseObj.gameObject != null) chaseObj.aij(Visibility.Layers.LAYER_AI, 1.0f);
+            if (chaseObj != null && chaseObj.gameObject != null) chaseObj.SetVisibility(Visibility.Layers.LAYER_AI, 1.0f);
             chaseObj = null;
-            fearEyeVisibility.aij(Visibility.Layers.LAYER_WORLD, 0.0f);
+            fearEyeVisibility.SetVisibility(Visibility.Layers.LAYER_WORLD, 0.0f);
             fearEyeLF.FadeTo(0f, 1.0f);
             World.gameCamera.MoveBack(0.5f, true);
             World.gameCamera.HeroMovementEvent = true;

@@ -2499,8 +2499,8 @@ public class Forest
 				L_O.Renderer.castShadows = L_O.Renderer.receiveShadows = false;
 				R_O.Renderer.castShadows = R_O.Renderer.receiveShadows = false;
 				R_O.find = L_O.find = Shader.Find("Unlit/Transparent");
-				L_O.aij(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
-				R_O.aij(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
+				L_O.SetVisibility(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
+				R_O.SetVisibility(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
 			}
 			else
 			{
@@ -2604,7 +2604,7 @@ public class Forest
 			{
 				VISIBILITY.find = Shader.Find("Transparent/Diffuse");
 			}
-			VISIBILITY.aij(Visibility.Layers.LAYER_WORLD, 0f);
+			VISIBILITY.SetVisibility(Visibility.Layers.LAYER_WORLD, 0f);
 			POLTERGEIST_CONTROLLER = null;
 		}
 		//Poltergeist on a layer
@@ -2633,7 +2633,7 @@ public class Forest
 			}
 			else
 			{
-				POLTERGEIST_CONTROLLER.aij(Visibility.Layers.LAYER_WORLD, 0f);
+				POLTERGEIST_CONTROLLER.SetVisibility(Visibility.Layers.LAYER_WORLD, 0f);
 			}
 		}
 	}
@@ -2655,7 +2655,7 @@ public class Forest
 			the_object.OBJECT_PLACE.position = new Vector3(full_position.HORIZONTAL, LAYERS_DICTIONARY[for_port][0].LALTITUDE_END + altitude, LAYERS_DICTIONARY[for_port][0].LZ_END + depth);
 			if (visibility)
 			{
-				the_array[for_port].VISIBILITY.aij(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
+				the_array[for_port].VISIBILITY.SetVisibility(Visibility.Layers.LAYER_WORLD, helpvalue_object_visibility);
 			}
 			else
 			{

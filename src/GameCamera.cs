@@ -415,11 +415,11 @@ public class GameCamera : MonoBehaviour
                             SoundPlayDestroy soundPlayDestroy = World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
 
                             if (TimeEvent.mideraRoarPlayed == false)
-                                soundPlayDestroy.wantedClip = Sounds.sounds["midera_roar_appear_pause"];
+                                soundPlayDestroy.clip = Sounds.sounds["midera_roar_appear_pause"];
                             else
-                                soundPlayDestroy.wantedClip = Sounds.getRandomSound("midera_roar_zoom_out");
+                                soundPlayDestroy.clip = Sounds.getRandomSound("midera_roar_zoom_out");
 
-                            Sounds.soundPlayDestroyAudioSource = soundPlayDestroy.myAudio;
+                            Sounds.soundPlayDestroyAudioSource = soundPlayDestroy.audioSource;
                             Sounds.soundPlayDestroyObjects.Add(soundPlayDestroy);
 
                             TimeEvent.mideraRoarPlayed = true;
@@ -446,10 +446,10 @@ public class GameCamera : MonoBehaviour
         float leftBorder = horizontalViewBorder;
         float rightBorder = House.Rooms[World.hero.CurrentLocationID].GetRoomLength() - leftBorder;
 
-        if (heroOffsetX >= rightBorder && House.Rooms[World.hero.CurrentLocationID].RightChildID != -1 && House.Rooms[House.Rooms[World.hero.CurrentLocationID].RightChildID].IsLeftDoorOpen)
+        if (heroOffsetX >= rightBorder && House.Rooms[World.hero.CurrentLocationID].right_room != -1 && House.Rooms[House.Rooms[World.hero.CurrentLocationID].right_room].IsLeftDoorOpen)
             direction = 1;
         // For the left side, the lock tested is the current room's, not the left neighbour's.
-        if (heroOffsetX <= leftBorder && House.Rooms[World.hero.CurrentLocationID].LeftChildID != -1 && House.Rooms[World.hero.CurrentLocationID].IsLeftDoorOpen)
+        if (heroOffsetX <= leftBorder && House.Rooms[World.hero.CurrentLocationID].left_room != -1 && House.Rooms[World.hero.CurrentLocationID].IsLeftDoorOpen)
         {
             if (direction == 1)
                 direction = 2;
@@ -848,7 +848,7 @@ public class GameCamera : MonoBehaviour
         {
             flashPosX = House.Rooms[wantedRoom].WorldPositionX + House.Rooms[wantedRoom].GetRoomLength() / 2;
             // Floors are 2.5 units tall. The flash flight aims at the room centre at head height.
-            flashPosY = House.Rooms[wantedRoom].ࣆ * HouseBuilder.FloorHeight + FocusOffsetY;
+            flashPosY = House.Rooms[wantedRoom].floor * HouseBuilder.FloorHeight + FocusOffsetY;
             House.hud.viewState = HUD.ViewTypes.NOTHING;
             House.Rooms[World.hero.CurrentLocationID].HighlightInteriorObject(World.hero.ClockObjectName, false, false); // unlighting all and setting new light
             MoveTo(flashPosX, flashPosY, StartPosZ, 1.5f, true, 0, string.Empty);
@@ -967,8 +967,8 @@ public class GameCamera : MonoBehaviour
         float maxX = House.Rooms[sector].WorldPositionX + House.Rooms[sector].GetRoomLength();
         // The target point stays 0.5 units inside the room's walls and its floor band.
         random_x = UnityEngine.Random.Range(minX + 0.5f, maxX - 0.5f);
-        float minY = House.Rooms[sector].ࣆ * HouseBuilder.FloorHeight;
-        float maxY = (House.Rooms[sector].ࣆ + 1) * HouseBuilder.FloorHeight;
+        float minY = House.Rooms[sector].floor * HouseBuilder.FloorHeight;
+        float maxY = (House.Rooms[sector].floor + 1) * HouseBuilder.FloorHeight;
         random_y = UnityEngine.Random.Range(minY + 0.5f, maxY - 0.5f);
         MoveTo(random_x, random_y, closeUpPosZ, 3, false, 0, string.Empty);
     }

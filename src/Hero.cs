@@ -258,7 +258,7 @@ public class Hero : Personage
 			// Rates are derived once from the durations. A floor is 2.5 units tall, so with
 			// ClimbLadderTime = 2 the hero climbs 1.25 units per second. A zero duration from the
 			// settings would make these steps infinite.
-			ClimbYAccumulatorStep = 2.5f / ClimbLadderTime;
+			ClimbYAccumulatorStep = HouseBuilder.FloorHeight / ClimbLadderTime;
 			// 0.95 is the depth travelled from Z_Pos_Back (1.45) to the ladder depth 0.5. With
 			// AnimationTime = 0.5 this gives 1.9 units per second.
 			DepthMoveSpeed = 0.95000005f / AnimationTime;
@@ -274,7 +274,7 @@ public class Hero : Personage
 			if (World.gameState == World.States.HOUSE)
 			{
 				XPos = House.Rooms[CurrentLocationID].WorldPositionX + 2f;
-				YPos = House.Rooms[CurrentLocationID].ࣆ * 2.5f + GroundOffset;
+				YPos = House.Rooms[CurrentLocationID].floor * HouseBuilder.FloorHeight + GroundOffset;
 			}
 			else if (World.gameState == World.States.CORRIDOR)
 			{
@@ -329,7 +329,7 @@ public class Hero : Personage
 		{
 			CurrentLocationID = 0;
 			XPos = House.Rooms[CurrentLocationID].WorldPositionX + 2f;
-			YPos = House.Rooms[CurrentLocationID].ࣆ * 2.5f + GroundOffset;
+			YPos = House.Rooms[CurrentLocationID].floor * HouseBuilder.FloorHeight + GroundOffset;
 			ZPos = Z_Pos_Back;
 
 			// CurrentLocationID is already 0, so the previous room and the receiver room are the
@@ -386,25 +386,25 @@ public class Hero : Personage
 				HeroWakeUp heroWakeUp = heroObject.AddComponent<HeroWakeUp>();
 				heroWakeUp.hero = this;
 				heroWakeUp.LayerId = Graphics.layer;
-				heroWakeUp.position = new Vector3(House.Rooms[CurrentLocationID].WorldPositionX, House.Rooms[CurrentLocationID].ࣆ * 2.5f, 0f);
+				heroWakeUp.position = new Vector3(House.Rooms[CurrentLocationID].WorldPositionX, House.Rooms[CurrentLocationID].floor * HouseBuilder.FloorHeight, 0f);
 				
 				// Outside the tutorial the hero starts invisible (0) and HeroWakeUp fades it in.
 				// In the tutorial it is fully visible (1) at once.
-				aij(Visibility.Layers.LAYER_AI, 0f);
+				SetVisibility(Visibility.Layers.LAYER_AI, 0f);
 				
 				state = Visibility.VisibilityStates.STABLE;
 				State = States.WAKE_UP;
 			}
 			else
 			{
-				aij(Visibility.Layers.LAYER_AI, 1f);
+				SetVisibility(Visibility.Layers.LAYER_AI, 1f);
 				state = Visibility.VisibilityStates.STABLE;
 				State = States.NORMAL;
 			}
 		}
 		else if (Location == Locations.CORRIDOR)
 		{
-			aij(Visibility.Layers.LAYER_AI, 1f);
+			SetVisibility(Visibility.Layers.LAYER_AI, 1f);
 			state = Visibility.VisibilityStates.STABLE;
 			
 			// -1 means "not in a house room". House-only code is guarded by Location checks, so it
@@ -486,7 +486,7 @@ public class Hero : Personage
 	/// </summary>
 	private void SetLightSourceCurrentFloorMask(int currentLightSourceFloor)
 	{
-		if (House.Rooms[currentLightSourceFloor].ࢱ == 9 || House.Rooms[currentLightSourceFloor].ࢱ == 10)
+		if (House.Rooms[currentLightSourceFloor].layer == 9 || House.Rooms[currentLightSourceFloor].layer == 10)
 		{
 			Light.cullingMask -= (1 << 11);
 			Light.cullingMask -= (1 << 12);
@@ -516,31 +516,31 @@ public class Hero : Personage
 		
 		if (House.Rooms[PreviousRoomID].LightState == Room.LightStates.BROKEN)
 		{
-			foreach (Light light in House.Rooms[PreviousRoomID].WindowLights)
+			foreach (Light light in House.Rooms[PreviousRoomID].lights)
 			{
 				light.enabled = false;
 			}
 			
-			House.Rooms[PreviousRoomID]._WindowLightPart.renderer.enabled = false;
-			House.Rooms[PreviousRoomID]._BrokenLightPart.renderer.enabled = true;
+			House.Rooms[PreviousRoomID].light_on_object.renderer.enabled = false;
+			House.Rooms[PreviousRoomID].light_off_object.renderer.enabled = true;
 		}
 		
 		// Enter the receiver's room.
 		CurrentLocationID = receiver;
 		
-		// A room entered with a broken light shows the broken-light part and turns off any window
+		// A room entered with a broken light shows the light-off lamp model and turns off any room
 		// lights that were still on.
 		if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.BROKEN)
 		{
 			RoomLight.ResetToLightSources();
 			
-			foreach (Light light in House.Rooms[CurrentLocationID].WindowLights)
+			foreach (Light light in House.Rooms[CurrentLocationID].lights)
 			{
 				if (light.enabled)
 				{
 					light.enabled = false;
-					House.Rooms[CurrentLocationID]._WindowLightPart.renderer.enabled = false;
-					House.Rooms[CurrentLocationID]._BrokenLightPart.renderer.enabled = true;
+					House.Rooms[CurrentLocationID].light_on_object.renderer.enabled = false;
+					House.Rooms[CurrentLocationID].light_off_object.renderer.enabled = true;
 				}
 			}
 		}
@@ -555,7 +555,7 @@ public class Hero : Personage
 		House.hud.ResetOffsetPos();
 		
 		TempX = 0f;
-		Graphics.layer = House.Rooms[CurrentLocationID].ࢱ;
+		Graphics.layer = House.Rooms[CurrentLocationID].layer;
 		
 		ResetInteriorTimers();
 		
@@ -582,7 +582,7 @@ public class Hero : Personage
 		IsMurmurAnglePlaying = false;
 		// The cricket ambience plays in murmur rooms only while the start room has no keys, and
 		// then only on about 5% of entries.
-		if (RoomCommon.GetPropertiesByID(CurrentLocationID).IsMurmur && House.Rooms[HouseBuilder.finalDoorRoom].Keys == 0 && Random.value <= 0.05f)
+		if (RoomCommon.GetPropertiesByID(CurrentLocationID).IsMurmur && House.Rooms[HouseBuilder.finalDoorRoom].final_door_state == 0 && Random.value <= 0.05f)
 		{
 			IsMurmurAnglePlaying = true;
 		}
@@ -666,7 +666,7 @@ public class Hero : Personage
 			}
 
 			// While a broken light's repair timer is at 50 or less the room flickers. Above that,
-			// any window light that got switched on is forced off again.
+			// any room light that got switched on is forced off again.
 			if (Location == Locations.HOUSE && House.Rooms[World.hero.CurrentLocationID].LightState == Room.LightStates.BROKEN)
 			{
 				if (House.Rooms[World.hero.CurrentLocationID].light_level <= 50f)
@@ -675,13 +675,13 @@ public class Hero : Personage
 				}
 				else
 				{
-					foreach (Light light in House.Rooms[CurrentLocationID].WindowLights)
+					foreach (Light light in House.Rooms[CurrentLocationID].lights)
 					{
 						if (light.enabled)
 						{
 							light.enabled = false;
-							House.Rooms[CurrentLocationID]._WindowLightPart.renderer.enabled = false;
-							House.Rooms[CurrentLocationID]._BrokenLightPart.renderer.enabled = true;
+							House.Rooms[CurrentLocationID].light_on_object.renderer.enabled = false;
+							House.Rooms[CurrentLocationID].light_off_object.renderer.enabled = true;
 						}
 					}
 				}
@@ -974,11 +974,11 @@ public class Hero : Personage
 			}
 			
 			// Detect a closed door next to the hero.
-			if (Direction == 1 && House.Rooms[CurrentLocationID].RightChildID != -1 && !House.Rooms[House.Rooms[CurrentLocationID].RightChildID].IsLeftDoorOpen && House.Rooms[CurrentLocationID].WorldPositionX + House.Rooms[CurrentLocationID].GetRoomLength() - XPos < 1f)
+			if (Direction == 1 && House.Rooms[CurrentLocationID].right_room != -1 && !House.Rooms[House.Rooms[CurrentLocationID].right_room].IsLeftDoorOpen && House.Rooms[CurrentLocationID].WorldPositionX + House.Rooms[CurrentLocationID].GetRoomLength() - XPos < 1f)
 			{
 				DoorMovementDirection = 1;
 			}
-			else if (Direction == -1 && House.Rooms[CurrentLocationID].LeftChildID != -1 && !House.Rooms[CurrentLocationID].IsLeftDoorOpen && XPos - House.Rooms[CurrentLocationID].WorldPositionX < 1f)
+			else if (Direction == -1 && House.Rooms[CurrentLocationID].left_room != -1 && !House.Rooms[CurrentLocationID].IsLeftDoorOpen && XPos - House.Rooms[CurrentLocationID].WorldPositionX < 1f)
 			{
 				DoorMovementDirection = -1;
 			}
@@ -1088,7 +1088,7 @@ public class Hero : Personage
 						// is broken. In those cases holding the button is handled below.
 						if (DoorMovementDirection == 0 && House.Rooms[CurrentLocationID].LightState != Room.LightStates.BROKEN)
 						{
-							RoomLight.UpdateRoomLight(CurrentLocationID, Room.LightStates.UNDEFINED, false, true);
+							RoomLight.SetLightToRoom(CurrentLocationID, Room.LightStates.UNDEFINED, false, true);
 						}
 					}
 					
@@ -1527,7 +1527,7 @@ public class Hero : Personage
 		else if (IsRepairing == false && heroObject != null)
 		{
 			Destroy(heroObject);
-			aij(Visibility.Layers.LAYER_AI, 1f);
+			SetVisibility(Visibility.Layers.LAYER_AI, 1f);
 		}
 	}
 	
@@ -1541,7 +1541,7 @@ public class Hero : Personage
 		
 		if (DoorMovementDirection == 1)
 		{
-			CurrentDoorID = RoomDoor.OpenPuzzleDoor(House.Rooms[CurrentLocationID].RightChildID, value);
+			CurrentDoorID = RoomDoor.OpenPuzzleDoor(House.Rooms[CurrentLocationID].right_room, value);
 		}
 		else
 		{
@@ -1562,7 +1562,7 @@ public class Hero : Personage
 		else if (CurrentDoorID == -1 && heroObject != null)
 		{
 			Destroy(heroObject);
-			aij(Visibility.Layers.LAYER_AI, 1f);
+			SetVisibility(Visibility.Layers.LAYER_AI, 1f);
 		}
 	}
 	
@@ -1575,7 +1575,7 @@ public class Hero : Personage
 		// Remove the game object
 		Destroy(heroObject);
 		
-		aij(Visibility.Layers.LAYER_AI, 1f);
+		SetVisibility(Visibility.Layers.LAYER_AI, 1f);
 
 		IsRepairing = false;
 		
@@ -1603,7 +1603,7 @@ public class Hero : Personage
 	{
 		// Remove the game object
 		Destroy(heroObject);
-		aij(Visibility.Layers.LAYER_AI, 1f);
+		SetVisibility(Visibility.Layers.LAYER_AI, 1f);
 		
 		CurrentDoorID = -1;
 		IsActiveMouseDown = wasClosing;
@@ -1613,7 +1613,7 @@ public class Hero : Personage
 		
 		if (DoorMovementDirection == 1)
 		{
-			House.Rooms[House.Rooms[CurrentLocationID].RightChildID].power_level = 0f;
+			House.Rooms[House.Rooms[CurrentLocationID].right_room].power_level = 0f;
 		}
 		else
 		{
@@ -1748,7 +1748,7 @@ public class Hero : Personage
 		if (ScaleDirection == 1) // Up
 		{
 			YClimbStart = House.Rooms[CurrentLocationID].GetYMinPosition() + GroundOffset;
-			YClimbDest = YClimbStart + 2.5f;
+			YClimbDest = YClimbStart + HouseBuilder.FloorHeight;
 			ClimbTimeAccumulator = (YPos - YClimbStart) / ClimbYAccumulatorStep;
 			
 			Anim.CrossFade("go_up");
@@ -1756,8 +1756,8 @@ public class Hero : Personage
 		}
 		else // Down
 		{
-			YClimbStart = House.Rooms[CurrentLocationID].GetYMinPosition() + 2.5f + GroundOffset;
-			YClimbDest = YClimbStart - 2.5f;
+			YClimbStart = House.Rooms[CurrentLocationID].GetYMinPosition() + HouseBuilder.FloorHeight + GroundOffset;
+			YClimbDest = YClimbStart - HouseBuilder.FloorHeight;
 			ClimbTimeAccumulator = (YClimbStart - YPos) / ClimbYAccumulatorStep;
 			
 			Anim.CrossFade("go_down");
@@ -1921,7 +1921,7 @@ public class Hero : Personage
 	{
 		if (Direction == 1)
 		{
-			int nextRoomID = House.Rooms[CurrentLocationID].RightChildID;
+			int nextRoomID = House.Rooms[CurrentLocationID].right_room;
 			if (nextRoomID == -1 || House.Rooms[nextRoomID].IsLeftDoorOpen == false)
 			{
 				if (delta <= House.Rooms[CurrentLocationID].GetRoomLength() - width)
@@ -1944,7 +1944,7 @@ public class Hero : Personage
 		}
 		else if (Direction == -1)
 		{
-			int prevRoomID = House.Rooms[CurrentLocationID].LeftChildID;
+			int prevRoomID = House.Rooms[CurrentLocationID].left_room;
 			if (prevRoomID == -1 || House.Rooms[CurrentLocationID].IsLeftDoorOpen == false)
 			{
 				if (delta >= width)
@@ -1952,9 +1952,9 @@ public class Hero : Personage
 					return true;
 				}
 				
-				// Keys 0 or 1 select the main door phrase. With one key, the second push after the
-				// phrase leaves the house.
-				if (House.Rooms[CurrentLocationID].Keys == 0)
+				// final_door_state 0 (closed) or 1 (open) selects the main door phrase. With the door
+				// open, the second push after the phrase leaves the house.
+				if (House.Rooms[CurrentLocationID].final_door_state == 0)
 				{
 					if (CanSayMainDoorPhrase == true)
 					{
@@ -1962,7 +1962,7 @@ public class Hero : Personage
 						CanSayMainDoorPhrase = false;
 					}
 				}
-				else if (House.Rooms[CurrentLocationID].Keys == 1)
+				else if (House.Rooms[CurrentLocationID].final_door_state == 1)
 				{
 					if (CanSayMainDoorPhrase == true)
 					{
@@ -2050,15 +2050,15 @@ public class Hero : Personage
 	/// </summary>
 	private void PlayMainHum(int roomID)
 	{
-		if (House.Rooms[roomID].ࣆ < 0)
+		if (House.Rooms[roomID].floor < 0)
 		{
 			Sounds.globalAmbientAudio = Sounds.sounds["basement_hum"];
 		}
-		else if (HouseBuilder.FloorsCount >= 4 && House.Rooms[roomID].ࣆ >= HouseBuilder.FloorsCount - 2)
+		else if (HouseBuilder.FloorsCount >= 4 && House.Rooms[roomID].floor >= HouseBuilder.FloorsCount - 2)
 		{
 			Sounds.Audio roofHum = Sounds.sounds["roof_hum"];
 			
-			if (House.Rooms[roomID].ࣆ == HouseBuilder.FloorsCount - 2)
+			if (House.Rooms[roomID].floor == HouseBuilder.FloorsCount - 2)
 			{
 				roofHum.volume = 0.7f;
 			}
@@ -2136,7 +2136,7 @@ public class Hero : Personage
 		Direction = 1;
 
 		XPos = House.Rooms[roomID].WorldPositionX + House.Rooms[roomID].GetRoomLength() * 0.5f;
-		YPos = House.Rooms[roomID].ࣆ * 2.5f + GroundOffset;
+		YPos = House.Rooms[roomID].floor * HouseBuilder.FloorHeight + GroundOffset;
 		ZPos = Z_Pos_Back;
 		
 		transformBase.position = new Vector3(XPos, YPos, ZPos);
@@ -2168,7 +2168,7 @@ public class Hero : Personage
 
 		House.Rooms[CurrentLocationID].HighlightInteriorObject(ClockObjectName, false, false);
 		
-		RoomLight.UpdateRoomLight(CurrentLocationID, Room.LightStates.OFF, false, true);
+		RoomLight.SetLightToRoom(CurrentLocationID, Room.LightStates.OFF, false, true);
 		
 		IsHiding = true;
 		HideTime = HideDuration;
@@ -2624,7 +2624,7 @@ public class Hero : Personage
 			
 			Destroy(Twin.gameObject);
 			
-			aij(Visibility.Layers.LAYER_AI, 1f);
+			SetVisibility(Visibility.Layers.LAYER_AI, 1f);
 			
 			IsTwinChanging = false;
 			
@@ -2710,15 +2710,15 @@ public class Hero : Personage
 					}
 				}
 				
-				if (House.Rooms[CurrentLocationID].PlayerInactiveTime > 0f)
+				if (House.Rooms[CurrentLocationID].event_time > 0f)
 				{
 					PlayerInactiveTimeAccumulator += Time.deltaTime;
 					
-					if (PlayerInactiveTimeAccumulator >= House.Rooms[CurrentLocationID].PlayerInactiveTime)
+					if (PlayerInactiveTimeAccumulator >= House.Rooms[CurrentLocationID].event_time)
 					{
 						PlayerInactiveTimeAccumulator = 0f;
 						
-						House.Rooms[CurrentLocationID].PlayerInactiveTime = 0f;
+						House.Rooms[CurrentLocationID].event_time = 0f;
 						House.Rooms[CurrentLocationID].CreateClock(CurrentLocationID, 0f, true);
 						
 						if (DelayedLightTimer < 2f)

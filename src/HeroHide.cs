@@ -63,7 +63,7 @@ public class HeroHide : Visibility
 		
 		// Starts fully transparent, then fades in over the same 0.25 s as the vertical slide so
 		// both finish together.
-		aij(Layers.LAYER_AI, 0);
+		SetVisibility(Layers.LAYER_AI, 0);
 		FadeTo(Layers.LAYER_AI, 1, elevatorTimer);
 		
 		startHeroY = gameObject.transform.position.y;

@@ -64,7 +64,7 @@ public class HeroWakeUp : MonoBehaviour
 		prelayVisibility.Renderer.castShadows = presitVisibility.Renderer.castShadows = presneakersVisibility.Renderer.castShadows = false;
 		
 		// The sit pose starts hidden so only the lying pose shows at first.
-		presitVisibility.aij(Visibility.Layers.LAYER_AI, 0);
+		presitVisibility.SetVisibility(Visibility.Layers.LAYER_AI, 0);
 		
 		showSneakersTimer = STAGE_TIMEOUT;
 		
@@ -114,7 +114,7 @@ public class HeroWakeUp : MonoBehaviour
 					} else {
 						component.clip = Sounds.sounds["wake_midera_dreamhouse"];
 					}
-					Sounds.soundPlayDestroyAudioSource = component.audio;
+					Sounds.soundPlayDestroyAudioSource = component.audioSource;
 					Sounds.soundPlayDestroyObjects.Add(component);
 				}
 			}

@@ -185,7 +185,7 @@ public class House
 		backAfterDream = false;
 
 		string roomTypesString = World.IfUnknown(World.settings, "roomTypesProbability1", "roomTypesProbabilityDefault");
-		RoomTypes = Parsing.ConvertToList(roomTypesString);
+		RoomTypes = Parsing.ParseDictionaryValues(roomTypesString);
 
 		// The seed for level 1 is the number of milliseconds since local midnight, so it is always
 		// between 0 and 86399999.
@@ -339,7 +339,7 @@ public class House
 	{
 		// get level variables
 		string roomTypesString = World.IfUnknown(World.settings, "roomTypesProbability" + level, "roomTypesProbabilityDefault");
-		RoomTypes = Parsing.ConvertToList(roomTypesString);
+		RoomTypes = Parsing.ParseDictionaryValues(roomTypesString);
 
 		string roomLightStates = World.IfUnknown(World.settings, "roomsLightFile" + level, "roomsLightFileDefault");
 		RoomCommon.SetRoomLightStates(roomLightStates);
@@ -515,7 +515,7 @@ public class House
 		// Every animated poltergeist type (keyed by interior) starts certain to be activated; playing
 		// one sets its chance to poltergeistEffect and raises the others by invisibilityRate.
 		PoltergeistChances = new Dictionary<string, float>();
-		foreach(KeyValuePair<string, RoomCommon.Properties> pair in RoomCommon.arl)
+		foreach(KeyValuePair<string, RoomCommon.Properties> pair in RoomCommon.interiors)
 		{
 			if(pair.Value.Poltergeist.TypeID != string.Empty)
 				PoltergeistChances[pair.Value.Poltergeist.TypeID] = 1f;
@@ -912,7 +912,7 @@ public class House
 			}
 
 			hud.SetViewModeForMainMenu();
-			RoomLight.Action(0, Room.LightStates.ON);
+			RoomLight.SetLightToRoom(0, Room.LightStates.ON);
 
 			float sideTimerEvent = 3f;
 			if(level == 1)
@@ -926,7 +926,7 @@ public class House
 
 					if(dreamNumber == 1)
 					{
-						RoomLight.Action(secretRoomIndex, Room.LightStates.ON);
+						RoomLight.SetLightToRoom(secretRoomIndex, Room.LightStates.ON);
 					}
 				}
 			}
@@ -982,7 +982,7 @@ public class House
 					Vector3 pos;
 					if(dreamNumber < Midera.appearsAfterVisitHomeCount)
 					{
-						pos = new Vector3(Rooms[secretRoomIndex].WorldPositionX + Rooms[secretRoomIndex].GetRoomLength()/2f, Rooms[secretRoomIndex].ࣆ*2.5f+GameCamera.FocusOffsetY, GameCamera.StartPosZ);
+						pos = new Vector3(Rooms[secretRoomIndex].WorldPositionX + Rooms[secretRoomIndex].GetRoomLength()/2f, Rooms[secretRoomIndex].floor*HouseBuilder.FloorHeight+GameCamera.FocusOffsetY, GameCamera.StartPosZ);
 					}
 					else
 					{
@@ -995,7 +995,7 @@ public class House
 
 			// Then the camera flies to the front door, which opens for the night (GameCamera.MoveTo): the way out of home.
 			if(level == 1)
-				TimeEvent.Start(TimeEvent.EventTypes.PHRASE_ZOOM, "main_door_opened", sideTimerEvent, new Vector3(Rooms[HouseBuilder.finalDoorRoom].WorldPositionX, Rooms[HouseBuilder.finalDoorRoom].ࣆ*2.5f+GameCamera.FocusOffsetY, GameCamera.StartPosZ), false);
+				TimeEvent.Start(TimeEvent.EventTypes.PHRASE_ZOOM, "main_door_opened", sideTimerEvent, new Vector3(Rooms[HouseBuilder.finalDoorRoom].WorldPositionX, Rooms[HouseBuilder.finalDoorRoom].floor*HouseBuilder.FloorHeight+GameCamera.FocusOffsetY, GameCamera.StartPosZ), false);
 
 			if(!World.vacationMode)
 			{
@@ -1115,7 +1115,7 @@ public class House
 			Sounds.writeKnockKnockLog();
 
 		// clock sound in the first level room
-		if(level == 1 && Rooms[HouseBuilder.finalDoorRoom].Keys == 0)
+		if(level == 1 && Rooms[HouseBuilder.finalDoorRoom].final_door_state == 0)
 			Sounds.PlayClock();
 	}
 
@@ -1493,7 +1493,7 @@ public class House
 
 		// Only one of the three alternative values is applied per dream finish, picked with
 		// weights taken from the int probabilities.
-		string selectionType = Parsing.agp(chancesContainer, string.Empty);
+		string selectionType = Parsing.AccumulateProbabilityString(chancesContainer, string.Empty);
 
 		if(selectionType == "poltergeist_effect_in_dark_room")
 		{

@@ -245,16 +245,16 @@ public class HouseBuilder
                             rooms[parent].upper_rooms[candidate.ParentLadder] = rooms.Count - 1;
                             break;
                         case 1:
-                            rooms[rooms.Count - 1].LeftChildID = parent;
-                            rooms[parent].RightChildID = rooms.Count - 1;
+                            rooms[rooms.Count - 1].left_room = parent;
+                            rooms[parent].right_room = rooms.Count - 1;
                             break;
                         case 2:
                             rooms[rooms.Count - 1].upper_rooms[candidate.NewLadder] = parent;
                             rooms[parent].lower_rooms[candidate.ParentLadder] = rooms.Count - 1;
                             break;
                         case 3:
-                            rooms[rooms.Count - 1].RightChildID = parent;
-                            rooms[parent].LeftChildID = rooms.Count - 1;
+                            rooms[rooms.Count - 1].right_room = parent;
+                            rooms[parent].left_room = rooms.Count - 1;
                             break;
                         default:
                             break;
@@ -267,13 +267,13 @@ public class HouseBuilder
         }
 
         #region CLOSE_OFF
-        // Only rooms with a left neighbour (LeftChildID != -1) are candidates for a closed door.
+        // Only rooms with a left neighbour (left_room != -1) are candidates for a closed door.
         // closedDoors is capped at the number of candidates, and each room can be picked at most
         // once because it is removed from the list after the pick.
         List<int> doorRooms = new List<int>();
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].LeftChildID != -1)
+            if (rooms[i].left_room != -1)
             {
                 doorRooms.Add(i);
             }
@@ -375,15 +375,15 @@ public class HouseBuilder
 
             if (type == 0)
             {
-                floor = rooms[parent].ࣆ + 1;
+                floor = rooms[parent].floor + 1;
             } else { 
-                floor = rooms[parent].ࣆ - 1;
+                floor = rooms[parent].floor - 1;
             }
         } else if (type == 1) {
             // A room to the right starts exactly where the parent ends. A room to the left ends
             // exactly where the parent starts, so its width (3 or 6) is subtracted.
             position = rooms[parent].WorldPositionX + rooms[parent].GetRoomLength();
-            floor = rooms[parent].ࣆ;
+            floor = rooms[parent].floor;
         } else if (type == 3) {
             if (size == 0)
             {
@@ -391,7 +391,7 @@ public class HouseBuilder
             } else { 
                 position = rooms[parent].WorldPositionX - LargeRoomWidth;
             }
-            floor = rooms[parent].ࣆ;
+            floor = rooms[parent].floor;
         }
 
         return new BuildRoom(type, size, floor, position, parentLadder, newLadder);
@@ -422,7 +422,7 @@ public class HouseBuilder
     {
         List<RoomPoint> path = PathFinding.GetDynamicTracePoints(rooms, 0);
         finalDoorRoom = path[0].roomID;
-        rooms[finalDoorRoom].Keys = 0;
+        rooms[finalDoorRoom].final_door_state = 0;
     }
 
     /// <summary>
@@ -432,17 +432,17 @@ public class HouseBuilder
     public static void OpenFinalDoor(List<Room> rooms)
     {
         GameObject.Destroy(finalDoor);
-        finalDoor = GameObject.Instantiate(Resources.Load("House/Entrance/out_door_open"), new UnityEngine.Vector3(rooms[finalDoorRoom].WorldPositionX, rooms[finalDoorRoom].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+        finalDoor = GameObject.Instantiate(Resources.Load("House/Entrance/out_door_open"), new UnityEngine.Vector3(rooms[finalDoorRoom].WorldPositionX, rooms[finalDoorRoom].floor * FloorHeight, 0.0f), World.identity) as GameObject;
         finalDoor.name = "final_door";
-        finalDoor.transform.parent = rooms[finalDoorRoom].apy;
-        finalDoor.layer = rooms[finalDoorRoom].ࢱ;
+        finalDoor.transform.parent = rooms[finalDoorRoom].root;
+        finalDoor.layer = rooms[finalDoorRoom].layer;
 
         AudioSource asComponent = finalDoor.AddComponent<AudioSource>();
         asComponent.clip = Sounds.continuousSounds["forest_crickets_hum"].audioClip;
         asComponent.volume = Sounds.continuousSounds["forest_crickets_hum"].volume;
         asComponent.loop = true;
 
-        rooms[finalDoorRoom].Keys = 1;
+        rooms[finalDoorRoom].final_door_state = 1;
     }
 
     public static List<Room> CreateSingleRoomHouse()
@@ -501,7 +501,7 @@ public class HouseBuilder
         lightDevicesOffRoot.parent = house.transform;
         clocksRoot.parent = house.transform;
 
-        // Must come before the loop: walls, doors and lights read ࢱ, and a ladder top or left
+        // Must come before the loop: walls, doors and lights read layer, and a ladder top or left
         // doorway reads the layer of the neighbouring room.
         AssignRoomLayers(rooms);
         // The floors of this house, 0 to the top (the hero's roof hum on the two top floors).
@@ -513,32 +513,32 @@ public class HouseBuilder
         string root = "House/";
         for (int roomIndex = 0; roomIndex < rooms.Count; roomIndex++)
         {
-            RoomCommon.Properties properties = RoomCommon.arn(roomIndex);
+            RoomCommon.Properties properties = RoomCommon.GetPropertiesByID(roomIndex);
 
             #region rooms
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetWallName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetWallName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].floor * FloorHeight, 0.0f), World.identity) as GameObject;
             obj.transform.parent = indoorWalls.transform;
-            obj.layer = rooms[roomIndex].ࢱ;
+            obj.layer = rooms[roomIndex].layer;
             obj.name = "walls_" + roomIndex.ToString(World.invariantCultureInfo);
             obj.renderer.castShadows = false;
 
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetFloorName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetFloorName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].floor * FloorHeight, 0.0f), World.identity) as GameObject;
             obj.transform.parent = floors.transform;
-            obj.layer = rooms[roomIndex].ࢱ;
+            obj.layer = rooms[roomIndex].layer;
             obj.name = "floor_" + roomIndex.ToString(World.invariantCultureInfo);
             obj.renderer.castShadows = false;
 
-            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetCeilingName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+            obj = GameObject.Instantiate(Resources.Load(root + "Room/" + rooms[roomIndex].GetCeilingName(false)), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].floor * FloorHeight, 0.0f), World.identity) as GameObject;
             obj.transform.parent = ceilings.transform;
-            obj.layer = rooms[roomIndex].ࢱ;
+            obj.layer = rooms[roomIndex].layer;
             obj.name = "ceiling_" + roomIndex.ToString(World.invariantCultureInfo);
             obj.renderer.castShadows = false;
             #endregion
 
             #region interiors
             GameObject interior = new GameObject("interior_" + roomIndex.ToString(World.invariantCultureInfo));
-            rooms[roomIndex].apy = interior.transform;
-            rooms[roomIndex].apy.parent = interiorsRoot;
+            rooms[roomIndex].root = interior.transform;
+            rooms[roomIndex].root.parent = interiorsRoot;
 
             if (rooms[roomIndex].interior_name == "s1")
             {
@@ -569,17 +569,17 @@ public class HouseBuilder
                 SpawnPoltergeistObject(rooms, roomIndex, root + "Furniture/ubfurniture3_fear", true, true, 0.0f);
             }
 
-            // Rooms whose properties do not set aru get their regular interior through CreateInterior. This
-            // runs after apy exists, because CreateInterior takes it as the parent.
-            RoomCommon.Properties roomProperties = RoomCommon.arn(roomIndex);
-            if (!roomProperties.aru)
+            // Rooms whose properties do not set IsReusable get their regular interior through CreateInterior. This
+            // runs after root exists, because CreateInterior takes it as the parent.
+            RoomCommon.Properties roomProperties = RoomCommon.GetPropertiesByID(roomIndex);
+            if (!roomProperties.IsReusable)
             {
-                rooms[roomIndex].CreateInterior(roomIndex, rooms[roomIndex].apy);
+                rooms[roomIndex].CreateInterior(roomIndex, rooms[roomIndex].root);
             }
             #endregion
 
             #region selection_objects
-            foreach (KeyValuePair<string, RoomCommon.InteriorObject> pair in properties.arq)
+            foreach (KeyValuePair<string, RoomCommon.InteriorObject> pair in properties.InteriorObjects)
             {
                 Room.ActiveInteriorObject activeObject = rooms[roomIndex].interior_objects[pair.Key];
 
@@ -588,8 +588,8 @@ public class HouseBuilder
                 // into interior_objects at the end.
                 if (activeObject.instance == null)
                 {
-                    GameObject selection = GameObject.Instantiate(Resources.Load(root + "Selection/" + pair.Value.ࢇ), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
-                    selection.transform.parent = rooms[roomIndex].apy;
+                    GameObject selection = GameObject.Instantiate(Resources.Load(root + "Selection/" + pair.Value.SelectionName), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].floor * FloorHeight, 0.0f), World.identity) as GameObject;
+                    selection.transform.parent = rooms[roomIndex].root;
                     selection.name = pair.Key + "_selection_" + roomIndex.ToString(World.invariantCultureInfo);
                     Renderer selectionRenderer = selection.renderer;
                     selection.renderer.receiveShadows = selection.renderer.castShadows = false;
@@ -620,14 +620,14 @@ public class HouseBuilder
                 {
                     // The bottom of the stairs takes this room's layer and the top takes the layer
                     // of the room above, so each half is shown with the room it belongs to.
-                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_bottom"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_bottom"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].floor * FloorHeight, 0.0f), World.identity) as GameObject;
                     obj.transform.parent = ladders.transform;
-                    obj.layer = rooms[roomIndex].ࢱ;
+                    obj.layer = rooms[roomIndex].layer;
                     obj.renderer.receiveShadows = false;
 
-                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_top"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+                    obj = GameObject.Instantiate(Resources.Load(root + "Stairs/stair_top"), new Vector3(rooms[roomIndex].WorldPositionX + rooms[roomIndex].GetStairsXPosByArrayID(ladder), rooms[roomIndex].floor * FloorHeight, 0.0f), World.identity) as GameObject;
                     obj.transform.parent = ladders.transform;
-                    obj.layer = rooms[rooms[roomIndex].upper_rooms[ladder]].ࢱ;
+                    obj.layer = rooms[rooms[roomIndex].upper_rooms[ladder]].layer;
                     obj.renderer.receiveShadows = false;
                 }
             }
@@ -636,18 +636,18 @@ public class HouseBuilder
             #region interior_level_connections
             // Only the room that owns the left-hand link builds the doorway pair, so a shared
             // opening is never built twice. The left half takes the layer of the left neighbour.
-            if (rooms[roomIndex].LeftChildID != -1)
+            if (rooms[roomIndex].left_room != -1)
             {
-                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName() + "_right"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName() + "_right"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].floor * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.name = "right_doorway_" + roomIndex.ToString(World.invariantCultureInfo);
                 obj.transform.parent = doorways.transform;
-                obj.layer = rooms[roomIndex].ࢱ;
+                obj.layer = rooms[roomIndex].layer;
                 obj.renderer.castShadows = false;
 
-                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName()+ "_left"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+                obj = GameObject.Instantiate(Resources.Load(root + "Doors/" + rooms[roomIndex].GetDoorwayName()+ "_left"), new Vector3(rooms[roomIndex].WorldPositionX, rooms[roomIndex].floor * FloorHeight, 0.0f), World.identity) as GameObject;
                 obj.name = "left_doorway_" + roomIndex.ToString(World.invariantCultureInfo);
                 obj.transform.parent = doorways.transform;
-                obj.layer = rooms[rooms[roomIndex].LeftChildID].ࢱ;
+                obj.layer = rooms[rooms[roomIndex].left_room].layer;
                 obj.renderer.castShadows = false;
 
                 if (!rooms[roomIndex].IsLeftDoorOpen)
@@ -665,24 +665,24 @@ public class HouseBuilder
                 rooms[roomIndex].LightState = Room.LightStates.ON;
             }
 
-            rooms[roomIndex]._BrokenLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("off")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
-            rooms[roomIndex]._BrokenLightPart.transform.parent = lightDevicesOffRoot;
-            rooms[roomIndex]._BrokenLightPart.name = "light_off_" + roomIndex.ToString(World.invariantCultureInfo);
-            rooms[roomIndex]._BrokenLightPart.layer = rooms[roomIndex].ࢱ;
-            rooms[roomIndex]._BrokenLightPart.renderer.receiveShadows = false;
-            rooms[roomIndex]._BrokenLightPart.renderer.castShadows = true;
+            rooms[roomIndex].light_off_object = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("off")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].floor * FloorHeight, 0.0f), World.identity) as GameObject;
+            rooms[roomIndex].light_off_object.transform.parent = lightDevicesOffRoot;
+            rooms[roomIndex].light_off_object.name = "light_off_" + roomIndex.ToString(World.invariantCultureInfo);
+            rooms[roomIndex].light_off_object.layer = rooms[roomIndex].layer;
+            rooms[roomIndex].light_off_object.renderer.receiveShadows = false;
+            rooms[roomIndex].light_off_object.renderer.castShadows = true;
             if (rooms[roomIndex].LightState == Room.LightStates.ON)
             {
-                rooms[roomIndex]._BrokenLightPart.renderer.enabled = false;
+                rooms[roomIndex].light_off_object.renderer.enabled = false;
             }
 
-            rooms[roomIndex]._WindowLightPart = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("on")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
-            rooms[roomIndex]._WindowLightPart.transform.parent = lightDevicesOnRoot;
-            rooms[roomIndex]._WindowLightPart.name = "light_on_" + roomIndex.ToString(World.invariantCultureInfo);
-            rooms[roomIndex]._WindowLightPart.renderer.receiveShadows = rooms[roomIndex]._WindowLightPart.renderer.castShadows = false;
+            rooms[roomIndex].light_on_object = GameObject.Instantiate(Resources.Load(root + "Furniture/" + rooms[roomIndex].GetLightName("on")), new Vector3(rooms[roomIndex].GetLightX(), rooms[roomIndex].floor * FloorHeight, 0.0f), World.identity) as GameObject;
+            rooms[roomIndex].light_on_object.transform.parent = lightDevicesOnRoot;
+            rooms[roomIndex].light_on_object.name = "light_on_" + roomIndex.ToString(World.invariantCultureInfo);
+            rooms[roomIndex].light_on_object.renderer.receiveShadows = rooms[roomIndex].light_on_object.renderer.castShadows = false;
             if (rooms[roomIndex].LightState == Room.LightStates.OFF || rooms[roomIndex].LightState == Room.LightStates.BROKEN)
             {
-                rooms[roomIndex]._WindowLightPart.renderer.enabled = false;
+                rooms[roomIndex].light_on_object.renderer.enabled = false;
             }
 
             GameObject lightGroup = new GameObject("light_" + roomIndex.ToString(World.invariantCultureInfo));
@@ -690,15 +690,15 @@ public class HouseBuilder
             lightGroupTransform.parent = lightsRoot;
             
             // One Light and one sparks transform per light slot. The "on" prefab must contain
-            // children named light1..lightN and sparks1..sparksN for N = properties.ࢢ.
-            rooms[roomIndex].WindowLights = new Light[properties.ࢢ];
-            rooms[roomIndex].points = new Transform[properties.ࢢ];
+            // children named light1..lightN and sparks1..sparksN for N = properties.LightCount.
+            rooms[roomIndex].lights = new Light[properties.LightCount];
+            rooms[roomIndex].points = new Transform[properties.LightCount];
 
-            for (int lightIndex = 0; lightIndex < properties.ࢢ; lightIndex++)
+            for (int lightIndex = 0; lightIndex < properties.LightCount; lightIndex++)
             {
-                Transform lightPoint = rooms[roomIndex]._WindowLightPart.transform.Find("light" + (lightIndex + 1).ToString(World.invariantCultureInfo));
-                Transform sparks = rooms[roomIndex]._WindowLightPart.transform.Find("sparks" + (lightIndex + 1).ToString(World.invariantCultureInfo));
-                lightPoint.gameObject.layer = rooms[roomIndex].ࢱ;
+                Transform lightPoint = rooms[roomIndex].light_on_object.transform.Find("light" + (lightIndex + 1).ToString(World.invariantCultureInfo));
+                Transform sparks = rooms[roomIndex].light_on_object.transform.Find("sparks" + (lightIndex + 1).ToString(World.invariantCultureInfo));
+                lightPoint.gameObject.layer = rooms[roomIndex].layer;
                 #region light_creation
                 GameObject lightObject = new GameObject("light_" + roomIndex.ToString(World.invariantCultureInfo) + "_" + lightIndex.ToString(World.invariantCultureInfo));
                 Transform lightTransform = lightObject.transform;
@@ -706,16 +706,16 @@ public class HouseBuilder
                 lightTransform.parent = lightGroupTransform;
 
                 Light light = lightObject.AddComponent<Light>();
-                light.range = properties.ࡵ[lightIndex].arv;
-                light.color = properties.ࡵ[lightIndex].ࠎ;
-                light.intensity = properties.ࡵ[lightIndex].arw;
+                light.range = properties.LightSources[lightIndex].range;
+                light.color = properties.LightSources[lightIndex].color;
+                light.intensity = properties.LightSources[lightIndex].intensity;
 
-                if (properties.ࡵ[lightIndex].ࡓ == "no")
+                if (properties.LightSources[lightIndex].shadows == "no")
                 {
                     light.shadows = LightShadows.None;
-                } else if(properties.ࡵ[lightIndex].ࡓ == "hard") {
+                } else if(properties.LightSources[lightIndex].shadows == "hard") {
                     light.shadows = LightShadows.Hard;
-                } else if(properties.ࡵ[lightIndex].ࡓ == "soft") {
+                } else if(properties.LightSources[lightIndex].shadows == "soft") {
                     light.shadows = LightShadows.Soft;
                 }
                 light.shadowStrength = 0.8f;
@@ -728,7 +728,7 @@ public class HouseBuilder
                 light.cullingMask -= 1 << (LayerMask.NameToLayer("Indoors0_1") & 31);
                 light.cullingMask -= 1 << (LayerMask.NameToLayer("Indoors1_0") & 31);
                 light.cullingMask -= 1 << (LayerMask.NameToLayer("Indoors1_1") & 31);
-                light.cullingMask += 1 << (rooms[roomIndex].ࢱ & 31);
+                light.cullingMask += 1 << (rooms[roomIndex].layer & 31);
                 if (rooms[roomIndex].LightState == Room.LightStates.OFF)
                 {
                     light.enabled = false;
@@ -737,9 +737,9 @@ public class HouseBuilder
                 {
                     light.enabled = false;
                     // A broken light keeps half of its configured intensity but starts disabled.
-                    light.intensity = properties.ࡵ[lightIndex].arw / 2.0f;
+                    light.intensity = properties.LightSources[lightIndex].intensity / 2.0f;
                 }
-                rooms[roomIndex].WindowLights[lightIndex] = light;
+                rooms[roomIndex].lights[lightIndex] = light;
                 rooms[roomIndex].points[lightIndex] = sparks;
                 #endregion
             }
@@ -749,10 +749,10 @@ public class HouseBuilder
 
         #region doors
         // This is the closed exit door. OpenFinalDoor replaces it with the open version.
-        finalDoor = GameObject.Instantiate(Resources.Load(root + "Entrance/out_door"), new Vector3(rooms[finalDoorRoom].WorldPositionX, rooms[finalDoorRoom].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+        finalDoor = GameObject.Instantiate(Resources.Load(root + "Entrance/out_door"), new Vector3(rooms[finalDoorRoom].WorldPositionX, rooms[finalDoorRoom].floor * FloorHeight, 0.0f), World.identity) as GameObject;
         finalDoor.name = "final_door";
-        finalDoor.transform.parent = rooms[finalDoorRoom].apy;
-        finalDoor.layer = rooms[finalDoorRoom].ࢱ;
+        finalDoor.transform.parent = rooms[finalDoorRoom].root;
+        finalDoor.layer = rooms[finalDoorRoom].layer;
         finalDoor.renderer.castShadows = false;
         #endregion
 
@@ -922,19 +922,19 @@ public class HouseBuilder
 
     /// <summary>
     /// Places both halves of a closed door, offset in z to 1.87. The left half takes the left
-    /// neighbour's layer, so LeftChildID must not be -1. Returns the left half.
+    /// neighbour's layer, so left_room must not be -1. Returns the left half.
     /// </summary>
     public static GameObject CreateClosedDoor(List<Room> rooms, int index)
     {
-        GameObject door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName() + "_right"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * FloorHeight, 1.87f), World.identity) as GameObject;
+        GameObject door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName() + "_right"), new Vector3(rooms[index].WorldPositionX, rooms[index].floor * FloorHeight, 1.87f), World.identity) as GameObject;
         door.name = "door_right_" + index.ToString(World.invariantCultureInfo);
         door.transform.parent = doorsRoot;
-        door.layer = rooms[index].ࢱ;
+        door.layer = rooms[index].layer;
         door.renderer.castShadows = false;
-        door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName()+ "_left"), new Vector3(rooms[index].WorldPositionX, rooms[index].ࣆ * FloorHeight, 1.87f), World.identity) as GameObject;
+        door = GameObject.Instantiate(Resources.Load("House/Doors/" + rooms[index].GetDoorName()+ "_left"), new Vector3(rooms[index].WorldPositionX, rooms[index].floor * FloorHeight, 1.87f), World.identity) as GameObject;
         door.name = "door_left_" + index.ToString(World.invariantCultureInfo);
         door.transform.parent = doorsRoot;
-        door.layer = rooms[rooms[index].LeftChildID].ࢱ;
+        door.layer = rooms[rooms[index].left_room].layer;
         door.renderer.castShadows = false;
         return door;
     }
@@ -945,10 +945,10 @@ public class HouseBuilder
     /// </summary>
     private static void SpawnPoltergeistObject(List<Room> rooms, int index, string resource, bool active, bool animated = false, float offset = 0.0f)
     {
-        GameObject obj = GameObject.Instantiate(Resources.Load(resource), new Vector3(rooms[index].WorldPositionX + offset, rooms[index].ࣆ * FloorHeight, 0.0f), World.identity) as GameObject;
+        GameObject obj = GameObject.Instantiate(Resources.Load(resource), new Vector3(rooms[index].WorldPositionX + offset, rooms[index].floor * FloorHeight, 0.0f), World.identity) as GameObject;
         Transform objTransform = obj.transform;
-        objTransform.parent = rooms[index].apy;
-        obj.layer = rooms[index].ࢱ;
+        objTransform.parent = rooms[index].root;
+        obj.layer = rooms[index].layer;
 
         string roomName = rooms[index].interior_name;
         if (active)
@@ -964,7 +964,7 @@ public class HouseBuilder
                 light.range = 1.0f;
                 light.color = new Color(0.4627451f, 0.03137255f, 0.03137255f, 1);
             } else {
-                rooms[index].poltergeist.animated_visibility.aij(Visibility.Layers.LAYER_WORLD, 0);
+                rooms[index].poltergeist.animated_visibility.SetVisibility(Visibility.Layers.LAYER_WORLD, 0);
                 if (roomName == "b2")
                 {
                     rooms[index].poltergeist.animated_visibility.find = Shader.Find("Unlit/Transparent");
@@ -976,7 +976,7 @@ public class HouseBuilder
             rooms[index].poltergeist.static_visibility = obj.AddComponent<Visibility>();
             rooms[index].poltergeist.static_visibility.Renderer = obj.renderer;
             rooms[index].poltergeist.static_visibility.enableDeactivation = true;
-            rooms[index].poltergeist.static_visibility.aij(Visibility.Layers.LAYER_WORLD, 0);
+            rooms[index].poltergeist.static_visibility.SetVisibility(Visibility.Layers.LAYER_WORLD, 0);
         }
         // Both variants start hidden, and the caller decides when to show them.
         obj.SetActive(false);
@@ -1001,7 +1001,7 @@ public class HouseBuilder
 
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (i != ignoredRoom && rooms[i].ࣆ == floor)
+            if (i != ignoredRoom && rooms[i].floor == floor)
             {
                 float left = rooms[i].WorldPositionX;
                 float right = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
@@ -1023,26 +1023,26 @@ public class HouseBuilder
     {
         float[] bounds = new float[4];
         bounds[0] = rooms[0].WorldPositionX;
-        bounds[1] = rooms[0].ࣆ * FloorHeight;
+        bounds[1] = rooms[0].floor * FloorHeight;
         bounds[2] = rooms[0].WorldPositionX + rooms[0].GetRoomLength();
-        bounds[3] = rooms[0].ࣆ * FloorHeight + FloorHeight;
+        bounds[3] = rooms[0].floor * FloorHeight + FloorHeight;
         for (int i = 1; i < rooms.Count; i++)
         {
             if (rooms[i].WorldPositionX < bounds[0])
             {
                 bounds[0] = rooms[i].WorldPositionX;
             }
-            if (rooms[i].ࣆ * FloorHeight < bounds[1])
+            if (rooms[i].floor * FloorHeight < bounds[1])
             {
-                bounds[1] = rooms[i].ࣆ * FloorHeight;
+                bounds[1] = rooms[i].floor * FloorHeight;
             }
             if (rooms[i].WorldPositionX + rooms[i].GetRoomLength() > bounds[2])
             {
                 bounds[2] = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
             }
-            if (rooms[i].ࣆ * FloorHeight + FloorHeight > bounds[3])
+            if (rooms[i].floor * FloorHeight + FloorHeight > bounds[3])
             {
-                bounds[3] = rooms[i].ࣆ * FloorHeight + FloorHeight;
+                bounds[3] = rooms[i].floor * FloorHeight + FloorHeight;
             }
         }
         return bounds;
@@ -1195,7 +1195,7 @@ public class HouseBuilder
         List<RoomSegment> result = new List<RoomSegment>();
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].ࣆ == floor)
+            if (rooms[i].floor == floor)
             {
                 RoomSegment segment;
                 segment = default(RoomSegment);
@@ -1221,7 +1221,7 @@ public class HouseBuilder
         List<int> result = new List<int>();
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].ࣆ == floor)
+            if (rooms[i].floor == floor)
             {
                 result.Add(i);
             }
@@ -1244,7 +1244,7 @@ public class HouseBuilder
         }
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].ࣆ < 0)
+            if (rooms[i].floor < 0)
             {
                 continue;
             }
@@ -1255,8 +1255,8 @@ public class HouseBuilder
             segment.posX = rooms[i].WorldPositionX;
             segment.endPosX = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
             segment.hasLeftSide = segment.hasRightSide = false;
-            segment.floor = rooms[i].ࣆ;
-            result[rooms[i].ࣆ].Add(segment);
+            segment.floor = rooms[i].floor;
+            result[rooms[i].floor].Add(segment);
         }
         return result;
     }
@@ -1334,7 +1334,7 @@ public class HouseBuilder
                 segment = default(RoomSegment);
                 segment.posX = rooms[i].WorldPositionX;
                 segment.endPosX = rooms[i].WorldPositionX + rooms[i].GetRoomLength();
-                segment.floor = rooms[i].ࣆ;
+                segment.floor = rooms[i].floor;
                 if (HouseBuilder.GetLeftAdjacentRoom(rooms, i) != -1)
                 {
                     segment.hasLeftSide = true;
@@ -1347,7 +1347,7 @@ public class HouseBuilder
                 } else { 
                     segment.hasRightSide = false;
                 }
-                result[rooms[i].ࣆ].Add(segment);
+                result[rooms[i].floor].Add(segment);
             }
         }
 
@@ -1378,7 +1378,7 @@ public class HouseBuilder
 
     /// <summary>
     /// Builds prefab names such as "roof8_01". A digit 0 means the end flag is set. quarters is
-    /// formatted with World.ࢰ.
+    /// formatted with World.invariantCultureInfo.
     /// </summary>
     private static string GetRoofName(RoomSegment segment, float quarters)
     {
@@ -1426,9 +1426,9 @@ public class HouseBuilder
         int top = 0;
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].ࣆ > top)
+            if (rooms[i].floor > top)
             {
-                top = rooms[i].ࣆ;
+                top = rooms[i].floor;
             }
         }
 
@@ -1443,9 +1443,9 @@ public class HouseBuilder
         int lowest = 0;
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].ࣆ < lowest)
+            if (rooms[i].floor < lowest)
             {
-                lowest = rooms[i].ࣆ;
+                lowest = rooms[i].floor;
             }
         }
         return -lowest;
@@ -1480,13 +1480,13 @@ public class HouseBuilder
             next.root = -1;
             next.leaf = current.root;
 
-            next.root = rooms[current.root].LeftChildID;
+            next.root = rooms[current.root].left_room;
             if (next.root != -1 && rooms[next.root].marked)
             {
                 queue.Enqueue(next);
             }
 
-            next.root = rooms[current.root].RightChildID;
+            next.root = rooms[current.root].right_room;
             if (next.root != -1 && rooms[next.root].marked)
             {
                 queue.Enqueue(next);
@@ -1539,7 +1539,7 @@ public class HouseBuilder
     {
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].ࣆ == rooms[index].ࣆ && rooms[i].WorldPositionX + rooms[i].GetRoomLength() == rooms[index].WorldPositionX)
+            if (rooms[i].floor == rooms[index].floor && rooms[i].WorldPositionX + rooms[i].GetRoomLength() == rooms[index].WorldPositionX)
             {
                 return i;
             }
@@ -1551,7 +1551,7 @@ public class HouseBuilder
     {
         for (int i = 0; i < rooms.Count; i++)
         {
-            if (rooms[i].ࣆ == rooms[index].ࣆ && rooms[index].WorldPositionX + rooms[index].GetRoomLength() == rooms[i].WorldPositionX)
+            if (rooms[i].floor == rooms[index].floor && rooms[index].WorldPositionX + rooms[index].GetRoomLength() == rooms[i].WorldPositionX)
             {
                 return i;
             }
@@ -1601,17 +1601,17 @@ public class HouseBuilder
         }
 
         int current = from;
-        while (rooms[current].LeftChildID != -1)
+        while (rooms[current].left_room != -1)
         {
-            current = rooms[current].LeftChildID;
+            current = rooms[current].left_room;
             if (current == to)
             {
                 return true;
             }
         }
-        while (rooms[current].RightChildID != -1)
+        while (rooms[current].right_room != -1)
         {
-            current = rooms[current].RightChildID;
+            current = rooms[current].right_room;
             if (current == to)
             {
                 return true;
@@ -1739,9 +1739,9 @@ public class HouseBuilder
                 // upper and lower links; the interior (type - 1) and the light chance (%) go with the properties.
                 rooms[i].properties["interior_type"] = (rooms[i].interior_type - 1).ToString(World.invariantCultureInfo);
                 rooms[i].properties["light_probability"] = Mathf.RoundToInt(rooms[i].light_probability * 100f).ToString(World.invariantCultureInfo);
-                string roomLine = rooms[i].WorldPositionX.ToString(World.invariantCultureInfo) + "," + rooms[i].ࣆ.ToString(World.invariantCultureInfo) + "," + rooms[i].size.ToString(World.invariantCultureInfo)
+                string roomLine = rooms[i].WorldPositionX.ToString(World.invariantCultureInfo) + "," + rooms[i].floor.ToString(World.invariantCultureInfo) + "," + rooms[i].size.ToString(World.invariantCultureInfo)
                     + "," + rooms[i].attic.ToString(World.invariantCultureInfo) + "," + rooms[i].state.ToString(World.invariantCultureInfo)
-                    + "," + rooms[i].LeftChildID.ToString(World.invariantCultureInfo) + "," + rooms[i].RightChildID.ToString(World.invariantCultureInfo);
+                    + "," + rooms[i].left_room.ToString(World.invariantCultureInfo) + "," + rooms[i].right_room.ToString(World.invariantCultureInfo);
                 for (int j = 0; j < rooms[i].upper_rooms.Length; j++)
                 {
                     roomLine = roomLine + "," + rooms[i].upper_rooms[j];
@@ -1850,7 +1850,7 @@ public class HouseBuilder
             {
                 int roomLayer = i % roomLayerCount;
                 string layerName = "Indoors" + floorLayer.ToString(World.invariantCultureInfo) + "_" + roomLayer.ToString(World.invariantCultureInfo);
-                rooms[path[i].roomID].ࢱ = LayerMask.NameToLayer(layerName);
+                rooms[path[i].roomID].layer = LayerMask.NameToLayer(layerName);
             }
         }
     }

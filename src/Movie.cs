@@ -304,8 +304,8 @@ public class Movie : GUIBase {
 				// After the lost-diary intro, a one-shot sound component is attached to the
 				// player.
 				SoundPlayDestroy SPD		= World.gameCamera.gameObject.AddComponent<SoundPlayDestroy>();				
-				SPD.SFXToSpawn				= Sounds.sounds["diary_lost"];
-				Sounds.soundPlayDestroyAudioSource			= SPD.audioMixer;
+				SPD.clip				= Sounds.sounds["diary_lost"];
+				Sounds.soundPlayDestroyAudioSource			= SPD.audioSource;
 				Sounds.soundPlayDestroyObjects.Add(SPD);
 			}
 			

@@ -78,7 +78,7 @@ public class Parsing {
 		}
 	}
 	
-	public static Dictionary<string, float> ConvertToList (string text, float defaultValue = 100) {
+	public static Dictionary<string, float> ParseDictionaryValues (string text, float defaultValue = 100) {
 		Dictionary<string, float> result = new Dictionary<string, float>();
 		
 		string[] entries = text.Split(new char[]{';'});
@@ -94,7 +94,7 @@ public class Parsing {
 		return result;
 	}
 	
-	public static string agp (Dictionary<string, float> probabilities, string prefix = "") {
+	public static string AccumulateProbabilityString (Dictionary<string, float> probabilities, string prefix = "") {
 		float total = 0f;
 		foreach(KeyValuePair<string, float> pair in probabilities) {
 			string keyPrefix = "";
@@ -123,17 +123,17 @@ public class Parsing {
 		float accumulated = 0f;
 		string resultKey = string.Empty;
 		foreach(KeyValuePair<string, float> pair in probabilities) {
-			string idns = "";
+			string keyPrefix = "";
 			if(prefix != string.Empty) {
 				for(int i = 0; i < pair.Key.Length; ++i) {
 					if(!Char.IsNumber(pair.Key [i])) {
-						idns += pair.Key [i];
+						keyPrefix += pair.Key [i];
 					} else {
 						break;
 					}
 				}
 			}
-			if(idns == prefix) {
+			if(keyPrefix == prefix) {
 				accumulated += pair.Value;
 
 				if(resultValue <= accumulated) {
@@ -290,10 +290,10 @@ public class Parsing {
 		string[] array = s.Split(new char[]{';'}, StringSplitOptions.RemoveEmptyEntries);
 		
 		foreach(string point in array) {
-			string[] rt = point.Split (new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
+			string[] coords = point.Split (new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
 			
-			float x = Convert.ToSingle(rt[0], World.invariantCultureInfo);
-			float z = Convert.ToSingle(rt[1], World.invariantCultureInfo);
+			float x = Convert.ToSingle(coords[0], World.invariantCultureInfo);
+			float z = Convert.ToSingle(coords[1], World.invariantCultureInfo);
 			
 			points.Add (new Vector2(x, z));
 		}

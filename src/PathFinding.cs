@@ -54,9 +54,9 @@ public class PathFinding
             // next_room is a struct, so each Enqueue stores a copy; reusing it for every edge is
             // fine.
             next_room.leaf = current_room.root;
-            next_room.root = list[current_room.root].LeftChildID;
+            next_room.root = list[current_room.root].left_room;
             if (next_room.root != -1 && list[next_room.root].ParentID == -1) q.Enqueue(next_room);
-            next_room.root = list[current_room.root].RightChildID;
+            next_room.root = list[current_room.root].right_room;
             if (next_room.root != -1 && list[next_room.root].ParentID == -1) q.Enqueue(next_room);
             for (int i = 0; i < list[current_room.root].upper_rooms.Length; i++)
             {
@@ -90,7 +90,7 @@ public class PathFinding
         points.Add(point);
         for (int i = 0; i < rooms.Count - 1; i++)
         {
-            if (list[rooms[i]].ࣆ < list[rooms[i + 1]].ࣆ)  //Provera unutrasnjeg komsija
+            if (list[rooms[i]].floor < list[rooms[i + 1]].floor)  //Provera unutrasnjeg komsija
             {
                 float oldPointX = 0.0f;
                 float minMagnitude = 1000.0f;
@@ -140,7 +140,7 @@ public class PathFinding
                 point.localX = endPointX - list[point.roomID].WorldPositionX;
                 points.Add(point);
             }
-            if (list[rooms[i]].ࣆ > list[rooms[i + 1]].ࣆ)  //Provera spoljasnjeg komsije
+            if (list[rooms[i]].floor > list[rooms[i + 1]].floor)  //Provera spoljasnjeg komsije
             {
                 float oldPointX = 0.0f;
                 float minMagnitude = 1000.0f;
@@ -184,14 +184,14 @@ public class PathFinding
             }
             // Moving to a child room goes through the right wall or the left wall (local X 0) of
             // the current room.
-            if (list[rooms[i]].RightChildID == rooms[i + 1])
+            if (list[rooms[i]].right_room == rooms[i + 1])
             {
                 point.localX = list[rooms[i]].GetRoomLength();
                 point.roomID = rooms[i];
                 points.Add(point);
                 tempPointX = 1000.0f;
             }
-            if (list[rooms[i]].LeftChildID == rooms[i + 1])
+            if (list[rooms[i]].left_room == rooms[i + 1])
             {
                 point.localX = 0.0f;
                 point.roomID = rooms[i];
@@ -206,18 +206,18 @@ public class PathFinding
     }
 
     /// <summary>
-    /// Goes to the leftmost room by following LeftChildID, then lists every room rightward, all at
+    /// Goes to the leftmost room by following left_room, then lists every room rightward, all at
     /// local X 0.
     /// </summary>
     public static List<HouseBuilder.RoomPoint> GetUpTracePoints(List<Room> list, int roomID)
     {
         List<HouseBuilder.RoomPoint> points = new List<HouseBuilder.RoomPoint>();
         int root = roomID;
-        while (list[root].LeftChildID != -1) root = list[root].LeftChildID;
+        while (list[root].left_room != -1) root = list[root].left_room;
         points.Add(new HouseBuilder.RoomPoint(root, 0.0f));
-        while (list[root].RightChildID != -1)
+        while (list[root].right_room != -1)
         {
-            root = list[root].RightChildID;
+            root = list[root].right_room;
             points.Add(new HouseBuilder.RoomPoint(root, 0.0f));
         }
         return points;
@@ -243,7 +243,7 @@ public class PathFinding
 
     /// <summary>
     /// Splits the sub-rooms into left-to-right chains. Each pass starts at the remaining room with
-    /// the smallest world X and follows RightChildID. Rooms that are reached but not in roomList
+    /// the smallest world X and follows right_room. Rooms that are reached but not in roomList
     /// are still added to the chain.
     /// </summary>
     public static List<List<int>> GetDynamicTraceofBrokenRoom(List<Room> list, int roomIDOnBrick)
@@ -261,9 +261,9 @@ public class PathFinding
             List<int> rooms = new List<int>();
             rooms.Add(subRoomID);
             roomList.Remove(subRoomID);
-            while (list[subRoomID].RightChildID != -1)
+            while (list[subRoomID].right_room != -1)
             {
-                subRoomID = list[subRoomID].RightChildID;
+                subRoomID = list[subRoomID].right_room;
                 rooms.Add(subRoomID);
                 roomList.Remove(subRoomID);
             }
@@ -364,8 +364,8 @@ public class PathFinding
         //definisanje strane ako strana nije prevashodno odredjena
         if (side == 0)
         {
-            if (rooms[point.roomID].LeftChildID == -1 && rooms[point.roomID].RightChildID != -1) side = 1;
-            else if (rooms[point.roomID].LeftChildID != -1 && rooms[point.roomID].RightChildID == -1) side = -1;
+            if (rooms[point.roomID].left_room == -1 && rooms[point.roomID].right_room != -1) side = 1;
+            else if (rooms[point.roomID].left_room != -1 && rooms[point.roomID].right_room == -1) side = -1;
             else
             {
                 if (UnityEngine.Random.value < 0.5f)
@@ -402,7 +402,7 @@ public class PathFinding
                             delta = rooms[pointLocal.roomID].GetRoomLength() - offsetBefore;
                         pointLocal.localX = delta;
                     }
-                    else if (indexTest == 0 && rooms[point.roomID].LeftChildID != -1)
+                    else if (indexTest == 0 && rooms[point.roomID].left_room != -1)
                     {
                         side = -1;
                         indexTest = side;
@@ -428,7 +428,7 @@ public class PathFinding
                         if (delta < offsetBefore) delta = offsetBefore;
                         pointLocal.localX = delta;
                     }
-                    else if (indexTest == 0 && rooms[point.roomID].RightChildID != -1)
+                    else if (indexTest == 0 && rooms[point.roomID].right_room != -1)
                     {
                         side = 1;
                         indexTest = side;
@@ -468,8 +468,8 @@ public class PathFinding
             {
                 pointLocal = new HouseBuilder.RoomPoint(-1, 0.0f);
             }
-            else if (rooms[pointLocal.roomID].RightChildID != -1 &&
-            !rooms[rooms[pointLocal.roomID].RightChildID].haveSocle
+            else if (rooms[pointLocal.roomID].right_room != -1 &&
+            !rooms[rooms[pointLocal.roomID].right_room].haveSocle
             && House.Rooms[pointLocal.roomID].GetRoomLength() - pointLocal.localX < offsetBefore)
             {
                 pointLocal = new HouseBuilder.RoomPoint(-1, 0.0f);

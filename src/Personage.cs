@@ -37,7 +37,7 @@ public class Personage : Visibility
         heroVis.layer = refer.layer;
         heroChromatic = heroObject.AddComponent<Visibility>();
         heroChromatic.Renderer = heroVis.renderer;
-        heroChromatic.aij(Visibility.Layers.LAYER_AI, speed);
-        aij(Visibility.Layers.LAYER_AI, 0.0f);
+        heroChromatic.SetVisibility(Visibility.Layers.LAYER_AI, speed);
+        SetVisibility(Visibility.Layers.LAYER_AI, 0.0f);
     }
 }

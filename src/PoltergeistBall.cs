@@ -43,24 +43,24 @@ public class PoltergeistBall : PoltergeistBase
     if (XPos < World.hero.XPos)
     {
       Direction = 1;
-      ball.rotationVector = Vector3.down;
+      ball.direction = Vector3.down;
     }
     
     else
     {
       Direction = -1;
-      ball.rotationVector = Vector3.up;
+      ball.direction = Vector3.up;
     }
     
-    gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
+    gameObject.layer = House.Rooms[CurrentLocationID].layer;
     
     //Determine speed of motion
-    ball.rotationSpeed = rollSpeed / radius * Mathf.Rad2Deg;
+    ball.speed = rollSpeed / radius * Mathf.Rad2Deg;
     
     if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON)
     {
       // In a lit room the ball stays invisible and starts rolling at once.
-      aij(Visibility.Layers.LAYER_AI, 0f);
+      SetVisibility(Visibility.Layers.LAYER_AI, 0f);
       WatchModeOn();
     }
     
@@ -82,7 +82,7 @@ public class PoltergeistBall : PoltergeistBase
   {
     //Change rooms behind otherside wall
     CurrentLocationID = roomId;
-    gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
+    gameObject.layer = House.Rooms[CurrentLocationID].layer;
     
     if (House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON)
     {
@@ -191,7 +191,7 @@ public class PoltergeistBall : PoltergeistBase
     
     //Smash this poltergeist for a failed hit
     if (visibility >= 0.5f && World.hero.IsOnLocation && !World.hero.IsHiding &&
-        House.Rooms[World.hero.CurrentLocationID].ࣆ == House.Rooms[CurrentLocationID].ࣆ &&
+        House.Rooms[World.hero.CurrentLocationID].floor == House.Rooms[CurrentLocationID].floor &&
         Mathf.Abs(XPos - World.hero.XPos) < radius - 0.1f) //about distance to hit
     {
       if (House.Rooms[CurrentLocationID].LightState != Room.LightStates.ON)

@@ -204,7 +204,7 @@ public class PoltergeistCommon {
 		if (lightBreakTimeLeft > 0f)
 			lightBreakTimeLeft -= Time.deltaTime;
 		else if (brokenLightRoom != -1) {
-			RoomLight.ࡒ(brokenLightRoom, Sounds.audioSource2);
+			RoomLight.BreakRoomLight(brokenLightRoom, Sounds.audioSource2);
 			World.logger.WriteLine("Light was broken in room " + brokenLightRoom.ToString(World.invariantCultureInfo) + ".");
 			brokenLightRoom = -1;
 		}
@@ -236,14 +236,14 @@ public class PoltergeistCommon {
 		// Turning off and breaking pick uniformly among rooms whose light is on; with none lit the
 		// event fails and the caller does not record it.
 		if (lightState == Room.LightStates.OFF) {
-			RoomLight.asl(lightRoomIndex, lightState, false);
+			RoomLight.SetLightToRoom(lightRoomIndex, lightState, false);
 			World.logger.WriteLine("Light was turned off in room " + lightRoomIndex.ToString(World.invariantCultureInfo) + ".");
 		}
 		else if (lightState == Room.LightStates.BROKEN) {
 			// Half of light breaks happen at once; the rest play the sound first and break when
 			// the countdown in Update ends.
 			if (UnityEngine.Random.value < 0.5f) {
-				RoomLight.ࡒ(lightRoomIndex, Sounds.audioSource2);
+				RoomLight.BreakRoomLight(lightRoomIndex, Sounds.audioSource2);
 				World.logger.WriteLine("Light was broken in room " + lightRoomIndex.ToString(World.invariantCultureInfo) + ".");
 			}
 			else {
@@ -312,8 +312,8 @@ public class PoltergeistCommon {
 			// existing poltergeist.
 			if (ballGhostPoint.roomID != -1 && !CheckPoltergeistInRoom(World.hero.CurrentLocationID, true)) {
 				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.roomID.ToString(World.invariantCultureInfo) + ").");				
-				// The floor height is taken as level index ࣆ times 2.5.
-				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.roomID].WorldPositionX + ballGhostPoint.localX, House.Rooms[ballGhostPoint.roomID].ࣆ * HouseBuilder.FloorHeight + ball_distance, PoltergeistBase.spawnZ);																																			// Ball is situated at predefined distance from floor
+				// The floor height is taken as level index floor times 2.5.
+				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.roomID].WorldPositionX + ballGhostPoint.localX, House.Rooms[ballGhostPoint.roomID].floor * HouseBuilder.FloorHeight + ball_distance, PoltergeistBase.spawnZ);																																			// Ball is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.Models[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
 				g.transform.parent = poltergeistsParent;
 				g.name = "ptg_ball";
@@ -393,7 +393,7 @@ public class PoltergeistCommon {
 			HouseBuilder.RoomPoint staticGhostPoint = PathFinding.GetPointForEnemyIntoBrick(House.Rooms, hero, 6f * PoltergeistStatic.distanceFromHero, dist, -1 * World.hero.Direction);
 			if (staticGhostPoint.roomID != -1 && !CheckPoltergeistInRoom(staticGhostPoint.roomID, true)) {
 				World.logger.WriteLine("Poltergeist " + ptgName.ToUpper() + " has occured (room " + staticGhostPoint.roomID.ToString(World.invariantCultureInfo) + ").");
-				Vector3 pos = new Vector3(House.Rooms[staticGhostPoint.roomID].WorldPositionX + staticGhostPoint.localX, House.Rooms[staticGhostPoint.roomID].ࣆ * HouseBuilder.FloorHeight + PoltergeistStatic.floorOffset, PoltergeistBase.spawnZ);	// Static poltergeist is situated at predefined distance from floor
+				Vector3 pos = new Vector3(House.Rooms[staticGhostPoint.roomID].WorldPositionX + staticGhostPoint.localX, House.Rooms[staticGhostPoint.roomID].floor * HouseBuilder.FloorHeight + PoltergeistStatic.floorOffset, PoltergeistBase.spawnZ);	// Static poltergeist is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.Models[ptgName], pos, World.identity);
 				g.transform.parent = poltergeistsParent;
 				g.name = ptgName;

@@ -21,10 +21,10 @@ public class PoltergeistStatic : PoltergeistBase {
 
 	void Start () {
 		if (World.gameState == World.States.HOUSE)
-            gameObject.layer = House.Rooms[CurrentLocationID].ࢱ;
+            gameObject.layer = House.Rooms[CurrentLocationID].layer;
             
         if (World.gameState == World.States.HOUSE && House.Rooms[CurrentLocationID].LightState == Room.LightStates.ON) {
-			aij(Visibility.Layers.LAYER_AI, 0f);
+			SetVisibility(Visibility.Layers.LAYER_AI, 0f);
             WatchModeOn();
         }
         else
@@ -77,10 +77,10 @@ public class PoltergeistStatic : PoltergeistBase {
     
     // Check if hero arrived disappear poltergeist at hidden position (hero could be on level, in corridor, in insane level etc.)
     private void CheckHeroBump () {
-        // In the house, bumps count only when the hero is on the same floor (ࣆ) and the hero's
+        // In the house, bumps count only when the hero is on the same floor and the hero's
         // flags IsOnLocation and IsHiding allow it; in the forest only on the poltergeist's own level.
         if (World.gameState == World.States.CORRIDOR || (World.gameState == World.States.FOREST && Forest.ACTIVE_LAYER == level || World.gameState == World.States.HOUSE
-            && World.hero.IsOnLocation && !World.hero.IsHiding && House.Rooms[World.hero.CurrentLocationID].ࣆ == House.Rooms[CurrentLocationID].ࣆ)) {
+            && World.hero.IsOnLocation && !World.hero.IsHiding && House.Rooms[World.hero.CurrentLocationID].floor == House.Rooms[CurrentLocationID].floor)) {
             float dist = Mathf.Abs(XPos - World.hero.XPos);
             // A margin of 0.1 below the spawn distance keeps a hero standing at the spawn spacing
             // from triggering a bump.

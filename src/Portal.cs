@@ -197,7 +197,7 @@ public class Portal : Personage
       XPos = House.Rooms[CurrentLocationID].GetCenterX() + roomStartPosX;
       // Rooms are 2.5 units tall; +0.5 puts the portal at mid-height of the floor, e.g. floor 1
       // gives y = 3.75.
-      YPos = HouseBuilder.FloorHeight * (House.Rooms[CurrentLocationID].ࣆ + 0.5f);
+      YPos = HouseBuilder.FloorHeight * (House.Rooms[CurrentLocationID].floor + 0.5f);
       ZPos = distFromWalls;
       transformBase.position = new Vector3(XPos, YPos, ZPos);
       gameObject.SetActive(true);
@@ -213,7 +213,7 @@ public class Portal : Personage
       
       if(House.Rooms[CurrentLocationID].LightState != Room.LightStates.BROKEN)
       {
-        RoomLight.BreakLight(CurrentLocationID, Sounds.audioSource2);
+        RoomLight.BreakRoomLight(CurrentLocationID, Sounds.audioSource2);
         PoltergeistCommon.lastOccurrenceTime = House.levelTime;
 		if (World.debugMode) World.logger.WriteLine(name.ToUpper() + " will open in " + Mathf.Round(timeToOpen) + " seconds. Light was broken in room " + CurrentLocationID.ToString(World.invariantCultureInfo) + ".", false);
       }

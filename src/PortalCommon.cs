@@ -192,7 +192,7 @@ public class PortalCommon
       {
         if(House.Rooms[i].LightState == Room.LightStates.BROKEN)
         {
-          RoomLight.RestoreLight(i, Room.LightStates.OFF, false, false);
+          RoomLight.SetLightToRoom(i, Room.LightStates.OFF, false, false);
         }
       }
     }

@@ -88,13 +88,13 @@ public class Room
 
 	public float WorldPositionX;
 
-	public int ࣆ;
+	public int floor;
 
 	public int size;
 
-	public int LeftChildID;
+	public int left_room;
 
-	public int RightChildID;
+	public int right_room;
 
 	public int[] upper_rooms;
 
@@ -110,25 +110,25 @@ public class Room
 
 	public bool IsLeftDoorOpen = true;
 
-	public int ࢱ;
+	public int layer;
 
-	public int Keys = -1;
+	public int final_door_state = -1;
 
 	public int lower_index = -1;
 
-	public Transform apy;
+	public Transform root;
 
 	public string interior_name;
 
-	public Light[] WindowLights;
+	public Light[] lights;
 
 	public Transform[] points;
 
 	public GameObject wall_object;
 
-	public GameObject _BrokenLightPart;
+	public GameObject light_off_object;
 
-	public GameObject _WindowLightPart;
+	public GameObject light_on_object;
 
 	public float light_level;
 
@@ -152,7 +152,7 @@ public class Room
 
 	public bool reachable = true;
 
-	public float PlayerInactiveTime;
+	public float event_time;
 
 	public Clock clock;
 
@@ -189,7 +189,7 @@ public class Room
 	/// </summary>
 	public bool haveSocle
 	{
-		get { return LeftChildID == -1; }
+		get { return left_room == -1; }
 	}
 
 	/// <summary>
@@ -201,9 +201,9 @@ public class Room
 	{
 		size = room_size;
 		WorldPositionX = position_x;
-		ࣆ = floor_index;
-		LeftChildID = -1;
-		RightChildID = -1;
+		floor = floor_index;
+		left_room = -1;
+		right_room = -1;
 		// Size 0 is a small room with two vertical link slots; any other size is a big room with
 		// three. Every method that walks upper_rooms or lower_rooms relies on this length.
 		if (size == 0)
@@ -218,7 +218,7 @@ public class Room
 		}
 		// Rooms on floor 0 and above get a little daylight, while rooms below ground (negative
 		// floor) get none.
-		if (ࣆ >= 0)
+		if (floor >= 0)
 		{
 			daylight = 0.1f;
 		}
@@ -256,50 +256,50 @@ public class Room
 	/// Rebuilds a room from its save string, "fields#properties". The fields are comma-separated:
 	/// x, floor, size, attic, state, left, right, then alternating upper and lower links. For a
 	/// small room that is indexes 7 to 10, giving upper = [7], [9] and lower = [8], [10]. All
-	/// numbers are parsed with World.ࢰ.
+	/// numbers are parsed with World.invariantCultureInfo.
 	/// </summary>
 	public Room(string data)
 	{
-		string[] array = data.Split('#');
-		string text = array[0];
-		string text2 = array[1];
-		string[] array2 = text.Split(',');
-		WorldPositionX = Convert.ToSingle(array2[0], World.invariantCultureInfo);
-		ࣆ = Convert.ToInt32(array2[1], World.invariantCultureInfo);
-		size = Convert.ToInt32(array2[2], World.invariantCultureInfo);
-		attic = Convert.ToBoolean(array2[3], World.invariantCultureInfo);
-		state = Convert.ToInt32(array2[4], World.invariantCultureInfo);
-		LeftChildID = Convert.ToInt32(array2[5], World.invariantCultureInfo);
-		RightChildID = Convert.ToInt32(array2[6], World.invariantCultureInfo);
+		string[] parts = data.Split('#');
+		string fieldText = parts[0];
+		string propertyText = parts[1];
+		string[] fields = fieldText.Split(',');
+		WorldPositionX = Convert.ToSingle(fields[0], World.invariantCultureInfo);
+		floor = Convert.ToInt32(fields[1], World.invariantCultureInfo);
+		size = Convert.ToInt32(fields[2], World.invariantCultureInfo);
+		attic = Convert.ToBoolean(fields[3], World.invariantCultureInfo);
+		state = Convert.ToInt32(fields[4], World.invariantCultureInfo);
+		left_room = Convert.ToInt32(fields[5], World.invariantCultureInfo);
+		right_room = Convert.ToInt32(fields[6], World.invariantCultureInfo);
 		if (size == 0)
 		{
 			upper_rooms = new int[2]
 			{
-				Convert.ToInt32(array2[7], World.invariantCultureInfo),
-				Convert.ToInt32(array2[9], World.invariantCultureInfo)
+				Convert.ToInt32(fields[7], World.invariantCultureInfo),
+				Convert.ToInt32(fields[9], World.invariantCultureInfo)
 			};
 			lower_rooms = new int[2]
 			{
-				Convert.ToInt32(array2[8], World.invariantCultureInfo),
-				Convert.ToInt32(array2[10], World.invariantCultureInfo)
+				Convert.ToInt32(fields[8], World.invariantCultureInfo),
+				Convert.ToInt32(fields[10], World.invariantCultureInfo)
 			};
 		}
 		else
 		{
 			upper_rooms = new int[3]
 			{
-				Convert.ToInt32(array2[7], World.invariantCultureInfo),
-				Convert.ToInt32(array2[9], World.invariantCultureInfo),
-				Convert.ToInt32(array2[11], World.invariantCultureInfo)
+				Convert.ToInt32(fields[7], World.invariantCultureInfo),
+				Convert.ToInt32(fields[9], World.invariantCultureInfo),
+				Convert.ToInt32(fields[11], World.invariantCultureInfo)
 			};
 			lower_rooms = new int[3]
 			{
-				Convert.ToInt32(array2[8], World.invariantCultureInfo),
-				Convert.ToInt32(array2[10], World.invariantCultureInfo),
-				Convert.ToInt32(array2[12], World.invariantCultureInfo)
+				Convert.ToInt32(fields[8], World.invariantCultureInfo),
+				Convert.ToInt32(fields[10], World.invariantCultureInfo),
+				Convert.ToInt32(fields[12], World.invariantCultureInfo)
 			};
 		}
-		if (ࣆ >= 0)
+		if (floor >= 0)
 		{
 			daylight = 0.1f;
 		}
@@ -307,24 +307,24 @@ public class Room
 		{
 			daylight = 0f;
 		}
-		string[] array3 = text2.Split(';');
+		string[] propertyEntries = propertyText.Split(';');
 		properties = new Dictionary<string, string>();
 		interior_objects = new Dictionary<string, ActiveInteriorObject>();
 		// The properties part is a ';' list of key;value pairs. Stepping by two while i < Length -
 		// 1 drops an unpaired trailing key, such as the empty entry left by a closing ';'.
-		for (int i = 0; i < array3.Length - 1; i += 2)
+		for (int i = 0; i < propertyEntries.Length - 1; i += 2)
 		{
-			properties[array3[i]] = array3[i + 1];
-			if (array3[i] == "interior_type")
+			properties[propertyEntries[i]] = propertyEntries[i + 1];
+			if (propertyEntries[i] == "interior_type")
 			{
 				// The saved interior_type is stored one lower than the value used here, so a saved
 				// 2 becomes type 3.
-				interior_type = Convert.ToInt32(array3[i + 1], World.invariantCultureInfo) + 1;
+				interior_type = Convert.ToInt32(propertyEntries[i + 1], World.invariantCultureInfo) + 1;
 			}
-			if (array3[i] == "light_probability")
+			if (propertyEntries[i] == "light_probability")
 			{
 				// The saved light probability is a whole-number percent: 35 becomes 0.35.
-				light_probability = (float)Convert.ToInt32(array3[i + 1], World.invariantCultureInfo) * 0.01f;
+				light_probability = Convert.ToInt32(propertyEntries[i + 1], World.invariantCultureInfo) * 0.01f;
 			}
 		}
 		// If there is no interior_type property, the room picks a fresh interior as a new room
@@ -357,11 +357,11 @@ public class Room
 	/// </summary>
 	private void Initialize()
 	{
-		if (RoomCommon.arl[interior_name].arq.Count != 0)
+		if (RoomCommon.interiors[interior_name].InteriorObjects.Count != 0)
 		{
 			has_interior_objects = true;
 		}
-		if (House.poltergeistsEnabled && RoomCommon.arl[interior_name].arr.asa != string.Empty)
+		if (House.poltergeistsEnabled && RoomCommon.interiors[interior_name].Poltergeist.TypeID != string.Empty)
 		{
 			has_poltergeist = true;
 		}
@@ -376,7 +376,7 @@ public class Room
 		power_level = ((!IsLeftDoorOpen) ? 0f : 100f);
 		if (UnityEngine.Random.value <= House.clockLevelBeginProbability)
 		{
-			PlayerInactiveTime = UnityEngine.Random.Range(House.clockAppearTimeMin, House.clockAppearTimeMax);
+			event_time = UnityEngine.Random.Range(House.clockAppearTimeMin, House.clockAppearTimeMax);
 		}
 	}
 
@@ -386,11 +386,11 @@ public class Room
 	/// </summary>
 	private void AddInteriorObjects(Dictionary<string, ActiveInteriorObject> objects, string name)
 	{
-		foreach (KeyValuePair<string, RoomCommon.InteriorObject> current in RoomCommon.arl[name].arq)
+		foreach (KeyValuePair<string, RoomCommon.InteriorObject> pair in RoomCommon.interiors[name].InteriorObjects)
 		{
-			if (!objects.ContainsKey(current.Key))
+			if (!objects.ContainsKey(pair.Key))
 			{
-				objects[current.Key] = default(ActiveInteriorObject);
+				objects[pair.Key] = default(ActiveInteriorObject);
 			}
 		}
 	}
@@ -407,7 +407,7 @@ public class Room
 		{
 			text += "a";
 		}
-		else if (ࣆ < 0)
+		else if (floor < 0)
 		{
 			text += "u";
 		}
@@ -420,14 +420,14 @@ public class Room
 	}
 
 	/// <summary>
-	/// Draws an interior matching this room's key from the shared pool House.RoomTypes. When RoomCommon.arl
-	/// marks that interior's aru as false, it is taken out of the pool, so no other room can draw
+	/// Draws an interior matching this room's key from the shared pool House.RoomTypes. When RoomCommon.interiors
+	/// marks that interior's IsReusable as false, it is taken out of the pool, so no other room can draw
 	/// it.
 	/// </summary>
 	public void PickInterior()
 	{
-		interior_name = Parsing.agp(House.RoomTypes, GetInteriorKey(with_type: false));
-		if (!RoomCommon.arl[interior_name].aru)
+		interior_name = Parsing.AccumulateProbabilityString(House.RoomTypes, GetInteriorKey(with_type: false));
+		if (!RoomCommon.interiors[interior_name].IsReusable)
 		{
 			House.RoomTypes.Remove(interior_name);
 		}
@@ -449,7 +449,7 @@ public class Room
 	public Vector3 GetPosition()
 	{
 		// Each floor is 2.5 units tall, so floor -1 sits at y = -2.5. The z of 3 is fixed.
-		return new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 3f);
+		return new Vector3(WorldPositionX, floor * HouseBuilder.FloorHeight, 3f);
 	}
 
 	public float GetRoomLength()
@@ -457,9 +457,9 @@ public class Room
 		// A small room is 3 units wide and any other size is 6.
 		if (size == 0)
 		{
-			return 3f;
+			return HouseBuilder.SmallRoomWidth;
 		}
-		return 6f;
+		return HouseBuilder.LargeRoomWidth;
 	}
 
 	public float GetCenterX()
@@ -469,7 +469,7 @@ public class Room
 
 	public float GetYMinPosition()
 	{
-		return (float)ࣆ * 2.5f;
+		return floor * HouseBuilder.FloorHeight;
 	}
 
 	/// <summary>
@@ -506,13 +506,13 @@ public class Room
 		List<int> list = new List<int>();
 		if (sides)
 		{
-			if (LeftChildID != -1)
+			if (left_room != -1)
 			{
-				list.Add(LeftChildID);
+				list.Add(left_room);
 			}
-			if (RightChildID != -1)
+			if (right_room != -1)
 			{
-				list.Add(RightChildID);
+				list.Add(right_room);
 			}
 		}
 		if (vertical)
@@ -576,7 +576,7 @@ public class Room
 					{
 						if (interior_name == "b2")
 						{
-							poltergeist.animated_visibility.aij(Visibility.Layers.LAYER_WORLD, 1f);
+							poltergeist.animated_visibility.SetVisibility(Visibility.Layers.LAYER_WORLD, 1f);
 							// For "b2", a VisibilityHandler is attached on each activation.
 							// Activating again adds another one.
 							VisibilityHandler visibilityHandler = poltergeist.animated_object.AddComponent<VisibilityHandler>();
@@ -588,7 +588,7 @@ public class Room
 						}
 						else
 						{
-							poltergeist.animated_visibility.aij(Visibility.Layers.LAYER_WORLD, 1f);
+							poltergeist.animated_visibility.SetVisibility(Visibility.Layers.LAYER_WORLD, 1f);
 						}
 					}
 					if (active && Sounds.sounds.ContainsKey("poltergeist_" + interior_name))
@@ -624,9 +624,9 @@ public class Room
 				string key = House.PoltergeistChances.Keys.ElementAt(i);
 				House.PoltergeistChances[key] = House.PoltergeistChances[key] + House.invisibilityRate;
 			}
-			House.PoltergeistChances[RoomCommon.arl[interior_name].arr.asa] = House.poltergeistEffect;
+			House.PoltergeistChances[RoomCommon.interiors[interior_name].Poltergeist.TypeID] = House.poltergeistEffect;
 			poltergeist_activated = true;
-			World.logger.WriteLine("Animated poltergeist " + RoomCommon.arl[interior_name].arr.asa.ToUpper() + " was activated.", false);
+			World.logger.WriteLine("Animated poltergeist " + RoomCommon.interiors[interior_name].Poltergeist.TypeID.ToUpper() + " was activated.", false);
 			return true;
 		}
 		return false;
@@ -684,14 +684,14 @@ public class Room
 	public string GetWallName(bool default_variant = false)
 	{
 		string text = string.Empty;
-		if (ࣆ < 0)
+		if (floor < 0)
 		{
 			text += "u";
 		}
 		text = ((size == 0) ? (text + "swall") : (text + "bwall"));
 		text += "_";
-		text = ((LeftChildID == -1) ? (text + "0") : (text + "1"));
-		text = ((RightChildID == -1) ? (text + "0") : (text + "1"));
+		text = ((left_room == -1) ? (text + "0") : (text + "1"));
+		text = ((right_room == -1) ? (text + "0") : (text + "1"));
 		text = ((!default_variant) ? (text + "_" + interior_type.ToString(World.invariantCultureInfo)) : (text + "_1"));
 		return text;
 	}
@@ -699,7 +699,7 @@ public class Room
 	public string GetFloorName(bool default_variant = false)
 	{
 		string text = string.Empty;
-		if (ࣆ < 0)
+		if (floor < 0)
 		{
 			text += "u";
 		}
@@ -717,7 +717,7 @@ public class Room
 	public string GetCeilingName(bool default_variant = false)
 	{
 		string text = string.Empty;
-		if (ࣆ < 0)
+		if (floor < 0)
 		{
 			text += "u";
 		}
@@ -734,7 +734,7 @@ public class Room
 
 	public string GetDoorwayName()
 	{
-		if (ࣆ < 0)
+		if (floor < 0)
 		{
 			return "doorway2";
 		}
@@ -743,7 +743,7 @@ public class Room
 
 	public string GetDoorName()
 	{
-		if (ࣆ < 0)
+		if (floor < 0)
 		{
 			return "door2";
 		}
@@ -759,7 +759,7 @@ public class Room
 		string text = string.Empty;
 		if (!attic)
 		{
-			if (ࣆ < 0)
+			if (floor < 0)
 			{
 				text += "u";
 			}
@@ -810,7 +810,7 @@ public class Room
 		{
 			text += "a";
 		}
-		else if (ࣆ < 0)
+		else if (floor < 0)
 		{
 			text += "u";
 		}
@@ -835,10 +835,10 @@ public class Room
 		stage_objects = default(InteriorStageObjects);
 		stage_objects.object_variations = new Dictionary<RoomCommon.Stages, GameObject>();
 		// The furniture is placed at the floor height, with z 0.
-		stage_objects.object_variations[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.MEDIUM)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.identity) as GameObject;
-		stage_objects.object_variations[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.HIGH)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.identity) as GameObject;
-		stage_objects.object_variations[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.LOW)), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.identity) as GameObject;
-		stage_objects.object_variations[RoomCommon.Stages.FULL].layer = (stage_objects.object_variations[RoomCommon.Stages.HIGH].layer = (stage_objects.object_variations[RoomCommon.Stages.MEDIUM].layer = ࢱ));
+		stage_objects.object_variations[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.MEDIUM)), new Vector3(WorldPositionX, floor * HouseBuilder.FloorHeight, 0f), World.identity) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.HIGH)), new Vector3(WorldPositionX, floor * HouseBuilder.FloorHeight, 0f), World.identity) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + GetFurnitureName(RoomCommon.Stages.LOW)), new Vector3(WorldPositionX, floor * HouseBuilder.FloorHeight, 0f), World.identity) as GameObject;
+		stage_objects.object_variations[RoomCommon.Stages.FULL].layer = (stage_objects.object_variations[RoomCommon.Stages.HIGH].layer = (stage_objects.object_variations[RoomCommon.Stages.MEDIUM].layer = layer));
 		stage_objects.object_variations[RoomCommon.Stages.MEDIUM].name = "interior_medium_" + index.ToString(World.invariantCultureInfo);
 		stage_objects.object_variations[RoomCommon.Stages.HIGH].name = "interior_high_" + index.ToString(World.invariantCultureInfo);
 		stage_objects.object_variations[RoomCommon.Stages.FULL].name = "interior_full_" + index.ToString(World.invariantCultureInfo);
@@ -858,12 +858,12 @@ public class Room
 		AddStageVisibility(index, RoomCommon.Stages.HIGH);
 		if (interior_name == "b1")
 		{
-			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.identity) as GameObject;
+			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(WorldPositionX, floor * HouseBuilder.FloorHeight, 0f), World.identity) as GameObject;
 			stage_objects.interior_dynamic.name = "bird_" + index.ToString(World.invariantCultureInfo);
 		}
 		else if (interior_name == "s3")
 		{
-			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(WorldPositionX, (float)ࣆ * 2.5f, 0f), World.identity) as GameObject;
+			stage_objects.interior_dynamic = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(WorldPositionX, floor * HouseBuilder.FloorHeight, 0f), World.identity) as GameObject;
 			stage_objects.interior_dynamic.name = "radio_" + index.ToString(World.invariantCultureInfo);
 		}
 		else if (interior_name == "us2")
@@ -874,13 +874,13 @@ public class Room
 			stage_objects.interior_dynamic.transform.position = stage_objects.object_variations[RoomCommon.Stages.MEDIUM].transform.FindChild("fan").transform.position;
 			stage_objects.interior_dynamic.name = "ventilator_" + index.ToString(World.invariantCultureInfo);
 			SelfAxisRotate selfAxisRotate = stage_objects.interior_dynamic.AddComponent<SelfAxisRotate>();
-			selfAxisRotate.uc = Vector3.forward;
-			selfAxisRotate.ࠇ = 120f;
+			selfAxisRotate.direction = Vector3.forward;
+			selfAxisRotate.speed = 120f;
 		}
 		if (stage_objects.interior_dynamic != null)
 		{
 			stage_objects.interior_dynamic.transform.parent = parent;
-			stage_objects.interior_dynamic.layer = ࢱ;
+			stage_objects.interior_dynamic.layer = layer;
 			stage_objects.interior_dynamic_visibility = stage_objects.interior_dynamic.AddComponent<Visibility>();
 			stage_objects.interior_dynamic_visibility.Renderer = stage_objects.interior_dynamic.renderer;
 			stage_objects.interior_dynamic_visibility.enableDeactivation = true;
@@ -888,11 +888,11 @@ public class Room
 			// match the ones in AdvanceStage.
 			if ((interior_name == "b1" && stage >= RoomCommon.Stages.HIGH) || (interior_name == "s3" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "us2" && stage >= RoomCommon.Stages.MEDIUM))
 			{
-				stage_objects.interior_dynamic_visibility.aij(Visibility.Layers.LAYER_WORLD, 1f);
+				stage_objects.interior_dynamic_visibility.SetVisibility(Visibility.Layers.LAYER_WORLD, 1f);
 			}
 			else
 			{
-				stage_objects.interior_dynamic_visibility.aij(Visibility.Layers.LAYER_WORLD, 0f);
+				stage_objects.interior_dynamic_visibility.SetVisibility(Visibility.Layers.LAYER_WORLD, 0f);
 			}
 		}
 		if ((interior_name == "s1" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "s2" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "s3" && stage >= RoomCommon.Stages.MEDIUM) || (interior_name == "ub1" && stage >= RoomCommon.Stages.MEDIUM))
@@ -900,7 +900,7 @@ public class Room
 			// This expects the static poltergeist object to have been assigned before
 			// CreateInterior runs for these interiors.
 			poltergeist.static_object.SetActive(value: true);
-			poltergeist.static_visibility.aij(Visibility.Layers.LAYER_WORLD, 1f);
+			poltergeist.static_visibility.SetVisibility(Visibility.Layers.LAYER_WORLD, 1f);
 		}
 	}
 
@@ -915,11 +915,11 @@ public class Room
 		stage_objects.object_visibilities[target_stage].enableDeactivation = true;
 		if (stage == target_stage)
 		{
-			stage_objects.object_visibilities[target_stage].aij(Visibility.Layers.LAYER_WORLD, 1f);
+			stage_objects.object_visibilities[target_stage].SetVisibility(Visibility.Layers.LAYER_WORLD, 1f);
 		}
 		else
 		{
-			stage_objects.object_visibilities[target_stage].aij(Visibility.Layers.LAYER_WORLD, 0f);
+			stage_objects.object_visibilities[target_stage].SetVisibility(Visibility.Layers.LAYER_WORLD, 0f);
 		}
 		stage_objects.object_visibilities[target_stage].startVisibility = index;
 	}
@@ -969,23 +969,23 @@ public class Room
 	public void CreateClock(int index, float alpha = 0f, bool play_sound = true)
 	{
 		clock = default(Clock);
-		Vector3 position = new Vector3(WorldPositionX + RoomCommon.arl[interior_name].ࠋ, (float)ࣆ * 2.5f, RoomCommon.arl[interior_name].ࡠ);
+		Vector3 position = new Vector3(WorldPositionX + RoomCommon.interiors[interior_name].ClockObjectXPos, floor * HouseBuilder.FloorHeight, RoomCommon.interiors[interior_name].ClockObjectZPos);
 		clock.clock_instance = UnityEngine.Object.Instantiate(House.Models["clock"], position, World.identity) as GameObject;
 		clock.clock_selected = UnityEngine.Object.Instantiate(House.Models["clock_selection"], position, World.identity) as GameObject;
 		clock.clock_instance.name = "clock_" + index.ToString(World.invariantCultureInfo);
 		clock.clock_selected.name = "clock_selection_" + index.ToString(World.invariantCultureInfo);
 		clock.clock_selected.SetActive(value: false);
-		Transform transform = clock.clock_instance.transform;
-		Transform transform2 = clock.clock_selected.transform;
-		transform.parent = (transform2.parent = apy);
+		Transform clockTransform = clock.clock_instance.transform;
+		Transform selectionTransform = clock.clock_selected.transform;
+		clockTransform.parent = (selectionTransform.parent = root);
 		Renderer renderer = clock.clock_selected.renderer;
 		renderer.receiveShadows = (renderer.castShadows = false);
 		renderer.material.SetFloat("_Lightness", 0.25f);
 		// The clock prefab must contain children named "clock2_hour_hand" and
 		// "clock2_minute_hand".
-		clock.clock_hour_hand = transform.Find("clock2_hour_hand").gameObject;
-		clock.clock_minute_hand = transform.Find("clock2_minute_hand").gameObject;
-		clock.clock_instance.layer = ࢱ;
+		clock.clock_hour_hand = clockTransform.Find("clock2_hour_hand").gameObject;
+		clock.clock_minute_hand = clockTransform.Find("clock2_minute_hand").gameObject;
+		clock.clock_instance.layer = layer;
 		clock.clock_visibility = clock.clock_instance.AddComponent<Visibility>();
 		clock.hour_visibility = clock.clock_hour_hand.AddComponent<Visibility>();
 		clock.minute_visibility = clock.clock_minute_hand.AddComponent<Visibility>();
@@ -993,9 +993,9 @@ public class Room
 		clock.hour_visibility.Renderer = clock.clock_hour_hand.renderer;
 		clock.minute_visibility.Renderer = clock.clock_minute_hand.renderer;
 		clock.minute_visibility.find = (clock.hour_visibility.find = Shader.Find("Transparent/Diffuse"));
-		clock.clock_visibility.aij(Visibility.Layers.LAYER_WORLD, alpha);
-		clock.hour_visibility.aij(Visibility.Layers.LAYER_WORLD, alpha);
-		clock.minute_visibility.aij(Visibility.Layers.LAYER_WORLD, alpha);
+		clock.clock_visibility.SetVisibility(Visibility.Layers.LAYER_WORLD, alpha);
+		clock.hour_visibility.SetVisibility(Visibility.Layers.LAYER_WORLD, alpha);
+		clock.minute_visibility.SetVisibility(Visibility.Layers.LAYER_WORLD, alpha);
 		clock.clock_visibility.destructionRenderer = true;
 		clock.clock_visibility.endVisibility = index;
 		if (alpha == 0f)
@@ -1024,17 +1024,17 @@ public class Room
 	/// </summary>
 	public void AddClockSelection()
 	{
-		ActiveInteriorObject value = default(ActiveInteriorObject);
-		value.instance = clock.clock_selected;
-		value.visibility = value.instance.AddComponent<Visibility>();
-		value.visibility.Renderer = value.instance.renderer;
-		value.visibility.lost = (value.visibility.find = Shader.Find("Custom/Selection"));
-		value.visibility.velocityFinal = 0.2f;
-		value.visibility.enableDeactivation = true;
-		value.visibility.alpha = 1f;
-		value.visibility.darkMultiplier = 0f;
-		value.visibility.visibility = value.visibility.alpha * value.visibility.darkMultiplier;
-		value.State = new InteriorObjectState();
-		interior_objects["clock"] = value;
+		ActiveInteriorObject selection = default(ActiveInteriorObject);
+		selection.instance = clock.clock_selected;
+		selection.visibility = selection.instance.AddComponent<Visibility>();
+		selection.visibility.Renderer = selection.instance.renderer;
+		selection.visibility.lost = (selection.visibility.find = Shader.Find("Custom/Selection"));
+		selection.visibility.velocityFinal = 0.2f;
+		selection.visibility.enableDeactivation = true;
+		selection.visibility.alpha = 1f;
+		selection.visibility.darkMultiplier = 0f;
+		selection.visibility.visibility = selection.visibility.alpha * selection.visibility.darkMultiplier;
+		selection.State = new InteriorObjectState();
+		interior_objects["clock"] = selection;
 	}
 }

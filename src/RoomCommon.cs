@@ -19,10 +19,10 @@ public class RoomCommon
 
 	public class LightSource
 	{
-		public float arv;	// range
-		public Color ࠎ;	// colour
-		public float arw;	// intensity; a broken light keeps half of it
-		public string ࡓ;	// shadows: no, hard or soft
+		public float range;
+		public Color color;
+		public float intensity;	// a broken light keeps half of it
+		public string shadows;	// no, hard or soft
 	}
 
 	public class InteriorObject
@@ -34,7 +34,7 @@ public class RoomCommon
 		// "stand" or "sit": the hide pose.
 		public string PoseType;
 		// Selection highlight prefab, House/Selection/<name>.
-		public string ࢇ;
+		public string SelectionName;
 	}
 
 	public class Poltergeist
@@ -44,33 +44,28 @@ public class RoomCommon
 		public Stages MinStageToOpen;
 		public float MinPosX;
 		public float MaxPosX;
-
-		public string asa { get { return TypeID; } }
 	}
 
 	public class Properties
 	{
 		// A reusable plain room: it stays in the interior pool and gets no furniture, so it never
 		// grows and has no delayed light (IsMurmur).
-		public bool aru;
+		public bool IsReusable;
 		public bool IsMurmur;
 		public bool canDashenkaAppear;
 		// Clock position: x from the room's left edge, and z.
 		public float ClockObjectXPos;
-		public float ࡠ;
+		public float ClockObjectZPos;
 		public Dictionary<Stages, float> DelayedLightTimes;
 		public Dictionary<string, InteriorObject> InteriorObjects;
 		public Poltergeist Poltergeist;
-		public LightSource[] ࡵ;
+		public LightSource[] LightSources;
 
-		// Callers' second names for the same values.
-		public float ࠋ { get { return ClockObjectXPos; } }
-		public Dictionary<string, InteriorObject> arq { get { return InteriorObjects; } }
-		public Poltergeist arr { get { return Poltergeist; } }
-		public int ࢢ { get { return ࡵ.Length; } }
+		// The number of light sources.
+		public int LightCount { get { return LightSources.Length; } }
 	}
 
-	public static Dictionary<string, Properties> arl;
+	public static Dictionary<string, Properties> interiors;
 
 	private static Dictionary<string, float> lightStates;
 	private static bool lightStatesPending;
@@ -83,29 +78,29 @@ public class RoomCommon
 		Dictionary<string, string> data = new Dictionary<string, string>();
 		World.ReadFile("rooms", data);
 
-		arl = new Dictionary<string, Properties>();
+		interiors = new Dictionary<string, Properties>();
 		foreach (string key in data["interiors"].Split(','))
 		{
 			Properties properties = new Properties();
-			properties.aru = Convert.ToBoolean(data[key + "_reusable"]);
+			properties.IsReusable = Convert.ToBoolean(data[key + "_reusable"]);
 			properties.IsMurmur = Convert.ToBoolean(data[key + "_murmur"]);
 			properties.canDashenkaAppear = Convert.ToBoolean(data[key + "_dashenka"]);
 			properties.ClockObjectXPos = Convert.ToSingle(data[key + "_clock_x"], World.invariantCultureInfo);
-			properties.ࡠ = Convert.ToSingle(data[key + "_clock_z"], World.invariantCultureInfo);
+			properties.ClockObjectZPos = Convert.ToSingle(data[key + "_clock_z"], World.invariantCultureInfo);
 
 			properties.DelayedLightTimes = new Dictionary<Stages, float>();
 			properties.DelayedLightTimes[Stages.LOW] = Convert.ToSingle(data[key + "_delay_low"], World.invariantCultureInfo);
 			properties.DelayedLightTimes[Stages.MEDIUM] = Convert.ToSingle(data[key + "_delay_medium"], World.invariantCultureInfo);
 
-			properties.ࡵ = new LightSource[Convert.ToInt32(data[key + "_lights"], World.invariantCultureInfo)];
-			for (int i = 0; i < properties.ࡵ.Length; i++)
+			properties.LightSources = new LightSource[Convert.ToInt32(data[key + "_lights"], World.invariantCultureInfo)];
+			for (int i = 0; i < properties.LightSources.Length; i++)
 			{
 				string light = key + "_light" + i.ToString(World.invariantCultureInfo);
-				properties.ࡵ[i] = new LightSource();
-				properties.ࡵ[i].arv = Convert.ToSingle(data[light + "_range"], World.invariantCultureInfo);
-				properties.ࡵ[i].ࠎ = Parsing.ParseStringToColor(data[light + "_color"]);
-				properties.ࡵ[i].arw = Convert.ToSingle(data[light + "_intensity"], World.invariantCultureInfo);
-				properties.ࡵ[i].ࡓ = data[light + "_shadows"];
+				properties.LightSources[i] = new LightSource();
+				properties.LightSources[i].range = Convert.ToSingle(data[light + "_range"], World.invariantCultureInfo);
+				properties.LightSources[i].color = Parsing.ParseStringToColor(data[light + "_color"]);
+				properties.LightSources[i].intensity = Convert.ToSingle(data[light + "_intensity"], World.invariantCultureInfo);
+				properties.LightSources[i].shadows = data[light + "_shadows"];
 			}
 
 			properties.InteriorObjects = new Dictionary<string, InteriorObject>();
@@ -120,7 +115,7 @@ public class RoomCommon
 					interiorObject.MinPosX = Convert.ToSingle(data[prefix + "_min"], World.invariantCultureInfo);
 					interiorObject.MaxPosX = Convert.ToSingle(data[prefix + "_max"], World.invariantCultureInfo);
 					interiorObject.PoseType = data[prefix + "_pose"];
-					interiorObject.ࢇ = data[prefix + "_selection"];
+					interiorObject.SelectionName = data[prefix + "_selection"];
 					properties.InteriorObjects[name] = interiorObject;
 				}
 			}
@@ -135,10 +130,10 @@ public class RoomCommon
 				properties.Poltergeist.MaxPosX = Convert.ToSingle(data[key + "_poltergeist_max"], World.invariantCultureInfo);
 			}
 
-			arl[key] = properties;
+			interiors[key] = properties;
 		}
 
-		World.logger.WriteLine("Read ROOMS settings: " + arl.Count.ToString(World.invariantCultureInfo) + " interiors.");
+		World.logger.WriteLine("Read ROOMS settings: " + interiors.Count.ToString(World.invariantCultureInfo) + " interiors.");
 	}
 
 	/// <summary>
@@ -173,20 +168,10 @@ public class RoomCommon
 			lightStatesPending = false;
 			foreach (Room room in House.Rooms)
 			{
-				room.LightState = (Room.LightStates)Enum.Parse(typeof(Room.LightStates), Parsing.agp(lightStates));
+				room.LightState = (Room.LightStates)Enum.Parse(typeof(Room.LightStates), Parsing.AccumulateProbabilityString(lightStates));
 				room.light_level = (room.LightState == Room.LightStates.BROKEN) ? 0f : 100f;
 			}
 		}
-		return arl[House.Rooms[roomId].interior_name];
-	}
-
-	public static Properties GetRoomByID(int roomId)
-	{
-		return GetPropertiesByID(roomId);
-	}
-
-	public static Properties arn(int roomIndex)
-	{
-		return GetPropertiesByID(roomIndex);
+		return interiors[House.Rooms[roomId].interior_name];
 	}
 }

@@ -28,7 +28,7 @@ public class RoomDoor
 	{
 		Room room = House.Rooms[roomIndex];
 
-		if (room.IsLeftDoorOpen || room.LeftChildID == -1)
+		if (room.IsLeftDoorOpen || room.left_room == -1)
 		{
 			return -1;
 		}
@@ -68,7 +68,7 @@ public class RoomDoor
 	{
 		Room room = House.Rooms[roomIndex];
 
-		if (room.LeftChildID == -1 || room.IsLeftDoorOpen == open)
+		if (room.left_room == -1 || room.IsLeftDoorOpen == open)
 		{
 			return;
 		}
@@ -99,13 +99,13 @@ public class RoomDoor
 	{
 		List<int> doors = new List<int>();
 
-		if (rooms[roomIndex].LeftChildID != -1)
+		if (rooms[roomIndex].left_room != -1)
 		{
 			doors.Add(roomIndex);
 		}
-		if (rooms[roomIndex].RightChildID != -1)
+		if (rooms[roomIndex].right_room != -1)
 		{
-			doors.Add(rooms[roomIndex].RightChildID);
+			doors.Add(rooms[roomIndex].right_room);
 		}
 
 		foreach (int door in doors)
@@ -127,7 +127,7 @@ public class RoomDoor
 
 		for (int i = 0; i < doorRooms.Count; i++)
 		{
-			if (doorRooms[i].LeftChildID != -1 && doorRooms[i].IsLeftDoorOpen)
+			if (doorRooms[i].left_room != -1 && doorRooms[i].IsLeftDoorOpen)
 			{
 				openDoors.Add(i);
 			}
@@ -154,7 +154,7 @@ public class RoomDoor
 		List<int> candidates = new List<int>();
 		foreach (int door in openDoors)
 		{
-			if (door != transferDoor && door != heroRoom && doorRooms[door].LeftChildID != heroRoom && doorRooms[door].IsLeftDoorOpen)
+			if (door != transferDoor && door != heroRoom && doorRooms[door].left_room != heroRoom && doorRooms[door].IsLeftDoorOpen)
 			{
 				candidates.Add(door);
 			}

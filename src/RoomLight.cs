@@ -19,26 +19,6 @@ public class RoomLight
 
 	private static float flickerTime;
 
-	public static void Action(int roomIndex, Room.LightStates lightState, bool silent = false, bool byHero = false)
-	{
-		SetLightToRoom(roomIndex, lightState, silent, byHero);
-	}
-
-	public static void UpdateRoomLight(int roomIndex, Room.LightStates lightState, bool silent = false, bool byHero = false)
-	{
-		SetLightToRoom(roomIndex, lightState, silent, byHero);
-	}
-
-	public static void asl(int roomIndex, Room.LightStates lightState, bool silent = false, bool byHero = false)
-	{
-		SetLightToRoom(roomIndex, lightState, silent, byHero);
-	}
-
-	public static void RestoreLight(int roomIndex, Room.LightStates lightState, bool silent = false, bool byHero = false)
-	{
-		SetLightToRoom(roomIndex, lightState, silent, byHero);
-	}
-
 	/// <summary>
 	/// Sets the light of a room. UNDEFINED toggles it between ON and OFF; BROKEN breaks it. A
 	/// light the hero turns on moves the night clock by the level's turnLightEffect.
@@ -53,7 +33,7 @@ public class RoomLight
 		}
 		if (lightState == Room.LightStates.BROKEN)
 		{
-			ࡒ(roomIndex, Sounds.audioSource2);
+			BreakRoomLight(roomIndex, Sounds.audioSource2);
 			return;
 		}
 		if (room.LightState == lightState)
@@ -101,21 +81,11 @@ public class RoomLight
 		OnLightChanged(roomIndex, wasLit);
 	}
 
-	public static void BreakLight(int roomIndex, AudioSource source)
-	{
-		ࡒ(roomIndex, source);
-	}
-
-	public static void RunBreakSequence(int roomIndex, AudioSource source)
-	{
-		ࡒ(roomIndex, source);
-	}
-
 	/// <summary>
 	/// Breaks the light of a room: the lamps go dark at half intensity, sparks start at the lamp
 	/// and the repair progress starts from zero.
 	/// </summary>
-	public static void ࡒ(int roomIndex, AudioSource source)
+	public static void BreakRoomLight(int roomIndex, AudioSource source)
 	{
 		Room room = House.Rooms[roomIndex];
 
@@ -283,9 +253,9 @@ public class RoomLight
 		RoomCommon.Properties properties = RoomCommon.GetPropertiesByID(roomIndex);
 		Transform group = HouseBuilder.lightsRoot.Find("light_" + roomIndex.ToString(World.invariantCultureInfo));
 
-		for (int i = 0; i < properties.ࡵ.Length; i++)
+		for (int i = 0; i < properties.LightSources.Length; i++)
 		{
-			group.GetChild(i).light.intensity = properties.ࡵ[i].arw * part;
+			group.GetChild(i).light.intensity = properties.LightSources[i].intensity * part;
 		}
 	}
 
@@ -294,7 +264,7 @@ public class RoomLight
 		Transform lightOn = HouseBuilder.lightDevicesOnRoot.Find("light_on_" + roomIndex.ToString(World.invariantCultureInfo));
 		List<Transform> points = new List<Transform>();
 
-		for (int i = 0; i < RoomCommon.GetPropertiesByID(roomIndex).ࡵ.Length; i++)
+		for (int i = 0; i < RoomCommon.GetPropertiesByID(roomIndex).LightSources.Length; i++)
 		{
 			points.Add(lightOn.Find("sparks" + (i + 1).ToString(World.invariantCultureInfo)));
 		}

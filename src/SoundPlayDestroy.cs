@@ -14,15 +14,6 @@ public class SoundPlayDestroy : MonoBehaviour
 	/// </summary>
 	public bool isWakeMidera_Home;
 
-	// The same sound and source under the names the movie, corridor, camera and wake-up use.
-	public Sounds.Audio SFXToSpawn { get { return clip; } set { clip = value; } }
-	public Sounds.Audio wantedClip { get { return clip; } set { clip = value; } }
-	public Sounds.Audio ࢋ { get { return clip; } set { clip = value; } }
-	public AudioSource audioMixer { get { return audioSource; } }
-	public AudioSource myAudio { get { return audioSource; } }
-	public AudioSource ࢆ { get { return audioSource; } }
-	public AudioSource audio { get { return audioSource; } }
-
 	private void Awake()
 	{
 		audioSource = gameObject.AddComponent<AudioSource>();

@@ -202,7 +202,7 @@ public class TimeEvent {
                     phrase.type = PhraseTypes.NONE;
                 }
                 else {
-                    phrase.strings = Parsing.ConvertToList(pair.Value, 100f);
+                    phrase.strings = Parsing.ParseDictionaryValues(pair.Value, 100f);
                     string stringsType = string.Empty;
                     if (!properties.TryGetValue(key + "_strings_type", out stringsType)) {
                         stringsType = "hero";
@@ -217,7 +217,7 @@ public class TimeEvent {
                 }
             }
             else if (attribute == "events") {
-                phrase.events = Parsing.ConvertToList(pair.Value, 100f);
+                phrase.events = Parsing.ParseDictionaryValues(pair.Value, 100f);
             }
             else if (attribute == "playcount") {
                 string playcountType = string.Empty;
@@ -547,7 +547,7 @@ public class TimeEvent {
                     // A counter phrase with no counter_init is added here; one that has
                     // counter_init is added or held back by the check below instead.
                     if (phrase.counterInit.value == -1) {
-                        candidates[keyValuePair.Key] = Parsing.agp(phrase.strings, string.Empty);
+                        candidates[keyValuePair.Key] = Parsing.AccumulateProbabilityString(phrase.strings, string.Empty);
                     }
                 }
                 else {
@@ -563,11 +563,11 @@ public class TimeEvent {
                 // A counterInit naming a counter that no phrase defines has no entry in
                 // counterValues, so the phrase never qualifies.
                 if (counterValues.ContainsKey(phrase.counterInit.name) && (counterValues[phrase.counterInit.name].Count == 0 || phrase.counterInit.value < counterValues[phrase.counterInit.name][0])) {
-                    candidates[keyValuePair.Key] = Parsing.agp(phrase.strings, string.Empty);
+                    candidates[keyValuePair.Key] = Parsing.AccumulateProbabilityString(phrase.strings, string.Empty);
                 }
             }
             else {
-                candidates[keyValuePair.Key] = Parsing.agp(phrase.strings, string.Empty);
+                candidates[keyValuePair.Key] = Parsing.AccumulateProbabilityString(phrase.strings, string.Empty);
             }
         }
 

@@ -63,7 +63,7 @@ public class Visibility : TransformBase
         }
     }
 
-    public void aij(Layers layer, float value)
+    public void SetVisibility(Layers layer, float value)
     {
         SetMultiplier(layer, value);
         // Final visibility is the product of both layer multipliers, each clamped to 0..1. For
@@ -202,7 +202,7 @@ public class Visibility : TransformBase
         // probability.
         if (startVisibility != -1)
         {
-            if ((int)House.Rooms[startVisibility].stage >= 3)
+            if (House.Rooms[startVisibility].stage >= RoomCommon.Stages.FULL)
             {
                 House.Rooms[startVisibility].stage_objects.object_variations[RoomCommon.Stages.MEDIUM].SetActive(false);
                 House.Rooms[startVisibility].stage_objects.object_variations[RoomCommon.Stages.HIGH].SetActive(false);

@@ -35,7 +35,7 @@ public class VisibilityHandler : MonoBehaviour
 		{
 			// One frame after consciousness reaches 1, this starts a countdown that later hides
 			// the character from the AI layer.
-			this.timer = 5f;
+			this.timer = MAX_WAIT;
 		}
 	}
 }

@@ -377,7 +377,7 @@ public class HauntTests : LoggedTests
 			// Thrown into the next room, behind a shut door.
 			Assert.NotEqual(room, World.hero.CurrentLocationID);
 			Room to = House.Rooms[World.hero.CurrentLocationID];
-			Assert.True(to.LeftChildID == room ? !to.IsLeftDoorOpen : !House.Rooms[room].IsLeftDoorOpen);
+			Assert.True(to.left_room == room ? !to.IsLeftDoorOpen : !House.Rooms[room].IsLeftDoorOpen);
 		} else {
 			Assert.Equal(Hero.States.WAKE_UP, World.hero.State);
 			Assert.True(House.dawnTimeReversed < clock);
@@ -422,7 +422,7 @@ public class HauntTests : LoggedTests
 		int caughtIn = ghost.CurrentLocationID;
 		Assert.True(Play.Until(() => World.hero.State == Hero.States.NORMAL, 10));
 		Host.Run(3);
-		Assert.Contains(World.hero.CurrentLocationID, new[] { House.Rooms[caughtIn].LeftChildID, House.Rooms[caughtIn].RightChildID });
+		Assert.Contains(World.hero.CurrentLocationID, new[] { House.Rooms[caughtIn].left_room, House.Rooms[caughtIn].right_room });
 	}
 
 	[Fact]

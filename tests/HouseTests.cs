@@ -37,9 +37,9 @@ public class HouseTests : LoggedTests
 	{
 		Assert.True(Play.StartAt(1, 1));
 		Settle();
-		int from = Enumerable.Range(0, House.Rooms.Count).First(i => House.Rooms[i].RightChildID != -1);
+		int from = Enumerable.Range(0, House.Rooms.Count).First(i => House.Rooms[i].right_room != -1);
 		Room left = House.Rooms[from];
-		int next = left.RightChildID;
+		int next = left.right_room;
 		Assert.True(Play.WalkTo(from, left.GetRoomLength() - 1f));
 		Assert.True(Play.Until(() => {
 			if (Play.Ready())
@@ -153,7 +153,7 @@ public class HouseTests : LoggedTests
 		Assert.True(Play.StartAt(2, 1));
 		Settle();
 		int door = Enumerable.Range(0, House.Rooms.Count).First(i => !House.Rooms[i].IsLeftDoorOpen);
-		int left = House.Rooms[door].LeftChildID;
+		int left = House.Rooms[door].left_room;
 		// The door is approached from the side the hero can reach without it.
 		List<int> route = PathFinding.GetRoute(House.Rooms, Hero.CurrentLocationID, left);
 		bool fromRight = route.Count > 1 && route[route.Count - 2] == door;
@@ -252,7 +252,7 @@ public class HouseTests : LoggedTests
 			if (Play.StartAt(1, 3, seed) && Midera.appearsAfterVisitHomeCount == 3)
 				break;
 		Assert.Equal(3, Midera.appearsAfterVisitHomeCount);
-		Assert.True(Play.Until(() => House.Rooms[HouseBuilder.finalDoorRoom].Keys == 1, 60));
+		Assert.True(Play.Until(() => House.Rooms[HouseBuilder.finalDoorRoom].final_door_state == 1, 60));
 		Assert.True(Play.WalkTo(HouseBuilder.finalDoorRoom, 1f));
 		// Pushing on at the door: the hero speaks of it (once each time the hero comes to it), then goes out.
 		Assert.True(Play.Until(() => {
@@ -335,7 +335,7 @@ public class HouseTests : LoggedTests
 	// Rooms joined by a doorway or a ladder.
 	static IEnumerable<int> Neighbours(List<Room> rooms, int i)
 	{
-		return new[] { rooms[i].LeftChildID, rooms[i].RightChildID }.Concat(rooms[i].upper_rooms).Concat(rooms[i].lower_rooms).Where(r => r != -1);
+		return new[] { rooms[i].left_room, rooms[i].right_room }.Concat(rooms[i].upper_rooms).Concat(rooms[i].lower_rooms).Where(r => r != -1);
 	}
 
 	[Fact]
@@ -352,12 +352,12 @@ public class HouseTests : LoggedTests
 				for (int i = 0; i < rooms.Count; i++) {
 					Room room = rooms[i];
 					Assert.InRange(room.WorldPositionX, -15f, 15f - room.GetRoomLength());
-					Assert.InRange(room.ࣆ, -2, 7);
-					Assert.DoesNotContain(rooms, other => other != room && other.ࣆ == room.ࣆ && other.WorldPositionX < room.WorldPositionX + room.GetRoomLength() && room.WorldPositionX < other.WorldPositionX + other.GetRoomLength());
-					if (room.RightChildID != -1) {
-						Room right = rooms[room.RightChildID];
-						Assert.Equal(i, right.LeftChildID);
-						Assert.Equal(room.ࣆ, right.ࣆ);
+					Assert.InRange(room.floor, -2, 7);
+					Assert.DoesNotContain(rooms, other => other != room && other.floor == room.floor && other.WorldPositionX < room.WorldPositionX + room.GetRoomLength() && room.WorldPositionX < other.WorldPositionX + other.GetRoomLength());
+					if (room.right_room != -1) {
+						Room right = rooms[room.right_room];
+						Assert.Equal(i, right.left_room);
+						Assert.Equal(room.floor, right.floor);
 						Assert.Equal(room.WorldPositionX + room.GetRoomLength(), right.WorldPositionX);
 					}
 					for (int slot = 0; slot < room.upper_rooms.Length; slot++) {
@@ -365,20 +365,20 @@ public class HouseTests : LoggedTests
 							continue;
 						Room upper = rooms[room.upper_rooms[slot]];
 						int other = Array.IndexOf(upper.lower_rooms, i);
-						Assert.Equal(room.ࣆ + 1, upper.ࣆ);
+						Assert.Equal(room.floor + 1, upper.floor);
 						// Both ends of a ladder stand at one x.
 						Assert.Equal(room.WorldPositionX + room.GetStairsXPosByArrayID(slot), upper.WorldPositionX + upper.GetStairsXPosByArrayID(other));
 					}
 				}
-				Assert.Equal(Math.Min(2, rooms.Count(r => r.LeftChildID != -1)), rooms.Count(r => !r.IsLeftDoorOpen));
-				Assert.DoesNotContain(rooms, r => !r.IsLeftDoorOpen && r.LeftChildID == -1);
+				Assert.Equal(Math.Min(2, rooms.Count(r => r.left_room != -1)), rooms.Count(r => !r.IsLeftDoorOpen));
+				Assert.DoesNotContain(rooms, r => !r.IsLeftDoorOpen && r.left_room == -1);
 				// The exit door is at the left end of the first room's floor.
-				Assert.Equal(0, rooms[HouseBuilder.finalDoorRoom].Keys);
-				Assert.Equal(-1, rooms[HouseBuilder.finalDoorRoom].LeftChildID);
-				Assert.Equal(0, rooms[HouseBuilder.finalDoorRoom].ࣆ);
+				Assert.Equal(0, rooms[HouseBuilder.finalDoorRoom].final_door_state);
+				Assert.Equal(-1, rooms[HouseBuilder.finalDoorRoom].left_room);
+				Assert.Equal(0, rooms[HouseBuilder.finalDoorRoom].floor);
 				// The same seed builds the same house.
 				List<Room> again = HouseBuilder.BuildHouse(firstRoomType, 14, 2, seed);
-				Assert.Equal(rooms.Select(r => r.WorldPositionX + "/" + r.ࣆ + "/" + r.size), again.Select(r => r.WorldPositionX + "/" + r.ࣆ + "/" + r.size));
+				Assert.Equal(rooms.Select(r => r.WorldPositionX + "/" + r.floor + "/" + r.size), again.Select(r => r.WorldPositionX + "/" + r.floor + "/" + r.size));
 			}
 		}
 	}
@@ -412,8 +412,8 @@ public class HouseTests : LoggedTests
 		// A room cut off from the others has no route.
 		int last = rooms.Count - 1;
 		foreach (Room room in rooms) {
-			if (room.LeftChildID == last) room.LeftChildID = -1;
-			if (room.RightChildID == last) room.RightChildID = -1;
+			if (room.left_room == last) room.left_room = -1;
+			if (room.right_room == last) room.right_room = -1;
 			for (int i = 0; i < room.upper_rooms.Length; i++) {
 				if (room.upper_rooms[i] == last) room.upper_rooms[i] = -1;
 				if (room.lower_rooms[i] == last) room.lower_rooms[i] = -1;
@@ -423,8 +423,8 @@ public class HouseTests : LoggedTests
 		// A standing point beyond the rooms to the right of it is taken to the left, into its own room, whichever
 		// side the draw tries first (the house the point is in, as its callers give it).
 		House.Rooms = rooms = HouseBuilder.BuildHouse(2, 14, 0, 4);
-		Room wide = rooms.First(r => r.LeftChildID != -1 && r.RightChildID != -1 && rooms[r.RightChildID].RightChildID == -1 && rooms[r.RightChildID].GetRoomLength() + 1f < r.GetRoomLength());
-		float beyond = rooms[wide.RightChildID].GetRoomLength() + 0.3f;
+		Room wide = rooms.First(r => r.left_room != -1 && r.right_room != -1 && rooms[r.right_room].right_room == -1 && rooms[r.right_room].GetRoomLength() + 1f < r.GetRoomLength());
+		float beyond = rooms[wide.right_room].GetRoomLength() + 0.3f;
 		for (int i = 0; i < 8; i++) {
 			HouseBuilder.RoomPoint point = PathFinding.GetPointForEnemyIntoBrick(rooms, new HouseBuilder.RoomPoint(rooms.IndexOf(wide), wide.GetRoomLength() - 0.2f), beyond, 0.1f);
 			Assert.Equal(rooms.IndexOf(wide), point.roomID);
@@ -442,29 +442,29 @@ public class HouseTests : LoggedTests
 		float effect = House.lightTurnOnPoltergeistEffect / 100f;
 		Assert.NotEqual(0f, effect);
 		float clock = House.dawnTimeReversed;
-		RoomLight.UpdateRoomLight(room, Room.LightStates.UNDEFINED, false, true);
+		RoomLight.SetLightToRoom(room, Room.LightStates.UNDEFINED, false, true);
 		Assert.Equal(Room.LightStates.OFF, lit.LightState);
 		Assert.Equal(clock, House.dawnTimeReversed);
-		RoomLight.UpdateRoomLight(room, Room.LightStates.UNDEFINED, false, true);
+		RoomLight.SetLightToRoom(room, Room.LightStates.UNDEFINED, false, true);
 		Assert.Equal(Room.LightStates.ON, lit.LightState);
 		Assert.Equal(clock + effect, House.dawnTimeReversed, 4);
 		// Setting the state it has already changes nothing.
-		RoomLight.UpdateRoomLight(room, Room.LightStates.ON, false, true);
+		RoomLight.SetLightToRoom(room, Room.LightStates.ON, false, true);
 		Assert.Equal(clock + effect, House.dawnTimeReversed, 4);
 		// A light turned on by the house itself, or in vacation mode, costs nothing.
-		RoomLight.UpdateRoomLight(room, Room.LightStates.OFF);
-		RoomLight.UpdateRoomLight(room, Room.LightStates.ON);
+		RoomLight.SetLightToRoom(room, Room.LightStates.OFF);
+		RoomLight.SetLightToRoom(room, Room.LightStates.ON);
 		RoomLight.wasAlwaysLight = true;
-		RoomLight.UpdateRoomLight(room, Room.LightStates.OFF, false, true);
-		RoomLight.UpdateRoomLight(room, Room.LightStates.ON, false, true);
+		RoomLight.SetLightToRoom(room, Room.LightStates.OFF, false, true);
+		RoomLight.SetLightToRoom(room, Room.LightStates.ON, false, true);
 		RoomLight.wasAlwaysLight = false;
 		Assert.Equal(clock + effect, House.dawnTimeReversed, 4);
 		// A broken light starts its repair from nothing; breaking it again keeps the progress made.
-		RoomLight.RunBreakSequence(room, Sounds.audioSource2);
+		RoomLight.BreakRoomLight(room, Sounds.audioSource2);
 		Assert.Equal(Room.LightStates.BROKEN, lit.LightState);
 		Assert.Equal(0f, lit.light_level);
 		Assert.False(RoomLight.RepairLightThatIsBroken(room, 60f));
-		RoomLight.RunBreakSequence(room, Sounds.audioSource2);
+		RoomLight.BreakRoomLight(room, Sounds.audioSource2);
 		Assert.Equal(60f, lit.light_level);
 		// A finished repair turns the light on as the hero's own switch does.
 		Assert.True(RoomLight.RepairLightThatIsBroken(room, 50f));

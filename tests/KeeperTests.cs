@@ -210,13 +210,13 @@ public class KeeperTests : LoggedTests
 		NewGame();
 		ToLevel4();
 		string saved = PlayerPrefs.GetString(Autosave.AUTOSAVE);
-		string[] rooms = House.Rooms.Select(r => r.WorldPositionX + "," + r.ࣆ).ToArray();
+		string[] rooms = House.Rooms.Select(r => r.WorldPositionX + "," + r.floor).ToArray();
 
 		MainMenu(Prefs());
 		Assert.True(Host.Click("Continue"));
 		Assert.True(Play.Until(() => World.gameState == World.States.HOUSE && !ScreenDarken.IsStarted, 10));
 		Assert.Equal(4, House.level);
-		Assert.Equal(rooms, House.Rooms.Select(r => r.WorldPositionX + "," + r.ࣆ).ToArray());
+		Assert.Equal(rooms, House.Rooms.Select(r => r.WorldPositionX + "," + r.floor).ToArray());
 		// Everything saved was read back: saved again, it is the same.
 		Autosave.Save();
 		Assert.Equal(saved, PlayerPrefs.GetString(Autosave.AUTOSAVE));
@@ -387,9 +387,9 @@ public class KeeperTests : LoggedTests
 	{
 		Play.Boot();
 		Play.BehindGate();
-		Dictionary<string, float> weights = Parsing.ConvertToList("s1,50;us1;b1,0.5", 100f);
+		Dictionary<string, float> weights = Parsing.ParseDictionaryValues("s1,50;us1;b1,0.5", 100f);
 		Assert.Equal(new[] { 50f, 100f, 0.5f }, weights.Values);
-		Assert.Equal("a1", Parsing.agp(new Dictionary<string, float> { { "ua1", 100f }, { "a1", 100f } }, "a"));
+		Assert.Equal("a1", Parsing.AccumulateProbabilityString(new Dictionary<string, float> { { "ua1", 100f }, { "a1", 100f } }, "a"));
 		// Lists as the save writes them: a comma after each value.
 		Assert.Equal(new[] { 0, 255, 180 }, Parsing.ConvertStringToArrayInt("0,255,180,"));
 		Assert.Equal(new[] { 0.5f, 1.25f }, Parsing.ConvertStringToArrayFloat("0.5,1.25,"));

@@ -126,8 +126,8 @@ static class Play
 			}
 			int next = PathFinding.GetRoute(House.Rooms, hero.CurrentLocationID, room)[1];
 			int up = Array.IndexOf(here.upper_rooms, next), down = Array.IndexOf(here.lower_rooms, next);
-			if (next == here.RightChildID || next == here.LeftChildID) {
-				int side = next == here.RightChildID ? 1 : -1;
+			if (next == here.right_room || next == here.left_room) {
+				int side = next == here.right_room ? 1 : -1;
 				bool closed = side == 1 ? !House.Rooms[next].IsLeftDoorOpen : !here.IsLeftDoorOpen;
 				float toDoor = side == 1 ? here.GetRoomLength() - x : x;
 				if (closed && toDoor < 0.9f && hero.Direction == side) {

@@ -100,9 +100,9 @@ public class Corridor
       poltergeistLifeTime = Convert.ToSingle(World.settings["corridorPoltergeistLifeTime"], World.invariantCultureInfo);
       poltergeistSleepTime = Convert.ToSingle(World.settings["corridorPoltergeistSleepTime"], World.invariantCultureInfo);
       poltergeistSanityDamage = Convert.ToSingle(World.settings["corridorPoltergeistSanityDamage"], World.invariantCultureInfo);
-      // When World.ࡨ is set, these overrides replace the config values. They must come after the
+      // When World.testMode is set, these overrides replace the config values. They must come after the
       // reads above.
-      if (World.ࡨ)
+      if (World.testMode)
       {
         sanityDamageSpeedBegin = 0.1f;
         corridorDreamProbability = 0f;

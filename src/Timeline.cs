@@ -642,9 +642,9 @@ public class Timeline : GUIBase
     {
         float delta = Time.realtimeSinceStartup - lastTime;
         lastTime = Time.realtimeSinceStartup;
-        // The auto-close timer runs only while World.ࡨ is false. Key presses are handled
+        // The auto-close timer runs only while World.testMode is false. Key presses are handled
         // separately below.
-        if (!World.ࡨ)
+        if (!World.testMode)
         {
             if (showTimer > 0f)
             {

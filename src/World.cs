@@ -90,7 +90,7 @@ public class World : MonoBehaviour {
 	public static Color ambientLight;
 
 	// Developer and test modes, all off.
-	public static bool vacationMode, timeJump, allowShortcuts, DEV_MODE, ࡨ, ForFootage, isTestTetris, sandboxMode;
+	public static bool vacationMode, timeJump, allowShortcuts, DEV_MODE, testMode, ForFootage, isTestTetris, sandboxMode;
 	public static bool HPFViewMode, corridorViewMode, firstPersonEnabled, silentModeEnabled, useUnityLog;
 
 	// Menu and game progress.

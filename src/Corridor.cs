@@ -345,8 +345,8 @@ public class Corridor
           }
         }
       }
-      Sounds.writeLongGlobalAmbientLog("scary_corridor");
-      Sounds.writeBackGlobalAmbientLog("corridor_solo");
+      Sounds.PlayLongGlobalAmbient("scary_corridor");
+      Sounds.PlayBackGlobalAmbient("corridor_solo");
     }
 
     /// <summary>

@@ -435,7 +435,7 @@ public class EnemyBase : Personage
 		if (hero.CurrentLocationID >= 0 && UnityEngine.Random.value < EnemyCommon.probability[0] && SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].WorldPositionX))
 		{
 			behaviour = Behaviours.BH_FOLLOW;
-			Sounds.writeEnemyStateLog("enemy_switch_state", true);
+			Sounds.PlayEnemyStatePhrase("enemy_switch_state", true);
 		}
 		else if (SetPath(RandomRoom(-1), float.MinValue))
 		{
@@ -503,7 +503,7 @@ public class EnemyBase : Personage
 		{
 			EnemyCommon.StartFearEye(this);
 		}
-		Sounds.writeEnemyStateLog("enemy_meet_hero", true);
+		Sounds.PlayEnemyStatePhrase("enemy_meet_hero", true);
 	}
 
 	private void UpdateCheck(Hero hero, float dt)
@@ -544,7 +544,7 @@ public class EnemyBase : Personage
 			timer = followTime;
 			SetPath(hero.CurrentLocationID, hero.XPos - House.Rooms[hero.CurrentLocationID].WorldPositionX);
 			SetAnimation("walk");
-			Sounds.writeEnemyStateLog("enemy_switch_state", true);
+			Sounds.PlayEnemyStatePhrase("enemy_switch_state", true);
 		}
 	}
 
@@ -634,7 +634,7 @@ public class EnemyBase : Personage
 		behaviour = Behaviours.BH_LEAVE;
 		SetPath(RandomRoom(hero.CurrentLocationID), float.MinValue);
 		SetAnimation("walk");
-		Sounds.writeEnemyStateLog("enemy_switch_state", true);
+		Sounds.PlayEnemyStatePhrase("enemy_switch_state", true);
 	}
 
 	/// <summary>

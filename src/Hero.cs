@@ -1505,7 +1505,7 @@ public class Hero : Personage
 		// If it's the 1-st time hero holds the button while ghosts are around, play a disappointment phrase.
 		if (WasRepairing == false && EnemyCommon.enemies.Count > 0)
 		{
-			Sounds.writeBehindGlobalAmbientLog("ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_repair_light_ghost");
+			Sounds.PlayBehindGlobalAmbient("ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_repair_light_ghost");
 			WasRepairing = true;
 		}
 		
@@ -2740,7 +2740,7 @@ public class Hero : Personage
 				
 				if (WasInteriorWaitSpoken == false && EnemyCommon.enemies.Count > 0)
 				{
-					Sounds.writeBehindGlobalAmbientLog("ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_interior_wait");
+					Sounds.PlayBehindGlobalAmbient("ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_interior_wait");
 					
 					WasInteriorWaitSpoken = true;
 				}
@@ -2929,9 +2929,9 @@ public class Hero : Personage
 		if (playSound == true)
 		{
 			// Two different random clicks play together.
-			Sounds.Audio sound = Sounds.getBulletByMood("click_aka_sanity", null);
+			Sounds.Audio sound = Sounds.getSoundByMood("click_aka_sanity", null);
 			Sounds.play(Sounds.audioSource2, sound, -1f, true);
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", sound.audioClip), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", sound.audioClip), -1f, true);
 		}
 	}
 	

@@ -1112,7 +1112,7 @@ public class House
 		
 		// wind in the house
 		if(!World.paused)
-			Sounds.writeKnockKnockLog();
+			Sounds.PlayKnockKnock();
 
 		// clock sound in the first level room
 		if(level == 1 && Rooms[HouseBuilder.finalDoorRoom].final_door_state == 0)

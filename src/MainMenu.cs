@@ -305,7 +305,7 @@ public class MainMenu : GUIBase {
 				else {
 					ScreenDarken.DarkenScreen(ScreenDarken.Actions.LOAD_LEVEL);
 				}
-				Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+				Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 				this.buttonsReady 		= false;
 			}
 		}
@@ -319,21 +319,21 @@ public class MainMenu : GUIBase {
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEW_GAME);
 				this.buttonsReady 		= false;
 			}
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 		}
 
 		if (continueButtonPosY != -1) {
 			// Credits is drawn always but responds only after the game has been finished once.
 			if (GUI.Button(new Rect(0, creditsPosY, totalButtonWidth, buttonHeightWW2), creditsString, World.styles[World.Styles.MENU].style) && buttonsReady && World.GameFinishedOnce) {
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.CREDITS);
-				Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+				Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 				this.buttonsReady 		= false;
 			}
 		}
 
 		if (GUI.Button(new Rect(0, exitPosY, totalButtonWidth, buttonHeightWW2), exitString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			this.currentState 			= States.EXIT_CONFIRM;
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 		}
 		
 		GUI.EndGroup();
@@ -358,7 +358,7 @@ public class MainMenu : GUIBase {
 		GUI.BeginGroup(new Rect(overlayPosX, overlayPosY, Screen.width, Screen.height));
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguageEnglish_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 
 			// Choosing the current language just goes back to the menu. Any other choice is stored
 			// and the game quits, because strings are loaded only in Preload at start-up.
@@ -383,7 +383,7 @@ public class MainMenu : GUIBase {
 		btnPos += 115 * screenScaleW;
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguageGerman_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 			
 			if (World.LanguageToUse == "GE") {
 				this.currentState 		= States.MAIN;
@@ -404,7 +404,7 @@ public class MainMenu : GUIBase {
 		btnPos += 115 * screenScaleW;
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguagePolish_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 			
 			if (World.LanguageToUse == "PL") {
 				this.currentState 		= States.MAIN;
@@ -425,7 +425,7 @@ public class MainMenu : GUIBase {
 		btnPos += 115 * screenScaleW;
 		
 		if (GUI.Button(new Rect(0.0f, btnPos, totalButtonWidth, buttonHeightWW2), World.texts["menuLanguageRussian_" + World.LanguageToUse], World.styles[World.Styles.MENU].style) && buttonsReady) {
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 			
 			if (World.LanguageToUse == "RU") {
 				this.currentState 		= States.MAIN;
@@ -459,13 +459,13 @@ public class MainMenu : GUIBase {
 
 		if (GUI.Button(new Rect(yesButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelYesString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEW_GAME);
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 			this.buttonsReady 		= false;
 		}
 		
 		if (GUI.Button(new Rect(noButtonPosX, this.confirmLabelPosY, this.confirmButtonWidth, buttonHeightWW2), labelNoString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			this.currentState 		= States.MAIN;
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 		}
 		
 		GUI.EndGroup();
@@ -483,13 +483,13 @@ public class MainMenu : GUIBase {
 			// returns later in the frame.
 			this.currentState 		= States.EXIT;
 			Application.Quit();
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 			this.buttonsReady 		= false;
 		}
 		
 		if (GUI.Button(new Rect(noButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelNoString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			this.currentState 		= States.MAIN;
-			Sounds.play(Sounds.audioSource2, Sounds.getBulletByMood("click_aka_sanity", null), -1f, true);
+			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 		}
 
 		GUI.EndGroup();

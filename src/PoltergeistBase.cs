@@ -105,7 +105,7 @@ public abstract class PoltergeistBase : Personage
             //Behind player
             if (EnemyCommon.enemies.Count > 0)
             {
-              Sounds.writeBehindGlobalAmbientLog("poltergeist_behind");
+              Sounds.PlayBehindGlobalAmbient("poltergeist_behind");
             }
           }
         }

@@ -12,8 +12,8 @@ public class Sounds
 	public static Dictionary<string, List<PairAudio>> pairAudioSets;
 	public static Dictionary<string, string> soundProperties;
 	public static Dictionary<string, bool> checkSoundProperties;
-	private static Dictionary<string, int> maxSoundPack1RU;
-	private static Dictionary<string, int> maxSoundPack1EN;
+	private static Dictionary<string, int> soundSetSizes;
+	private static Dictionary<string, int> soundSetPicks;
 	public static AudioSource audioSource1;
 	public static AudioSource auraAudioSource;
 	public static AudioSource ambientAudioSource;
@@ -98,7 +98,7 @@ public class Sounds
 		Sounds.moodAudioSets["click_aka_sanity"] = Sounds.addSoundSet("sanity_grow", 9, 0, 0f, false);
 		// Total file count for each phrase set, keyed by name and language suffix. It is passed to
 		// addSoundSet as maxSound.
-		Sounds.maxSoundPack1RU = new Dictionary<string, int>
+		Sounds.soundSetSizes = new Dictionary<string, int>
 		{
 			{
 				"ph_3_enemy_meet_hero_EN",
@@ -189,10 +189,10 @@ public class Sounds
 				10
 			}
 		};
-		// How many files to pick at random from each set, passed to addSoundSet as maxSoundRu. A
+		// How many files to pick at random from each set, passed to addSoundSet as pickCount. A
 		// value of 0 loads the whole set. The ph_9 keys exist only in this table, so ph_9 sizes
 		// always come from the ph_3 and ph_6 entries of the first table.
-		Sounds.maxSoundPack1EN = new Dictionary<string, int>
+		Sounds.soundSetPicks = new Dictionary<string, int>
 		{
 			{
 				"ph_3_enemy_meet_hero_EN",
@@ -443,34 +443,34 @@ public class Sounds
 				Sounds.addSoundSet("violin", 8, 0, 0f, true);
 				if (House.dreamNumber < Midera.appearsAfterVisitHomeCount)
 				{
-					string text = "before_midera_" + World.buildVersion;
-					Sounds.addSoundSet(text, Sounds.maxSoundPack1RU[text], Sounds.maxSoundPack1EN[text], 0f, true);
+					string beforeMidera = "before_midera_" + World.buildVersion;
+					Sounds.addSoundSet(beforeMidera, Sounds.soundSetSizes[beforeMidera], Sounds.soundSetPicks[beforeMidera], 0f, true);
 				}
 				else
 				{
-					string text2 = "after_midera_" + World.buildVersion;
-					Sounds.addSoundSet(text2, Sounds.maxSoundPack1RU[text2], Sounds.maxSoundPack1EN[text2], 0f, true);
+					string afterMidera = "after_midera_" + World.buildVersion;
+					Sounds.addSoundSet(afterMidera, Sounds.soundSetSizes[afterMidera], Sounds.soundSetPicks[afterMidera], 0f, true);
 				}
-				string text3 = "poltergeist_behind_" + World.buildVersion;
-				Sounds.addSoundSet(text3, Sounds.maxSoundPack1RU[text3], Sounds.maxSoundPack1EN[text3], 0f, true);
+				string poltergeistBehind = "poltergeist_behind_" + World.buildVersion;
+				Sounds.addSoundSet(poltergeistBehind, Sounds.soundSetSizes[poltergeistBehind], Sounds.soundSetPicks[poltergeistBehind], 0f, true);
 				Sounds.pairAudioSets = new Dictionary<string, List<Sounds.PairAudio>>();
 				global::Sounds.PairAudio pairAudio = default(global::Sounds.PairAudio);
-				List<global::Sounds.PairAudio> list = new List<Sounds.PairAudio>();
+				List<global::Sounds.PairAudio> hidePairs = new List<Sounds.PairAudio>();
 				pairAudio.sound = Sounds.loadSound("hide_in_1", 0f);
 				pairAudio.secondarySound = Sounds.loadSound("hide_out_1", 0f);
-				list.Add(pairAudio);
+				hidePairs.Add(pairAudio);
 				pairAudio.sound = Sounds.loadSound("hide_in_2", 0f);
 				pairAudio.secondarySound = Sounds.loadSound("hide_out_2", 0f);
-				list.Add(pairAudio);
+				hidePairs.Add(pairAudio);
 				pairAudio.sound = Sounds.loadSound("hide_in_3", 0f);
 				pairAudio.secondarySound = Sounds.loadSound("hide_out_3", 0f);
-				list.Add(pairAudio);
+				hidePairs.Add(pairAudio);
 				pairAudio.sound = Sounds.loadSound("hide_in_4", 0f);
 				pairAudio.secondarySound = Sounds.loadSound("hide_out_4", 0f);
-				list.Add(pairAudio);
-				Sounds.pairAudioSets["hide"] = list;
+				hidePairs.Add(pairAudio);
+				Sounds.pairAudioSets["hide"] = hidePairs;
 				// Apartments 1 to 3 use phrase set 3, apartments 4 to 6 use set 6, and all later
-				// apartments use set 9. writeEnemyStateLog builds its set name from this number.
+				// apartments use set 9. PlayEnemyStatePhrase builds its set name from this number.
 				if (House.dreamNumber <= 3)
 				{
 					Sounds.enemyPhraseNumber = 3;
@@ -489,65 +489,65 @@ public class Sounds
 				// own names.
 				if (Sounds.enemyPhraseNumber == 9)
 				{
-					string text4 = "ph_9_enemy_switch_state_" + World.buildVersion;
-					Sounds.audioSets[text4] = new List<Sounds.Audio>();
-					string text5 = "ph_3_enemy_switch_state_" + World.buildVersion;
-					Sounds.audioSets[text4].AddRange(Sounds.addSoundSet(text5, Sounds.maxSoundPack1RU[text5], Sounds.maxSoundPack1EN[text4], 0f, false));
-					string text6 = "ph_6_enemy_switch_state_" + World.buildVersion;
-					Sounds.audioSets[text4].AddRange(Sounds.addSoundSet(text6, Sounds.maxSoundPack1RU[text6], Sounds.maxSoundPack1EN[text4], 0f, false));
-					string text7 = "ph_9_enemy_meet_hero_" + World.buildVersion;
-					Sounds.audioSets[text7] = new List<Sounds.Audio>();
-					string text8 = "ph_3_enemy_meet_hero_" + World.buildVersion;
-					Sounds.audioSets[text7].AddRange(Sounds.addSoundSet(text8, Sounds.maxSoundPack1RU[text8], Sounds.maxSoundPack1EN[text7], 0f, false));
-					string text9 = "ph_6_enemy_meet_hero_" + World.buildVersion;
-					Sounds.audioSets[text7].AddRange(Sounds.addSoundSet(text9, Sounds.maxSoundPack1RU[text9], Sounds.maxSoundPack1EN[text7], 0f, false));
-					string text10 = "ph_9_interior_wait_" + World.buildVersion;
-					Sounds.audioSets[text10] = new List<Sounds.Audio>();
-					string text11 = "ph_3_interior_wait_" + World.buildVersion;
-					Sounds.audioSets[text10].AddRange(Sounds.addSoundSet(text11, Sounds.maxSoundPack1RU[text11], Sounds.maxSoundPack1EN[text10], 0f, false));
-					string text12 = "ph_6_interior_wait_" + World.buildVersion;
-					Sounds.audioSets[text10].AddRange(Sounds.addSoundSet(text12, Sounds.maxSoundPack1RU[text12], Sounds.maxSoundPack1EN[text10], 0f, false));
-					string text13 = "ph_9_repair_light_ghost_" + World.buildVersion;
-					Sounds.audioSets[text13] = new List<Sounds.Audio>();
-					string text14 = "ph_3_repair_light_ghost_" + World.buildVersion;
-					Sounds.audioSets[text13].AddRange(Sounds.addSoundSet(text14, Sounds.maxSoundPack1RU[text14], Sounds.maxSoundPack1EN[text13], 0f, false));
-					string text15 = "ph_6_repair_light_ghost_" + World.buildVersion;
-					Sounds.audioSets[text13].AddRange(Sounds.addSoundSet(text15, Sounds.maxSoundPack1RU[text15], Sounds.maxSoundPack1EN[text13], 0f, false));
+					string switchState = "ph_9_enemy_switch_state_" + World.buildVersion;
+					Sounds.audioSets[switchState] = new List<Sounds.Audio>();
+					string switchState3 = "ph_3_enemy_switch_state_" + World.buildVersion;
+					Sounds.audioSets[switchState].AddRange(Sounds.addSoundSet(switchState3, Sounds.soundSetSizes[switchState3], Sounds.soundSetPicks[switchState], 0f, false));
+					string switchState6 = "ph_6_enemy_switch_state_" + World.buildVersion;
+					Sounds.audioSets[switchState].AddRange(Sounds.addSoundSet(switchState6, Sounds.soundSetSizes[switchState6], Sounds.soundSetPicks[switchState], 0f, false));
+					string meetHero = "ph_9_enemy_meet_hero_" + World.buildVersion;
+					Sounds.audioSets[meetHero] = new List<Sounds.Audio>();
+					string meetHero3 = "ph_3_enemy_meet_hero_" + World.buildVersion;
+					Sounds.audioSets[meetHero].AddRange(Sounds.addSoundSet(meetHero3, Sounds.soundSetSizes[meetHero3], Sounds.soundSetPicks[meetHero], 0f, false));
+					string meetHero6 = "ph_6_enemy_meet_hero_" + World.buildVersion;
+					Sounds.audioSets[meetHero].AddRange(Sounds.addSoundSet(meetHero6, Sounds.soundSetSizes[meetHero6], Sounds.soundSetPicks[meetHero], 0f, false));
+					string interiorWait = "ph_9_interior_wait_" + World.buildVersion;
+					Sounds.audioSets[interiorWait] = new List<Sounds.Audio>();
+					string interiorWait3 = "ph_3_interior_wait_" + World.buildVersion;
+					Sounds.audioSets[interiorWait].AddRange(Sounds.addSoundSet(interiorWait3, Sounds.soundSetSizes[interiorWait3], Sounds.soundSetPicks[interiorWait], 0f, false));
+					string interiorWait6 = "ph_6_interior_wait_" + World.buildVersion;
+					Sounds.audioSets[interiorWait].AddRange(Sounds.addSoundSet(interiorWait6, Sounds.soundSetSizes[interiorWait6], Sounds.soundSetPicks[interiorWait], 0f, false));
+					string repairLightGhost = "ph_9_repair_light_ghost_" + World.buildVersion;
+					Sounds.audioSets[repairLightGhost] = new List<Sounds.Audio>();
+					string repairLightGhost3 = "ph_3_repair_light_ghost_" + World.buildVersion;
+					Sounds.audioSets[repairLightGhost].AddRange(Sounds.addSoundSet(repairLightGhost3, Sounds.soundSetSizes[repairLightGhost3], Sounds.soundSetPicks[repairLightGhost], 0f, false));
+					string repairLightGhost6 = "ph_6_repair_light_ghost_" + World.buildVersion;
+					Sounds.audioSets[repairLightGhost].AddRange(Sounds.addSoundSet(repairLightGhost6, Sounds.soundSetSizes[repairLightGhost6], Sounds.soundSetPicks[repairLightGhost], 0f, false));
 				}
 				else
 				{
-					string text16 = "ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_enemy_switch_state_" + World.buildVersion;
-					Sounds.addSoundSet(text16, Sounds.maxSoundPack1RU[text16], Sounds.maxSoundPack1EN[text16], 0f, true);
-					string text17 = "ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_enemy_meet_hero_" + World.buildVersion;
-					Sounds.addSoundSet(text17, Sounds.maxSoundPack1RU[text17], Sounds.maxSoundPack1EN[text17], 0f, true);
-					string text18 = "ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_interior_wait_" + World.buildVersion;
-					Sounds.addSoundSet(text18, Sounds.maxSoundPack1RU[text18], Sounds.maxSoundPack1EN[text18], 0f, true);
-					string text19 = "ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_repair_light_ghost_" + World.buildVersion;
-					Sounds.addSoundSet(text19, Sounds.maxSoundPack1RU[text19], Sounds.maxSoundPack1EN[text19], 0f, true);
+					string switchState = "ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_enemy_switch_state_" + World.buildVersion;
+					Sounds.addSoundSet(switchState, Sounds.soundSetSizes[switchState], Sounds.soundSetPicks[switchState], 0f, true);
+					string meetHero = "ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_enemy_meet_hero_" + World.buildVersion;
+					Sounds.addSoundSet(meetHero, Sounds.soundSetSizes[meetHero], Sounds.soundSetPicks[meetHero], 0f, true);
+					string interiorWait = "ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_interior_wait_" + World.buildVersion;
+					Sounds.addSoundSet(interiorWait, Sounds.soundSetSizes[interiorWait], Sounds.soundSetPicks[interiorWait], 0f, true);
+					string repairLightGhost = "ph_" + Sounds.enemyPhraseNumber.ToString(World.invariantCultureInfo) + "_repair_light_ghost_" + World.buildVersion;
+					Sounds.addSoundSet(repairLightGhost, Sounds.soundSetSizes[repairLightGhost], Sounds.soundSetPicks[repairLightGhost], 0f, true);
 				}
 			}
-			List<Sounds.Audio> list2 = new List<Sounds.Audio>();
-			list2.Add(Sounds.addSound("forest_knocking_2", 0f, false));
+			List<Sounds.Audio> scaryHouse = new List<Sounds.Audio>();
+			scaryHouse.Add(Sounds.addSound("forest_knocking_2", 0f, false));
 			// Entries 4 and 5 of knock_knock are reused here, and entry 1 below becomes
 			// portal_open, so knock_knock must keep at least 6 files.
-			list2.Add(Sounds.audioSets["knock_knock"][4]);
-			list2.Add(Sounds.audioSets["knock_knock"][5]);
-			list2.Add(Sounds.addSound("metal_box", 0f, false));
-			list2.Add(Sounds.addSound("sigh_male", 0f, false));
-			list2.AddRange(Sounds.addSoundSet("door_close_scr", 3, 0, 0f, false));
-			list2.AddRange(Sounds.addSoundSet("metal_falls", 2, 0, 0f, false));
-			list2.AddRange(Sounds.addSoundSet("steps", 6, 0, 0f, false));
-			list2.AddRange(Sounds.addSoundSet("window_knock", 3, 0, 0f, false));
-			list2.AddRange(Sounds.addSoundSet("wood_squeak", 7, 0, 0f, false));
-			Sounds.audioSets["scary_house"] = list2;
-			List<Sounds.Audio> list3 = new List<Sounds.Audio>();
-			list3.Add(Sounds.addSound("midera_roar_forest", 0f, false));
-			list3.Add(Sounds.addSound("midera_roar_echo", 0f, false));
-			list3.AddRange(Sounds.addSoundSet("crow", 2, 0, 0f, false));
-			list3.AddRange(Sounds.addSoundSet("female_voice", 14, 0, 0f, false));
-			list3.AddRange(Sounds.addSoundSet("owl", 2, 0, 0f, false));
-			list3.AddRange(Sounds.addSoundSet("wood_squeak", 7, 0, 0f, false));
-			Sounds.audioSets["scary_forest"] = list3;
+			scaryHouse.Add(Sounds.audioSets["knock_knock"][4]);
+			scaryHouse.Add(Sounds.audioSets["knock_knock"][5]);
+			scaryHouse.Add(Sounds.addSound("metal_box", 0f, false));
+			scaryHouse.Add(Sounds.addSound("sigh_male", 0f, false));
+			scaryHouse.AddRange(Sounds.addSoundSet("door_close_scr", 3, 0, 0f, false));
+			scaryHouse.AddRange(Sounds.addSoundSet("metal_falls", 2, 0, 0f, false));
+			scaryHouse.AddRange(Sounds.addSoundSet("steps", 6, 0, 0f, false));
+			scaryHouse.AddRange(Sounds.addSoundSet("window_knock", 3, 0, 0f, false));
+			scaryHouse.AddRange(Sounds.addSoundSet("wood_squeak", 7, 0, 0f, false));
+			Sounds.audioSets["scary_house"] = scaryHouse;
+			List<Sounds.Audio> scaryForest = new List<Sounds.Audio>();
+			scaryForest.Add(Sounds.addSound("midera_roar_forest", 0f, false));
+			scaryForest.Add(Sounds.addSound("midera_roar_echo", 0f, false));
+			scaryForest.AddRange(Sounds.addSoundSet("crow", 2, 0, 0f, false));
+			scaryForest.AddRange(Sounds.addSoundSet("female_voice", 14, 0, 0f, false));
+			scaryForest.AddRange(Sounds.addSoundSet("owl", 2, 0, 0f, false));
+			scaryForest.AddRange(Sounds.addSoundSet("wood_squeak", 7, 0, 0f, false));
+			Sounds.audioSets["scary_forest"] = scaryForest;
 			Sounds.sounds["portal_open"] = Sounds.audioSets["knock_knock"][1];
 			// The first apartment of the first event waits a fixed 20 s before the first knock.
 			// Every other case waits a random 20 to 40 s.
@@ -572,14 +572,14 @@ public class Sounds
 			Sounds.addSoundSet("hero_forest_step", 4, 0, 0f, true);
 			Sounds.addSoundSet("murmur_dreamhouse", 50, 0, 0f, true);
 			Sounds.addSoundSet("poltergeist_disappear", 3, 0, 0f, true);
-			List<Sounds.Audio> list4 = new List<Sounds.Audio>();
-			list4.Add(Sounds.addSound("midera_roar_forest", 0f, false));
-			list4.Add(Sounds.addSound("midera_roar_echo", 0f, false));
-			list4.AddRange(Sounds.addSoundSet("crow", 2, 0, 0f, false));
-			list4.AddRange(Sounds.addSoundSet("female_voice", 14, 0, 0f, false));
-			list4.AddRange(Sounds.addSoundSet("owl", 2, 0, 0f, false));
-			list4.AddRange(Sounds.addSoundSet("wood_squeak", 7, 0, 0f, false));
-			Sounds.audioSets["scary_forest"] = list4;
+			List<Sounds.Audio> scaryForest = new List<Sounds.Audio>();
+			scaryForest.Add(Sounds.addSound("midera_roar_forest", 0f, false));
+			scaryForest.Add(Sounds.addSound("midera_roar_echo", 0f, false));
+			scaryForest.AddRange(Sounds.addSoundSet("crow", 2, 0, 0f, false));
+			scaryForest.AddRange(Sounds.addSoundSet("female_voice", 14, 0, 0f, false));
+			scaryForest.AddRange(Sounds.addSoundSet("owl", 2, 0, 0f, false));
+			scaryForest.AddRange(Sounds.addSoundSet("wood_squeak", 7, 0, 0f, false));
+			Sounds.audioSets["scary_forest"] = scaryForest;
 			Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MIN, FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MAX);
 			Sounds.addDreamInMusicBox();
 		}
@@ -599,12 +599,12 @@ public class Sounds
 			{
 				Sounds.addSoundSet("winter_poem_EN", 2, 0, 0f, true);
 			}
-			List<Sounds.Audio> list5 = new List<Sounds.Audio>();
-			list5.Add(Sounds.addSound("midera_roar_echo", 0f, false));
-			list5.Add(Sounds.addSound("sigh_male", 0f, false));
-			list5.Add(Sounds.addSound("whisper", 0f, false));
-			list5.AddRange(Sounds.addSoundSet("midera_roar_corridor", 2, 0, 0f, false));
-			Sounds.audioSets["scary_corridor"] = list5;
+			List<Sounds.Audio> scaryCorridor = new List<Sounds.Audio>();
+			scaryCorridor.Add(Sounds.addSound("midera_roar_echo", 0f, false));
+			scaryCorridor.Add(Sounds.addSound("sigh_male", 0f, false));
+			scaryCorridor.Add(Sounds.addSound("whisper", 0f, false));
+			scaryCorridor.AddRange(Sounds.addSoundSet("midera_roar_corridor", 2, 0, 0f, false));
+			Sounds.audioSets["scary_corridor"] = scaryCorridor;
 			Sounds.audioSets["corridor_solo"] = new List<Sounds.Audio>();
 			if (Corridor.isEvil)
 			{
@@ -669,13 +669,13 @@ public class Sounds
 
 	/// <summary>
 	/// Loads a numbered set "&lt;name&gt;_1", "&lt;name&gt;_2", … and, when cache is true, stores
-	/// it under audioSetName. If maxSoundRu is 0, every file from 1 to maxSound is loaded.
-	/// Otherwise only maxSoundRu files are loaded, picked at random.
+	/// it under audioSetName. If pickCount is 0, every file from 1 to maxSound is loaded.
+	/// Otherwise only pickCount files are loaded, picked at random.
 	/// </summary>
-	private static List<global::Sounds.Audio> addSoundSet(string audioSetName, int maxSound, int maxSoundRu = 0, float minPlayDelay = 0f, bool cache = true)
+	private static List<global::Sounds.Audio> addSoundSet(string audioSetName, int maxSound, int pickCount = 0, float minPlayDelay = 0f, bool cache = true)
 	{
 		List<global::Sounds.Audio> list = new List<global::Sounds.Audio>();
-		if (maxSoundRu == 0)
+		if (pickCount == 0)
 		{
 			for (int i = 1; i <= maxSound; i++)
 			{
@@ -686,15 +686,15 @@ public class Sounds
 		{
 			// The number of picks is capped at the set size, so asking for 20 out of 4 gives 4
 			// picks.
-			if (maxSoundRu > maxSound)
+			if (pickCount > maxSound)
 			{
-				maxSoundRu = maxSound;
+				pickCount = maxSound;
 			}
 			HashSet<int> hashSet = new HashSet<int>();
 			// 0 is put in the set first so the while loop below always runs at least once for each
 			// pick.
 			hashSet.Add(0);
-			for (int j = 0; j < maxSoundRu; j++)
+			for (int j = 0; j < pickCount; j++)
 			{
 				int fileNumber = 0;
 				while (hashSet.Contains(fileNumber))
@@ -761,7 +761,7 @@ public class Sounds
 		return result;
 	}
 
-	public static global::Sounds.Audio getBulletByMood(string moodType, AudioClip prevAudioClip = null)
+	public static global::Sounds.Audio getSoundByMood(string moodType, AudioClip prevAudioClip = null)
 	{
 		List<global::Sounds.Audio> list = Sounds.moodAudioSets[moodType];
 		global::Sounds.Audio result = default(global::Sounds.Audio);
@@ -808,26 +808,26 @@ public class Sounds
 	{
 		if (sound.audioClip != null)
 		{
-			float num;
+			float playVolume;
 			if (volume >= 0f)
 			{
-				num = volume;
+				playVolume = volume;
 			}
 			else
 			{
-				num = sound.volume;
+				playVolume = sound.volume;
 			}
-			string text = sound.audioClip.ToString();
+			string clipText = sound.audioClip.ToString();
 			// AudioClip.ToString() returns the clip name followed by the 24-character suffix "
 			// (UnityEngine.AudioClip)". This line strips that suffix before logging. Remove throws
 			// if the string is shorter than 24 characters.
-			string text2 = text.Remove(text.Length - 24, 24);
+			string clipName = clipText.Remove(clipText.Length - 24, 24);
 			if (writeToLog)
 			{
-				World.logger.WriteLine("Play single sound '" + text2 + "'.", false);
+				World.logger.WriteLine("Play single sound '" + clipName + "'.", false);
 			}
 			// One-shot sounds always go through audioSource2, whatever source is passed in.
-			Sounds.audioSource2.PlayOneShot(sound.audioClip, num);
+			Sounds.audioSource2.PlayOneShot(sound.audioClip, playVolume);
 		}
 		else
 		{
@@ -843,35 +843,35 @@ public class Sounds
 	{
 		audioSource.clip = sound.audioClip;
 		audioSource.loop = isLooped;
-		float num;
+		float playVolume;
 		if (volume >= 0f)
 		{
-			num = volume;
+			playVolume = volume;
 		}
 		else
 		{
-			num = sound.volume;
+			playVolume = sound.volume;
 		}
 		if (changeWithFade)
 		{
 			if (audioSource == Sounds.audioSource1)
 			{
-				Sounds.changeVolume(num, default(global::Sounds.Audio), 3f);
+				Sounds.changeVolume(playVolume, default(global::Sounds.Audio), 3f);
 			}
 			else if (audioSource == Sounds.auraAudioSource)
 			{
-				Sounds.changeAuraVolume(num, default(global::Sounds.Audio), 3f);
+				Sounds.changeAuraVolume(playVolume, default(global::Sounds.Audio), 3f);
 			}
 		}
 		else
 		{
-			audioSource.volume = num;
+			audioSource.volume = playVolume;
 		}
-		string text = sound.audioClip.ToString();
-		string text2 = text.Remove(text.Length - 24, 24);
+		string clipText = sound.audioClip.ToString();
+		string clipName = clipText.Remove(clipText.Length - 24, 24);
 		if (writeToLog)
 		{
-			World.logger.WriteLine("Play continuous sound '" + text2 + "'.", false);
+			World.logger.WriteLine("Play continuous sound '" + clipName + "'.", false);
 		}
 		audioSource.Play();
 	}
@@ -1065,10 +1065,10 @@ public class Sounds
 	/// Counts down the shared globalAmbientAudioTime and plays a knock when it runs out. -1 is a
 	/// stop value that disables any further knocks.
 	/// </summary>
-	public static void writeKnockKnockLog()
+	public static void PlayKnockKnock()
 	{
 		// globalAmbientAudioTime is shared with PlayAmbient and
-		// writeLongGlobalAmbientLog, so only one of these schedulers should run at a time.
+		// PlayLongGlobalAmbient, so only one of these schedulers should run at a time.
 		if (Sounds.globalAmbientAudioTime > 0f)
 		{
 			Sounds.globalAmbientAudioTime -= Time.deltaTime;
@@ -1130,7 +1130,7 @@ public class Sounds
 		Sounds.lastFrequentRandomSoundPlay = Time.realtimeSinceStartup;
 	}
 
-	public static void writeLongGlobalAmbientLog(string audioSetName)
+	public static void PlayLongGlobalAmbient(string audioSetName)
 	{
 		if (Sounds.globalAmbientAudioTime > 0f)
 		{
@@ -1153,7 +1153,7 @@ public class Sounds
 		Sounds.globalAmbientAudioTime = UnityEngine.Random.Range(FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MIN, FREQUENT_RANDOM_SOUND_EMIT_PERIOD_MAX);
 	}
 
-	public static void writeBackGlobalAmbientLog(string audioSetName)
+	public static void PlayBackGlobalAmbient(string audioSetName)
 	{
 		if (Sounds.longGlobalAmbientAudioTime > 0f)
 		{
@@ -1169,7 +1169,7 @@ public class Sounds
 		Sounds.longGlobalAmbientAudioTime = UnityEngine.Random.Range(LONG_RANDOM_SOUND_EMIT_PERIOD_MIN, LONG_RANDOM_SOUND_EMIT_PERIOD_MAX);
 	}
 
-	public static void writeBehindGlobalAmbientLog(string audioSetName)
+	public static void PlayBehindGlobalAmbient(string audioSetName)
 	{
 		// Gives a 50% chance per call. The set name takes the language suffix, for example
 		// "poltergeist_behind_EN".
@@ -1190,7 +1190,7 @@ public class Sounds
 	/// Plays a phrase from "ph_&lt;enemyPhraseNumber&gt;_&lt;audioSetName&gt;_&lt;language&gt;" no
 	/// sooner than 10 s after the last phrase.
 	/// </summary>
-	public static void writeEnemyStateLog(string audioSetName, bool writeToCustomLog = false)
+	public static void PlayEnemyStatePhrase(string audioSetName, bool writeToCustomLog = false)
 	{
 		if (Time.realtimeSinceStartup - Sounds.lastFrequentRandomSoundPlay > RANDOM_SOUND_EMIT_PERIOD)
 		{

@@ -262,9 +262,9 @@ public class Credits : GUIBase
 
         GUI.color = new Color(1.0f, 1.0f, 1.0f, alpha2);
 
-        var num = Forest.pledgers_last_text_id.Value;
+        var textIndex = Forest.pledgers_last_text_id.Value;
         // The tree text must hold at least three parts separated by ###, or indexing props throws.
-        var props = Forest.PLEDGERS_TREES[num].Split(new string[] { "###" }, StringSplitOptions.None);
+        var props = Forest.PLEDGERS_TREES[textIndex].Split(new string[] { "###" }, StringSplitOptions.None);
         var prop1 = props[0];
         prop1 = prop1.Trim();
         var prop2 = props[1];
@@ -274,9 +274,9 @@ public class Credits : GUIBase
 
         // The tree picture cycles through 32 textures, tree1 to tree32, and is loaded only when
         // the index changes.
-        if (this.current != num % 32)
+        if (this.current != textIndex % 32)
         {
-            this.current = num % 32;
+            this.current = textIndex % 32;
             this.tree_texture = Resources.Load("Credits/tree" + (this.current + 1)) as Texture2D;
         }
 

@@ -351,8 +351,8 @@ public class TimeEvent {
             }
         }
 
-        foreach (KeyValuePair<string, System.Collections.Generic.List<int>> keyValuePair2 in counterValues) {
-            keyValuePair2.Value.Sort();
+        foreach (KeyValuePair<string, System.Collections.Generic.List<int>> counter in counterValues) {
+            counter.Value.Sort();
         }
 
         // Only counters typed "reset" are snapshotted, so NextLevel restores those alone; the rest
@@ -582,9 +582,9 @@ public class TimeEvent {
                 for (int j = 0; j < chosenPhrase.events.Count; j++) {
                     // events is a reference type shared with the stored Phrase, so these writes
                     // change the stored chances even though chosenPhrase is a struct copy.
-                    Dictionary<string, float> dictionary2 = chosenPhrase.events;
+                    Dictionary<string, float> events = chosenPhrase.events;
                     string key = chosenPhrase.events.Keys.ElementAt(j);
-                    dictionary2[key] = dictionary2[key] / chosenPhrase.currentPlaycount.value;
+                    events[key] = events[key] / chosenPhrase.currentPlaycount.value;
                 }
             }
 
@@ -639,23 +639,23 @@ public class TimeEvent {
     /// </summary>
     public static void NextLevel() {
         Clear();
-        int num = 0;
-        while (num < phrases.Count) {
-            if (phrases[phrases.Keys.ElementAt(num)].currentPlaycount.type == PlaycountTypes.REDUCE_PER_LEVEL) {
-                Phrase phrase = phrases[phrases.Keys.ElementAt(num)];
+        int index = 0;
+        while (index < phrases.Count) {
+            if (phrases[phrases.Keys.ElementAt(index)].currentPlaycount.type == PlaycountTypes.REDUCE_PER_LEVEL) {
+                Phrase phrase = phrases[phrases.Keys.ElementAt(index)];
                 Playcount playcount = phrase.currentPlaycount;
-                playcount.value = phrases[phrases.Keys.ElementAt(num)].playcount.value;
+                playcount.value = phrases[phrases.Keys.ElementAt(index)].playcount.value;
                 phrase.currentPlaycount = playcount;
-                phrases[phrases.Keys.ElementAt(num)] = phrase;
+                phrases[phrases.Keys.ElementAt(index)] = phrase;
             }
 
-            if (phrases[phrases.Keys.ElementAt(num)].currentPlaycount.type == PlaycountTypes.ONCE_PER_LEVEL) {
-                Phrase phrase2 = phrases[phrases.Keys.ElementAt(num)];
-                phrase2.played = false;
-                phrases[phrases.Keys.ElementAt(num)] = phrase2;
+            if (phrases[phrases.Keys.ElementAt(index)].currentPlaycount.type == PlaycountTypes.ONCE_PER_LEVEL) {
+                Phrase phrase = phrases[phrases.Keys.ElementAt(index)];
+                phrase.played = false;
+                phrases[phrases.Keys.ElementAt(index)] = phrase;
             }
 
-            num++;
+            index++;
         }
 
         foreach (KeyValuePair<string, System.Collections.Generic.List<int>> keyValuePair in initialCounterValues) {

@@ -46,23 +46,23 @@ public class MainMenu : GUIBase {
 	private float confirmButtonPosX;
 	private float confirmButtonPosY;
 	private float confirmLabelWidth;
-	private float newGameButtonPosY;
+	private float confirmTextHeight;
 	private float confirmButtonWidth;
 	private float confirmLabelPosX;
 	private float yesButtonPosX;
 	private float noButtonPosX;
 	private float confirmLabelPosY;
 	private float contPosYPreWW2;
-	private float optionsPosYPreWW2;
+	private float newGamePosYPreWW2;
 	private float optionsButtonPosY;
-	private float continueButtonPosY;
+	private float creditsButtonPosY;
 	private float exitButtonPosY;
 	private float contPosY;
 	private float newGamePosY;
 	private float creditsPosY;
 	private float exitPosY;
 	private bool mainMenuKeyPressed;
-	private bool doubleEscape = false;
+	private bool hasAutosave = false;
 	private bool buttonsReady = true;
 	private bool showLabel = true;
 	
@@ -101,39 +101,39 @@ public class MainMenu : GUIBase {
 		// An existing autosave turns on the Continue button and routes New Game through the
 		// confirm screen instead of starting at once.
 		if (PlayerPrefs.HasKey("Autosave")) {
-			this.doubleEscape = true;
+			this.hasAutosave = true;
 		}
 		
 		this.totalButtonHeight 			= 0;
 		// Continue takes the first slot whenever a game is in progress or saved. Otherwise
 		// contPosYPreWW2 stays at -1, which MainView and Initialize read as "no Continue
 		// button", and New Game moves up to 0.
-		if (World.OverrideMenu || this.doubleEscape) {
+		if (World.OverrideMenu || this.hasAutosave) {
 			this.contPosYPreWW2 		= 0;
-			this.optionsPosYPreWW2 		= this.contPosYPreWW2 + buttonHeight + buttonMargin;
+			this.newGamePosYPreWW2 		= this.contPosYPreWW2 + buttonHeight + buttonMargin;
 			totalButtonHeight += buttonHeight + buttonMargin;
 		} else {
 			this.contPosYPreWW2 		= -1;
-			this.optionsPosYPreWW2 		= 0;
+			this.newGamePosYPreWW2 		= 0;
 		}
 		
 		totalButtonHeight += buttonHeight + buttonMargin;
 		
 		// This value is overwritten with -1 two lines below, so the options slot is never laid
 		// out, and its height is not counted toward totalButtonHeight.
-		this.optionsButtonPosY 			= this.optionsPosYPreWW2 + buttonHeight + buttonMargin;
+		this.optionsButtonPosY 			= this.newGamePosYPreWW2 + buttonHeight + buttonMargin;
 		
 		this.optionsButtonPosY 			= -1;
 		
-		// The credits slot (continueButtonPosY) is hidden during the in-game overlay and after an
+		// The credits slot is hidden during the in-game overlay and after an
 		// ending or a panic attack. -1 means hidden both here and in MainView.
 		if (World.OverrideMenu || World.GameCanBeFinished || World.hadPanicAttack) {
-			this.continueButtonPosY 	= -1;
+			this.creditsButtonPosY 	= -1;
 		} else {
 			if (this.optionsButtonPosY != -1) {
-				this.continueButtonPosY = this.optionsButtonPosY + buttonHeight + buttonMargin;
+				this.creditsButtonPosY = this.optionsButtonPosY + buttonHeight + buttonMargin;
 			} else {
-				this.continueButtonPosY = this.optionsPosYPreWW2 + buttonHeight + buttonMargin;
+				this.creditsButtonPosY = this.newGamePosYPreWW2 + buttonHeight + buttonMargin;
 			}
 			
 			totalButtonHeight += buttonHeight + buttonMargin;
@@ -141,12 +141,12 @@ public class MainMenu : GUIBase {
 		
 		// Exit goes directly below the lowest visible slot. With a 50 + 65 step and Continue and
 		// Credits both shown, the slots are 0, 115, 230 and 345.
-		if (this.continueButtonPosY != -1) {
-			this.exitButtonPosY = this.continueButtonPosY + buttonHeight + buttonMargin;
+		if (this.creditsButtonPosY != -1) {
+			this.exitButtonPosY = this.creditsButtonPosY + buttonHeight + buttonMargin;
 		} else if (this.optionsButtonPosY != -1) {
 			this.exitButtonPosY = this.optionsButtonPosY + buttonHeight + buttonMargin;
 		} else {
-			this.exitButtonPosY = this.optionsPosYPreWW2 + buttonHeight + buttonMargin;
+			this.exitButtonPosY = this.newGamePosYPreWW2 + buttonHeight + buttonMargin;
 		}
 		
 		// The last button adds no trailing margin, so centring in Initialize uses the
@@ -155,13 +155,13 @@ public class MainMenu : GUIBase {
 		
 		// The confirm label height comes from the menu style's size. Polish confirm text
 		// gets four times that height, which also pushes the Yes/No row further down.
-		this.newGameButtonPosY 			= World.styles[World.Styles.MENU].size;
+		this.confirmTextHeight 			= World.styles[World.Styles.MENU].size;
 		
 		if (World.LanguageToUse == "PL") {
-			this.newGameButtonPosY *= 4;
+			this.confirmTextHeight *= 4;
 		}
 		
-		this.totalButtonPosY 				= newGameButtonPosY + buttonMargin;
+		this.totalButtonPosY 				= confirmTextHeight + buttonMargin;
 		this.confirmHeight 					= this.totalButtonPosY + buttonHeight;
 		
 		// Yes and No sit on either side of the middle of the 1000-unit confirm box. Yes starts at
@@ -222,10 +222,10 @@ public class MainMenu : GUIBase {
 				contPosY 				= GUIBase.screenScaleW * this.contPosYPreWW2;
 			}
 			
-			newGamePosY 				= GUIBase.screenScaleW * this.optionsPosYPreWW2;
+			newGamePosY 				= GUIBase.screenScaleW * this.newGamePosYPreWW2;
 			
-			if (continueButtonPosY != -1) {
-				creditsPosY 			= GUIBase.screenScaleW * this.continueButtonPosY;
+			if (creditsButtonPosY != -1) {
+				creditsPosY 			= GUIBase.screenScaleW * this.creditsButtonPosY;
 			}
 			
 			exitPosY 					= GUIBase.screenScaleW * this.exitButtonPosY;
@@ -313,7 +313,7 @@ public class MainMenu : GUIBase {
 		if (GUI.Button(new Rect(0, newGamePosY, totalButtonWidth, buttonHeightWW2), newGameString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			// With a save present, New Game only switches to the confirm screen and keeps
 			// buttonsReady set, so the No button can still be used.
-			if (doubleEscape) {
+			if (hasAutosave) {
 				this.currentState 		= States.NEW_GAME_CONFIRM;
 			} else {
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEW_GAME);
@@ -322,7 +322,7 @@ public class MainMenu : GUIBase {
 			Sounds.play(Sounds.audioSource2, Sounds.getSoundByMood("click_aka_sanity", null), -1f, true);
 		}
 
-		if (continueButtonPosY != -1) {
+		if (creditsButtonPosY != -1) {
 			// Credits is drawn always but responds only after the game has been finished once.
 			if (GUI.Button(new Rect(0, creditsPosY, totalButtonWidth, buttonHeightWW2), creditsString, World.styles[World.Styles.MENU].style) && buttonsReady && World.GameFinishedOnce) {
 				ScreenDarken.DarkenScreen(ScreenDarken.Actions.CREDITS);
@@ -453,9 +453,9 @@ public class MainMenu : GUIBase {
 	/// </summary>
 	private void NewGameConfirmView() {
 		GUI.BeginGroup(new Rect(confirmButtonPosX, confirmButtonPosY, Screen.width, Screen.height)); 
-		// The label height here is newGameButtonPosY, which is four times larger for Polish. The
+		// The label height here is confirmTextHeight, which is four times larger for Polish. The
 		// exit confirm below uses the font size instead.
-		GUI.Label(new Rect(confirmLabelPosX, 0, confirmLabelWidth, newGameButtonPosY), newGameConfirmString, World.styles[World.Styles.MENU].style);
+		GUI.Label(new Rect(confirmLabelPosX, 0, confirmLabelWidth, confirmTextHeight), newGameConfirmString, World.styles[World.Styles.MENU].style);
 
 		if (GUI.Button(new Rect(yesButtonPosX, confirmLabelPosY, confirmButtonWidth, buttonHeightWW2), labelYesString, World.styles[World.Styles.MENU].style) && buttonsReady) {
 			ScreenDarken.DarkenScreen(ScreenDarken.Actions.NEW_GAME);

@@ -312,7 +312,7 @@ public class PoltergeistCommon {
 			// existing poltergeist.
 			if (ballGhostPoint.roomID != -1 && !CheckPoltergeistInRoom(World.hero.CurrentLocationID, true)) {
 				World.logger.WriteLine("Poltergeist " + ballName.ToUpper() + " has occured (room " + ballGhostPoint.roomID.ToString(World.invariantCultureInfo) + ").");				
-				// The floor height is taken as level index floor times 2.5.
+				// The height is the floor index times the floor height.
 				Vector3 pos = new Vector3(House.Rooms[ballGhostPoint.roomID].WorldPositionX + ballGhostPoint.localX, House.Rooms[ballGhostPoint.roomID].floor * HouseBuilder.FloorHeight + ball_distance, PoltergeistBase.spawnZ);																																			// Ball is situated at predefined distance from floor
 				GameObject g = (GameObject)GameObject.Instantiate(House.Models[ballName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
 				g.transform.parent = poltergeistsParent;

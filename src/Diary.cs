@@ -22,12 +22,12 @@ public class Diary : MonoBehaviour
     }
 
     /// <summary>
-    /// The diary is enabled only when World.FEAR_ENABLED is set.
+    /// The diary is enabled only when World.DIARY_ENABLED is set.
     /// </summary>
     public static void InitStatic()
     {
         isEnabled = false;
-        if (World.FEAR_ENABLED)
+        if (World.DIARY_ENABLED)
         {
             isEnabled = true;
         }

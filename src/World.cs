@@ -97,7 +97,7 @@ public class World : MonoBehaviour {
 	public static bool OverrideMenu, hadPanicAttack, GameFinishedOnce;
 	private static bool gameCanBeFinished;
 	// The diary from the start (a test mode, off): otherwise it comes with the third visit home.
-	public static bool FEAR_ENABLED;
+	public static bool DIARY_ENABLED;
 	public static bool IsTutorial, IN_CENTER, IS_SCENERY_AUDIO, globalOption, house_is_open, isFromCorridorFast;
 	public static bool isMideraAlive, isMovingToAnotherMode;
 	public static bool GlobalStartWithCollider, startWithCollider, prologueMode, preDreamMode;

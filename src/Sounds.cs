@@ -1014,7 +1014,7 @@ public class Sounds
 		if (Sounds.globalAmbientAudioChangingTime > 0f)
 		{
 			Sounds.globalAmbientAudioChangingTime -= elapsed;
-			Sounds.audioSource1.volume = Sounds.audioSource1.volume + Sounds.globalAmbientAudioSign * elapsed * Sounds.globalAmbientAudioSpeed;
+			Sounds.audioSource1.volume += Sounds.globalAmbientAudioSign * elapsed * Sounds.globalAmbientAudioSpeed;
 		}
 		else if (Sounds.globalAmbientAudioSign == 1)
 		{
@@ -1038,7 +1038,7 @@ public class Sounds
 		if (Sounds.auraAudioChangingTime > 0f)
 		{
 			Sounds.auraAudioChangingTime -= elapsed;
-			Sounds.auraAudioSource.volume = Sounds.auraAudioSource.volume + Sounds.auraAudioSign * elapsed * Sounds.auraAudioSpeed;
+			Sounds.auraAudioSource.volume += Sounds.auraAudioSign * elapsed * Sounds.auraAudioSpeed;
 		}
 		else if (Sounds.auraAudioSign == 1)
 		{

@@ -582,9 +582,8 @@ public class TimeEvent {
                 for (int j = 0; j < chosenPhrase.events.Count; j++) {
                     // events is a reference type shared with the stored Phrase, so these writes
                     // change the stored chances even though chosenPhrase is a struct copy.
-                    Dictionary<string, float> events = chosenPhrase.events;
                     string key = chosenPhrase.events.Keys.ElementAt(j);
-                    events[key] = events[key] / chosenPhrase.currentPlaycount.value;
+                    chosenPhrase.events[key] /= chosenPhrase.currentPlaycount.value;
                 }
             }
 
